@@ -1,0 +1,105 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using CyveTix.App.Helpers;
+using Xamarin.Forms;
+
+namespace CyveTix.App.Controls
+{
+	/// <summary>
+	/// Row model that creates and binds its own BaseViewCell and raises change notifications only
+	/// when a value actually changes.
+	/// </summary>
+	public class BaseCellModel : IPageLifeCylceEvents, INotifyPropertyChanged
+	{
+		private bool _isDoingAction;
+		private BaseViewCell _viewCell;
+		protected internal Type CellType;
+		private bool _isEnabled;
+
+		public bool IsDoingAction
+		{
+			get => _isDoingAction;
+			set
+			{
+				if (_isDoingAction == value)
+					return;
+
+				_isDoingAction = value;
+				OnPropertyChanged(new PropertyChangedEventArgs(nameof(IsDoingAction)));
+			}
+		}
+
+		public BaseCellModel()
+		{
+			IsEnabled = true;
+		}
+
+		public void SetView(BaseViewCell baseViewCell)
+		{
+			_viewCell = baseViewCell;
+		}
+
+		/// <summary>
+		/// Creates the cell from CellType on first use. CellType needs a public parameterless
+		/// constructor; a type not derived from BaseViewCell gives null, and creation is tried
+		/// again on the next call.
+		/// </summary>
+		public BaseViewCell GetViewCell()
+		{
+			if (_viewCell == null && CellType != null)
+			{
+				_viewCell = Activator.CreateInstance(CellType) as BaseViewCell;
+
+				if (_viewCell != null)
+					_viewCell.BindingContext = this;
+			}
+
+			return _viewCell;
+		}
+
+		public virtual void OnCellAppearing() { }
+
+		public void OnAppearing()
+		{
+			OnCellAppearing();
+		}
+
+		public void OnDisappearing()
+		{
+		}
+
+		public bool IsEnabled
+		{
+			get => _isEnabled;
+			set
+			{
+				if (_isEnabled == value)
+					return;
+
+				_isEnabled = value;
+				OnPropertyChanged(new PropertyChangedEventArgs(nameof(IsEnabled)));
+			}
+		}
+
+		#region INotifyPropertyChanged Implementation
+
+		[NonSerialized]
+		private PropertyChangedEventHandler _propertyChanged;
+
+		public event PropertyChangedEventHandler PropertyChanged
+		{
+			add => _propertyChanged += value;
+			remove => _propertyChanged -= value;
+		}
+
+		protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)
+		{
+			if (_propertyChanged == null)
+				return;
+
+			_propertyChanged(this, eventArgs);
+		}
+		#endregion
+	}
+}

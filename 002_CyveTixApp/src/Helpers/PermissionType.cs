@@ -1,0 +1,13 @@
+namespace CyveTix.App.Helpers
+{
+    /// <summary>
+    /// None is the default and requests no permission.
+    /// </summary>
+    public enum PermissionType
+    {
+        None,
+        Camera,
+        Storage,
+        Location
+    }
+}

@@ -1,0 +1,7 @@
+namespace CyveTix.App.Interfaces
+{
+	public interface IPushUnregistrator
+	{
+		void Unregister(object pushIdentifier);
+	}
+}

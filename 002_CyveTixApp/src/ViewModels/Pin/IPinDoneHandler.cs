@@ -1,0 +1,10 @@
+namespace CyveTix.App.ViewModels.Pin
+{
+	/// <summary>
+	/// Called when the PIN screen finishes.
+	/// </summary>
+	public interface IPinDoneHandler
+	{
+		void PinDone();
+	}
+}

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CyveTix.App.Views
+{
+    [XamlFilePath("Views\\ActionSheetView.xaml")]
+    public partial class ActionSheetView 
+    {
+        public ActionSheetView()
+        {
+            // Creates the XAML-declared Stack, which starts with no children.
+            InitializeComponent();
+        }
+    }
+}

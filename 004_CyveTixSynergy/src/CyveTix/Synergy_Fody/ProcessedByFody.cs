@@ -1,0 +1,20 @@
+// ReSharper disable InconsistentNaming
+
+namespace CyveTix.Synergy_Fody
+{
+    /// <summary>
+    /// Settings for Fody.
+    /// </summary>
+    internal class ProcessedByFody
+    {
+        /// <summary>
+        /// The configured Fody version.
+        /// </summary>
+        internal const string FodyVersion = "6.1.1.0";
+
+        /// <summary>
+        /// The configured Fody/PropertyChanged version.
+        /// </summary>
+        internal const string PropertyChanged = "3.2.8.0";
+    }
+}

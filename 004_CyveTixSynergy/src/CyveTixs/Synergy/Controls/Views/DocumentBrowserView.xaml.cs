@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace CyveTixs.Synergy.Controls.Views
+{
+    public partial class DocumentBrowserView : ContentView
+    {
+        /// <summary>
+        /// Parameterless constructor lets the view be created from XAML or code.
+        /// </summary>
+        public DocumentBrowserView()
+        {
+        }
+    }
+}

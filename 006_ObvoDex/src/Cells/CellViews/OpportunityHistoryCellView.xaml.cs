@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ObvoDex.Cells.CellViews
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class OpportunityHistoryCellView : Core.App.Controls.BaseViewCell
+    {
+        public OpportunityHistoryCellView()
+        {
+            // Builds the row from the compiled XAML; without it the cell is empty.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace ObvoDex.DataModels
+{
+    /// <summary>
+    /// Account that appears as a competitor.
+    /// </summary>
+    public class CompetitorListItemData
+    {
+        public Guid AccountID { get; set; }
+
+        public string AccountName { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace ObvoDex.Models
+{
+    /// <summary>
+    /// Account that competes on an opportunity.
+    /// </summary>
+    public class CompetitorListItem
+    {
+        public Guid AccountId { get; set; }        
+        public string AccountName { get; set; }      
+    }
+}

@@ -1,0 +1,12 @@
+using CyveTix.App.Models;
+
+namespace ObvoDex.Models
+{
+    /// <summary>
+    /// Names the Opportunity entity for shared entity handling.
+    /// </summary>
+    public sealed class OpportunityEntity : CalvetroEntity
+    {
+        public override string EntityName => "Opportunity";
+    }
+}

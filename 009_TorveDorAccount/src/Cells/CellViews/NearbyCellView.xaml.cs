@@ -1,0 +1,14 @@
+using Xamarin.Forms.Xaml;
+namespace TorveDor.Account.Cells.CellViews
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    [XamlFilePath("Cells\\CellViews\\NearbyCellView.xaml")]
+    public partial class NearbyCellView : CyveTix.App.Controls.NonTappableViewCell
+    {
+        public NearbyCellView()
+        {
+            // Builds the compiled XAML; its bindings expect a NearbyCellModel context.
+            InitializeComponent();
+        }
+    }
+}

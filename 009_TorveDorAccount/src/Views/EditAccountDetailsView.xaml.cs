@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using CyveTix.App.Constants;
+using CyveTix.App.Controls;
+
+namespace TorveDor.Account.Views
+{
+    public partial class EditAccountDetailsView : ContentView
+    {
+        public EditAccountDetailsView()
+        {
+            // Creates the XAML elements, so it runs before anything touches them.
+            InitializeComponent();
+        }
+	}
+}

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TorveDor.Account.Views
+{
+    [XamlFilePath("Views\\EditContactView.xaml")]
+    public partial class EditContactView : ContentView
+    {
+        public EditContactView()
+        {
+            // Loads the XAML layout; named elements stay null before this call.
+            InitializeComponent();
+        }
+    }
+}

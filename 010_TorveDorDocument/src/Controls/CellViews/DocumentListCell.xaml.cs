@@ -1,0 +1,16 @@
+using TorveDor.Document.Controls.CellModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TorveDor.Document.Controls.CellViews
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DocumentListCell : Core.App.Controls.NonTappableViewCell
+    {
+        public DocumentListCell()
+        {
+            // Builds the compiled XAML layout; bindings are checked against DocumentListCellModel.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace TorveDor.Document.ViewModels
+{
+    /// <summary>
+    /// Decides which list the notes page shows.
+    /// </summary>
+    public enum DocumentListFilter
+    {
+        Modified,
+        Summary
+    }
+}

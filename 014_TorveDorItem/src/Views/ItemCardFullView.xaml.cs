@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace TorveDor.Item.Views
+{
+    public partial class ItemCardFullView : ContentView
+    {
+        public ItemCardFullView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using TorveDor.Request.Model.Request;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TorveDor.Opportunity.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class OpportunityCardViewTablet : ContentView
+    {
+        public OpportunityCardViewTablet()
+        {
+            // Builds the controls declared in the XAML file, compiled at build time.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace TorveDor.Request.ViewModels {
+    public enum InboxViewMode { List, Summary }
+
+    public enum RequestViewMode { List, Summary }
+}

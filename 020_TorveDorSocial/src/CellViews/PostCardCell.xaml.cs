@@ -1,0 +1,19 @@
+using CyveTix.App;
+using CyveTix.App.Controls;
+using CyveTix.Source;
+using TorveDor.Social.Models;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TorveDor.Social.CellViews
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class PostCardCell : BaseViewCell
+	{
+		public PostCardCell ()
+		{
+			// Builds the views declared in the cell's XAML, compiled at build time.
+			InitializeComponent();
+		}
+	}
+}

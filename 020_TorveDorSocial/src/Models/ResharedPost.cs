@@ -1,0 +1,9 @@
+namespace TorveDor.Social.Models
+{
+    /// <summary>
+    /// Reshared post
+    /// </summary>
+    public class ResharedPost
+    {
+    }
+}

@@ -1,0 +1,25 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using CyveTix.App.Controls;
+using CyveTix.App.Helpers;
+using TorveDor.Survey.ViewModels;
+using TorveDor.Survey.Helpers.Collections;
+using TorveDor.Survey.Models.Survey;
+
+
+namespace TorveDor.Survey.Views
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class SurveyListView : ContentView
+	{
+		/// <summary>
+		/// Code-behind only loads the XAML; bindings expect a SurveyListViewModel as
+		/// BindingContext, per x:DataType.
+		/// </summary>
+		public SurveyListView()
+		{
+			// Compiled XAML is built here; named panels are not available before this call.
+			InitializeComponent();
+		}
+	}
+}

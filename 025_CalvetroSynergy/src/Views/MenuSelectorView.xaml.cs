@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Calvetro.Synergy.Views
+{
+	[XamlFilePath("Views\\MenuSelectorView.xaml")]
+	public partial class MenuSelectorView : ContentView
+	{
+		public MenuSelectorView()
+		{
+			// Creates the controls declared in the XAML; none exist before this call.
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using CyveTix.App.Controls;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Calvetro.FieldService.Controls.Cells
+{
+    public partial class ConflictCell : BaseViewCell
+    {
+        public ConflictCell()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Calvetro.FieldService.DataModels.Database
+{
+	/// <summary>
+	/// Bare score holder with no key and no division.
+	/// </summary>
+	public class DBScore
+	{
+		public DBScore()
+		{
+		}
+
+		public int Score { get; set; }
+	}
+}

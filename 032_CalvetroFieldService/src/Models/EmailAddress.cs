@@ -1,0 +1,16 @@
+namespace Calvetro.FieldService.Models
+{
+    /// <summary>
+    /// A display name together with an email address.
+    /// </summary>
+    public class EmailAddress
+    {
+        public string Name { get; set; }
+
+        public string Email { get; set; }
+
+        public EmailAddress()
+        {
+        }
+    }
+}

@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using CyveTix.Helpers;
+using CyveTix.Repositories;
+using CyveTix.Synergy.Interfaces;
+using Calvetro.FieldService.DataModels.Services;
+using Calvetro.FieldService.DataSources;
+
+namespace Calvetro.FieldService.Repositories
+{
+    /// <summary>
+    /// Back-office lookups for a resource's break hour type and its company number.
+    /// </summary>
+    public class ZALREZOBreakRepository : BaseRepository, IZALREZOBreakRepository
+    {
+        private readonly IFieldServiceDataSoure _fieldServiceDataSource;
+
+        public ZALREZOBreakRepository(IFieldServiceDataSoure fieldServiceDataSource, IApplicationInfo appInfo) {
+            _fieldServiceDataSource = fieldServiceDataSource;
+        }
+        /// <summary>
+        /// Returns the HourType of the first matching break row, or an empty string when nothing
+        /// matches.
+        /// </summary>
+        public async Task<string> GetBreakItem(int resourceID, string companyNr)
+        {
+            // The filters are joined with "or": a row matches on the resource or on the division.
+            // Ordering by Resource descending with Top 1 puts the highest Resource value first.
+            var endpoint = new EndpointBuilder("/services/calvetro.entity.rest.svc/CSAEC2SMSBreak")
+            {
+                Top = 1,
+                Filters = new List<IFilter>()
+                {
+                    new IntegerFilter("", "eq", "Resource", resourceID),
+                    new StringFilter("or", "eq", "Division", companyNr)
+                },
+                Select = new List<string>()
+                {
+                    "Resource",
+                    "HourType",
+                },
+                OrderBy = "Resource desc",
+                
+            }.Build();
+            var result = await _fieldServiceDataSource.GetListAsync<ZALREZOSVBreakItem>(endpoint, CancellationTokenSource.Token);
+
+            if (result != null && result.Count > 0)
+            {
+                return result[0].HourType;
+            }
+
+            return "";
+        }
+
+        /// <summary>
+        /// Returns the resource's Division, or an empty string when no user info row is found.
+        /// </summary>
+        public async Task<string> GetCompanyNr(int resourceID)
+        {
+            var endpoint = new EndpointBuilder("/services/calvetro.entity.rest.svc/CSAEC2SMSUserInfo")
+            {
+                Top = 1,
+                Filters = new List<IFilter>()
+                {
+                    new IntegerFilter("", "eq", "ResID", resourceID)
+                },
+                Select = new List<string>()
+                {
+                    "Division",
+                }
+            }.Build();
+            var result = await _fieldServiceDataSource.GetListAsync<ZALREZOSVUserInfo>(endpoint, CancellationTokenSource.Token);
+
+            if (result != null && result.Count > 0)
+            {
+                return result[0].Division;
+            }
+
+            return "";
+        }
+
+    }
+}

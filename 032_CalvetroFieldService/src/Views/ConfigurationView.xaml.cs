@@ -1,0 +1,18 @@
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Calvetro.FieldService.Views
+{
+    public partial class ConfigurationView : ContentView
+    {
+        /// <summary>
+        /// No code-behind logic; the layout comes from XAML.
+        /// </summary>
+        public ConfigurationView()
+        {
+            InitializeComponent();
+
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Calvetro.FieldService.Views
+{
+    public partial class ConfigurationsView : ContentView
+    {
+        /// <summary>
+        /// No code-behind logic; the layout comes from XAML.
+        /// </summary>
+        public ConfigurationsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

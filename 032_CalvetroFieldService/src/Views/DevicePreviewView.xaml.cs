@@ -1,0 +1,20 @@
+using System.CodeDom.Compiler;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Calvetro.FieldService.Views
+{
+    [XamlFilePath("Views\\DevicePreviewView.xaml")]
+    public partial class DevicePreviewView : ContentView
+    {
+        /// <summary>
+        /// Partial class; its layout comes from Views\DevicePreviewView.xaml, loaded when each
+        /// instance is built.
+        /// </summary>
+        public DevicePreviewView ()
+        {
+            // Must run before any named child element is touched.
+            InitializeComponent ();
+        }
+    }
+}
