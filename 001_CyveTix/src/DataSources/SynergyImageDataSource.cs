@@ -129,7 +129,7 @@ namespace CyveTix.DataSources
                 var webClient = _connection.WebHttpClient();
 
                 var headers = new System.Collections.Generic.Dictionary<string, string>();
-                var result = await webClient.GetAsBytes(imageUri, headers);
+                var result = await webClient.GetBytesAsync(imageUri, headers, System.Threading.CancellationToken.None);
 
                 // The payload is decoded as text only to detect HTML error pages; binary images
                 // rarely decode to text framed by angle brackets.

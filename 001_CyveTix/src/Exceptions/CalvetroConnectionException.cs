@@ -1,7 +1,7 @@
 namespace CyveTix.Exceptions
 {
     using System;
-    using Core.DataSources.Interfaces;
+    using DataSources.Interfaces;
 
     /// <summary>
     /// Base for authentication and forbidden errors; validation and offline errors are not

@@ -7,5 +7,13 @@ public enum NetworkStatus
 {
     NoConnection,
     Wifi,
-    Carrier
+    Carrier,
+
+    // The names the callers use for the same states.
+    NotReachable = NoConnection,
+    Offline = NoConnection,
+    ReachableViaWiFiNetwork = Wifi,
+    ReachableWithWifi = Wifi,
+    Free = Wifi,
+    ReachableViaCarrierDataNetwork = Carrier
 };

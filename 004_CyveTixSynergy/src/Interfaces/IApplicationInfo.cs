@@ -2,6 +2,7 @@ using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.Helpers.Collections;
 using CyveTix.Synergy.Extensions;
+using CyveTix.Models;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Synergy.Models;
 using System.Collections.Generic;

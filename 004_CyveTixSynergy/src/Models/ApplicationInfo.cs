@@ -12,6 +12,7 @@ using CyveTix.DataSources.Interfaces;
 using CyveTix.DataSources.Models;
 using CyveTix.Helpers.Collections;
 using CyveTix.Synergy.DataSources.Interfaces;
+using CyveTix.Models;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Synergy.Interfaces;
 using CyveTix.Synergy.Models.API.Common;

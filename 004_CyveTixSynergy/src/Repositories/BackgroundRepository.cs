@@ -7,6 +7,7 @@ using CyveTix.Exceptions;
 using CyveTix.Helpers;
 using CyveTix.Repositories;
 using CyveTix.Synergy.DataModels;
+using CyveTix.Models;
 using CyveTix.Synergy.DataSources;
 using CyveTix.Synergy.Interfaces;
 using CyveTix.Synergy.Models;

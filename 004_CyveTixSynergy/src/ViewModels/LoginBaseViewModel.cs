@@ -5,6 +5,7 @@ using CyveTix.App.ViewModels;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.DataSources;
 using CyveTix.DataSources.Interfaces;
+using CyveTix.Models;
 using CyveTix.Synergy.DataSources;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Synergy.Interfaces;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using Xamarin.Essentials;
-using CyveTix.Synergy.Helpers;
 
-namespace CyveTix.Synergy.Models
+namespace CyveTix.Models
 {
     /// <summary>
     /// Server-side settings for the signed-in company and division. ForceMenu, LockMenu and

@@ -1,4 +1,4 @@
-namespace CyveTix.Synergy.Helpers
+namespace CyveTix.Models
 {
     // Do NOT remove or change the ids of existing menu items.
     public enum MenuItemIdentifier

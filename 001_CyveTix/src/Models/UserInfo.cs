@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveTix.Synergy.Models
+namespace CyveTix.Models
 {
     /// <summary>
     /// Details of the signed-in user.
