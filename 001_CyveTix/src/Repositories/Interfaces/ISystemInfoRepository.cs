@@ -18,6 +18,10 @@ namespace CyveTix.Repositories.Interfaces
         Task<UserInfo> GetUserInfo(double serverVersion);
         Task InitialiseTranslations(string language);
         Task<PingResult> PingAsync(string url, UserAgentBuilder userAgentBuilder);
+        /// <summary>
+        /// True when the server's entity service answers.
+        /// </summary>
+        Task<bool> CheckSvcHandler();
         Task ResetDatabase();
         /// <summary>
         /// Maps each setting name to the type its value is read as.
