@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
 using CyveTix.DataSources;
 using CyveTix.Helpers.Collections;
 using CyveTix.Models;
@@ -9,6 +11,12 @@ namespace CyveTix.Tests;
 
 public class SettingsTests
 {
+    public SettingsTests()
+    {
+        // The device's secure storage lives in its data folder.
+        Xamarin.Essentials.Host.DataFolder.Location = Path.Combine(Path.GetTempPath(), "cyvetix-tests-" + Guid.NewGuid());
+    }
+
     [Fact]
     public void ServerUserAndSettingsSurviveForAnOfflineStart()
     {
@@ -46,5 +54,34 @@ public class SettingsTests
         Assert.Equal(started, settings.LastStartupDate);
         settings.LastStartupDate = null;
         Assert.Null(settings.LastStartupDate);
+    }
+
+    [Fact]
+    public async Task PinMovesFromPlainSettingsIntoSecureStorageAndClearRemovesIt()
+    {
+        var store = new MemorySettings();
+        store.SetStringValue("PinCodeSetting", "1234");
+        var settings = new CoreSettings(store);
+
+        Assert.Equal("1234", await settings.GetPINCode());
+        store.SetStringValue("PinCodeSetting", null);
+        Assert.Equal("1234", await new CoreSettings(store).GetPINCode());
+
+        settings.Clear();
+        Assert.Equal(string.Empty, await settings.GetPINCode());
+    }
+
+    [Fact]
+    public void MenuChoicesAreKeptPerItem()
+    {
+        var settings = new SettingsDataSource(new MemorySettings());
+
+        settings.SetMenuInfo("menu_Chat", new MenuSetting { IsSelected = false, Order = 3, CustomCaption = "Talk" });
+        var chat = settings.GetMenuInfo("menu_Chat");
+
+        Assert.False(chat.IsSelected);
+        Assert.Equal(3, chat.Order);
+        Assert.Equal("Talk", chat.CustomCaption);
+        Assert.Null(settings.GetMenuInfo("menu_Timeline"));
     }
 }

@@ -11,7 +11,7 @@ namespace CyveTix.DataSources
     /// Typed view over the platform settings store: each property maps to one fixed key. Renaming a
     /// key constant orphans the value already saved under the old name.
     /// </summary>
-    public class SettingsDataSource : ISettingsDataSource
+    public class SettingsDataSource : CoreSettings, ISettingsDataSource
     {
         public bool HasUnreadNotifications
         {
@@ -26,6 +26,12 @@ namespace CyveTix.DataSources
             // Missing string settings read back as an empty string, never null.
             get { return _provider.GetStringValue(WaadResourceSettingKeyName) ?? string.Empty; }
             set { _provider.SetStringValue(WaadResourceSettingKeyName, value); }
+        }
+
+        public string RedirectUri
+        {
+            get { return _provider.GetStringValue(RedirectUriSettingKeyName) ?? string.Empty; }
+            set { _provider.SetStringValue(RedirectUriSettingKeyName, value); }
         }
 
         public string ClientId
@@ -206,13 +212,19 @@ namespace CyveTix.DataSources
             set { _provider.SetObject(SynergySettingsKeyName, value); }
         }
 
+        public bool ShowAllAccountsInNearBy
+        {
+            get { return _provider.GetBoolValue(ShowAllAccountsInNearByKeyName); }
+            set { _provider.SetBoolValue(ShowAllAccountsInNearByKeyName, value); }
+        }
+
         public bool TimeZoneCheckShown
         {
             get { return _provider.GetBoolValue(TimeZoneCheckShownKeyName); }
             set { _provider.SetBoolValue(TimeZoneCheckShownKeyName, value); }
         }
 
-        public SettingsDataSource(ISettings provider)
+        public SettingsDataSource(ISettings provider) : base(provider)
         {
             _provider = provider;
         }
@@ -232,6 +244,7 @@ namespace CyveTix.DataSources
         private const string WaadResourceSettingKeyName = "WaadResourceSetting";
         private const string ClientIDSettingKeyName = "ClientIDSetting";
         private const string AuthoritySettingKeyName = "AuthoritySetting";
+        private const string RedirectUriSettingKeyName = "RedirectUriSetting";
         private const string IsAuthZeroSettingKeyName = "IsAuthZeroSetting";
 
         private const string SynergyAddressSettingKeyName = "SynergyAddressSetting";
@@ -274,6 +287,8 @@ namespace CyveTix.DataSources
         private const string PushIdentifierKeyName = "PushIdentifier";
 
         private const string TimeZoneCheckShownKeyName = "TimeZoneCheckShown";
+
+        private const string ShowAllAccountsInNearByKeyName = "ShowAllAccountsInNearBy";
 
         private const string HasUnreadNotificationsKeyName = "HasUnreadNotifications";
         

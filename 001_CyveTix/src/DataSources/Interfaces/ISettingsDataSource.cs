@@ -8,8 +8,9 @@ namespace CyveTix.DataSources.Interfaces
 {
     /// <summary>
     /// The interface used for settings related functionality, there is platform specific code in it.
+    /// It carries the per-device settings of ICoreSettings too.
     /// </summary>
-    public interface ISettingsDataSource
+    public interface ISettingsDataSource : ICoreSettings
     {
         #region Settings collection
 
@@ -30,6 +31,8 @@ namespace CyveTix.DataSources.Interfaces
         string ClientId { get; set; }
 
         string WaadResource { get; set; }
+
+        string RedirectUri { get; set; }
 
         /// <summary>
         /// Base address of the server; the image source builds its URLs from the connection URL.
@@ -83,6 +86,8 @@ namespace CyveTix.DataSources.Interfaces
         bool TimeZoneCheckShown { get; set; }
 
         bool HasUnreadNotifications { get; set; }
+
+        bool ShowAllAccountsInNearBy { get; set; }
 
         /// <summary>
         /// Resets the stored settings.
