@@ -8,5 +8,10 @@ public enum AuthenticationMode
     UnKnown,
     Credentials,
     FID,
-    CalvetroOnline
+    CalvetroOnline,
+
+    // Older names of the token sign-in (FID) that some data sources still use.
+    OAuth = FID,
+    Token = FID,
+    EnterpriseIdentity = FID
 }

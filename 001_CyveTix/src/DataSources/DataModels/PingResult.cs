@@ -16,5 +16,20 @@ public enum PingStatus
     Success,
     Failed,
     CertificateError,
-    Fid
+    Fid,
+
+    // Outcomes that the login screens handle and that this ping does not report.
+    AllowSelfSigned,
+    ErrorInvalid,
+    AuthenticationNotSupported,
+
+    // The names the login screens use for the outcomes above.
+    Ok = Success,
+    OK = Success,
+    NeedForDeveloper = Fid,
+    UriCertificateNotValid = CertificateError,
+    ErrorNotTrusted = CertificateError,
+    Unavailable = Failed,
+    ServerNotReached = Failed,
+    ErrorUnknown = Failed
 }
