@@ -49,7 +49,8 @@ namespace Server
                     Challenge(ctx);
                     return;
                 }
-                var body = await new StreamReader(ctx.Request.Body).ReadToEndAsync();
+                // Multipart uploads are read as a form by the route that takes them.
+                var body = (ctx.Request.ContentType ?? "").StartsWith("multipart/", StringComparison.OrdinalIgnoreCase) ? "" : await new StreamReader(ctx.Request.Body).ReadToEndAsync();
                 if (path.StartsWith("/api/", StringComparison.OrdinalIgnoreCase))
                     await Api.Handle(ctx, path.Substring(5).TrimEnd('/'), body, user);
                 else if (path.StartsWith(EntityService, StringComparison.OrdinalIgnoreCase))
