@@ -17,6 +17,8 @@ namespace Server
         /// <summary>The results of an operation (an array, or one object), or null when there is no such operation.</summary>
         public static JArray Run(string service, string operation, JObject body, string user)
         {
+            var flow = Flows.Run(service, operation, body, user);
+            if (flow != null) return new JArray(flow);
             var input = body["InputMessage"] as JObject ?? body;
             Dictionary<string, Handler> handlers;
             if (!Services.TryGetValue(service, out handlers) || !handlers.TryGetValue(operation, out var handler))
@@ -39,30 +41,45 @@ namespace Server
                     ["PSA_GetHours_Process"] = CapacitySummary,
                     ["UpdateAddressLocation_Process"] = UpdateAddressLocation,
                     ["GetDocumentSummary_Process"] = DocumentSummary,
+                    ["GetRequestSummary_Process"] = (i, u) => new JArray(S.Rows(Set("RequestSearchList"), u).Where(r => Matches(r, i))
+                        .GroupBy(r => (int)r["RequestType"]).Select(g => new JObject
+                        {
+                            ["RequestType"] = g.Key,
+                            ["RequestTypeDescription"] = g.First()["RequestTypeDescription"],
+                            ["CategoryDescription"] = S.Find(Set("RequestTypeList"), g.Key.ToString(), u)?["CategoryDescription"],
+                            ["CountPerType"] = g.Count()
+                        })),
+                    ["GetRequestCount_Process"] = (i, u) => new JObject
+                    {
+                        ["Count"] = S.Rows(Set("RequestSearchList"), u).Count(r => (int?)r["CurrentActorID"] == (int)Me(u)["ResID"] && !((bool?)r["IsRead"] ?? false))
+                    },
                     ["FeedAttachment_Process"] = (i, u) => new JObject
                     {
                         ["MessageID"] = i["MessageID"],
-                        ["AttachmentID"] = Insert("DocumentAttachment", Stamp(i, u))["ID"]
+                        ["AttachmentID"] = Attach((string)i["FeedID"], (string)i["AttachmentName"], (string)i["MessageID"])["ID"]
                     },
-                    ["UploadImage_Process"] = (i, u) => Insert("DocumentAttachment", Stamp(i, u)),
+                    ["UploadImage_Process"] = UploadImage,
                     ["GetSignEmailAddresses_Process"] = SignEmailAddresses,
-                    ["CSSSResponseAction_Process"] = (i, u) => Upsert("CSSSSurveyResponses", i),
-                    ["CSSSAttachmentUpdateAction_Process"] = (i, u) => Upsert("CSSSSurveyAttachments", i),
+                    ["CSSSResponseAction_Process"] = SurveyResponse,
+                    ["CSSSAttachmentUpdateAction_Process"] = (i, u) => Attach((string)i["DocumentID"], (string)i["AttachmentFileName"], (string)i["MessageID"],
+                        "CSSSSurveyAttachments", (string)i["AttachmentsID"]),
                     ["CSSSAttachmentDeleteAction_Process"] = (i, u) => Remove("CSSSSurveyAttachments", i),
-                    ["CSSSSignSurveyAction_Process"] = (i, u) => Sign("CSSSSurveyHeader", i, u),
-                    ["SignJob_Process"] = (i, u) => Sign("SMSJobHeader", i, u),
-                    ["UpdateEvaluationScore_Process"] = (i, u) => Sign("SMSJobHeader", i, u),
+                    ["CSSSSignSurveyAction_Process"] = SignSurvey,
+                    ["SignJob_Process"] = SignJob,
+                    ["UpdateEvaluationScore_Process"] = (i, u) =>
+                    {
+                        foreach (var job in Jobs(i, u))
+                            S.Merge(Set("SMSJob"), (string)job["JobDetailID"], new JObject { ["EvaluationScore"] = i["Score"] });
+                        return Success();
+                    },
                     ["GetSignDocument_Process"] = SignDocument,
                     ["JobRealize_Process"] = (i, u) => Realize(i, true),
                     ["CancelJobRealize_Process"] = (i, u) => Realize(i, false),
-                    ["CSAEC2SMSHourEntry_Process"] = (i, u) => Upsert("CSAEC2SMSJobDetail", i),
+                    ["CSAEC2SMSHourEntry_Process"] = (i, u) => Upsert("SMSJobDetail", i),
                 },
-                ["accountflow"] = Flow("Account", "AccountID"),
-                ["documentflow"] = Flow("Document", "DocumentID"),
-                ["requestflow"] = Flow("Request", "RequestID"),
                 ["smswork"] = new Dictionary<string, Handler>(StringComparer.OrdinalIgnoreCase)
                 {
-                    ["RetrieveAll"] = (i, u) => Lookup("SMSJobs", u, r => Matches(r, i)),
+                    ["RetrieveAll"] = (i, u) => new JObject { ["Jobs"] = new JObject { ["results"] = new JArray(S.Rows(Set("SMSToDoList"), u).Select(Job)) } },
                 },
             };
 
@@ -104,7 +121,51 @@ namespace Server
             return S.Delete(set, Store.KeyOf(set, input)) ? input : throw new ServerError(404, "Not found.");
         }
 
-        static JObject Ok(string result = "OK") => new JObject { ["Result"] = result, ["ErrorMessage"] = "" };
+        /// <summary>A done result: its ErrorMessage stays null, which the apps read as no error.</summary>
+        static JObject Ok(string result = "OK") => new JObject { ["Result"] = result };
+
+        static JObject Success() => new JObject { ["Result"] = "success", ["ResponseResult"] = "success", ["ReturnValue"] = 1 };
+
+        /// <summary>The bytes uploaded in Binary chunks under a message ID, in sequence.</summary>
+        static byte[] Blob(string messageId) =>
+            S.Rows(Set("Binary"), null).Where(r => Query.Compare((string)r["MessageID"], messageId) == 0)
+                .OrderBy(r => (int)r["Sequence"]).SelectMany(r => Convert.FromBase64String((string)r["Data"] ?? "")).ToArray();
+
+        /// <summary>A file uploaded in Binary chunks, kept as an attachment of a document, post or survey.</summary>
+        static JObject Attach(string owner, string fileName, string messageId, string set = "DocumentAttachment", string id = null) =>
+            Upsert(set, new JObject
+            {
+                ["ID"] = id,
+                ["DocumentID"] = owner,
+                ["AttachmentFileName"] = fileName,
+                ["AttachmentFileExtension"] = System.IO.Path.GetExtension(fileName ?? ""),
+                ["ShowActiveVersions"] = true,
+                ["Content"] = Convert.ToBase64String(Blob(messageId))
+            });
+
+        /// <summary>A new document of the given type, holding one file.</summary>
+        static JObject NewDocument(string user, int type, string subject, string body, string fileName, string messageId, JObject extra)
+        {
+            var me = Me(user);
+            var doc = new JObject
+            {
+                ["Subject"] = subject, ["Body"] = body, ["Type"] = type, ["DocumentType"] = type,
+                ["TypeName"] = S.Rows(Set("DocumentTypeList"), user).FirstOrDefault(t => (int)t["DocumentType"] == type)?["DocumentTypeDescription"],
+                ["CreatedDate"] = DateTime.Now, ["ModifiedDate"] = DateTime.Now, ["Creator"] = me["ResID"], ["CreatorName"] = me["FullName"],
+                ["SecurityLevel"] = 10, ["IsEmail"] = false, ["AttachmentCount"] = 1, ["Status"] = 1
+            };
+            doc.Merge(extra);
+            doc = Insert("Document", doc);
+            Attach((string)doc["ID"], fileName, messageId);
+            return doc;
+        }
+
+        /// <summary>The jobs named by JobDetailIDs.results.</summary>
+        static List<JObject> Jobs(JObject input, string user)
+        {
+            var ids = (input["JobDetailIDs"]?["results"] ?? new JArray()).Select(t => (string)t).ToList();
+            return S.Rows(Set("SMSJob"), user).Where(j => ids.Any(id => Query.Compare(id, (string)j["JobDetailID"]) == 0)).ToList();
+        }
 
         public static JObject Me(string user) =>
             S.Rows(Set("UserInfo"), user).FirstOrDefault() ?? throw new ServerError(403, "No profile for " + user + ".");
@@ -209,104 +270,155 @@ namespace Server
                     ["CountPerType"] = g.Count()
                 }));
 
-        /// <summary>The e-mail addresses of the contacts of the account that the job or survey is for.</summary>
+        /// <summary>The contacts of the accounts of the jobs, with their e-mail addresses.</summary>
         static JToken SignEmailAddresses(JObject input, string user)
         {
-            var account = (string)input["AccountID"] ?? (string)input["Account"];
-            var emails = S.Rows(Set("ContactPerson"), user)
-                .Where(r => account == null || Query.Compare((string)r["AccountID"], account) == 0)
-                .Select(r => (string)r["Email"]).Where(e => !string.IsNullOrEmpty(e));
-            return new JObject { ["EMailAddresses"] = string.Join(";", emails) };
+            var accounts = Jobs(input, user).Select(j => (string)j["AccountID"]).ToList();
+            var contacts = S.Rows(Set("ContactPerson"), user)
+                .Where(c => accounts.Any(a => Query.Compare(a, (string)c["AccountID"]) == 0) && !string.IsNullOrEmpty((string)c["Email"])).ToList();
+            return new JObject
+            {
+                ["FullNames"] = new JArray(contacts.Select(c => c["FullName"])),
+                ["EmailAddresses"] = new JArray(contacts.Select(c => c["Email"]))
+            };
         }
 
-        static JToken Sign(string name, JObject input, string user)
+        static JToken SurveyResponse(JObject input, string user)
         {
-            var set = Set(name);
-            var key = (string)input["ID"] ?? (string)input["SurveyID"] ?? (string)input["JobID"] ?? (string)input["HeaderID"];
-            var changes = (JObject)input.DeepClone();
-            changes["SignedBy"] = user;
-            changes["SignedDate"] = DateTime.Now;
-            if (key == null || !S.Merge(set, key, changes))
-                return new JObject { ["Result"] = "", ["ErrorMessage"] = "Not found." };
-            return new JObject { ["Result"] = "OK", ["ErrorMessage"] = "", ["ID"] = key };
+            var response = Upsert("CSSSSurveyResponses", new JObject
+            {
+                ["ID"] = input["ID"],
+                ["CSSSSurveyHeaderID"] = input["SurveyHeaderID"],
+                ["CSSSSurveyQuestion"] = input["SurveyQuestion"],
+                ["CSSSAnswerText"] = input["AnswerText"] ?? input["AnswerValues"],
+                ["CSSSAnswerAmount"] = input["AnswerAmount"],
+                ["CSSSAnswerNumber"] = input["AnswerNumber"],
+                ["CSSSAdditionalRemark"] = input["AdditionalRemark"]
+            });
+            var questions = Set("CSSSSurveyQuestionList");
+            var question = S.Rows(questions, user).FirstOrDefault(q => Query.Compare((string)q["SurveyHeaderID"], (string)input["SurveyHeaderID"]) == 0
+                && Query.Compare((string)q["SurveyQuestionGUID"], (string)input["SurveyQuestion"]) == 0);
+            if (question != null)
+                S.Merge(questions, Store.KeyOf(questions, question), new JObject
+                {
+                    ["SurveyResponseID"] = response["ID"],
+                    ["AnswerText"] = input["AnswerText"],
+                    ["AnswerChoice"] = input["AnswerValues"],
+                    ["AnswerAmount"] = input["AnswerAmount"],
+                    ["AnswerNumber"] = input["AnswerNumber"],
+                    ["AnswerAdditionalRemark"] = input["AdditionalRemark"]
+                });
+            return new JObject { ["ID"] = response["ID"] };
         }
 
+        /// <summary>Completes the survey and files the signed copy with the signature as a document.</summary>
+        static JToken SignSurvey(JObject input, string user)
+        {
+            var header = (string)input["SurveyHeaderID"];
+            if (!S.Merge(Set("CSSSSurveyHeader"), header, new JObject { ["CSSSCompleteDate"] = DateTime.Now, ["CSSSAdditionalremark"] = input["DocumentContent"] }))
+                return new JObject { ["ReturnValue"] = -1, ["ErrorMessage"] = "No survey " + header + "." };
+            S.Merge(Set("CSSSSurveyRequests"), header, new JObject { ["IsCompleted"] = true, ["SurveyCompletedate"] = DateTime.Now.ToString("dd-MM-yyyy") });
+            NewDocument(user, 10, (string)input["Subject"], (string)input["DocumentContent"], (string)input["Filename"], (string)input["SignatureMessageID"], new JObject());
+            return Success();
+        }
+
+        /// <summary>Signs the jobs: they are marked signed and a service slip with the signature is filed.</summary>
+        static JToken SignJob(JObject input, string user)
+        {
+            var jobs = Jobs(input, user);
+            if (jobs.Count == 0) return new JObject { ["ResponseResult"] = "failed", ["ErrorMessage"] = "No jobs to sign." };
+            foreach (var job in jobs)
+                S.Merge(Set("SMSJob"), (string)job["JobDetailID"], new JObject { ["Signed"] = true, ["ReadOnly"] = true });
+            var slip = (int?)S.Rows(Set("Settings"), user).FirstOrDefault(r => (string)r["SettingName"] == "DocTypeServiceSlip")?["SettingValue1"]?["results"]?[0] ?? 40;
+            NewDocument(user, slip, (string)input["Subject"], (string)input["DocumentContent"], (string)input["Filename"], (string)input["SignatureMessageID"],
+                new JObject { ["JobHeaderID"] = jobs[0]["JobHeaderID"], ["AccountID"] = jobs[0]["AccountID"] });
+            return Success();
+        }
+
+        /// <summary>
+        /// A preview of the service slip for the jobs, handed over as Binary chunks (one message per job)
+        /// for the app to download.
+        /// </summary>
         static JToken SignDocument(JObject input, string user)
         {
-            var key = (string)input["ID"] ?? (string)input["JobID"];
-            var job = key == null ? null : S.Find(Set("SMSJobHeader"), key, user);
-            if (job == null) return new JObject { ["ErrorMessage"] = "Not found." };
-            var text = "Service slip " + job["JobNumber"] + "\n" + job["Description"] + "\nSigned by " + job["SignedBy"];
-            return new JObject { ["Document"] = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text)), ["ErrorMessage"] = "" };
+            var jobs = Jobs(input, user);
+            var contacts = (JObject)SignEmailAddresses(input, user);
+            var messages = new JArray();
+            foreach (var job in jobs)
+            {
+                var lines = S.Rows(Set("SMSJobDetail"), user).Where(l => Query.Compare((string)l["JobHeaderID"], (string)job["JobHeaderID"]) == 0);
+                var text = "Service slip " + job["RequestHID"] + " - " + job["RequestDescription"] + "\n" + job["AccountName"] + ", " + job["City"] + "\n\n"
+                    + string.Join("\n", lines.Select(l => l["ItemCode"] + "  " + l["Description"] + "  " + l["Quantity"] + " " + l["ItemUnit"]));
+                var message = Guid.NewGuid().ToString();
+                Insert("Binary", new JObject { ["MessageID"] = message, ["Sequence"] = 0, ["Data"] = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text)) });
+                messages.Add(message);
+            }
+            return new JObject
+            {
+                ["JobDetailIDsOut"] = new JArray(jobs.Select(j => j["JobDetailID"])),
+                ["MessageIDs"] = messages,
+                ["FullNames"] = contacts["FullNames"],
+                ["EmailAddresses"] = contacts["EmailAddresses"],
+                ["Result"] = "success"
+            };
         }
 
         static JToken Realize(JObject input, bool realized)
         {
-            var key = (string)input["ID"] ?? (string)input["JobDetailID"];
-            return key != null && S.Merge(Set("SMSJobDetail"), key, new JObject { ["Realized"] = realized })
-                ? Ok() : new JObject { ["Result"] = "", ["ErrorMessage"] = "Job detail not found." };
+            var key = (string)input["JobDetailID"];
+            return key != null && S.Merge(Set("SMSJob"), key, new JObject { ["ActualRealization"] = realized })
+                ? Ok() : new JObject { ["Result"] = "", ["ErrorMessage"] = "Job not found." };
         }
 
-        // ---- flows: OpenNew, RetrieveAll, Action (save, delete, workflow steps), Browse and Search over one set
+        /// <summary>A photo taken on a job, filed as a document of the job's header.</summary>
+        static JToken UploadImage(JObject input, string user)
+        {
+            var job = S.Rows(Set("SMSJob"), user).FirstOrDefault(j => Query.Compare((string)j["ServiceActivityID"], (string)input["ServiceActivityID"]) == 0);
+            var doc = NewDocument(user, 40, (string)input["Subject"], (string)input["Description"], (string)input["Filename"], (string)input["BlobReference"],
+                new JObject { ["JobHeaderID"] = job?["JobHeaderID"], ["AccountID"] = job?["AccountID"] });
+            return new JObject { ["ID"] = doc["ID"] };
+        }
 
-        static Dictionary<string, Handler> Flow(string name, string idField) =>
-            new Dictionary<string, Handler>(StringComparer.OrdinalIgnoreCase)
+        /// <summary>A job with its lines, configuration, request and service activity, as the work list takes it.</summary>
+        static JObject Job(JObject j)
+        {
+            JObject Address() => new JObject { ["ID"] = j["AddressID"], ["AddressLine1"] = j["AddressLine1"], ["AddressLine2"] = j["AddressLine2"],
+                ["PostalCode"] = j["ZipCode"], ["City"] = j["City"], ["Country"] = j["Country"] };
+            var lines = S.Rows(Set("SMSJobDetail"), null).Where(l => Query.Compare((string)l["JobHeaderID"], (string)j["JobHeaderID"]) == 0).Select(l =>
             {
-                ["OpenNew"] = (i, u) =>
+                var line = (JObject)l.DeepClone();
+                line["JobDetailID"] = l["ID"];
+                line["ResourceFullName"] = j["ResourceName"];
+                line["ActualRealisation"] = l["Realized"];
+                line["ReadOnly"] = j["ReadOnly"];
+                return line;
+            });
+            return new JObject
+            {
+                ["JobHeaderID"] = j["JobHeaderID"],
+                ["ServiceItem"] = j["ServiceItemID"],
+                ["JobDetailID"] = j["JobDetailID"],
+                ["JobDetails"] = new JObject { ["results"] = new JArray(lines) },
+                ["Configuration"] = new JObject
                 {
-                    var row = (JObject)i.DeepClone();
-                    row[idField] = Guid.Empty;
-                    return row;
+                    ["ConfigurationID"] = j["ConfigurationID"], ["ConfigurationHeaderID"] = j["ConfigurationHeaderID"], ["Description"] = j["ConfigurationDescription"],
+                    ["HeaderDescription"] = j["ConfigurationHeaderDescription"], ["Location"] = j["ConfigurationLocation"], ["Account"] = j["AccountID"],
+                    ["CompanyNr"] = j["Division"], ["Engineer"] = j["ResourceID"], ["SerialNumber"] = j["SerialNumber"], ["SerialNumberDescription"] = j["SerialNumberDescription"],
+                    ["Address"] = Address()
                 },
-                ["RetrieveAll"] = (i, u) => S.Find(Set(name), (string)i[idField] ?? (string)i["ID"], u),
-                ["Action"] = (i, u) => FlowAction(Set(name), idField, i, u),
-                ["Browse"] = (i, u) => Browse(i, u),
-                ["Search"] = (i, u) => Lookup(name, u, r => Matches(r, (JObject)i.DeepClone())),
-            };
-
-        static JToken FlowAction(EntitySet set, string idField, JObject input, string user)
-        {
-            var entity = input["Entity"] as JObject ?? input;
-            var action = (string)input["Action"] ?? "Save";
-            var id = (string)entity[idField] ?? (string)entity["ID"];
-            var exists = id != null && id != Guid.Empty.ToString() && S.Find(set, id, user) != null;
-            if (action.Equals("Delete", StringComparison.OrdinalIgnoreCase))
-            {
-                if (exists) S.Delete(set, id);
-                return new JObject { [idField] = id };
-            }
-            var changes = (JObject)entity.DeepClone();
-            changes.Remove(idField);
-            if (!action.Equals("Save", StringComparison.OrdinalIgnoreCase))
-                changes["Status"] = action;
-            if (exists)
-                S.Merge(set, id, changes);
-            else
-            {
-                changes["ID"] = Guid.NewGuid().ToString();
-                changes["Creator"] = user;
-                id = (string)S.Insert(set, changes)[set.Key[0]];
-            }
-            var row = S.Find(set, id, user);
-            row[idField] = row[set.Key[0]];
-            return row;
-        }
-
-        /// <summary>A browser field: rows of the set it names whose code or description holds the search text.</summary>
-        static JToken Browse(JObject input, string user)
-        {
-            var set = S.Get((string)input["Browser"] ?? (string)input["Entity"]);
-            if (set == null) return new JArray();
-            var text = (string)input["SearchText"] ?? (string)input["Search"] ?? "";
-            return new JArray(S.Rows(set, user)
-                .Where(r => r.Properties().Any(p => p.Value.Type == JTokenType.String && ((string)p.Value).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0))
-                .Take(50)
-                .Select(r => new JObject
+                ["Request"] = new JObject
                 {
-                    ["ID"] = r[set.Key[0]],
-                    ["Code"] = r["Code"] ?? r[set.Key[0]],
-                    ["Description"] = r["Description"] ?? r["Name"] ?? r["FullName"]
-                }));
+                    ["ID"] = j["RequestID"], ["HID"] = j["RequestHID"], ["Description"] = j["RequestDescription"], ["Remarks"] = j["RequestRemarks"],
+                    ["RequestColor"] = j["RequestColor"], ["AccountID"] = j["AccountID"], ["AccountName"] = j["AccountName"], ["ContactID"] = j["AccountContactID"],
+                    ["ContactName"] = j["AccountContactName"], ["ContactPhone"] = j["ContactPhone"], ["Address"] = Address()
+                },
+                ["ServiceActivity"] = new JObject
+                {
+                    ["ID"] = j["ServiceActivityID"], ["Description"] = j["ActivityDescription"], ["CompanyNr"] = j["Division"], ["TypeDescription"] = j["ActivityTypeDescription"],
+                    ["ProblemID"] = j["ProblemID"], ["ProblemCode"] = j["ProblemCode"], ["ProblemDescription"] = j["ProblemDescription"], ["ProblemNote"] = j["ProblemNote"],
+                    ["SolutionID"] = j["SolutionID"], ["SolutionDescription"] = j["ProblemSolution"], ["Address"] = Address()
+                }
+            };
         }
     }
 }

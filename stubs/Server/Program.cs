@@ -163,8 +163,9 @@ namespace Server
             }
             else if (method == "POST" && key == null)
             {
-                var row = store.Insert(set, ParseBody(body));
+                var row = ParseBody(body);
                 Written(set, row);
+                row = store.Insert(set, row);
                 await Json(ctx, 201, new JObject { ["d"] = store.Find(set, Store.KeyOf(store.Source(set), row), user) ?? row });
             }
             else if ((method == "MERGE" || method == "PUT" || method == "PATCH") && key != null)

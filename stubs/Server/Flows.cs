@@ -1,0 +1,301 @@
+// Stand-in for the business server: the flow services (documentflow, accountflow, requestflow). An entity
+// travels as a bag of properties, defined per flow (and entity type) in data/Flow.json.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace Server
+{
+    public static class Flows
+    {
+        static Store S => Program.Store;
+        static EntitySet Set(string name) => S.Get(name);
+
+        class Kind
+        {
+            public string Set, Id, TypeField, Header, Properties;
+        }
+
+        static readonly Dictionary<string, Kind> Kinds = new Dictionary<string, Kind>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["documentflow"] = new Kind { Set = "Document", Id = "DocumentID", TypeField = "Type", Header = "DocumentHeader", Properties = "Document" },
+            ["accountflow"] = new Kind { Set = "Account", Id = "AccountID", TypeField = "CustomerType", Header = "AccountHeader", Properties = "Fields" },
+            ["requestflow"] = new Kind { Set = "Request", Id = "RequestID", TypeField = "RequestType", Header = "RequestHeader", Properties = "Request" },
+        };
+
+        static readonly string[] Status = { "Open", "Approved", "Processed", "Rejected", "Draft" };
+
+        public static JToken Run(string service, string operation, JObject body, string user)
+        {
+            if (!Kinds.TryGetValue(service, out var kind)) return null;
+            var input = body["InputMessage"] as JObject ?? new JObject();
+            switch (operation.ToLowerInvariant())
+            {
+                case "opennew":
+                    var type = (string)input["DocumentType"] ?? (string)input["AccountType"] ?? (string)input["RequestType"];
+                    var fresh = new JObject { [kind.TypeField] = Typed(kind, type), ["Status"] = kind.Set == "Request" ? 4 : 1 };
+                    return Form(service, kind, fresh, user);
+                case "retrieveall":
+                    var row = S.Find(Set(kind.Set), (string)input[kind.Id] ?? (string)input["ID"], user);
+                    return row == null ? null : Form(service, kind, row, user);
+                case "action":
+                    return Action(service, kind, (string)body["Name"] ?? "Save", body["InputMessage"] as JArray ?? new JArray(), user);
+                case "browse":
+                    return Browse(service, body, user);
+                case "search":
+                    var text = (string)input["SearchValue"] ?? "";
+                    int top = (int?)input["Top"] ?? 20;
+                    return new JObject
+                    {
+                        ["Documents"] = new JObject
+                        {
+                            ["results"] = new JArray(S.Rows(Set(kind.Set), user)
+                                .Where(r => ((string)r["Subject"] ?? "").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0 || (string)r["HID"] == text)
+                                .OrderByDescending(r => (DateTime?)r["ModifiedDate"]).Take(top)
+                                .Select(r => new JObject
+                                {
+                                    ["ID"] = r["ID"], ["Subject"] = r["Subject"], ["Modified"] = r["ModifiedDate"], ["Created"] = r["CreatedDate"],
+                                    ["DocumentTypeName"] = r["TypeName"], ["DocumentType"] = r["Type"], ["HID"] = (string)r["HID"],
+                                    ["AttachmentCount"] = r["AttachmentCount"], ["IsEmail"] = r["IsEmail"]
+                                }))
+                        }
+                    };
+            }
+            return null;
+        }
+
+        static bool Has(JToken t) => t != null && t.Type != JTokenType.Null;
+
+        static JToken Typed(Kind kind, string type) => kind.Set == "Account" ? (JToken)type : int.TryParse(type, out var t) ? t : 0;
+
+        /// <summary>The property definitions of a flow for one entity type.</summary>
+        static List<JObject> Definitions(string service, JObject row, Kind kind) =>
+            S.Rows(Set("Flow"), null).Where(d => string.Equals((string)d["Flow"], service, StringComparison.OrdinalIgnoreCase)
+                && (!Has(d["Types"]) || d["Types"].Any(t => (string)t == (string)row[kind.TypeField]))).ToList();
+
+        static JObject Property(JObject def, JObject row, string user)
+        {
+            var value = row[(string)def["Name"]];
+            var text = value == null || value.Type == JTokenType.Null ? "" : value.Type == JTokenType.Date ? ((DateTime)value).ToString("s") : (string)value;
+            var p = new JObject
+            {
+                ["Name"] = def["Name"], ["Caption"] = def["Caption"], ["DataType"] = def["DataType"],
+                ["IsReadOnly"] = (bool?)def["IsReadOnly"] ?? false, ["IsMandatory"] = (bool?)def["IsMandatory"] ?? false,
+                ["IsMandatoryForRejection"] = false, ["IsNoRights"] = false, ["SelectionValues"] = def["SelectionValues"] ?? "",
+                ["Value"] = text, ["DisplayValue"] = text, ["DisplayDescription"] = "",
+                ["Entity"] = def["Entity"], ["ResultCol"] = def["ResultCol"], ["IsBrowseable"] = Has(def["Entity"]), ["LeadingFields"] = ""
+            };
+            if (Has(def["Entity"]) && text != "")
+            {
+                var cols = ((string)def["ResultCol"]).Split(',');
+                var target = S.Rows(Set((string)def["Entity"]), user).FirstOrDefault(r => Query.Compare((string)r[cols[0]], text) == 0);
+                if (target != null && cols.Length > 1) p["DisplayDescription"] = target[cols[1]];
+            }
+            return p;
+        }
+
+        /// <summary>The entity as the flow hands it out: header, properties, actions, and the flow's own parts.</summary>
+        static JObject Form(string service, Kind kind, JObject row, string user)
+        {
+            var me = Actions.Me(user);
+            var id = row["ID"] ?? Guid.Empty.ToString();
+            var props = new JArray(Definitions(service, row, kind).Where(d => !Has(d["Group"])).Select(d => Property(d, row, user)));
+            var attachments = S.Rows(Set("DocumentAttachment"), user).Where(a => Query.Compare((string)a["DocumentID"], (string)id) == 0).ToList();
+            int status = (int?)row["Status"] ?? 0;
+            var form = new JObject { [kind.Properties] = new JObject { ["results"] = props } };
+            var actions = new List<string>();
+            switch (kind.Set)
+            {
+                case "Document":
+                    form[kind.Header] = new JObject
+                    {
+                        ["DocumentID"] = id, ["ParentID"] = null, ["DocumentType"] = row["Type"], ["CategoryID"] = Guid.Empty,
+                        ["DocumentTypeDescription"] = S.Rows(Set("DocumentTypeList"), user).FirstOrDefault(t => (string)t["DocumentType"] == (string)row["Type"])?["DocumentTypeDescription"],
+                        ["Created"] = Text(row["CreatedDate"]), ["Creator"] = row["Creator"] ?? me["ResID"], ["CreatorName"] = row["CreatorName"] ?? me["FullName"],
+                        ["Modified"] = Text(row["ModifiedDate"]), ["Modifier"] = row["Modifier"] ?? me["ResID"], ["ModifierName"] = row["ModifierName"] ?? me["FullName"],
+                        ["DocumentAttachmentCount"] = attachments.Count, ["Status"] = status, ["StatusDescription"] = status == 2 ? "Archived" : "Active",
+                        ["UseApproval"] = false, ["UseCheckOut"] = false, ["UseAttachments"] = true, ["VersionType"] = "", ["CheckedOut"] = "", ["CheckedOutBy"] = 0
+                    };
+                    form["Attachments"] = new JObject { ["results"] = new JArray(attachments.Select(a => new JObject
+                    {
+                        ["ID"] = a["ID"], ["DocumentID"] = a["DocumentID"], ["AttachmentFileName"] = a["AttachmentFileName"], ["AttachmentFileExtension"] = a["AttachmentFileExtension"]
+                    })) };
+                    actions.AddRange(row["ID"] == null ? new[] { "Save" } : new[] { "Save", "Delete", status == 2 ? "Restore" : "Archive" });
+                    break;
+                case "Account":
+                    form[kind.Header] = new JObject
+                    {
+                        ["AccountID"] = id, ["Status"] = row["CustomerStatus"] ?? "A", ["StatusDescription"] = (bool?)row["Blocked"] == true ? "Blocked" : "Active",
+                        ["AccountType"] = row["CustomerType"],
+                        ["AccountTypeDescription"] = S.Rows(Set("AccountType"), user).FirstOrDefault(t => (string)t["Code"] == (string)row["CustomerType"])?["Description"]
+                    };
+                    JObject Field(string group, string name) =>
+                        Definitions(service, row, kind).Where(d => (string)d["Group"] == group && (string)d["Part"] == name).Select(d => Property(d, row, user)).FirstOrDefault();
+                    form["Addresses"] = new JObject { ["results"] = new JArray(new JObject
+                    {
+                        ["Type"] = "MAIL", ["KeepSame"] = false,
+                        ["Line1Field"] = Field("MAIL", "Line1"), ["Line2Field"] = Field("MAIL", "Line2"), ["Line3Field"] = Field("MAIL", "Line3"),
+                        ["CityField"] = Field("MAIL", "City"), ["PostalCodeField"] = Field("MAIL", "PostalCode"), ["CountryField"] = Field("MAIL", "Country"),
+                        ["StateField"] = Field("MAIL", "State"), ["CountyField"] = Field("MAIL", "County")
+                    }) };
+                    form["Monitors"] = new JObject { ["results"] = new JArray() };
+                    actions.Add("Save");
+                    break;
+                case "Request":
+                    int actor = (int?)row["CurrentActorID"] ?? 0;
+                    form[kind.Header] = new JObject
+                    {
+                        ["RequestID"] = id, ["RequestNumber"] = row["RequestNumber"] ?? 0, ["RequestType"] = row["RequestType"],
+                        ["RequestTypeDescription"] = S.Rows(Set("RequestTypeList"), user).FirstOrDefault(t => (string)t["RequestType"] == (string)row["RequestType"])?["RequestTypeDescription"],
+                        ["Status"] = Status[Math.Clamp(status, 0, 4)], ["StatusID"] = status, ["Modified"] = Text(row["ModifiedDate"]),
+                        ["Modifier"] = row["LastActorID"] ?? me["ResID"], ["ModifierName"] = row["PersonName"] ?? me["FullName"],
+                        ["RequestAttachmentCount"] = attachments.Count, ["RequestSignatureCount"] = 0, ["UseInCalendar"] = true, ["UseLine"] = false,
+                        ["UseTimestamp"] = false, ["RequestCommentsFreezed"] = false, ["WorkflowCommentsFreezed"] = false, ["UseInSalesBudget"] = (int?)row["RequestType"] == 7
+                    };
+                    form["ProjectNumber"] = row["ProjectNumber"];
+                    form["Flow"] = Stages(row, status);
+                    if (row["ID"] == null || status == 4) actions.AddRange(new[] { "Submit", "Draft" });
+                    else if (status == 0 && actor == (int)me["ResID"]) actions.AddRange(new[] { "Approve", "Reject", "Save" });
+                    else if (status == 1 && ((int?)row["PersonID"] == (int)me["ResID"] || actor == (int)me["ResID"])) actions.Add("Process");
+                    else if (status == 0 && (int?)row["PersonID"] == (int)me["ResID"]) actions.AddRange(new[] { "Save", "Delete" });
+                    break;
+            }
+            form["Actions"] = new JObject { ["results"] = new JArray(actions.Select(a => new JObject { ["Name"] = a, ["Caption"] = a })) };
+            return form;
+        }
+
+        static string Text(JToken t) => t == null || t.Type == JTokenType.Null ? "" : t.Type == JTokenType.Date ? ((DateTime)t).ToString("s") : (string)t;
+
+        /// <summary>A request's workflow: requested by its writer, approved by their manager, then processed.</summary>
+        static JObject Stages(JObject row, int status)
+        {
+            var people = S.Rows(Set("Resource"), null);
+            string Name(JToken id) => (string)people.FirstOrDefault(p => (string)p["ID"] == (string)id)?["FullName"];
+            JObject Actor(JToken id, string date) => new JObject { ["PersonID"] = id, ["Name"] = Name(id), ["Caption"] = Name(id), ["ActionDate"] = date };
+            JObject Stage(string name, params JObject[] actors) => new JObject
+            {
+                ["Name"] = name, ["Caption"] = name, ["Role"] = 0, ["RoleCaption"] = "", ["RoleLevel"] = 0, ["RoleLevelCaption"] = "",
+                ["PersonActors"] = new JObject { ["results"] = new JArray(actors.Where(a => a["PersonID"].Type != JTokenType.Null)) },
+                ["RoleActors"] = new JObject { ["results"] = new JArray() }, ["PersonRemarked"] = new JObject { ["results"] = new JArray() },
+                ["RejectedBy"] = status == 3 && name == "Approve" ? Actor(row["LastActorID"], Text(row["ModifiedDate"])) : null, ["RejectedOn"] = ""
+            };
+            var manager = people.FirstOrDefault(p => (string)p["ID"] == (string)row["PersonID"])?["ManagerId"] ?? JValue.CreateNull();
+            return new JObject
+            {
+                ["Current"] = status == 0 ? "Approve" : status == 1 ? "Process" : status == 4 ? "Request" : "Realized",
+                ["Stages"] = new JObject { ["results"] = new JArray(
+                    Stage("Request", Actor(row["PersonID"] ?? JValue.CreateNull(), Text(row["CreatedDate"]))),
+                    Stage("Approve", Actor(manager, status == 1 || status == 2 ? Text(row["ModifiedDate"]) : "")),
+                    Stage("Process", Actor(row["PersonID"] ?? JValue.CreateNull(), status == 2 ? Text(row["ModifiedDate"]) : ""))) }
+            };
+        }
+
+        /// <summary>Saves the changed properties, or moves the entity along its flow (Delete, Archive, Approve, ...).</summary>
+        static JToken Action(string service, Kind kind, string name, JArray properties, string user)
+        {
+            var me = Actions.Me(user);
+            var set = Set(kind.Set);
+            var values = properties.OfType<JObject>().ToDictionary(p => (string)p["Name"], p => p, StringComparer.OrdinalIgnoreCase);
+            var id = values.TryGetValue("ID", out var idProperty) ? (string)idProperty["Value"] : "";
+            var row = string.IsNullOrEmpty(id) ? null : S.Find(set, id, user);
+            if (!string.IsNullOrEmpty(id) && row == null) throw new ServerError(404, "No " + kind.Set.ToLowerInvariant() + " " + id + ".");
+            if (name == "Delete")
+            {
+                S.Delete(set, id);
+                return new JObject { [kind.Header] = new JObject { [kind.Id] = id }, ["Actions"] = new JObject { ["results"] = new JArray() } };
+            }
+            var changes = new JObject();
+            var probe = row ?? new JObject { [kind.TypeField] = values.TryGetValue("Type", out var t) ? Typed(kind, (string)t["Value"]) : null };
+            foreach (var def in Definitions(service, probe, kind))
+                if (values.TryGetValue((string)def["Name"], out var p) && !((bool?)def["IsReadOnly"] ?? false))
+                    changes[(string)def["Name"]] = Value((string)def["DataType"], (string)p["Value"]);
+            changes["ModifiedDate"] = DateTime.Now;
+            changes["Modifier"] = me["ResID"];
+            changes["ModifierName"] = me["FullName"];
+            changes["LastActorID"] = me["ResID"];
+            if (kind.Set == "Request")
+            {
+                var manager = (int?)S.Rows(Set("Resource"), user).FirstOrDefault(r => (int)r["ID"] == (int)me["ResID"])?["ManagerId"];
+                switch (name)
+                {
+                    case "Submit": changes["Status"] = 0; changes["CurrentActorID"] = manager ?? (int)me["ResID"]; break;
+                    case "Draft": changes["Status"] = 4; changes["CurrentActorID"] = null; break;
+                    case "Approve": changes["Status"] = 1; changes["CurrentActorID"] = row?["PersonID"]; break;
+                    case "Reject": changes["Status"] = 3; changes["CurrentActorID"] = null; break;
+                    case "Process": changes["Status"] = 2; changes["CurrentActorID"] = null; break;
+                }
+                if (changes["Status"] != null) changes["StatusDescription"] = Status[(int)changes["Status"]];
+                changes["IsRead"] = false;
+            }
+            if (kind.Set == "Document" && (name == "Archive" || name == "Restore")) changes["Status"] = name == "Archive" ? 2 : 1;
+            if (row == null)
+            {
+                changes[kind.TypeField] = probe[kind.TypeField];
+                changes["CreatedDate"] = DateTime.Now;
+                changes["Creator"] = me["ResID"];
+                changes["CreatorName"] = me["FullName"];
+                if (kind.Set == "Request")
+                {
+                    changes["PersonID"] = me["ResID"];
+                    changes["PersonName"] = me["FullName"];
+                    changes["RequestNumber"] = S.Rows(set, null).Max(r => (int?)r["RequestNumber"] ?? 0) + 1;
+                    changes["RequestTypeDescription"] = S.Rows(Set("RequestTypeList"), user).FirstOrDefault(r => (string)r["RequestType"] == (string)changes["RequestType"])?["RequestTypeDescription"];
+                    if (changes["Status"] == null) { changes["Status"] = 4; changes["StatusDescription"] = Status[4]; }
+                }
+                if (kind.Set == "Document")
+                    changes["TypeName"] = S.Rows(Set("DocumentTypeList"), user).FirstOrDefault(r => (string)r["DocumentType"] == (string)changes["Type"])?["DocumentTypeDescription"];
+                row = S.Insert(set, changes);
+                id = Store.KeyOf(set, row);
+            }
+            else
+                S.Merge(set, id, changes);
+            return Form(service, kind, S.Find(set, id, user), user);
+        }
+
+        static JToken Value(string dataType, string text)
+        {
+            if (string.IsNullOrEmpty(text)) return JValue.CreateNull();
+            switch (dataType)
+            {
+                case "Int32": return int.TryParse(text, out var i) ? i : (JToken)text;
+                case "Double": return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : (JToken)text;
+                case "Boolean": return bool.TryParse(text, out var b) ? b : (JToken)text;
+                case "DateTime": return DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out var t) ? t : (JToken)text;
+                default: return text;
+            }
+        }
+
+        /// <summary>
+        /// The rows a browsable property can take: its entity's rows holding the search text, as
+        /// quoted values in the order of its result columns.
+        /// </summary>
+        static JToken Browse(string service, JObject body, string user)
+        {
+            var def = S.Rows(Set("Flow"), null).FirstOrDefault(d => string.Equals((string)d["Flow"], service, StringComparison.OrdinalIgnoreCase)
+                && string.Equals((string)d["Name"], (string)body["PropertyName"], StringComparison.OrdinalIgnoreCase) && Has(d["Entity"]));
+            if (def == null) return new JObject { ["SessionID"] = 0, ["ColumnInfo"] = new JObject { ["results"] = new JArray() }, ["Rows"] = new JObject { ["results"] = new JArray() } };
+            var columns = ((string)def["ResultCol"]).Split(',');
+            var search = (body["SearchColumns"] as JArray)?.Select(s => (string)s).FirstOrDefault(s => !string.IsNullOrEmpty(s)) ?? "";
+            int session = (int?)body["SessionID"] ?? 0, batch = (int?)body["BatchSize"] ?? 50;
+            var rows = S.Rows(Set((string)def["Entity"]), user)
+                .Where(r => columns.Any(c => ((string)r[c] ?? "").IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
+            // The session is the number of rows already handed out.
+            var page = rows.Skip(session).Take(batch).ToList();
+            return new JObject
+            {
+                ["SessionID"] = session + page.Count,
+                ["ColumnInfo"] = new JObject { ["results"] = new JArray(columns.Select(c => new JObject
+                {
+                    ["BaseName"] = c, ["Name"] = c, ["DataType"] = "String", ["SelectionValues"] = "", ["IsQuickSearch"] = true, ["IsSearchable"] = true, ["IsVisible"] = true
+                })) },
+                ["Rows"] = new JObject { ["results"] = new JArray(page.Select(r => new JObject
+                {
+                    // The apps cut the outer [" and "] and split on \",\" (escaped quotes within).
+                    ["Values"] = "[\"" + string.Join("\\\",\\\"", columns.Select(c => Text(r[c]))) + "\"]"
+                })) }
+            };
+        }
+    }
+}
