@@ -240,7 +240,6 @@ namespace Server
                 {
                     changes["PersonID"] = me["ResID"];
                     changes["PersonName"] = me["FullName"];
-                    changes["RequestNumber"] = S.Rows(set, null).Max(r => (int?)r["RequestNumber"] ?? 0) + 1;
                     changes["RequestTypeDescription"] = S.Rows(Set("RequestTypeList"), user).FirstOrDefault(r => (string)r["RequestType"] == (string)changes["RequestType"])?["RequestTypeDescription"];
                     if (changes["Status"] == null) { changes["Status"] = 4; changes["StatusDescription"] = Status[4]; }
                 }

@@ -78,6 +78,11 @@ namespace Server
             {
                 await Error(ctx, 400, e.Message);
             }
+            catch (Exception e) when (!ctx.Response.HasStarted)
+            {
+                Console.Error.WriteLine(e);
+                await Error(ctx, 500, e.Message);
+            }
         }
 
         /// <summary>The user name when the Basic credentials match a user in the data, else null.</summary>

@@ -155,7 +155,7 @@ namespace Server
             return p.Trim('{', '}').Replace("''", "'");
         }
 
-        static string Norm(JToken t) => t == null || t.Type == JTokenType.Null ? "" : ((string)t).Trim('{', '}').ToLowerInvariant();
+        static string Norm(JToken t) => ((string)t ?? "").Trim('{', '}').ToLowerInvariant();
 
         public JObject Find(EntitySet set, string key, string user) =>
             Rows(set, user).FirstOrDefault(r => KeyOf(set, r) == NormKey(set, key));
@@ -170,7 +170,7 @@ namespace Server
                 foreach (var k in source.Key)
                 {
                     var v = row[k];
-                    if (v != null && v.Type != JTokenType.Null && (string)v != "" && (string)v != Guid.Empty.ToString())
+                    if (!string.IsNullOrEmpty((string)v) && (string)v != Guid.Empty.ToString())
                         continue;
                     var sample = source.Rows.Select(r => r[k]).FirstOrDefault(t => t != null && t.Type != JTokenType.Null);
                     if (sample != null && sample.Type == JTokenType.Integer)
@@ -180,6 +180,10 @@ namespace Server
                     else
                         row[k] = Guid.NewGuid().ToString();
                 }
+                // A set's "number" field (a document or request number) takes the next free number.
+                var number = (string)source.Options["number"];
+                if (number != null && row[number]?.Type != JTokenType.Integer)
+                    row[number] = source.Rows.Max(r => (long?)r[number] ?? 0) + 1;
                 source.Rows.Add(row);
                 Save(source);
                 return row;
