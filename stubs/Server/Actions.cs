@@ -33,7 +33,14 @@ namespace Server
                 ["action"] = new Dictionary<string, Handler>(StringComparer.OrdinalIgnoreCase)
                 {
                     ["GetSettings_Process"] = GetSettings,
-                    ["CreateBacoAppLog_Process"] = (i, u) => Insert("AppLog", Stamp(i, u)) == null ? null : null,
+                    ["CreateBacoAppLog_Process"] = (i, u) =>
+                    {
+                        var entry = (JObject)i.DeepClone();
+                        entry["UserName"] = u;
+                        entry["Created"] = DateTime.Now;
+                        Insert("AppLog", entry);
+                        return null;
+                    },
                     ["GetYearEndBalance_Process"] = YearEndBalance,
                     ["GetRequestDuration_Process"] = RequestDuration,
                     ["GetPublicHolidays_Process"] = (i, u) => Lookup("PublicHoliday", u,
@@ -97,14 +104,6 @@ namespace Server
             input.Properties().All(p => row[p.Name] == null || p.Value.Type == JTokenType.Null
                 || Query.Compare(Query.Value(row[p.Name]), Query.Value(p.Value)) == 0);
 
-        static JObject Stamp(JObject input, string user)
-        {
-            var row = (JObject)input.DeepClone();
-            row["UserName"] = user;
-            row["Created"] = DateTime.Now;
-            return row;
-        }
-
         /// <summary>Updates the row whose key the input names, or adds one.</summary>
         static JObject Upsert(string name, JObject input)
         {
@@ -127,7 +126,7 @@ namespace Server
         static JObject Success() => new JObject { ["Result"] = "success", ["ResponseResult"] = "success", ["ReturnValue"] = 1 };
 
         /// <summary>The bytes uploaded in Binary chunks under a message ID, in sequence.</summary>
-        static byte[] Blob(string messageId) =>
+        public static byte[] Blob(string messageId) =>
             S.Rows(Set("Binary"), null).Where(r => Query.Compare((string)r["MessageID"], messageId) == 0)
                 .OrderBy(r => (int)r["Sequence"]).SelectMany(r => Convert.FromBase64String((string)r["Data"] ?? "")).ToArray();
 

@@ -195,6 +195,12 @@ namespace Server
             // A binary chunk is uploaded as DataString and read back as Data.
             if (set.Name == "Binary" && row["DataString"] != null)
                 row["Data"] = row["DataString"];
+            // A row naming a message whose file came up in Binary chunks (an attachment) keeps that file.
+            else if (set.Name != "Binary" && row["MessageID"] != null && row["Content"] == null)
+            {
+                var blob = Actions.Blob((string)row["MessageID"]);
+                if (blob.Length > 0) row["Content"] = Convert.ToBase64String(blob);
+            }
         }
 
         public static Task Json(HttpContext ctx, int status, JToken json)
