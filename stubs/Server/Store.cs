@@ -114,7 +114,11 @@ namespace Server
         {
             IEnumerable<JObject> rows;
             if (set.View == null)
-                rows = set.Rows.Select(r => (JObject)r.DeepClone());
+            {
+                // Copied under the lock, as requests run side by side.
+                lock (Lock)
+                    rows = set.Rows.Select(r => (JObject)r.DeepClone()).ToList();
+            }
             else
             {
                 var source = Get(set.View);
