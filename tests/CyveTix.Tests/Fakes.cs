@@ -126,3 +126,36 @@ public class MemorySettings : ISettings
     public object GetPushIdentifier(string settingKey) => Get(settingKey);
     public void Clear() => _values.Clear();
 }
+
+/// <summary>
+/// Stands in for the platform's database files: each one in a folder of its own.
+/// </summary>
+public class FolderSQLite : ISQLite
+{
+    private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cyvetix-db-" + Guid.NewGuid())).FullName;
+
+    public SQLite.SQLiteAsyncConnection GetAsyncConnection(string fileName) => new SQLite.SQLiteAsyncConnection(Path.Combine(_folder, fileName));
+
+    public bool DatabaseExists(string fileName) => File.Exists(Path.Combine(_folder, fileName));
+
+    public void DropDataBase(string fileName) => File.Delete(Path.Combine(_folder, fileName));
+}
+
+/// <summary>
+/// Stands in for the app's web client: keeps the access token it was last given.
+/// </summary>
+public class FakeWebClient : IWebHttpClient
+{
+    public string AccessToken { get; private set; }
+
+    public void Init(NetworkCredential credentials, string userAgent, bool allowSelfSignedCertificates, string url, string accessToken, IRestHttpClient restHttpClient, CyveTix.DataSources.WebProxy proxy) => AccessToken = accessToken;
+
+    public void Clear() { }
+    public void Cancel() { }
+    public Task<string> GetAsync(Uri uri, Dictionary<string, string> additionalHeaders, CancellationToken cancellationToken) => throw new NotSupportedException();
+    public Task<byte[]> GetBytesAsync(Uri uri, Dictionary<string, string> additionalHeaders, CancellationToken cancellationToken) => throw new NotSupportedException();
+    public Task<string> PostAsync(Uri uri, string postData, Dictionary<string, string> additionalHeaders, CancellationToken cancellationToken) => throw new NotSupportedException();
+    public Task<string> PostImageAsync(Uri uri, Stream postStream, string fileName, Dictionary<string, string> additionalHeaders, CancellationToken cancellationToken) => throw new NotSupportedException();
+    public Task<string> PostImages(Uri uri, List<Stream> files, List<string> fileNames, Dictionary<string, string> additionalHeaders, IUploadProgress progressListener, CancellationToken cancellationToken) => throw new NotSupportedException();
+    public Task<CookieCollection> EnsureFIDCookie() => throw new NotSupportedException();
+}

@@ -18,5 +18,27 @@ public enum SortingOption
     FollowUpDate,
     CloseDate,
     Code,
-    Description
+    Description,
+    Number,
+    NameAscending,
+    DescendingTitle,
+    DefaultOldestFirst,
+
+    // The names that callers use for the options above.
+    Undefined = None,
+    Modified = ModifiedDate,
+    LatestEdit = ModifiedDate,
+    ByEditDate = ModifiedDate,
+    ModifiedDateDescending = ModifiedDate,
+    DocumentLastModified = ModifiedDate,
+    ByStartDate = StartDate,
+    DateStartDescending = StartDate,
+    ByEndDate = EndDate,
+    DateEndDescending = EndDate,
+    DateCreatedDate = CreatedDate,
+    DocumentCreated = CreatedDate,
+    FollowupDate = FollowUpDate,
+    OpportunityFollowUpDate = FollowUpDate,
+    OpportunityCloseDate = CloseDate,
+    ProjectNo = Number
 }
