@@ -9,6 +9,10 @@ using Xunit;
 
 namespace CyveTix.Tests;
 
+/// <summary>
+/// The tests that use the device's data folder, which is one for the whole process, run one at a time.
+/// </summary>
+[Collection("Device data folder")]
 public class SettingsTests
 {
     public SettingsTests()
