@@ -13,21 +13,13 @@ namespace Xamarin.CommunityToolkit.ObjectModel
     {
         readonly Func<Task> _execute;
         readonly Func<object, bool> _canExecute;
-        readonly Action<Exception> _onException;
-        readonly bool _continueOnCapturedContext;
         readonly bool _allowsMultipleExecutions;
         int _executionCount;
 
-        public AsyncCommand(Func<Task> execute,
-                            Func<object, bool> canExecute = null,
-                            Action<Exception> onException = null,
-                            bool continueOnCapturedContext = false,
-                            bool allowsMultipleExecutions = true)
+        public AsyncCommand(Func<Task> execute, Func<object, bool> canExecute = null, bool allowsMultipleExecutions = true)
         {
             _execute = execute ?? throw new ArgumentNullException(nameof(execute));
             _canExecute = canExecute ?? (_ => true);
-            _onException = onException;
-            _continueOnCapturedContext = continueOnCapturedContext;
             _allowsMultipleExecutions = allowsMultipleExecutions;
         }
 
@@ -44,40 +36,25 @@ namespace Xamarin.CommunityToolkit.ObjectModel
 
         public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 
-        public async Task ExecuteAsync()
+        /// <summary>Fire and forget, as a command from the UI is; an exception is rethrown.</summary>
+        public async void Execute(object parameter)
         {
             _executionCount++;
-            if (_executionCount == 1 && !_allowsMultipleExecutions)
+            if (!_allowsMultipleExecutions)
             {
                 RaiseCanExecuteChanged();
             }
             try
             {
-                await _execute().ConfigureAwait(_continueOnCapturedContext);
+                await _execute();
             }
             finally
             {
                 _executionCount--;
-                if (_executionCount == 0 && !_allowsMultipleExecutions)
+                if (!_allowsMultipleExecutions)
                 {
                     RaiseCanExecuteChanged();
                 }
-            }
-        }
-
-        /// <summary>
-        /// Fire and forget, as a command from the UI is: an exception goes to onException when given,
-        /// otherwise it is rethrown.
-        /// </summary>
-        async void ICommand.Execute(object parameter)
-        {
-            try
-            {
-                await ExecuteAsync();
-            }
-            catch (Exception e) when (_onException != null)
-            {
-                _onException(e);
             }
         }
     }

@@ -13,14 +13,6 @@ namespace Xamarin.CommunityToolkit.ObjectModel
     /// </summary>
     public class ObservableRangeCollection<T> : ObservableCollection<T>
     {
-        public ObservableRangeCollection()
-        {
-        }
-
-        public ObservableRangeCollection(IEnumerable<T> collection) : base(collection)
-        {
-        }
-
         /// <summary>
         /// Adds the items in one go. With Add, listeners get one Add event for all the new items;
         /// with Reset, one Reset event.
