@@ -28,5 +28,19 @@ public enum MenuType
     /// <summary>
     ///     The Grouped menu.
     /// </summary>
-    Grouped
+    Grouped,
+
+    Extended,
+
+    Bottom,
+
+    SingleTab,
+
+    SideTab,
+
+    Top,
+
+    Horizontal,
+
+    Vertical
 }
