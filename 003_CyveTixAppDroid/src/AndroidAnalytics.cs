@@ -1,7 +1,6 @@
 using CyveTix.App.Constants;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
-using CyveTix.Models.Operational;
 using Xamarin.Forms;
 
 namespace CyveTix.App.Droid
@@ -12,11 +11,19 @@ namespace CyveTix.App.Droid
 	/// </summary>
 	public class AndroidAnalytics : IAnalytics
 	{
-		public void Initialize(string analyiticsId, string displayName, string version)
+		public void Initialize(string iOSAnalyticsId, string androidAnalyticsId, string uwpAnalyticsId, string displayName, string version)
 		{
 		}
 
-		public void SetupSynergyServer(string internalUse, string secure, string wifi, string authType, string serverVersion, string compGuid)
+		public void SetupSynergyServer(string internalUse, string secure, string wifi, string authType, string serverVersion, string systemTheme, string appTheme)
+		{
+		}
+
+		public void SetupEOLServer(string wifi, string serverVersion, string systemTheme, string appTheme)
+		{
+		}
+
+		public void RegisterCompany(string companyId)
 		{
 		}
 
@@ -32,7 +39,23 @@ namespace CyveTix.App.Droid
 		{
 		}
 
+		public void SendTimingAPI(string uri, string responseTimeAPI, string responseTimeComplete)
+		{
+		}
+
 		public void SendException(string error, bool fatal)
+		{
+		}
+
+		public void SendException(System.Exception exception, string className, string methodName, string label = null)
+		{
+		}
+
+		public void SendException(System.Exception exception, string methodName, string fileName, int lineNumber, string label = null)
+		{
+		}
+
+		public void SetUserId(string userId, string divisionId)
 		{
 		}
 	}

@@ -468,7 +468,17 @@ namespace Android.App
             set => s_dataDirectory = value;
         }
 
-        public static string PackageName { get; set; } = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name?.ToLowerInvariant() ?? "app";
+        static string s_packageName;
+
+        /// <summary>The program of the app: the assembly of the first activity created.</summary>
+        public static System.Reflection.Assembly ApplicationAssembly { get; private set; }
+
+        /// <summary>The app's package name; by default its program's name in lower case.</summary>
+        public static string PackageName
+        {
+            get => s_packageName ?? (ApplicationAssembly ?? System.Reflection.Assembly.GetEntryAssembly())?.GetName().Name?.ToLowerInvariant() ?? "app";
+            set => s_packageName = value;
+        }
 
         /// <summary>The activity in the foreground, if any.</summary>
         public static Activity ResumedActivity { get; private set; }
@@ -489,7 +499,11 @@ namespace Android.App
             return activity;
         }
 
-        public static void CallActivityOnCreate(Activity activity, Bundle icicle) => RunOnMainSync(() => activity.PerformCreate(icicle));
+        public static void CallActivityOnCreate(Activity activity, Bundle icicle)
+        {
+            ApplicationAssembly ??= activity.GetType().Assembly;
+            RunOnMainSync(() => activity.PerformCreate(icicle));
+        }
 
         public static void CallActivityOnStart(Activity activity) => RunOnMainSync(activity.PerformStart);
 

@@ -267,6 +267,13 @@ namespace Android.Content.PM
     {
     }
 
+    public sealed class PackageInfo : Java.Lang.Object
+    {
+        public string PackageName { get; set; }
+
+        public string VersionName { get; set; }
+    }
+
     public sealed class ApplicationInfo : Java.Lang.Object
     {
         public string PackageName { get; set; }
@@ -285,6 +292,14 @@ namespace Android.Content.PM
             }
 
             return new ApplicationInfo { PackageName = packageName };
+        }
+
+        /// <summary>The app's package; its version is the version of the app's program.</summary>
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
+        {
+            GetApplicationInfo(packageName, flags);
+            var version = (Android.App.Instrumentation.ApplicationAssembly ?? System.Reflection.Assembly.GetEntryAssembly())?.GetName().Version ?? new Version(1, 0);
+            return new PackageInfo { PackageName = packageName, VersionName = version.ToString(3) };
         }
 
         public class NameNotFoundException : Java.Lang.Exception
