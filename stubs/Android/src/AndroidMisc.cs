@@ -136,6 +136,64 @@ namespace Android.Webkit
         }
     }
 
+    /// <summary>The web views' cookies, by host: what pages set and what they would send back.</summary>
+    public sealed class CookieManager : Java.Lang.Object
+    {
+        readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, string>> _cookies =
+            new System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
+
+        CookieManager()
+        {
+        }
+
+        public static CookieManager Instance { get; } = new CookieManager();
+
+        static string Host(string url) => new Uri(url).Host;
+
+        /// <summary>The cookies for the url as "name=value; name=value", or null when there are none.</summary>
+        public string GetCookie(string url)
+        {
+            lock (_cookies)
+            {
+                return _cookies.TryGetValue(Host(url), out var cookies) && cookies.Count > 0
+                    ? string.Join("; ", System.Linq.Enumerable.Select(cookies, c => c.Key + "=" + c.Value))
+                    : null;
+            }
+        }
+
+        /// <summary>Sets one cookie ("name=value; attributes"); one that has expired is removed.</summary>
+        public void SetCookie(string url, string value)
+        {
+            var parts = value.Split(';');
+            var pair = parts[0].Split(new[] { '=' }, 2);
+            var name = pair[0].Trim();
+            bool expired = System.Linq.Enumerable.Any(parts, p => p.Trim().StartsWith("Expires=", StringComparison.OrdinalIgnoreCase)
+                && DateTime.TryParse(p.Trim().Substring("Expires=".Length), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal, out var expires)
+                && expires <= DateTime.UtcNow);
+            lock (_cookies)
+            {
+                if (!_cookies.TryGetValue(Host(url), out var cookies))
+                {
+                    cookies = _cookies[Host(url)] = new System.Collections.Generic.Dictionary<string, string>();
+                }
+
+                if (expired)
+                {
+                    cookies.Remove(name);
+                }
+                else
+                {
+                    cookies[name] = pair.Length > 1 ? pair[1].Trim() : string.Empty;
+                }
+            }
+        }
+
+        /// <summary>The store is in memory, so there is nothing to write.</summary>
+        public void Flush()
+        {
+        }
+    }
+
     public class WebViewClient : Java.Lang.Object
     {
         public virtual void OnPageFinished(WebView view, string url)
