@@ -151,6 +151,22 @@ namespace Android.OS
             }
         }
 
+        /// <summary>Raised on the looper's thread each time it has run all due messages.</summary>
+        internal event Action Idle;
+
+        static void Run(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                // An exception on a phone's UI thread ends the app; here it is reported and the loop goes on.
+                Console.Error.WriteLine("Unhandled exception on the main thread: " + ex);
+            }
+        }
+
         void Loop()
         {
             while (true)
@@ -158,7 +174,6 @@ namespace Android.OS
                 Action next;
                 lock (_queue)
                 {
-                    _busy = false;
                     while (true)
                     {
                         var now = DateTime.UtcNow;
@@ -184,14 +199,15 @@ namespace Android.OS
                     }
                 }
 
-                try
+                Run(next);
+                lock (_queue)
                 {
-                    next();
+                    _busy = false;
                 }
-                catch (Exception ex)
+
+                if (!IsBusy)
                 {
-                    // An exception on a phone's UI thread ends the app; here it is reported and the loop goes on.
-                    Console.Error.WriteLine("Unhandled exception on the main thread: " + ex);
+                    Run(() => Idle?.Invoke());
                 }
             }
         }

@@ -5,6 +5,7 @@
 // Forms.CurrentApplication, and sends it its start. Renderers keep their element and native
 // control; nothing draws them.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Android.Content;
@@ -102,17 +103,8 @@ namespace Xamarin.Forms.Platform.Android
         {
             _application = application ?? throw new ArgumentNullException(nameof(application));
             Forms.Load(this, application);
-            application.PropertyChanged += OnApplicationPropertyChanged;
-            application.MainPage?.SendAppearing();
+            PageLifecycle.Track(application);
             application.SendStart();
-        }
-
-        void OnApplicationPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage))
-            {
-                _application.MainPage?.SendAppearing();
-            }
         }
 
         protected override void OnStart()
@@ -141,6 +133,58 @@ namespace Xamarin.Forms.Platform.Android
             }
 
             base.OnBackPressed();
+        }
+    }
+
+    /// <summary>
+    /// Sends Appearing and Disappearing as the renderers do on a phone: whenever the main thread is
+    /// idle, the pages on screen (the top modal page or the main page, down through navigation, tabs
+    /// and flyout detail) are compared with those before.
+    /// </summary>
+    static class PageLifecycle
+    {
+        static Application s_application;
+        static List<Page> s_shown = new List<Page>();
+
+        public static void Track(Application application)
+        {
+            if (s_application == null)
+            {
+                Looper.MainLooper.Idle += Update;
+            }
+
+            s_application = application;
+            Update();
+        }
+
+        static void Update()
+        {
+            var shown = new List<Page>();
+            var page = s_application?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? s_application?.MainPage;
+            while (page != null)
+            {
+                shown.Add(page);
+                page = page is FlyoutPage flyout ? flyout.Detail
+                    : page is Shell shell ? shell.CurrentPage
+                    : (page as IPageContainer<Page>)?.CurrentPage;
+            }
+
+            if (shown.SequenceEqual(s_shown))
+            {
+                return;
+            }
+
+            foreach (var gone in Enumerable.Reverse(s_shown).Where(p => !shown.Contains(p)))
+            {
+                gone.SendDisappearing();
+            }
+
+            foreach (var added in shown.Where(p => !s_shown.Contains(p)))
+            {
+                added.SendAppearing();
+            }
+
+            s_shown = shown;
         }
     }
 
