@@ -1,73 +1,74 @@
 using System.Net;
+using Android.Content;
 using CyveTix.DataSources.Interfaces;
 using Newtonsoft.Json;
-using Xamarin.Essentials;
 
 namespace CyveTix.App.Droid
 {
     /// <summary>
-    /// The app's settings, kept in the device's preferences. Objects and push identifiers are stored
-    /// as JSON; a missing key reads as the type's default.
+    /// The app's settings, kept in the app's Android shared preferences. Objects and push
+    /// identifiers are stored as JSON; a missing key reads as the type's default.
     /// </summary>
     public class AndroidSettings : ISettings
     {
+        private const string PreferencesName = "CyveTixSettings";
         private const string UserNameKey = "CredentialUserName";
         private const string PasswordKey = "CredentialPassword";
         private const string DomainKey = "CredentialDomain";
 
-        public void SetStringValue(string settingKey, string value) => Preferences.Set(settingKey, value);
+        private static ISharedPreferences Preferences => Android.App.Application.Context.GetSharedPreferences(PreferencesName, FileCreationMode.Private);
 
-        public string GetStringValue(string settingKey) => Preferences.Get(settingKey, null);
+        public void SetStringValue(string settingKey, string value) => Preferences.Edit().PutString(settingKey, value).Apply();
 
-        public void SetBoolValue(string settingKey, bool value) => Preferences.Set(settingKey, value);
+        public string GetStringValue(string settingKey) => Preferences.GetString(settingKey, null);
 
-        public bool GetBoolValue(string settingKey) => Preferences.Get(settingKey, false);
+        public void SetBoolValue(string settingKey, bool value) => Preferences.Edit().PutBoolean(settingKey, value).Apply();
 
-        public bool GetBoolValue(string settingKey, bool defaultValue) => Preferences.Get(settingKey, defaultValue);
+        public bool GetBoolValue(string settingKey) => Preferences.GetBoolean(settingKey, false);
 
-        public void SetIntValue(string settingKey, int value) => Preferences.Set(settingKey, value);
+        public bool GetBoolValue(string settingKey, bool defaultValue) => Preferences.GetBoolean(settingKey, defaultValue);
 
-        public int GetIntValue(string settingKey) => Preferences.Get(settingKey, 0);
+        public void SetIntValue(string settingKey, int value) => Preferences.Edit().PutInt(settingKey, value).Apply();
 
-        public int GetIntValue(string settingKey, int defaultValue) => Preferences.Get(settingKey, defaultValue);
+        public int GetIntValue(string settingKey) => Preferences.GetInt(settingKey, 0);
 
-        public void SetLongValue(string settingKey, long value) => Preferences.Set(settingKey, value);
+        public int GetIntValue(string settingKey, int defaultValue) => Preferences.GetInt(settingKey, defaultValue);
 
-        public long GetLongValue(string settingKey) => Preferences.Get(settingKey, 0L);
+        public void SetLongValue(string settingKey, long value) => Preferences.Edit().PutLong(settingKey, value).Apply();
+
+        public long GetLongValue(string settingKey) => Preferences.GetLong(settingKey, 0L);
 
         /// <summary>
         /// Null removes the stored credentials.
         /// </summary>
         public void SetCredentials(NetworkCredential credential)
         {
+            var editor = Preferences.Edit();
             if (credential == null)
             {
-                Preferences.Remove(UserNameKey);
-                Preferences.Remove(PasswordKey);
-                Preferences.Remove(DomainKey);
+                editor.Remove(UserNameKey).Remove(PasswordKey).Remove(DomainKey).Apply();
                 return;
             }
 
-            Preferences.Set(UserNameKey, credential.UserName);
-            Preferences.Set(PasswordKey, credential.Password);
-            Preferences.Set(DomainKey, credential.Domain);
+            editor.PutString(UserNameKey, credential.UserName).PutString(PasswordKey, credential.Password).PutString(DomainKey, credential.Domain).Apply();
         }
 
         public NetworkCredential GetCredentials()
         {
-            if (!Preferences.ContainsKey(UserNameKey))
+            var preferences = Preferences;
+            if (!preferences.Contains(UserNameKey))
             {
                 return null;
             }
 
-            return new NetworkCredential(Preferences.Get(UserNameKey, null), Preferences.Get(PasswordKey, null), Preferences.Get(DomainKey, null));
+            return new NetworkCredential(preferences.GetString(UserNameKey, null), preferences.GetString(PasswordKey, null), preferences.GetString(DomainKey, null));
         }
 
-        public void SetObject<T>(string settingKey, T value) => Preferences.Set(settingKey, JsonConvert.SerializeObject(value));
+        public void SetObject<T>(string settingKey, T value) => SetStringValue(settingKey, JsonConvert.SerializeObject(value));
 
         public T GetObject<T>(string settingKey)
         {
-            var json = Preferences.Get(settingKey, null);
+            var json = GetStringValue(settingKey);
             return json == null ? default(T) : JsonConvert.DeserializeObject<T>(json);
         }
 
@@ -75,6 +76,6 @@ namespace CyveTix.App.Droid
 
         public object GetPushIdentifier(string settingKey) => GetObject<object>(settingKey);
 
-        public void Clear() => Preferences.Clear();
+        public void Clear() => Preferences.Edit().Clear().Apply();
     }
 }

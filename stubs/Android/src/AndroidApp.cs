@@ -461,10 +461,16 @@ namespace Android.App
     {
         static string s_dataDirectory;
 
-        /// <summary>The device's data folder; the app's files folder.</summary>
+        /// <summary>
+        /// The device's data folder, which holds the app's files: as the device sets it, else as the
+        /// CYVETIX_DATA environment variable names it (as for Xamarin.Essentials), else a folder under
+        /// the temp folder.
+        /// </summary>
         public static string DataDirectory
         {
-            get => s_dataDirectory ??= System.IO.Path.Combine(System.IO.Path.GetTempPath(), "android-device");
+            get => s_dataDirectory
+                ?? System.Environment.GetEnvironmentVariable("CYVETIX_DATA")
+                ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "cyvetix-device");
             set => s_dataDirectory = value;
         }
 

@@ -28,6 +28,8 @@ namespace Android.Content
 
         public ContentResolver ContentResolver { get; } = new ContentResolver();
 
+        public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Open(name);
+
         public virtual Java.Lang.Object GetSystemService(string name) => Android.App.Application.Context.GetSystemService(name);
 
         public virtual void StartActivity(Intent intent) => Android.App.Instrumentation.RequestStart(this, intent, -1);
@@ -39,6 +41,143 @@ namespace Android.Content
     public class ContentResolver : Java.Lang.Object
     {
         public System.IO.Stream OpenInputStream(Android.Net.Uri uri) => System.IO.File.OpenRead(uri.Path);
+    }
+
+    public enum FileCreationMode
+    {
+        Private = 0,
+    }
+
+    public interface ISharedPreferences
+    {
+        bool Contains(string key);
+
+        string GetString(string key, string defValue);
+
+        bool GetBoolean(string key, bool defValue);
+
+        int GetInt(string key, int defValue);
+
+        long GetLong(string key, long defValue);
+
+        ISharedPreferencesEditor Edit();
+    }
+
+    public interface ISharedPreferencesEditor
+    {
+        ISharedPreferencesEditor PutString(string key, string value);
+
+        ISharedPreferencesEditor PutBoolean(string key, bool value);
+
+        ISharedPreferencesEditor PutInt(string key, int value);
+
+        ISharedPreferencesEditor PutLong(string key, long value);
+
+        ISharedPreferencesEditor Remove(string key);
+
+        ISharedPreferencesEditor Clear();
+
+        void Apply();
+
+        bool Commit();
+    }
+
+    /// <summary>A named preferences file, kept as JSON in shared_prefs under the device's data folder.</summary>
+    sealed class SharedPreferences : Java.Lang.Object, ISharedPreferences
+    {
+        static readonly Dictionary<string, SharedPreferences> s_open = new Dictionary<string, SharedPreferences>();
+
+        readonly string _path;
+        readonly Dictionary<string, string> _values;
+
+        SharedPreferences(string path)
+        {
+            _path = path;
+            _values = System.IO.File.Exists(path)
+                ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(System.IO.File.ReadAllText(path))
+                : new Dictionary<string, string>();
+        }
+
+        public static SharedPreferences Open(string name)
+        {
+            var path = System.IO.Path.Combine(Android.App.Instrumentation.DataDirectory, "shared_prefs", name + ".json");
+            lock (s_open)
+            {
+                if (!s_open.TryGetValue(path, out var preferences))
+                {
+                    preferences = s_open[path] = new SharedPreferences(path);
+                }
+
+                return preferences;
+            }
+        }
+
+        string Get(string key)
+        {
+            lock (_values)
+            {
+                return _values.TryGetValue(key, out var value) ? value : null;
+            }
+        }
+
+        public bool Contains(string key) => Get(key) != null;
+
+        public string GetString(string key, string defValue) => Get(key) ?? defValue;
+
+        public bool GetBoolean(string key, bool defValue) => bool.TryParse(Get(key), out var value) ? value : defValue;
+
+        public int GetInt(string key, int defValue) => int.TryParse(Get(key), out var value) ? value : defValue;
+
+        public long GetLong(string key, long defValue) => long.TryParse(Get(key), out var value) ? value : defValue;
+
+        public ISharedPreferencesEditor Edit() => new Editor(this);
+
+        sealed class Editor : Java.Lang.Object, ISharedPreferencesEditor
+        {
+            readonly SharedPreferences _preferences;
+            readonly List<Action<Dictionary<string, string>>> _changes = new List<Action<Dictionary<string, string>>>();
+
+            public Editor(SharedPreferences preferences)
+            {
+                _preferences = preferences;
+            }
+
+            ISharedPreferencesEditor Change(Action<Dictionary<string, string>> change)
+            {
+                _changes.Add(change);
+                return this;
+            }
+
+            public ISharedPreferencesEditor PutString(string key, string value) => Change(v => { if (value == null) v.Remove(key); else v[key] = value; });
+
+            public ISharedPreferencesEditor PutBoolean(string key, bool value) => Change(v => v[key] = value.ToString());
+
+            public ISharedPreferencesEditor PutInt(string key, int value) => Change(v => v[key] = value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+
+            public ISharedPreferencesEditor PutLong(string key, long value) => Change(v => v[key] = value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+
+            public ISharedPreferencesEditor Remove(string key) => Change(v => v.Remove(key));
+
+            public ISharedPreferencesEditor Clear() => Change(v => v.Clear());
+
+            public void Apply() => Commit();
+
+            public bool Commit()
+            {
+                lock (_preferences._values)
+                {
+                    foreach (var change in _changes)
+                    {
+                        change(_preferences._values);
+                    }
+
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(_preferences._path));
+                    System.IO.File.WriteAllText(_preferences._path, System.Text.Json.JsonSerializer.Serialize(_preferences._values));
+                }
+
+                return true;
+            }
+        }
     }
 
     public class ContextWrapper : Context
