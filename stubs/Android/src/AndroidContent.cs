@@ -251,8 +251,6 @@ namespace Android.Content
 
         public string Type { get; set; }
 
-        public ClipData ClipData { get; set; }
-
         public ActivityFlags Flags { get; set; }
 
         /// <summary>The activity class this intent names, if any.</summary>
@@ -296,8 +294,6 @@ namespace Android.Content
             return this;
         }
 
-        public bool HasExtra(string name) => _extras.ContainsKey(name);
-
         public string GetStringExtra(string name) => _extras.Get(name)?.ToString();
 
         public int GetIntExtra(string name, int defaultValue) => _extras.Get(name) switch
@@ -334,21 +330,15 @@ namespace Android.Content
     /// <summary>Clipboard or drag data.</summary>
     public class ClipData : Java.Lang.Object
     {
-        readonly List<Item> _items = new List<Item>();
-
         public ClipData(string label, Item item)
         {
             Label = label;
-            _items.Add(item);
+            FirstItem = item;
         }
 
         public string Label { get; }
 
-        public int ItemCount => _items.Count;
-
-        public Item GetItemAt(int index) => _items[index];
-
-        public void AddItem(Item item) => _items.Add(item);
+        public Item FirstItem { get; }
 
         public static ClipData NewPlainText(string label, string text) => new ClipData(label, new Item(text));
 
@@ -359,14 +349,7 @@ namespace Android.Content
                 Text = text;
             }
 
-            public Item(Android.Net.Uri uri)
-            {
-                Uri = uri;
-            }
-
             public string Text { get; }
-
-            public Android.Net.Uri Uri { get; }
         }
     }
 
@@ -501,16 +484,12 @@ namespace Android.Content.Res
 
 namespace Android.Util
 {
-    /// <summary>The stand-in screen: 360 x 640 dp at density 2.</summary>
+    /// <summary>The stand-in screen's density: 2 pixels a dp, and a font scale of 1.</summary>
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density { get; set; } = 2f;
 
         public float ScaledDensity { get; set; } = 2f;
-
-        public int WidthPixels { get; set; } = 720;
-
-        public int HeightPixels { get; set; } = 1280;
     }
 }
 
@@ -528,8 +507,6 @@ namespace Android.Net
         public static Uri Parse(string uriString) => uriString == null ? null : new Uri(uriString);
 
         public static Uri FromFile(Java.IO.File file) => new Uri(new System.Uri(System.IO.Path.GetFullPath(file.Path)).AbsoluteUri);
-
-        public string Scheme => _uri.Contains(':') ? _uri.Substring(0, _uri.IndexOf(':')) : null;
 
         /// <summary>The decoded path of the uri, for file uris the file's path.</summary>
         public string Path => System.Uri.TryCreate(_uri, UriKind.Absolute, out var parsed) ? System.Uri.UnescapeDataString(parsed.AbsolutePath) : _uri;

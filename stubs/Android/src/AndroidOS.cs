@@ -67,17 +67,10 @@ namespace Android.OS
 
         public ICollection<string> KeySet() => Values.Keys;
 
-        public bool ContainsKey(string key) => Values.ContainsKey(key);
-
         public object Get(string key) => Values.TryGetValue(key, out var value) ? value : null;
 
         public string GetString(string key) => Get(key) as string;
 
-        public int GetInt(string key, int defaultValue = 0) => Get(key) is int i ? i : defaultValue;
-
-        public void PutString(string key, string value) => Values[key] = value;
-
-        public void PutInt(string key, int value) => Values[key] = value;
     }
 
     public sealed class Bundle : BaseBundle, IParcelable
