@@ -75,10 +75,10 @@ namespace TorveDor.Social.Droid
         }
 
         /// <summary>
-        /// async void: callers cannot await it, and an exception thrown outside the try blocks is
-        /// not returned to the caller.
+        /// Callers may await it (the Synergy notification listener does) or start it and go on; an
+        /// exception thrown outside the try blocks ends up in the returned task.
         /// </summary>
-        public static async void OnSocialPushReceivedAsync(IApplicationInfo applicationInfo, IAndroidPushIcons pushIcons, IDictionary<string, string> message, Type activityType)
+        public static async Task OnSocialPushReceivedAsync(IApplicationInfo applicationInfo, IAndroidPushIcons pushIcons, IDictionary<string, string> message, Type activityType)
         {
             var blocked = IsPushBlocked(message, new AndroidSQLite());
 
