@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Android.App;
 using Android.Content;
-using Xamarin.Essentials;
 
 namespace CyveTix.App.Droid.Helpers
 {
@@ -12,13 +11,12 @@ namespace CyveTix.App.Droid.Helpers
     /// </summary>
     public static class PushHelper
     {
-        private const string BadgeCountKey = "BadgeCount";
         private static int _lastNotificationId;
 
         /// <summary>
         /// Posts the notification in the given channel. Tapping it starts activityType with the
         /// message's values as string extras, plus "notificationid", which MainActivity reads back
-        /// as a push. Each notification adds one to the badge count that MainActivity lowers again.
+        /// as a push.
         /// </summary>
         public static void SendNotification(string title, string text, IDictionary<string, string> data, IAndroidPushIcons icons, string channelId, string channelName, Type activityType)
         {
@@ -48,8 +46,6 @@ namespace CyveTix.App.Droid.Helpers
                 builder.SetLargeIcon(icons.LargeIcon);
             }
             manager.Notify(notificationId, builder.Build());
-
-            Preferences.Set(BadgeCountKey, Preferences.Get(BadgeCountKey, 0) + 1);
         }
     }
 }

@@ -92,7 +92,7 @@ namespace TorveDor.Request.Droid
             {
                 NotificationService.Init(new AndroidSQLite());
                 // Expects "msg" and "id" keys in the message.
-                NotificationService.ShowAndSaveNotification(message["msg"], "New Request", message["type"], message["id"], isRead: false);
+                NotificationService.ShowAndSaveNotification(message["msg"], "New Request", message["type"], message["id"]);
             }
         }
 
