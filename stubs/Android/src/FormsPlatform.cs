@@ -124,9 +124,24 @@ namespace Xamarin.Forms.Platform.Android
             _application?.SendSleep();
         }
 
-        /// <summary>The app's pages handle back first (a navigation page pops); else the activity closes.</summary>
+        /// <summary>
+        /// The app's pages handle back first: the top modal page, which closes unless it handles it,
+        /// else the main page (a navigation page pops). Else the activity closes.
+        /// </summary>
         public override void OnBackPressed()
         {
+            var navigation = _application?.MainPage?.Navigation;
+            var modal = navigation?.ModalStack.LastOrDefault();
+            if (modal != null)
+            {
+                if (!modal.SendBackButtonPressed())
+                {
+                    navigation.PopModalAsync();
+                }
+
+                return;
+            }
+
             if (_application?.MainPage?.SendBackButtonPressed() == true)
             {
                 return;
