@@ -6,6 +6,8 @@ using Android.Views;
 using Android.Widget;
 using CyveTix.App.Effects;
 
+[assembly: ResolutionGroupName("PeldeZo")]
+[assembly: ExportEffect(typeof(CyveTix.App.Droid.DropShadowEffect), "DropShadowEffect")]
 namespace CyveTix.App.Droid
 {
  public class DropShadowEffect : PlatformEffect

@@ -4,6 +4,7 @@ using Android.Widget;
 using CyveTix.App.Controls;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CyveTix.App.Controls.ActivityRing), typeof(CyveTix.App.Droid.ControlRenderers.ActivityRingRenderer))]
 namespace CyveTix.App.Droid.ControlRenderers
 {
     public class ActivityRingRenderer : ActivityIndicatorRenderer

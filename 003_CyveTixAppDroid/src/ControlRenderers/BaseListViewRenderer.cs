@@ -12,6 +12,7 @@ using Xamarin.Forms.Platform.Android;
 using AApplication = Android.App.Application;
 using FFlex = Xamarin.Forms.FlexDirection;
 
+[assembly: ExportRenderer(typeof(BaseListView), typeof(CyveTix.App.Droid.ControlRenderers.BaseListViewRenderer))]
 namespace CyveTix.App.Droid.ControlRenderers
 {
   /// <summary>

@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using View = Xamarin.Forms.View;
 
+[assembly: ExportRenderer(typeof(BorderlessEntry), typeof(CyveTix.App.Droid.ControlRenderers.BorderlessEntryRenderer))]
 namespace CyveTix.App.Droid.ControlRenderers
 {
     public class BorderlessEntryRenderer : EntryRenderer

@@ -7,6 +7,7 @@ using Xamarin.Forms.Platform.Android;
 using ACheckBox = Android.Widget.CheckBox;
 using XFCheckBox = CyveTix.App.Controls.CheckBox;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(XFCheckBox), typeof(CyveTix.App.Droid.ControlRenderers.CheckBoxRenderer))]
 namespace CyveTix.App.Droid.ControlRenderers
 {
     public class CheckBoxRenderer : ViewRenderer<XFCheckBox, ACheckBox>

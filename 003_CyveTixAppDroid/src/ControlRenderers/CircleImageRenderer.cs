@@ -7,6 +7,7 @@ using Android.Views;
 using CyveTix.App.Controls;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CircleImage), typeof(CyveTix.App.Droid.ControlRenderers.CircleImageRenderer))]
 namespace CyveTix.App.Droid.ControlRenderers
 {
 	[Preserve(AllMembers = true)]

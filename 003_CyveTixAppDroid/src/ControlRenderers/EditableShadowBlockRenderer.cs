@@ -7,6 +7,7 @@ using CyveTix.App.Droid.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(EditableShadowBlock), typeof(CyveTix.App.Droid.ControlRenderers.EditableShadowBlockRenderer))]
 namespace CyveTix.App.Droid.ControlRenderers
 {
 	public class EditableShadowBlockRenderer : ViewRenderer<EditableShadowBlock, FrameLayout>

@@ -7,6 +7,7 @@ using Xamarin.Forms.Platform.Android;
 using AApplication = Android.App.Application;
 using FFlex = Xamarin.Forms.FlexDirection;
 
+[assembly: ExportRenderer(typeof(ExtendedSlider), typeof(CyveTix.App.Droid.ControlRenderers.ExtendedSliderRenderer))]
 namespace CyveTix.App.Droid.ControlRenderers
 {
   /// <summary>

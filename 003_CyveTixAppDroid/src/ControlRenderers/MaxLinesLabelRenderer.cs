@@ -4,6 +4,7 @@ using CyveTix.App.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(MaxLinesLabel), typeof(CyveTix.App.Droid.ControlRenderers.MaxLinesLabelRenderer))]
 namespace CyveTix.App.Droid.ControlRenderers
 {
 	public class MaxLinesLabelRenderer : LabelRenderer

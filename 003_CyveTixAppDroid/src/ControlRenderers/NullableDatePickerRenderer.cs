@@ -13,6 +13,7 @@ using Application = Android.App.Application;
 using Color = Android.Graphics.Color;
 using DatePicker = Xamarin.Forms.DatePicker;
 
+[assembly: ExportRenderer(typeof(NullableDatePicker), typeof(CyveTix.App.Droid.ControlRenderers.NullableDatePickerRenderer))]
 namespace CyveTix.App.Droid.ControlRenderers
 {
   /// <summary>

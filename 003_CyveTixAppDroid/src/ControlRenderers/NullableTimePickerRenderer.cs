@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Color = Android.Graphics.Color;
 
+[assembly: ExportRenderer(typeof(NullableTimePicker), typeof(CyveTix.App.Droid.ControlRenderers.NullableTimePickerRenderer))]
 namespace CyveTix.App.Droid.ControlRenderers
 {
   /// <summary>

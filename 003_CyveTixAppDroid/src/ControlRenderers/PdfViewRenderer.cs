@@ -9,6 +9,7 @@ using Com.Github.Barteksc.Pdfviewer.Util;
 using CyveTix.App.Controls;
 using CyveTix.App.Droid.Helpers;
 
+[assembly: ExportRenderer(typeof(PdfView), typeof(CyveTix.App.Droid.ControlRenderers.PdfViewRenderer))]
 namespace CyveTix.App.Droid.ControlRenderers
 {
   /// <summary>

@@ -7,6 +7,7 @@ using CyveTix.App.Droid.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(ShadowBlock), typeof(CyveTix.App.Droid.ControlRenderers.ShadowBlockRenderer))]
 namespace CyveTix.App.Droid.ControlRenderers
 {
 	public class ShadowBlockRenderer : ViewRenderer<ShadowBlock, FrameLayout>

@@ -11,6 +11,7 @@ using XFWebView = Xamarin.Forms.WebView;
 using Android.Views;
 using static Android.Provider.Settings;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(WebViewEditor), typeof(CyveTix.App.Droid.ControlRenderers.WebViewEditorRenderer))]
 namespace CyveTix.App.Droid.ControlRenderers
 {
     public class WebViewEditorRenderer : WebViewRenderer
