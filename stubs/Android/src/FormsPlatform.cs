@@ -220,7 +220,7 @@ namespace Xamarin.Forms.Platform.Android
         public TElement OldElement { get; }
     }
 
-    public interface IVisualElementRenderer
+    public interface IVisualElementRenderer : IRegisterable
     {
         VisualElement Element { get; }
 
