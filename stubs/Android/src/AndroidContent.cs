@@ -13,7 +13,6 @@ namespace Android.Content
         public const string AccessibilityService = "accessibility";
         public const string InputMethodService = "input_method";
         public const string NotificationService = "notification";
-        public const string ActivityService = "activity";
 
         public virtual Res.Resources Resources => Res.Resources.System;
 
@@ -33,8 +32,6 @@ namespace Android.Content
         public virtual Java.Lang.Object GetSystemService(string name) => Android.App.Application.Context.GetSystemService(name);
 
         public virtual void StartActivity(Intent intent) => Android.App.Instrumentation.RequestStart(this, intent, -1);
-
-        public void StartActivity(Type type) => StartActivity(new Intent(this, type));
     }
 
     /// <summary>Opens the content behind a file or content uri: on this device each is a file path.</summary>
