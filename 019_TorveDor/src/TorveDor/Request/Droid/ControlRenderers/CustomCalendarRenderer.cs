@@ -9,6 +9,7 @@ using Telerik.XamarinForms.Common.Android;
 using Telerik.XamarinForms.Input;
 using Telerik.XamarinForms.InputRenderer.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(RadCalendar), typeof(TorveDor.Request.Droid.ControlRenderers.CustomCalendarRenderer))]
 namespace TorveDor.Request.Droid.ControlRenderers
 {
   public class CustomCalendarRenderer : CalendarRenderer
