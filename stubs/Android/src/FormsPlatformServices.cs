@@ -165,6 +165,11 @@ namespace Xamarin.Forms.Platform.Android
     /// <summary>The stand-in screen: 360 x 640 dp at density 2, portrait.</summary>
     sealed class AndroidDeviceInfo : DeviceInfo
     {
+        public AndroidDeviceInfo()
+        {
+            CurrentOrientation = DeviceOrientation.Portrait;
+        }
+
         public override Size PixelScreenSize => new Size(720, 1280);
 
         public override Size ScaledScreenSize => new Size(360, 640);
