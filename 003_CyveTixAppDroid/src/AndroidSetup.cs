@@ -28,7 +28,7 @@ namespace CyveTix.App.Droid
         /// </summary>
         protected override string GetAppVersion()
         {
-            var context = Application.Context;
+            var context = Android.App.Application.Context;
             return context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
         }
 
