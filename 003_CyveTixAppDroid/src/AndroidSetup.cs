@@ -40,7 +40,6 @@ namespace CyveTix.App.Droid
             registrator.Register<IPushNotificationManager, AndroidPushNotificationManager>(Reuse.Singleton);
             registrator.Register<IShare, AndroidShare>();
             registrator.Register<IEnvironment, Environment_Android>(Reuse.Singleton);
-            registrator.Register<IAccessibilitySystemSettings, AccessibilitySystemSettingsRenderer>(Reuse.Singleton);
             registrator.Register<IWebViewEditorSource, AndroidWebViewEditorSource>(Reuse.Singleton);
 
             // The status bar is asked for through Xamarin.Forms' DependencyService.
