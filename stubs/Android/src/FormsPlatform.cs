@@ -56,7 +56,7 @@ namespace Xamarin.Forms
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, Platform.Android.SystemResourcesProvider>();
                 DependencyService.Register<IDeserializer, Platform.Android.PropertiesDeserializer>();
-                Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute), typeof(ExportFontAttribute) });
+                Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportFontAttribute) });
                 IsInitialized = true;
             }
         }
@@ -66,22 +66,6 @@ namespace Xamarin.Forms
             CurrentApplication = application;
             Application.SetCurrentApplication(application);
             ApplicationLoaded?.Invoke(activity, application);
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class ExportCellAttribute : HandlerAttribute
-    {
-        public ExportCellAttribute(Type handler, Type target) : base(handler, target)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class ExportImageSourceHandlerAttribute : HandlerAttribute
-    {
-        public ExportImageSourceHandlerAttribute(Type handler, Type target) : base(handler, target)
-        {
         }
     }
 }
