@@ -61,6 +61,11 @@ namespace CyveTix.App.Controls
 
 			_propertyChanged(this, eventArgs);
 		}
+
+		protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+		{
+			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+		}
 		#endregion
 	}
 }

@@ -9,7 +9,7 @@ namespace CyveTix.App.Controls
         {
             var view = System.Activator.CreateInstance(typeof(T)) as ContentView;
 
-            cod = view;
+            _baseContentView = view;
         }
     }
 
@@ -18,7 +18,7 @@ namespace CyveTix.App.Controls
     {
         public BaseUserControl()
         {
-            View view;
+            ContentView view;
 
             // Each control creates its own view, and non-phone idioms get TTablet. Both types need
             // a public parameterless constructor, or CreateInstance throws.
@@ -27,7 +27,7 @@ namespace CyveTix.App.Controls
             else
                 view = System.Activator.CreateInstance(typeof(TTablet)) as ContentView;
 
-            cod = view;
+            _baseContentView = view;
         }
     }
 }
