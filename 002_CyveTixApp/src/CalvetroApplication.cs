@@ -21,7 +21,7 @@ namespace CyveTix.App
 {
     public abstract class CalvetroApplication : Xamarin.Forms.Application, IPinDoneHandler, IThemeChanged
     {
-        private Container _container;
+        private DryIoc.Container _container;
         private DateTime? _suspendTime;
 
         protected ICoreApplicationInfo _applicationInfo;
@@ -123,6 +123,23 @@ namespace CyveTix.App
 
         protected CalvetroApplication()
         {
+        }
+
+        /// <summary>
+        /// The apps have no App.xaml: this merges the framework's resources it would hold (values,
+        /// the default theme, fixed colours and common styles), once.
+        /// </summary>
+        protected void InitializeComponent()
+        {
+            if (Resources.MergedDictionaries.Any(dictionary => dictionary is Themes.Values))
+            {
+                return;
+            }
+
+            Resources.MergedDictionaries.Add(new Themes.Values());
+            Resources.MergedDictionaries.Add(ThemeHelper.GetClassForTheme(_applicationInfo?.DefaultTheme ?? ThemeHelper.Theme.Classic));
+            Resources.MergedDictionaries.Add(new Themes.FixedColors());
+            Resources.MergedDictionaries.Add(new Themes.CommonStyles());
         }
 
         protected abstract void RegisterProductDependencies(IDependencyRegistrator registrator);
@@ -436,6 +453,6 @@ namespace CyveTix.App
     /// </summary>
     public static class IoC
     {
-        public static Container Container { get; set; }
+        public static DryIoc.Container Container { get; set; }
     }
 }

@@ -8,6 +8,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using CyveTix.DataSources;
+using WebProxy = CyveTix.DataSources.WebProxy;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Diagnostics;
 using CyveTix.Helpers;

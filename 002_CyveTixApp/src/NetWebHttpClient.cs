@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using CyveTix.DataSources;
+using WebProxy = CyveTix.DataSources.WebProxy;
 using CyveTix.DataSources.DataModels;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Diagnostics;
@@ -364,7 +365,7 @@ namespace CyveTix.App
                                 // with 100 sent from file 0 and 100 from file 1, the result is 200
                                 // * 100 / 400 = 50.
                                 int progressPct = (int)((double)grantedTotal * 100 / (double)grandTotal);
-                                progressListener?.UploadInProgress(progressPct, done);
+                                progressListener?.OnProgress(progressPct);
                             })
                         { FileNumber = i };
 

@@ -92,7 +92,7 @@ namespace CyveTix.App
             registrator.Register<IDeveloperSettingsDataSource, DeveloperSettingsDataSource>(Reuse.Singleton);
             registrator.Register<IBaseImageDataSource, BaseImageDataSource>();
             registrator.Register<ICoreImageEngine, CoreImageEngine>();
-            registrator.Register<IAnalytics, AppCenterAnalyticsCore>(Reuse.Singleton);
+            registrator.Register<IAnalytics, AppCenterAnalytics>(Reuse.Singleton);
         }
 
         private void RegisterViewModels(IDependencyRegistrator registrator)

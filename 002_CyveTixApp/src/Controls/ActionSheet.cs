@@ -1,4 +1,3 @@
-using CyveTix.App.Diagnostics;
 using CyveTix.App.ViewModels;
 using System;
 using System.Collections.Generic;

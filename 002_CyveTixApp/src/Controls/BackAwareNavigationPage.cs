@@ -108,7 +108,7 @@ namespace CyveTix.App.Controls
         /// </summary>
         private BaseViewModel GetCurrentViewModel()
         {
-            if (this.CurrentPage is Views.PageView pageView)
+            if (this.CurrentPage is App.Views.PageView pageView)
             {
                 if (pageView.CurrentView?.Content?.BindingContext is BaseViewModel bindingVM)
                 {

@@ -100,6 +100,25 @@ namespace CyveTix.App.Controls
 
 			_propertyChanged(this, eventArgs);
 		}
+
+		protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+		{
+			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+		}
+
+		protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
+		{
+			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+		}
+
+		protected void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> property)
+		{
+			if (property.Body is System.Linq.Expressions.MemberExpression member)
+			{
+				OnPropertyChanged(new PropertyChangedEventArgs(member.Member.Name));
+			}
+		}
+
 		#endregion
 	}
 }

@@ -66,6 +66,30 @@ namespace CyveTix.App.Controls
 		{
 			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
 		}
+
+		protected bool SetValue<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+		{
+			if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(field, value))
+				return false;
+
+			field = value;
+			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+			return true;
+		}
+
+		protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
+		{
+			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+		}
+
+		protected void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> property)
+		{
+			if (property.Body is System.Linq.Expressions.MemberExpression member)
+			{
+				OnPropertyChanged(new PropertyChangedEventArgs(member.Member.Name));
+			}
+		}
+
 		#endregion
 	}
 }

@@ -1,7 +1,6 @@
 using CyveTix.App.Controls.Views;
 using CyveTix.App.Interfaces;
 using CyveTix.DataSources.DatabaseModels;
-using CyveTix.DataSources.DataSources;
 using CyveTix.DataSources.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -26,8 +26,8 @@ namespace CyveTix.App.Helpers
         {
             // One secret string covers all platforms; App Center picks the entry for the running
             // platform and starts Analytics and Crashes together.
-            AppCenter.Start($"ios={iOSAnalyticsId};uwp={uwpAnalyticsId};android={androidAnalyticsId};", typeof(Analytics), typeof(Crashes));
-            Analytics.TrackEvent("Start");
+            AppCenter.Start($"ios={iOSAnalyticsId};uwp={uwpAnalyticsId};android={androidAnalyticsId};", typeof(Microsoft.AppCenter.Analytics.Analytics), typeof(Crashes));
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Start");
         }
 
         public void SendEvent(string category, string action, string label, long value)
@@ -41,7 +41,7 @@ namespace CyveTix.App.Helpers
             {
                 val = action;
             }
-            Analytics.TrackEvent("User Actions", new Dictionary<string,string>() { { "category", category }, { "action", val }, { "label", label }, { "value", value.ToString() } });
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("User Actions", new Dictionary<string,string>() { { "category", category }, { "action", val }, { "label", label }, { "value", value.ToString() } });
         }
 
         public void SendException(Exception exception, string screenName, string methodName, string label = null)
@@ -93,13 +93,18 @@ namespace CyveTix.App.Helpers
 
         public void SendScreen(string screenName)
         {
-            Analytics.TrackEvent("Screen", new Dictionary<string, string>() { { "name", screenName } });
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Screen", new Dictionary<string, string>() { { "name", screenName } });
+        }
+
+        public void SendTimingAPI(string uri, string responseTimeAPI, string responseTimeComplete)
+        {
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("API", new Dictionary<string, string>() { { "uri", uri }, { "responseTimeAPI", responseTimeAPI }, { "responseTimeComplete", responseTimeComplete } });
         }
 
         public void SendTiming(string category, string variable, string label, long duration)
         {
             // The variable argument is not sent.
-            Analytics.TrackEvent("Metric", new Dictionary<string, string>() { { "category", category }, { "label", label }, { "duration", duration.ToString() } });
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Metric", new Dictionary<string, string>() { { "category", category }, { "label", label }, { "duration", duration.ToString() } });
         }
 
         /// <summary>
@@ -108,7 +113,7 @@ namespace CyveTix.App.Helpers
         /// </summary>
         public void SetupEOLServer(String wifi, String serverVersion, String systemTheme, String appTheme)
         {
-            Analytics.TrackEvent("StartInfo", new Dictionary<string, string>()
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("StartInfo", new Dictionary<string, string>()
             {
                 { "wifi", wifi },
                 { "serverVersion", serverVersion },
@@ -124,7 +129,7 @@ namespace CyveTix.App.Helpers
         /// </summary>
         public void SetupSynergyServer(String internalUse, String secure, String wifi, String authType, String serverVersion, String systemTheme, String appTheme)
         {
-            Analytics.TrackEvent("StartInfo", new Dictionary<string, string>()
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("StartInfo", new Dictionary<string, string>()
             {
                 { "InternalUse", internalUse },
                 { "secure", secure },
@@ -138,7 +143,7 @@ namespace CyveTix.App.Helpers
 
         public void RegisterCompany(string compGuid)
         {
-            Analytics.TrackEvent("CompanyInfo", new Dictionary<string, string>()
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("CompanyInfo", new Dictionary<string, string>()
             {
                 { "compGuid", compGuid },
             });

@@ -23,10 +23,10 @@ namespace CyveTix.App.Helpers
 
         /// <summary>
         /// Only entities with a card configuration get a view model and views. Every entity is
-        /// stored as an IExactEntity instance under its EntityName key, so two entities with the
+        /// stored as an ICalvetroEntity instance under its EntityName key, so two entities with the
         /// same name share one key.
         /// </summary>
-        public void RegisterEntity(ExactEntity entity)
+        public void RegisterEntity(CalvetroEntity entity)
         {
             if (entity.CardConfiguration != null)
             {
@@ -34,7 +34,7 @@ namespace CyveTix.App.Helpers
                 _navigationService.Register(entity.CardConfiguration.Interface, entity.CardConfiguration.PhoneView, entity.CardConfiguration.TabletView);
             }
             // The same object is handed out on every resolve.
-            _container.RegisterInstance<IExactEntity>(entity, serviceKey: entity.EntityName);
+            _container.RegisterInstance<ICalvetroEntity>(entity, serviceKey: entity.EntityName);
         }
 
         public void RegisterViewModel<TInterface, TViewModel, TPhoneView, TTabletView>()

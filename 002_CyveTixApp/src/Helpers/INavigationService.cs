@@ -38,7 +38,7 @@ namespace CyveTix.App.Helpers
 		/// fromResume tells whether the lock screen is shown because the app came back to the
 		/// foreground.
 		/// </summary>
-		void SetUnlockPinPage(bool fromResume);
+		void SetUnlockPinPage(bool fromResume = false);
 
 		void SetPinUnlocked();
 

@@ -8,6 +8,8 @@ namespace CyveTix.App.Helpers
         CreatePin,
         RemovePin,
         ChangePin,
-        VerifySecurity
+        VerifySecurity,
+        Enter,
+        EnterApp
     }
 }

@@ -22,7 +22,6 @@ using CyveTix.Helpers;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.App.Constants;
 using CyveTix.App.Interfaces;
-using CyveTix.Logging;
 
 namespace CyveTix.App.Helpers
 {

@@ -11,7 +11,6 @@ using CyveTix.Helpers.Collections;
 using CyveTix.App.Views;
 using CyveTix.App;
 using CyveTix.DataSources.Interfaces;
-using CyveTix.Services.Interfaces;
 
 namespace CyveTix.App.Models
 {

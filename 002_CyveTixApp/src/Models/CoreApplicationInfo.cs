@@ -10,12 +10,10 @@ using Newtonsoft.Json;
 using Xamarin.Essentials;
 
 using CyveTix.App.Controls.CellModels;
-using CyveTix.App.Extensions;
 using CyveTix.App.Helpers;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using CyveTix.Models;
-using CyveTix.Validators;
 
 using DryIoc;
 

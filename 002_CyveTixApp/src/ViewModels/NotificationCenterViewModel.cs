@@ -8,6 +8,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using CyveTix.DataSources.Interfaces;
+using CyveTix.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -78,7 +78,7 @@ namespace CyveTix.App.ViewModels
 			// If the view disappears without going through OnBeforeClose, close the overlay
 			// explicitly so its state stays consistent.
 			if (!_isClosing)
-				ProgressOverlay.Close(true);
+				Close(true);
 		}
 
 		protected override void OnBeforeClose()
@@ -91,7 +91,7 @@ namespace CyveTix.App.ViewModels
 
 		public void HandleCloseOverlayCommand()
 		{
-			ProgressOverlay.Close(true);
+			Close(true);
 		}
 
 		private ProgressOverlayParameter _progressOverlayParameter;

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CyveTix.App.Views
 {
-    [XamlFilePath("Views\\ActionSheetView.xaml")]
     public partial class ActionSheetView 
     {
         public ActionSheetView()

@@ -6,7 +6,6 @@ using CyveTix.App.ViewModels;
 namespace CyveTix.App.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\BarcodeScanView.xaml")]
     public partial class BarcodeScanView
     {
         public BarcodeScanView()

@@ -31,7 +31,7 @@ namespace CyveTix.App.Views {
         
         public void SetBackgroundColor() {
             // Throws if the resource is missing or is not a Color.
-            Color backdropColor = (Color)Application.Current.Resources["TransparentMedium"];
+            Color backdropColor = (Color)Xamarin.Forms.Application.Current.Resources["TransparentMedium"];
             ThePage.BackgroundColor = backdropColor;
         }
 

@@ -1,6 +1,5 @@
 using System;
 using CyveTix.App.Controls;
-using CyveTix.App.Styles;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -10,6 +9,27 @@ namespace CyveTix.App.Views
 {
     public partial class GroupedBoardView : ContentView
     {
+        private CollectionView Collection;
+        private ScrollView GroupScroller;
+        private FlexLayout GroupButtons;
+
+        /// <summary>
+        /// A menu tile: the item's icon over its caption; a tap opens its screen.
+        /// </summary>
+        private object LoadMenuItemTemplate()
+        {
+            var tile = new ClickableContainer { Padding = new Thickness(8), HeightRequest = 96 };
+            tile.SetBinding(ClickableContainer.CommandProperty, "TapCommand");
+            var icon = new CalvetroSvgIcon { HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
+            icon.SetBinding(CalvetroSvgIcon.IconStreamProperty, "Icon");
+            icon.SetDynamicResource(CalvetroSvgIcon.SizeProperty, "MediumIconSize");
+            var caption = new Label { HorizontalTextAlignment = TextAlignment.Center, VerticalOptions = LayoutOptions.End, MaxLines = 2 };
+            caption.SetBinding(Label.TextProperty, "Caption");
+            tile.Children.Add(icon);
+            tile.Children.Add(caption);
+            return tile;
+        }
+
         /// <summary>
         /// Builds the view in code; rows are header, company switch, menu grid, tab-bar separator,
         /// tab bar.
@@ -154,12 +174,7 @@ namespace CyveTix.App.Views
             };
             Collection.SetBinding(ItemsView.ItemsSourceProperty, "MenuItems");
             Grid.SetRow(Collection, 2);
-            var menuItemTemplate = new DataTemplate();
-            ((IDataTemplate)menuItemTemplate).LoadTemplate = new aj
-            {
-                parentValues = new object[] { menuItemTemplate, Collection, rootGrid, this },
-                root = this
-            }.LoadDataTemplate;
+            var menuItemTemplate = new DataTemplate(LoadMenuItemTemplate);
             Collection.ItemTemplate = menuItemTemplate;
             var itemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical);
             itemsLayout.SetBinding(GridItemsLayout.SpanProperty, "Span");
@@ -250,12 +265,7 @@ namespace CyveTix.App.Views
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
             GroupButtons.SetBinding(BindableLayout.ItemsSourceProperty, "Tabs");
-            var tabTemplate = new DataTemplate();
-            ((IDataTemplate)tabTemplate).LoadTemplate = new ak
-            {
-                parentValues = new object[] { tabTemplate, GroupButtons, GroupScroller, tabBar, rootGrid, this },
-                root = this
-            }.LoadDataTemplate;
+            var tabTemplate = new DataTemplate(LoadDataTemplate);
             BindableLayout.SetItemTemplate(GroupButtons, tabTemplate);
             GroupScroller.Content = GroupButtons;
             tabBar.Children.Add(GroupScroller);

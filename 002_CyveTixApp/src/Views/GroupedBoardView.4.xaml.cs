@@ -6,8 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CyveTix.App.Views
 {
-	[XamlFilePath("Views\\GroupedBoardView.xaml")]
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class GroupedBoardView : ContentView
 	{
 		/// <summary>

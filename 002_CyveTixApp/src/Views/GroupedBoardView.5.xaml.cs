@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CyveTix.App.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GroupedBoardView : ContentView
     {
         /// <summary>
@@ -58,11 +57,6 @@ namespace CyveTix.App.Views
         {
             get => (IEnumerable<BoardGroup>)GetValue(ListHeaderWrapperProperty);
             set => SetValue(ListHeaderWrapperProperty, value);
-        }
-
-        public GroupedBoardView()
-        {
-            InitializeComponent();
         }
     }
 }

@@ -1,5 +1,3 @@
-using CyveTix.App.Services;
-using CyveTix.App.Services.Factories;
 using CyveTix.App.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

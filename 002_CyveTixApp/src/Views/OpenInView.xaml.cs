@@ -1,7 +1,3 @@
-using CyveTix.App.Services;
-using CyveTix.App.Services.Factories;
-using CyveTix.Models.TouchPoint;
-using SkiaSharp;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -6,7 +6,6 @@ using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Helpers;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
-using OrientationHelper = CyveTix.App.Helpers.OrientationHelper;
 
 namespace CyveTix.App.Views
 {

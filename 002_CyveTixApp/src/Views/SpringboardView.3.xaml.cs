@@ -10,7 +10,6 @@ using CyveTix.App.ViewModels;
 
 namespace CyveTix.App.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SpringboardView : ContentView
     {
         /// <summary>

@@ -1,7 +1,4 @@
-using CyveTix.App.FormControls;
 using CyveTix.App.ViewModels;
-using CyveTix.App.XamarinLibs;
-using CyveTix.Logging;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

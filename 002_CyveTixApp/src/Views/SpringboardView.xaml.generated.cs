@@ -7,6 +7,23 @@ namespace CyveTix.App.Views {
 		/// <summary>
 		/// Builds the view in code; later children draw above earlier ones.
 		/// </summary>
+		/// <summary>
+		/// A tile of the springboard: the tab item's icon over its caption; a tap opens its screen.
+		/// </summary>
+		private static object LoadItemTemplate() {
+			var tile = new ClickableContainer { Padding = new Thickness(8), HeightRequest = 96 };
+			tile.SetBinding(ClickableContainer.CommandProperty, new Binding("TappedCommand"));
+			tile.SetBinding(ClickableContainer.CommandParameterProperty, new Binding("."));
+			var icon = new CalvetroSvgIcon { HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
+			icon.SetBinding(CalvetroSvgIcon.IconStreamProperty, new Binding("IconSource"));
+			icon.SetDynamicResource(CalvetroSvgIcon.SizeProperty, "MediumIconSize");
+			var caption = new Label { HorizontalTextAlignment = TextAlignment.Center, VerticalOptions = LayoutOptions.End, MaxLines = 2 };
+			caption.SetBinding(Label.TextProperty, new Binding("Caption"));
+			tile.Children.Add(icon);
+			tile.Children.Add(caption);
+			return tile;
+		}
+
 		private void InitializeComponent() {
 			var rootGrid = new Grid();
 			rootGrid.RowDefinitions = new RowDefinitionCollection {
@@ -58,7 +75,7 @@ namespace CyveTix.App.Views {
 
 			var badgeFrame = new Frame();
 			badgeFrame.SetValue(View.MarginProperty, new Thickness(-10, 0));
-			badgeFrame.SetValue(Layout.PaddingProperty, new Thickness(0));
+			badgeFrame.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0));
 			badgeFrame.SetValue(VisualElement.WidthRequestProperty, 20.0);
 			badgeFrame.SetValue(VisualElement.HeightRequestProperty, 20.0);
 			badgeFrame.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsNotificationIndicatorVisible", BindingMode.OneWay));
@@ -128,20 +145,10 @@ namespace CyveTix.App.Views {
 			menuItems.SetValue(View.VerticalOptionsProperty, LayoutOptions.FillAndExpand);
 			menuItems.SetValue(Element.AutomationIdProperty, "SpringboardView_MenuItems");
 
-			var itemTemplate = new DataTemplate();
-			var itemTemplateLoader = new ItemTemplateLoader {
-				parentValues = new object[] { itemTemplate, menuItems, menuGrid, rootGrid, this },
-				root = this
-			};
-			((IDataTemplate)itemTemplate).LoadTemplate = itemTemplateLoader.LoadDataTemplate;
+			var itemTemplate = new DataTemplate(LoadItemTemplate);
 			menuItems.SetValue(ItemsView.ItemTemplateProperty, itemTemplate);
 
-			var groupHeaderTemplate = new DataTemplate();
-			var groupHeaderTemplateLoader = new GroupHeaderTemplateLoader {
-				parentValues = new object[] { groupHeaderTemplate, menuItems, menuGrid, rootGrid, this },
-				root = this
-			};
-			((IDataTemplate)groupHeaderTemplate).LoadTemplate = groupHeaderTemplateLoader.LoadDataTemplate;
+			var groupHeaderTemplate = CreateGroupTemplate();
 			menuItems.SetValue(GroupableItemsView.GroupHeaderTemplateProperty, groupHeaderTemplate);
 
 			var menuLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical);

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Runtime.CompilerServices;
-using CyveTix.App.Annotations;
 using CyveTix.App.Controls.CellViews;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
@@ -12,7 +11,7 @@ namespace CyveTix.App.Controls.CellModels
     /// Cell model for one monitored item. Every property is fixed at construction except the
     /// highlight, which changes only through SetSelected.
     /// </summary>
-    public class MonitorCellModel : BaseCellModel<MonitorCell, MonitorCell>
+    public class MonitorCellModel : BaseCollectionCellModel<CellViews.MonitorCell, CellViews.MonitorCell>
     {
         MonitorItem item;
         public MonitorItem Item

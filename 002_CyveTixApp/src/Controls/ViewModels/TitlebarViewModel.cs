@@ -239,6 +239,11 @@ namespace CyveTix.App.Controls.ViewModels
 		/// Unlike the other overload, this also forces the left-corner room on and resets FontSize
 		/// to 18.
 		/// </summary>
+		public TitlebarViewModel(string title, string subTitle) : this(title)
+		{
+			SetSubTitle(subTitle);
+		}
+
 		public void AddRightButton(Stream icon, string caption, ICommand command)
 		{
 			var button = new IconLabelButtonViewModel(icon, caption, false, false, false, false, false);

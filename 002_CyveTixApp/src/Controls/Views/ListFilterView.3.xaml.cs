@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CyveTix.App.Controls.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListFilterView : ContentView
     {
         #region Private methods

@@ -10,6 +10,7 @@ namespace CyveTix.App.Controls.Views
         {
             // Named XAML elements stay null until InitializeComponent loads the compiled layout.
             InitializeComponent();
+            BindableLayout.SetItemTemplate(FilterList, CreateFilterItemTemplate());
         }
 
         private void BorderlessEntry_Focused(object sender, FocusEventArgs e)

@@ -1,4 +1,3 @@
-using CyveTix.App.Views.Chat;
 
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;

@@ -1,6 +1,5 @@
 using CyveTix.App.Models;
 using CyveTix.DataSources.Interfaces;
-using CyveTix.ODataEntities;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 

@@ -8,7 +8,6 @@ using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.App.Models;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.App.ViewModels.Cells;
 using CyveTix.App.ViewModels.WebViewer;
 using CyveTix.Helpers;
 

@@ -2,12 +2,13 @@ namespace CyveTix.App.ViewModels.UserSettings
 {
   using System.Collections.ObjectModel;
   using System.Windows.Input;
+  using Xamarin.Forms;
   using Controls.CellModels;
   using Controls.ViewModels;
   using Helpers;
   using Interfaces;
   using Models;
-  using DataSources.Interfaces;
+  using CyveTix.DataSources.Interfaces;
   using ViewModels.BaseClasses;
 
   /// <summary>
@@ -16,7 +17,7 @@ namespace CyveTix.App.ViewModels.UserSettings
   public class MenuSettingsViewModel : BaseViewModel, IMenuSettingsViewModel
   {
     private SelectableCellModel _selectedHomePageCell;
-    private readonly IApplicationInfo _applicationInfo;
+    private readonly ICoreApplicationInfo _applicationInfo;
     private readonly ISettingsDataSource _settingsDataSource;
     private TitlebarViewModel _titlebar;
     private ObservableCollection<SelectableCellModel> _homePageOptions;
@@ -75,7 +76,7 @@ namespace CyveTix.App.ViewModels.UserSettings
       _settingsDataSource.StartupView = cell.Identifier;
     }
 
-    public MenuSettingsViewModel(IApplicationInfo applicationInfo, ISettingsDataSource settingsDataSource)
+    public MenuSettingsViewModel(ICoreApplicationInfo applicationInfo, ISettingsDataSource settingsDataSource)
     {
       Titlebar = new TitlebarViewModel(Translator.Translate("8799", "Settings"), Translator.Translate("22512", "Homepage"));
       _applicationInfo = applicationInfo;

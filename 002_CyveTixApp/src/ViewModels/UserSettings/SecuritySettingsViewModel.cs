@@ -299,6 +299,18 @@ namespace CyveTix.App.ViewModels.UserSettings
             UsePin = !string.IsNullOrEmpty(pin);
             _isInitialized = true;
         }
+
+        private static class PropertyName
+        {
+            public const string AdminRequiresPin = nameof(SecuritySettingsViewModel.AdminRequiresPin);
+            public const string PinEnabled = nameof(SecuritySettingsViewModel.PinEnabled);
+            public const string AuthorizationText = nameof(SecuritySettingsViewModel.AuthorizationText);
+            public const string AuthorizationIcon = nameof(SecuritySettingsViewModel.AuthorizationIcon);
+            public const string UsePin = nameof(SecuritySettingsViewModel.UsePin);
+            public const string EditPinVisible = nameof(SecuritySettingsViewModel.EditPinVisible);
+            public const string UseAuthorization = nameof(SecuritySettingsViewModel.UseAuthorization);
+            public const string AuthorizationVisible = nameof(SecuritySettingsViewModel.AuthorizationVisible);
+        }
     }
 
     public class SettingConfigurationParameter

@@ -3,18 +3,19 @@ namespace CyveTix.App.ViewModels.WelcomeFlow
   using System;
   using System.Windows.Input;
   using Helpers;
+  using Interfaces;
 
   using Xamarin.Forms;
 
   using Constants;
-  using DataSources.Interfaces;
+  using CyveTix.DataSources.Interfaces;
   using CyveTix.App.Models;
   using CyveTix.Models;
   using Repositories.Interfaces;
   using ViewModels.BaseClasses;
   using ViewModels.Pin;
   using ViewModels.WebViewer;
-  using Command = Helpers.Command;
+  using Command = Xamarin.Forms.Command;
 
   /// <summary>
   /// View model for the welcome page, where the user accepts the licence and privacy terms before
@@ -28,7 +29,7 @@ namespace CyveTix.App.ViewModels.WelcomeFlow
 
     private readonly ISynergyConnection _synergyConnection;
 
-    private readonly IApplicationInfo _applicationInfo;
+    private readonly ICoreApplicationInfo _applicationInfo;
 
     private bool _acceptIsVisible;
 
@@ -38,7 +39,7 @@ namespace CyveTix.App.ViewModels.WelcomeFlow
     /// The reachability argument is accepted but not kept; the other four dependencies must be
     /// non-null or construction throws.
     /// </summary>
-    public WelcomeViewModel(INavigationService navigationService, ISettingsDataSource settingsDataSource, ISynergyConnection synergyConnection, IApplicationInfo applicationInfo, IReachability reachability)
+    public WelcomeViewModel(INavigationService navigationService, ISettingsDataSource settingsDataSource, ISynergyConnection synergyConnection, ICoreApplicationInfo applicationInfo, IReachability reachability)
     {
       _navigationService = navigationService ?? throw new ArgumentNullException(nameof(navigationService));
       _settingsDataSource = settingsDataSource ?? throw new ArgumentNullException(nameof(settingsDataSource));

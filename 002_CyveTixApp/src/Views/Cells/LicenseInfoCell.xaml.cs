@@ -1,5 +1,4 @@
 using CyveTix.App.Controls;
-using CyveTix.App.Controls.Popups;
 using Xamarin.Forms.Xaml;
 
 namespace CyveTix.App.Views.Cells

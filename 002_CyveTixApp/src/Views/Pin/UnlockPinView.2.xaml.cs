@@ -6,13 +6,12 @@ using Xamarin.Forms.Xaml;
 
 namespace CyveTix.App.Views.Pin
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UnlockPinView : ContentView
     {
-        public UnlockPinView()
-        {
-            InitializeComponent();
-        }
+        private CalvetroSvgIcon TheFinger;
+        private StylableBorder FingerDialog;
+        private StackLayout CodeArea;
+        private Grid MainStack;
 
         /// <summary>
         /// FingerDialog is added to the root grid after MainStack, so it draws on top when both are
@@ -64,10 +63,11 @@ namespace CyveTix.App.Views.Pin
             var keyPad = new Grid { HorizontalOptions = LayoutOptions.Center };
             keyPad.SetBinding(Grid.ColumnProperty, nameof(UnlockPinViewModel.KeyColumn));
             keyPad.SetBinding(Grid.RowProperty, nameof(UnlockPinViewModel.KeyRow));
-            for (var digit = 1; digit <= 4; digit++)
+            for (var digit = 1; digit <= 9; digit++)
             {
                 keyPad.Children.Add(CreateNumberButton(digit.ToString()), (digit - 1) % 3, (digit - 1) / 3);
             }
+            keyPad.Children.Add(CreateNumberButton("0"), 1, 3);
 
             MainStack = new Grid();
             MainStack.SetBinding(VisualElement.IsVisibleProperty, nameof(UnlockPinViewModel.IsPinVisible));

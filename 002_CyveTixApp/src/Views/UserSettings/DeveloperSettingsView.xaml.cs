@@ -1,11 +1,8 @@
-using CyveTix.App.Models.UI;
 using CyveTix.App.ViewModels.UserSettings;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CyveTix.App.Controls;
 using CyveTix.App.Constants;
-using CyveTix.App.Models.Push;
-using CyveTix.App.Utilities;
 
 namespace CyveTix.App.Views.UserSettings
 {

@@ -10,6 +10,16 @@ namespace CyveTix.App.Views.UserSettings
     {
         private StackLayout PushOptions;
 
+        /// <summary>
+        /// There is no SettingsView.xaml: the screen is built here from the settings sections,
+        /// with NotificationCellTemplate for the notification rows.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            Content = new ScrollView { Content = CreateSettingsSections() };
+            BindableLayout.SetItemTemplate(PushOptions, new DataTemplate(() => new NotificationCellTemplate().LoadDataTemplate()));
+        }
+
         private View CreateSettingsSections()
         {
             var sections = new StackLayout { Spacing = 0 };

@@ -4,9 +4,6 @@ using CyveTix.App.ViewModels.UserSettings;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DryIoc;
-using CyveTix.Services.Exceptions;
-using CyveTix.App.BindingNavigation;
-using CyveTix.App.ViewModels.Setup;
 
 [assembly: ExportFont("Roboto-Medium.ttf", Alias = FontStyles.Medium)]
 [assembly: ExportFont("Roboto-Regular.ttf", Alias = FontStyles.Regular)]

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CyveTix.App.Views.UserSettings
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SettingsView : ContentView
 	{
 		private sealed partial class NotificationCellTemplate

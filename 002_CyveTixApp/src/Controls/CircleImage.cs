@@ -1,0 +1,27 @@
+using Xamarin.Forms;
+
+namespace CyveTix.App.Controls
+{
+    /// <summary>
+    /// An image clipped to a circle with an optional border.
+    /// </summary>
+    public class CircleImage : Image
+    {
+        public static readonly BindableProperty BorderThicknessProperty = BindableProperty.Create(nameof(BorderThickness), typeof(double), typeof(CircleImage), 0d);
+
+        public double BorderThickness
+        {
+            get => (double)GetValue(BorderThicknessProperty);
+            set => SetValue(BorderThicknessProperty, value);
+        }
+
+        public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(CircleImage), Color.Default);
+
+        public Color BorderColor
+        {
+            get => (Color)GetValue(BorderColorProperty);
+            set => SetValue(BorderColorProperty, value);
+        }
+
+    }
+}

@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using CyveTix.App.Constants;
+using CyveTix.App.Helpers;
+using CyveTix.Helpers;
+using Xamarin.Forms;
+
+namespace CyveTix.App.ViewModels.BaseClasses
+{
+    /// <summary>
+    /// Base of the view models shown as popups, drawers and flyouts. The popup host page
+    /// (DrawerView, FlyoutContainerView) is bound to this view model; the navigation service hands
+    /// in the close action and the size request.
+    /// </summary>
+    public abstract class BasePopupViewModel : BaseViewModel
+    {
+        private Func<bool, Task> _closeAction;
+        private Action<double, double> _sizeAction;
+
+        protected BasePopupViewModel()
+        {
+            CloseCommand = new Command(async () =>
+            {
+                AnalyticsCore.SendEvent(AnalyticsScreenName, "PopupClosed");
+                await Close(true);
+            });
+            OutsideTapCommand = new Command(async () =>
+            {
+                if (CloseWhenBackgroundIsClicked)
+                {
+                    await Close(true);
+                }
+            });
+            SwipedDownCommand = new Command(async () =>
+            {
+                if (CanBeClosedViaSwipeDown)
+                {
+                    await Close(true);
+                }
+            });
+        }
+
+        public ICommand CloseCommand { get; }
+
+        public ICommand OutsideTapCommand { get; }
+
+        public ICommand SwipedDownCommand { get; }
+
+        public Stream CloseIcon { get; set; } = SvgIconLoader.GetStream(CoreIcons.Cancel);
+
+        public bool ShowCloseButton { get; set; } = true;
+
+        public bool IsTitlebarVisible { get; set; } = true;
+
+        public bool IsBackgroundVisible { get; set; } = true;
+
+        public Color BackgroundColor { get; set; } = Color.Default;
+
+        public LayoutOptions VerticalContentAlignment { get; set; } = LayoutOptions.FillAndExpand;
+
+        public bool CloseWhenBackgroundIsClicked { get; set; } = true;
+
+        public bool CanBeClosedViaSwipeDown { get; set; }
+
+        public bool AllowCloseViaHardwareBack { get; set; } = true;
+
+        public bool IsOpen => _closeAction != null;
+
+        /// <summary>
+        /// Set by the navigation service when the popup is shown.
+        /// </summary>
+        public void SetPopupHost(Func<bool, Task> closeAction, Action<double, double> sizeAction)
+        {
+            _closeAction = closeAction;
+            _sizeAction = sizeAction;
+        }
+
+        /// <summary>
+        /// Asks the host to take the given size; -1 leaves a dimension as it is.
+        /// </summary>
+        protected void SetCustomSize(double width, double height)
+        {
+            _sizeAction?.Invoke(width, height);
+        }
+
+        protected virtual void OnBeforeClose()
+        {
+        }
+
+        /// <summary>
+        /// Closes the popup that shows this view model.
+        /// </summary>
+        public async Task Close(bool animated = true)
+        {
+            var closeAction = _closeAction;
+            if (closeAction == null)
+            {
+                return;
+            }
+
+            OnBeforeClose();
+            _closeAction = null;
+            await closeAction(animated);
+            Destroy();
+        }
+    }
+}

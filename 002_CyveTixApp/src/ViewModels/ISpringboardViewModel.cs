@@ -1,0 +1,10 @@
+namespace CyveTix.App.ViewModels
+{
+    /// <summary>
+    /// Navigation key of its screen: the navigation service resolves the view model registered
+    /// for it and shows the view registered with it.
+    /// </summary>
+    public interface ISpringboardViewModel
+    {
+    }
+}
