@@ -310,7 +310,7 @@ namespace CyveTix.App.Helpers
                         try
                         {
                             _instance = IoC.Container?.Resolve<INotificationEngine>(IfUnresolved.ReturnDefault);
-                            if (_instance == null && platformSql != null) _instance = new NotificationEngine(new SqlDataSource(platformSql));
+                            if (_instance == null && platformSql != null) _instance = new NotificationEngine(new SqlDataSource(IoC.Container?.Resolve<ICoreSettings>(IfUnresolved.ReturnDefault), platformSql));
                             // Set only when resolution did not throw, so a failed attempt is
                             // retried on the next call, while a finished attempt that produced
                             // null is not.

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CyveTix.App.Controls.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class SegmentedBarView : ContentView
+    {
+        public SegmentedBarView()
+        {
+            InitializeComponent();
+        }
+    }
+}
