@@ -447,12 +447,4 @@ namespace CyveTix.App
             return NavigationPage.CurrentPage as PageView;
         }
     }
-
-    /// <summary>
-    /// Global access to the container set in Init; null before Init runs.
-    /// </summary>
-    public static class IoC
-    {
-        public static DryIoc.Container Container { get; set; }
-    }
 }

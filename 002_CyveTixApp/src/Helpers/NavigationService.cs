@@ -253,6 +253,10 @@ namespace CyveTix.App.Helpers
         private void SetHomeRoot(bool tabbed, Type homeViewModel)
         {
             _isTabbed = tabbed;
+            if (tabbed)
+            {
+                (IoC.Container.Resolve<ITabMenuViewModel>(IfUnresolved.ReturnDefault) as TabMenuViewModel)?.InitTabs();
+            }
             var navigationPage = CreateNavigationPage(CreateMenuPage(homeViewModel ?? typeof(IEmptyViewModel), null, null));
             SetMainPage(tabbed ? (Page)navigationPage : new ShellView(navigationPage), navigationPage);
         }

@@ -157,6 +157,8 @@ namespace CyveTix.App.Views
         /// </summary>
         public void SetTabMenu(View tabMenu)
         {
+            // One tab bar serves every page of the tabbed shell: it moves to the newest page.
+            (tabMenu.Parent as Layout<View>)?.Children.Remove(tabMenu);
             _root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
             _root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             _root.Children.Add(tabMenu, 0, 1);

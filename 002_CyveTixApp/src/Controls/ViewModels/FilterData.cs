@@ -87,4 +87,17 @@ namespace CyveTix.App.Controls.ViewModels
 
         public Action<Filter, string, string> BrowserCallBack { get; set; }
     }
+
+    /// <summary>
+    /// A list's filter choices as they are stored between runs: the chosen option per filter and
+    /// the sorting.
+    /// </summary>
+    public class FilterSettings
+    {
+        public Dictionary<string, int> SelectedFilters { get; set; } = new Dictionary<string, int>();
+
+        public int SelectedSorting { get; set; }
+
+        public bool SortingDescending { get; set; }
+    }
 }
