@@ -1,8 +1,4 @@
-using CyveTix.Base;
-using CyveTix.Helpers.Validators;
-using CyveTix.Logging;
 using CyveTix.Synergy.DataSources;
-using CyveTix.Synergy.Extensions;
 using CyveTix.Synergy.Repositories;
 using System.Collections.Generic;
 using Xamarin.Forms;

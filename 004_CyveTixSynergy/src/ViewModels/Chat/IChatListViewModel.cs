@@ -1,0 +1,9 @@
+namespace CyveTix.Synergy.ViewModels.Chat
+{
+    /// <summary>
+    /// Navigation key of the list of chat rooms.
+    /// </summary>
+    public interface IChatListViewModel
+    {
+    }
+}

@@ -1,0 +1,65 @@
+using System.IO;
+using System.Windows.Input;
+using CyveTix.App.Constants;
+using CyveTix.App.Helpers;
+using CyveTix.App.ViewModels.BaseClasses;
+using CyveTix.DataSources.Interfaces;
+using CyveTix.Synergy.Interfaces;
+using CyveTix.Synergy.Repositories;
+using Xamarin.Forms;
+
+namespace CyveTix.Synergy.ViewModels.UserSettings
+{
+    /// <summary>
+    /// Popup that asks for a star rating of the app. Done sends the rating with the company and
+    /// app, and both Done and Skip mark the feedback as given so the popup is not asked again.
+    /// </summary>
+    public class FeedbackViewModel : BasePopupViewModel, IFeedbackViewModel
+    {
+        private readonly IFeedbackRepository _feedbackRepository;
+        private readonly ISettingsDataSource _settingsDataSource;
+        private readonly IApplicationInfo _applicationInfo;
+
+        public FeedbackViewModel(IFeedbackRepository feedbackRepository, ISettingsDataSource settingsDataSource, IApplicationInfo applicationInfo)
+        {
+            _feedbackRepository = feedbackRepository;
+            _settingsDataSource = settingsDataSource;
+            _applicationInfo = applicationInfo;
+            DoneTappedCommand = new Command(HandleDoneTapped);
+            SkipTappedCommand = new Command(HandleSkipTapped);
+        }
+
+        public bool LogoIsVisible => true;
+
+        public string TitleText => Translator.TranslateToDo("How do you like this app?");
+
+        public string DoneButtonText => Translator.Translate("3949", "Continue");
+
+        public string SkipButtonText => Translator.TranslateToDo("Skip");
+
+        public Stream AcceptIcon => SvgIconLoader.GetStream(CoreIcons.OK);
+
+        /// <summary>
+        /// The rating chosen, 1 to 5.
+        /// </summary>
+        public int Stars { get; set; } = 5;
+
+        public ICommand DoneTappedCommand { get; }
+
+        public ICommand SkipTappedCommand { get; }
+
+        private async void HandleDoneTapped()
+        {
+            _settingsDataSource.HasLeftFeedback = true;
+            Close(true);
+            await _feedbackRepository.PostNewFeedbackStars(Stars, _applicationInfo.ServerInfo?.CompanyGuid, _applicationInfo.UserInfo?.SocialIdentity,
+                _applicationInfo.AppDisplayName, _applicationInfo.Version);
+        }
+
+        private void HandleSkipTapped()
+        {
+            _settingsDataSource.HasLeftFeedback = true;
+            Close(true);
+        }
+    }
+}
