@@ -63,7 +63,7 @@ namespace CyveTix.Synergy
 
         public bool ShouldShowBanner(string id)
         {
-            var currentView = (Application.Current as Core.App.CalvetroApplication).GetCurrentPageView()?.CurrentView;
+            var currentView = (Application.Current as CyveTix.App.CalvetroApplication).GetCurrentPageView()?.CurrentView;
 
             if(currentView != null)
             {

@@ -65,7 +65,7 @@ namespace CyveTix.Synergy
             registrator.Register<IImageEngine, ImageEngine>();
             registrator.Register<IBaseImageEngine, ImageEngine>();
             registrator.Register<IImageDataSource, ImageDataSource>();
-            registrator.Register<Core.DataSources.Interfaces.IConnection, Connection>();
+            registrator.Register<CyveTix.DataSources.Interfaces.IConnection, Connection>();
             registrator.Register<ISettingsDataSource, SettingsDataSource>();
             registrator.Register<ISystemInfoRepository, SystemInfoRepository>();
 
