@@ -1,13 +1,11 @@
+using CyveTix.Models;
 using DryIoc;
-using CyveTix.App.ExtensionMethods;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.App.Models;
 using CyveTix.App.Models.Chat;
-using CyveTix.App.Response;
 using CyveTix.Synergy.DataSources;
 using CyveTix.Synergy.Interfaces;
-using CyveTix.Synergy.Messages;
 using CyveTix.Synergy.ViewModels.Chat;
 using System;
 using System.IO;

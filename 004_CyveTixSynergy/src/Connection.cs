@@ -1,6 +1,7 @@
+using CyveTix.Models;
+using CyveTix.Repositories.Interfaces;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
-using CyveTix.Base.Extensions;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Exceptions;
 using CyveTix.Synergy.DataSources;

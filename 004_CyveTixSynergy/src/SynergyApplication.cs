@@ -1,3 +1,5 @@
+using CyveTix.DataSources.Interfaces;
+using CyveTix.Repositories.Interfaces;
 using DryIoc;
 using CyveTix.App.DataSources;
 using CyveTix.App.Helpers;
@@ -9,7 +11,6 @@ using CyveTix.App.Views.WebViewer;
 using CyveTix.App.ViewModels;
 using CyveTix.App.ViewModels.UserSettings;
 using CyveTix.App.ViewModels.WebViewer;
-using CyveTix.Base.ViewModels;
 using CyveTix.DataSources;
 using CyveTix.Synergy.Controls.ViewModels;
 using CyveTix.Synergy.Controls.Views;

@@ -1,7 +1,7 @@
+using CyveTix.Models;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.Helpers.Collections;
-using CyveTix.Synergy.Extensions;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Synergy.Models;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using CyveTix.Models;
 using DryIoc;
 using CyveTix.App;
 using CyveTix.DataSources;

@@ -1,3 +1,4 @@
+using CyveTix.Models;
 using CyveTix.App.DataModels.Chat;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models.Chat;

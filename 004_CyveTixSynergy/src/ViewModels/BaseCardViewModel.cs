@@ -1,3 +1,4 @@
+using CyveTix.Models;
 using CyveTix.App.Constants;
 using CyveTix.App.Controls.CellModels;
 using CyveTix.App.Helpers;

@@ -1,3 +1,5 @@
+using CyveTix.Models;
+using CyveTix.Repositories.Interfaces;
 using System;
 using System.Windows.Input;
 using CyveTix.App.Controls.ViewModels;

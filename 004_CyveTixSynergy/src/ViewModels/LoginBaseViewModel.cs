@@ -1,3 +1,5 @@
+using CyveTix.Models;
+using CyveTix.Repositories.Interfaces;
 using System;
 using System.Threading.Tasks;
 using CyveTix.App.Helpers;

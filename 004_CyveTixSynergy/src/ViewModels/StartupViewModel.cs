@@ -1,3 +1,4 @@
+using CyveTix.Repositories.Interfaces;
 using System;
 using System.Globalization;
 using System.Linq;
@@ -26,7 +27,7 @@ namespace CyveTix.Synergy.ViewModels
     {
         readonly INavigationService _navigationService;
         private readonly ISystemInfoRepository _systemInfoRepository;
-        private readonly DataSources.ISettingsDataSource _settingsDataSource;
+        private readonly ISettingsDataSource _settingsDataSource;
         private readonly ISynergyConnection _synergyConnection;
         private readonly ISqlDataSource _sqlDataSource;
         private readonly IApplicationInfo _applicationInfo;
@@ -39,7 +40,7 @@ namespace CyveTix.Synergy.ViewModels
         public StartupViewModel(
             INavigationService navigationService,
             ISystemInfoRepository systemInfoRepository,
-            DataSources.ISettingsDataSource settingsDataSource,
+            ISettingsDataSource settingsDataSource,
             ISynergyConnection synergyConnection,
             ISqlDataSource sqlDataSource,
             IApplicationInfo applicationInfo,

@@ -1,3 +1,5 @@
+using CyveTix.Models;
+using CyveTix.Repositories.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -865,7 +867,7 @@ namespace CyveTix.Synergy.ViewModels
         /// <summary>
         /// The version check is inclusive, so a version equal to the minimum is valid.
         /// </summary>
-        private bool IsServerValid(Models.ServerInfo serverInfo, double minimumVersion)
+        private bool IsServerValid(ServerInfo serverInfo, double minimumVersion)
         {
             if (serverInfo.ServerVersion >= minimumVersion)
             {

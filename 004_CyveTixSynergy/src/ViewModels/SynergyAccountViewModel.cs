@@ -1,5 +1,7 @@
 namespace CyveTix.Synergy.ViewModels
 {
+    using CyveTix.Models;
+    using CyveTix.Repositories.Interfaces;
     using System;
     using System.IO;
     using System.Runtime.CompilerServices;
@@ -7,11 +9,8 @@ namespace CyveTix.Synergy.ViewModels
     using CyveTix.App.Constants;
     using CyveTix.App.Controls.CellModels;
     using CyveTix.App.Controls.ViewModels;
-    using CyveTix.App.Extensions;
     using CyveTix.App.Helpers;
     using CyveTix.App.Interfaces;
-    using CyveTix.App.Services;
-    using CyveTix.App.ViewModels.Base;
     using CyveTix.Synergy.DataSources;
     using CyveTix.Synergy.Interfaces;
     using CyveTix.Synergy.Models;

@@ -1,3 +1,4 @@
+using CyveTix.Models;
 using System.Linq;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;

@@ -1,6 +1,3 @@
-using CyveTix.Synergy.Config.Auth;
-using CyveTix.Synergy.Config.Pickups;
-using CyveTix.Synergy.Session;
 using CyveTix.Synergy.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,7 +1,6 @@
 using CyveTix.App.Helpers;
 using System.Windows.Input;
 using CyveTix.App.Models.Chat;
-using CyveTix.App.Pages;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using CyveTix.App.Controls.CellModels;
-using CyveTix.App.EventArguments;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.App.ViewModels.BaseClasses;

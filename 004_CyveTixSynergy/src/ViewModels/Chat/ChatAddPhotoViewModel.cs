@@ -1,3 +1,4 @@
+using CyveTix.Models;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,3 +1,5 @@
+using CyveTix.Models;
+using CyveTix.DataSources.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;

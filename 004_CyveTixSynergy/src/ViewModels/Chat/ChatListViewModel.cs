@@ -1,3 +1,4 @@
+using CyveTix.Models;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -11,7 +12,6 @@ using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.App.Models;
 using CyveTix.App.Models.Chat;
-using CyveTix.App.Models.Interfaces;
 using CyveTix.Synergy.Controls.CellModels;
 using CyveTix.Synergy.DataModels;
 using CyveTix.Synergy.Interfaces;

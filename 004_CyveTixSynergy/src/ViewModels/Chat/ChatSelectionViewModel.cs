@@ -1,7 +1,7 @@
+using CyveTix.Models;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
 using CyveTix.App.Models.Chat;
-using CyveTix.App.Models.Interfaces;
 using CyveTix.Synergy.Controls.CellModels;
 using CyveTix.Synergy.Interfaces;
 using CyveTix.Synergy.Repositories;

@@ -1,3 +1,4 @@
+using CyveTix.Models;
 using System.Windows.Input;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;

@@ -1,3 +1,4 @@
+using CyveTix.Models;
 using System.IO;
 using System.Windows.Input;
 using CyveTix.App.Constants;

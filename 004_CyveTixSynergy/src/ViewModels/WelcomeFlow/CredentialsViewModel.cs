@@ -1,3 +1,4 @@
+using CyveTix.Repositories.Interfaces;
 using System;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -11,7 +12,6 @@ using System.Linq;
 using CyveTix.DataSources;
 using System.IO;
 using System.Net.Http;
-using CyveTix.App.Exceptions;
 using CyveTix.App.Constants;
 using CyveTix.App.ViewModels;
 using CyveTix.Helpers;

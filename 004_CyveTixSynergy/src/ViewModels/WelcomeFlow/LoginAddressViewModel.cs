@@ -1,3 +1,4 @@
+using CyveTix.Repositories.Interfaces;
 using CyveTix.App;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;

@@ -1,5 +1,5 @@
+using CyveTix.Repositories.Interfaces;
 using CyveTix.App.Helpers;
-using CyveTix.Synergy.Extensions;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Synergy.DataSources;
 using CyveTix.Synergy.Interfaces;

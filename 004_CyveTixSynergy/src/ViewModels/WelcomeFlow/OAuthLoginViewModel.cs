@@ -1,3 +1,4 @@
+using CyveTix.Models;
 using System;
 using System.Security.Cryptography;
 using System.Text;

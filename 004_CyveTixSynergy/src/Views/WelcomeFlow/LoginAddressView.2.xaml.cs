@@ -4,7 +4,6 @@ using CyveTix.App.Constants;
 using CyveTix.App.Controls;
 using CyveTix.App.Controls.Behaviors;
 using CyveTix.App.Interfaces;
-using CyveTix.Logging;
 using CyveTix.Synergy.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,6 +1,5 @@
 using CyveTix.App.Controls;
 using CyveTix.App.Controls.Behaviors;
-using CyveTix.App.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
