@@ -15,6 +15,12 @@ namespace CyveTix.Synergy.Views
         {
             // Must run first; named elements from the markup are null until it returns.
             InitializeComponent();
+            BindableLayout.SetItemTemplate(PushOptions, new DataTemplate(() => new PushOptionsTemplateLoader { parentValues = new object[] { this } }.LoadDataTemplate()));
+        }
+
+        private sealed partial class PushOptionsTemplateLoader
+        {
+            internal object[] parentValues;
         }
     }
 }
