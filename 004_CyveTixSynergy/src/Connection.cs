@@ -53,7 +53,7 @@ namespace CyveTix.Synergy
             return decision;
         }
 
-        public void ForceLogout()
+        public Task ForceLogout()
         {
             if (Xamarin.Forms.Application.Current is App.CalvetroApplication app)
             {
@@ -78,6 +78,7 @@ namespace CyveTix.Synergy
                 _securityHandler.IsEnabled = false;
             }
             _navigationService.SetNavigationPage<App.ViewModels.IWelcomeViewModel>(null);
+            return Task.CompletedTask;
         }
 
         public async Task HandleAuthenticationException(CalvetroAuthenticationException authEx)

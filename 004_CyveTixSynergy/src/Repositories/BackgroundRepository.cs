@@ -27,6 +27,10 @@ namespace CyveTix.Synergy.Repositories
     /// </summary>
     public class MockTranslationEngine: ITranslationEngine
     {
+        public void ClearTerms()
+        {
+        }
+
         public void AddTerms(System.Collections.Generic.Dictionary<string, string> terms)
         {
             
@@ -60,12 +64,17 @@ namespace CyveTix.Synergy.Repositories
     {
         public PingResult HandlePingException(Exception ex)
         {
-            return new PingResult() { Status = PingStatus.ServerNotReached };
+            return new PingResult() { Status = PingStatus.Failed };
         }
 
         public void RemoveCookies()
         {
             
+        }
+
+        public WebProxy GetProxySettings()
+        {
+            return null;
         }
     }
 

@@ -918,14 +918,14 @@ namespace CyveTix.Synergy.ViewModels
 
             switch (result.Status)
             {
-                case PingStatus.OK:
+                case PingStatus.Success:
                 // Both statuses count as reachable. AllowSelfSigned is the outcome once
                 // self-signed certificates are permitted.
                 case PingStatus.AllowSelfSigned:
 
                     _authenticationScheme = result.AuthenticationScheme;
                     return true;
-                case PingStatus.ErrorNotTrusted:
+                case PingStatus.CertificateError:
 
                     var message = Translator.NonTranslate("The certificate for this server is invalid. You might be connecting to a server " +
                                                           "that is pretending to be " + url + " which could put your confidential information at risk. " +
@@ -943,8 +943,8 @@ namespace CyveTix.Synergy.ViewModels
                     // don't allow => invalid url
                     SettingsDataSource.AllowSelfSignedCertificates = false;
                     return false;
-                case PingStatus.ErrorInvalid:
-                case PingStatus.ErrorUnknown:
+                case PingStatus.Failed:
+                case PingStatus.Unknown:
                     SettingsDataSource.AllowSelfSignedCertificates = false;
                     return false;
                 default:

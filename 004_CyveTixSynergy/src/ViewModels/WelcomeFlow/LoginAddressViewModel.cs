@@ -374,7 +374,7 @@ namespace CyveTix.Synergy.ViewModels.WelcomeFlow
 
                     switch (status)
                     {
-                        case PingStatus.Ok:
+                        case PingStatus.Success:
                             var parameter = new LoginCredentialParameter
                             {
                                 Username = _username,
@@ -384,7 +384,7 @@ namespace CyveTix.Synergy.ViewModels.WelcomeFlow
 
                             await _navigationService.NavigateTo<ILoginCredentialViewModel>(parameter);
                             break;
-                        case PingStatus.NeedForDeveloper:
+                        case PingStatus.Fid:
                             await Utilities.ShowMessage("Auth", "It appears you are using FID, please use the QR button to continue the login process.");
                             break;
                         default:
@@ -492,10 +492,10 @@ namespace CyveTix.Synergy.ViewModels.WelcomeFlow
 
             switch (ping.Status)
             {
-                case PingStatus.Ok:
+                case PingStatus.Success:
                     _authenticationScheme = ping.AuthenticationScheme;
                     return ping.Status;
-                case PingStatus.UriCertificateNotValid:
+                case PingStatus.CertificateError:
                     var message = Translator.NonTranslate("The certificate for this server is invalid. You might be connecting to a server that is pretending to be " +
                                     $"{url}" +
                                    " which could put your confidential information at risk. Would you like to connect to the server anyway?");
@@ -509,9 +509,9 @@ namespace CyveTix.Synergy.ViewModels.WelcomeFlow
                     // this single ping.
                     _settingsDataSource.AllowSelfSignedCertificates = true;
                     return await CheckPingAsync(url);
-                case PingStatus.Unavailable:
+                case PingStatus.Failed:
                 case PingStatus.AuthenticationNotSupported:
-                case PingStatus.NeedForDeveloper:
+                case PingStatus.Fid:
                     return ping.Status;
                 default:
                     throw new ArgumentOutOfRangeException();
