@@ -1,4 +1,3 @@
-using CyveTix.Models;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -11,6 +10,7 @@ using CyveTix.App.Models;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers.Collections;
 using CyveTix.Synergy.DataSources.Interfaces;
+using CyveTix.Models;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Synergy.Interfaces;
 using CyveTix.Synergy.Themes;

@@ -1,4 +1,3 @@
-using CyveTix.Models;
 using DryIoc;
 using CyveTix.App;
 using CyveTix.DataSources;
@@ -8,6 +7,7 @@ using CyveTix.Exceptions;
 using CyveTix.Helpers;
 using CyveTix.Repositories;
 using CyveTix.Synergy.DataModels;
+using CyveTix.Models;
 using CyveTix.Synergy.DataSources;
 using CyveTix.Synergy.Interfaces;
 using CyveTix.Synergy.Models;
@@ -64,7 +64,7 @@ namespace CyveTix.Synergy.Repositories
     {
         public PingResult HandlePingException(Exception ex)
         {
-            return new PingResult() { Status = PingStatus.Failed };
+            return new PingResult() { Status = PingStatus.ServerNotReached };
         }
 
         public void RemoveCookies()

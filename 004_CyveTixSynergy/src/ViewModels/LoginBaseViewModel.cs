@@ -1,4 +1,3 @@
-using CyveTix.Models;
 using CyveTix.Repositories.Interfaces;
 using System;
 using System.Threading.Tasks;
@@ -7,6 +6,7 @@ using CyveTix.App.ViewModels;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.DataSources;
 using CyveTix.DataSources.Interfaces;
+using CyveTix.Models;
 using CyveTix.Synergy.DataSources;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Synergy.Interfaces;
