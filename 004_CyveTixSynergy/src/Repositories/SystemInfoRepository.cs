@@ -109,7 +109,7 @@ namespace CyveTix.Synergy.Repositories
 
         public async Task InitialiseTranslations(string language)
         {
-            var terms = await _dataSource.GetListAsync<TermData>(EntityService + "Term?$filter=Language eq '" + language?.Replace("'", "''") + "'", CancellationTokenSource.Token);
+            var terms = await _dataSource.GetListAsync<TermData>(EntityService + "Translation?$filter=Language eq '" + language?.Replace("'", "''") + "'", CancellationTokenSource.Token);
             if (terms != null)
             {
                 _translationEngine.ApplyTranslations(terms.Select(term => new TranslationItem { Id = term.Id, Description = term.Description }).ToList());
@@ -118,7 +118,8 @@ namespace CyveTix.Synergy.Repositories
 
         /// <summary>
         /// Asks the server for the named settings of one module. Each value is the setting's first
-        /// value, converted to the type the caller asked for; a setting without a value is null.
+        /// value, converted to the type the caller asked for; a setting without a value, or one the server
+        /// does not know, is null.
         /// </summary>
         public async Task<SynergySettingsCollection> GetSynergySettings(string module, Dictionary<string, Type> settings)
         {
@@ -140,6 +141,12 @@ namespace CyveTix.Synergy.Repositories
                     Name = setting.SettingName,
                     Value = value == null || type == null || type == typeof(string) ? value : Convert.ChangeType(value, Nullable.GetUnderlyingType(type) ?? type, CultureInfo.InvariantCulture)
                 });
+            }
+
+            // Every setting asked for is in the collection, so callers may read its Value.
+            foreach (var name in settings.Keys.Where(name => !collection.Contains(name)))
+            {
+                collection.Add(new SynergySetting { Name = name });
             }
 
             return collection;
