@@ -12,6 +12,7 @@ using CyveTix.App.ViewModels;
 using CyveTix.App.ViewModels.UserSettings;
 using CyveTix.App.ViewModels.WebViewer;
 using CyveTix.DataSources;
+using CyveTix.Repositories;
 using CyveTix.Synergy.Controls.ViewModels;
 using CyveTix.Synergy.Controls.Views;
 using CyveTix.Synergy.DataSources;
