@@ -1,13 +1,11 @@
+using CyveTix.Models;
 using DryIoc;
-using CyveTix.App.ExtensionMethods;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.App.Models;
 using CyveTix.App.Models.Chat;
-using CyveTix.App.Response;
 using CyveTix.Synergy.DataSources;
 using CyveTix.Synergy.Interfaces;
-using CyveTix.Synergy.Messages;
 using CyveTix.Synergy.ViewModels.Chat;
 using System;
 using System.IO;
@@ -63,7 +61,7 @@ namespace CyveTix.Synergy
 
         public bool ShouldShowBanner(string id)
         {
-            var currentView = (Application.Current as Core.App.CalvetroApplication).GetCurrentPageView()?.CurrentView;
+            var currentView = (Application.Current as CyveTix.App.CalvetroApplication).GetCurrentPageView()?.CurrentView;
 
             if(currentView != null)
             {
