@@ -661,7 +661,7 @@ namespace TorveDor.Document.ViewModels
             {
                 if (await _documentRepository.DeleteDocument(_document.Id))
                 {
-                    Core.App.Helpers.NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Deleted successfully"));
+                    CyveTix.App.Helpers.NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Deleted successfully"));
                     await AfterSave(Parameter.CurrentDocument, false, "Delete");
                 }
             }

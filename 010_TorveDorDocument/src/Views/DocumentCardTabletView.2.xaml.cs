@@ -7,17 +7,11 @@ using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Document.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DocumentCardTabletView : ContentView
     {
-        /// <summary>
-        /// Builds the whole layout in code; the side-bar column width is bound to the view model's
-        /// SideBarColumn value.
-        /// </summary>
-        public DocumentCardTabletView()
-        {
-            InitializeComponent();
-        }
+        private Grid SideBar;
+        private Grid attachmentsContainer;
+        private CollectionView attachmentsList;
 
         /// <summary>
         /// The attachments button sits in the preview column, centered at the bottom.

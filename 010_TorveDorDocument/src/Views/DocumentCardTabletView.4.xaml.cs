@@ -8,8 +8,11 @@ namespace TorveDor.Document.Views
 {
 	public partial class DocumentCardTabletView : ContentView
 	{
-		private sealed partial class h
+		private sealed partial class AttachmentItemTemplate
 		{
+			internal DocumentCardTabletView root;
+			internal object[] parentValues;
+
 			internal object LoadDataTemplate()
 			{
 				// Builds one attachment tile. Children are added in order, so later ones draw on

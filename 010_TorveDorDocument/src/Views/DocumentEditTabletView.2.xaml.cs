@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Document.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DocumentEditTabletView : ContentView
     {
         private Grid SideBar;
@@ -17,15 +16,6 @@ namespace TorveDor.Document.Views
         private FlexLayout editorContainer;
         private RadRichTextEditorToolbar richTextToolbar;
         private RadRichTextEditor editor;
-
-        /// <summary>
-        /// The view is built entirely in code by the private InitializeComponent below. Every
-        /// binding path resolves against the BindingContext that the view inherits.
-        /// </summary>
-        public DocumentEditTabletView()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Root layout has an auto-height header row and a star row for the body. Column 0 takes
@@ -278,7 +268,7 @@ namespace TorveDor.Document.Views
                     Span = 1,
                     HorizontalItemSpacing = 1
                 },
-                ItemTemplate = new DataTemplate(CreateAttachmentItemView),
+                ItemTemplate = new DataTemplate(CreateAttachmentTemplate),
                 StyleId = "attachmentsList"
             };
             attachmentsList.SetDynamicResource(VisualElement.BackgroundColorProperty, "ListBackgroundColor");

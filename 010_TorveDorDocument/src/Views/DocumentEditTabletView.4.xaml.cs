@@ -7,30 +7,8 @@ using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Document.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DocumentEditTabletView : ContentView
 	{
-		/// <summary>
-		/// Wires the rich text editor into the view model once a view model is bound, so the editor
-		/// control itself never needs to know about the view model.
-		/// </summary>
-		public DocumentEditTabletView()
-		{
-			InitializeComponent();
-			// Listens on attachmentsList rather than on this view, and reacts only when its
-			// binding context is a DocumentEditViewModel; any other context is ignored.
-			this.attachmentsList.BindingContextChanged += (object sender, System.EventArgs args) =>
-			{
-				if (BindingContext is DocumentEditViewModel model)
-				{
-					// The reference is handed over before the content is read, so the model holds
-					// the editor and its current HTML together from the first binding.
-					model.RichTextRef = richTextEditor;
-					model.RichTextContent = richTextEditor.CalvetroHtml;
-				}
-			};
-		}
-
 		/// <summary>
 		/// Builds one attachment tile. Children are added in z-order: icon, preview, name badge,
 		/// delete button, then the loading overlay on top, so while loading the overlay covers and

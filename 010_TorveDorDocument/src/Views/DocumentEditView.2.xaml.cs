@@ -3,8 +3,6 @@ namespace TorveDor.Document.Views
     using CyveTix.App;
     using CyveTix.App.Controls;
     using CyveTix.App.Helpers;
-    using CyveTix.App.Services;
-    using CyveTix.App.Services.Extensions;
     using CyveTix.Synergy.Controls.Controls.CellModels;
     using TorveDor.Document.ViewModels;
 
@@ -13,7 +11,6 @@ namespace TorveDor.Document.Views
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DocumentEditView : ContentView
     {
         private FlexLayout editorContainer;
@@ -21,14 +18,6 @@ namespace TorveDor.Document.Views
         private RadRichTextEditor editor;
         private Grid attachmentsContainer;
         private CollectionView attachmentsList;
-
-        public DocumentEditView()
-        {
-            this.InitializeComponent();
-
-            // Hardware back is routed to the same cancel command as the title bar button.
-            AppServices.HardwareButtonService.HardwareBackPressed += this.HardwareButtonService_HardwareBackPressedAction;
-        }
 
         private void InitializeComponent()
         {
@@ -246,7 +235,7 @@ namespace TorveDor.Document.Views
                     VerticalItemSpacing = 1,
                     HorizontalItemSpacing = 1
                 },
-                ItemTemplate = new DataTemplate(this.LoadAttachmentItemTemplate)
+                ItemTemplate = new DataTemplate(this.LoadAttachmentTemplate)
             };
             this.attachmentsList.SetDynamicResource(BackgroundColorProperty, "ListBackgroundColor");
             this.attachmentsList.SetBinding(ItemsView.ItemsSourceProperty, "Attachments");
@@ -267,56 +256,6 @@ namespace TorveDor.Document.Views
             rootGrid.Children.Add(bottomSeparator);
 
             this.Content = rootGrid;
-        }
-
-        private void HardwareButtonService_HardwareBackPressedAction()
-        {
-            // Runs only when the view model is a DocumentEditViewModel whose cancel command exists
-            // and reports it can execute; otherwise the back press is ignored here.
-            if ((this.BindingContext as DocumentEditViewModel)?.CancelButton?.Command?.CanExecute() == true)
-            {
-                (this.BindingContext as DocumentEditViewModel)?.CancelButton?.Command?.Execute();
-            }
-        }
-
-        /// <summary>
-        /// Called by the framework when the parent of the view has changed.
-        /// </summary>
-        protected override async void OnParentSet()
-        {
-            base.OnParentSet();
-
-            // Parent is null when the view is removed, so the permission check runs only on
-            // attach.
-            if (this.Parent != null)
-            {
-                // Without document-create permission the user sees an alert, then the view model's
-                // exit actions run.
-                if (!AppServices.ActionKeyService.IsPermitted(FeatureFlags.Document_Create))
-                {
-                    await AppServices.MessageService.ShowAlertAsync(AppResources.InsufficientPermissions);
-                    (this.BindingContext as DocumentEditViewModel)?.ExecuteCommonActionsForExit();
-                }
-            }
-        }
-
-        /// <summary>
-        /// Called by the framework when the binding context has changed.
-        /// </summary>
-        protected override void OnBindingContextChanged()
-        {
-            base.OnBindingContextChanged();
-
-            if (this.BindingContext is DocumentEditViewModel viewModel)
-            {
-                // After the document action executes, the view exits first and the fields are
-                // reloaded afterwards.
-                viewModel.Document.OnExecuted = async (f) =>
-                {
-                    await DocumentEditViewModel.ExitView(true);
-                    viewModel.LoadFields();
-                };
-            }
         }
     }
 }

@@ -4,14 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Document.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DocumentEditView : ContentView
     {
-        public DocumentEditView()
-        {
-            InitializeComponent ();
-        }
-
         /// <summary>
         /// Builds one attachment tile in code; each call returns a fresh Grid, so every item gets
         /// its own view tree. Children are added in draw order: icon, preview, name badge, delete

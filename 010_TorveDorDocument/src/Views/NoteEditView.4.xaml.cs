@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Document.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NoteEditView : NoteEditContentView
     {
         /// <summary>

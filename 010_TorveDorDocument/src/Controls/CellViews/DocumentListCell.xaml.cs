@@ -5,7 +5,7 @@ using Xamarin.Forms.Xaml;
 namespace TorveDor.Document.Controls.CellViews
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class DocumentListCell : Core.App.Controls.NonTappableViewCell
+    public partial class DocumentListCell : CyveTix.App.Controls.NonTappableViewCell
     {
         public DocumentListCell()
         {
