@@ -1,4 +1,3 @@
-using CyveTix.Utilities;
 using Newtonsoft.Json;
 using System;
 

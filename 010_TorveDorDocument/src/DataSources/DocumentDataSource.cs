@@ -3,7 +3,6 @@ using CyveTix.DataSources.DataModels;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Exceptions;
 using CyveTix.Helpers;
-using TorveDor.Document.DataSources.Models.ODataModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.DataSources.Interfaces;
-using TorveDor.Document.DataSources.Interfaces;
 using TorveDor.Document.ViewModels;
 
 namespace TorveDor.Document.DataSources

@@ -1,5 +1,4 @@
 using CyveTix.App.Controls.ViewModels;
-using CyveTix.Global;
 using TorveDor.Document.ViewModels;
 
 namespace TorveDor.Document.DataSources

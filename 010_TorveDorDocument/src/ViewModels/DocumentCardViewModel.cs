@@ -15,7 +15,6 @@ using CyveTix.App.Interfaces;
 using CyveTix.App.Models;
 using CyveTix.App.Models.Chat;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.App.Views.Pages.Base;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using CyveTix.Helpers.Collections;

@@ -14,7 +14,6 @@ using CyveTix.App.Interfaces;
 using CyveTix.App.Models;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Exceptions;
-using CyveTix.Extensions;
 using CyveTix.Helpers;
 using CyveTix.Helpers.Collections;
 using CyveTix.Synergy.Controls.CellModels;

@@ -8,7 +8,6 @@ using CyveTix.App.Models.Chat;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Helpers;
 using CyveTix.Synergy.Interfaces;
-using CyveTix.Synergy.Interfaces.Bridge;
 using CyveTix.Synergy.ViewModels.Chat;
 using TorveDor.Document.Controls.CellModels;
 using TorveDor.Document.Models;

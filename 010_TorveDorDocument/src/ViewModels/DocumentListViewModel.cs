@@ -13,7 +13,6 @@ using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.App.ViewModels.WebViewer;
 using CyveTix.Helpers;
 using CyveTix.Helpers.Collections;
-using CyveTix.Helpers.Interfaces;
 using CyveTix.Synergy.Interfaces;
 using TorveDor.Document.Constants;
 using TorveDor.Document.Controls.CellModels;

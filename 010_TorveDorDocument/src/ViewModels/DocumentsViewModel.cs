@@ -15,4 +15,15 @@ namespace TorveDor.Document.ViewModels
         View,
         Edit
     }
+
+    /// <summary>
+    /// Which card a document list row opens: notes (type 86) open the note editor, payroll slips
+    /// (type 4) their slip, any other type the document card.
+    /// </summary>
+    public enum DocumentType
+    {
+        Document,
+        NotesCard,
+        PayrollCard
+    }
 }

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Document.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NoteEditView : NoteEditContentView
     {
         private Grid attachmentsContainer;
@@ -14,11 +13,6 @@ namespace TorveDor.Document.Views
         private FlexLayout editorContainer;
         private RadRichTextEditorToolbar richTextToolbar;
         private RadRichTextEditor editor;
-
-        public NoteEditView()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Layout is built in code. The attachments list shares row 1 with the header and covers it
@@ -130,8 +124,8 @@ namespace TorveDor.Document.Views
                 ItemSizingStrategy = ItemSizingStrategy.MeasureFirstItem,
                 AutomationId = "NoteEditView_ctrlCollection",
                 ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Horizontal) { ItemSpacing = 1 },
-                ItemTemplate = new DataTemplate(LoadAttachmentItemTemplate),
-                FooterTemplate = new DataTemplate(LoadAttachmentsFooterTemplate),
+                ItemTemplate = new DataTemplate(LoadDataTemplate),
+                FooterTemplate = CreateAddImageTemplate(),
                 StyleId = "attachmentsList"
             };
             attachmentsList.SetDynamicResource(BackgroundColorProperty, "NeutralSuperLight");

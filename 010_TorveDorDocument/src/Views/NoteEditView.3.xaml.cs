@@ -30,11 +30,10 @@ namespace TorveDor.Document.Views
                 NumberOfTapsRequired = 1
             };
             // The open command lives on the list's context, not the item's, so the binding is
-            // sourced from "attachmentsList"; if that element is not found by name, tapping does
-            // nothing.
+            // sourced from attachmentsList.
             tapGestureRecognizer.SetBinding(
                 TapGestureRecognizer.CommandProperty,
-                new Binding("BindingContext.AttachmentSelectedCommand", source: this.FindByName<object>("attachmentsList")));
+                new Binding("BindingContext.AttachmentSelectedCommand", source: attachmentsList));
             // "." hands the whole item to the command so it knows which attachment was tapped.
             tapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
             attachmentImage.GestureRecognizers.Add(tapGestureRecognizer);

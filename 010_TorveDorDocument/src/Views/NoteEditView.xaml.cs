@@ -12,9 +12,6 @@ namespace TorveDor.Document.Views
 		public NoteEditView()
 		{
 			InitializeComponent();
-			// The add-image tile follows the attachments, bound to this view's model.
-			attachmentsList.FooterTemplate = CreateAddImageTemplate();
-			attachmentsList.SetBinding(StructuredItemsView.FooterProperty, new Binding("."));
 		}
 
 		protected override void OnBindingContextChanged()

@@ -1,6 +1,5 @@
 using CyveTix.App;
 using TorveDor.Document.Models;
-using TorveDor.Document.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CyveTix.App.Controls;
