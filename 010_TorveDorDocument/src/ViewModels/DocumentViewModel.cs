@@ -20,4 +20,14 @@ namespace TorveDor.Document.ViewModels
         Opportunity,
         None
     }
+
+    /// <summary>
+    /// The segments of the document editor, by their identifiers 0, 1 and 2.
+    /// </summary>
+    public enum SegmentNames
+    {
+        Body,
+        Attachments,
+        Properties
+    }
 }
