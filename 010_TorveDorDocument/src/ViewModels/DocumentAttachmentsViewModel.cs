@@ -138,7 +138,7 @@ namespace TorveDor.Document.ViewModels
 
                 try
                 {
-                    if (cell.Item.AttachmentType == AttachmentType.Attachment)
+                    if (cell.Item.AttachmentType == AttachmentType.Local)
                     {
                         // Downloads the file using document id, attachment id and file name, then
                         // hands it to the platform to open.

@@ -27,11 +27,9 @@ using TorveDor.Document.Controls.ViewModels;
 using TorveDor.Document.Models;
 using TorveDor.Document.Repositories;
 using TorveDor.Document.Views;
-using Telerik.XamarinForms.RichTextEditorRenderer;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using DocumentProperty = TorveDor.Document.Models.DocumentProperty;
 
 namespace TorveDor.Document.ViewModels
 {

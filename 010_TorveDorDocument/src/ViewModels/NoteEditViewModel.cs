@@ -69,7 +69,7 @@ namespace TorveDor.Document.ViewModels
 
             AttachmentsCommand = new Command(() => IsAttachmentsVisible = !IsAttachmentsVisible);
             AddImageCommand = new Command(() => _uploadOptions.Show());
-            AttachmentSelectedCommand = new Command<object>(HandleAttachmentSelectedCommand);
+            AttachmentSelectedCommand = new Command(HandleAttachmentSelectedCommand);
 
             AttachmentsLabel = Translator.Translate("445", "Attachments");
             ExpandIcon = SvgIconLoader.GetStream(CoreIcons.ChevronDown);
@@ -240,7 +240,7 @@ namespace TorveDor.Document.ViewModels
                 IsAttachment = !isImage,
                 IsLoading = true,
                 DeleteIconSource = DeleteIcon,
-                DeleteImageCommand = new Command<AttachmentItem>(HandleDeleteImageCommand)
+                DeleteImageCommand = new Command(item => HandleDeleteImageCommand((AttachmentItem)item))
             };
         }
 
