@@ -15,7 +15,6 @@ using CyveTix.App.Interfaces;
 using CyveTix.App.Models;
 using CyveTix.App.Models.Chat;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.App.Views.Pages.Base;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using CyveTix.Helpers.Collections;
@@ -28,11 +27,9 @@ using TorveDor.Document.Controls.ViewModels;
 using TorveDor.Document.Models;
 using TorveDor.Document.Repositories;
 using TorveDor.Document.Views;
-using Telerik.XamarinForms.RichTextEditorRenderer;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using DocumentProperty = TorveDor.Document.Models.DocumentProperty;
 
 namespace TorveDor.Document.ViewModels
 {
