@@ -75,8 +75,8 @@ namespace TorveDor.Request
 
             // The same loader is keyed under both "Request" and "Appointment", so either entity
             // name opens a request by Guid.
-            registrator.Register<IEntityLoader<Guid>, BaseRequestLoader>("Request");
-            registrator.Register<IEntityLoader<Guid>, BaseRequestLoader>("Appointment");
+            registrator.Register<IEntityLoader<Guid>, BaseRequestLoader>(serviceKey: "Request");
+            registrator.Register<IEntityLoader<Guid>, BaseRequestLoader>(serviceKey: "Appointment");
 
             registrator.Register<IChatEntityHandler, RequestChatHandler>();
 
@@ -97,7 +97,7 @@ namespace TorveDor.Request
             registrator.RegisterPopupViewModel<IDurationPickerViewModel, DurationPickerViewModel, DurationPickerView>();
 
             // Hour entries are loaded by their own loader under the "HourEntry" key.
-            registrator.Register<IEntityLoader<Guid>, HourEntryRequestLoader>("HourEntry");
+            registrator.Register<IEntityLoader<Guid>, HourEntryRequestLoader>(serviceKey: "HourEntry");
 
         }
 
