@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using CyveTix.App.Helpers;
-using TorveDor.Request.ViewModels.DTO;
 
 namespace TorveDor.Request.Views
 {

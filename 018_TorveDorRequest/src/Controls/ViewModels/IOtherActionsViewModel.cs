@@ -1,0 +1,6 @@
+namespace TorveDor.Request.Controls.ViewModels
+{
+    public interface IOtherActionsViewModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace TorveDor.Request.HourEntry.Controls.ViewModels
+{
+    public interface IDurationPickerViewModel
+    {
+    }
+}

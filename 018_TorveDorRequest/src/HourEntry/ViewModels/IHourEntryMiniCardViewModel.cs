@@ -1,0 +1,6 @@
+namespace TorveDor.Request.HourEntry.ViewModels
+{
+    public interface IHourEntryMiniCardViewModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace TorveDor.Request.ViewModels
+{
+    public interface ISummaryListViewModel
+    {
+    }
+}
