@@ -131,7 +131,7 @@ namespace TorveDor.Request.DataSources
             get
             {
                 // Defaults to Extended when nothing is stored.
-                return (InboxViewMode)_provider.GetIntValue(InboxListItemViewModeSettingName, (int)InboxViewMode.Extended);
+                return (InboxViewMode)_provider.GetIntValue(InboxListItemViewModeSettingName, (int)InboxViewMode.List);
             }
             set
             {
@@ -143,7 +143,7 @@ namespace TorveDor.Request.DataSources
         {
             get
             {
-                return (RequestViewMode)_provider.GetIntValue(AccountRequestListItemViewModeSettingName, (int)RequestViewMode.Extended);
+                return (RequestViewMode)_provider.GetIntValue(AccountRequestListItemViewModeSettingName, (int)RequestViewMode.List);
             }
             set
             {

@@ -32,7 +32,7 @@ namespace TorveDor.Request.Repositories
         /// action names the step to carry out and actionId picks it, so both should come from the
         /// same action of the request.
         /// </summary>
-        Task<Models.Request> DoAction(Guid requestId, string action, string actionId, IEnumerable<IRequestProperty> requestProperties);
+        Task<Models.Request> DoAction(Guid requestId, string action, string actionId, IEnumerable<IRequestProperty> requestProperties = null);
         /// <summary>
         /// Optional filters default to no filter: null types, all read states, not only overdue,
         /// and action 0.
@@ -52,7 +52,7 @@ namespace TorveDor.Request.Repositories
         /// </summary>
         Task<Guid?> UploadRemarks(string result);
         Task<Models.Request> SaveRemarksToRequest(Guid currentRequestId, IRequestProperty remarksProperty);
-        Task<List<RequestTypeCategory>> GetRequestSummaryList(bool filterSalesRequests, Involvement? involvement, string filterEntity = "", string filter = "");
+        Task<List<RequestTypeCategory>> GetRequestSummaryList(bool filterSalesRequests, Involvement? involvement = null, string filterEntity = "", string filter = "");
         Task<int> GetUnreadCount();
         Task<IEnumerable<AttachmentListItem>> GetAttachmentListAsync(Guid requestId);
         Task<bool> DeleteAttachment(Guid attachmentId);
