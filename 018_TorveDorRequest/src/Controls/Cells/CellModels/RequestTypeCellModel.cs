@@ -1,0 +1,28 @@
+using System;
+using System.Windows.Input;
+using CyveTix.App.Controls;
+using TorveDor.Request.Controls.Cells.CellViews;
+using TorveDor.Request.Models;
+using Xamarin.Forms;
+
+namespace TorveDor.Request.Controls.Cells.CellModels
+{
+    /// <summary>
+    /// A request type that can be chosen from a list; the number shown is the type's id.
+    /// </summary>
+    public class RequestTypeCellModel : BaseCellModel<RequestTypeCell>
+    {
+        public RequestTypeCellModel(RequestType item, Action<RequestTypeCellModel> tapped = null)
+        {
+            Item = item;
+            Description = item.RequestTypeDescription;
+            RequestType = item.ID.ToString();
+            TapCommand = new Command(() => tapped?.Invoke(this));
+        }
+
+        public RequestType Item { get; }
+        public string Description { get; }
+        public string RequestType { get; }
+        public ICommand TapCommand { get; }
+    }
+}

@@ -1,6 +1,0 @@
-namespace TorveDor.Request.Controls.ViewModels
-{
-    public interface IRequestBrowserViewModel
-    {
-    }
-}
