@@ -42,6 +42,7 @@ namespace TorveDor.Request
         public static void Register(IDependencyRegistrator registrator)
         {
             registrator.Register<IRequestSettingsDataSource, RequestSettingsDataSource>();
+            registrator.Register<ICalendarCache, CalendarCache>();
 
             registrator.Register<ICalendarRepository, CalendarRepository>();
             registrator.Register<IRequestEmployeeRepository, RequestEmployeeRepository>();

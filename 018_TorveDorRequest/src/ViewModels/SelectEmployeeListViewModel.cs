@@ -13,7 +13,6 @@ using CyveTix.Helpers;
 using TorveDor.Request.Controls.Cells.CellModels;
 using TorveDor.Request.Models;
 using TorveDor.Request.Repositories;
-using TorveDor.Request.Resources;
 using Xamarin.Forms;
 
 #endregion

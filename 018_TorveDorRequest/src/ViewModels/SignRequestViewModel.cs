@@ -13,7 +13,6 @@ using CyveTix.App.Models;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Exceptions;
 using TorveDor.Request.Constants;
-using TorveDor.Request.InterfaceModules;
 using TorveDor.Request.Repositories;
 using Plugin.DeviceOrientation;
 using Plugin.DeviceOrientation.Abstractions;

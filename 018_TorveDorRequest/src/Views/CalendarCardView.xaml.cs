@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using Telerik.XamarinForms.Input.Calendar;
-using CyveTix.App.Core;
-using TorveDor.Request.Common;
-using TorveDor.Request.Entity;
 using TorveDor.Request.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -4,9 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using CyveTix.App.Constants;
+using CyveTix.App.Controls;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
-using CyveTix.App.ViewModels.BaseClasses;
+using TorveDor.Request.Controls.Views;
 using TorveDor.Request.ViewModels;
 using Xamarin.Forms;
 using Action = TorveDor.Request.Models.Action;
@@ -17,7 +18,7 @@ namespace TorveDor.Request.Controls.ViewModels
     /// The bar under a request card: the step the current stage waits for, Reject, and the other
     /// actions the server offers, each handed to the card that owns the bar.
     /// </summary>
-    public class ActionBarViewModel : BaseViewModel
+    public class ActionBarViewModel : BaseUserControl<ActionBarView, ActionBarViewTablet>
     {
         private readonly IActionBarActions _owner;
         private readonly INavigationService _navigationService;

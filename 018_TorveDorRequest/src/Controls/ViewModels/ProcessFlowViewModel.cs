@@ -283,7 +283,7 @@ namespace TorveDor.Request.Controls.ViewModels
             IsStep1Visible = IsStep2Visible = IsStep3Visible = IsStep4Visible = false;
             Column1Width = Column2Width = Column3Width = Column4Width = new GridLength(0);
 
-            SizeChanged(_view.Width, currentRequest.Stages.Count);
+            SizeChanged(_baseContentView.Width, currentRequest.Stages.Count);
 
             foreach (var stage in currentRequest.Stages)
             {

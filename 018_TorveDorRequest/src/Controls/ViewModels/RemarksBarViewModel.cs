@@ -2,8 +2,9 @@ using System;
 using System.IO;
 using System.Windows.Input;
 using CyveTix.App.Constants;
+using CyveTix.App.Controls;
 using CyveTix.App.Helpers;
-using CyveTix.App.ViewModels.BaseClasses;
+using TorveDor.Request.Controls.Views;
 using TorveDor.Request.Helpers;
 using TorveDor.Request.Interfaces;
 using TorveDor.Request.Models;
@@ -18,7 +19,7 @@ namespace TorveDor.Request.Controls.ViewModels
     /// a remark added on a card in View mode is saved to the request at once, one added while
     /// editing is saved with the request.
     /// </summary>
-    public class RemarksBarViewModel : BaseViewModel, IRemarksCallback
+    public class RemarksBarViewModel : BaseUserControl<RemarksBarView>, IRemarksCallback
     {
         private readonly string _userName;
         private readonly IRequestRepository _requestRepository;

@@ -1,10 +1,10 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using CyveTix.App.Constants;
 using CyveTix.App.Helpers;
-using CyveTix.App.ViewModels.BaseClasses;
 using TorveDor.Request.Helpers;
 using TorveDor.Request.Models;
 using Xamarin.Forms;
@@ -16,8 +16,10 @@ namespace TorveDor.Request.Controls.ViewModels
     /// time. Tapping it opens the one person who acts on it, or the list of people when there are
     /// several or a role.
     /// </summary>
-    public class RequestStepViewModel : BaseViewModel
+    public class RequestStepViewModel : INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
         private static readonly Color PastColor = Color.FromHex("#4CAF50");
         private static readonly Color CurrentColor = Color.FromHex("#1E88E5");
         private static readonly Color FutureColor = Color.FromHex("#E0E0E0");

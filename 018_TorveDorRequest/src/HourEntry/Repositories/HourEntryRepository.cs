@@ -11,7 +11,6 @@ using CyveTix.Repositories;
 using CyveTix.Synergy.DataModels;
 using CyveTix.Synergy.Interfaces;
 using TorveDor.Request.HourEntry.DataModels;
-using TorveDor.Request.HourEntry.DataSources;
 using TorveDor.Request.HourEntry.Models;
 using TorveDor.Request.Models;
 using TorveDor.Request.Repositories;
@@ -360,6 +359,46 @@ namespace TorveDor.Request.HourEntry.Repositories
         /// <summary>
         /// Counts only empty mandatory hour fields, plus the two remark fields.
         /// </summary>
+        /// <summary>
+        /// Realizes the entry as it was planned: the values of the previous step replace the
+        /// request's own, and the planned hours become the realized hours unless realized hours
+        /// were already given. Returns the fields to send with the realize step.
+        /// </summary>
+        private List<IRequestProperty> RealizeAccordingPlanning(Request request, List<IRequestProperty> previousStepProps, bool clearPlannedDuration)
+        {
+            foreach (var property in previousStepProps ?? new List<IRequestProperty>())
+            {
+                if (property == null)
+                {
+                    continue;
+                }
+
+                var index = request.RequestProperties.FindIndex(p => p.Name.Equals(property.Name, StringComparison.OrdinalIgnoreCase));
+                if (index >= 0)
+                {
+                    request.RequestProperties[index] = property;
+                }
+                else
+                {
+                    request.RequestProperties.Add(property);
+                }
+            }
+
+            var planned = request.RequestProperties.FirstOrDefault(p => "DurationInHour".Equals(p.Name, StringComparison.OrdinalIgnoreCase)) as RequestProperty<double?>;
+            var realized = request.RequestProperties.FirstOrDefault(p => "DurationInHourRealized".Equals(p.Name, StringComparison.OrdinalIgnoreCase)) as RequestProperty<double?>;
+            if (realized?.Value == null && planned?.Value != null)
+            {
+                RealizeWithNewDuration(request, planned.Value.Value);
+            }
+
+            if (clearPlannedDuration && planned != null)
+            {
+                planned.Value = null;
+            }
+
+            return request.RequestProperties;
+        }
+
         private static int CountEmptyMandatoryFields(Request currentRequest)
         {
             var i = 0;

@@ -18,12 +18,12 @@ namespace TorveDor.Request.HourEntry.Repositories
         /// When clearPlannedDuration is true the planned duration is cleared as part of realizing;
         /// the previous step properties go with the call.
         /// </summary>
-        Task<RealizeResult> Realize(Guid requestID, List<IRequestProperty> previousStepProps, bool clearPlannedDuration = false);
+        Task<RealizeResult> Realize(Guid requestID, List<IRequestProperty> previousStepProps = null, bool clearPlannedDuration = false);
         /// <summary>
         /// A null duration is allowed by the signature, so callers may realize without giving a new
         /// duration.
         /// </summary>
-        Task<RealizeResult> RealizeWithNewDuration(Guid requestID, double? duration, List<IRequestProperty> previousStepProps, bool clearPlannedDuration = false);
+        Task<RealizeResult> RealizeWithNewDuration(Guid requestID, double? duration, List<IRequestProperty> previousStepProps = null, bool clearPlannedDuration = false);
         Task<int> CountOverdueItems();
         Task<List<CapacityPlanningListItem>> GetCapacityOverdue();
         Task<List<HourEntryListItem>> GetOverdue();

@@ -28,9 +28,7 @@ using TorveDor.Request.Controls.Cells.CellModels;
 using TorveDor.Request.Controls.ViewModels;
 using TorveDor.Request.HourEntry.Controls.CellModels;
 using TorveDor.Request.HourEntry.Controls.ViewModels;
-using TorveDor.Request.HourEntry.Enum;
 using TorveDor.Request.HourEntry.Helpers;
-using TorveDor.Request.HourEntry.Interfaces;
 using TorveDor.Request.HourEntry.Models;
 using TorveDor.Request.HourEntry.Repositories;
 using TorveDor.Request.Models;
@@ -483,7 +481,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                 };
 
                 var realized = await _repository.Realize(CurrentRequest.RequestId, requestProperties, true);
-                if (realized.ResultType == RealizeResultType.Success)
+                if (realized.ResultType == RealizeResult.RealizeResultType.RealizeResultTypeSuccess)
                 {
                     CurrentRequest = realized.Request;
                 }

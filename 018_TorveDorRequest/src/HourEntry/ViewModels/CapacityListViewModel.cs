@@ -13,7 +13,6 @@ using TorveDor.Request.Controls;
 using TorveDor.Request.HourEntry.Controls.CellModels;
 using TorveDor.Request.HourEntry.Controls.ViewModels;
 using TorveDor.Request.HourEntry.Helpers;
-using TorveDor.Request.HourEntry.Interfaces;
 using TorveDor.Request.HourEntry.Models;
 using TorveDor.Request.HourEntry.Repositories;
 using TorveDor.Request.Repositories;

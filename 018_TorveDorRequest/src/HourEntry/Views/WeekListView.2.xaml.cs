@@ -9,6 +9,12 @@ namespace TorveDor.Request.HourEntry.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WeekListView : ContentView
     {
+        public WeekListView()
+        {
+            InitializeComponent();
+            WeekListGroupedList.GroupHeaderTemplate = new DataTemplate(CreateGroupHeaderCell);
+        }
+
         /// <summary>
         /// Builds the header cell for one group. Its labels bind to "GroupHeader" and
         /// "DurationHeader" on the cell's binding context, so the group object must expose those

@@ -8,7 +8,7 @@ namespace TorveDor.Request.HourEntry.Controls.CellViews
     /// XAML for PSACardDataCell - For viewing cell with icon on left side, caption above value, and arrow on right
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class PSACardDataCell : Core.App.Controls.BaseViewCell
+    public partial class PSACardDataCell : CyveTix.App.Controls.BaseViewCell
     {
         public PSACardDataCell()
         {
