@@ -62,7 +62,7 @@ namespace TorveDor.Request.Repositories
         /// to SaveAttachmentToRequest.
         /// </summary>
         Task<Guid?> UploadAttachment(Stream fileStream, IUploadProgress progressListener);
-        Task<AttachmentListItem> SaveAttachmentToRequest(Guid requestId, Guid messageId, string fileName, string extension, bool isNew);
+        Task<AttachmentListItem> SaveAttachmentToRequest(Guid requestId, Guid messageId, string fileName, string extension, bool isNew = false);
         Task<Models.Request> CreateDraftRequest(int requestType, IEnumerable<IRequestProperty> requestProperties);
         void RegisterRequestOpened(string id);
         Task<List<RequestListItem>> SearchRequests(string query, string filterEntity, string filterValue);

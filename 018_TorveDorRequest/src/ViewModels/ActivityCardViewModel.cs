@@ -20,7 +20,7 @@ namespace TorveDor.Request.ViewModels
         public ActivityCardViewModel(
             INavigationService navigationService,
             Repositories.IRequestRepository requestRepository,
-            Core.App.Interfaces.IMediaHandler mediaHandler
+            CyveTix.App.Interfaces.IMediaHandler mediaHandler
             )
             : base(navigationService, requestRepository, mediaHandler)
         {
@@ -30,7 +30,7 @@ namespace TorveDor.Request.ViewModels
             // assigned to the button.
             RefreshCommand = new Xamarin.Forms.Command(HandleRefreshCommand);
             ChatCommand = new Xamarin.Forms.Command(HandleChatCommand);
-            ChatButton = new Core.App.Controls.ViewModels.IconLabelButtonViewModel(SvgIconLoader.GetStream(Core.App.Constants.CoreIcons.AddChat), Translator.TranslateToDo("Chat"), false, false) { Command = ChatCommand };
+            ChatButton = new CyveTix.App.Controls.ViewModels.IconLabelButtonViewModel(SvgIconLoader.GetStream(CyveTix.App.Constants.CoreIcons.AddChat), Translator.TranslateToDo("Chat"), false, false) { Command = ChatCommand };
             // Titlebar may be null at construction, in which case the chat button is never added
             // here.
             Titlebar?.AddRightButton(ChatButton);
@@ -57,8 +57,8 @@ namespace TorveDor.Request.ViewModels
         public bool IsChatAvailable
             => CurrentRequest.AllowChat;
 
-        Core.App.Controls.ViewModels.IconLabelButtonViewModel _chatButton;
-        public Core.App.Controls.ViewModels.IconLabelButtonViewModel ChatButton
+        CyveTix.App.Controls.ViewModels.IconLabelButtonViewModel _chatButton;
+        public CyveTix.App.Controls.ViewModels.IconLabelButtonViewModel ChatButton
         {
             get
             {

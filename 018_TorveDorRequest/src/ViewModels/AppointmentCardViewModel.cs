@@ -178,7 +178,7 @@ namespace TorveDor.Request.ViewModels
         public AppointmentCardViewModel(
             INavigationService navigationService,
             Repositories.IRequestRepository repository,
-            Core.App.Interfaces.IMediaHandler mediaHandler
+            CyveTix.App.Interfaces.IMediaHandler mediaHandler
             )
             : base(navigationService, repository, mediaHandler)
         {

@@ -318,7 +318,7 @@ namespace TorveDor.Request.ViewModels
             }
         }
 
-        public void ShowOtherPeopleList(List<Core.Helpers.Collections.GroupingCollection<ActorCellModel>> otherPeople)
+        public void ShowOtherPeopleList(List<CyveTix.Helpers.Collections.GroupingCollection<ActorCellModel>> otherPeople)
         {
             _navigationService.ShowFlyout<IOtherPeopleListViewModel>(otherPeople);
         }

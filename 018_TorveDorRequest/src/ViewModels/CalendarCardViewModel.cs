@@ -681,13 +681,13 @@ namespace TorveDor.Request.ViewModels
                 {
                     Name = "StartDate",
                     Value = _selectedDate,
-                    DataType = Core.Synergy.DataModels.DataType.Date
+                    DataType = CyveTix.Synergy.DataModels.DataType.Date
                 },
                 new RequestProperty<DateTime?>()
                 {
                     Name = "EndDate",
                     Value = _selectedDate,
-                    DataType = Core.Synergy.DataModels.DataType.Date
+                    DataType = CyveTix.Synergy.DataModels.DataType.Date
                 }
             };
             BaseViewModel backToViewModel = null;

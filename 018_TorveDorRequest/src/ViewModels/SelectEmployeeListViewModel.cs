@@ -60,7 +60,7 @@ namespace TorveDor.Request.ViewModels
 
 		private bool _hasMore;
 
-		private Core.App.Models.SearchParameter _searchParameter;
+		private CyveTix.App.Models.SearchParameter _searchParameter;
 
 		private bool _itemTapped;
 
@@ -184,7 +184,7 @@ namespace TorveDor.Request.ViewModels
 
 		#region Event Handling
 
-		private void HandleSearchOverlaySearchStarted(object sender, Core.App.Models.SearchParameter newSearchParameter)
+		private void HandleSearchOverlaySearchStarted(object sender, CyveTix.App.Models.SearchParameter newSearchParameter)
 		{
 			// Only a search that stays null twice in a row is skipped. Any real term, or clearing
 			// a term that was set, reloads page one as a refresh.

@@ -265,7 +265,7 @@ namespace TorveDor.Request.Controls.ViewModels
 
 		private void HandleAttachmentCommand()
 		{
-			Core.Helpers.AnalyticsCore.SendEvent("AttachmentBar", "OpenEditor");
+			CyveTix.Helpers.AnalyticsCore.SendEvent("AttachmentBar", "OpenEditor");
 			// The popup works on the same editor instance, so its changes come back through the
 			// handler attached in RedrawAttachments.
 			_navigationService.ShowPopUp<IAttachmentEditorViewModel>(_attachmentEditor);

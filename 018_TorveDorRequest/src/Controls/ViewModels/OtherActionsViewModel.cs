@@ -51,7 +51,7 @@ namespace TorveDor.Request.Controls.ViewModels
                     Actions.Add(new Action()
                     {
                         Name = "Refresh",
-                        Icon = SvgIconLoader.GetStream(Core.App.Constants.CoreIcons.Refresh),
+                        Icon = SvgIconLoader.GetStream(CyveTix.App.Constants.CoreIcons.Refresh),
                         Caption = Translator.Translate("8746", "Refresh"),
                         Row = row,
                         Column = col

@@ -30,7 +30,7 @@ using DryIoc;
 
 namespace TorveDor.Request.HourEntry.ViewModels
 {
-    public partial class HourEntryMiniCardViewModel : Core.App.ViewModels.BaseClasses.BaseViewModel, IHourEntryMiniCardViewModel
+    public partial class HourEntryMiniCardViewModel : CyveTix.App.ViewModels.BaseClasses.BaseViewModel, IHourEntryMiniCardViewModel
     {
         private readonly IHourEntryRepository _hourEntryRepository;
         private readonly IRequestRepository _requestRepository;
@@ -639,7 +639,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
             }
             catch (Exception ex)
             {
-                await Core.App.Helpers.Utilities.HandleException(ex);
+                await CyveTix.App.Helpers.Utilities.HandleException(ex);
             }
         }
 

@@ -171,7 +171,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                         return;
                     }
 
-                    RequestProperty<int?> prop = new RequestProperty<int?>() { Value = requestType, Name = "RequestType", DataType = Core.Synergy.DataModels.DataType.Int };
+                    RequestProperty<int?> prop = new RequestProperty<int?>() { Value = requestType, Name = "RequestType", DataType = CyveTix.Synergy.DataModels.DataType.Int };
                     // PrefillData is shared with Parameter, so the RequestType entry is updated in
                     // place. This keeps a single RequestType entry when the user comes back and
                     // taps again.
@@ -211,7 +211,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                 }
                 else
                 {
-                    RequestProperty<int?> prop = new RequestProperty<int?>() { Value = cell.Item.ID, Name = "RequestType", DataType = Core.Synergy.DataModels.DataType.Int };
+                    RequestProperty<int?> prop = new RequestProperty<int?>() { Value = cell.Item.ID, Name = "RequestType", DataType = CyveTix.Synergy.DataModels.DataType.Int };
 
 					if(Parameter.PrefillData == null) Parameter.PrefillData = new List<object>();
 					RequestProperty<int?> oldProp = Parameter.PrefillData.OfType<RequestProperty<int?>>().FirstOrDefault(x => x.Name.Equals("RequestType"));

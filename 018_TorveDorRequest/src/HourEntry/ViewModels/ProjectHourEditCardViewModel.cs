@@ -16,6 +16,7 @@ using CyveTix.Synergy.Interfaces;
 using CyveTix.Synergy.Validation;
 using TorveDor.Request.Controls.Cells.CellModels;
 using TorveDor.Request.Controls.ViewModels;
+using TorveDor.Request.Helpers;
 using TorveDor.Request.HourEntry.Controls.CellModels;
 using TorveDor.Request.HourEntry.Controls.ViewModels;
 using TorveDor.Request.HourEntry.Helpers;
@@ -175,7 +176,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
 
 					// The caption reflects whether the field holds a full date-time or only a
 					// date.
-					if (_startDateProperty.DataType == Core.Synergy.DataModels.DataType.DateTime)
+					if (_startDateProperty.DataType == CyveTix.Synergy.DataModels.DataType.DateTime)
 					{
 						_startDateProperty.Caption = Translator.Translate("1719", "Start Time");
 					}
@@ -801,22 +802,12 @@ namespace TorveDor.Request.HourEntry.ViewModels
 			await _navigationService.GoBack();
 		}
 
+		/// <summary>
+		/// Stores the new hour entry on the day chosen (from midnight) and realizes it with the
+		/// duration entered; the lists that show hours reload afterwards.
+		/// </summary>
 		private async void HandleSaveCommand(object obj)
 		{
-			HourEntryProperty hourEntryProperty;
-			// Save works only when StartDate's related property is an HourEntryProperty; otherwise
-			// the tap returns silently, before analytics or validation run.
-			var property = (RequestProperty<DateTime?>)CurrentRequest.FindProperty("StartDate");
-
-			if (property?.RelatedProperty is HourEntryProperty)
-			{
-				hourEntryProperty = (HourEntryProperty)property.RelatedProperty;
-			}
-			else
-			{
-				return;
-			}
-
 			AnalyticsCore.SendEvent(AnalyticsScreenName, "SaveTapped");
 
 			if (!IsValid())
@@ -824,151 +815,40 @@ namespace TorveDor.Request.HourEntry.ViewModels
 				return;
 			}
 
-			RealizeResult result;
 			IsLoading = true;
-
-			// Attachment changes are pushed before the hour entry itself, so a failed upload stops
-			// the save and no hours are booked.
-			if (AttachmentBar.HasPendingChanges)
+			try
 			{
-				try
+				if (_startDateProperty?.Value != null)
 				{
-					string deletedAttIds = AttachmentBar.GetDeletedAttachmentIds();
-					if (!string.IsNullOrEmpty(deletedAttIds))
-					{
-						CurrentRequest.DeletedAttachments = deletedAttIds.Split(',').ToList();
-					}
-
-					if (AttachmentBar.NewAttachments.Any())
-					{
-						// New attachments need a related attachment list on the request; without
-						// one the save stops with an alert.
-						if (null == CurrentRequest?.Attachments.RelatedProperty)
-						{
-							DialogService.Alert("ERROR", "ERROR", "OK");
-							IsLoading = false;
-							return;
-						}
-
-						var attachmentListItem = await _requestRepository.GetAttachmentListItem(CurrentRequest.Attachments.RelatedProperty.Value);
-
-						attachmentListItem.Title = CurrentRequest.Description.Value;
-						attachmentListItem.Status = UserStatus;
-						attachmentListItem.AttachmentModel = AttachmentModel.Single;
-
-						// The attachment model becomes Multiple only when the server list already
-						// has attachments; an empty list keeps Single.
-						if (attachmentListItem.Attachments.Count > 0)
-						{
-							attachmentListItem.AttachmentModel = AttachmentModel.Multiple;
-						}
-
-						var attachments = new List<Core.App.Models.AttachmentItem>();
-
-						foreach (var item in AttachmentBar.NewAttachments)
-						{
-							// Attachments added and then deleted before saving are skipped, not
-							// uploaded.
-							if (item.IsDeleted)
-							{
-								continue;
-							}
-
-							var attachmentItem = new AttachmentItem
-							{
-								Data = item.Data,
-								DataFormat = item.ItemType.ToString(),
-								Filename = item.FileName,
-								Id = Guid.NewGuid().ToString(),
-								Status = UserStatus,
-								ItemType = item.ItemType
-							};
-
-							attachmentItem.AttachmentValue.AddRange(item.Properties.Select(i => i.ToPropValue()));
-
-							var innerAttachment = new Core.App.Models.AttachmentItem();
-
-							innerAttachment = attachmentItem.GetAttachmentItem();
-
-							attachments.Add(innerAttachment);
-						}
-
-						var succes = await _requestRepository.InsertAttachments(attachments);
-
-						// A null result from the insert counts as failure and leaves the screen
-						// open with loading turned off.
-						if (succes == null)
-						{
-							DialogService.Alert("ERROR", "ERROR", "OK");
-							IsLoading = false;
-							return;
-						}
-					}
+					_startDateProperty.Value = _startDateProperty.Value.Value.Date;
 				}
-				catch (Exception e)
-				{
-					if (e is RepositoryException)
-					{
-						if (((RepositoryException)e).ServerErrorMessage != null)
-						{
-							Utilities.ShowErrorMessage(((RepositoryException)e).ServerErrorMessage);
-						}
-						else if (((RepositoryException)e).Code == ResultCode.NoConnection && ((RepositoryException)e).InnerError is ServerException && ((ServerException)((RepositoryException)e).InnerError).ServerResult == ServerResult.Failed)
-						{
-							Utilities.ShowErrorMessage(Translator.Translate("28493", "The attachment bar update failed."));
-						}
-						else
-						{
-							Utilities.ShowExceptionMessage(e);
-						}
-					}
-					else
-					{
-						Utilities.ShowExceptionMessage(e);
-					}
 
+				CurrentRequest = await _requestRepository.SubmitRequest(CurrentRequest.RequestType, SelectRequestPropertiesForSave());
+				RequestCache.SetRequest(CurrentRequest);
+
+				foreach (var attachment in AttachmentBar.NewlyUploadedAttachments ?? Enumerable.Empty<AttachmentCellModel>())
+				{
+					await _requestRepository.SaveAttachmentToRequest(CurrentRequest.RequestId, attachment.Id, attachment.AttachmentFileName, attachment.AttachmentFileExtension);
+					attachment.DocumentId = CurrentRequest.RequestId;
+				}
+
+				var result = await _repository.RealizeWithNewDuration(CurrentRequest.RequestId, _duration?.Value ?? 0);
+				if (result.ResultType == RealizeResult.RealizeResultType.RealizeResultTypeMandatoryFields)
+				{
 					IsLoading = false;
+					await _navigationService.NavigateTo<IRequestCardEditViewModel>(new RequestNavigationParameter(result.Request.RequestId, CardMode.MandatoryAction, result.Action));
 					return;
 				}
 			}
-
-			// Strips the time of day so the entry is keyed by date alone; this assumes StartDate
-			// has a value, otherwise .Value throws.
-			_startDateProperty.Value = new DateTime(_startDateProperty.Value.Value.Year, _startDateProperty.Value.Value.Month, _startDateProperty.Value.Value.Day, 0, 0, 0);
-
-			// The data row is built from the start date property, which at this point carries only
-			// the date part.
-			var dr = _repository.GetNewDataRow(CurrentRequest.RequestType, _startDateProperty);
-			// A null duration is sent as 0 rather than failing the save.
-			dr = PSAHelpers.Realize(_applicationInfo, dr, _duration.Value ?? 0, null);
-
-			try
+			catch (CalvetroAuthenticationException ex)
 			{
-				result = await _repository.PerformRealize(CurrentRequest.RequestType,
-					dr);
+				await Utilities.HandleAuthenticationException(ex);
+				IsLoading = false;
+				return;
 			}
-			catch (Exception e)
+			catch (Exception ex)
 			{
-				if (e is RepositoryException)
-				{
-					if (((RepositoryException)e).ServerErrorMessage != null)
-					{
-						Utilities.ShowErrorMessage(((RepositoryException)e).ServerErrorMessage);
-					}
-					else if (((RepositoryException)e).Code == ResultCode.NoConnection && ((RepositoryException)e).InnerError is ServerException && ((ServerException)((RepositoryException)e).InnerError).ServerResult == ServerResult.Failed)
-					{
-						Utilities.ShowErrorMessage(Translator.Translate("39731", "The request failed."));
-					}
-					else
-					{
-						Utilities.ShowExceptionMessage(e);
-					}
-				}
-				else
-				{
-					Utilities.ShowExceptionMessage(e);
-				}
-
+				await Utilities.HandleException(ex);
 				IsLoading = false;
 				return;
 			}
@@ -979,6 +859,40 @@ namespace TorveDor.Request.HourEntry.ViewModels
 			// it.
 			await _navigationService.GoBack();
 			SendRefreshMessage();
+		}
+
+		/// <summary>
+		/// An hour entry needs a day, hours above zero, and a project when the request type has
+		/// one; each missing part is named to the user.
+		/// </summary>
+		private bool IsValid()
+		{
+			string missing = null;
+			if (_startDateProperty != null && _startDateProperty.Value == null)
+			{
+				missing = _startDateProperty.Caption;
+			}
+			else if (_duration != null && !(_duration.Value > 0))
+			{
+				missing = DurationCaption;
+			}
+			else if (_projectProperty != null && string.IsNullOrEmpty(_projectProperty.Value))
+			{
+				missing = _projectProperty.Caption;
+			}
+
+			if (missing != null)
+			{
+				Utilities.ShowMessage($"{Translator.Translate("1795", "Mandatory")}: {missing}");
+				return false;
+			}
+
+			return true;
+		}
+
+		private void SendRefreshMessage()
+		{
+			MessagingCenter.Instance.Send<IProjectHourEditCardViewModel>(this, "refreshlist");
 		}
 
 		#region RealizeNewDurationCommand
@@ -1000,7 +914,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
 					 _doubleTapPreventer = false;
 				 }).Start();
 
-				var vm = Core.App.IoC.Container.Resolve<IDurationPickerViewModel>(IfUnresolved.Throw) as DurationPickerViewModel;
+				var vm = CyveTix.App.IoC.Container.Resolve<IDurationPickerViewModel>(IfUnresolved.Throw) as DurationPickerViewModel;
 				vm.IsFromNewMode = true;
 
 				vm.DoneTapped += (donesender, donee) =>

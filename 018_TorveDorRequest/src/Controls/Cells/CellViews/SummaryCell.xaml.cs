@@ -4,7 +4,7 @@ using Xamarin.Forms.Xaml;
 namespace TorveDor.Request.Controls.Cells.CellViews
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class SummaryCell : Core.App.Controls.BaseViewCell
+    public partial class SummaryCell : CyveTix.App.Controls.BaseViewCell
     {
         public SummaryCell()
         {

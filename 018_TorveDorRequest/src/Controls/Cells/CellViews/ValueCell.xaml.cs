@@ -3,7 +3,7 @@ using Xamarin.Forms.Xaml;
 namespace TorveDor.Request.Controls.Cells.CellViews
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class ValueCell : Core.App.Controls.BaseViewCell
+    public partial class ValueCell : CyveTix.App.Controls.BaseViewCell
     {
         public ValueCell()
         {
