@@ -1,0 +1,14 @@
+using CyveTix.App.Controls;
+using Xamarin.Forms.Xaml;
+
+namespace TorveDor.Request.HourEntry.Controls.CellViews
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class NothingPlannedCell : BaseViewCell
+    {
+        public NothingPlannedCell()
+        {
+            InitializeComponent();
+        }
+    }
+}
