@@ -22,12 +22,13 @@ namespace TorveDor.Request.Repositories
 {
     /// <summary>
     /// Requests on the Synergy server. A request itself travels through the request flow service
-    /// (/services/calvetro.requestflow.rest.svc/): "Retrieve" and "OpenNew" read one, "Create"
-    /// stores a new one (Name "Submit" or "Draft") and "Action" saves one or carries out a step
-    /// (Name "Save" or the action's name); each answers with RequestData. The lists are entity
-    /// sets: WorkflowList (the inbox), RecentRequestList, RequestSearchList, RequestTypeList,
-    /// RecentRequestTypeList, RequestSummaryList and RequestAttachment. Remarks and files are
-    /// uploaded as binary messages.
+    /// (/services/calvetro.requestflow.rest.svc/), as documents do through theirs: "RetrieveAll"
+    /// and "OpenNew" read one, "Action" stores one or carries out a step (Name "Submit", "Draft",
+    /// "Save" or the action's name, with the fields as InputMessage); each answers with
+    /// RequestData. The lists read the RequestSearchList set, narrowed on the user's part in each
+    /// request (the workflow: CurrentActorID, person: PersonID, creator: Creator); request types
+    /// come from RequestTypeList and RecentlyUsedRequestTypeList, attachments from
+    /// DocumentAttachment. Remarks and files are uploaded as binary messages.
     /// </summary>
     public class RequestRepository : BaseRepository, IRequestRepository
     {
@@ -37,24 +38,28 @@ namespace TorveDor.Request.Repositories
 
         private readonly ISynergyDataSource _dataSource;
         private readonly IBinaryDataSource _binaryDataSource;
+        private readonly IApplicationInfo _applicationInfo;
         private string _skipToken;
 
-        public RequestRepository(ISynergyDataSource dataSource, IBinaryDataSource binaryDataSource)
+        public RequestRepository(ISynergyDataSource dataSource, IBinaryDataSource binaryDataSource, IApplicationInfo applicationInfo)
         {
             _dataSource = dataSource;
             _binaryDataSource = binaryDataSource;
+            _applicationInfo = applicationInfo;
         }
+
+        private int Me => _applicationInfo.UserInfo.ResourceId;
 
         #region Single requests
 
         public async Task<Models.Request> GetRequest(Guid requestId)
         {
-            return await PostRequest("Retrieve", new RequestPost("Retrieve", requestId, null));
+            return await PostRequest("RetrieveAll", $"{{\"InputMessage\":{{\"RequestID\":\"{requestId}\"}}}}");
         }
 
         public async Task<Models.Request> GetNewRequest(int requestType)
         {
-            var request = await PostRequest("OpenNew", new RequestPost("OpenNew", requestType, null));
+            var request = await PostRequest("OpenNew", $"{{\"InputMessage\":{{\"RequestType\":\"{requestType}\"}}}}");
             if (request != null)
             {
                 request.IsNew = true;
@@ -68,12 +73,12 @@ namespace TorveDor.Request.Repositories
 
         public Task<Models.Request> SubmitRequest(int requestType, IEnumerable<IRequestProperty> requestProperties)
         {
-            return PostRequest("Create", new RequestPost("Submit", requestType, requestProperties));
+            return PostRequest("Action", new RequestPost("Submit", requestType, requestProperties));
         }
 
         public Task<Models.Request> CreateDraftRequest(int requestType, IEnumerable<IRequestProperty> requestProperties)
         {
-            return PostRequest("Create", new RequestPost("Draft", requestType, requestProperties));
+            return PostRequest("Action", new RequestPost("Draft", requestType, requestProperties));
         }
 
         public Task<Models.Request> SaveRequest(Guid requestId, IEnumerable<IRequestProperty> requestProperties)
@@ -113,9 +118,14 @@ namespace TorveDor.Request.Repositories
             }
         }
 
-        private async Task<Models.Request> PostRequest(string endpoint, RequestPost post)
+        private Task<Models.Request> PostRequest(string endpoint, RequestPost post)
         {
-            var data = await _dataSource.RequestPostAsync<RequestData>(endpoint, JsonConvert.SerializeObject(post), CancellationTokenSource.Token);
+            return PostRequest(endpoint, JsonConvert.SerializeObject(post));
+        }
+
+        private async Task<Models.Request> PostRequest(string endpoint, string body)
+        {
+            var data = await _dataSource.RequestPostAsync<RequestData>(endpoint, body, CancellationTokenSource.Token);
             return ConvertToRequestFromData(data);
         }
 
@@ -125,7 +135,12 @@ namespace TorveDor.Request.Repositories
 
         public async Task<List<RequestListItem>> GetRecentRequests()
         {
-            var builder = new EndpointBuilder(EntityService + "RecentRequestList") { Top = PageSize };
+            var builder = new EndpointBuilder(EntityService + "RequestSearchList")
+            {
+                Top = PageSize,
+                OrderBy = "ModifiedDate desc",
+                Filters = new List<IFilter> { new IntegerFilter("PersonID", Me), new IntegerFilter("or", "CurrentActorID", Me) }
+            };
             return ConvertToRequestListFromData(await GetList<RequestListItemData>(builder), SortingOption.ModifiedDate, RejectedStatus, true);
         }
 
@@ -151,28 +166,29 @@ namespace TorveDor.Request.Repositories
         /// </summary>
         public async Task<List<RequestListItem>> GetInbox(SortingOption sortingOption, bool isDescending, List<int> requestTypes = null, bool onlyUnread = false, bool overDueOnly = false, int action = 0)
         {
-            var builder = new EndpointBuilder(EntityService + "WorkflowList")
+            var builder = new EndpointBuilder(EntityService + "RequestSearchList")
             {
-                OrderBy = OrderByField(sortingOption) + (isDescending ? " desc" : string.Empty)
+                OrderBy = OrderByField(sortingOption) + (isDescending ? " desc" : string.Empty),
+                Filters = new List<IFilter> { new IntegerFilter("CurrentActorID", Me) }
             };
 
             if (requestTypes != null && requestTypes.Count > 0)
             {
-                builder.Filters.Add(new OpenBracketFilter(string.Empty));
+                builder.Filters.Add(new OpenBracketFilter("and"));
                 builder.Filters.AddRange(requestTypes.Select((type, i) => (IFilter)new IntegerFilter(i == 0 ? string.Empty : "or", "RequestType", type)));
                 builder.Filters.Add(new CloseBracketFilter());
             }
             if (onlyUnread)
             {
-                builder.Filters.Add(new BoolFilter(builder.Filters.Count > 0 ? "and" : string.Empty, "IsRead", false));
+                builder.Filters.Add(new BoolFilter("and", "IsRead", false));
             }
             if (overDueOnly)
             {
-                builder.Filters.Add(new DateFilter(builder.Filters.Count > 0 ? "and" : string.Empty, "lt", "EndDate", DateTime.Now));
+                builder.Filters.Add(new DateFilter("and", "lt", "EndDate", DateTime.Now));
             }
             if (action != 0)
             {
-                builder.Filters.Add(new IntegerFilter(builder.Filters.Count > 0 ? "and" : string.Empty, "Action", action));
+                builder.Filters.Add(new IntegerFilter("and", "Action", action));
             }
 
             var data = await _dataSource.GetListAsync<RequestListItemData>(builder.Build(), CancellationTokenSource.Token);
@@ -181,9 +197,9 @@ namespace TorveDor.Request.Repositories
 
         public async Task<int> GetUnreadCount()
         {
-            var builder = new EndpointBuilder(EntityService + "WorkflowList")
+            var builder = new EndpointBuilder(EntityService + "RequestSearchList")
             {
-                Filters = new List<IFilter> { new BoolFilter("IsRead", false) },
+                Filters = new List<IFilter> { new IntegerFilter("CurrentActorID", Me), new BoolFilter("and", "IsRead", false) },
                 Select = new List<string> { "ID" }
             };
             var data = await _dataSource.GetListAsync<RequestListItemData>(builder.Build(), CancellationTokenSource.Token);
@@ -274,21 +290,59 @@ namespace TorveDor.Request.Repositories
             }
             if (requestType.HasValue)
             {
-                builder.Filters.Add(new IntegerFilter(builder.Filters.Count > 0 ? "and" : string.Empty, "RequestType", requestType.Value));
+                builder.Filters.Add(new IntegerFilter("and", "RequestType", requestType.Value));
             }
-            if (involvement.HasValue)
-            {
-                builder.Filters.Add(new IntegerFilter(builder.Filters.Count > 0 ? "and" : string.Empty, "Involvement", (int)involvement.Value));
-            }
-            if (!string.IsNullOrEmpty(filterEntity) && !string.IsNullOrEmpty(filterValue))
-            {
-                builder.Filters.Add(new StringFilter(builder.Filters.Count > 0 ? "and" : string.Empty, "Entity", filterEntity));
-                builder.Filters.Add(new StringFilter("and", "Value", filterValue));
-            }
+            Narrow(builder, involvement, filterEntity, filterValue);
 
             var data = await _dataSource.GetListAsync<RequestListItemData>(builder.Build(), CancellationTokenSource.Token);
             _skipToken = _dataSource.SkipToken;
             return ConvertToRequestListFromData(data, sortingOption, RejectedStatus, true);
+        }
+
+        /// <summary>
+        /// Narrows a request list to the user's part in the requests and to one entity: an
+        /// account, an employee, a project or an opportunity.
+        /// </summary>
+        private void Narrow(EndpointBuilder builder, Involvement? involvement, string filterEntity, string filterValue)
+        {
+            switch (involvement)
+            {
+                case Involvement.Person:
+                    builder.Filters.Add(new IntegerFilter("and", "PersonID", Me));
+                    break;
+                case Involvement.Workflow:
+                    builder.Filters.Add(new IntegerFilter("and", "CurrentActorID", Me));
+                    break;
+                case Involvement.Creator:
+                    builder.Filters.Add(new IntegerFilter("and", "Creator", Me));
+                    break;
+            }
+
+            if (string.IsNullOrEmpty(filterEntity) || string.IsNullOrEmpty(filterValue))
+            {
+                return;
+            }
+
+            switch (filterEntity)
+            {
+                case "Account":
+                    builder.Filters.Add(Guid.TryParse(filterValue, out var accountId) ? new GuidFilter("and", "AccountID", accountId) : (IFilter)new StringFilter("and", "AccountID", filterValue));
+                    break;
+                case "Resource":
+                case "Employee":
+                    builder.Filters.Add(int.TryParse(filterValue, out var personId) ? new IntegerFilter("and", "PersonID", personId) : (IFilter)new StringFilter("and", "PersonID", filterValue));
+                    break;
+                case "Project":
+                    builder.Filters.Add(new StringFilter("and", "ProjectNumber", filterValue));
+                    break;
+                case "Opportunity":
+                    builder.Filters.Add(new StringFilter("and", "OpportunityID", filterValue));
+                    break;
+                default:
+                    builder.Filters.Add(new StringFilter("and", "Entity", filterEntity));
+                    builder.Filters.Add(new StringFilter("and", "Value", filterValue));
+                    break;
+            }
         }
 
         private async Task<List<T>> GetList<T>(EndpointBuilder builder) where T : class
@@ -385,7 +439,7 @@ namespace TorveDor.Request.Repositories
 
         public async Task<List<RequestTypeCategory>> GetRecentRequestTypeList(RequestTypeListMode mode)
         {
-            var builder = new EndpointBuilder(EntityService + "RecentRequestTypeList");
+            var builder = new EndpointBuilder(EntityService + "RecentlyUsedRequestTypeList");
             if (mode == RequestTypeListMode.Calendar)
             {
                 builder.Filters.Add(new BoolFilter("CalendarMode", true));
@@ -404,28 +458,37 @@ namespace TorveDor.Request.Repositories
         /// </summary>
         public async Task<List<RequestTypeCategory>> GetRequestSummaryList(bool filterSalesRequests, Involvement? involvement = null, string filterEntity = "", string filter = "")
         {
-            var builder = new EndpointBuilder(EntityService + "RequestSummaryList");
+            var builder = new EndpointBuilder(EntityService + "RequestSearchList")
+            {
+                Select = new List<string> { "RequestType", "RequestTypeDescription", "IsSalesForecast" }
+            };
             if (filterSalesRequests)
             {
                 builder.Filters.Add(new BoolFilter("IsSalesForecast", false));
             }
-            if (involvement.HasValue)
-            {
-                builder.Filters.Add(new IntegerFilter(builder.Filters.Count > 0 ? "and" : string.Empty, "Involvement", (int)involvement.Value));
-            }
-            if (!string.IsNullOrEmpty(filterEntity) && !string.IsNullOrEmpty(filter))
-            {
-                builder.Filters.Add(new StringFilter(builder.Filters.Count > 0 ? "and" : string.Empty, "Entity", filterEntity));
-                builder.Filters.Add(new StringFilter("and", "Value", filter));
-            }
+            Narrow(builder, involvement, filterEntity, filter);
 
-            var data = await _dataSource.GetListAsync<RequestSummaryListItemData>(builder.Build(), CancellationTokenSource.Token) ?? new List<RequestSummaryListItemData>();
-            return data.GroupBy(d => d.CategoryDescription ?? string.Empty)
-                .Select(g => new RequestTypeCategory
+            var requests = await _dataSource.GetListAsync<RequestListItemData>(builder.Build(), CancellationTokenSource.Token) ?? new List<RequestListItemData>();
+            var types = await _dataSource.GetListAsync<RequestTypeListItemData>(EntityService + "RequestTypeList", CancellationTokenSource.Token) ?? new List<RequestTypeListItemData>();
+            return SummarizeByType(requests, types);
+        }
+
+        /// <summary>
+        /// Counts the requests of each type and files the types under their main type; a type
+        /// that the type list does not know is filed under no category.
+        /// </summary>
+        public static List<RequestTypeCategory> SummarizeByType(List<RequestListItemData> requests, List<RequestTypeListItemData> types)
+        {
+            return requests.GroupBy(r => r.RequestType)
+                .Select(g => new
                 {
-                    CategoryDescription = g.Key,
-                    RequestTypes = g.Select(d => new RequestType { ID = d.RequestType, RequestTypeDescription = d.RequestTypeDescription, CountPerType = d.CountPerType }).ToList()
-                }).ToList();
+                    Category = types.FirstOrDefault(t => t.RequestType == g.Key)?.RequestMainTypeDescription ?? string.Empty,
+                    Type = new RequestType { ID = g.Key, RequestTypeDescription = g.First().RequestTypeDescription, CountPerType = g.Count() }
+                })
+                .GroupBy(t => t.Category)
+                .OrderBy(c => c.Key)
+                .Select(c => new RequestTypeCategory { CategoryDescription = c.Key, RequestTypes = c.Select(t => t.Type).OrderBy(t => t.RequestTypeDescription).ToList() })
+                .ToList();
         }
 
         #endregion
@@ -459,7 +522,7 @@ namespace TorveDor.Request.Repositories
 
         public Task<bool> DeleteAttachment(Guid attachmentId)
         {
-            return _dataSource.DeleteAsync($"{EntityService}RequestAttachment(guid'{attachmentId}')", CancellationTokenSource.Token);
+            return _dataSource.DeleteAsync($"{EntityService}DocumentAttachment(guid'{attachmentId}')", CancellationTokenSource.Token);
         }
 
         public Task<byte[]> GetAttachmentAsync(Guid documentId, Guid attachmentId, string fileName)
@@ -528,13 +591,17 @@ namespace TorveDor.Request.Repositories
             return signature == null ? null : ConvertToAttachmentListItem(signature);
         }
 
+        /// <summary>
+        /// A request's files, or only its signature: the file whose name starts with "signature".
+        /// </summary>
         private async Task<List<AttachmentListItemData>> GetAttachments(Guid requestId, bool signatures)
         {
-            var builder = new EndpointBuilder(EntityService + "RequestAttachment")
+            var builder = new EndpointBuilder(EntityService + "DocumentAttachment")
             {
-                Filters = new List<IFilter> { new GuidFilter("RequestID", requestId), new BoolFilter("and", "IsSignature", signatures) }
+                Filters = new List<IFilter> { new GuidFilter("DocumentID", requestId) }
             };
-            return await _dataSource.GetListAsync<AttachmentListItemData>(builder.Build(), CancellationTokenSource.Token) ?? new List<AttachmentListItemData>();
+            var attachments = await _dataSource.GetListAsync<AttachmentListItemData>(builder.Build(), CancellationTokenSource.Token) ?? new List<AttachmentListItemData>();
+            return attachments.Where(a => (a.AttachmentFileName ?? string.Empty).StartsWith("signature", StringComparison.OrdinalIgnoreCase) == signatures).ToList();
         }
 
         private async Task<AttachmentListItem> LinkAttachment(Guid requestId, Guid messageId, string fileName, string extension, bool isSignature)
@@ -542,12 +609,11 @@ namespace TorveDor.Request.Repositories
             var post = new Newtonsoft.Json.Linq.JObject
             {
                 { "MessageID", messageId },
-                { "RequestID", requestId },
-                { "AttachmentFileName", fileName },
-                { "AttachmentFileExtension", extension },
-                { "IsSignature", isSignature }
+                { "DocumentID", requestId },
+                { "AttachmentFileName", fileName ?? (isSignature ? "signature" : messageId.ToString()) },
+                { "AttachmentFileExtension", extension }
             };
-            var data = await _dataSource.PostAsync<AttachmentListItemData>(EntityService + "RequestAttachment", post.ToString(), CancellationTokenSource.Token);
+            var data = await _dataSource.PostAsync<AttachmentListItemData>(EntityService + "DocumentAttachment", post.ToString(), CancellationTokenSource.Token);
             return data == null
                 ? new AttachmentListItem { Id = messageId, DocumentId = requestId, AttachmentFileName = fileName, AttachmentFileExtension = extension }
                 : ConvertToAttachmentListItem(data);
@@ -649,8 +715,9 @@ namespace TorveDor.Request.Repositories
         #region Conversion
 
         /// <summary>
-        /// Turns the flow service's answer into a request: the description, remarks and
-        /// attachment flag become the request's own fields, the other fields its properties
+        /// Turns the flow service's answer into a request: the description, the remarks (Remarks or
+        /// RequestRemarks), the workflow remarks and the attachment flag become the request's own
+        /// fields, the other fields its properties
         /// (linked to the fields they depend on), and the flow its stages.
         /// </summary>
         public static Models.Request ConvertToRequestFromData(RequestData data)
@@ -704,10 +771,12 @@ namespace TorveDor.Request.Repositories
                     case "Description":
                         request.Description = property as RequestProperty<string>;
                         break;
+                    case "Remarks":
                     case "RequestRemarks":
                         request.RequestRemarks = property as RequestProperty<string>;
                         break;
                     case "WorkflowRemarks":
+                    case "WorkflowComments":
                         request.WorkflowRemarks = property as RequestProperty<string>;
                         break;
                     case "Attachments":
