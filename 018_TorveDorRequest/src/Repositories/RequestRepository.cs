@@ -8,15 +8,18 @@ using System.Threading.Tasks;
 using CyveTix.App.DataModels;
 using CyveTix.App.Models;
 using CyveTix.DataSources;
+using CyveTix.DataSources.DataModels;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using CyveTix.Repositories;
 using CyveTix.Synergy.DataModels;
+using CyveTix.Synergy.Interfaces;
 using Newtonsoft.Json;
 using TorveDor.Request.DataModels;
 using TorveDor.Request.Helpers;
 using TorveDor.Request.Models;
 using Action = TorveDor.Request.Models.Action;
+using IApplicationInfo = CyveTix.Synergy.Interfaces.IApplicationInfo;
 
 namespace TorveDor.Request.Repositories
 {

@@ -19,6 +19,7 @@ using TorveDor.Request.Helpers;
 using TorveDor.Request.Repositories;
 using TorveDor.Request.Views;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace TorveDor.Request.ViewModels
 {

@@ -5,6 +5,7 @@ using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Helpers.Collections;
 using TorveDor.Request.Controls.Cells.CellModels;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace TorveDor.Request.ViewModels
 {
@@ -21,7 +22,7 @@ namespace TorveDor.Request.ViewModels
             _navigationService = navigationService;
             AnalyticsScreenName = "RequestOtherPeople";
             SetTitle(Translator.Translate("12", "Person"));
-            TapCommand = new Command<ActorCellModel>(HandleTapCommand);
+            TapCommand = new Xamarin.Forms.Command<ActorCellModel>(HandleTapCommand);
         }
 
         public List<GroupingCollection<ActorCellModel>> Parameter

@@ -9,6 +9,7 @@ using TorveDor.Request.Helpers;
 using TorveDor.Request.Models;
 using TorveDor.Request.Repositories;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 using Action = TorveDor.Request.Models.Action;
 
 namespace TorveDor.Request.ViewModels

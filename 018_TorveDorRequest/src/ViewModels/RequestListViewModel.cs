@@ -20,6 +20,7 @@ using TorveDor.Request.Models;
 using TorveDor.Request.Repositories;
 using TorveDor.Request.Views;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace TorveDor.Request.ViewModels
 {

@@ -13,6 +13,7 @@ using TorveDor.Request.Controls.Cells.CellModels;
 using TorveDor.Request.DataSources;
 using TorveDor.Request.Models;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace TorveDor.Request.ViewModels
 {
@@ -36,7 +37,7 @@ namespace TorveDor.Request.ViewModels
             Titlebar = new TitlebarViewModel(Translator.Translate("224", "Workflow"));
             BlockedRequestTypes = new ObservableCollection<PushRequestTypeCellModel>();
             AddCommand = new Command(async () => await _navigationService.NavigateTo<IPushRequestTypeListViewModel>());
-            BlockedCellTapped = new Command<PushRequestTypeCellModel>(Unblock);
+            BlockedCellTapped = new Xamarin.Forms.Command<PushRequestTypeCellModel>(Unblock);
             CollapseExpandDescriptionCommand = new Command(() => IsLongDescriptionVisible = !IsLongDescriptionVisible);
         }
 

@@ -15,6 +15,7 @@ using TorveDor.Request.Helpers;
 using TorveDor.Request.Models;
 using TorveDor.Request.Repositories;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace TorveDor.Request.ViewModels
 {
@@ -40,7 +41,7 @@ namespace TorveDor.Request.ViewModels
             SearchOverlay.SearchWhileTypeing = true;
             SearchOverlay.SearchStarted += HandleSearchStarted;
             Titlebar.AddRightButton(SvgIconLoader.GetStream(CyveTix.App.Constants.CoreIcons.Search), Translator.Translate("8788", "Search"), new Command(() => SearchOverlay.ShowHide()));
-            TapCommand = new Command<RequestTypeCellModel>(async cell => await HandleTapped(cell));
+            TapCommand = new Xamarin.Forms.Command<RequestTypeCellModel>(async cell => await HandleTapped(cell));
         }
 
         public RequestTypeListParameter Parameter { get; set; }

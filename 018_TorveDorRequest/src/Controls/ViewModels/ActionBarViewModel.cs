@@ -10,6 +10,7 @@ using CyveTix.App.Helpers;
 using TorveDor.Request.Controls.Views;
 using TorveDor.Request.ViewModels;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 using Action = TorveDor.Request.Models.Action;
 
 namespace TorveDor.Request.Controls.ViewModels
@@ -45,7 +46,7 @@ namespace TorveDor.Request.Controls.ViewModels
                     _owner.ActionBarAction(_rejectAction, string.Empty);
                 }
             });
-            ActionCommand = new Command<Action>(HandleOtherAction);
+            ActionCommand = new Xamarin.Forms.Command<Action>(HandleOtherAction);
             ActionsButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.VerticalDots), string.Empty)
             {
                 Command = new Command(ShowOtherActions)

@@ -15,6 +15,7 @@ using TorveDor.Request.Controls.Cells.CellModels;
 using TorveDor.Request.Models;
 using TorveDor.Request.Repositories;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace TorveDor.Request.Controls.ViewModels
 {

@@ -11,6 +11,7 @@ using TorveDor.Request.Models;
 using TorveDor.Request.Repositories;
 using TorveDor.Request.ViewModels;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace TorveDor.Request.Controls.ViewModels
 {

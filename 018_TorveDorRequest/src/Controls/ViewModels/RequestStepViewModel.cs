@@ -8,6 +8,7 @@ using CyveTix.App.Helpers;
 using TorveDor.Request.Helpers;
 using TorveDor.Request.Models;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace TorveDor.Request.Controls.ViewModels
 {

@@ -7,6 +7,7 @@ using TorveDor.Request.Controls.Cells.CellViews;
 using TorveDor.Request.Models;
 using System.Windows.Input;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace TorveDor.Request.Controls.Cells.CellModels
 {

@@ -7,6 +7,7 @@ using CyveTix.App.Helpers;
 using TorveDor.Request.Controls.Cells.CellViews;
 using TorveDor.Request.Models;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace TorveDor.Request.Controls.Cells.CellModels
 {

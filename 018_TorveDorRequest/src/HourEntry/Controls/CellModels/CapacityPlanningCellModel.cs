@@ -6,6 +6,7 @@ using TorveDor.Request.HourEntry.Controls.CellViews;
 using TorveDor.Request.HourEntry.Helpers;
 using TorveDor.Request.HourEntry.Models;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace TorveDor.Request.HourEntry.Controls.CellModels
 {

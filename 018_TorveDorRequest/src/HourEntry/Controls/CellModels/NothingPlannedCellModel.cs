@@ -4,6 +4,7 @@ using CyveTix.App.Controls;
 using CyveTix.App.Helpers;
 using TorveDor.Request.HourEntry.Controls.CellViews;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace TorveDor.Request.HourEntry.Controls.CellModels
 {

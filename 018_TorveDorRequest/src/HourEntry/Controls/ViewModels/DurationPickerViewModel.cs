@@ -5,6 +5,7 @@ using System.Windows.Input;
 using CyveTix.App.Helpers;
 using CyveTix.App.ViewModels.BaseClasses;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace TorveDor.Request.HourEntry.Controls.ViewModels
 {
