@@ -38,6 +38,6 @@ namespace TorveDor.Request.HourEntry.Repositories
         /// <summary>
         /// A null personId leaves the person unspecified in the query.
         /// </summary>
-        Task<List<PublicHolidayData>> GetPublicHoliday(DateTime date, int? personId);
+        Task<List<PublicHolidayData>> GetPublicHoliday(DateTime date, int? personId = null);
     }
 }
