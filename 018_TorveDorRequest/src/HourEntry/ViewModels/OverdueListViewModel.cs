@@ -11,6 +11,7 @@ using CyveTix.Synergy.Interfaces;
 using TorveDor.Request.HourEntry.Controls.CellModels;
 using TorveDor.Request.HourEntry.Controls.ViewModels;
 using TorveDor.Request.HourEntry.Helpers;
+using TorveDor.Request.HourEntry.Helpers.Collections;
 using TorveDor.Request.HourEntry.Models;
 using TorveDor.Request.HourEntry.Repositories;
 using TorveDor.Request.Models;
