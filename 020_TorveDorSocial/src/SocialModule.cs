@@ -1,4 +1,8 @@
+using DryIoc;
+using CyveTix.App;
 using CyveTix.App.Helpers;
+using CyveTix.DataSources.DatabaseModels;
+using CyveTix.DataSources.Interfaces;
 using TorveDor.Social.DataSources;
 using TorveDor.Social.Repositories;
 using TorveDor.Social.Settings;
@@ -27,7 +31,7 @@ namespace TorveDor.Social
             registrator.RegisterViewModel<INewSocialPostViewModel, NewSocialPostViewModel, NewSocialPostView>();
             // The settings view lives in the Request namespace while its view model is in this
             // module; moving either means updating this line.
-            registrator.RegisterViewModel<ISocialPushSettingsViewModel, SocialPushSettingsViewModel, TorveDor.Request.Settings.SocialPushSettingsView>();
+            registrator.RegisterViewModel<ISocialPushSettingsViewModel, SocialPushSettingsViewModel, SocialPushSettingsView>();
             // Registered as a popup so it can be shown through ShowPopUp, as the share handler
             // does.
             registrator.RegisterPopupViewModel<INewSocialPostMainViewModel, NewSocialPostMainViewModel, NewSocialPostMainView>();
@@ -35,7 +39,30 @@ namespace TorveDor.Social
             registrator.RegisterViewModel<IGroupCardViewModel, GroupCardViewModel, GroupCardView>();
             registrator.RegisterViewModel<IGroupInfoViewModel, GroupInfoViewModel, GroupInfoView>();
             // Makes "Share an update" appear as a target when attachments are opened into the app.
-            registrator.Register<Core.App.Interfaces.IOpenInHandler, SocialOpenInHandler>();
+            registrator.Register<CyveTix.App.Interfaces.IOpenInHandler, SocialOpenInHandler>();
+        }
+
+        /// <summary>
+        /// Empties the tables this module keeps on the device (blocked push types, muted groups,
+        /// recently used receivers), so a reset account leaves none of them behind. Does nothing
+        /// before the database is registered.
+        /// </summary>
+        public static void ResetDatabase()
+        {
+            var connection = IoC.Container?.Resolve<ISqlDataSource>(IfUnresolved.ReturnDefault)?.Connection?.GetConnection();
+            if (connection == null)
+            {
+                return;
+            }
+
+            connection.CreateTable<DBSocialPushType>();
+            connection.DeleteAll<DBSocialPushType>();
+            connection.CreateTable<DbSocialMutedGroup>();
+            connection.DeleteAll<DbSocialMutedGroup>();
+            connection.CreateTable<DbSocialRecentReceiverEmployee>();
+            connection.DeleteAll<DbSocialRecentReceiverEmployee>();
+            connection.CreateTable<DbSocialRecentReceiverGroup>();
+            connection.DeleteAll<DbSocialRecentReceiverGroup>();
         }
     }
 }

@@ -1,15 +1,9 @@
 using System.Diagnostics.CodeAnalysis;
 using CyveTix.App.Controls;
-using TorveDor.Social.Views;
-using Xamarin.Common.Interfaces;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-using Calvetro.Models.Cache;
-using Calvetro.Services.Synergy;
 
 namespace TorveDor.Social.CellViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [SuppressMessage("ReSharper", "VirtualMemberCallInConstructor")]
     public partial class PostCardCell : BaseViewCell
     {

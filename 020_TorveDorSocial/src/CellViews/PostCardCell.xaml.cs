@@ -1,6 +1,5 @@
 using CyveTix.App;
 using CyveTix.App.Controls;
-using CyveTix.Source;
 using TorveDor.Social.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -9,7 +9,7 @@ using CyveTix.App;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.Synergy.Helpers;
-using TorveDor.Social.Annotations;
+using JetBrains.Annotations;
 using TorveDor.Social.Helpers;
 using TorveDor.Social.Models;
 using Xamarin.Forms;

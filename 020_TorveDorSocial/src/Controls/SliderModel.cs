@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using TorveDor.Social.Annotations;
+using JetBrains.Annotations;
 
 namespace TorveDor.Social.Controls
 {

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Input;
-using TorveDor.Social.Annotations;
+using JetBrains.Annotations;
 using Xamarin.Forms;
 
 namespace TorveDor.Social.Controls

@@ -1,7 +1,4 @@
-using Calvetro.Mobile.Core.Helpers.IO;
 using TorveDor.Social.Helpers;
-using FFImageLoading.Forms;
-using MediaPickerPlugin.Abstractions;
 using PropertyChanged;
 using System;
 using System.IO;

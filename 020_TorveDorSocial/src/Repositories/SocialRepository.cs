@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using CyveTix.App.Helpers;
 using CyveTix.Base.Models;
 using CyveTix.DataSources;
+using CyveTix.DataSources.DataModels;
 using CyveTix.DataSources.DatabaseModels;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Exceptions;

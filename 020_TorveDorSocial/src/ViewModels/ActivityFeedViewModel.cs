@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Input;
-using CyveTix.Annotations;
+using JetBrains.Annotations;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.Exceptions;

@@ -354,7 +354,7 @@ namespace TorveDor.Social.ViewModels
 
                         OnDataRetrieved();
                     }
-                    catch (Core.Exceptions.CalvetroAuthenticationException ex)
+                    catch (CyveTix.Exceptions.CalvetroAuthenticationException ex)
                     {
                         await Utilities.HandleAuthenticationException(ex);
                     }

@@ -73,8 +73,8 @@ namespace TorveDor.Social.ViewModels
 
 		Page INewSocialPostMainViewModel.Page { get => _page; }
 
-		Core.App.Controls.BaseUserControl _selectedView;
-		public Core.App.Controls.BaseUserControl SelectedView
+		CyveTix.App.Controls.BaseUserControl _selectedView;
+		public CyveTix.App.Controls.BaseUserControl SelectedView
 		{
 			get { return _selectedView; }
 			set

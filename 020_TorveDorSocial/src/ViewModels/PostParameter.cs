@@ -1,13 +1,5 @@
-using System;
 using System.Collections.Generic;
-using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.Enumerations;
-using CyveTix.Helpers;
-using TorveDor.Social.Enumerations;
-using TorveDor.Social.Helpers;
 using TorveDor.Social.Models;
-using Xamarin.Forms;
-using FileHelpers = TorveDor.Social.Helpers.FileHelpers;
 
 namespace TorveDor.Social.ViewModels
 {
@@ -17,7 +9,7 @@ namespace TorveDor.Social.ViewModels
 	/// </summary>
 	public class PostParameter
 	{
-		public List<Core.App.ViewModels.AttachmentData> Data { get; set; }
+		public List<CyveTix.App.ViewModels.AttachmentData> Data { get; set; }
 		public NewPostType Type { get; set; }
 
 		/// <summary>

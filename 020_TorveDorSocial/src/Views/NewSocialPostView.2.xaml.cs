@@ -1,28 +1,10 @@
-using TorveDor.Social.ViewModels;
-using TorveDor.Social.Constants;
-using CyveTix.App.Extensions;
-using CyveTix.Services;
-using CyveTix.Repositories;
-using DryIoc;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-using Xamarin.CommunityToolkit.UI.Views;
-using CyveTix.App.Views;
-using CyveTix.App.Views.Base;
-using CyveTix.App.Views.ViewModels.Messages.Dialogs.Base;
 using CyveTix.App.Controls;
-using CyveTix.App.Constants;
 
 namespace TorveDor.Social.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class NewSocialPostView : ContentView
+    public partial class NewSocialPostView
     {
-        public NewSocialPostView()
-        {
-            InitializeComponent();
-        }
-
         private sealed partial class ImageItemTemplate
         {
             /// <summary>

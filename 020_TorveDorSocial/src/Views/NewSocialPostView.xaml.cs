@@ -276,7 +276,7 @@ namespace TorveDor.Social.Views
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
             Stacky.SetBinding(BindableLayout.ItemsSourceProperty, "SelectedImages");
-            BindableLayout.SetItemTemplate(Stacky, new DataTemplate(LoadSelectedImageTemplate));
+            BindableLayout.SetItemTemplate(Stacky, new DataTemplate(new ImageItemTemplate().LoadDataTemplate));
 
             Scrolly = new ScrollView
             {

@@ -1,7 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace TorveDor.Request.Settings
+namespace TorveDor.Social.Settings
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SocialPushSettingsView : ContentView
