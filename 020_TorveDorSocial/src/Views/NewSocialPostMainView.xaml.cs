@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TorveDor.Social.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class NewSocialPostMainView : ContentView
+    {
+        public NewSocialPostMainView()
+        {
+            InitializeComponent();
+        }
+    }
+}
