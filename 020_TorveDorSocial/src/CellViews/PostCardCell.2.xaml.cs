@@ -1,4 +1,3 @@
-using System.CodeDom.Compiler;
 using CyveTix.App.Controls;
 using Xamarin.Forms;
 
@@ -6,15 +5,6 @@ namespace TorveDor.Social.CellViews
 {
     public partial class PostCardCell : BaseViewCell
     {
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Xamarin.Forms.Label ContentLabel;
-
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Xamarin.Forms.Slider PollSlider;
-
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::CyveTix.App.Controls.StylableBorder SingleEntityBlock;
-
         private static DataTemplate CreateVoteItemTemplate()
         {
             return new DataTemplate(CreateVoteItemView);

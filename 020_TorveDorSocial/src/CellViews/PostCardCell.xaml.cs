@@ -13,6 +13,8 @@ namespace TorveDor.Social.CellViews
 		{
 			// Builds the views declared in the cell's XAML, compiled at build time.
 			InitializeComponent();
+			BindableLayout.SetItemTemplate(VotesLayout, CreateVoteItemTemplate());
+			BindableLayout.SetItemTemplate(AttachmentsLayout, CreateAttachmentTemplate());
 		}
 	}
 }

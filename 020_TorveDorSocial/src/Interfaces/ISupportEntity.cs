@@ -12,7 +12,7 @@ namespace TorveDor.Social.Interfaces
         /// <summary>
         /// Container that holds items
         /// </summary>
-        EntityContainer EntityContainer { get; }
+        SingleEntityContainer EntityContainer { get; }
         /// <summary>
         /// Occurs when tapping on a single entity
         /// </summary>
