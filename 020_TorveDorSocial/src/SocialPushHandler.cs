@@ -257,6 +257,14 @@ namespace TorveDor.Social
             return null;
         }
 
+        /// <summary>
+        /// Registration here only collects the ids to subscribe to; the platform handler that
+        /// registers the hub templates removes them.
+        /// </summary>
+        public virtual void Unregister(string hubPath, string hubSharedAccessKey)
+        {
+        }
+
         public void EnableNotifications(bool enable)
         {
             _socialSettings.SocialNotificationsEnabled = enable;

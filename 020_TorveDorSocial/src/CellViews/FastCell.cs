@@ -1,4 +1,4 @@
-using Xamarin.Forms;
+using CyveTix.App.Controls;
 
 namespace TorveDor.Social.CellViews
 {
@@ -7,7 +7,7 @@ namespace TorveDor.Social.CellViews
     /// another item, instead of binding every control. Subclasses build the views in
     /// InitializeCell and copy the item's values onto them in SetupCell.
     /// </summary>
-    public abstract class FastCell : ViewCell
+    public abstract class FastCell : BaseViewCell
     {
         public bool IsInitialized { get; private set; }
 

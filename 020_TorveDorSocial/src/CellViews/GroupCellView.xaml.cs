@@ -4,7 +4,7 @@ using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Social.CellViews {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class GroupCellView : Core.App.Controls.BaseViewCell {
+    public partial class GroupCellView : CyveTix.App.Controls.BaseViewCell {
         public GroupCellView() {
             InitializeComponent();
         }
@@ -14,7 +14,7 @@ namespace TorveDor.Social.CellViews {
         /// </summary>
         protected override void OnAppearing() {
             base.OnAppearing();
-            (this.BindingContext as Core.App.Helpers.IPageLifeCylceEvents)?.OnAppearing();
+            (this.BindingContext as CyveTix.App.Helpers.IPageLifeCylceEvents)?.OnAppearing();
         }
     }
 }

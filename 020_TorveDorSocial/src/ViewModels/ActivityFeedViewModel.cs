@@ -6,7 +6,7 @@ using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.Exceptions;
 using CyveTix.Helpers;
-using CyveTix.Synergy.DataSources;
+using CyveTix.DataSources.Interfaces;
 using CyveTix.Synergy.Interfaces;
 using TorveDor.Social.Constants;
 using TorveDor.Social.DataSources;

@@ -9,7 +9,7 @@ using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.App.ViewModels.WebViewer;
 using CyveTix.Helpers;
 using CyveTix.Helpers.Collections;
-using CyveTix.Synergy.DataSources;
+using CyveTix.DataSources.Interfaces;
 using CyveTix.Synergy.Interfaces;
 using TorveDor.Social.Constants;
 using TorveDor.Social.Controls;

@@ -11,17 +11,15 @@ using Xamarin.CommunityToolkit.Helpers;
 using CyveTix.App.Helpers;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.Synergy.Interfaces;
-using CyveTix.Synergy.DataSources;
+using CyveTix.DataSources.Interfaces;
 using TorveDor.Social.Models;
 using TorveDor.Social.Constants;
 using TorveDor.Social.Repositories;
 using System.Windows.Input;
-using CyveTix.Synergy.Converters;
 using CyveTix.App.Models;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Helpers;
 using Xamarin.Essentials;
-using CyveTix.App.ViewModels.Controls;
 using TorveDor.Social.Controls;
 using TorveDor.Social.Helpers;
 

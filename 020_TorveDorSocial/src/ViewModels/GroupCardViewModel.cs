@@ -7,7 +7,7 @@ using CyveTix.App.Helpers;
 using CyveTix.App.Models;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Helpers;
-using CyveTix.Synergy.DataSources;
+using CyveTix.DataSources.Interfaces;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Synergy.Interfaces;
 using TorveDor.Social.Constants;

@@ -2,12 +2,10 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.IO;
-using CyveTix.App.Components;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
 using CyveTix.Exceptions;
 using CyveTix.Synergy.Interfaces;
-using TorveDor.Social.Exceptions;
 using TorveDor.Social.Helpers;
 using TorveDor.Social.Models;
 using TorveDor.Social.Repositories;
@@ -321,7 +319,7 @@ namespace TorveDor.Social.ViewModels
 			else
 			{
 				SelectedView = _firstPage;
-				if (Parameter.ProjectId.IsNullOrEmpty() == false)
+				if (string.IsNullOrEmpty(Parameter.ProjectId) == false)
 				{
 					SetTitle(Translator.Translate("42597", "Share an update") + ": " + Parameter.ProjectId);
 				}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using CyveTix.App.Components;
 using CyveTix.App.Constants;
 using CyveTix.App.Controls;
 using CyveTix.App.Controls.ViewModels;

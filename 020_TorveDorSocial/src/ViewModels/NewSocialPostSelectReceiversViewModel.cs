@@ -15,7 +15,6 @@ using System.Collections.ObjectModel;
 using TorveDor.Social.Models;
 using CyveTix.App.Models;
 using TorveDor.Social.Views;
-using CyveTix.Helpers.Extensions;
 using System.Threading.Tasks;
 using SQLite;
 using TorveDor.Social.CellModels;

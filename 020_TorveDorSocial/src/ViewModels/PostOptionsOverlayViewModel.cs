@@ -46,7 +46,7 @@ namespace TorveDor.Social.ViewModels
         /// </summary>
         private OptionType _mode;
         readonly ISocialRepository _repository;
-        readonly Core.Synergy.Interfaces.IApplicationInfo _applicationInfo;
+        readonly CyveTix.Synergy.Interfaces.IApplicationInfo _applicationInfo;
         private string _postId;
         private string _replyId;
 
@@ -175,7 +175,7 @@ namespace TorveDor.Social.ViewModels
                     // A reply is addressed by both its post id and its own id.
                     error = await _repository.DeleteReply(_postId, _replyId);
                 }
-                catch (Core.Exceptions.CalvetroAuthenticationException authException) { await Utilities.HandleAuthenticationException(authException); }
+                catch (CyveTix.Exceptions.CalvetroAuthenticationException authException) { await Utilities.HandleAuthenticationException(authException); }
                 catch (Exception exception) { error = exception.Message; }
 
                 // Lets the subscriber treat removing the main reply differently from removing a
@@ -236,7 +236,7 @@ namespace TorveDor.Social.ViewModels
                 {
                     await _repository.Dismiss(socialidentity.ToString(), _postId);
                 }
-                catch (Core.Exceptions.CalvetroAuthenticationException authException) { await Utilities.HandleAuthenticationException(authException); }
+                catch (CyveTix.Exceptions.CalvetroAuthenticationException authException) { await Utilities.HandleAuthenticationException(authException); }
                 catch (Exception exception)
                 {
                     error = exception.Message;
@@ -290,7 +290,7 @@ namespace TorveDor.Social.ViewModels
         /// <summary>
         /// Initializes a new instance of the <see cref="PostOptionsOverlayViewModel"/> class.
         /// </summary>
-        public PostOptionsOverlayViewModel(ISocialRepository repository, Core.Synergy.Interfaces.IApplicationInfo applicationInfo)
+        public PostOptionsOverlayViewModel(ISocialRepository repository, CyveTix.Synergy.Interfaces.IApplicationInfo applicationInfo)
         {
             // Commands are bound once. The dependencies below are used only when a command runs.
             CancelCommand = new Command(HandleCancelCommand);

@@ -6,7 +6,7 @@ namespace TorveDor.Social.ViewModels
     using CyveTix.App.Helpers;
     using CyveTix.Exceptions;
     using CyveTix.Helpers;
-    using CyveTix.Synergy.DataSources;
+    using CyveTix.DataSources.Interfaces;
     using CyveTix.Synergy.Interfaces;
     using TorveDor.Social.CellModels;
     using TorveDor.Social.Models;

@@ -1,4 +1,3 @@
-using CyveTix.App.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
