@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using CyveTix.App.Helpers;
-using CyveTix.Base.Models;
 using CyveTix.DataSources;
 using CyveTix.DataSources.DataModels;
 using CyveTix.DataSources.DatabaseModels;
