@@ -254,7 +254,7 @@ namespace TorveDor.Social.ViewModels
         /// Only deletions are handled. A deletion error shows a message and leaves the feed
         /// unchanged. On success the matching cell is removed locally, with no reload.
         /// </summary>
-        private async void PostOptionsOverlay_ActionCompleted(object sender, PostOptionResult result)
+        private async void PostOptionsOverlay_ActionCompleted(object sender, Controls.PostOptionResult result)
         {
             switch (result.Action)
             {

@@ -458,7 +458,7 @@ namespace TorveDor.Social.ViewModels
             }
         }
 
-        private async void PostOptionsOverlay_ActionCompleted(object sender, PostOptionResult result)
+        private async void PostOptionsOverlay_ActionCompleted(object sender, Controls.PostOptionResult result)
         {
             if (result != null)
             {
