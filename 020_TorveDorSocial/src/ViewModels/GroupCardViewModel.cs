@@ -10,6 +10,7 @@ using CyveTix.Helpers;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Synergy.Interfaces;
+using TorveDor.Social.CellModels;
 using TorveDor.Social.Constants;
 using TorveDor.Social.Models;
 using TorveDor.Social.Repositories;
@@ -130,6 +131,11 @@ namespace TorveDor.Social.ViewModels
         }
 
         public ICommand NextPageCommand { get; }
+
+        /// <summary>
+        /// A tapped post of the group opens like one tapped in the feed.
+        /// </summary>
+        public ICommand TapCommand { get; }
         
         private async void HandleNextPageCommand()
         {
@@ -187,6 +193,7 @@ namespace TorveDor.Social.ViewModels
             
             NextPageCommand = new Command(HandleNextPageCommand);
             GroupInfoCommand = new Command(HandleGroupInfoCommand);
+            TapCommand = new Command<TimeLineCellModel>(cell => Cell_Tapped(cell, cell.Post));
             
             AnalyticsScreenName = "GroupCard";
             GroupInfoButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.CircleInfo), Translator.Translate("4637", "Info"))
