@@ -121,7 +121,7 @@ namespace Calvetro.FieldService
             container.RegisterPopupViewModel<IProblemBrowserViewModel, ProblemBrowserViewModel, ProblemBrowserView>();
             container.RegisterPopupViewModel<ISolutionBrowserViewModel, SolutionBrowserViewModel, SolutionBrowserView>();
             container.RegisterPopupViewModel<IPartTypeBrowserViewModel, PartTypeBrowserViewModel, PartTypeBrowserView>();
-            container.RegisterPopupViewModel<IEmailBrowserViewModel, EmailBrowserViewModel, EmailBrowserView>();
+            container.RegisterPopupViewModel<TorveDor.Survey.ViewModels.IEmailBrowserViewModel, TorveDor.Survey.ViewModels.EmailBrowserViewModel, TorveDor.Survey.Views.EmailBrowserView>();
             container.RegisterPopupViewModel<IAddPhotoViewModel, AddPhotoViewModel, AddPhotoView>();
             container.RegisterPopupViewModel<IConfigurationsViewModel, ConfigurationsViewModel, ConfigurationsView>();
             // The field service attachments view model is paired with the shared document

@@ -196,7 +196,7 @@ namespace Calvetro.FieldService
         public override async Task ResetData()
         {
             await base.ResetData();
-            var sqlDataSource = IoC.Container.Resolve<Core.DataSources.Interfaces.ISqlDataSource>();
+            var sqlDataSource = IoC.Container.Resolve<CyveTix.DataSources.Interfaces.ISqlDataSource>();
             if (sqlDataSource != null)
             {
                 await ResetDataSource(sqlDataSource);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Calvetro.FieldService.DataModels;
 using Calvetro.FieldService.Models;
+using TorveDor.Survey.Models;
 
 namespace Calvetro.FieldService.Repositories
 {

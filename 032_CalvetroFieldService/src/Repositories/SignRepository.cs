@@ -16,6 +16,8 @@ using Calvetro.FieldService.DataModels.Services;
 using Calvetro.FieldService.Helpers;
 using Calvetro.FieldService.DataModels.Database;
 using Calvetro.FieldService.Models;
+using TorveDor.Survey.DataModels;
+using TorveDor.Survey.Models;
 
 namespace Calvetro.FieldService.Repositories
 {

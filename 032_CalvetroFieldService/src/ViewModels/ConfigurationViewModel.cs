@@ -442,7 +442,7 @@ namespace Calvetro.FieldService.ViewModels
 
                 // The event is only wired when the resolved instance is the concrete
                 // ConfigurationsViewModel; otherwise no popup opens.
-                if (DryIoc.Resolver.Resolve<IConfigurationsViewModel>(Core.App.IoC.Container) is ConfigurationsViewModel viewModel)
+                if (DryIoc.Resolver.Resolve<IConfigurationsViewModel>(CyveTix.App.IoC.Container) is ConfigurationsViewModel viewModel)
                 {
                     // A handler is added every time the popup opens on the same resolved instance,
                     // so repeated opens may raise this handler more than once.
@@ -539,7 +539,7 @@ namespace Calvetro.FieldService.ViewModels
                                         IsReadOnly = field.ReadOnly || !IsEditable,
                                     };
 
-                                    intRequestProperty.DataType = Core.Synergy.DataModels.DataType.Int64;
+                                    intRequestProperty.DataType = CyveTix.Synergy.DataModels.DataType.Int64;
                                     intRequestProperty.SetInitialValue(intRequestProperty.Value);
 
                                     NumericCellModel intNumericCell = new NumericCellModel(intRequestProperty);
@@ -557,7 +557,7 @@ namespace Calvetro.FieldService.ViewModels
                                         IsReadOnly = field.ReadOnly || !IsEditable,
                                     };
 
-                                    doubleRequestProperty.DataType = Core.Synergy.DataModels.DataType.Double;
+                                    doubleRequestProperty.DataType = CyveTix.Synergy.DataModels.DataType.Double;
                                     doubleRequestProperty.SetInitialValue(doubleRequestProperty.Value);
 
                                     NumericCellModel doubleNumericCell = new NumericCellModel(doubleRequestProperty);
@@ -575,7 +575,7 @@ namespace Calvetro.FieldService.ViewModels
                                     Value = field.DateValue,
                                     Caption = field.FieldDescription,
                                     IsReadOnly = field.ReadOnly || !IsEditable,
-                                    DataType = Core.Synergy.DataModels.DataType.DateTime,
+                                    DataType = CyveTix.Synergy.DataModels.DataType.DateTime,
                                 };
                                 dateRequestProperty.SetInitialValue(field.DateValue);
 
@@ -590,7 +590,7 @@ namespace Calvetro.FieldService.ViewModels
                                     Value = field.Value,
                                     Caption = field.FieldDescription,
                                     IsReadOnly = field.ReadOnly || !IsEditable,
-                                    DataType = Core.Synergy.DataModels.DataType.String,
+                                    DataType = CyveTix.Synergy.DataModels.DataType.String,
                                 };
                                 stringRequestProperty.SetInitialValue(field.Value);
 

@@ -375,7 +375,7 @@ namespace Calvetro.FieldService.ViewModels
                         }
 
                         email.Body = body.ToString();
-                        email.BodyFormat = this._email.SupportsBodyFormat(EmailBodyFormat.Html) ? EmailBodyFormat.Html : EmailBodyFormat.Text;
+                        email.BodyFormat = this._email.SupportsBodyFormat(EmailBodyFormat.Html) ? EmailBodyFormat.Html : EmailBodyFormat.PlainText;
                         if (this._email != null)
                         {
                             // The removal question is asked after ComposeAsync returns.

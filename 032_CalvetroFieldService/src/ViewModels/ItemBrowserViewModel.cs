@@ -245,7 +245,7 @@ namespace Calvetro.FieldService.ViewModels
         }
         #endregion
 
-        private void HandleSearchOverlaySearchStarted(object sender, Core.App.Models.SearchParameter e)
+        private void HandleSearchOverlaySearchStarted(object sender, CyveTix.App.Models.SearchParameter e)
         {
             GetData();
         }

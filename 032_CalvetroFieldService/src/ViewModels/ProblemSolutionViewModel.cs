@@ -480,7 +480,7 @@ namespace Calvetro.FieldService.ViewModels
         {
             AnalyticsCore.SendEvent(AnalyticsScreenName, "ChangeProblemTapped");
 
-            var problemBrowser = DryIoc.Resolver.Resolve<IProblemBrowserViewModel>(Core.App.IoC.Container)
+            var problemBrowser = DryIoc.Resolver.Resolve<IProblemBrowserViewModel>(CyveTix.App.IoC.Container)
                 as ProblemBrowserViewModel;
 
             // The handler is attached to a newly resolved browser each time. The value it receives
@@ -512,7 +512,7 @@ namespace Calvetro.FieldService.ViewModels
             {
                 AnalyticsCore.SendEvent(AnalyticsScreenName, "ChangeSolutionTapped");
 
-                var solutionBrowser = DryIoc.Resolver.Resolve<ISolutionBrowserViewModel>(Core.App.IoC.Container)
+                var solutionBrowser = DryIoc.Resolver.Resolve<ISolutionBrowserViewModel>(CyveTix.App.IoC.Container)
                     as SolutionBrowserViewModel;
 
                 solutionBrowser.SolutionSelected += Browser_SolutionSelected;

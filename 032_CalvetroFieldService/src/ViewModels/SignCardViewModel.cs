@@ -19,6 +19,8 @@ using Calvetro.FieldService.DataModels;
 using Calvetro.FieldService.Helpers;
 using Calvetro.FieldService.Models;
 using Calvetro.FieldService.Repositories;
+using TorveDor.Survey.Models;
+using TorveDor.Survey.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,7 +40,7 @@ using SignaturePad.Forms;
 
 namespace Calvetro.FieldService.ViewModels
 {
-    public class SignCardViewModel : BaseFieldServiceViewModel, ISignCardViewModel, Core.DataSources.IUploadProgress
+    public class SignCardViewModel : BaseFieldServiceViewModel, ISignCardViewModel, CyveTix.DataSources.IUploadProgress
     {
         #region Private members
 
@@ -527,7 +529,7 @@ namespace Calvetro.FieldService.ViewModels
             {
                 if (!FieldService.Helpers.Utilities.IsValidEmailAddress(EmailText))
                 {
-                    await Core.App.Helpers.Utilities.ShowMessage(Translator.Translate("442", "Validation"), Translator.Translate("38291", "Invalid email address"));
+                    await CyveTix.App.Helpers.Utilities.ShowMessage(Translator.Translate("442", "Validation"), Translator.Translate("38291", "Invalid email address"));
                     IsSaving = false;
                     return;
                 }
@@ -537,7 +539,7 @@ namespace Calvetro.FieldService.ViewModels
             {
                 // When ShowDialog returns true, nothing is submitted and the screen stays open for
                 // another try.
-                if (await Core.App.Helpers.Utilities.ShowDialog(Translator.Translate("442", "Validation"), Translator.Translate("43978", "No or invalid signature")
+                if (await CyveTix.App.Helpers.Utilities.ShowDialog(Translator.Translate("442", "Validation"), Translator.Translate("43978", "No or invalid signature")
                     + ". " + Translator.Translate("16616", "Continue anyway?"), Translator.Translate("1015", "Yes"), Translator.Translate("1014", "No")))
                 {
                     IsSaving = false;
@@ -573,14 +575,14 @@ namespace Calvetro.FieldService.ViewModels
 
 
                 var result = await _signRepository.DoNewSigning(Parameter.JobDetails, guid, AdditionalRemarks, email, fullName, Parameter.AccountName,
-                    _image != null ? Core.App.Helpers.Utilities.StreamToByteArray(_image) : null);
+                    _image != null ? CyveTix.App.Helpers.Utilities.StreamToByteArray(_image) : null);
 
                 // Both a true Data flag and a Success type are required before the user is told it
                 // worked. Any other outcome keeps the user on this screen.
                 if (result.Data && result.Type == RepositoryResultType.Success)
                 {
                     IsLoading = false;
-                    await Core.App.Helpers.Utilities.ShowMessage(Translator.Translate("43979", "Signing was succesful."));
+                    await CyveTix.App.Helpers.Utilities.ShowMessage(Translator.Translate("43979", "Signing was succesful."));
                     // Other view models listening for "Signed" are notified before navigation
                     // leaves this screen.
                     MessagingCenter.Instance.Send<ISignCardViewModel>(this, "Signed");
@@ -588,7 +590,7 @@ namespace Calvetro.FieldService.ViewModels
                 }
                 else if (result.Type == RepositoryResultType.WithError)
                 {
-                    await Core.App.Helpers.Utilities.HandleException(result.Exception);
+                    await CyveTix.App.Helpers.Utilities.HandleException(result.Exception);
                 }
             }
 
@@ -626,7 +628,7 @@ namespace Calvetro.FieldService.ViewModels
             evalSc_vm.Close();
             if (result.Type == RepositoryResultType.WithError)
             {
-                await Core.App.Helpers.Utilities.ShowMessage((Translator.NonTranslate("Unable to send Rating. Please try again!")));
+                await CyveTix.App.Helpers.Utilities.ShowMessage((Translator.NonTranslate("Unable to send Rating. Please try again!")));
             }
             else
             {

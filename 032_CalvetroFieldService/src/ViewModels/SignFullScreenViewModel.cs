@@ -23,7 +23,7 @@ namespace Calvetro.FieldService.ViewModels
         #region Public Constructors
 
         public SignFullScreenViewModel(
-            Core.App.Helpers.INavigationService service,
+            CyveTix.App.Helpers.INavigationService service,
             ISettings settings)
         {
             this._settings = settings;
@@ -291,7 +291,7 @@ namespace Calvetro.FieldService.ViewModels
 
         #region Private Fields
 
-        private Core.App.Helpers.INavigationService _service;
+        private CyveTix.App.Helpers.INavigationService _service;
 
         private ISettings _settings;
 

@@ -139,7 +139,7 @@ namespace Calvetro.FieldService.ViewModels
             }
             else if (result.Type == RepositoryResultType.WithError)
             {
-                await Core.App.Helpers.Utilities.HandleException(result.Exception);
+                await CyveTix.App.Helpers.Utilities.HandleException(result.Exception);
             }
 
 

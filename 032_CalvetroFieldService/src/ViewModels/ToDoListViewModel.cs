@@ -44,7 +44,7 @@ namespace Calvetro.FieldService.ViewModels
         private IEnumerable<ToDoItem> _data;
         private DateTime _selectedDate;
         private DateTime _lastUpdated;
-        private readonly Core.DataSources.Interfaces.IReachability _reachability;
+        private readonly CyveTix.DataSources.Interfaces.IReachability _reachability;
         private bool _online;
         private bool _conflictsFound;
 
@@ -59,9 +59,9 @@ namespace Calvetro.FieldService.ViewModels
         /// otherwise, and later uses of it would then throw.
         /// </summary>
         public ToDoListViewModel(IWorkRepository workRepository, INavigationService navigationService,
-            ISystemInfoRepository systemInfoRepository, Settings settings, Core.Synergy.Interfaces.IApplicationInfo applicationInfo,
+            ISystemInfoRepository systemInfoRepository, Settings settings, CyveTix.Synergy.Interfaces.IApplicationInfo applicationInfo,
             ISettingsDataSource settingsDataSource, IFieldServiceSettingsDataSource fieldServiceSettingsDataSource,
-            Core.DataSources.Interfaces.IReachability reachability)
+            CyveTix.DataSources.Interfaces.IReachability reachability)
         {
             _systemInfoRepository = systemInfoRepository;
             _applicationInfo = applicationInfo as FieldServiceApplicationInfo;
@@ -100,7 +100,7 @@ namespace Calvetro.FieldService.ViewModels
             Titlebar = new ConnectionTitlebarViewModel(PageTitle);
         }
 
-        private async void HandleSearchOverlaySearchStarted(object sender, Core.App.Models.SearchParameter e)
+        private async void HandleSearchOverlaySearchStarted(object sender, CyveTix.App.Models.SearchParameter e)
         {
             await GetData(false, e?.SearchTerm);
         }
@@ -132,7 +132,7 @@ namespace Calvetro.FieldService.ViewModels
 
         public override void OnViewDestroyed()
         {
-            MessagingCenter.Unsubscribe<Core.App.ViewModels.BaseClasses.BasePopupViewModel>(this, "LineSaved");
+            MessagingCenter.Unsubscribe<CyveTix.App.ViewModels.BaseClasses.BasePopupViewModel>(this, "LineSaved");
             MessagingCenter.Unsubscribe<IMainCardViewModel>(this, "CardChanged");
             MessagingCenter.Unsubscribe<ISignCardViewModel>(this, "Signed");
             MessagingCenter.Unsubscribe<IAddPhotoViewModel>(this, "PhotoAdded");
@@ -155,7 +155,7 @@ namespace Calvetro.FieldService.ViewModels
             // the conflict list.
             _applicationInfo.IsConflictMode = false;
 
-            MessagingCenter.Unsubscribe<Core.App.ViewModels.BaseClasses.BasePopupViewModel>(this, "LineSaved");
+            MessagingCenter.Unsubscribe<CyveTix.App.ViewModels.BaseClasses.BasePopupViewModel>(this, "LineSaved");
             MessagingCenter.Unsubscribe<IMainCardViewModel>(this, "CardChanged");
             MessagingCenter.Unsubscribe<ISignCardViewModel>(this, "Signed");
             MessagingCenter.Unsubscribe<IAddPhotoViewModel>(this, "PhotoAdded");
@@ -196,7 +196,7 @@ namespace Calvetro.FieldService.ViewModels
                 await GetData(true);
             });
 
-            MessagingCenter.Instance.Subscribe<Core.App.ViewModels.BaseClasses.BasePopupViewModel>(this, "LineSaved", async (obj) =>
+            MessagingCenter.Instance.Subscribe<CyveTix.App.ViewModels.BaseClasses.BasePopupViewModel>(this, "LineSaved", async (obj) =>
             {
                 await GetData(true);
             });
@@ -1024,9 +1024,9 @@ namespace Calvetro.FieldService.ViewModels
         private void HandleRefreshOffline()
         {
             var networkStatus = _reachability.GetNetworkStatus();
-            if (networkStatus.Equals(Core.Helpers.NetworkStatus.NotReachable))
+            if (networkStatus.Equals(CyveTix.Helpers.NetworkStatus.NotReachable))
             {
-                Core.App.Helpers.Utilities.ShowMessage(Translator.Translate("42072", "You don't have an internet connection"));
+                CyveTix.App.Helpers.Utilities.ShowMessage(Translator.Translate("42072", "You don't have an internet connection"));
             }
             else
             {
@@ -1040,10 +1040,10 @@ namespace Calvetro.FieldService.ViewModels
         /// </summary>
         private async void HandleRefreshOfflineCommand(bool fromSwitch = false)
         {
-            Core.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "RefreshAllTapped");
+            CyveTix.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "RefreshAllTapped");
             if (Connectivity.NetworkAccess != NetworkAccess.Internet)
             {
-                await Core.App.Helpers.Utilities.ShowMessage(Translator.Translate("42072", "You don't have an internet connection"));
+                await CyveTix.App.Helpers.Utilities.ShowMessage(Translator.Translate("42072", "You don't have an internet connection"));
                 return;
             }
 
@@ -1051,7 +1051,7 @@ namespace Calvetro.FieldService.ViewModels
             #region check rights
             if (!_applicationInfo.ServerInfo.IsServiceEngineer)
             {
-                await Core.App.Helpers.Utilities.ShowMessage(Translator.Translate("41030", "You have insufficient rights in Contoso Suite to use the Field Service app."));
+                await CyveTix.App.Helpers.Utilities.ShowMessage(Translator.Translate("41030", "You have insufficient rights in Contoso Suite to use the Field Service app."));
 
                 IsLoading = false;
                 IsRefreshing = false;
@@ -1061,7 +1061,7 @@ namespace Calvetro.FieldService.ViewModels
 
             if (!statusSetting.AdminLocalAllowed)
             {
-                await Core.App.Helpers.Utilities.ShowMessage(Translator.Translate("42498", "Your administrator has to enable the use of working local in the mobile settings in Contoso Suite."));
+                await CyveTix.App.Helpers.Utilities.ShowMessage(Translator.Translate("42498", "Your administrator has to enable the use of working local in the mobile settings in Contoso Suite."));
                 return;
             }
 
@@ -1156,7 +1156,7 @@ namespace Calvetro.FieldService.ViewModels
                     #region check rights
                     if (!_applicationInfo.ServerInfo.IsServiceEngineer)
                     {
-                        await Core.App.Helpers.Utilities.ShowMessage(Translator.Translate("41030", "You have insufficient rights in Contoso Suite to use the Field Service app."));
+                        await CyveTix.App.Helpers.Utilities.ShowMessage(Translator.Translate("41030", "You have insufficient rights in Contoso Suite to use the Field Service app."));
 
                         IsLoading = false;
                         IsRefreshing = false;
@@ -1214,7 +1214,7 @@ namespace Calvetro.FieldService.ViewModels
                     // dropped-connection bar.
                     if (result.Exception is CalvetroAuthenticationException calvetroAuthenticationException)
                     {
-                        await Core.App.Helpers.Utilities.HandleException(calvetroAuthenticationException);
+                        await CyveTix.App.Helpers.Utilities.HandleException(calvetroAuthenticationException);
                     }
                     else
                     {
@@ -1241,7 +1241,7 @@ namespace Calvetro.FieldService.ViewModels
             }
             catch (Exception e)
             {
-                await Core.App.Helpers.Utilities.HandleException(e);
+                await CyveTix.App.Helpers.Utilities.HandleException(e);
             }
 
             // Reached after both success and a caught exception, so the busy indicators and the
@@ -1365,7 +1365,7 @@ namespace Calvetro.FieldService.ViewModels
         /// </summary>
         private void MoreTapped(object sender, ToDoItem e)
         {
-            MoreBorderColor = Core.App.Helpers.Utilities.GetHexColor(e.RequestColor);
+            MoreBorderColor = CyveTix.App.Helpers.Utilities.GetHexColor(e.RequestColor);
             if (e.ServiceAddress != null && !string.IsNullOrWhiteSpace(e.ServiceAddress))
             {
                 MoreAddress1 = e.ServiceAddress;
@@ -1397,7 +1397,7 @@ namespace Calvetro.FieldService.ViewModels
                 return;
             }
 
-            Core.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "ItemTapped");
+            CyveTix.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "ItemTapped");
 
             _navigationService.NavigateTo<IMainCardViewModel>(new MainCardParameter { Item = e });
         }
@@ -1411,7 +1411,7 @@ namespace Calvetro.FieldService.ViewModels
         {
             if (Connectivity.NetworkAccess != NetworkAccess.Internet)
             {
-                await Core.App.Helpers.Utilities.ShowMessage(Translator.Translate("42072", "You don't have an internet connection"));
+                await CyveTix.App.Helpers.Utilities.ShowMessage(Translator.Translate("42072", "You don't have an internet connection"));
                 return;
             }
 
@@ -1420,7 +1420,7 @@ namespace Calvetro.FieldService.ViewModels
             #region check rights
             if (!_applicationInfo.ServerInfo.IsServiceEngineer)
             {
-                await Core.App.Helpers.Utilities.ShowMessage(Translator.Translate("41030", "You have insufficient rights in Contoso Suite to use the Field Service app."));
+                await CyveTix.App.Helpers.Utilities.ShowMessage(Translator.Translate("41030", "You have insufficient rights in Contoso Suite to use the Field Service app."));
 
                 IsLoading = false;
                 IsRefreshing = false;
@@ -1431,7 +1431,7 @@ namespace Calvetro.FieldService.ViewModels
             var servierVersion = _applicationInfo.ServerInfo.ServerVersion;
             if (!statusSetting.AdminLocalAllowed)
             {
-                await Core.App.Helpers.Utilities.ShowMessage(Translator.Translate("42498", "Your administrator has to enable the use of working local in the mobile settings in Contoso Suite."));
+                await CyveTix.App.Helpers.Utilities.ShowMessage(Translator.Translate("42498", "Your administrator has to enable the use of working local in the mobile settings in Contoso Suite."));
                 return;
             }
 
@@ -1443,7 +1443,7 @@ namespace Calvetro.FieldService.ViewModels
 
             var groupType = e.GroupType;
 
-            Core.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "RefreshDayTapped", e.date.ToLongDateString());
+            CyveTix.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "RefreshDayTapped", e.date.ToLongDateString());
 
             var progressViewModel = new ProgressViewModel(_workRepository);
             await _navigationService.ShowPopUpAsync<IProgressViewModel>(progressViewModel);
@@ -1498,7 +1498,7 @@ namespace Calvetro.FieldService.ViewModels
             {
                 var message = Translator.Translate("42520", "Conflicts occurred while updating your work") + " " + Translator.Translate("42521", "Show those conflicts now?");
 
-                var result = await Core.App.Helpers.Utilities.ShowDialog(Translator.Translate("3749", "Warning"),
+                var result = await CyveTix.App.Helpers.Utilities.ShowDialog(Translator.Translate("3749", "Warning"),
                     message,
                     Translator.Translate("1015", "Yes"),
                     Translator.Translate("1014", "No"));

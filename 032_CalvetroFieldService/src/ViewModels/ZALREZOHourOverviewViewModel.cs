@@ -54,7 +54,7 @@ namespace Calvetro.FieldService.ViewModels
             IZALREZOBreakRepository breakRepository,
             INavigationService navigationService,
             ISettings settings,
-            Core.Synergy.Interfaces.IApplicationInfo applicationInfo,
+            CyveTix.Synergy.Interfaces.IApplicationInfo applicationInfo,
             ISettingsDataSource settingsDataSource,
             IFieldServiceSettingsDataSource fieldServiceSettingsDataSource)
         {

@@ -10,6 +10,10 @@ namespace Calvetro.FieldService.Views
     /// </summary>
     public partial class ToDoListView : ContentView
     {
+        private ClickableContainer BackgroundView;
+        private StylableBorder PopupView;
+        private Label AddressLabel;
+
         /// <summary>
         /// Builds five rows in code; popup and its backdrop span all rows, added last to draw on
         /// top.
@@ -156,11 +160,7 @@ namespace Calvetro.FieldService.Views
             toDoListView.SetBinding(ListView.IsRefreshingProperty, "IsRefreshing");
             toDoListView.AutomationId = "ToDoListView_lvToDo";
 
-            var groupHeaderTemplate = new DataTemplate();
-            var groupHeaderTemplateLoader = new GroupHeaderTemplateLoader();
-            groupHeaderTemplateLoader.parentValues = new object[] { groupHeaderTemplate, toDoListView, mainGrid, this };
-            groupHeaderTemplateLoader.root = this;
-            ((IDataTemplate)groupHeaderTemplate).LoadTemplate = groupHeaderTemplateLoader.LoadDataTemplate;
+            var groupHeaderTemplate = new DataTemplate(new SectionHeaderTemplate().LoadDataTemplate);
             toDoListView.GroupHeaderTemplate = groupHeaderTemplate;
             toDoListView.ItemTemplate = new GenericDataTemplateSelector();
             mainGrid.Children.Add(toDoListView);

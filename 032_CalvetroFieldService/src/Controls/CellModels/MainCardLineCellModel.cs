@@ -11,7 +11,7 @@ namespace Calvetro.FieldService.Controls.CellModels
 	/// Row model for one job line. All display values are copied from the line once, in the
 	/// constructor, so later changes to the line object do not refresh the row.
 	/// </summary>
-	public class MainCardLineCellModel : Core.App.Controls.BaseCellModel<Cells.MainCardLineCell, Cells.MainCardLineCell>
+	public class MainCardLineCellModel : CyveTix.App.Controls.BaseCellModel<Cells.MainCardLineCell, Cells.MainCardLineCell>
 	{
 		Color _statusColor;
 		bool _hasChanged;

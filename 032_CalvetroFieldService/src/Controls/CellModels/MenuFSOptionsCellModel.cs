@@ -23,7 +23,7 @@ namespace Calvetro.FieldService.Controls.CellModels
 	/// Menu switch between online and local field-service work. The ball position and colours
 	/// mirror IsOnline.
 	/// </summary>
-	public class MenuFSOptionsCellModel: Core.App.Controls.BaseCellModel<MenuFSOptionsCell>, IMenuCellModel
+	public class MenuFSOptionsCellModel: CyveTix.App.Controls.BaseCellModel<MenuFSOptionsCell>, IMenuCellModel
 	{
 		bool _isOnline;
 		IApplicationInfo _appInfo;
@@ -88,7 +88,7 @@ namespace Calvetro.FieldService.Controls.CellModels
 						return;
 					}
 				}
-				var settings = Resolver.Resolve<Core.DataSources.Interfaces.ISettings>(IoC.Container);
+				var settings = Resolver.Resolve<CyveTix.DataSources.Interfaces.ISettings>(IoC.Container);
 				// Local to online is refused while conflicts or pending local changes exist, so
 				// those changes are not left behind.
 				if (result.IsLocal)

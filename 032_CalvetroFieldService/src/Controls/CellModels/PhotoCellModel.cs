@@ -14,7 +14,7 @@ namespace Calvetro.FieldService.Controls.CellModels
     /// Tile model for one attachment. SetGlyph must run before IsAttachment and ImageSource,
     /// because it is what sets IsImage.
     /// </summary>
-    public class PhotoCellModel : Core.App.Controls.BaseCellModel<Cells.PhotoCell>
+    public class PhotoCellModel : CyveTix.App.Controls.BaseCellModel<Cells.PhotoCell>
 	{
 		Attachment _attachment;
 		Guid? _documentId;
@@ -44,7 +44,7 @@ namespace Calvetro.FieldService.Controls.CellModels
 				ImageSource = Xamarin.Forms.ImageSource.FromStream(() =>new MemoryStream(attachment.Data));
 			}
 			
-			DeleteIcon = SvgIconLoader.GetStream(Core.App.Constants.CoreIcons.Delete);
+			DeleteIcon = SvgIconLoader.GetStream(CyveTix.App.Constants.CoreIcons.Delete);
 		}
 
 		public Attachment Attachment

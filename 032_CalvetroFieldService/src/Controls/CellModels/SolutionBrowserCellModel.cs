@@ -10,7 +10,7 @@ namespace Calvetro.FieldService.Controls.CellModels
 	/// <summary>
 	/// Lookup row for one solution, using the problem-browser cell.
 	/// </summary>
-	public class SolutionBrowserCellModel : Core.App.Controls.BaseCellModel<ProblemBrowserCell>
+	public class SolutionBrowserCellModel : CyveTix.App.Controls.BaseCellModel<ProblemBrowserCell>
 	{
 
 		/// <summary>

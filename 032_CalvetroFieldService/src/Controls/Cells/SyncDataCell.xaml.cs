@@ -1,6 +1,4 @@
 using CyveTix.App.Controls;
-using Calvetro.FieldService.Core.Constants;
-using Calvetro.FieldService.Core.UIModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

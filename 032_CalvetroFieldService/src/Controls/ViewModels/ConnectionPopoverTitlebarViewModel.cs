@@ -153,13 +153,13 @@ namespace Calvetro.FieldService.Controls.ViewModels
 			}
 		}
 
-        public System.IO.Stream BackIcon => SvgIconLoader.GetStream(Core.App.Constants.CoreIcons.ChevronLeft);
+        public System.IO.Stream BackIcon => SvgIconLoader.GetStream(CyveTix.App.Constants.CoreIcons.ChevronLeft);
         /// <summary>
         /// Raised with null event args when the close or back command runs; listeners must not
         /// expect data in the args.
         /// </summary>
         public event EventHandler CloseTapped;
-        public System.IO.Stream CancelIcon => SvgIconLoader.GetStream(Core.App.Constants.CoreIcons.Cancel);
+        public System.IO.Stream CancelIcon => SvgIconLoader.GetStream(CyveTix.App.Constants.CoreIcons.Cancel);
         public ICommand CloseCommand { get; }
 
         private void HandleCloseCommand()

@@ -1,12 +1,4 @@
 using System.Globalization;
-using CyveTix.App.Constants;
-using TorveDor.Document.API.Enums;
-using TorveDor.Request.API.Authentication.Constants;
-using TorveDor.Request.API.Authentication.Enums;
-using TorveDor.Request.API.Common.Constants;
-using TorveDor.Request.API.Common.Interfaces;
-using FSWFieldServiceMobileComponent.DAL;
-using Xamarin.Forms;
 
 namespace Calvetro.FieldService.Core.Constants
 {

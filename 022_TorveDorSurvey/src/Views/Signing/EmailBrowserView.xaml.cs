@@ -1,7 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace Calvetro.FieldService.Views;
+namespace TorveDor.Survey.Views;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class EmailBrowserView : ContentView

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Runtime.Serialization;
 
-namespace Calvetro.FieldService.DataModels.Services
+namespace TorveDor.Survey.DataModels
 {
     /// <summary>
     /// E-mail recipients whose lists arrive nested as {"results": [...]} objects.

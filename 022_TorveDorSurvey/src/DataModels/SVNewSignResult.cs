@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace Calvetro.FieldService.DataModels.Services
+namespace TorveDor.Survey.DataModels
 {
     /// <summary>
     /// Sign call outcome; the JSON names differ from the property names.
@@ -12,5 +12,10 @@ namespace Calvetro.FieldService.DataModels.Services
 
         [JsonProperty("ErrorMessage")]
         public string ErrorMessage { get; set; }
+
+        /// <summary>
+        /// Negative when the survey signing action failed.
+        /// </summary>
+        public int ReturnValue { get; set; }
     }
 }

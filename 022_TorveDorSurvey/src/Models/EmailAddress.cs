@@ -1,4 +1,4 @@
-namespace Calvetro.FieldService.Models
+namespace TorveDor.Survey.Models
 {
     /// <summary>
     /// A display name together with an email address.

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using CyveTix.App.Helpers;
 using CyveTix.App.ViewModels.BaseClasses;
-using Calvetro.FieldService.Models;
+using TorveDor.Survey.Models;
 using Xamarin.Forms;
 
-namespace Calvetro.FieldService.ViewModels
+namespace TorveDor.Survey.ViewModels
 {
 	/// <summary>
 	/// Passed in by the caller: the addresses to offer and the handler that receives the chosen
