@@ -1,5 +1,4 @@
 using CyveTix.DataSources.Interfaces;
-using CyveTix.Synergy.DataSources;
 using SQLite;
 using System;
 using System.Threading.Tasks;

@@ -14,7 +14,7 @@ namespace Calvetro.FieldService.Models
         /// configuration must not be null: reading configuration.Address first throws
         /// NullReferenceException before any property is set.
         /// </summary>
-        public Configuration(DataModels.SVConfigurationData configuration)
+        public Configuration(DataModels.Services.SVConfigurationData configuration)
         {
             // Address is a new Address built from the source value, so this object never holds the
             // source's own address instance.

@@ -13,7 +13,7 @@ namespace Calvetro.FieldService.Models
 		/// jd must not be null, or the first read throws NullReferenceException. A field added to
 		/// both types has to be copied here too, or it keeps its default value.
 		/// </summary>
-		public JobDetailData(DataModels.SVJobDetailData jd)
+		public JobDetailData(DataModels.Services.SVJobDetailData jd)
 		{
 			this.JobDetailID = jd.JobDetailID;
 			this.Type = jd.Type;

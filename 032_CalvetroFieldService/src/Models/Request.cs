@@ -12,7 +12,7 @@ namespace Calvetro.FieldService.Models
         /// request must not be null, since reading request.Address throws first. AccountID and
         /// ContactID are nullable and copied as they are.
         /// </summary>
-        public Request(DataModels.SVRequestData request)
+        public Request(DataModels.Services.SVRequestData request)
         {
             this.Address = new Address(request.Address);
             this.ID = request.ID;

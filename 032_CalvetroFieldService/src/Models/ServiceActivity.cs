@@ -11,7 +11,7 @@ namespace Calvetro.FieldService.Models
         /// <summary>
         /// svServiceActivity must not be null, since reading its Address throws first.
         /// </summary>
-        public ServiceActivity(DataModels.SVServiceActivityData svServiceActivity)
+        public ServiceActivity(DataModels.Services.SVServiceActivityData svServiceActivity)
         {
             this.Address = new Address(svServiceActivity.Address);
             this.ID = svServiceActivity.ID;

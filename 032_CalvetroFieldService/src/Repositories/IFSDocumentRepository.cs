@@ -2,7 +2,7 @@ using CyveTix.DataSources;
 using Calvetro.FieldService.DataModels;
 using Calvetro.FieldService.DataModels.Database;
 using Calvetro.FieldService.Models;
-using TorveDor.Document.Models;
+using Document = TorveDor.Document.Models.Document;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.ComponentModel;
 using CyveTix.App.Controls;
 using CyveTix.App.Constants;
 using CyveTix.App.Helpers;

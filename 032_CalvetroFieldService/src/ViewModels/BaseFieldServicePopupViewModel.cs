@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.ComponentModel;
 using System;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.DataSources.Interfaces;

@@ -5,7 +5,6 @@ using CyveTix.App.Constants;
 using CyveTix.App.Helpers;
 using CyveTix.App.ViewModels.BaseClasses;
 using Calvetro.FieldService.Constants;
-using Calvetro.FieldService.ViewModels.Interfaces;
 using Xamarin.Forms;
 
 namespace Calvetro.FieldService.ViewModels

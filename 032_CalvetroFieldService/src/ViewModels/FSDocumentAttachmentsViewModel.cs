@@ -8,7 +8,6 @@ using CyveTix.App.Helpers;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Helpers;
 using Calvetro.FieldService.DataModels.Database;
-using Calvetro.FieldService.ViewModels.Interfaces;
 using TorveDor.Document.Controls.CellModels;
 using TorveDor.Document.Models;
 using TorveDor.Document.Repositories;

@@ -17,7 +17,6 @@ using CyveTix.Synergy.Interfaces;
 using Calvetro.FieldService.Constants;
 using Calvetro.FieldService.Helpers;
 using Calvetro.FieldService.Repositories;
-using Calvetro.FieldService.ViewModels.Interfaces;
 using TorveDor.Document.Models;
 using TorveDor.Document.Repositories;
 using TorveDor.Document.ViewModels;

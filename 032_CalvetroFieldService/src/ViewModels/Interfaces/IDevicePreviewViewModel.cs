@@ -1,0 +1,9 @@
+namespace Calvetro.FieldService.ViewModels
+{
+    /// <summary>
+    /// The delivery-note preview built on the device before signing.
+    /// </summary>
+    public interface IDevicePreviewViewModel
+    {
+    }
+}

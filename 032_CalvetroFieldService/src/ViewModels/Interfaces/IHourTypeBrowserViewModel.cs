@@ -1,0 +1,9 @@
+namespace Calvetro.FieldService.ViewModels
+{
+    /// <summary>
+    /// The popup that picks an hour type.
+    /// </summary>
+    public interface IHourTypeBrowserViewModel
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calvetro.FieldService.ViewModels
+{
+    /// <summary>
+    /// The documents stored on the device.
+    /// </summary>
+    public interface IOfflineDocumentsViewModel
+    {
+    }
+}

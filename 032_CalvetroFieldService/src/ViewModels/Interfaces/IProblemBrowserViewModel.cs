@@ -1,0 +1,9 @@
+namespace Calvetro.FieldService.ViewModels
+{
+    /// <summary>
+    /// The popup that picks a problem.
+    /// </summary>
+    public interface IProblemBrowserViewModel
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calvetro.FieldService.ViewModels
+{
+    /// <summary>
+    /// The first step of signing: the open orders of an account.
+    /// </summary>
+    public interface ISignListViewModel
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calvetro.FieldService.ViewModels
+{
+    /// <summary>
+    /// The overview of the hours booked per day.
+    /// </summary>
+    public interface IZALREZOHourOverviewViewModel
+    {
+    }
+}
