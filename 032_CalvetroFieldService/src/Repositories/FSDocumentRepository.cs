@@ -13,6 +13,7 @@ using Calvetro.FieldService.DataModels.Services;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using Calvetro.FieldService.Helpers;
+using Utilities = Calvetro.FieldService.Helpers.Utilities;
 using TorveDor.Request.DataModels;
 using Calvetro.FieldService.DataSources;
 using CyveTix.Repositories;

@@ -7,6 +7,7 @@ using Calvetro.FieldService.DataModels.Database;
 using Calvetro.FieldService.DataModels.Services;
 using Calvetro.FieldService.DataSources;
 using Calvetro.FieldService.Helpers;
+using Utilities = Calvetro.FieldService.Helpers.Utilities;
 using Calvetro.FieldService.Models;
 using SQLite;
 using System;

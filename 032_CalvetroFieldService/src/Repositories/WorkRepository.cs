@@ -12,7 +12,6 @@ using Calvetro.FieldService.DataModels.Services;
 using Calvetro.FieldService.DataSources;
 using Calvetro.FieldService.Helpers;
 using Calvetro.FieldService.Helpers.Collections;
-using Calvetro.FieldService.Helpers.Enumerations;
 using Calvetro.FieldService.Models;
 using Newtonsoft.Json;
 using System;
@@ -37,8 +36,8 @@ namespace Calvetro.FieldService.Repositories
         private readonly FieldServiceApplicationInfo _applicationInfo;
         private readonly ISettings _settings;
         private readonly ISignRepository _signRepository;
-        private readonly CyveTix.Synergy.DataSources.ISettingsDataSource _settingsDataSource;
-        private readonly CyveTix.Synergy.Interfaces.ISystemInfoRepository _systemInfoRepository;
+        private readonly CyveTix.DataSources.Interfaces.ISettingsDataSource _settingsDataSource;
+        private readonly CyveTix.Repositories.Interfaces.ISystemInfoRepository _systemInfoRepository;
         private readonly IFSDocumentRepository _documentRepository;
 
         #endregion Private Properties
@@ -57,7 +56,7 @@ namespace Calvetro.FieldService.Repositories
 
         #region Constructors
 
-        public WorkRepository(IFieldServiceDataSoure fieldServiceDataSoure, IMasterDataRepository masterDataRepository, ISignRepository signRepository, IFSDocumentRepository documentRepository, CyveTix.Synergy.Interfaces.ISystemInfoRepository systemInfoRepository, ISqlDataSource sqlDataSource, IConflictSqlDataSource conflictSqlDataSource, ISettings settings, CyveTix.Synergy.Interfaces.IApplicationInfo applicationInfo, CyveTix.Synergy.DataSources.ISettingsDataSource settingsDataSource)
+        public WorkRepository(IFieldServiceDataSoure fieldServiceDataSoure, IMasterDataRepository masterDataRepository, ISignRepository signRepository, IFSDocumentRepository documentRepository, CyveTix.Repositories.Interfaces.ISystemInfoRepository systemInfoRepository, ISqlDataSource sqlDataSource, IConflictSqlDataSource conflictSqlDataSource, ISettings settings, CyveTix.Synergy.Interfaces.IApplicationInfo applicationInfo, CyveTix.DataSources.Interfaces.ISettingsDataSource settingsDataSource)
         {
             _settingsDataSource = settingsDataSource;
             _systemInfoRepository = systemInfoRepository;

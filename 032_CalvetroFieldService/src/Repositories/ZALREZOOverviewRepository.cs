@@ -1,15 +1,12 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyveTix.Helpers;
-using CyveTix.Localization.Abstractions;
 using CyveTix.Repositories;
 using CyveTix.Synergy.Interfaces;
-using Calvetro.FieldService.Configuration;
 using Calvetro.FieldService.DataModels.Services;
 using Calvetro.FieldService.DataSources;
 using Calvetro.FieldService.Models;
 using System;
-using CyveTix.Extensions;
 
 namespace Calvetro.FieldService.Repositories
 {

@@ -12,7 +12,6 @@ using Calvetro.FieldService.Controls.CellModels;
 using Calvetro.FieldService.DataModels;
 using Calvetro.FieldService.Models;
 using Calvetro.FieldService.Repositories;
-using Calvetro.FieldService.Resources.Strings;
 using Calvetro.Plugin.MediaHandler;
 using Calvetro.Plugin.MediaHandler.Abstractions;
 using System;

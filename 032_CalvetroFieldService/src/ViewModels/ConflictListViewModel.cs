@@ -20,6 +20,7 @@ using Calvetro.FieldService.DataModels;
 using Calvetro.FieldService.DataModels.Database;
 using Calvetro.FieldService.DataSources;
 using Calvetro.FieldService.Helpers;
+using Utilities = CyveTix.App.Helpers.Utilities;
 using Calvetro.FieldService.Models;
 using Calvetro.FieldService.Repositories;
 using Xamarin.Essentials;

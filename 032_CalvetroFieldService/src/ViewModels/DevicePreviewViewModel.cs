@@ -13,7 +13,6 @@ using CyveTix.App.Controls;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
-using CyveTix.Common.Models;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using Calvetro.FieldService.DataModels;
@@ -348,7 +347,7 @@ namespace Calvetro.FieldService.ViewModels
                 // Appends the time span to the description, e.g. "Repair (08:00 - 10:30)".
                 Description = line.Description + " (" + hourLine.StartTime.ToString("HH:mm") + " - " + hourLine.EndTime.ToString("HH:mm") + ")";
                 IconOpacity = 1;
-                QuantityLabel = Calvetro.FieldService.Helpers.Utilities.DurationStringFromQuantity(line.Quantity) + " " + unit;
+                QuantityLabel = TorveDor.Request.HourEntry.Helpers.PSAHelpers.DurationStringFromQuantity(line.Quantity) + " " + unit;
             }
             else if (line is MaterialLine materialLine)
             {

@@ -5,7 +5,6 @@ using CyveTix.App.Controls;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
-using CyveTix.CustomControls;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using CyveTix.Models;

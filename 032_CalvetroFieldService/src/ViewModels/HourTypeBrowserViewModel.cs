@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using Xamarin.Forms;
-using CyveTix.App.Exceptions;
 using System.Collections.ObjectModel;
 using System.Linq;
 using IMasterDataRepository = Calvetro.FieldService.Repositories.IMasterDataRepository;

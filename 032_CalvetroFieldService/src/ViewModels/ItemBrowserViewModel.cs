@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using CyveTix.App.Controls.ViewModels;
-using CyveTix.App.Exceptions;
 using CyveTix.App.Helpers;
 using CyveTix.Exceptions;
 using Calvetro.FieldService.Controls.CellModels;

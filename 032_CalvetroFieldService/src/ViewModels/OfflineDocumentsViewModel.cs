@@ -8,6 +8,7 @@ using Calvetro.FieldService.Controls.CellModels;
 using Calvetro.FieldService.Controls.ViewModels;
 using Calvetro.FieldService.Constants;
 using Calvetro.FieldService.Helpers;
+using Utilities = CyveTix.App.Helpers.Utilities;
 using Calvetro.FieldService.Models;
 using Calvetro.FieldService.Repositories;
 using CyveTix.App.Helpers;

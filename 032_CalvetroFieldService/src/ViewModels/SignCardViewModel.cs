@@ -5,13 +5,10 @@ using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.App.Models;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.Authentication;
-using CyveTix.Data.EnumDefinitions;
 using CyveTix.DataSources;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Exceptions;
 using CyveTix.Helpers;
-using CyveTix.Message;
 using CyveTix.Models;
 using CyveTix.Synergy.Interfaces;
 using Calvetro.FieldService.Controls.ViewModels;
@@ -527,7 +524,7 @@ namespace Calvetro.FieldService.ViewModels
             // EmailSelected.
             if (!string.IsNullOrWhiteSpace(EmailText))
             {
-                if (!FieldService.Helpers.Utilities.IsValidEmailAddress(EmailText))
+                if (!CyveTix.App.Helpers.Utilities.IsValidEmailAddress(EmailText))
                 {
                     await CyveTix.App.Helpers.Utilities.ShowMessage(Translator.Translate("442", "Validation"), Translator.Translate("38291", "Invalid email address"));
                     IsSaving = false;

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using CyveTix.App.ContextHelpers;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;

@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
+using CyveTix.DataSources.Interfaces;
+using CyveTix.Repositories.Interfaces;
 using CyveTix.Synergy.DataSources;
 using CyveTix.Synergy.Interfaces;
 using Calvetro.FieldService.Constants;
@@ -26,7 +28,7 @@ using MonitorItem = CyveTix.App.Models.MonitorItem;
 using Settings = CyveTix.DataSources.Interfaces.ISettings;
 using CalvetroAuthenticationException = CyveTix.Exceptions.CalvetroAuthenticationException;
 using CyveTix.App.Constants;
-using Calvetro.FieldService.Models.Status;
+using static Calvetro.FieldService.Models.Status;
 
 namespace Calvetro.FieldService.ViewModels
 {

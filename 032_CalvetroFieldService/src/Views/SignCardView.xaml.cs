@@ -1,4 +1,3 @@
-using TFileService = CyveTix.App.Services.Abstraction.IFileService;
 using Xamarin.Forms;
 using SkiaSharp.Views.Forms;
 using SkiaSharp;

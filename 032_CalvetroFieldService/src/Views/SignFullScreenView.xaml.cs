@@ -1,10 +1,8 @@
-using TFileService = CyveTix.App.Services.Abstraction.IFileService;
 using Xamarin.Forms;
 using SkiaSharp.Views.Forms;
 using SkiaSharp;
 using SignaturePad.Forms;
 using Calvetro.FieldService.ViewModels;
-using CyveTix.App.Services.Abstraction;
 
 namespace Calvetro.FieldService.Views
 {

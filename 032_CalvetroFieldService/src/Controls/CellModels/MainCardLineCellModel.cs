@@ -61,7 +61,7 @@ namespace Calvetro.FieldService.Controls.CellModels
 											: SvgIconLoader.GetStream(GetType(), Constants.FieldServiceIcons.Clock);
 				// Hours are shown as a duration string built from the quantity, followed by the
 				// trimmed unit. A null unit leaves a trailing space.
-				QuantityLabel = $"{FieldService.Helpers.Utilities.DurationStringFromQuantity(line.Quantity)} {unit}";
+				QuantityLabel = $"{TorveDor.Request.HourEntry.Helpers.PSAHelpers.DurationStringFromQuantity(line.Quantity)} {unit}";
 			}
 			else if (line is MaterialLine m)
 			{

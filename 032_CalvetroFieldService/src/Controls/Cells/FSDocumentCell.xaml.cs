@@ -1,7 +1,5 @@
 using CyveTix.App.Controls;
 using CyveTix.App.Helpers;
-using DataAccess = TorveDor.Document.DataAccess;
-using DataEntities = TorveDor.Document.DataEntities;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

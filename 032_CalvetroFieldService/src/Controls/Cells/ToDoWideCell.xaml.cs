@@ -1,12 +1,10 @@
 using CyveTix.Synergy;
 using CyveTix.App.Controls;
-using CyveTix.App.Models.Interfaces;
 using Newtonsoft.Json;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using TorveDor.Request;
 using Xamarin.Forms;
-using CyveTix.App.Utilities;
 using CyveTix.App.Models;
 
 namespace Calvetro.FieldService.Controls.Cells

@@ -1,0 +1,30 @@
+using System;
+using System.Runtime.CompilerServices;
+using CyveTix.App.Helpers;
+using CyveTix.Helpers;
+
+namespace Calvetro.FieldService.Helpers
+{
+    /// <summary>
+    /// The field service's own helpers; the shared ones are in CyveTix.App.Helpers.Utilities.
+    /// </summary>
+    public static class Utilities
+    {
+        /// <summary>
+        /// Reports an error that is handled where it happens (a row that could not be stored) to
+        /// the analytics, without showing it.
+        /// </summary>
+        public static void SendExceptionToAnalytics(string message, [CallerMemberName] string memberName = "")
+        {
+            AnalyticsCore.SendException(new Exception(message), nameof(Utilities), memberName);
+        }
+
+        /// <summary>
+        /// The title of the list group that an item of the given date falls in: its day.
+        /// </summary>
+        public static string GroupNameFromDate(DateTime date)
+        {
+            return DateHelper.DateOnlyFromDate(date);
+        }
+    }
+}
