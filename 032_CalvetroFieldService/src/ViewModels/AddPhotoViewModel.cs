@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.ComponentModel;
 using CyveTix.App.Controls;
 using CyveTix.App.Constants;
 using CyveTix.App.Helpers;
@@ -11,7 +12,6 @@ using Calvetro.FieldService.Controls.CellModels;
 using Calvetro.FieldService.DataModels;
 using Calvetro.FieldService.Models;
 using Calvetro.FieldService.Repositories;
-using Calvetro.FieldService.Resources.Strings;
 using Calvetro.Plugin.MediaHandler;
 using Calvetro.Plugin.MediaHandler.Abstractions;
 using System;

@@ -12,7 +12,6 @@ using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Exceptions;
 using CyveTix.Helpers;
-using CyveTix.Logging;
 using CyveTix.Synergy.Controls.CellModels;
 using CyveTix.Synergy.Controls.Controls.CellModels;
 using CyveTix.Synergy.Controls.SynergyControls;
@@ -21,7 +20,6 @@ using Calvetro.FieldService.Controls.ViewModels;
 using Calvetro.FieldService.DataModels;
 using Calvetro.FieldService.Models;
 using Calvetro.FieldService.Repositories;
-using Calvetro.FieldService.Services;
 using TorveDor.Request.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -442,7 +440,7 @@ namespace Calvetro.FieldService.ViewModels
 
                 // The event is only wired when the resolved instance is the concrete
                 // ConfigurationsViewModel; otherwise no popup opens.
-                if (DryIoc.Resolver.Resolve<IConfigurationsViewModel>(Core.App.IoC.Container) is ConfigurationsViewModel viewModel)
+                if (DryIoc.Resolver.Resolve<IConfigurationsViewModel>(CyveTix.App.IoC.Container) is ConfigurationsViewModel viewModel)
                 {
                     // A handler is added every time the popup opens on the same resolved instance,
                     // so repeated opens may raise this handler more than once.
@@ -539,7 +537,7 @@ namespace Calvetro.FieldService.ViewModels
                                         IsReadOnly = field.ReadOnly || !IsEditable,
                                     };
 
-                                    intRequestProperty.DataType = Core.Synergy.DataModels.DataType.Int64;
+                                    intRequestProperty.DataType = CyveTix.Synergy.DataModels.DataType.Int64;
                                     intRequestProperty.SetInitialValue(intRequestProperty.Value);
 
                                     NumericCellModel intNumericCell = new NumericCellModel(intRequestProperty);
@@ -557,7 +555,7 @@ namespace Calvetro.FieldService.ViewModels
                                         IsReadOnly = field.ReadOnly || !IsEditable,
                                     };
 
-                                    doubleRequestProperty.DataType = Core.Synergy.DataModels.DataType.Double;
+                                    doubleRequestProperty.DataType = CyveTix.Synergy.DataModels.DataType.Double;
                                     doubleRequestProperty.SetInitialValue(doubleRequestProperty.Value);
 
                                     NumericCellModel doubleNumericCell = new NumericCellModel(doubleRequestProperty);
@@ -575,7 +573,7 @@ namespace Calvetro.FieldService.ViewModels
                                     Value = field.DateValue,
                                     Caption = field.FieldDescription,
                                     IsReadOnly = field.ReadOnly || !IsEditable,
-                                    DataType = Core.Synergy.DataModels.DataType.DateTime,
+                                    DataType = CyveTix.Synergy.DataModels.DataType.DateTime,
                                 };
                                 dateRequestProperty.SetInitialValue(field.DateValue);
 
@@ -590,7 +588,7 @@ namespace Calvetro.FieldService.ViewModels
                                     Value = field.Value,
                                     Caption = field.FieldDescription,
                                     IsReadOnly = field.ReadOnly || !IsEditable,
-                                    DataType = Core.Synergy.DataModels.DataType.String,
+                                    DataType = CyveTix.Synergy.DataModels.DataType.String,
                                 };
                                 stringRequestProperty.SetInitialValue(field.Value);
 
