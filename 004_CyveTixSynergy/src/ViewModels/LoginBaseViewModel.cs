@@ -1,3 +1,4 @@
+using CyveTix.Repositories.Interfaces;
 using System;
 using System.Threading.Tasks;
 using CyveTix.App.Helpers;

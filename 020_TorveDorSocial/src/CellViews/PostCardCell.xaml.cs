@@ -1,6 +1,5 @@
 using CyveTix.App;
 using CyveTix.App.Controls;
-using CyveTix.Source;
 using TorveDor.Social.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -14,6 +13,8 @@ namespace TorveDor.Social.CellViews
 		{
 			// Builds the views declared in the cell's XAML, compiled at build time.
 			InitializeComponent();
+			BindableLayout.SetItemTemplate(VotesLayout, CreateVoteItemTemplate());
+			BindableLayout.SetItemTemplate(AttachmentsLayout, CreateAttachmentTemplate());
 		}
 	}
 }

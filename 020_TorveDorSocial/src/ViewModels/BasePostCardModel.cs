@@ -11,17 +11,15 @@ using Xamarin.CommunityToolkit.Helpers;
 using CyveTix.App.Helpers;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.Synergy.Interfaces;
-using CyveTix.Synergy.DataSources;
+using CyveTix.DataSources.Interfaces;
 using TorveDor.Social.Models;
 using TorveDor.Social.Constants;
 using TorveDor.Social.Repositories;
 using System.Windows.Input;
-using CyveTix.Synergy.Converters;
 using CyveTix.App.Models;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Helpers;
 using Xamarin.Essentials;
-using CyveTix.App.ViewModels.Controls;
 using TorveDor.Social.Controls;
 using TorveDor.Social.Helpers;
 
@@ -354,7 +352,7 @@ namespace TorveDor.Social.ViewModels
 
                         OnDataRetrieved();
                     }
-                    catch (Core.Exceptions.CalvetroAuthenticationException ex)
+                    catch (CyveTix.Exceptions.CalvetroAuthenticationException ex)
                     {
                         await Utilities.HandleAuthenticationException(ex);
                     }
@@ -460,7 +458,7 @@ namespace TorveDor.Social.ViewModels
             }
         }
 
-        private async void PostOptionsOverlay_ActionCompleted(object sender, PostOptionResult result)
+        private async void PostOptionsOverlay_ActionCompleted(object sender, Controls.PostOptionResult result)
         {
             if (result != null)
             {

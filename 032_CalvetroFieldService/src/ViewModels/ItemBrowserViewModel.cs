@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using CyveTix.App.Controls.ViewModels;
-using CyveTix.App.Exceptions;
 using CyveTix.App.Helpers;
 using CyveTix.Exceptions;
 using Calvetro.FieldService.Controls.CellModels;
@@ -245,7 +244,7 @@ namespace Calvetro.FieldService.ViewModels
         }
         #endregion
 
-        private void HandleSearchOverlaySearchStarted(object sender, Core.App.Models.SearchParameter e)
+        private void HandleSearchOverlaySearchStarted(object sender, CyveTix.App.Models.SearchParameter e)
         {
             GetData();
         }
