@@ -87,6 +87,7 @@ public class TestApp : CalvetroApplication
 {
     public TestApp(PlatformSetup setup)
     {
+        InitializeComponent();
         Init(setup, new TestApplicationInfo(new List<IMenuItem>()));
     }
 

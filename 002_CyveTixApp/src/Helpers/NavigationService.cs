@@ -468,7 +468,10 @@ namespace CyveTix.App.Helpers
 
         #region Popups
 
-        private async Task ShowInPopup(PopupPage host, Action<ContentView> setView, Type viewModelType, BaseViewModel instance,
+        /// <summary>
+        /// Builds the popup at once (a failure throws to the caller); the task ends when it shows.
+        /// </summary>
+        private Task ShowInPopup(PopupPage host, Action<ContentView> setView, Type viewModelType, BaseViewModel instance,
             object parameter, bool animated, Action<double, double> sizeAction)
         {
             var viewModel = CreateViewModel(viewModelType, instance, parameter, null);
@@ -487,7 +490,7 @@ namespace CyveTix.App.Helpers
                 }, sizeAction);
             }
             viewModel.Attach(host);
-            await PopupNavigation.Instance.PushAsync(host, animated);
+            return PopupNavigation.Instance.PushAsync(host, animated);
         }
 
         private Task ShowDrawerView(Type viewModelType, BaseViewModel instance, object parameter, bool animated = true)
