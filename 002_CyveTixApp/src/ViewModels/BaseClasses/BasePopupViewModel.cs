@@ -80,6 +80,16 @@ namespace CyveTix.App.ViewModels.BaseClasses
         /// <summary>
         /// Asks the host to take the given size; -1 leaves a dimension as it is.
         /// </summary>
+        protected void HideTitleBar()
+        {
+            IsTitlebarVisible = false;
+        }
+
+        protected void ShowTitleBar()
+        {
+            IsTitlebarVisible = true;
+        }
+
         protected void SetCustomSize(double width, double height)
         {
             _sizeAction?.Invoke(width, height);

@@ -42,6 +42,22 @@ namespace CyveTix.App.ViewModels.BaseClasses
 
         public bool IsLoading { get; set; }
 
+        private string _loadingText;
+
+        /// <summary>
+        /// The text under the loading indicator of the hosting page.
+        /// </summary>
+        public string LoadingText
+        {
+            get => _loadingText;
+            set
+            {
+                _loadingText = value;
+                _page?.SetLoadingText(value);
+                OnPropertyChanged();
+            }
+        }
+
         public bool IsNavigationBarVisible { get; set; } = true;
 
         public bool TitlebarHasShadow { get; set; } = true;
@@ -215,6 +231,40 @@ namespace CyveTix.App.ViewModels.BaseClasses
             }
         }
 
+        /// <summary>
+        /// The same guard as ExecuteIfNotBusy: a second tap while the first is handled is ignored.
+        /// </summary>
+        protected void DoubleTapProtect(Func<Task> action)
+        {
+            ExecuteIfNotBusy(action);
+        }
+
+        /// <summary>
+        /// Asks before leaving a screen with changes; Yes goes back and the changes are lost.
+        /// </summary>
+        protected async void ShowChangedMessageOnBackButtonPress(INavigationService navigationService)
+        {
+            var leave = await Utilities.ShowDialog(Translator.Translate("18944", "Are you sure you want to cancel?"),
+                Translator.Translate("15595", "Your changes will not be saved"),
+                Translator.Translate("1014", "Yes"), Translator.Translate("1015", "No"));
+            if (leave)
+            {
+                await navigationService.GoBack();
+            }
+        }
+
+        /// <summary>
+        /// Stops (true) or allows again (false) opening the side menu by swiping, for screens where
+        /// the user draws or drags, such as a signature.
+        /// </summary>
+        protected void SetSlidingMenuLocked(bool locked)
+        {
+            if (Application.Current?.MainPage is FlyoutPage shell)
+            {
+                shell.IsGestureEnabled = !locked;
+            }
+        }
+
         #region Tips
 
         /// <summary>
@@ -316,6 +366,37 @@ namespace CyveTix.App.ViewModels.BaseClasses
         protected bool SetValue<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
             return SetProperty(ref field, value, propertyName);
+        }
+
+        protected bool Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            return SetProperty(ref field, value, propertyName);
+        }
+
+        /// <summary>
+        /// The same as OnPropertyChanged; older screens use these names.
+        /// </summary>
+        protected void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            OnPropertyChanged(propertyName);
+        }
+
+        protected void Notify([CallerMemberName] string propertyName = null)
+        {
+            OnPropertyChanged(propertyName);
+        }
+
+        protected void KiNotify([CallerMemberName] string propertyName = null)
+        {
+            OnPropertyChanged(propertyName);
+        }
+
+        /// <summary>
+        /// The name of the property in () => Property, for NotifyPropertyChanged.
+        /// </summary>
+        protected static string GetPropertyName<T>(Expression<Func<T>> property)
+        {
+            return property.Body is MemberExpression member ? member.Member.Name : null;
         }
 
         #endregion
