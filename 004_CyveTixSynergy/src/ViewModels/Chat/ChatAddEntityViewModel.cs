@@ -34,7 +34,7 @@ namespace CyveTix.Synergy.ViewModels.Chat
 
             Entities = IoC.Container.ResolveMany<IChatEntityHandler>().ToList();
             PhotoCommand = new Command(HandlePhotoCommand);
-            ItemTappedCommand = new App.Helpers.Command<IChatEntityHandler>(HandleItemTapped);
+            ItemTappedCommand = new Command<IChatEntityHandler>(HandleItemTapped);
         }
 
         private AddEntityNavigationParameter RoomParameter => Parameter as AddEntityNavigationParameter;
