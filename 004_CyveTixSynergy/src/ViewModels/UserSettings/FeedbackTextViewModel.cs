@@ -2,6 +2,7 @@ using CyveTix.Models;
 using System.Windows.Input;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
+using CyveTix.App.ViewModels;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.App.ViewModels.UserSettings;
 using CyveTix.Synergy.Interfaces;

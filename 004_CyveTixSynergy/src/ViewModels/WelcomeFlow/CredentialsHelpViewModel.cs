@@ -1,6 +1,7 @@
 namespace CyveTix.Synergy.ViewModels.WelcomeFlow
 {
     using CyveTix.App.Helpers;
+    using CyveTix.App.ViewModels;
     using CyveTix.App.ViewModels.BaseClasses;
 
     public class CredentialsHelpViewModel : BasePopupViewModel, ICredentialsHelpViewModel
