@@ -1,6 +1,5 @@
 using CyveTix.DataSources.DataModels;
 using TorveDor.Account.DataModels;
-using TorveDor.Account.DataModels.Account;
 using System.Threading.Tasks;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Exceptions;
@@ -8,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using CyveTix.DataSources;
 using CyveTix.Helpers;
-using CyveTix.Logging;
 using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;

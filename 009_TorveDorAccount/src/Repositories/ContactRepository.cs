@@ -6,8 +6,8 @@ namespace TorveDor.Account.Repositories
     using TorveDor.Account.Models;
     using TorveDor.Account.Models.Contacts;
     using System;
-    using Core.DataSources.Interfaces;
-    using Core.Synergy.Interfaces;
+    using CyveTix.DataSources.Interfaces;
+    using CyveTix.Synergy.Interfaces;
     using System.Collections.Generic;
     using System.Linq;
     using Newtonsoft.Json;
@@ -245,7 +245,7 @@ namespace TorveDor.Account.Repositories
                 Filters =
                 {
                     new BoolFilter(Constants.Contacts.EnableMainSocial, true),
-                    new BoolFilter(Constants.And, Core.Constants.FieldActive, true)
+                    new BoolFilter(Constants.And, Constants.FieldActive, true)
                 }
             };
 
@@ -310,7 +310,7 @@ namespace TorveDor.Account.Repositories
                 {
                     new GuidFilter(Constants.Contacts.AccountId, accountId),
                     new BoolFilter(Constants.And, Constants.Contacts.EnableMainSocial, true),
-                    new BoolFilter(Constants.And, Core.Constants.FieldActive, true)
+                    new BoolFilter(Constants.And, Constants.FieldActive, true)
                 },
                 OrderBy = Constants.Contacts.FullName
             };

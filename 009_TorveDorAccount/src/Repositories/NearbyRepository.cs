@@ -1,9 +1,9 @@
 namespace TorveDor.Account.Repositories
 {
-    using Core.Helpers;
-    using Core.Repositories;
-    using Core.DataSources.Interfaces;
-    using Core.DataSources.DataModels;
+    using CyveTix.Helpers;
+    using CyveTix.Repositories;
+    using CyveTix.DataSources.Interfaces;
+    using CyveTix.DataSources.DataModels;
     using TorveDor.Account.DataModels;
     using TorveDor.Account.Helpers;
     using Models;

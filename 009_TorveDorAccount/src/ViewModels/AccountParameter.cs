@@ -10,7 +10,7 @@ namespace TorveDor.Account.ViewModels
     /// </summary>
     public class AccountParameter
     {
-        public Modules.Account.Accounts.Account Account { get; set; }
+        public TorveDor.Account.Accounts.Account Account { get; set; }
         public bool IsNewMode { get; set; }
         public AccountType AccountType { get; set; }
 

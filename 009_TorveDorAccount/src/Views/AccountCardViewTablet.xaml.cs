@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Account.Views
 {
-    [XamlFilePath("Views\\AccountCardViewTablet.xaml")]
     [global::Xamarin.Forms.Xaml.XamlCompilation(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class AccountCardViewTablet : ContentView
     {

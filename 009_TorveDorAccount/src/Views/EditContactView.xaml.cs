@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Account.Views
 {
-    [XamlFilePath("Views\\EditContactView.xaml")]
     public partial class EditContactView : ContentView
     {
         public EditContactView()

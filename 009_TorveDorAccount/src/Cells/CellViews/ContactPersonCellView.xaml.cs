@@ -6,7 +6,6 @@ using Xamarin.Forms;
 namespace TorveDor.Account.Cells.CellViews
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Cells\\CellViews\\ContactPersonCellView.xaml")]
     public partial class ContactPersonCellView : BaseViewCell
     {
         public ContactPersonCellView()

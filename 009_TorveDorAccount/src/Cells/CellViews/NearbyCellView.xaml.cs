@@ -2,7 +2,6 @@ using Xamarin.Forms.Xaml;
 namespace TorveDor.Account.Cells.CellViews
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Cells\\CellViews\\NearbyCellView.xaml")]
     public partial class NearbyCellView : CyveTix.App.Controls.NonTappableViewCell
     {
         public NearbyCellView()
