@@ -1,6 +1,7 @@
+using CyveTix.Models;
+using CyveTix.Repositories.Interfaces;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
-using CyveTix.Base.Extensions;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Exceptions;
 using CyveTix.Synergy.DataSources;
@@ -52,7 +53,7 @@ namespace CyveTix.Synergy
             return decision;
         }
 
-        public void ForceLogout()
+        public Task ForceLogout()
         {
             if (Xamarin.Forms.Application.Current is App.CalvetroApplication app)
             {
@@ -77,6 +78,7 @@ namespace CyveTix.Synergy
                 _securityHandler.IsEnabled = false;
             }
             _navigationService.SetNavigationPage<App.ViewModels.IWelcomeViewModel>(null);
+            return Task.CompletedTask;
         }
 
         public async Task HandleAuthenticationException(CalvetroAuthenticationException authEx)

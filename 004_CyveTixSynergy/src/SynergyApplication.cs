@@ -1,3 +1,5 @@
+using CyveTix.DataSources.Interfaces;
+using CyveTix.Repositories.Interfaces;
 using DryIoc;
 using CyveTix.App.DataSources;
 using CyveTix.App.Helpers;
@@ -9,8 +11,8 @@ using CyveTix.App.Views.WebViewer;
 using CyveTix.App.ViewModels;
 using CyveTix.App.ViewModels.UserSettings;
 using CyveTix.App.ViewModels.WebViewer;
-using CyveTix.Base.ViewModels;
 using CyveTix.DataSources;
+using CyveTix.Repositories;
 using CyveTix.Synergy.Controls.ViewModels;
 using CyveTix.Synergy.Controls.Views;
 using CyveTix.Synergy.DataSources;
@@ -65,7 +67,7 @@ namespace CyveTix.Synergy
             registrator.Register<IImageEngine, ImageEngine>();
             registrator.Register<IBaseImageEngine, ImageEngine>();
             registrator.Register<IImageDataSource, ImageDataSource>();
-            registrator.Register<Core.DataSources.Interfaces.IConnection, Connection>();
+            registrator.Register<CyveTix.DataSources.Interfaces.IConnection, Connection>();
             registrator.Register<ISettingsDataSource, SettingsDataSource>();
             registrator.Register<ISystemInfoRepository, SystemInfoRepository>();
 

@@ -27,6 +27,10 @@ namespace CyveTix.Synergy.Repositories
     /// </summary>
     public class MockTranslationEngine: ITranslationEngine
     {
+        public void ClearTerms()
+        {
+        }
+
         public void AddTerms(System.Collections.Generic.Dictionary<string, string> terms)
         {
             
@@ -66,6 +70,11 @@ namespace CyveTix.Synergy.Repositories
         public void RemoveCookies()
         {
             
+        }
+
+        public WebProxy GetProxySettings()
+        {
+            return null;
         }
     }
 

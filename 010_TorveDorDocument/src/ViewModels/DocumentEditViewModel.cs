@@ -14,7 +14,6 @@ using CyveTix.App.Interfaces;
 using CyveTix.App.Models;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Exceptions;
-using CyveTix.Extensions;
 using CyveTix.Helpers;
 using CyveTix.Helpers.Collections;
 using CyveTix.Synergy.Controls.CellModels;
@@ -661,7 +660,7 @@ namespace TorveDor.Document.ViewModels
             {
                 if (await _documentRepository.DeleteDocument(_document.Id))
                 {
-                    Core.App.Helpers.NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Deleted successfully"));
+                    CyveTix.App.Helpers.NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Deleted successfully"));
                     await AfterSave(Parameter.CurrentDocument, false, "Delete");
                 }
             }

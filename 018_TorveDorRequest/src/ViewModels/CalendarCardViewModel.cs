@@ -41,12 +41,10 @@ using TorveDor.Request.DataSources;
 using TorveDor.Request.Helpers;
 using TorveDor.Request.HourEntry.DataModels;
 using TorveDor.Request.HourEntry.Helpers;
-using TorveDor.Request.HourEntry.Interfaces;
 using TorveDor.Request.HourEntry.Models;
 using TorveDor.Request.HourEntry.Repositories;
 using TorveDor.Request.Models;
 using TorveDor.Request.Repositories;
-using TorveDor.Request.Services;
 using TorveDor.Request.Views;
 using Telerik.XamarinForms.Input;
 using Telerik.XamarinForms.Input.Calendar.Commands;
@@ -683,13 +681,13 @@ namespace TorveDor.Request.ViewModels
                 {
                     Name = "StartDate",
                     Value = _selectedDate,
-                    DataType = Core.Synergy.DataModels.DataType.Date
+                    DataType = CyveTix.Synergy.DataModels.DataType.Date
                 },
                 new RequestProperty<DateTime?>()
                 {
                     Name = "EndDate",
                     Value = _selectedDate,
-                    DataType = Core.Synergy.DataModels.DataType.Date
+                    DataType = CyveTix.Synergy.DataModels.DataType.Date
                 }
             };
             BaseViewModel backToViewModel = null;

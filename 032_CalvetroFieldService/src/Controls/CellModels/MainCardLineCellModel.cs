@@ -11,7 +11,7 @@ namespace Calvetro.FieldService.Controls.CellModels
 	/// Row model for one job line. All display values are copied from the line once, in the
 	/// constructor, so later changes to the line object do not refresh the row.
 	/// </summary>
-	public class MainCardLineCellModel : Core.App.Controls.BaseCellModel<Cells.MainCardLineCell, Cells.MainCardLineCell>
+	public class MainCardLineCellModel : CyveTix.App.Controls.BaseCellModel<Cells.MainCardLineCell, Cells.MainCardLineCell>
 	{
 		Color _statusColor;
 		bool _hasChanged;
@@ -61,7 +61,7 @@ namespace Calvetro.FieldService.Controls.CellModels
 											: SvgIconLoader.GetStream(GetType(), Constants.FieldServiceIcons.Clock);
 				// Hours are shown as a duration string built from the quantity, followed by the
 				// trimmed unit. A null unit leaves a trailing space.
-				QuantityLabel = $"{FieldService.Helpers.Utilities.DurationStringFromQuantity(line.Quantity)} {unit}";
+				QuantityLabel = $"{TorveDor.Request.HourEntry.Helpers.PSAHelpers.DurationStringFromQuantity(line.Quantity)} {unit}";
 			}
 			else if (line is MaterialLine m)
 			{
