@@ -15,12 +15,12 @@ using CoreIcons = CyveTix.App.Constants.CoreIcons;
 
 namespace TorveDor.Account.ViewModels
 {
-    public class AccountCardInfoViewModel : Core.App.ViewModels.BaseClasses.BaseViewModel, IAccountCardInfoViewModel
+    public class AccountCardInfoViewModel : CyveTix.App.ViewModels.BaseClasses.BaseViewModel, IAccountCardInfoViewModel
     {
         #region Private fields and properties
 
         private readonly INavigationService _navigationService;
-        private readonly Core.Synergy.Interfaces.IApplicationInfo _applicationInfo;
+        private readonly CyveTix.Synergy.Interfaces.IApplicationInfo _applicationInfo;
 
         private Accounts.Account _account;
         private readonly IAccountRepository _accountRepository;
@@ -231,7 +231,7 @@ namespace TorveDor.Account.ViewModels
 
         private void HandleMoreAddressesCommand(object obj)
         {
-            Core.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "MoreAddressesTapped");
+            CyveTix.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "MoreAddressesTapped");
             // Opens the address list with the account as its parameter, so the list reflects
             // whichever account the last refresh assigned.
             _navigationService.ShowDrawer<IAddressListViewModel>(_account);
@@ -252,7 +252,7 @@ namespace TorveDor.Account.ViewModels
 
         public void HandleMainContactCommand()
         {
-            Core.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "MainContactTapped");
+            CyveTix.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "MainContactTapped");
             // Navigates by the main contact id. This is reachable from the UI only when the id is
             // non-null, because that condition controls the row's visibility.
             _navigationService.NavigateToEntity("ContactPerson", _account.MainContactId);
@@ -262,7 +262,7 @@ namespace TorveDor.Account.ViewModels
 
         private void HandleNavigateCommand()
         {
-            Core.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "AddressTapped");
+            CyveTix.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "AddressTapped");
             var navigateAddress = "";
 
             // Builds a single search string from street, zip, city, state and country, separated
@@ -291,7 +291,7 @@ namespace TorveDor.Account.ViewModels
 
         private void HandleEditCommand()
         {
-            Core.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "EditTapped");
+            CyveTix.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "EditTapped");
             // Opens the editor in edit mode for this account. Saving there sends
             // "AccountsRefresh", which this view model handles in its subscription.
             _navigationService.NavigateTo(typeof(IEditAccountViewModel), new AccountParameter { IsNewMode = false, Account = _account }, null, true);
@@ -299,7 +299,7 @@ namespace TorveDor.Account.ViewModels
         #endregion
 
         #region Constructors
-        public AccountCardInfoViewModel(INavigationService navigationservice, Core.Synergy.Interfaces.IApplicationInfo applicationInfo, IAccountRepository accountRepository)
+        public AccountCardInfoViewModel(INavigationService navigationservice, CyveTix.Synergy.Interfaces.IApplicationInfo applicationInfo, IAccountRepository accountRepository)
         {
             _navigationService = navigationservice;
             _applicationInfo = applicationInfo;

@@ -1,13 +1,10 @@
 using CyveTix.App.Constants;
 using CyveTix.App.Helpers;
-using CyveTix.Config;
 using CyveTix.Synergy;
 using CyveTix.Synergy.DataModels;
-using CyveTix.Synergy.Demo;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Synergy.Models;
 using TorveDor.Account.Accounts;
-using TorveDor.Account.Data;
 using System;
 using System.Linq;
 using Xamarin.Forms;

@@ -1,9 +1,7 @@
 using CyveTix.App.Constants;
 using CyveTix.App.Helpers;
-using CyveTix.Config;
 using CyveTix.Helpers;
 using CyveTix.Synergy;
-using CyveTix.Synergy.Demo;
 using CyveTix.Synergy.Models;
 using TorveDor.Account.Accounts;
 using System.Linq;

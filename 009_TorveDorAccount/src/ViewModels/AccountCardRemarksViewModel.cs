@@ -8,7 +8,6 @@ using TorveDor.Account.Accounts;
 using TorveDor.Account.Repositories;
 using CyveTix.Exceptions;
 using CyveTix.Helpers;
-using CyveTix.Logger;
 using CyveTix.Synergy.DataModels;
 using Newtonsoft.Json;
 using Xamarin.Forms;

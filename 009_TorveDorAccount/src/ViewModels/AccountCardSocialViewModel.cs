@@ -7,7 +7,6 @@ using TorveDor.Account.Repositories;
 using TorveDor.Account.Cells.CellModels;
 using TorveDor.Account.Models;
 using CyveTix.Exceptions;
-using CyveTix.Logger;
 using Xamarin.Forms;
 using TorveDor.Account.Models.Accounts;
 

@@ -25,7 +25,7 @@ using Device = Xamarin.Forms.Device;
 
 namespace TorveDor.Account.ViewModels
 {
-    public class AccountCardViewModel : Core.Synergy.ViewModels.BaseCardViewModel, IAccountCardViewModel
+    public class AccountCardViewModel : CyveTix.Synergy.ViewModels.BaseCardViewModel, IAccountCardViewModel
     {
         #region private
 
@@ -54,7 +54,7 @@ namespace TorveDor.Account.ViewModels
             // The edit view model is resolved with ReturnDefault so that a missing registration
             // yields null instead of throwing; a null here means no edit screen exists, and both
             // Edit and Delete are hidden for the whole life of the card.
-            var accountEditNotAllowed = DryIoc.Resolver.Resolve<IEditAccountViewModel>(Core.App.IoC.Container, DryIoc.IfUnresolved.ReturnDefault) == null;
+            var accountEditNotAllowed = DryIoc.Resolver.Resolve<IEditAccountViewModel>(CyveTix.App.IoC.Container, DryIoc.IfUnresolved.ReturnDefault) == null;
             EditCommand = new Command(HandleEditCommand);
             EditButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.Edit), Translator.Translate("25319","Edit"))
                          {
@@ -65,7 +65,7 @@ namespace TorveDor.Account.ViewModels
                 EditButton.SetVisible(false);
             }
             DeleteCommand = new AsyncCommand(HandleDeleteCommand);
-            DeleteButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.Delete), Core.App.Helpers.Translator.Translate("25319", "Delete"))
+            DeleteButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.Delete), CyveTix.App.Helpers.Translator.Translate("25319", "Delete"))
                            {
                                Command = DeleteCommand
                            };

@@ -9,7 +9,6 @@ using CyveTix.Exceptions;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.App.Helpers;
 using CyveTix.App.Controls.ViewModels;
-using CyveTix.App.ViewModels.Interfaces.Navigation;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Synergy.Interfaces;
 using Xamarin.Forms;

@@ -12,7 +12,6 @@ using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.Constants;
 using CyveTix.Helpers;
 using TorveDor.Account.Cells.CellModels;
 using TorveDor.Account.Models;

@@ -5,7 +5,6 @@ using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Helpers;
-using CyveTix.Resources.i18n;
 using TorveDor.Account.Models.Accounts;
 using TorveDor.Account.Models.Contacts;
 using TorveDor.Account.Repositories;

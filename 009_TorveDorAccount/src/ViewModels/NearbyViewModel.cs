@@ -23,9 +23,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
 using Utilities = CyveTix.App.Helpers.Utilities;
-using CyveTix.Extensions;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.App.ViewModels.Helpers;
 using CyveTix.App.Views;
 
 namespace TorveDor.Account.ViewModels

@@ -2,7 +2,6 @@ using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Exceptions;
-using CyveTix.Model.Model;
 using TorveDor.Account.Cells.CellModels;
 using TorveDor.Account.Constants;
 using TorveDor.Account.Helpers;

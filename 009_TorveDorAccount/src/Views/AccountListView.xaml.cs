@@ -1,5 +1,4 @@
 using CyveTix.App;
-using CyveTix.App.Classes.Controls;
 using CyveTix.App.Controls;
 using CyveTix.App.Helpers;
 using Xamarin.Forms;
