@@ -17,7 +17,6 @@ using CyveTix.App.Models.Chat;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
-using CyveTix.Helpers.Collections;
 using CyveTix.Synergy.Controls.CellModels;
 using CyveTix.Synergy.Controls.Controls.CellModels;
 using CyveTix.Synergy.DataSources;
