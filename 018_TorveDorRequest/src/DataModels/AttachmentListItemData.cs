@@ -1,5 +1,4 @@
 using System;
-using CyveTix.App.Models.Document;
 
 namespace TorveDor.Request.DataModels
 {

@@ -1,4 +1,3 @@
-using CyveTix.App.Models.Account;
 
 namespace TorveDor.Request.DataModels
 {

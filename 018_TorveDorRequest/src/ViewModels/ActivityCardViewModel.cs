@@ -1,6 +1,5 @@
 using CyveTix.App.Helpers;
 using CyveTix.App.Models.Chat;
-using CyveTix.App.Rendering.Forms.Data;
 using CyveTix.Exceptions;
 using CyveTix.Synergy.ViewModels.Chat;
 using TorveDor.Request.Helpers;

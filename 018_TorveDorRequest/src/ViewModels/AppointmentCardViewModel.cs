@@ -1,5 +1,4 @@
 using CyveTix.App.Constants;
-using CyveTix.App.Exceptions;
 using CyveTix.App.Helpers;
 using CyveTix.Exceptions;
 using TorveDor.Request.Constants;
@@ -10,7 +9,6 @@ using System.IO;
 using System.Globalization;
 using System.Windows.Input;
 using TorveDor.Request.Helpers;
-using CyveTix.App.Rendering.Forms.Data;
 
 namespace TorveDor.Request.ViewModels
 {

@@ -1,4 +1,3 @@
-using CyveTix.Interfaces;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;

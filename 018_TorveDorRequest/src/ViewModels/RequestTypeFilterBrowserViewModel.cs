@@ -6,7 +6,6 @@ using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.Async;
 using CyveTix.Helpers.Collections;
 using TorveDor.Request.Controls.Cells.CellModels;
 using TorveDor.Request.Helpers;

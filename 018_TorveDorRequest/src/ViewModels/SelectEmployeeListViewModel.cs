@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
-using CyveTix.App.InterfaceModules;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Exceptions;
 using CyveTix.Helpers;

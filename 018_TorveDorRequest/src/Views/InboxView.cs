@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 using TorveDor.Request.Controls.Cells.CellModels;
 using TorveDor.Request.ViewModels;
-using CyveTix.App.Pages;
 using Xamarin.Forms.Xaml;
 using CyveTix.App;
 using System.Linq;

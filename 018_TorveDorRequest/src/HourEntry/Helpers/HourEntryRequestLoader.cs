@@ -1,13 +1,10 @@
 using System;
 using DryIoc;
 using CyveTix.App;
-using CyveTix.App.Data;
 using CyveTix.App.Models;
-using CyveTix.App.Services;
 using CyveTix.App.ViewModels;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Exceptions;
-using CyveTix.Extensions;
 using CyveTix.Synergy.Interfaces;
 using TorveDor.Request.Helpers;
 using TorveDor.Request.HourEntry.ViewModels;

@@ -5,7 +5,6 @@ using CyveTix.App.Constants;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
-using CyveTix.App.Messages;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Exceptions;
 using CyveTix.Synergy.Interfaces;

@@ -1,5 +1,4 @@
 using System;
-using CyveTix.App.Attributes;
 using CyveTix.App.ViewModels.BaseClasses;
 using TorveDor.Request.HourEntry.Selector.Selector;
 

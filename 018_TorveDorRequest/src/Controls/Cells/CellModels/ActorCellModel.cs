@@ -1,8 +1,6 @@
 using System;
-using CyveTix;
 using CyveTix.App.Controls;
 using CyveTix.App.Helpers;
-using CyveTix.Synergy.DataObjects.BaseObjects;
 using CyveTix.Synergy.Helpers;
 using TorveDor.Request.Controls.Cells.CellViews;
 using TorveDor.Request.Models;

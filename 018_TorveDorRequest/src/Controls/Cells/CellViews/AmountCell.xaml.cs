@@ -1,5 +1,4 @@
 using CyveTix.App.Controls;
-using CyveTix.App.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

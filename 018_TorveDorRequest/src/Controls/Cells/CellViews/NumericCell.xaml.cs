@@ -1,8 +1,5 @@
-using CyveTix.App.Attributes;
 using CyveTix.App.Controls;
-using CyveTix.App.Exceptions;
 using CyveTix.App.Interfaces;
-using CyveTix.App.Managers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,8 +1,6 @@
 using CyveTix.App;
 using CyveTix.App.Constants;
 using CyveTix.App.Controls;
-using CyveTix.App.Extensions;
-using CyveTix.App.Format;
 using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
