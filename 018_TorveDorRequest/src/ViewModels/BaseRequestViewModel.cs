@@ -989,7 +989,7 @@ namespace TorveDor.Request.ViewModels
                 {
                     Name = "RequestID",
                     Caption = Translator.Translate("35748", "Request ID"),
-                    DataType = DataType.Text,
+                    DataType = DataType.String,
                     IsReadOnly = true
                 };
                 idprop.SetInitialValue(CurrentRequest.RequestNumber);
@@ -1057,25 +1057,25 @@ namespace TorveDor.Request.ViewModels
                         cell.OnValueChanged = OnValueChanged;
                         RequestFields.Add(cell);
                     }
-                    else if (property.DataType == DataType.Boolean)
+                    else if (property.DataType == DataType.Bool)
                     {
                         var cell = new CheckViewCellModel((RequestProperty<bool>)property);
                         cell.IsEnabled = !property.HasNoRights && !property.IsReadOnly;
                         RequestFields.Add(cell);
                     }
-                    else if (property.DataType == DataType.Text)
+                    else if (property.DataType == DataType.String)
                     {
                         var cell = new TextCellModel(property);
                         RequestFields.Add(cell);
                     }
-                    else if (property.DataType == DataType.Numeric ||
-                               property.DataType == DataType.Fraction)
+                    else if (property.DataType == DataType.Int ||
+                               property.DataType == DataType.Double)
                     {
                         var cell = new NumericCellModel(property);
                         RequestFields.Add(cell);
                     }
                     else if (property.DataType == DataType.Date ||
-                               property.DataType == DataType.DateTime)
+                               property.DataType == DataType.Time)
                     {
                         var cell = new DateTimeCellModel(property);
                         RequestFields.Add(cell);
@@ -1095,7 +1095,7 @@ namespace TorveDor.Request.ViewModels
                     {
                         _signatureProperty = property;
                     }
-                    else if (property.DataType == DataType.Boolean)
+                    else if (property.DataType == DataType.Bool)
                     {
                         // The extra true shows the checkbox as read-only in View and Copy modes.
                         var cell = new CheckViewCellModel((RequestProperty<bool>)property, true);

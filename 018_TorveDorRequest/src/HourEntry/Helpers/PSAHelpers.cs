@@ -62,10 +62,10 @@ namespace TorveDor.Request.HourEntry.Helpers
         {
             // Each property names a request field to prefill; AddIfNotExistsInPrefill marks those
             // that are added even when the prefill template lacks them.
-            RequestProperty<int?> requestTypeProperty = new RequestProperty<int?>() { Value = requestType, Name = "RequestType", DataType = DataType.Int32 };
+            RequestProperty<int?> requestTypeProperty = new RequestProperty<int?>() { Value = requestType, Name = "RequestType", DataType = DataType.Int };
             RequestProperty<DateTime?> startDateProperty = new RequestProperty<DateTime?>() { Value = item.Item.StartDate, Name = "StartDate", DataType = DataType.Date, AddIfNotExistsInPrefill = true };
             RequestProperty<DateTime?> endDateProperty = new RequestProperty<DateTime?>() { Value = item.Item.EndDate, Name = "EndDate", DataType = DataType.Date };
-            RequestProperty<int?> resIDProperty = new RequestProperty<int?>() { Value = resid, Name = "ResourceID", DataType = DataType.Int32 };
+            RequestProperty<int?> resIDProperty = new RequestProperty<int?>() { Value = resid, Name = "ResourceID", DataType = DataType.Int };
             // The planning row's request id is stored in GuidFreeField3, separately from AccountID
             // below.
             RequestProperty<Guid?> accountIDProperty = new RequestProperty<Guid?>() { Value = item.Item.RequestId, Name = "GuidFreeField3", DataType = DataType.Guid, AddIfNotExistsInPrefill = true };

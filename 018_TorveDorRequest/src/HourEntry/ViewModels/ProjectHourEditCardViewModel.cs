@@ -173,7 +173,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
 
 					// The caption reflects whether the field holds a full date-time or only a
 					// date.
-					if (_startDateProperty.DataType == CyveTix.Synergy.DataModels.DataType.DateTime)
+					if (_startDateProperty.DataType == CyveTix.Synergy.DataModels.DataType.Date)
 					{
 						_startDateProperty.Caption = Translator.Translate("1719", "Start Time");
 					}
@@ -274,7 +274,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
 						var prop = new RequestProperty<string>()
 						{
 							Name = "BudgetLine",
-							DataType = DataType.Int32
+							DataType = DataType.Int
 						};
 						prop.SetInitialValue("");
 

@@ -1376,13 +1376,13 @@ namespace TorveDor.Request.HourEntry.ViewModels
                 {
                     Name = "StartDate",
                     Value = startDate,
-                    DataType = DataType.date
+                    DataType = DataType.Date
                 },
                 new RequestProperty<DateTime?>()
                 {
                     Name = "EndDate",
                     Value = startDate,
-                    DataType = DataType.date
+                    DataType = DataType.Date
                 },
             };
 
@@ -1398,7 +1398,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                     {
                         Value = requestType,
                         Name = "RequestType",
-                        DataType = DataType.number
+                        DataType = DataType.Int
                     };
                     prefilledList.Add(requestTypeObj);
                 }
