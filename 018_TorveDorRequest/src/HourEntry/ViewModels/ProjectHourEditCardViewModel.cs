@@ -3,8 +3,6 @@ using CyveTix.App.Constants;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
-using CyveTix.Data;
-using CyveTix.Database;
 using CyveTix.Exceptions;
 using CyveTix.Helpers;
 using CyveTix.Models;
@@ -13,7 +11,6 @@ using CyveTix.Synergy.Controls.Controls.CellModels;
 using CyveTix.Synergy.Controls.ViewModels;
 using CyveTix.Synergy.DataModels;
 using CyveTix.Synergy.Interfaces;
-using CyveTix.Synergy.Validation;
 using TorveDor.Request.Controls.Cells.CellModels;
 using TorveDor.Request.Controls.ViewModels;
 using TorveDor.Request.Helpers;
@@ -176,7 +173,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
 
 					// The caption reflects whether the field holds a full date-time or only a
 					// date.
-					if (_startDateProperty.DataType == CyveTix.Synergy.DataModels.DataType.DateTime)
+					if (_startDateProperty.DataType == CyveTix.Synergy.DataModels.DataType.Date)
 					{
 						_startDateProperty.Caption = Translator.Translate("1719", "Start Time");
 					}
@@ -277,7 +274,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
 						var prop = new RequestProperty<string>()
 						{
 							Name = "BudgetLine",
-							DataType = DataType.Int32
+							DataType = DataType.Int
 						};
 						prop.SetInitialValue("");
 

@@ -14,14 +14,12 @@ using CyveTix.App.Constants;
 using CyveTix.App.Controls;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
-using CyveTix.App.Helpers.Jobs;
 using CyveTix.App.Models;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using CyveTix.Models;
 using CyveTix.Synergy.DataModels;
-using CyveTix.Synergy.Entities;
 using CyveTix.Synergy.Interfaces;
 using TorveDor.Request.Constants;
 using TorveDor.Request.HourEntry.Controls.CellModels;
@@ -1378,13 +1376,13 @@ namespace TorveDor.Request.HourEntry.ViewModels
                 {
                     Name = "StartDate",
                     Value = startDate,
-                    DataType = DataType.date
+                    DataType = DataType.Date
                 },
                 new RequestProperty<DateTime?>()
                 {
                     Name = "EndDate",
                     Value = startDate,
-                    DataType = DataType.date
+                    DataType = DataType.Date
                 },
             };
 
@@ -1400,7 +1398,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                     {
                         Value = requestType,
                         Name = "RequestType",
-                        DataType = DataType.number
+                        DataType = DataType.Int
                     };
                     prefilledList.Add(requestTypeObj);
                 }
