@@ -141,10 +141,10 @@ namespace TorveDor.Social.CellModels
             }
 
             // A reshare shows the original post in a frame under the resharer's text.
-            if (post.AttachedObject is SocialPost original && post.AttachedObject.AttachmentType == SocialAttachmentType.post)
+            if (post.OriginalPost != null)
             {
                 ReshareVisible = true;
-                ReshareContainer = new ReshareContainer(original, HandleUrl);
+                ReshareContainer = new ReshareContainer(post.OriginalPost, HandleUrl);
             }
 
             PostMargin = ReshareVisible ? new Thickness(8, 0) : new Thickness(0);
