@@ -20,6 +20,7 @@ using Calvetro.FieldService.DataModels;
 using Calvetro.FieldService.DataModels.Database;
 using Calvetro.FieldService.DataSources;
 using Calvetro.FieldService.Helpers;
+using Utilities = CyveTix.App.Helpers.Utilities;
 using Calvetro.FieldService.Models;
 using Calvetro.FieldService.Repositories;
 using Xamarin.Essentials;
@@ -375,7 +376,7 @@ namespace Calvetro.FieldService.ViewModels
                         }
 
                         email.Body = body.ToString();
-                        email.BodyFormat = this._email.SupportsBodyFormat(EmailBodyFormat.Html) ? EmailBodyFormat.Html : EmailBodyFormat.Text;
+                        email.BodyFormat = this._email.SupportsBodyFormat(EmailBodyFormat.Html) ? EmailBodyFormat.Html : EmailBodyFormat.PlainText;
                         if (this._email != null)
                         {
                             // The removal question is asked after ComposeAsync returns.

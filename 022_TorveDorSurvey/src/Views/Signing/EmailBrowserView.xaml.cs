@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TorveDor.Survey.Views;
+
+[XamlCompilation(XamlCompilationOptions.Compile)]
+public partial class EmailBrowserView : ContentView
+{
+	public EmailBrowserView()
+	{
+		// Builds the XAML layout; its bindings use the parent-supplied BindingContext.
+		InitializeComponent();
+	}
+}
