@@ -13,7 +13,7 @@ using JetBrains.Annotations;
 using TorveDor.Social.Helpers;
 using TorveDor.Social.Models;
 using Xamarin.Forms;
-using ImageLoader = CyveTix.Synergy.Helpers.ImageLoader;
+using ImageLoader = CyveTix.App.Helpers.ImageLoader;
 
 namespace TorveDor.Social.Controls
 {
