@@ -41,7 +41,6 @@ using TorveDor.Request.Views;
 
 namespace Calvetro.FieldService
 {
-    [XamlFilePath("App.xaml")]
     public partial class App : SynergyApplication
     {
         /// <summary>

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Calvetro.FieldService.Views
 {
-    [XamlFilePath("Views\\DevicePreviewView.xaml")]
     public partial class DevicePreviewView : ContentView
     {
         /// <summary>

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Calvetro.FieldService.Views
 {
-    [XamlFilePath("Views\\DocumentsView.xaml")]
     public partial class DocumentsView : ContentView
     {
         /// <summary>
