@@ -21,7 +21,6 @@ using CyveTix.Synergy.Interfaces;
 using TorveDor.Account;
 using System;
 using Xamarin.Forms.Xaml;
-using CyveTix.Synergy.Monitor.Models;
 using TorveDor.Document;
 using TorveDor.Document.Constants;
 using TorveDor.Document.Helpers;

@@ -14,7 +14,6 @@ using CyveTix.Exceptions;
 using CyveTix.Helpers;
 using CyveTix.Synergy.Controls.CellModels;
 using CyveTix.Synergy.Controls.Controls.CellModels;
-using CyveTix.Synergy.Controls.SynergyControls;
 using Calvetro.FieldService.Constants;
 using Calvetro.FieldService.Controls.ViewModels;
 using Calvetro.FieldService.DataModels;

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using CyveTix.App.Constants;
 using CyveTix.App.Controls;
 using CyveTix.App.Helpers;
-using CyveTix.App.ViewModels.Banners;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using CyveTix.Synergy.DataSources;

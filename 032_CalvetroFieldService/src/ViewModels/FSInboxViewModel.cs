@@ -1,7 +1,4 @@
 using System;
-using CyveTix.App.Controls.TableView.CellModels;
-using CyveTix.App.Controls.TableView.Enums;
-using CyveTix.App.Controls.TableView.Models;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.DataSources.Interfaces;
