@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using CyveTix.App.Constants;
-using CyveTix.App.Controls.BaseClasses;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.ViewModels.BaseClasses;
