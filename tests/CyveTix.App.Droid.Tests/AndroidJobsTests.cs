@@ -17,8 +17,8 @@ using Xunit;
 namespace CyveTix.App.Droid.Tests
 {
     /// <summary>
-    /// The Android side's jobs on the host stand-in: a file shared into the app, and a push
-    /// notification that is tapped.
+    /// The Android side's jobs on the host stand-in: a file shared into the app, a file shared out
+    /// of it, and a push notification that is tapped.
     /// </summary>
     public class AndroidJobsTests
     {
@@ -63,6 +63,36 @@ namespace CyveTix.App.Droid.Tests
             var attachment = Assert.Single((List<AttachmentData>)call.Args[0]);
             Assert.Equal("report.pdf", attachment.FileName);
             Assert.Equal(new byte[] { 1, 2, 3 }, attachment.Attachment);
+        }
+
+        [Fact]
+        public void SharedOutFileRunsTheOkCommandWhenTheChooserSucceeds()
+        {
+            var requests = new List<(Intent Intent, int RequestCode)>();
+            Action<Context, Intent, int> onStart = (caller, startIntent, requestCode) => requests.Add((startIntent, requestCode));
+            Instrumentation.ActivityStartRequested += onStart;
+            try
+            {
+                var activity = Instrumentation.NewActivity(typeof(MainActivity), null);
+                Instrumentation.CallActivityOnCreate(activity, null);
+                int ok = 0, cancelled = 0;
+                new AndroidShare().Share("Share", "Invoice", "/tmp/invoice.pdf", new Xamarin.Forms.Command(() => ok++), new Xamarin.Forms.Command(() => cancelled++));
+
+                var request = Assert.Single(requests);
+                Assert.Equal(BaseActivity.ShareId, request.RequestCode);
+                var send = (Intent)request.Intent.GetParcelableExtra(Intent.ExtraIntent);
+                Assert.Equal(Intent.ActionSend, send.Action);
+                Assert.Equal("application/pdf", send.Type);
+                Assert.Equal("Invoice", send.GetStringExtra(Intent.ExtraSubject));
+
+                Instrumentation.CallActivityOnActivityResult(activity, BaseActivity.ShareId, Result.Ok, null);
+                Instrumentation.CallActivityOnActivityResult(activity, BaseActivity.ShareId, Result.Canceled, null);
+                Assert.Equal((1, 0), (ok, cancelled));
+            }
+            finally
+            {
+                Instrumentation.ActivityStartRequested -= onStart;
+            }
         }
 
         [Fact]
