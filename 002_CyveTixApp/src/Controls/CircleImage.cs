@@ -23,5 +23,15 @@ namespace CyveTix.App.Controls
             set => SetValue(BorderColorProperty, value);
         }
 
+        /// <summary>
+        /// The colour inside the circle, behind the image; a dot without an image is drawn in it.
+        /// </summary>
+        public static readonly BindableProperty FillColorProperty = BindableProperty.Create(nameof(FillColor), typeof(Color), typeof(CircleImage), Color.Transparent);
+
+        public Color FillColor
+        {
+            get => (Color)GetValue(FillColorProperty);
+            set => SetValue(FillColorProperty, value);
+        }
     }
 }

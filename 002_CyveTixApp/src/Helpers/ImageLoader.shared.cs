@@ -129,6 +129,20 @@ namespace CyveTix.App.Helpers
         }
 
 
+        /// <summary>
+        /// The picture for an account without a photo. The engine has one for all account types,
+        /// so the type code doesn't change it.
+        /// </summary>
+        public static ImageSource DefaultAccountImage(string accountTypeCode = null)
+        {
+            return ImageSourceFromBytes(GetInstance()?.DefaultAccountImage());
+        }
+
+        public static ImageSource DefaultContactImage()
+        {
+            return ImageSourceFromBytes(GetInstance()?.DefaultContactImage());
+        }
+
         public static ImageSource DefaultPhotoImage()
         {
             return ImageSourceFromBytes(GetInstance()?.DefaultPhotoImage());

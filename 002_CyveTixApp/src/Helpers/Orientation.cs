@@ -7,6 +7,7 @@ namespace CyveTix.App.Helpers
 	{
 		NotSet,
 		Portrait,
-		Landscape
+		Landscape,
+		LandScape = Landscape
 	}
 }

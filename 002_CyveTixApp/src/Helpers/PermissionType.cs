@@ -8,6 +8,11 @@ namespace CyveTix.App.Helpers
         None,
         Camera,
         Storage,
-        Location
+        Location,
+
+        /// <summary>
+        /// The same as Storage.
+        /// </summary>
+        ExternalStorage = Storage
     }
 }

@@ -7,5 +7,12 @@ namespace CyveTix.App.Helpers
     {
         SearchAll,
         SearchMy,
+
+        // Names screens use: All is the plain search; the others are the second way to search,
+        // which those screens label themselves (SearchOverlayViewModel.SearchMyLabel).
+        All = SearchAll,
+        Equal = SearchMy,
+        TitleAndContent = SearchMy,
+        SearchInDetails = SearchMy,
     }
 }

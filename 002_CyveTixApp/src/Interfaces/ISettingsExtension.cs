@@ -25,6 +25,11 @@ namespace CyveTix.App.Interfaces
 	{
 		Drawer,
 		Popopover,
-		Navigation
+		Navigation,
+
+		/// <summary>
+		/// The same as Popopover.
+		/// </summary>
+		Popup = Popopover
 	}
 }

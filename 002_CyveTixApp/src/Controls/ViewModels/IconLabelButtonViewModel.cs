@@ -18,8 +18,15 @@ namespace CyveTix.App.Controls.ViewModels
         private bool _isEnabled = true;
 
         public IconLabelButtonViewModel(Stream stream, string text = null, bool border = false, bool onlyIcon = false,
-            bool hasNotification = false, bool translucent = false, bool hasProgressIndicator = false)
+            bool hasNotification = false, bool translucent = false, bool hasProgressIndicator = false,
+            bool isCentered = true, bool isPrimary = false)
         {
+            ContentAlignment = isCentered ? LayoutOptions.Center : LayoutOptions.Start;
+            if (isPrimary && Application.Current?.Resources != null
+                && Application.Current.Resources.TryGetValue("AccentColor", out var accent) && accent is Color accentColor)
+            {
+                TextColor = accentColor;
+            }
             Icon = stream;
             Label = text;
             HasBorder = border;
@@ -46,6 +53,11 @@ namespace CyveTix.App.Controls.ViewModels
         }
 
         public bool HasBorder { get; }
+
+        /// <summary>
+        /// Where the icon and label sit in the button: centred, or from the start.
+        /// </summary>
+        public LayoutOptions ContentAlignment { get; set; } = LayoutOptions.Center;
 
         public bool HasNotification { get; set; }
 

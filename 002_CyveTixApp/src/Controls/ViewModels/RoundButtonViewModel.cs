@@ -171,7 +171,7 @@ namespace CyveTix.App.Controls.ViewModels {
         /// <summary>
         /// A counter of -1 means no badge; any other value, including zero or negatives, shows one.
         /// </summary>
-        public RoundButtonViewModel(Stream icon, bool isEnabled = true, bool isSmall = false, int counter = -1) {
+        public RoundButtonViewModel(Stream icon, bool isEnabled = true, bool isSmall = false, int counter = -1, bool isFilled = true) {
             // Throws if the resource keys are missing or hold a different type, because of the
             // direct casts.
             this.ForegroundColor = (Color)Application.Current.Resources["PageBackground"];
@@ -186,6 +186,11 @@ namespace CyveTix.App.Controls.ViewModels {
             // With extra borders the border is 8 larger than the button, e.g. 52 becomes 60.
             this.BorderSize = (bool)Application.Current.Resources["ButtonsHaveExtraBorders"] ? Size + 8 : Size;
             SetCounter(counter);
+            // An unfilled button is the icon in the button colour on no background.
+            if (!isFilled) {
+                this.ForegroundColor = this.BackgroundColor;
+                this.BackgroundColor = Color.Transparent;
+            }
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace CyveTix.App.Controls.ViewModels
 
         public event EventHandler<SearchParameter> SearchStarted;
 
-        public SearchOverlayViewModel(string title, bool showMyAll, string analyticsScreenName, bool showCancel = true)
+        public SearchOverlayViewModel(string title, bool showMyAll = false, string analyticsScreenName = null, bool showCancel = true)
         {
             Title = title;
             _showMyAllOptions = showMyAll;
@@ -74,9 +74,13 @@ namespace CyveTix.App.Controls.ViewModels
 
         public System.IO.Stream SearchMyIcon => SvgIconLoader.GetStream(CoreIcons.Role);
 
-        public string SearchAllLabel => Translator.TranslateToDo("Search all");
+        /// <summary>
+        /// The labels of the two ways to search; a screen whose second way means something else
+        /// (exact match, search in the content) sets its own.
+        /// </summary>
+        public string SearchAllLabel { get; set; } = Translator.TranslateToDo("Search all");
 
-        public string SearchMyLabel => Translator.TranslateToDo("Search mine");
+        public string SearchMyLabel { get; set; } = Translator.TranslateToDo("Search mine");
 
         public ICommand SearchCommand { get; }
 

@@ -47,7 +47,12 @@ namespace CyveTix.App.Controls.ViewModels
 
         public int UnreadCount { get; set; }
 
-        public bool HasUnread => UnreadCount > 0;
+        /// <summary>
+        /// Whether the segment shows its UnreadCount as a badge.
+        /// </summary>
+        public bool HasCounter { get; set; } = true;
+
+        public bool HasUnread => HasCounter && UnreadCount > 0;
 
         public ICommand TapCommand { get; }
     }

@@ -32,5 +32,43 @@ namespace CyveTix.Helpers
         {
             Service?.SendException(exception, methodName, fileName, lineNumber, label);
         }
+
+        /// <summary>
+        /// Starts the analytics service with the keys for the platforms and the app's name and version.
+        /// </summary>
+        public static void Initialize(string iOSAnalyticsId, string androidAnalyticsId, string uwpAnalyticsId, string displayName, string version)
+        {
+            Service?.Initialize(iOSAnalyticsId, androidAnalyticsId, uwpAnalyticsId, displayName, version);
+        }
+
+        public static void SetupSynergyServer(string internalUse, string secure, string wifi, string authType, string serverVersion, string systemTheme, string appTheme)
+        {
+            Service?.SetupSynergyServer(internalUse, secure, wifi, authType, serverVersion, systemTheme, appTheme);
+        }
+
+        public static void SetupEOLServer(string wifi, string serverVersion, string systemTheme, string appTheme)
+        {
+            Service?.SetupEOLServer(wifi, serverVersion, systemTheme, appTheme);
+        }
+
+        public static void RegisterCompany(string companyId)
+        {
+            Service?.RegisterCompany(companyId);
+        }
+
+        public static void SendTiming(string category, string variable, string label, long duration)
+        {
+            Service?.SendTiming(category, variable, label, duration);
+        }
+
+        public static void SendTimingAPI(string uri, string responseTimeAPI, string responseTimeComplete)
+        {
+            Service?.SendTimingAPI(uri, responseTimeAPI, responseTimeComplete);
+        }
+
+        public static void SetUserId(string userId, string divisionId)
+        {
+            Service?.SetUserId(userId, divisionId);
+        }
     }
 }

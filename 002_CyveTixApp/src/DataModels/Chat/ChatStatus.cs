@@ -12,6 +12,11 @@ namespace CyveTix.App.DataModels.Chat
 		Sent = 1,
 		Delivered = 2,
 		Deleted = 3,
-		DeletedForAll = 4
+		DeletedForAll = 4,
+
+		/// <summary>
+		/// A new line as posted; the server sets the real status.
+		/// </summary>
+		Normal = None
 	}
 }

@@ -13,6 +13,20 @@ namespace CyveTix.App.Models.Chat
 		Opportunity = 5,
 		Request = 6,
 		Item=7,
-		Attachment = 8
+		Attachment = 8,
+
+		/// <summary>
+		/// Any other record of the ERP, shown with the icon its title asks for.
+		/// </summary>
+		Entity = 9,
+
+		// Names the modules use for the values above.
+		Image = Photo,
+		File = Attachment,
+		Resource = Person,
+		Employee = Person,
+		EmployeeAttachmentType = Person,
+		DocumentOrActivity = Document,
+		ERPObject = Entity
 	}
 }

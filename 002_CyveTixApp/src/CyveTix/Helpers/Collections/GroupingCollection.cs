@@ -18,6 +18,40 @@ namespace CyveTix.Helpers.Collections
             GroupHeader = groupHeader;
         }
 
-        public string GroupHeader { get; }
+        private string _groupHeader;
+        private string _groupSubHeader;
+
+        /// <summary>
+        /// A smaller text beside the header, such as the unit of the values in the group.
+        /// </summary>
+        public string GroupSubHeader
+        {
+            get => _groupSubHeader;
+            set
+            {
+                if (_groupSubHeader == value)
+                {
+                    return;
+                }
+
+                _groupSubHeader = value;
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(GroupSubHeader)));
+            }
+        }
+
+        public string GroupHeader
+        {
+            get => _groupHeader;
+            set
+            {
+                if (_groupHeader == value)
+                {
+                    return;
+                }
+
+                _groupHeader = value;
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(GroupHeader)));
+            }
+        }
     }
 }
