@@ -119,6 +119,69 @@ namespace CyveTix.App.Controls
 			}
 		}
 
+		/// <summary>
+		/// The same as OnPropertyChanged, under the names some cells use.
+		/// </summary>
+		protected void Update([CallerMemberName] string propertyName = null)
+		{
+			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+		}
+
+		protected void InvokePropertyChanged([CallerMemberName] string propertyName = null)
+		{
+			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+		}
+
+		protected void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
+		{
+			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+		}
+
+		protected void NotifyOfPropertyChange([CallerMemberName] string propertyName = null)
+		{
+			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+		}
+
+		protected void NotifyOfPropertyChange<T>(System.Linq.Expressions.Expression<Func<T>> property)
+		{
+			RaisePropertyChanged(property);
+		}
+
+		/// <summary>
+		/// Sets the field and raises PropertyChanged when the value differs; false when it was equal.
+		/// </summary>
+		protected bool SetAndRaisePropertyChanged<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+		{
+			if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(field, value))
+			{
+				return false;
+			}
+
+			field = value;
+			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+			return true;
+		}
+
+		protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+		{
+			return SetAndRaisePropertyChanged(ref field, value, propertyName);
+		}
+
+		/// <summary>
+		/// As above, with the text compared the given way.
+		/// </summary>
+		protected bool SetAndRaisePropertyChanged(ref string field, string value, StringComparison comparison, [CallerMemberName] string propertyName = null)
+		{
+			if (string.Equals(field, value, comparison))
+			{
+				return false;
+			}
+
+			field = value;
+			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+			return true;
+		}
+
 		#endregion
 	}
 }

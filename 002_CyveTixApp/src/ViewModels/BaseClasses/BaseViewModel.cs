@@ -391,6 +391,16 @@ namespace CyveTix.App.ViewModels.BaseClasses
             OnPropertyChanged(propertyName);
         }
 
+        protected void NotifyOfPropertyChange([CallerMemberName] string propertyName = null)
+        {
+            OnPropertyChanged(propertyName);
+        }
+
+        protected void NotifyOfPropertyChange<T>(Expression<Func<T>> property)
+        {
+            RaisePropertyChanged(property);
+        }
+
         /// <summary>
         /// The name of the property in () => Property, for NotifyPropertyChanged.
         /// </summary>
