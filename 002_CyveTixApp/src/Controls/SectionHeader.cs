@@ -19,7 +19,7 @@ namespace CyveTix.App.Controls
 
         public SectionHeader()
         {
-            _label.SetDynamicResource(StyleProperty, "SectionHeader");
+            _label.SetDynamicResource(StyleProperty, "PageSectionHeader");
             Content = _label;
         }
 
