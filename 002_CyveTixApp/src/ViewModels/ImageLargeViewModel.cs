@@ -75,6 +75,16 @@ namespace CyveTix.App.ViewModels
 
         public ICommand TapCommand { get; }
 
+        /// <summary>
+        /// The location to put in ImageLocations for an attachment's image source. The viewer loads
+        /// locations through ImageLoader.LoadImage, which takes the same sources as list cells, so
+        /// the source is used as it is.
+        /// </summary>
+        public static string UrlFromSource(string source)
+        {
+            return source;
+        }
+
         private void Show(int index)
         {
             var locations = _parameter?.ImageLocations;
