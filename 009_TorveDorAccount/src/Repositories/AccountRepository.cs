@@ -728,7 +728,7 @@ namespace TorveDor.Account.Repositories
                 return result;
             }
 
-            if (DateTime.TryParseCalvetro(item.Value.ToString(), "yyyy-MM-ddTHH:mm:s", CultureInfo.InvariantCulture, DateTimeStyles.None, out var calvetroResult))
+            if (DateTime.TryParseExact(item.Value.ToString(), "yyyy-MM-ddTHH:mm:s", CultureInfo.InvariantCulture, DateTimeStyles.None, out var calvetroResult))
             {
                 return calvetroResult;
             }
