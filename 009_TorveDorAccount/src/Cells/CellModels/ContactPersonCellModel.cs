@@ -1,16 +1,16 @@
 using CyveTix.App.Controls;
 using CyveTix.App.Helpers;
 using CyveTix.Synergy.Helpers;
-using ObvoDex.Cells.CellViews;
-using ObvoDex.Constants;
-using ObvoDex.Models;
+using TorveDor.Account.Cells.CellViews;
+using TorveDor.Account.Constants;
+using TorveDor.Account.Models.Contacts;
 using System;
 using System.IO;
 using Xamarin.Forms;
 using CyveTix.App.Constants;
 using Xamarin.Essentials;
 
-namespace ObvoDex.Cells.CellModels
+namespace TorveDor.Account.Cells.CellModels
 {
     public class ContactPersonCellModel : BaseCellModel<ContactPersonCellView>
     {
@@ -83,10 +83,10 @@ namespace ObvoDex.Cells.CellModels
         {
             // Each get builds a new stream, so every binding read gets its own stream positioned
             // at the start rather than one already consumed.
-            get => SvgIconLoader.GetStream(GetType(), CRMIcons.Account);
+            get => SvgIconLoader.GetStream(GetType(), AccountIcons.Account);
         }
 
-        public Stream MainIcon
+        public Stream MainContactIcon
         {
             get => SvgIconLoader.GetStream(CoreIcons.Star);
         }

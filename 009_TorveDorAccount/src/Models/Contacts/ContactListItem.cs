@@ -1,6 +1,6 @@
 using System;
 
-namespace ObvoDex.Models
+namespace TorveDor.Account.Models.Contacts
 {
     /// <summary>
     /// Row shown in a contact list.

@@ -1,6 +1,6 @@
 using System;
 
-namespace ObvoDex.Models
+namespace TorveDor.Account.Models.Contacts
 {
     /// <summary>
     /// Contact row linked to an opportunity, as received from the back end.
