@@ -563,7 +563,7 @@ namespace TorveDor.Account.ViewModels
                     {
                         // The Next variants take no page index; the repository is relied on to
                         // track the page position between calls.
-                        _data = await _accountRepository.SearchNextAccounts(_searchParameter.SearchTerm, _searchParameter.Option == SearchOption.Equal);
+                        _data = await _accountRepository.SearchNextAccounts(_searchParameter.SearchTerm, _searchParameter.Option == SearchOption.SearchMy);
                     }
                     else if (_filterData != null && _filterData.Filters.FirstOrDefault(f => f.Identifier.Equals(InvolvementFilter))?.SelectedOption == MyOption)
                     {
@@ -586,7 +586,7 @@ namespace TorveDor.Account.ViewModels
                 {
                     if (_searchParameter != null)
                     {
-                        _data = await _accountRepository.SearchAccounts(_searchParameter.SearchTerm, _searchParameter.Option == SearchOption.Equal);
+                        _data = await _accountRepository.SearchAccounts(_searchParameter.SearchTerm, _searchParameter.Option == SearchOption.SearchMy);
                     }
                     else
                     {

@@ -524,7 +524,7 @@ namespace TorveDor.Account.ViewModels
                     if (_searchParameter != null)
                     {
                         _data = await _contactRepository.SearchNextContacts(_searchParameter.SearchTerm,
-                            _searchParameter.Option == SearchOption.All, Parameter?.AccountId);
+                            _searchParameter.Option == SearchOption.SearchMy, Parameter?.AccountId);
                     }
                     else if (Parameter?.AccountId != null)
                     {
@@ -540,7 +540,7 @@ namespace TorveDor.Account.ViewModels
                     if (_searchParameter != null)
                     {
                         _data = await _contactRepository.SearchContacts(_searchParameter.SearchTerm,
-                            _searchParameter.Option == SearchOption.All, Parameter?.AccountId);
+                            _searchParameter.Option == SearchOption.SearchMy, Parameter?.AccountId);
                     }
                     else if (Parameter != null && Parameter.Parameters.ContainsKey(MonitorParameters.OpportunityID))
                     {
@@ -595,7 +595,7 @@ namespace TorveDor.Account.ViewModels
             // The no-data state is computed from the total number of rows shown, and it is marked
             // as filtered while a search is active.
             CheckNoDataFound(ContactList.Count, isFiltered: _searchParameter != null);
-            SearchOverlay?.SetBusy();
+            SearchOverlay?.SetBusy(false);
 
             // These flags are cleared after both success and failure, so the spinners never stay
             // visible after an exception.
