@@ -14,6 +14,7 @@ using TorveDor.Account.Repositories;
 using TorveDor.Document.Models;
 using CyveTix.Synergy.Helpers;
 using System;
+using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -305,6 +306,48 @@ namespace TorveDor.Account.ViewModels
                 }
             }
         }
+        #region Simple card buttons
+
+        // The simple card shows the same four actions as separate buttons.
+        public string CallLabel => Translator.Translate("6064", "Call");
+        public string EmailLabel => Translator.Translate("39343", "Email");
+        public string WebsiteLabel => Translator.Translate("325", "Website");
+        public string NavigateLabel => Translator.Translate("43021", "Navigate");
+        public Stream PhoneIcon => SvgIconLoader.GetStream(CoreIcons.Phone);
+        public Stream MailIcon => SvgIconLoader.GetStream(CoreIcons.Mail);
+        public Stream WebsiteIcon => SvgIconLoader.GetStream(CoreIcons.Website);
+        public Stream NearbyIcon => SvgIconLoader.GetStream(CoreIcons.Navigate);
+
+        private bool _callButtonVisible;
+        public bool CallButtonVisible
+        {
+            get => _callButtonVisible;
+            set => SetProperty(ref _callButtonVisible, value);
+        }
+
+        private bool _emailButtonVisible;
+        public bool EmailButtonVisible
+        {
+            get => _emailButtonVisible;
+            set => SetProperty(ref _emailButtonVisible, value);
+        }
+
+        private bool _websiteButtonVisible;
+        public bool WebsiteButtonVisible
+        {
+            get => _websiteButtonVisible;
+            set => SetProperty(ref _websiteButtonVisible, value);
+        }
+
+        private bool _navigateButtonVisible;
+        public bool NavigateButtonVisible
+        {
+            get => _navigateButtonVisible;
+            set => SetProperty(ref _navigateButtonVisible, value);
+        }
+
+        #endregion
+
         private ImageSource _image;
         public ImageSource Image
         {
@@ -651,6 +694,7 @@ namespace TorveDor.Account.ViewModels
                         if (Messaging.CanMakePhonecall)
                         {
                             ActionButtons.Add(new CardSocialActionButton { Caption = Translator.Translate("6064","Call"), Icon = SvgIconLoader.GetStream(CoreIcons.Phone), Action = CallCommand, Column = column });
+                            CallButtonVisible = true;
                             column++;
                         }
                     }
@@ -662,17 +706,20 @@ namespace TorveDor.Account.ViewModels
                         if (!string.IsNullOrWhiteSpace(_account.EmailAddress) && mailClientHandler.CanSendEmail)
                         {
                             ActionButtons.Add(new CardSocialActionButton { Caption = Translator.Translate("39343", "Email"), Icon = SvgIconLoader.GetStream(CoreIcons.Mail), Action = EmailCommand, Column = column });
+                            EmailButtonVisible = true;
                             column++;
                         }
                     }
                     if (!string.IsNullOrWhiteSpace(_account.WebAddress))
                     {
                         ActionButtons.Add(new CardSocialActionButton { Caption = Translator.Translate("325", "Website"), Icon = SvgIconLoader.GetStream(CoreIcons.Website), Action = WebsiteCommand, Column = column });
+                        WebsiteButtonVisible = true;
                         column++;
                     }
                     if (!string.IsNullOrEmpty(_account.MainAddressStreet))
                     {
                         ActionButtons.Add(new CardSocialActionButton { Caption = Translator.Translate("43021", "Navigate"), Icon = SvgIconLoader.GetStream(CoreIcons.Navigate), Action = NavigateCommand, Column = column });
+                        NavigateButtonVisible = true;
                         column++;
                     }
                     DeterminateActionButtonSize(column);
