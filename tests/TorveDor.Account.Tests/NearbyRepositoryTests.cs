@@ -86,3 +86,42 @@ public class NearbyRepositoryTests
         Assert.Equal("", new NearbyAccount { City = "Delft" }.TryMappableAddress());
     }
 }
+
+public class MappableNearbyCellModelTests
+{
+    private readonly FakeRestClient _client = new FakeRestClient();
+    private readonly NearbyRepository _repository;
+
+    public MappableNearbyCellModelTests()
+    {
+        Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
+        var dataSource = new SynergyDataSource(new FakeConnection("http://127.0.0.1:5080", _client), new TranslationEngine(), new FakeReachability(), null);
+        _repository = new NearbyRepository(dataSource);
+    }
+
+    [Fact]
+    public async Task AnAddressTheGeocoderCannotFindIsMarkedFailedAndNothingIsSaved()
+    {
+        var cell = new TorveDor.Account.Cells.CellModels.MappableNearbyCellModel(new NearbyAccount { FullName = "Near BV", Address = "Nowhere 1", City = "Delft" }, _repository, "PinPoint");
+        Assert.True(cell.ActionVisible);
+
+        await cell.PinPoint();
+
+        Assert.True(cell.NearbyAccount.PinPointingFailed);
+        Assert.False(cell.ActionVisible);
+        Assert.False(cell.IsBusy);
+        Assert.Empty(_client.Sent);
+    }
+
+    [Fact]
+    public async Task ALocatedAccountIsNotLocatedAgain()
+    {
+        var cell = new TorveDor.Account.Cells.CellModels.MappableNearbyCellModel(new NearbyAccount { Address = "Markt 2", Latitude = "52.01", Longitude = "4.36" }, _repository, "PinPoint");
+
+        await cell.PinPoint();
+
+        Assert.False(cell.ActionVisible);
+        Assert.False(cell.NearbyAccount.PinPointingFailed);
+        Assert.Empty(_client.Sent);
+    }
+}
