@@ -73,6 +73,7 @@ namespace TorveDor.Request.Models
         public bool UseInSalesBudget { get; set; }
         public string Modified { get; set; }
         public int StatusId { get; set; }
+        public bool AllowChat { get; set; }
         public string ProjectNumber { get; set; }
 
         /// <summary>

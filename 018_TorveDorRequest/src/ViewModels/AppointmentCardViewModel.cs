@@ -291,22 +291,22 @@ namespace TorveDor.Request.ViewModels
             {
                 // All-day ranges show dates without times: one "date, all day" label for the same
                 // day, otherwise start and end dates in two columns.
-                if (_startDate.IsAllDay(_endDate))
+                if (DateHelper.IsAllDay(_startDate, _endDate))
                 {
                     // all day : actuals 2 headers, 1 field : same day
-                    if (_startDate.IsSameDay(_endDate))
+                    if (DateHelper.IsSameDay(_startDate, _endDate))
                     {
                         DateTwoColumns = false;
                         DateSingleColumn = true;
-                        DateSingleLabel = $"{_startDate.DateOnlyFromDate()}, {Translator.Translate("39697", "all day")}" ;
+                        DateSingleLabel = $"{DateHelper.DateOnlyFromDate(_startDate)}, {Translator.Translate("39697", "all day")}" ;
                         DateSingleIcon = SvgIconLoader.GetStream(GetType(), RequestIcons.Calendar);
                     }
                     else
                     {
                         DateTwoColumns = true;
                         DateSingleColumn = false;
-                        DateLeftLabel = _startDate.DateOnlyFromDate(); 
-                        DateRightLabel = _endDate.DateOnlyFromDate();
+                        DateLeftLabel = DateHelper.DateOnlyFromDate(_startDate); 
+                        DateRightLabel = DateHelper.DateOnlyFromDate(_endDate);
                         DateLeftIcon = SvgIconLoader.GetStream(GetType(), RequestIcons.StartDate);
                         DateRightIcon = SvgIconLoader.GetStream(GetType(), RequestIcons.EndDate);
                     }
@@ -314,12 +314,12 @@ namespace TorveDor.Request.ViewModels
                 else
                 {
                     // not all day : actuals 2 headers, 1 field: same day
-                    if (_startDate.IsSameDay(_endDate))
+                    if (DateHelper.IsSameDay(_startDate, _endDate))
                     {
                         DateTwoColumns = false;
                         DateSingleColumn = true;
                         // Same day with times gives one label, for example "date, 09:00 - 17:00".
-                        DateSingleLabel = $"{_startDate.DateOnlyFromDate()}, {_startDate.TimeOnlyFromDate()} - {_endDate.TimeOnlyFromDate()}" ;
+                        DateSingleLabel = $"{DateHelper.DateOnlyFromDate(_startDate)}, {DateHelper.TimeOnlyFromDate(_startDate)} - {DateHelper.TimeOnlyFromDate(_endDate)}" ;
                         DateSingleIcon = SvgIconLoader.GetStream(GetType(), RequestIcons.Calendar);
                     }
                     else
@@ -329,17 +329,17 @@ namespace TorveDor.Request.ViewModels
                         DateSingleColumn = false;
                         // The newline puts the date and the time on separate lines in the left
                         // column.
-                        DateLeftLabel = $"{_startDate.DateOnlyFromDate()}\n{_startDate.TimeOnlyFromDate()}" ;
+                        DateLeftLabel = $"{DateHelper.DateOnlyFromDate(_startDate)}\n{DateHelper.TimeOnlyFromDate(_startDate)}" ;
 
                         // An end date whose date part equals DateTime.MinValue's shows only its
                         // time, with no date line.
                         if (_endDate.Value.Date == DateTime.MinValue.Date)
                         {
-                            DateRightLabel = $"{_endDate.TimeOnlyFromDate()}";
+                            DateRightLabel = $"{DateHelper.TimeOnlyFromDate(_endDate)}";
                         }
                         else
                         {
-                            DateRightLabel = $"{_endDate.DateOnlyFromDate()}\n{_endDate.TimeOnlyFromDate()}" ;
+                            DateRightLabel = $"{DateHelper.DateOnlyFromDate(_endDate)}\n{DateHelper.TimeOnlyFromDate(_endDate)}" ;
                         }
                         DateLeftIcon = SvgIconLoader.GetStream(GetType(), RequestIcons.StartDate);
                         DateRightIcon = SvgIconLoader.GetStream(GetType(), RequestIcons.EndDate);
@@ -352,14 +352,14 @@ namespace TorveDor.Request.ViewModels
                 DateSingleColumn = true;
                 // Only a start date gives one label starting with "starts" followed by the full
                 // date and time.
-                DateSingleLabel = $"{Translator.Translate("41546", "starts")} {_startDate.DateTimeFromDate()}";
+                DateSingleLabel = $"{Translator.Translate("41546", "starts")} {DateHelper.DateTimeFromDate(_startDate)}";
                 DateSingleIcon = SvgIconLoader.GetStream(GetType(), RequestIcons.StartDate);
             }
             else if (_endDate != null)
             {
                 DateTwoColumns = false;
                 DateSingleColumn = true;
-                DateSingleLabel = $"{Translator.Translate("41547", "ends")} {_endDate.DateTimeFromDate()}";
+                DateSingleLabel = $"{Translator.Translate("41547", "ends")} {DateHelper.DateTimeFromDate(_endDate)}";
                 DateSingleIcon = SvgIconLoader.GetStream(GetType(), RequestIcons.EndDate);
             }
             else

@@ -10,6 +10,7 @@ using System.Windows.Input;
 using CyveTix.App.Constants;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
+using CyveTix.DataSources.Interfaces;
 using CyveTix.App.Models;
 using CyveTix.App.ViewModels;
 using CyveTix.App.ViewModels.BaseClasses;
@@ -126,7 +127,7 @@ namespace TorveDor.Request.ViewModels
             IsAgendaSupported = !Device.RuntimePlatform.Equals("UWP");
             _selectedDate = DateTime.Today;
             _selectedViewMode = _settings.CalendarViewMode;
-            Titlebar = new TitlebarViewModel(Translator.Translate("8422", "Calendar"), titleDoRefresh: true);
+            Titlebar = new TitlebarViewModel(Translator.Translate("8422", "Calendar"));
             Titlebar.AddRightButton(SelectDateButton);
             Titlebar.AddRightButton(ModeButton);
 
@@ -1001,6 +1002,29 @@ namespace TorveDor.Request.ViewModels
         }
 
         /// <summary>
+        /// Fills a calendar appointment from a calendar item: a request the user may not open is
+        /// shown as private, a whole day as all day.
+        /// </summary>
+        private void SetAppointment(RequestAppointment appointment, CalendarListItem item)
+        {
+            appointment.Id = item.Id;
+            appointment.Title = item.Description;
+            appointment.Detail = item.AccountName;
+            appointment.AccountName = item.AccountName;
+            appointment.IsAccountVisible = !string.IsNullOrEmpty(item.AccountName);
+            appointment.StartDate = item.StartDate ?? DateTime.MinValue;
+            appointment.EndDate = item.EndDate ?? appointment.StartDate;
+            appointment.IsAllDay = DateHelper.IsAllDay(item.StartDate, item.EndDate);
+            appointment.IsPrivate = !item.HasRightsToSeeTheLink;
+            appointment.Color = item.overrideColor ?? Color.FromUint(0xFF000000 | (uint)item.RequestTypeColor);
+            appointment.Duration = appointment.IsAllDay
+                ? Translator.Translate("39697", "all day")
+                : $"{DateHelper.TimeOnlyFromDate(appointment.StartDate)} - {DateHelper.TimeOnlyFromDate(appointment.EndDate)}";
+            appointment.OneLine = appointment.EndDate - appointment.StartDate <= TimeSpan.FromHours(1);
+            appointment.MoreLines = !appointment.OneLine;
+        }
+
+        /// <summary>
         /// Public holidays have no Id, so duplicates are matched on title plus start date. A
         /// holiday already shown is therefore not added again when another month of the same year
         /// is loaded.
@@ -1025,7 +1049,7 @@ namespace TorveDor.Request.ViewModels
 
                 if (newAppointments.Any())
                 {
-                    Appointments.AddRange(newAppointments, NotifyCollectionChangedAction.Add);
+                    Appointments.AddRange(newAppointments);
                 }
             });
         }
@@ -1120,7 +1144,7 @@ namespace TorveDor.Request.ViewModels
 
                     if (newAppointments.Any())
                     {
-                        Appointments.AddRange(newAppointments, NotifyCollectionChangedAction.Add);
+                        Appointments.AddRange(newAppointments);
                     }
 
                     FillDayAppointments();

@@ -178,7 +178,7 @@ namespace TorveDor.Request.Controls.ViewModels
 			}
 		}
 
-		public Stream ChevronRightIcon => SvgIconLoader.GetStream(Constants.CoreIcons.ChevronRight);
+		public Stream ChevronRightIcon => SvgIconLoader.GetStream(CyveTix.App.Constants.CoreIcons.ChevronRight);
 
 		public ICommand AttachmentCommand { get; }
 

@@ -10,6 +10,7 @@ using CyveTix.App.Interfaces;
 using CyveTix.App.ViewModels;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.DataSources;
+using CyveTix.Helpers;
 using CyveTix.Synergy.Interfaces;
 using TorveDor.Request.Controls.Cells.CellModels;
 using TorveDor.Request.Models;
@@ -216,7 +217,9 @@ namespace TorveDor.Request.Controls.ViewModels
             {
                 var fileName = $"{cell.AttachmentFileName}.{cell.AttachmentFileExtension}";
                 var data = await _requestRepository.GetAttachmentAsync(cell.DocumentId.Value, cell.Id, fileName);
-                FileHelper.LaunchFile(data, fileName);
+                var path = Path.Combine(Path.GetTempPath(), fileName);
+                File.WriteAllBytes(path, data);
+                await Xamarin.Essentials.Launcher.OpenAsync(new Uri(path));
             }
             catch (Exception ex)
             {

@@ -19,5 +19,19 @@ namespace TorveDor.Request.HourEntry.Models
         public DateTime? StartDate { get; set; }
         public DateTime? EndDate { get; set; }
 
+        /// <summary>
+        /// The period shown is the realized one once there is one, else the planned one; without
+        /// an end it runs for the planned hours.
+        /// </summary>
+        public void SetPeriod()
+        {
+            StartDate = StartDateRealized?.Value ?? StartDatePlanned?.Value;
+            EndDate = EndDateRealized?.Value ?? EndDatePlanned?.Value;
+            if (EndDate == null && StartDate != null)
+            {
+                EndDate = StartDate.Value.AddHours(DurationRealized?.Value ?? DurationPlanned?.Value ?? 0);
+            }
+        }
+
     }
 }

@@ -255,7 +255,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                     // workflow screens are told to refresh as well.
                     HandleRefreshCommand();
                     NotificationService.ShowNotificationBarOnly(
-                        Translator.Translate("41861", "Your hours have been submitted"));
+                        Translator.Translate("41861", "Your hours have been submitted"), string.Empty, 0);
                     MessagingCenter.Instance.Send<BaseRequestViewModel>(this, "WorkflowRefresh");
                 }
             }
@@ -301,5 +301,10 @@ namespace TorveDor.Request.HourEntry.ViewModels
 
         #endregion
 
+
+        private void PrepareDurationData()
+        {
+            _durationData?.SetPeriod();
+        }
     }
 }

@@ -643,5 +643,10 @@ namespace TorveDor.Request.HourEntry.ViewModels
             }
         }
 
+
+        private void PrepareDurationData()
+        {
+            _durationData?.SetPeriod();
+        }
     }
 }

@@ -288,7 +288,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                 if (dur != null)
                     cell.Duration = PSAHelpers.DurationStringFromQuantity(dur.Value) ?? "";
                 cell.FinishBusyStatus();
-                NotificationService.ShowNotificationBarOnly(Translator.Translate("41861", "Your hours have been submitted"));
+                NotificationService.ShowNotificationBarOnly(Translator.Translate("41861", "Your hours have been submitted"), string.Empty, 0);
 
                 // After one second, so the user sees the finished state, the cell leaves its
                 // group, and an empty group is dropped so no bare day header is left.

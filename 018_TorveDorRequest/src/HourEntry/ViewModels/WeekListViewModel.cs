@@ -1009,7 +1009,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                 AnalyticsCore.SendEvent(AnalyticsScreenName, "RealizeNewDurationTapped");
                 doubleTapPreventer = true;
 
-                Task task = new Task(new Action(() =>
+                Task task = new Task(new System.Action(() =>
                 {
                     Thread.Sleep(500);
                     doubleTapPreventer = false;
@@ -1081,7 +1081,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                     // Status 1 marks the item as submitted for the cell's display.
                     cell.Item.Status = 1;
                     cell.FinishBusyStatus();
-                    NotificationService.ShowNotificationBarOnly(Translator.Translate("41861", "Your hours have been submitted"));
+                    NotificationService.ShowNotificationBarOnly(Translator.Translate("41861", "Your hours have been submitted"), string.Empty, 0);
                 }
             }
             catch (Exception ex)

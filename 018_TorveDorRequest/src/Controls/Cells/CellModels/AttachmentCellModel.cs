@@ -65,7 +65,7 @@ namespace TorveDor.Request.Controls.Cells.CellModels
                     return;
                 
                 _id = value;
-                Update(nameof(Id));
+                OnPropertyChanged(nameof(Id));
             }
         }
 
@@ -79,7 +79,7 @@ namespace TorveDor.Request.Controls.Cells.CellModels
                     return;
                 
                 _documentId = value;
-                Update(nameof(DocumentId));
+                OnPropertyChanged(nameof(DocumentId));
             }
         }
 
@@ -95,7 +95,7 @@ namespace TorveDor.Request.Controls.Cells.CellModels
                     return;
                 
                 _isDeleteProgressVisible = value;
-                Update(nameof(IsDeleteProgressVisible));
+                OnPropertyChanged(nameof(IsDeleteProgressVisible));
             }
         }
 
@@ -109,7 +109,7 @@ namespace TorveDor.Request.Controls.Cells.CellModels
                     return;
                 
                 _isDeleteButtonVisible = value;
-                Update(nameof(IsDeleteButtonVisible));
+                OnPropertyChanged(nameof(IsDeleteButtonVisible));
             }
         }
 
@@ -123,7 +123,7 @@ namespace TorveDor.Request.Controls.Cells.CellModels
                     return;
 
                 _icon = value;
-                Update(nameof(Icon));
+                OnPropertyChanged(nameof(Icon));
             }
         }
 
@@ -137,7 +137,7 @@ namespace TorveDor.Request.Controls.Cells.CellModels
                     return;
 
                 _color = value;
-                Update(nameof(Color));
+                OnPropertyChanged(nameof(Color));
             }
         }
         public string AttachmentFileExtension { get; }
@@ -156,8 +156,8 @@ namespace TorveDor.Request.Controls.Cells.CellModels
                 _isLoading = value;
                 // IsIconVisible is derived from IsLoading, so both notifications are raised to
                 // keep the bound views in step.
-                Update(nameof(IsIconVisible));
-                Update(nameof(IsLoading));
+                OnPropertyChanged(nameof(IsIconVisible));
+                OnPropertyChanged(nameof(IsLoading));
             }
         }
 

@@ -28,7 +28,7 @@ namespace TorveDor.Request.HourEntry.Helpers.Collections
                     return;
                 }
                 this.durationHeader = value;
-                this.OnPropertyChanged(nameof(DurationHeader));
+                this.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(DurationHeader)));
             }
         }
 
@@ -47,7 +47,7 @@ namespace TorveDor.Request.HourEntry.Helpers.Collections
                     return;
                 }
                 this.groupDay = value;
-                this.OnPropertyChanged(nameof(GroupDay));
+                this.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(GroupDay)));
             }
         }
 
@@ -65,7 +65,7 @@ namespace TorveDor.Request.HourEntry.Helpers.Collections
                     return;
                 }
                 this.startDate = value;
-                this.OnPropertyChanged(nameof(StartDate));
+                this.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(StartDate)));
             }
         }
 
@@ -83,7 +83,7 @@ namespace TorveDor.Request.HourEntry.Helpers.Collections
                     return;
                 }
                 this.isCapacityGroup = value;
-                this.OnPropertyChanged(nameof(IsCapacityGroup));
+                this.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(IsCapacityGroup)));
             }
         }
 
@@ -104,7 +104,7 @@ namespace TorveDor.Request.HourEntry.Helpers.Collections
                 }
 
                 this.scheduleItem = value;
-                this.OnPropertyChanged(nameof(ScheduleItem));
+                this.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(ScheduleItem)));
             }
         }
 
