@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Input;
 using CyveTix.App.Helpers;
+using CyveTix.Helpers;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Helpers.Collections;
 using TorveDor.Request.Controls.Cells.CellModels;

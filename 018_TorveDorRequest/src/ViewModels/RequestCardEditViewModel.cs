@@ -4,6 +4,7 @@ using System.Windows.Input;
 using CyveTix.App.Constants;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
+using CyveTix.Helpers;
 using CyveTix.App.Interfaces;
 using TorveDor.Request.Helpers;
 using TorveDor.Request.Models;

@@ -7,6 +7,7 @@ using DryIoc;
 using CyveTix.App;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
+using CyveTix.Helpers;
 using CyveTix.App.Models;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Helpers.Collections;

@@ -37,7 +37,7 @@ namespace TorveDor.Request.ViewModels
 
             SetTitle(Translator.Translate("25", "Summary"));
 
-            TapCommand = new Command<SummaryCellModel>(HandleTapCommand);
+            TapCommand = new Xamarin.Forms.Command<SummaryCellModel>(HandleTapCommand);
 
             // Created here so GetData can Clear and Add without a null check.
             SummaryList = new ObservableCollection<GroupingCollection<SummaryCellModel>>();
