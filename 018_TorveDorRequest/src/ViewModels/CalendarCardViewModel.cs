@@ -516,11 +516,11 @@ namespace TorveDor.Request.ViewModels
             {
                 ShowTip(RequestTooltips.CalendarModes,
                     Translator.Translate("43932", "You can switch the view mode of your calendar here."),
-                    horizontalOptions: LayoutOptions.End,
-                    location: new Thickness(16, 48, 16, 16),
-                    tipDirection: TipHelper.TipDirection.Up,
-                    tipHorizontalOptions: LayoutOptions.End,
-                    tipTranslationX: -40);
+                    LayoutOptions.End,
+                    LayoutOptions.Start,
+                    new Thickness(16, 48, 16, 16),
+                    TipHelper.TipDirection.Up,
+                    LayoutOptions.End);
             }
 
             // The first load waits one second on the main thread before fetching and scrolling. It

@@ -169,7 +169,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
             CancelButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.Cancel), Translator.Translate("1021", "cancel"), isCentered: false) { Command = CancelCommand };
             SaveButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.OK), Translator.Translate("24522", "save"), isCentered: false, isPrimary: true) { Command = SaveCommand };
             AnalyticsScreenName = "AddCapacity";
-            AttachmentBar = new AttachmentBarViewModel(this, requestRepository, navigationService, mediaHandler);
+            AttachmentBar = new AttachmentBarViewModel(_applicationInfo, requestRepository, navigationService, mediaHandler);
         }
 
         protected override void OnNavigationParameterSet(RequestNavigationParameter parameter)
