@@ -18,5 +18,9 @@ namespace Calvetro.FieldService.Helpers
         /// SSRS report (server) with signature by customer on device, email send by the system with the generated report
         /// </summary>
         SSRS_Signature,
+        /// <summary>
+        /// The classical sign process, which this app does not support.
+        /// </summary>
+        SynergyClassic,
     }
 }

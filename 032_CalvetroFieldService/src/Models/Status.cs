@@ -12,7 +12,7 @@ namespace Calvetro.FieldService.Models
         /// <summary>
         /// Zero means no pending local changes, so it is only matched when no other flag is set.
         /// </summary>
-        UpToDate = 0,
+        NoChange = 0,
         Changed = 1,
         New = 2,
         Deleted = 4,

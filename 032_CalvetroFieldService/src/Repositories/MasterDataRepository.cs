@@ -194,7 +194,7 @@ namespace Calvetro.FieldService.Repositories
             };
             // Only the first matching row is used. If nothing matches, Data is null while Type and
             // Status are passed on unchanged.
-            var result = await GetListGeneric<Solution, SVSolution, DBSolution>(url: url, title: "Solutions", getDatabaseResult: getDatabaseResult);
+            var result = await GetListGeneric<Solution, SVSolution, DBSolution>(url: url, title: "Solutions", additionalValues: null, getDatabaseResult: getDatabaseResult);
 
             var returnResult = new RepositoryResult<Solution>
             {
@@ -380,12 +380,12 @@ namespace Calvetro.FieldService.Repositories
                 }
                 else
                 {
-                    result.Status = isOnline ? RepositoryResultStatus.NoInternet : RepositoryResultStatus.LocalMode;
+                    result.Status = isOnline ? RepositoryResultStatus.NoConnection : RepositoryResultStatus.Local;
                 }
             }
             else
             {
-                result.Status = isOnline ? RepositoryResultStatus.NoInternet : RepositoryResultStatus.LocalMode;
+                result.Status = isOnline ? RepositoryResultStatus.NoConnection : RepositoryResultStatus.Local;
             }
 
             // Local lookup order: an calvetro item code comes first, then a code or description
@@ -711,12 +711,12 @@ namespace Calvetro.FieldService.Repositories
                 {
                     // Offline because of connectivity reports NoInternet. If the local setting is
                     // on and only IgnoreOnline forced the online branch, it reports LocalMode.
-                    result.Status = isOnline ? RepositoryResultStatus.NoInternet : RepositoryResultStatus.LocalMode;
+                    result.Status = isOnline ? RepositoryResultStatus.NoConnection : RepositoryResultStatus.Local;
                 }
             }
             else
             {
-                result.Status = isOnline ? RepositoryResultStatus.NoInternet : RepositoryResultStatus.LocalMode;
+                result.Status = isOnline ? RepositoryResultStatus.NoConnection : RepositoryResultStatus.Local;
             }
 
             // This runs after success, after an error and when offline, so Data always comes from
@@ -858,12 +858,12 @@ namespace Calvetro.FieldService.Repositories
                 }
                 else
                 {
-                    result.Status = isOnline ? RepositoryResultStatus.NoInternet : RepositoryResultStatus.LocalMode;
+                    result.Status = isOnline ? RepositoryResultStatus.NoConnection : RepositoryResultStatus.Local;
                 }
             }
             else
             {
-                result.Status = isOnline ? RepositoryResultStatus.NoInternet : RepositoryResultStatus.LocalMode;
+                result.Status = isOnline ? RepositoryResultStatus.NoConnection : RepositoryResultStatus.Local;
             }
 
             // The local read filters only by item code, not by warehouse, division or search. With

@@ -296,7 +296,7 @@ namespace Calvetro.FieldService.ViewModels
             DataModels.RepositoryResult<Status> result = await _documentRepository.UploadImages(attachments, this, this, Parameter);
             UploadVisible = false;
             UploadIsNotVisible = true;
-            if (result.Type == RepositoryResultType.Success)
+            if (result.Type == RepositoryResultType.Ok)
             {
                 // The "PhotoAdded" message is sent only after the popup closes successfully; any
                 // other result type besides WithError is neither reported nor closes the popup.

@@ -403,7 +403,7 @@ namespace Calvetro.FieldService.ViewModels
 
             switch (result.Type)
             {
-                case RepositoryResultType.Success:
+                case RepositoryResultType.Ok:
                     // Other screens holding the same card listen for "ConfigurationSaved" to
                     // refresh; it is sent before leaving the page.
                     MessagingCenter.Instance.Send<IConfigurationViewModel, MainCard>(this, "ConfigurationSaved", Parameter);

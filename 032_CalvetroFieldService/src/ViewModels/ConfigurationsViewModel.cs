@@ -424,7 +424,7 @@ namespace Calvetro.FieldService.ViewModels
                     _repository.IgnoreOnline = false;
                     // ConfigurationChanged is raised only after free fields are refreshed, so
                     // listeners receive the complete card.
-                    if (result.Type == RepositoryResultType.OK)
+                    if (result.Type == RepositoryResultType.Ok)
                     {
                         Parameter.ConfigurationHeaderID = result.Data.ConfigurationHeaderID;
                         Parameter.FreeFields = result.Data.FreeFields;

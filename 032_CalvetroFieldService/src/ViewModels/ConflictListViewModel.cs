@@ -347,7 +347,7 @@ namespace Calvetro.FieldService.ViewModels
                 // Nothing is composed or sent unless the lookup reports Success with non-null
                 // Data.
                 RepositoryResult<MainCard> mainCard = await this._workRepository.GetMainCard(toDoItem.JobDetailId, false, -1, false);
-                if (mainCard.Type == RepositoryResultType.Success)
+                if (mainCard.Type == RepositoryResultType.Ok)
                 {
                     if (mainCard.Data != null)
                     {

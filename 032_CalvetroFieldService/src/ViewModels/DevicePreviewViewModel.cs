@@ -284,7 +284,7 @@ namespace Calvetro.FieldService.ViewModels
                 var card = r.Data;
                 // Only a Downloaded result with data counts; any other result type, cached or
                 // failed, marks the whole load as partially failed.
-                if (r.Type == RepositoryResultType.Downloaded && r.Data != null)
+                if (r.Type == RepositoryResultType.Ok && r.Data != null)
                 {
                     var group = new GroupedMainCardCollection<PreviewLine>(card);
                     foreach (var l in card.Lines.OrderByDescending(m => m is HourLine).ThenByDescending(m => m.IsMainLine))

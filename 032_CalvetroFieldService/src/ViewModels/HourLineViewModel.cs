@@ -654,7 +654,7 @@ namespace Calvetro.FieldService.ViewModels
 
             var updateHourLineResult = await _workRepository.UpdateHourLine(_hourLine);
 
-            if (updateHourLineResult.Type == RepositoryResultType.Success)
+            if (updateHourLineResult.Type == RepositoryResultType.Ok)
             {
                 await Close(true);
                 MessagingCenter.Instance.Send<BasePopupViewModel>(this, "LineSaved");

@@ -260,7 +260,7 @@ namespace Calvetro.FieldService.ViewModels
 
             // Only Success and WithError are handled. Any other result type leaves the current
             // list as it is.
-            if (result.Type == RepositoryResultType.Success)
+            if (result.Type == RepositoryResultType.Ok)
             {
                 HourTypes.Clear();
                 foreach (var hourItem in result.Data)

@@ -300,7 +300,7 @@ namespace Calvetro.FieldService.ViewModels
                 }
             }
 
-            if (result.Type == RepositoryResultType.Success)
+            if (result.Type == RepositoryResultType.Ok)
             {
                 // Pages hold up to 20 rows, so a short page marks the end. For example, 20 rows
                 // means more may follow, while 7 rows ends the list. In local mode the first

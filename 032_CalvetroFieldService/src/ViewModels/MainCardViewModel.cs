@@ -1525,7 +1525,7 @@ namespace Calvetro.FieldService.ViewModels
 					await _navigationService.NavigateTo<IDevicePreviewViewModel>(parameter, null, true);
 				}
 			}
-			else if (_applicationInfo.SignProcessMode == SignProcessMode.Normal)
+			else if (_applicationInfo.SignProcessMode == SignProcessMode.SynergyClassic)
 			{
 				await Utilities.ShowMessage(Translator.TranslateToDo("The classical sign process mode is not supported in this App. You are not able to sign unless changed by your Synergy administrator."));
 			}
@@ -1562,7 +1562,7 @@ namespace Calvetro.FieldService.ViewModels
 
 		async void Overlay_SignListTapped(object sender, EventArgs e)
 		{
-			if (_applicationInfo.SignProcessMode == SignProcessMode.Normal)
+			if (_applicationInfo.SignProcessMode == SignProcessMode.SynergyClassic)
 			{
 				await Utilities.ShowMessage(Translator.TranslateToDo("The classical sign process mode is not supported in this App. You are not able to sign unless changed by your Synergy administrator."));
 			}

@@ -923,7 +923,7 @@ namespace Calvetro.FieldService.ViewModels
             LoadingText = Translator.Translate("9059", "Deleting");
 
             RepositoryResult<bool> result = await _workRepository.DeleteMaterialLine(_materialLine);
-            if(result.Type == RepositoryResultType.Success)
+            if(result.Type == RepositoryResultType.Ok)
             {
                 MessagingCenter.Instance.Send<BasePopupViewModel>(this, "LineSaved");
                 await Close(true);
@@ -1044,7 +1044,7 @@ namespace Calvetro.FieldService.ViewModels
                     if(string.IsNullOrWhiteSpace(_materialLine.WarehouseCode) || string.IsNullOrWhiteSpace(_materialLine.WarehouseDescription))
                     {
                         var firstWarehouseResult = await _masterDataRepository.GetFirstWarehouse(Parameter.MainCard.Division);
-                        if(firstWarehouseResult.Type == RepositoryResultType.Success && firstWarehouseResult.Data != null)
+                        if(firstWarehouseResult.Type == RepositoryResultType.Ok && firstWarehouseResult.Data != null)
                         {
                             _materialLine.WarehouseCode = firstWarehouseResult.Data.Code;
                             _materialLine.WarehouseDescription = firstWarehouseResult.Data.Description;
@@ -1063,7 +1063,7 @@ namespace Calvetro.FieldService.ViewModels
                 if(string.IsNullOrWhiteSpace(_materialLine.WarehouseDescription))
                 {
                     var result = await _masterDataRepository.GetWarehouses(Parameter.MainCard.Division, _materialLine.WarehouseCode);
-                    if(result.Type == RepositoryResultType.Success && result.Data != null && result.Data.Any())
+                    if(result.Type == RepositoryResultType.Ok && result.Data != null && result.Data.Any())
                     {
                         _materialLine.WarehouseDescription = result.Data.FirstOrDefault()?.Description;
                     }
@@ -1124,7 +1124,7 @@ namespace Calvetro.FieldService.ViewModels
                         // whether it is a batch item. Batch items still need the serial/batch
                         // field shown.
                         var itemResult = await _masterDataRepository.GetMaterialItems(Parameter.MainCard.Division, _materialLine.WarehouseCode, _materialLine.ItemCode, false);
-                        if(itemResult.Type == RepositoryResultType.Success && itemResult.Data != null && itemResult.Data.Count() > 0)
+                        if(itemResult.Type == RepositoryResultType.Ok && itemResult.Data != null && itemResult.Data.Count() > 0)
                         {
                             IsSeriaNumberVisible = itemResult.Data.FirstOrDefault().IsBatchItem;
                         }
@@ -1239,7 +1239,7 @@ namespace Calvetro.FieldService.ViewModels
             _materialLine.Description = _materialLine.ItemDescription;
             _materialLine.LongDescription = TextValue;
             var result = await _workRepository.UpdateMaterialLine(_materialLine);
-            if(result.Type == RepositoryResultType.Success)
+            if(result.Type == RepositoryResultType.Ok)
             {
                 MessagingCenter.Instance.Send<BasePopupViewModel>(this, "LineSaved");
                 // The caller's line is replaced only after a successful save. Until then, all

@@ -87,7 +87,7 @@ namespace Calvetro.FieldService.ViewModels
       // when the call failed.
       CheckNoDataFound(result.Data.Count(), false);
 
-      if (result.Type == RepositoryResultType.Success)
+      if (result.Type == RepositoryResultType.Ok)
       {
         // Clears the list only on success, so after a failure the earlier list stays on screen.
         Problems.Clear();

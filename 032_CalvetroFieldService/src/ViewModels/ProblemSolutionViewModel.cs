@@ -421,7 +421,7 @@ namespace Calvetro.FieldService.ViewModels
             // On success, other listeners are told through MessagingCenter before the page closes.
             // Only the WithError result turns loading off again. Any other result type leaves
             // IsLoading set to true.
-            if (result.Type == DataModels.RepositoryResultType.Success)
+            if (result.Type == DataModels.RepositoryResultType.Ok)
             {
                 MessagingCenter.Instance.Send<IProblemSolutionViewModel>(this, "ProblemSolutionSaved");
                 await _navigationService.GoBack();

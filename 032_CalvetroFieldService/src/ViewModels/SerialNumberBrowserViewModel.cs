@@ -103,7 +103,7 @@ namespace Calvetro.FieldService.ViewModels
 				results =
 					await _repository.GetSerialNumbers(Parameter.Division, Parameter.WarehouseCode, Parameter.ItemCode,false, search);
 			}
-			if (results.Type == RepositoryResultType.Success)
+			if (results.Type == RepositoryResultType.Ok)
 			{
 				// A page of fewer than 20 rows is treated as the last one (20 rows means more may
 				// follow). While the online button is visible, paging stops regardless.

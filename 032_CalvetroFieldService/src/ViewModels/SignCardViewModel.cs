@@ -576,7 +576,7 @@ namespace Calvetro.FieldService.ViewModels
 
                 // Both a true Data flag and a Success type are required before the user is told it
                 // worked. Any other outcome keeps the user on this screen.
-                if (result.Data && result.Type == RepositoryResultType.Success)
+                if (result.Data && result.Type == RepositoryResultType.Ok)
                 {
                     IsLoading = false;
                     await CyveTix.App.Helpers.Utilities.ShowMessage(Translator.Translate("43979", "Signing was succesful."));

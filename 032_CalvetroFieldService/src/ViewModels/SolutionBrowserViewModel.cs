@@ -126,7 +126,7 @@ namespace Calvetro.FieldService.ViewModels
             // The no-data check runs before the result type is looked at, so it also runs when the
             // result has an error.
             this.CheckNoDataFound(result.Data.Count(), false);
-            if (result.Type == RepositoryResultType.OK)
+            if (result.Type == RepositoryResultType.Ok)
             {
                 // The list is replaced only on success. With an error, the rows already shown are
                 // kept.

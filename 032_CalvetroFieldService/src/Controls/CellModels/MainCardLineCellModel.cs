@@ -49,7 +49,7 @@ namespace Calvetro.FieldService.Controls.CellModels
 			
 			// Any status other than Default counts as a local change and switches the row
 			// background to the LocalChangesColor resource.
-			HasChanged = line.Status != LineStatus.Default;
+			HasChanged = line.Status != Status.NoChange;
 			StatusColor = HasChanged ? (Color)Xamarin.Forms.Application.Current.Resources["LocalChangesColor"] : (Color)Xamarin.Forms.Application.Current.Resources["CellBackgroundColor"];
 			
 			if (line is HourLine hourLine)
@@ -57,7 +57,7 @@ namespace Calvetro.FieldService.Controls.CellModels
 				IsHourItem = true;
 				// The main hour line gets the calendar icon from the request module; every other
 				// hour line gets the clock icon.
-				IconImage = line.IsMainLine ? SvgIconLoader.GetStream(typeof(Modules.Request.Constants.RequestIcons), Modules.Request.Constants.RequestIcons.Calendar)
+				IconImage = line.IsMainLine ? SvgIconLoader.GetStream(typeof(TorveDor.Request.Constants.RequestIcons), TorveDor.Request.Constants.RequestIcons.Calendar)
 											: SvgIconLoader.GetStream(GetType(), Constants.FieldServiceIcons.Clock);
 				// Hours are shown as a duration string built from the quantity, followed by the
 				// trimmed unit. A null unit leaves a trailing space.

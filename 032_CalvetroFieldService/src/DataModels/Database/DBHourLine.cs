@@ -114,9 +114,9 @@ namespace Calvetro.FieldService.DataModels.Database
 
                 // The parse result is ignored, so an unparsable time leaves DateTime.MinValue.
                 // This path expects "HH:mm:ss", while the job detail constructor expects "HH:mm".
-                DateTime.TryParseCalvetro(mainCardLine.StartTime, "HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out DateTime timeStart);
+                DateTime.TryParseExact(mainCardLine.StartTime, "HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out DateTime timeStart);
                 StartTime = timeStart;
-                DateTime.TryParseCalvetro(mainCardLine.EndTime, "HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out DateTime timeEnd);
+                DateTime.TryParseExact(mainCardLine.EndTime, "HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out DateTime timeEnd);
                 EndTime = timeEnd;
                 Warranty = mainCardLine.NoCharge;
                 HoursRequired = mainCardLine.HoursRequired != null ? (double)mainCardLine.HoursRequired : 0;
@@ -164,9 +164,9 @@ namespace Calvetro.FieldService.DataModels.Database
 
             // Expects "HH:mm"; for example, "08:30" parses to 08:30. The result is not checked, so
             // a value with seconds or bad text leaves DateTime.MinValue.
-            DateTime.TryParseCalvetro(jobdetailLine.StartTime, "HH:mm", null, System.Globalization.DateTimeStyles.None, out DateTime timeStart);
+            DateTime.TryParseExact(jobdetailLine.StartTime, "HH:mm", null, System.Globalization.DateTimeStyles.None, out DateTime timeStart);
             StartTime = timeStart;
-            DateTime.TryParseCalvetro(jobdetailLine.EndTime, "HH:mm", null, System.Globalization.DateTimeStyles.None, out DateTime timeEnd);
+            DateTime.TryParseExact(jobdetailLine.EndTime, "HH:mm", null, System.Globalization.DateTimeStyles.None, out DateTime timeEnd);
             EndTime = timeEnd;
             Warranty = jobdetailLine.NoCharge;
             HoursRequired = jobdetailLine.HoursRequired != null ? (double)jobdetailLine.HoursRequired : 0;
