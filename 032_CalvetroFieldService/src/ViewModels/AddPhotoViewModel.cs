@@ -1,4 +1,3 @@
-using CommunityToolkit.Mvvm.ComponentModel;
 using CyveTix.App.Controls;
 using CyveTix.App.Constants;
 using CyveTix.App.Helpers;
@@ -46,21 +45,21 @@ namespace Calvetro.FieldService.ViewModels
         private ActionSheet _uploadOptions;
         private MediaType[] _allowedMediaTypes;
 
-        [ObservableProperty]
         private ListView _photoList;
+        public ListView PhotoList { get => _photoList; set => SetProperty(ref _photoList, value); }
 
-        [ObservableProperty]
         private bool _isSaveButtonVisible;
+        public bool IsSaveButtonVisible { get => _isSaveButtonVisible; set => SetProperty(ref _isSaveButtonVisible, value); }
 
         public Stream IconLibrary => SvgIconLoader.GetStream(CoreIcons.Folder);
         public Stream IconCamera => SvgIconLoader.GetStream(CoreIcons.Camera);
         public Stream AddIcon => SvgIconLoader.GetStream(CoreIcons.Plus);
 
-        [ObservableProperty]
         private ObservableCollection<PhotoCellModel> _photos;
+        public ObservableCollection<PhotoCellModel> Photos { get => _photos; set => SetProperty(ref _photos, value); }
 
-        [ObservableProperty]
         private MainCard _parameter;
+        public MainCard Parameter { get => _parameter; set => SetProperty(ref _parameter, value); }
 
         public string CommentsLabel => Translator.Translate("213", "Subject");
         public string UploadLabel => Translator.Translate("41621", "Uploading");
@@ -68,22 +67,22 @@ namespace Calvetro.FieldService.ViewModels
         public string AddLabel => Translator.Translate("8343", "Add") + " : " + Translator.Translate("29555", "Photo");
         public string SaveLabel => Translator.Translate("24522", "Save");
 
-        [ObservableProperty]
         private bool _isEditable;
-        [ObservableProperty]
+        public bool IsEditable { get => _isEditable; set => SetProperty(ref _isEditable, value); }
         private bool _isAddButtonVisible;
-        [ObservableProperty]
+        public bool IsAddButtonVisible { get => _isAddButtonVisible; set => SetProperty(ref _isAddButtonVisible, value); }
         private string _comments;
+        public string Comments { get => _comments; set => SetProperty(ref _comments, value); }
 
-        [ObservableProperty]
         private bool _uploadVisible;
-        [ObservableProperty]
+        public bool UploadVisible { get => _uploadVisible; set => SetProperty(ref _uploadVisible, value); }
         private string _uploadCaption;
-        [ObservableProperty]
+        public string UploadCaption { get => _uploadCaption; set => SetProperty(ref _uploadCaption, value); }
         private double _uploadProgressValue;
+        public double UploadProgressValue { get => _uploadProgressValue; set => SetProperty(ref _uploadProgressValue, value); }
 
-        [ObservableProperty]
         private bool _uploadIsNotVisible;
+        public bool UploadIsNotVisible { get => _uploadIsNotVisible; set => SetProperty(ref _uploadIsNotVisible, value); }
 
         public ICommand CameraCommand { get; }
 
@@ -256,8 +255,8 @@ namespace Calvetro.FieldService.ViewModels
             }
         }
 
-        [ObservableProperty]
         private ICommand _saveCommand;
+        public ICommand SaveCommand { get => _saveCommand; set => SetProperty(ref _saveCommand, value); }
 
         /// <summary>
         /// Nothing is uploaded when the list is empty. The subject falls back to a default text
@@ -412,8 +411,8 @@ namespace Calvetro.FieldService.ViewModels
             }
         }
 
-        [ObservableProperty]
         ICommand _addCommand;
+        public ICommand AddCommand { get => _addCommand; set => SetProperty(ref _addCommand, value); }
 
         /// <summary>
         /// Both camera and storage permissions must be granted before the sheet opens, even when

@@ -1,4 +1,3 @@
-using CommunityToolkit.Mvvm.ComponentModel;
 using System;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.DataSources.Interfaces;
@@ -11,8 +10,8 @@ namespace Calvetro.FieldService.ViewModels
     {
         private readonly ISettings _settings;
 
-        [ObservableProperty]
         private ConnectionPopoverTitlebarViewModel _titlebar;
+        public ConnectionPopoverTitlebarViewModel Titlebar { get => _titlebar; set => SetProperty(ref _titlebar, value); }
 
         public BaseFieldServicePopupViewModel(
             ISettings settings
