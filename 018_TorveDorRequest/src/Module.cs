@@ -3,7 +3,6 @@ using CyveTix.App;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.App.ViewModels;
-using CyveTix.Synergy.Data;
 using CyveTix.Synergy.Interfaces;
 using TorveDor.Request.DataSources;
 using TorveDor.Request.Handlers;
@@ -20,7 +19,6 @@ using TorveDor.Request.Views;
 using System.Collections.Generic;
 using CyveTix.App.Models;
 using System;
-using CyveTix.Synergy.ClientInformation;
 using CyveTix.DataSources.Interfaces;
 using System.Threading.Tasks;
 using TorveDor.Request.Helpers;
@@ -42,6 +40,7 @@ namespace TorveDor.Request
         public static void Register(IDependencyRegistrator registrator)
         {
             registrator.Register<IRequestSettingsDataSource, RequestSettingsDataSource>();
+            registrator.Register<ICalendarCache, CalendarCache>();
 
             registrator.Register<ICalendarRepository, CalendarRepository>();
             registrator.Register<IRequestEmployeeRepository, RequestEmployeeRepository>();
@@ -75,8 +74,8 @@ namespace TorveDor.Request
 
             // The same loader is keyed under both "Request" and "Appointment", so either entity
             // name opens a request by Guid.
-            registrator.Register<IEntityLoader<Guid>, BaseRequestLoader>("Request");
-            registrator.Register<IEntityLoader<Guid>, BaseRequestLoader>("Appointment");
+            registrator.Register<IEntityLoader<Guid>, BaseRequestLoader>(serviceKey: "Request");
+            registrator.Register<IEntityLoader<Guid>, BaseRequestLoader>(serviceKey: "Appointment");
 
             registrator.Register<IChatEntityHandler, RequestChatHandler>();
 
@@ -97,7 +96,7 @@ namespace TorveDor.Request
             registrator.RegisterPopupViewModel<IDurationPickerViewModel, DurationPickerViewModel, DurationPickerView>();
 
             // Hour entries are loaded by their own loader under the "HourEntry" key.
-            registrator.Register<IEntityLoader<Guid>, HourEntryRequestLoader>("HourEntry");
+            registrator.Register<IEntityLoader<Guid>, HourEntryRequestLoader>(serviceKey: "HourEntry");
 
         }
 

@@ -1,6 +1,5 @@
 using CyveTix.App.Helpers;
 using CyveTix.App.Models.Chat;
-using CyveTix.App.Rendering.Forms.Data;
 using CyveTix.Exceptions;
 using CyveTix.Synergy.ViewModels.Chat;
 using TorveDor.Request.Helpers;
@@ -20,7 +19,7 @@ namespace TorveDor.Request.ViewModels
         public ActivityCardViewModel(
             INavigationService navigationService,
             Repositories.IRequestRepository requestRepository,
-            Core.App.Interfaces.IMediaHandler mediaHandler
+            CyveTix.App.Interfaces.IMediaHandler mediaHandler
             )
             : base(navigationService, requestRepository, mediaHandler)
         {
@@ -30,7 +29,7 @@ namespace TorveDor.Request.ViewModels
             // assigned to the button.
             RefreshCommand = new Xamarin.Forms.Command(HandleRefreshCommand);
             ChatCommand = new Xamarin.Forms.Command(HandleChatCommand);
-            ChatButton = new Core.App.Controls.ViewModels.IconLabelButtonViewModel(SvgIconLoader.GetStream(Core.App.Constants.CoreIcons.AddChat), Translator.TranslateToDo("Chat"), false, false) { Command = ChatCommand };
+            ChatButton = new CyveTix.App.Controls.ViewModels.IconLabelButtonViewModel(SvgIconLoader.GetStream(CyveTix.App.Constants.CoreIcons.AddChat), Translator.TranslateToDo("Chat"), false, false) { Command = ChatCommand };
             // Titlebar may be null at construction, in which case the chat button is never added
             // here.
             Titlebar?.AddRightButton(ChatButton);
@@ -57,8 +56,8 @@ namespace TorveDor.Request.ViewModels
         public bool IsChatAvailable
             => CurrentRequest.AllowChat;
 
-        Core.App.Controls.ViewModels.IconLabelButtonViewModel _chatButton;
-        public Core.App.Controls.ViewModels.IconLabelButtonViewModel ChatButton
+        CyveTix.App.Controls.ViewModels.IconLabelButtonViewModel _chatButton;
+        public CyveTix.App.Controls.ViewModels.IconLabelButtonViewModel ChatButton
         {
             get
             {

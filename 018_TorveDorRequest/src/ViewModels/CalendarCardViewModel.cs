@@ -8,27 +8,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using CyveTix.App.Constants;
-using CyveTix.App.Constants.Enums;
 using CyveTix.App.Controls.ViewModels;
-using CyveTix.App.Exceptions;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
-using CyveTix.App.Validation;
 using CyveTix.App.ViewModels;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.BusinessLogic.Events;
-using CyveTix.BusinessLogic.Services;
-using CyveTix.DataModels;
 using CyveTix.Helpers;
 using CyveTix.Helpers.Collections;
-using CyveTix.Helpers.Logging;
-using CyveTix.Plugins.DataModels;
-using CyveTix.Plugins.Interfaces;
-using CyveTix.Plugins.ViewModels.EmployeeCard;
-using CyveTix.StorageModels;
 using CyveTix.Repositories;
-using CyveTix.Serialization;
-using CyveTix.Services;
 using CyveTix.Synergy;
 using CyveTix.Synergy.DataModels;
 using CyveTix.Synergy.DataSources;
@@ -41,12 +28,10 @@ using TorveDor.Request.DataSources;
 using TorveDor.Request.Helpers;
 using TorveDor.Request.HourEntry.DataModels;
 using TorveDor.Request.HourEntry.Helpers;
-using TorveDor.Request.HourEntry.Interfaces;
 using TorveDor.Request.HourEntry.Models;
 using TorveDor.Request.HourEntry.Repositories;
 using TorveDor.Request.Models;
 using TorveDor.Request.Repositories;
-using TorveDor.Request.Services;
 using TorveDor.Request.Views;
 using Telerik.XamarinForms.Input;
 using Telerik.XamarinForms.Input.Calendar.Commands;
@@ -683,13 +668,13 @@ namespace TorveDor.Request.ViewModels
                 {
                     Name = "StartDate",
                     Value = _selectedDate,
-                    DataType = Core.Synergy.DataModels.DataType.Date
+                    DataType = CyveTix.Synergy.DataModels.DataType.Date
                 },
                 new RequestProperty<DateTime?>()
                 {
                     Name = "EndDate",
                     Value = _selectedDate,
-                    DataType = Core.Synergy.DataModels.DataType.Date
+                    DataType = CyveTix.Synergy.DataModels.DataType.Date
                 }
             };
             BaseViewModel backToViewModel = null;

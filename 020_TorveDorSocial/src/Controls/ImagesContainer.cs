@@ -9,11 +9,11 @@ using CyveTix.App;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.Synergy.Helpers;
-using TorveDor.Social.Annotations;
+using JetBrains.Annotations;
 using TorveDor.Social.Helpers;
 using TorveDor.Social.Models;
 using Xamarin.Forms;
-using ImageLoader = CyveTix.Synergy.Helpers.ImageLoader;
+using ImageLoader = CyveTix.App.Helpers.ImageLoader;
 
 namespace TorveDor.Social.Controls
 {

@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
 using System.Windows.Input;
-using CyveTix.Annotations;
+using JetBrains.Annotations;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.Exceptions;
 using CyveTix.Helpers;
-using CyveTix.Synergy.DataSources;
+using CyveTix.DataSources.Interfaces;
 using CyveTix.Synergy.Interfaces;
 using TorveDor.Social.Constants;
 using TorveDor.Social.DataSources;

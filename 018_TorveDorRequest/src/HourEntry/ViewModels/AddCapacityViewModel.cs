@@ -6,31 +6,23 @@ using System.Windows.Input;
 using DryIoc;
 using CyveTix.App;
 using CyveTix.App.Constants;
-using CyveTix.App.Controls.Cells.CellModels;
 using CyveTix.App.Controls.CellModels;
-using CyveTix.App.Controls.Cells.ComboBox;
-using CyveTix.App.Controls.Controls.CellModels;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
-using CyveTix.App.Messages;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.DataSource;
 using CyveTix.Exceptions;
 using CyveTix.Helpers;
 using CyveTix.Synergy.Controls.Controls.CellModels;
 using CyveTix.Synergy.Controls.CellModels;
 using CyveTix.Synergy.DataModels;
-using CyveTix.Synergy.Helper;
 using CyveTix.Synergy.Interfaces;
 using TorveDor.Request.Controls;
 using TorveDor.Request.Controls.Cells.CellModels;
 using TorveDor.Request.Controls.ViewModels;
 using TorveDor.Request.HourEntry.Controls.CellModels;
 using TorveDor.Request.HourEntry.Controls.ViewModels;
-using TorveDor.Request.HourEntry.Enum;
 using TorveDor.Request.HourEntry.Helpers;
-using TorveDor.Request.HourEntry.Interfaces;
 using TorveDor.Request.HourEntry.Models;
 using TorveDor.Request.HourEntry.Repositories;
 using TorveDor.Request.Models;
@@ -483,7 +475,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                 };
 
                 var realized = await _repository.Realize(CurrentRequest.RequestId, requestProperties, true);
-                if (realized.ResultType == RealizeResultType.Success)
+                if (realized.ResultType == RealizeResult.RealizeResultType.RealizeResultTypeSuccess)
                 {
                     CurrentRequest = realized.Request;
                 }
