@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ObvoDex.Models;
+using TorveDor.Account.Models.Contacts;
 using CyveTix.Repositories;
 
 namespace ObvoDex.Repositories
