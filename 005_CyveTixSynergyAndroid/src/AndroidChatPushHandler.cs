@@ -12,7 +12,6 @@ using CyveTix.App.Droid.Helpers;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models.Chat;
 using CyveTix.Helpers;
-using CyveTix.Synergy.Models.Chat;
 using WindowsAzure.Messaging.NotificationHubs;
 using Application = Android.App.Application;
 using Type = System.Type;
