@@ -1,6 +1,7 @@
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Repositories.Interfaces;
 using DryIoc;
+using CyveTix.App;
 using CyveTix.App.DataSources;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
@@ -28,6 +29,8 @@ using CyveTix.Synergy.Views.WelcomeFlow;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using IImageEngine = CyveTix.Synergy.Interfaces.IImageEngine;
+using ImageEngine = CyveTix.Synergy.DataSources.ImageEngine;
 
 namespace CyveTix.Synergy
 {
@@ -67,6 +70,8 @@ namespace CyveTix.Synergy
             registrator.Register<IImageEngine, ImageEngine>();
             registrator.Register<IBaseImageEngine, ImageEngine>();
             registrator.Register<IImageDataSource, ImageDataSource>();
+            registrator.Register<CyveTix.DataSources.Interfaces.IImageEngine, CyveTix.DataSources.ImageEngine>();
+            registrator.Register<ISynergyImageDataSource, SynergyImageDataSource>();
             registrator.Register<CyveTix.DataSources.Interfaces.IConnection, Connection>();
             registrator.Register<ISettingsDataSource, SettingsDataSource>();
             registrator.Register<ISystemInfoRepository, SystemInfoRepository>();

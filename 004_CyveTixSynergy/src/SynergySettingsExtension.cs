@@ -13,7 +13,7 @@ namespace CyveTix.Synergy
 		public string Caption => Translator.Translate("38529", "More");
 		public string SubCaption => "";
 		public Type DetailsPage => typeof(ISynergySettingsDetailsViewModel);
-		public NavigationType NavigationType => NavigationType.Popup;
+		public NavigationType NavigationType => NavigationType.Popopover;
 		/// <summary>
 		/// The entry shows only when the server reports version 502 or later; the container must
 		/// already hold an IApplicationInfo.

@@ -1,5 +1,4 @@
 using CyveTix.DataSources.Interfaces;
-using CyveTix.Synergy.DataSources.Interfaces;
 
 namespace CyveTix.Synergy.DataSources
 {

@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using CyveTix.App.DataSources;
+using IImageEngine = CyveTix.Synergy.Interfaces.IImageEngine;
 
 namespace CyveTix.Synergy.DataSources
 {

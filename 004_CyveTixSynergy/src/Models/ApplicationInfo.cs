@@ -9,7 +9,6 @@ using CyveTix.App.Interfaces;
 using CyveTix.App.Models;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers.Collections;
-using CyveTix.Synergy.DataSources.Interfaces;
 using CyveTix.Models;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Synergy.Interfaces;

@@ -160,7 +160,7 @@ namespace CyveTix.Synergy.Repositories
                             break;
                     }
 
-                    if (attachment.Type == ChatAttachmentType.Image)
+                    if (attachment.Type == ChatAttachmentType.Photo)
                     {
                         var result = new Dictionary<string, object>();
                         var singleProperties = new Dictionary<string, object>();
@@ -214,7 +214,7 @@ namespace CyveTix.Synergy.Repositories
                 var chatData = new ChatLineData
                 {
                     Text = text,
-                    Status = ChatStatus.Normal,
+                    Status = ChatStatus.Sent,
                     CreatedDate = DateTime.UtcNow,
                     Room = new ChatLineRoomData { Id = chatRoomId },
                     Creator = new ChatLineCreatorData { Id = _applicationInfo.UserInfo.SocialIdentity.Value },

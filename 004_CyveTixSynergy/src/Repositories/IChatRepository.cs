@@ -19,9 +19,9 @@ namespace CyveTix.Synergy.Repositories
         /// <summary>
         /// isNext selects which neighbouring page of messages to load.
         /// </summary>
-        Task<List<ChatMessage>> GetMessagesForChat(Guid chatEntityId, bool isNext);
+        Task<List<ChatMessage>> GetMessagesForChat(Guid chatEntityId, bool isNext = false);
 
-        Task PostChatMessage(Guid chatRoomId, string text, List<ChatAttachment> entities);
+        Task PostChatMessage(Guid chatRoomId, string text, List<ChatAttachment> entities = null);
 
         Task<ChatRoom> CreateChatWithPerson(int resourceId);
 

@@ -362,7 +362,7 @@ namespace CyveTix.Synergy.ViewModels
             int.TryParse(NotificationDelay, out delay);
 
             // A fixed notification id of 0 is passed for every test notification.
-            NotificationService.ShowNotificationBarOnly(NotificationTestLabel, NotificationTestSubLabel, delay, notificationId:0, false);
+            NotificationService.ShowNotificationBarOnly(NotificationTestLabel, NotificationTestSubLabel, identifier: 0, delayInMilliseconds: delay, noAutoClose: false);
         }
 
         void HandleResetTuturialsCommand()

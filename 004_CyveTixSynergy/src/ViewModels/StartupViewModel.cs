@@ -15,6 +15,7 @@ using CyveTix.App.ViewModels.Pin;
 using CyveTix.DataSources;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Exceptions;
+using CyveTix.Helpers;
 using CyveTix.Helpers.Collections;
 using CyveTix.Models;
 using CyveTix.Synergy.Helpers;
@@ -288,7 +289,7 @@ namespace CyveTix.Synergy.ViewModels
 
             // Guarantees that MobileMenuItems is non-null for later menu building.
             if (_applicationInfo.ServerInfo != null && _applicationInfo.ServerInfo.MobileMenuItems == null)
-                _applicationInfo.ServerInfo.MobileMenuItems = new System.Collections.Generic.List<Helpers.MenuItemIdentifier>();
+                _applicationInfo.ServerInfo.MobileMenuItems = new System.Collections.Generic.List<MenuItemIdentifier>();
 
             if (_applicationInfo.ServerInfo != null)
             {

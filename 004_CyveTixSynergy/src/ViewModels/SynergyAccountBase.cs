@@ -812,9 +812,7 @@ namespace CyveTix.Synergy.ViewModels
 
                             SystemInfoRepository.ResetDatabase();
 
-                            // "same" lets ResetData tell a re-login to the same account apart from
-                            // a switch.
-                            ApplicationInfo.ResetData(same);
+                            ApplicationInfo.ResetData();
 
                             ImageLoader.Clear();
 

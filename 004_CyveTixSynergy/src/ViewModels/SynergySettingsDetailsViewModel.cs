@@ -84,7 +84,7 @@ namespace CyveTix.Synergy.ViewModels
 									menuItems += $"{menuItem.MenuItemIdentifier},";
 							}
 
-							app.UserSettings = new UserSettings()
+							app.UserSettings = new Models.UserSettings()
 							{
 								StartupMenuItem = _settings.StartupView,
 								MenuItems = menuItems

@@ -32,7 +32,7 @@ namespace CyveTix.Synergy.Controls.CellModels
 
             // For any other attachment type the icon, its colour and the text colour keep their
             // defaults.
-            if (attachment.Type == ChatAttachmentType.Entity)
+            if (attachment.Type == ChatAttachmentType.Attachment)
             {
                 //Icon
                 var _attachmentVisualModel = AttachmentVisualHelper.GetmAttachmentVisualModel(attachment.Title);

@@ -467,8 +467,8 @@ namespace CyveTix.Synergy.Controls.ViewModels
                 // Two empty segments are created up front; their captions are filled from the
                 // server columns and empty captions later decide whether tabs and search are
                 // shown.
-                Segments.AddSegment(0, "", null, false, 0);
-                Segments.AddSegment(1, "", null, false, 0);
+                Segments.AddSegment(0, "", null);
+                Segments.AddSegment(1, "", null);
                 Segments.SelectionChanged += Segments_SelectionChanged;
                 // Selecting here raises SelectionChanged, which already starts a load of the first
                 // tab.

@@ -37,7 +37,9 @@ namespace CyveTix.Synergy.ViewModels.Chat
             ItemTappedCommand = new Command<IChatEntityHandler>(HandleItemTapped);
         }
 
-        private AddEntityNavigationParameter RoomParameter => Parameter as AddEntityNavigationParameter;
+        public AddEntityNavigationParameter Parameter { get; set; }
+
+        private AddEntityNavigationParameter RoomParameter => Parameter;
 
         public List<IChatEntityHandler> Entities { get; }
 

@@ -362,7 +362,7 @@ namespace CyveTix.Synergy.ViewModels.Chat
                         // Characters that are invalid in a file name are removed. For example,
                         // "a:b?.png" becomes "ab.png" on platforms where ':' and '?' are invalid.
                         // If FileName is null, the name is taken from the path.
-                        UploadImageFromStream(item.GetStream(), GetSafeFilename(item.FileName ?? System.IO.Path.GetFileName(item.Path)), ChatAttachmentType.Image);
+                        UploadImageFromStream(item.GetStream(), GetSafeFilename(item.FileName ?? System.IO.Path.GetFileName(item.Path)), ChatAttachmentType.Photo);
                     }
                     catch (Exception exx)
                     {
@@ -516,7 +516,7 @@ namespace CyveTix.Synergy.ViewModels.Chat
                     // file type.
                     if (attachment.IsPhotoOrAttachment)
                     {
-                        ChatAttachmentType type = ChatAttachmentType.Image;
+                        ChatAttachmentType type = ChatAttachmentType.Photo;
                         var chatAttachment = new ChatAttachment(type)
                         {
                             Key = attachment.Identifier,
@@ -682,7 +682,7 @@ namespace CyveTix.Synergy.ViewModels.Chat
 
             try
             {
-                UploadImageFromStream(s, "photo.jpg", ChatAttachmentType.Image);
+                UploadImageFromStream(s, "photo.jpg", ChatAttachmentType.Photo);
 
                 Analytics.SendEvent(AnalyticsScreenName, "UploadedImageWithSuccess");
             }

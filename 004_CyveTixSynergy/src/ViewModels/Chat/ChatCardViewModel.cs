@@ -38,7 +38,7 @@ namespace CyveTix.Synergy.ViewModels.Chat
 
       private TitlebarViewModel titlebar;
       private ChatRoom parameter;
-      private ObservableCollectionEx<ChatCellModel> chatList;
+      private ObservableRangeCollection<ChatCellModel> chatList;
       private ICommand submitCommand;
       private string inputMessage;
       private ICommand refreshCommand;
@@ -68,7 +68,7 @@ namespace CyveTix.Synergy.ViewModels.Chat
          _navigationService = navigationService;
          _settingsDataSource = settingsDataSource;
          
-         this.ChatList = new ObservableCollectionEx<ChatCellModel>();
+         this.ChatList = new ObservableRangeCollection<ChatCellModel>();
          this.Titlebar = new TitlebarViewModel("", true);
 
          // The refresh button is bound to RefreshCommand, so it must be created after the commands
@@ -160,7 +160,7 @@ namespace CyveTix.Synergy.ViewModels.Chat
          }
       }
 
-      public ObservableCollectionEx<ChatCellModel> ChatList {
+      public ObservableRangeCollection<ChatCellModel> ChatList {
          get {
             return this.chatList;
          }
@@ -548,7 +548,7 @@ namespace CyveTix.Synergy.ViewModels.Chat
          Analytics.SendEvent(AnalyticsScreenName, "ChatAttachmentTapped");
          if (attachment != null) {
             switch (attachment.Type) {
-               case ChatAttachmentType.File:
+               case ChatAttachmentType.Attachment:
 
                   // The attachment's ImageUrl field holds the file path under /docs/ for file
                   // attachments.
@@ -574,7 +574,7 @@ namespace CyveTix.Synergy.ViewModels.Chat
                      await this._navigationService.NavigateToEntity("Project", attachment.Key);
                   break;
 
-               case ChatAttachmentType.Resource:
+               case ChatAttachmentType.Person:
                   if (int.TryParse(attachment.Key, out var resourceId))
                      await this._navigationService.NavigateToEntity("Resource", resourceId);
                   break;

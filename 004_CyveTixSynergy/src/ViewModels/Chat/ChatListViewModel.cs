@@ -89,7 +89,7 @@ namespace CyveTix.Synergy.ViewModels.Chat
         {
             // Uses the first registered handler for the Employee type. If none is registered, the
             // button does nothing.
-            var entityHandler = IoC.Container.ResolveMany<IChatEntityHandler>().FirstOrDefault(h => h.Type == ChatAttachmentType.Employee);
+            var entityHandler = IoC.Container.ResolveMany<IChatEntityHandler>().FirstOrDefault(h => h.Type == ChatAttachmentType.Person);
 
             if (entityHandler != null)
             {

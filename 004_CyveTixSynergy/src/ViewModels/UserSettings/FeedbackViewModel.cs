@@ -13,7 +13,7 @@ namespace CyveTix.Synergy.ViewModels.UserSettings
 {
     /// <summary>
     /// Popup that asks for a star rating of the app. Done sends the rating with the company and
-    /// app, and both Done and Skip mark the feedback as given so the popup is not asked again.
+    /// app; Skip only closes the popup.
     /// </summary>
     public class FeedbackViewModel : BasePopupViewModel, IFeedbackViewModel
     {
@@ -51,7 +51,6 @@ namespace CyveTix.Synergy.ViewModels.UserSettings
 
         private async void HandleDoneTapped()
         {
-            _settingsDataSource.HasLeftFeedback = true;
             Close(true);
             await _feedbackRepository.PostNewFeedbackStars(Stars, _applicationInfo.ServerInfo?.CompanyGuid, _applicationInfo.UserInfo?.SocialIdentity,
                 _applicationInfo.AppDisplayName, _applicationInfo.Version);
@@ -59,7 +58,6 @@ namespace CyveTix.Synergy.ViewModels.UserSettings
 
         private void HandleSkipTapped()
         {
-            _settingsDataSource.HasLeftFeedback = true;
             Close(true);
         }
     }

@@ -3,7 +3,6 @@ using System;
 using System.Windows.Input;
 using Xamarin.Forms;
 using CyveTix.Synergy.DataSources;
-using CyveTix.Synergy.DataSources.Interfaces;
 using CyveTix.Synergy.Interfaces;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.App.Helpers;

@@ -8,6 +8,7 @@ using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.ViewModels;
 using CyveTix.App.ViewModels.BaseClasses;
+using CyveTix.DataSources;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Repositories.Interfaces;
 using CyveTix.Synergy.Interfaces;
@@ -102,7 +103,9 @@ namespace CyveTix.Synergy.ViewModels.WelcomeFlow
             }
         }
 
-        private OAuthLoginParameter LoginParameter => Parameter as OAuthLoginParameter;
+        public OAuthLoginParameter Parameter { get; set; }
+
+        private OAuthLoginParameter LoginParameter => Parameter;
 
         protected override void OnInitialized()
         {

@@ -283,7 +283,7 @@ namespace CyveTix.Synergy.Views.WelcomeFlow
             dropSubLabel.SetBinding(Label.TextProperty, "DragDropSubLabel");
             dropContent.Children.Add(dropSubLabel);
 
-            dragAndDrop.Children.Add(dropContent);
+            dragAndDrop.Content = dropContent;
             dropBorder.Children.Add(dragAndDrop);
             mainStack.Children.Add(dropBorder);
 
