@@ -88,9 +88,11 @@ namespace CyveTix.Synergy.Tests
 
             var host = new Host();
             var app = new Application();
-            app.Resources["ShowWallpaperInSpecialScreens"] = false;
-            app.Resources["AccentColor"] = Color.Blue;
-            app.Resources["NeutralMedium"] = Color.Gray;
+            // The framework's own resources, as SynergyApplication merges them.
+            app.Resources.MergedDictionaries.Add(new CyveTix.App.Themes.Values());
+            app.Resources.MergedDictionaries.Add(new CyveTix.App.Themes.LightTheme());
+            app.Resources.MergedDictionaries.Add(new CyveTix.App.Themes.FixedColors());
+            app.Resources.MergedDictionaries.Add(new CyveTix.App.Themes.CommonStyles());
             app.MainPage = new ContentPage { IsPlatformEnabled = true };
             MessagingCenter.Subscribe<Page, AlertArguments>(host, Page.AlertSignalName, (page, alert) =>
             {
