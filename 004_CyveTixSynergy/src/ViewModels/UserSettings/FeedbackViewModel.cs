@@ -2,9 +2,9 @@ using CyveTix.Models;
 using System.IO;
 using System.Windows.Input;
 using CyveTix.App.Constants;
+using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.DataSources.Interfaces;
 using CyveTix.Synergy.Interfaces;
 using CyveTix.Synergy.Repositories;
 using Xamarin.Forms;
@@ -18,13 +18,11 @@ namespace CyveTix.Synergy.ViewModels.UserSettings
     public class FeedbackViewModel : BasePopupViewModel, IFeedbackViewModel
     {
         private readonly IFeedbackRepository _feedbackRepository;
-        private readonly ISettingsDataSource _settingsDataSource;
         private readonly IApplicationInfo _applicationInfo;
 
-        public FeedbackViewModel(IFeedbackRepository feedbackRepository, ISettingsDataSource settingsDataSource, IApplicationInfo applicationInfo)
+        public FeedbackViewModel(IFeedbackRepository feedbackRepository, IApplicationInfo applicationInfo)
         {
             _feedbackRepository = feedbackRepository;
-            _settingsDataSource = settingsDataSource;
             _applicationInfo = applicationInfo;
             DoneTappedCommand = new Command(HandleDoneTapped);
             SkipTappedCommand = new Command(HandleSkipTapped);
@@ -41,9 +39,9 @@ namespace CyveTix.Synergy.ViewModels.UserSettings
         public Stream AcceptIcon => SvgIconLoader.GetStream(CoreIcons.OK);
 
         /// <summary>
-        /// The rating chosen, 1 to 5.
+        /// The stars the user taps, 1 to 5.
         /// </summary>
-        public int Stars { get; set; } = 5;
+        public RatingViewModel RatingViewModel { get; } = new RatingViewModel();
 
         public ICommand DoneTappedCommand { get; }
 
@@ -52,7 +50,7 @@ namespace CyveTix.Synergy.ViewModels.UserSettings
         private async void HandleDoneTapped()
         {
             Close(true);
-            await _feedbackRepository.PostNewFeedbackStars(Stars, _applicationInfo.ServerInfo?.CompanyGuid, _applicationInfo.UserInfo?.SocialIdentity,
+            await _feedbackRepository.PostNewFeedbackStars(RatingViewModel.Rating, _applicationInfo.ServerInfo?.CompanyGuid, _applicationInfo.UserInfo?.SocialIdentity,
                 _applicationInfo.AppDisplayName, _applicationInfo.Version);
         }
 
