@@ -158,7 +158,7 @@ namespace TorveDor.Account.Accounts
                 new AccountProperty<bool>
                 {
                     Name = "Blocked",
-                    DataType = DataType.Boolean,
+                    DataType = DataType.Bool,
                     Caption = Translator.Translate("1267", "Blocked"),
                 },
             };

@@ -480,7 +480,7 @@ namespace TorveDor.Account.Repositories
                         break;
                     }
 
-                case DataType.Integer:
+                case DataType.Int:
                     {
                         p = new AccountProperty<int?>();
                         // A value that is not a valid Int32, including one that overflows, becomes
@@ -548,7 +548,7 @@ namespace TorveDor.Account.Repositories
                         break;
                     }
 
-                case DataType.Boolean:
+                case DataType.Bool:
                     {
                         // Only "1" or "true" in any casing count as true. Null, empty or any other
                         // text gives false.
@@ -557,7 +557,7 @@ namespace TorveDor.Account.Repositories
                         break;
                     }
 
-                case DataType.DateTime:
+                case DataType.Date:
                     {
                         p = new AccountProperty<DateTime?>();
                         // An empty or missing date leaves the property without an initial value.
@@ -683,7 +683,7 @@ namespace TorveDor.Account.Repositories
         {
             if ("Int32".Equals(type, StringComparison.OrdinalIgnoreCase))
             {
-                return DataType.Integer;
+                return DataType.Int;
             }
 
             if ("String".Equals(type, StringComparison.OrdinalIgnoreCase))
@@ -693,7 +693,7 @@ namespace TorveDor.Account.Repositories
 
             if ("Boolean".Equals(type, StringComparison.OrdinalIgnoreCase))
             {
-                return DataType.Boolean;
+                return DataType.Bool;
             }
 
             if ("Double".Equals(type, StringComparison.OrdinalIgnoreCase))
@@ -703,7 +703,7 @@ namespace TorveDor.Account.Repositories
 
             if ("DateTime".Equals(type, StringComparison.OrdinalIgnoreCase))
             {
-                return DataType.DateTime;
+                return DataType.Date;
             }
 
             if ("Time".Equals(type, StringComparison.OrdinalIgnoreCase))
@@ -1259,7 +1259,7 @@ namespace TorveDor.Account.Repositories
                     new AccountProperty<Guid?>() { Name = "PersonID", DataType = DataType.Guid, Value = data.PersonID, Caption = Translator.Translate("12", "Person") },
                     new AccountProperty<string>() { Name = "MainSocialLink", DataType = DataType.Guid, Value = "", Caption = Translator.Translate("41543", "Social") },
                     new AccountProperty<string>() { Name = "MainSocialType", DataType = DataType.Guid, Value = "", Caption = Translator.Translate("3801", "Type") },
-                    new AccountProperty<bool>() { Name = "Blocked", DataType = DataType.Boolean, Value = data.Blocked, Caption = Translator.Translate("1267", "Blocked") }
+                    new AccountProperty<bool>() { Name = "Blocked", DataType = DataType.Bool, Value = data.Blocked, Caption = Translator.Translate("1267", "Blocked") }
                 };
 
                 // An unknown status code gives an empty description, and an empty status leaves it

@@ -64,7 +64,7 @@ namespace TorveDor.Account.ViewModels
 
 				// Boolean fields become checkboxes and everything else becomes a plain value cell.
 				// The cast assumes a Boolean DataType always comes from an EntityProperty<bool>.
-				if (field.DataType == DataType.Boolean)
+				if (field.DataType == DataType.Bool)
 				{
 					var checkViewCellModel = new CheckViewCellModel(
 						(EntityProperty<bool>)field, true);

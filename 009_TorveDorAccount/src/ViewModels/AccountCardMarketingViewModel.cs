@@ -483,5 +483,30 @@ namespace TorveDor.Account.ViewModels
         {
             SetData();
         }
+
+        /// <summary>
+        /// Names of the bound properties, as their change notifications give them.
+        /// </summary>
+        private static class Field
+        {
+            public const string ChamberNumber = "ChamberNumber";
+            public const string Classification = "Classification";
+            public const string IsChamberVisible = "IsChamberVisible";
+            public const string IsClassificationVisible = "IsClassificationVisible";
+            public const string IsRatingVisible = "IsRatingVisible";
+            public const string IsSectorVisible = "IsSectorVisible";
+            public const string IsSizeVisible = "IsSizeVisible";
+            public const string IsSourceVisible = "IsSourceVisible";
+            public const string IsSubSectorVisible = "IsSubSectorVisible";
+            public const string Rating = "Rating";
+            public const string Sector = "Sector";
+            public const string SecurityLevel = "SecurityLevel";
+            public const string Size = "Size";
+            public const string Source = "Source";
+            public const string Status = "Status";
+            public const string SubSector = "SubSector";
+            public const string Type = "Type";
+            public const string TypeIcon = "TypeIcon";
+        }
     }
 }

@@ -312,5 +312,20 @@ namespace TorveDor.Account.ViewModels
         {
             SetData();
         }
+
+        /// <summary>
+        /// Names of the bound properties, as their change notifications give them.
+        /// </summary>
+        private static class Field
+        {
+            public const string AccountManager = "AccountManager";
+            public const string AccountManagerIsVisible = "AccountManagerIsVisible";
+            public const string CostCenter = "CostCenter";
+            public const string CostCenterIsVisible = "CostCenterIsVisible";
+            public const string Parent = "Parent";
+            public const string ParentIsVisible = "ParentIsVisible";
+            public const string Reseller = "Reseller";
+            public const string ResellerIsVisible = "ResellerIsVisible";
+        }
     }
 }

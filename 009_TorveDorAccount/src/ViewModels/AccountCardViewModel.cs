@@ -107,7 +107,7 @@ namespace TorveDor.Account.ViewModels
                 AnalyticsCore.SendEvent(AnalyticsScreenName, "DeleteTapped");
                 try
                 {
-                    await _accountRepository.DoAction(_account.Id, _account.AccountTypeCode, "Delete", _account.Properties);
+                    await _accountRepository.DoAction(_account.Id, _account.AccountTypeCode, "Delete", _account.Properties, null);
                     // After a successful delete, open lists are told to reload before the card
                     // closes; on failure, the error is shown and the card stays open.
                     MessagingCenter.Send((BaseViewModel)this, "AccountsRefresh");

@@ -607,7 +607,7 @@ namespace TorveDor.Account.ViewModels
                             AddButton.IsVisible = false;
                             SearchButton.IconVisible = false;
 
-                            _data = await _accountRepository.GetProjectAccounts(Parameter.ProjectId);
+                            _data = await _accountRepository.GetProjectAccounts(Parameter.ProjectId, false);
                             Titlebar?.SetSubTitle(Parameter.ProjectId);
                         }
                         else

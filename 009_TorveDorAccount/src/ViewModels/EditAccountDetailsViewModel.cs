@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Windows.Input;
 using CyveTix.App;
@@ -404,21 +403,21 @@ namespace TorveDor.Account.ViewModels
                     {
                         cellModel = new ComboCellModel((property as EntityProperty));
                     }
-                    else if (property.DataType == DataType.BOOLEAN)
+                    else if (property.DataType == DataType.Bool)
                     {
                         // Checkboxes are also locked when the user lacks rights, which the other
                         // cell types do not check here.
                         cellModel = new CheckViewCellModel((property as AccountProperty<bool>), false) { IsEnabled = !property.HasNoRights && !property.IsReadOnly };
                     }
-                    else if (property.DataType == DataType.DATETIME)
+                    else if (property.DataType == DataType.Date)
                     {
                         cellModel = new DateTimeCellModel(property);
                     }
-                    else if (property.DataType == DataType.NUMBER || property.DataType == DataType.INTEGER)
+                    else if (property.DataType == DataType.Double || property.DataType == DataType.Int)
                     {
                         cellModel = new NumericCellModel(property);
                     }
-                    else if (property.DataType == DataType.STRING)
+                    else if (property.DataType == DataType.String)
                     {
                         cellModel = new TextCellModel(property);
                     }

@@ -25,7 +25,7 @@ using CyveTix.App.Constants;
 using DryIoc;
 using CyveTix.App.Controls.CellModels;
 using System.Windows.Input;
-using CyveTix.Helpers.Collections;
+using Xamarin.CommunityToolkit.ObjectModel;
 using TorveDor.Account.Helpers;
 using CyveTix.App.Interfaces;
 using TorveDor.Account.Constants;
@@ -586,7 +586,7 @@ namespace TorveDor.Account.ViewModels
                     {
                          cellModel = new ComboCellModel(property as EntityProperty);
                     }
-                    else if (property.DataType == DataType.Logical)
+                    else if (property.DataType == DataType.Bool)
                     {
                         cellModel = new CheckViewCellModel(property as AccountProperty<bool>, inCell: false);
                         // For checkbox cells the enabled state also depends on HasNoRights, not
@@ -597,12 +597,12 @@ namespace TorveDor.Account.ViewModels
                     {
                         cellModel = new DateTimeCellModel(property);
                     }
-                    else if (property.DataType == DataType.Currency ||
-                             property.DataType == DataType.Decimal)
+                    else if (property.DataType == DataType.Double ||
+                             property.DataType == DataType.Int)
                     {
                         cellModel = new NumericCellModel(property);
                     }
-                    else if (property.DataType == DataType.Character)
+                    else if (property.DataType == DataType.String)
                     {
                         cellModel = new TextCellModel(property);
                     }

@@ -10,6 +10,7 @@ using CyveTix.App.Controls;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
+using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using CyveTix.Synergy.DataSources;
 using CyveTix.Synergy.Interfaces;
@@ -31,6 +32,8 @@ namespace TorveDor.Account.ViewModels
     public class NearbyViewModel : BaseViewModel, INearbyViewModel
     {
         private ExtendedMap _map;
+        // The view of the full-screen copy, when this view model shows one; null otherwise.
+        private ContentView _contentPage;
 
         private readonly INearbyRepository _nearbyRepository;
         private readonly INavigationService _navigationService;
@@ -999,6 +1002,36 @@ namespace TorveDor.Account.ViewModels
                 _nearbyAccounts = value;
                 OnPropertyChanged(AccountPropertyNames.NearbyAccounts);
             }
+        }
+
+        /// <summary>
+        /// Names of the bound properties, as their change notifications give them.
+        /// </summary>
+        private static class AccountPropertyNames
+        {
+            public const string AllAccountsButton = "AllAccountsButton";
+            public const string AllAccountsVisible = "AllAccountsVisible";
+            public const string AllVisible = "AllVisible";
+            public const string ControlsEnabled = "ControlsEnabled";
+            public const string FromAccountHeader = "FromAccountHeader";
+            public const string FromAccountHeaderVisible = "FromAccountHeaderVisible";
+            public const string FullScreenButton = "FullScreenButton";
+            public const string FullScreenButtonVisible = "FullScreenButtonVisible";
+            public const string IsMySwitched = "IsMySwitched";
+            public const string LocateMeButton = "LocateMeButton";
+            public const string LocateMeVisible = "LocateMeVisible";
+            public const string MessageLabel = "MessageLabel";
+            public const string MessageVisible = "MessageVisible";
+            public const string MyAllStatusText = "MyAllStatusText";
+            public const string NearbyAccounts = "NearbyAccounts";
+            public const string OverlayVisible = "OverlayVisible";
+            public const string Parameter = "Parameter";
+            public const string PinPoint264Button = "PinPoint264Button";
+            public const string PinPointAccountBefore264 = "PinPointAccountBefore264";
+            public const string PinPointButton = "PinPointButton";
+            public const string Radius = "Radius";
+            public const string ShowPinPointFrame = "ShowPinPointFrame";
+            public const string Titlebar = "Titlebar";
         }
     }
 }
