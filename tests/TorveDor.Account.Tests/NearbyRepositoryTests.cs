@@ -87,6 +87,7 @@ public class NearbyRepositoryTests
     }
 }
 
+[Collection("Forms")]
 public class MappableNearbyCellModelTests
 {
     private readonly FakeRestClient _client = new FakeRestClient();
