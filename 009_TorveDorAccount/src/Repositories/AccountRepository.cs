@@ -1,3 +1,4 @@
+using CyveTix.App;
 using CyveTix.App.DataModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
