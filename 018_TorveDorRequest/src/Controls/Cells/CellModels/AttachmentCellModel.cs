@@ -144,6 +144,13 @@ namespace TorveDor.Request.Controls.Cells.CellModels
 
         public Stream DeleteIcon => SvgIconLoader.GetStream(CoreIcons.Delete);
 
+        /// <summary>
+        /// A picture shows itself; any other file shows the icon of its kind.
+        /// </summary>
+        public ImageSource Image { get; set; }
+        public bool IsImage => Image != null;
+        public bool IsAttachment => !IsImage;
+
         private bool _isLoading;
         public bool IsLoading
         {
