@@ -2,7 +2,6 @@ using System;
 using CyveTix.App.Models;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using CyveTix.Entities;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
@@ -11,22 +10,15 @@ using TorveDor.Account.Cells.CellModels;
 using TorveDor.Account.Models;
 using TorveDor.Account.Models.Accounts;
 using TorveDor.Account.Repositories;
-using CyveTix.Synergy.Entities.Enums;
-using CyveTix.Synergy.Exceptions;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.Theming;
 using CyveTix.App.Helpers;
 using CyveTix.App.Controls.ViewModels;
-using TorveDor.Document.Model;
-using CyveTix.App.ViewModels.Interfaces.Navigation;
 using CyveTix.Synergy.Interfaces;
 using CyveTix.Helpers;
 using TorveDor.Account.Constants;
 using TorveDor.Account.DataSources;
 using Newtonsoft.Json;
-using TorveDor.Account.ViewModels.Interfaces.Navigation;
 using CyveTix.App.Constants;
-using CyveTix.Interfaces.Navigation;
 using CyveTix.Models;
 
 namespace TorveDor.Account.ViewModels
@@ -571,7 +563,7 @@ namespace TorveDor.Account.ViewModels
                     {
                         // The Next variants take no page index; the repository is relied on to
                         // track the page position between calls.
-                        _data = await _accountRepository.SearchNextAccounts(_searchParameter.SearchTerm, _searchParameter.Option == SearchOption.Equal);
+                        _data = await _accountRepository.SearchNextAccounts(_searchParameter.SearchTerm, _searchParameter.Option == SearchOption.SearchMy);
                     }
                     else if (_filterData != null && _filterData.Filters.FirstOrDefault(f => f.Identifier.Equals(InvolvementFilter))?.SelectedOption == MyOption)
                     {
@@ -594,7 +586,7 @@ namespace TorveDor.Account.ViewModels
                 {
                     if (_searchParameter != null)
                     {
-                        _data = await _accountRepository.SearchAccounts(_searchParameter.SearchTerm, _searchParameter.Option == SearchOption.Equal);
+                        _data = await _accountRepository.SearchAccounts(_searchParameter.SearchTerm, _searchParameter.Option == SearchOption.SearchMy);
                     }
                     else
                     {

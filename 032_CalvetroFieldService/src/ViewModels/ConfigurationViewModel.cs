@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using CyveTix.App.Constants;
-using CyveTix.App.Controls.BaseClasses;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.ViewModels.BaseClasses;
@@ -14,7 +13,6 @@ using CyveTix.Exceptions;
 using CyveTix.Helpers;
 using CyveTix.Synergy.Controls.CellModels;
 using CyveTix.Synergy.Controls.Controls.CellModels;
-using CyveTix.Synergy.Controls.SynergyControls;
 using Calvetro.FieldService.Constants;
 using Calvetro.FieldService.Controls.ViewModels;
 using Calvetro.FieldService.DataModels;
@@ -405,7 +403,7 @@ namespace Calvetro.FieldService.ViewModels
 
             switch (result.Type)
             {
-                case RepositoryResultType.Success:
+                case RepositoryResultType.Ok:
                     // Other screens holding the same card listen for "ConfigurationSaved" to
                     // refresh; it is sent before leaving the page.
                     MessagingCenter.Instance.Send<IConfigurationViewModel, MainCard>(this, "ConfigurationSaved", Parameter);
