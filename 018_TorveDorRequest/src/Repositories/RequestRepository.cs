@@ -17,6 +17,7 @@ using CyveTix.Synergy.Interfaces;
 using Newtonsoft.Json;
 using TorveDor.Request.DataModels;
 using TorveDor.Request.Helpers;
+using TorveDor.Request.HourEntry.Helpers;
 using TorveDor.Request.Models;
 using Action = TorveDor.Request.Models.Action;
 using IApplicationInfo = CyveTix.Synergy.Interfaces.IApplicationInfo;
@@ -702,12 +703,19 @@ namespace TorveDor.Request.Repositories
             {
                 // A row is one string of quoted values in column order.
                 var values = row.Values.Substring(2, row.Values.Length - 4).Split(new[] { "\\\",\\\"" }, StringSplitOptions.None);
-                result.Records.Add(new BrowserRow
+                var record = new BrowserRow
                 {
                     Value = valueIndex >= 0 ? values[valueIndex] : null,
                     DisplayValue = displayValueIndex >= 0 ? values[displayValueIndex] : null,
                     DisplayDescription = descriptionIndex >= 0 ? values[descriptionIndex] : null
-                });
+                };
+                var columnValues = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                for (var i = 0; i < columns.Count && i < values.Length; i++)
+                {
+                    columnValues[columns[i].BaseName.Substring(columns[i].BaseName.LastIndexOf('.') + 1)] = values[i];
+                }
+                ProjectBrowserRows.SetColumns(record, columnValues);
+                result.Records.Add(record);
             }
 
             return result;

@@ -1066,14 +1066,14 @@ namespace TorveDor.Request.HourEntry.ViewModels
 					AccountField?.Redraw();
 					// The account cell is prefetched with the account name of the chosen project
 					// row.
-					AccountField?.DoPrefetch(eventArgs.Row.AccountName);
+					AccountField?.DoPrefetch(ProjectBrowserRows.AccountName(eventArgs.Row));
 
 					IsDependingFieldsVisible = !String.IsNullOrEmpty(_projectProperty.Value);
 
 					// Projects that use deliverable WBS make the deliverable and WBS fields
 					// mandatory and visible. Their old values are cleared because they belonged to
 					// the previous project.
-					if (IsDependingFieldsVisible && eventArgs.Row.UseDeliverableWBS)
+					if (IsDependingFieldsVisible && ProjectBrowserRows.UseDeliverableWBS(eventArgs.Row))
 					{
 						if (null != DeliverableField)
 						{
