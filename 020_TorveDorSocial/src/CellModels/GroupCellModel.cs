@@ -64,7 +64,7 @@ namespace TorveDor.Social.CellModels
                 }
 
                 titleLabel = value;
-                NotifyOfPropertyChange(() => TitleLabel);
+                RaisePropertyChanged(() => TitleLabel);
             }
         }
 
@@ -80,7 +80,7 @@ namespace TorveDor.Social.CellModels
                 }
 
                 descriptionLabel = value;
-                NotifyOfPropertyChange(() => DescriptionLabel);
+                RaisePropertyChanged(() => DescriptionLabel);
             }
         }
 
@@ -96,7 +96,7 @@ namespace TorveDor.Social.CellModels
                 }
 
                 imageSource = value;
-                NotifyOfPropertyChange(() => ImageSource);
+                RaisePropertyChanged(() => ImageSource);
             }
         }
 
@@ -114,7 +114,7 @@ namespace TorveDor.Social.CellModels
                 }
 
                 joinButtonVisible = value;
-                NotifyOfPropertyChange(() => JoinButtonVisible);
+                RaisePropertyChanged(() => JoinButtonVisible);
             }
         }
 
@@ -147,7 +147,7 @@ namespace TorveDor.Social.CellModels
                 }
 
                 leaveButtonVisible = value;
-                NotifyOfPropertyChange(() => LeaveButtonVisible);
+                RaisePropertyChanged(() => LeaveButtonVisible);
             }
         }
 
@@ -191,7 +191,7 @@ namespace TorveDor.Social.CellModels
                 }
 
                 group = value;
-                NotifyOfPropertyChange(() => Group);
+                RaisePropertyChanged(() => Group);
             }
         }
 

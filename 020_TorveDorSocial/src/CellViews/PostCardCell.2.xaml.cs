@@ -1,5 +1,6 @@
 using CyveTix.App.Controls;
 using Xamarin.Forms;
+using CheckBox = Xamarin.Forms.CheckBox;
 
 namespace TorveDor.Social.CellViews
 {

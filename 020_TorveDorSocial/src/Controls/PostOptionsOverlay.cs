@@ -169,7 +169,8 @@ namespace TorveDor.Social.Controls
             PostDeleted,
             ReplyDeleted,
             Cancelled,
-            MainReplyDeleted
+            MainReplyDeleted,
+            Translated
         }
 
         public PostOptionsOverlay(ISocialRepository repository, IApplicationInfo applicationInfo)

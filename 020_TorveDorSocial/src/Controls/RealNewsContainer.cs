@@ -44,7 +44,7 @@ namespace TorveDor.Social.Controls
          }
          else
          {
-            FullText = SocialHelpers.FormatRichContent(post.ContentBlocks, post.Content, HandleUrl, asHTML: post.IsHtmlContent);
+            FullText = SocialHelpers.FormatRichContent(post.ContentBlocks, post.Content, HandleUrl, isHtml: post.IsHtmlContent);
          }
 
          // A post edited after creation gets a translated "Modified" suffix on its date.

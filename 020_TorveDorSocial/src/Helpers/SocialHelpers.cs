@@ -120,7 +120,7 @@ namespace TorveDor.Social.Helpers
         /// content string when isHtml is set or there are no blocks; HTML content is tag-stripped
         /// first.
         /// </summary>
-        public static FormattedString FormatRichContent(List<SocialContentBlock> blocks, string contentString, Action<EntityStyle> HandleUrl, bool isHtml = false)
+        public static FormattedString FormatRichContent(this List<SocialContentBlock> blocks, string contentString, Action<EntityStyle> HandleUrl, bool isHtml = false)
         {
             var fs = new FormattedString();
 

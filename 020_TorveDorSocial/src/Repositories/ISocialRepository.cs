@@ -33,21 +33,21 @@ namespace TorveDor.Social.Repositories
         /// <returns>The feed for specific user.</returns>
         /// <param name="resourceId">Resource identifier for user.</param>
         /// <param name="isNext">In that case, we indicate that this is "next" call for get list of a single feed,messsage,workspace etc.</param>
-        Task<FeedResult> GetFeedForSpecificUser(int resourceId, bool isNext);
+        Task<FeedResult> GetFeedForSpecificUser(int resourceId, bool isNext = false);
         /// <summary>
         /// Gets the feed for specific project.
         /// </summary>
         /// <returns>The feed for specific project.</returns>
         /// <param name="projectId">Project identifier that represents batchnumber</param>
         /// <param name="isNext">If set to <c>true</c> is next.</param>
-        Task<FeedResult> GetFeedForSpecificProject(string projectId, bool isNext);
+        Task<FeedResult> GetFeedForSpecificProject(string projectId, bool isNext = false);
         /// <summary>
         /// Gets the feed for user. Feed depends on filter that is applied.
         /// </summary>
         /// <returns>The feed for user.</returns>
         /// <param name="filter">Filter. Filter is defines the type of feed that is returnd (ex. simple feed, feed for workflow etc.)</param>
         /// <param name="isNext">In that case, we indicate that this is "next" call</param>
-        Task<FeedResult> GetFeedForUser(FeedFilter filter, bool isNext);
+        Task<FeedResult> GetFeedForUser(FeedFilter filter, bool isNext = false);
 
         /// <summary>
         /// Gets the feed for group.
@@ -55,7 +55,7 @@ namespace TorveDor.Social.Repositories
         /// <returns>The feed for group.</returns>
         /// <param name="groupId">Group identifier.</param>
         /// <param name="isNext">if set to <c>true</c> [is next].</param>
-        Task<FeedResult> GetFeedForGroup(string groupId, bool isNext);
+        Task<FeedResult> GetFeedForGroup(string groupId, bool isNext = false);
 
         /// <summary>
         /// Gets the available receivers for new post.
@@ -212,7 +212,7 @@ namespace TorveDor.Social.Repositories
         /// <returns></returns>
         /// <param name="postId">Post identifier.</param>
         /// <param name="type">Type.</param>
-        Task LikePost(string postId, int type);
+        Task LikePost(string postId, int type = 1);
         /// <summary>
         /// Likes the post delete.
         /// </summary>

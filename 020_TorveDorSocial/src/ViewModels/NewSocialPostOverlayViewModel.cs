@@ -49,7 +49,7 @@ namespace TorveDor.Social.ViewModels
                 }
 
                 postCommand = value;
-                this.NotifyPropertyChanged(vm => vm.PostCommand);
+                RaisePropertyChanged(nameof(PostCommand));
             }
         }
 
@@ -83,7 +83,7 @@ namespace TorveDor.Social.ViewModels
                 }
 
                 entityCommand = value;
-                this.NotifyPropertyChanged(vm => vm.EntityCommand);
+                RaisePropertyChanged(nameof(EntityCommand));
             }
         }
 
@@ -116,7 +116,7 @@ namespace TorveDor.Social.ViewModels
                 }
 
                 photoCommand = value;
-                this.NotifyPropertyChanged(vm => vm.PhotoCommand);
+                RaisePropertyChanged(nameof(PhotoCommand));
             }
         }
 
@@ -148,7 +148,7 @@ namespace TorveDor.Social.ViewModels
                 }
 
                 cancelCommand = value;
-                this.NotifyPropertyChanged(vm => vm.CancelCommand);
+                RaisePropertyChanged(nameof(CancelCommand));
             }
         }
 

@@ -117,7 +117,7 @@ namespace TorveDor.Social.ViewModels
                 if (Equals(deleteCommand, value))
                     return;
                 deleteCommand = value;
-                this.NotifyPropertyChanged(vm => vm.DeleteCommand);
+                RaisePropertyChanged(nameof(DeleteCommand));
             }
         }
 
@@ -210,7 +210,7 @@ namespace TorveDor.Social.ViewModels
                 if (Equals(dismissCommand, value))
                     return;
                 dismissCommand = value;
-                this.NotifyPropertyChanged(vm => vm.DismissCommand);
+                RaisePropertyChanged(nameof(DismissCommand));
             }
         }
 
@@ -272,7 +272,7 @@ namespace TorveDor.Social.ViewModels
                 if (Equals(cancelCommand, value))
                     return;
                 cancelCommand = value;
-                this.NotifyPropertyChanged(vm => vm.CancelCommand);
+                RaisePropertyChanged(nameof(CancelCommand));
             }
         }
 
