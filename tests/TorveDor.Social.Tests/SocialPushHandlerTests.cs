@@ -31,6 +31,7 @@ namespace TorveDor.Social.Tests
     /// Which timeline pushes reach the user: known kinds only, no repeat of a post within a
     /// minute, and none of the kinds switched off in the push settings.
     /// </summary>
+    [Collection("Device database")]
     public class SocialPushHandlerTests
     {
         private sealed class Handler : SocialPushHandler

@@ -49,6 +49,7 @@ namespace TorveDor.Social.Tests
     /// <summary>
     /// The social push settings screen and the module's reset of what it keeps on the device.
     /// </summary>
+    [Collection("Device database")]
     public class SocialPushSettingsTests
     {
         private static async Task Until(Func<bool> condition)
@@ -64,6 +65,8 @@ namespace TorveDor.Social.Tests
         [Fact]
         public async Task KindsSwitchedOffStayOffAndSwitchingOneOnRemovesItsBlock()
         {
+            Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
+            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new Xamarin.Forms.ResourceDictionary { { "TitlebarHeight", 56 }, { "SingleCellHeight", 48d } } };
             var sql = new TempSqlDataSource();
             await sql.Connection.InsertAsync(new DBSocialPushType { ID = 3, Type = "like", Blocked = true });
             var settings = new SocialSettings();
