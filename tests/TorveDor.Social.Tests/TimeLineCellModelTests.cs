@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using CyveTix.App;
+using CyveTix.DataSources.Interfaces;
+using DryIoc;
+using TorveDor.Social.CellModels;
+using TorveDor.Social.Helpers;
+using TorveDor.Social.Models;
+using Xunit;
+
+namespace TorveDor.Social.Tests
+{
+    /// <summary>
+    /// A service that has nothing: every call answers the default value (no picture, no image).
+    /// </summary>
+    public class Nothing : DispatchProxy
+    {
+        public static T Of<T>() => DispatchProxy.Create<T, Nothing>();
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+        }
+    }
+
+    /// <summary>
+    /// What a post in the activity feed shows, and what a tap on its like button tells the feed.
+    /// </summary>
+    [Collection("Device database")]
+    public class TimeLineCellModelTests
+    {
+        public TimeLineCellModelTests()
+        {
+            Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
+            IoC.Container = new Container();
+            IoC.Container.RegisterInstance(Nothing.Of<IImageEngine>());
+        }
+
+        private static SocialPost Post()
+        {
+            return new SocialPost
+            {
+                Identifier = "p1",
+                Type = PostType.normal,
+                Content = "Hello",
+                SenderName = "Ann",
+                SenderResId = 4,
+                CanLike = true,
+                LikeInfo = new SocialLikeInfo { NumberOfLikes = 2, LikeStatus = true },
+                Comments = new List<SocialComment>(),
+                AttachedObjects = new List<SocialAttachedArray>()
+            };
+        }
+
+        [Fact]
+        public void ALikeIsReportedWithTheStateBeforeTheTapThenTheCellFlips()
+        {
+            var cell = new TimeLineCellModel(Post(), FakeApplicationInfo.Create(262), null);
+            bool? likedWhenReported = null;
+            cell.LikeTapped += (sender, post) => likedWhenReported = post.LikeInfo.LikeStatus;
+
+            cell.HandleLikeClick();
+
+            Assert.True(likedWhenReported);
+            Assert.False(cell.Post.LikeInfo.LikeStatus);
+            Assert.Equal("1", cell.BottomBar.LikeCount);
+        }
+
+        [Fact]
+        public void AReshareShowsTheOriginalAndOneLinkedEntityGetsItsBlock()
+        {
+            var post = Post();
+            post.OriginalPost = new SocialPost { Identifier = "o", SenderName = "Bob", Content = "Original", SenderResId = 5, AttachedObjects = new List<SocialAttachedArray>() };
+            post.AttachedObjects.Add(new SocialAttachedArray { Type = SocialAttachmentType.account, Items = new List<BaseSocialAttachedObject> { new SocialAttachedAccount { FriendlyName = "Acme" } } });
+
+            var cell = new TimeLineCellModel(post, FakeApplicationInfo.Create(262), null);
+
+            Assert.True(cell.ReshareVisible);
+            Assert.Equal("Bob", cell.ReshareContainer.SenderName);
+            Assert.True(cell.IsSingleEntityVisible);
+            Assert.True(cell.IsContentVisible);
+            Assert.False(cell.IsNewsVisible);
+        }
+    }
+}
