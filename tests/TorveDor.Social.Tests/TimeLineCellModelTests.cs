@@ -20,7 +20,20 @@ namespace TorveDor.Social.Tests
 
         protected override object Invoke(MethodInfo targetMethod, object[] args)
         {
-            return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+            var type = targetMethod.ReturnType;
+            if (type == typeof(System.Threading.Tasks.Task))
+            {
+                return System.Threading.Tasks.Task.CompletedTask;
+            }
+
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Threading.Tasks.Task<>))
+            {
+                var result = type.GetGenericArguments()[0];
+                var value = result.IsValueType ? Activator.CreateInstance(result) : null;
+                return typeof(System.Threading.Tasks.Task).GetMethod(nameof(System.Threading.Tasks.Task.FromResult)).MakeGenericMethod(result).Invoke(null, new[] { value });
+            }
+
+            return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
         }
     }
 
@@ -81,6 +94,18 @@ namespace TorveDor.Social.Tests
             Assert.True(cell.IsSingleEntityVisible);
             Assert.True(cell.IsContentVisible);
             Assert.False(cell.IsNewsVisible);
+        }
+
+        [Fact]
+        public void TheFeedCellShowsThePostItIsGiven()
+        {
+            var view = new TorveDor.Social.CellViews.TimeLineCellView();
+            view.BindingContext = new TimeLineCellModel(Post(), FakeApplicationInfo.Create(262), null);
+
+            Assert.Equal("Ann", ((Xamarin.Forms.Label)view.View.FindByName("SenderName")).Text);
+            Assert.Equal("Hello", ((Xamarin.Forms.Label)view.View.FindByName("PostFormattedContent")).Text);
+            Assert.Equal("2", ((Xamarin.Forms.Label)view.View.FindByName("LikeCount")).Text);
+            Assert.False(((Xamarin.Forms.View)view.View.FindByName("ReshareContainer")).IsVisible);
         }
     }
 }
