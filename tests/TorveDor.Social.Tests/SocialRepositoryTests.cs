@@ -41,7 +41,11 @@ namespace TorveDor.Social.Tests
 
         public Task<Guid> PostImageDataAsync(string endPoint, string fileName, Stream stream, CancellationToken cancellationToken) => throw new NotSupportedException();
 
-        public Task<Guid> PostImageDataAsync(string endPoint, string fileName, byte[] fileData, CancellationToken cancellationToken) => throw new NotSupportedException();
+        public Task<Guid> PostImageDataAsync(string endPoint, string fileName, byte[] fileData, CancellationToken cancellationToken)
+        {
+            Asked.Add(endPoint + " " + fileName);
+            return Task.FromResult(Guid.NewGuid());
+        }
 
         public Task<List<Guid>> PostEntityImageDataAsync(string endPoint, List<string> fileNames, List<Stream> files, IUploadProgress progressListener, CancellationToken cancellationToken) => throw new NotSupportedException();
 
