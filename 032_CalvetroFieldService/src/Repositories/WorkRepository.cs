@@ -309,7 +309,7 @@ namespace Calvetro.FieldService.Repositories
                             var result = await UpdateProblemSolution(data);
                             if (result.Type != RepositoryResultType.Ok)
                             {
-                                errors.Add(ErrorBasedOnRepositoryResult(result, ErrorClassificationType.MainCard, item.JobDetailID, null));
+                                errors.Add(ErrorBasedOnRepositoryResult(result, ErrorClassificationType.MainCardGeneral, item.JobDetailID, null));
                             }
                             data.Status = result.Data;
                         }
@@ -324,7 +324,7 @@ namespace Calvetro.FieldService.Repositories
                             var result = await UpdateConfiguration(data);
                             if (result.Type != RepositoryResultType.Ok)
                             {
-                                errors.Add(ErrorBasedOnRepositoryResult(result, ErrorClassificationType.MainCardFreeFields, item.JobDetailID, null));
+                                errors.Add(ErrorBasedOnRepositoryResult(result, ErrorClassificationType.ConfigurationHeader, item.JobDetailID, null));
                             }
                             data.Status = result.Data;
                         }
@@ -339,7 +339,7 @@ namespace Calvetro.FieldService.Repositories
                             var result = await UpdateRemarks(data);
                             if (result.Type != RepositoryResultType.Ok)
                             {
-                                errors.Add(ErrorBasedOnRepositoryResult(result, ErrorClassificationType.MainCardRemarks, item.JobDetailID, null));
+                                errors.Add(ErrorBasedOnRepositoryResult(result, ErrorClassificationType.Remarks, item.JobDetailID, null));
                             }
                             data.Status = result.Data;
                         }
@@ -392,7 +392,7 @@ namespace Calvetro.FieldService.Repositories
                             var result = await RealizeUnRealizeJob(data.JobDetailID, new Guid(data.JobHeaderID), data.Status);
                             if (result.Type != RepositoryResultType.Ok)
                             {
-                                errors.Add(ErrorBasedOnRepositoryResult(result, ErrorClassificationType.Realization, item.JobDetailID, null));
+                                errors.Add(ErrorBasedOnRepositoryResult(result, ErrorClassificationType.Realize, item.JobDetailID, null));
                             }
                             data.Status = result.Data.Status;
                         }
@@ -2501,7 +2501,7 @@ namespace Calvetro.FieldService.Repositories
                                 var errorList = new List<DBError>();
                                 // Each partner job gets its own error with the FailedSigningOther
                                 // reason, which separates it from the job that actually failed.
-                                var error = new DBError { Description = "Other job within same Signing failed", ReasonType = (int)ErrorReasonType.FailedSigningOther, ClassificationType = 0 };
+                                var error = new DBError { Description = "Other job within same Signing failed", ReasonType = (int)ErrorReasonType.OtherJobInSigning, ClassificationType = 0 };
                                 errorList.Add(error);
                                 await Move(relatedMainCard.JobDetailID, errorList, true, true);
                             }
@@ -2532,7 +2532,7 @@ namespace Calvetro.FieldService.Repositories
             }
             else
             {
-                return new DBError { ClassificationType = (int)classificationType, ReasonType = (int)ErrorReasonType.Error, JobDetailID = jobDetailId, JobLineIdentifier = jobLineIdentifier, Description = result.Exception?.Message, LineNumber = lineNumber };
+                return new DBError { ClassificationType = (int)classificationType, ReasonType = (int)ErrorReasonType.General, JobDetailID = jobDetailId, JobLineIdentifier = jobLineIdentifier, Description = result.Exception?.Message, LineNumber = lineNumber };
             }
         }
 
@@ -2561,7 +2561,7 @@ namespace Calvetro.FieldService.Repositories
                         error.Description = "Signing failed";
                     }
                     error.JobDetailID = relatedMainCard.JobDetailID;
-                    error.ReasonType = (int)ErrorReasonType.FailedSigning;
+                    error.ReasonType = (int)ErrorReasonType.SigningFailed;
                     error.ClassificationType = 0;
                     errorList.Add(error);
                     // fromRelatedSignList is passed as true because this method already walks the
