@@ -26,5 +26,13 @@ namespace Calvetro.FieldService.Helpers
         {
             return DateHelper.DateOnlyFromDate(date);
         }
+
+        /// <summary>
+        /// The "last updated" line under a list's header; empty when the list was never fetched.
+        /// </summary>
+        public static string GetUpdatedStringFromDate(this DateTime? date)
+        {
+            return date.HasValue ? Translator.Translate("25594", "Date last updated") + ": " + DateHelper.DateTimeFromDate(date) : string.Empty;
+        }
     }
 }

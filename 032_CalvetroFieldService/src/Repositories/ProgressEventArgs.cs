@@ -23,6 +23,11 @@ namespace Calvetro.FieldService.Repositories
             JustMessage,
 
             MessageWithPercentage,
+
+            /// <summary>
+            /// A message for one line of the list, shown on that line.
+            /// </summary>
+            MessageProgress,
         }
 
         /// <summary>

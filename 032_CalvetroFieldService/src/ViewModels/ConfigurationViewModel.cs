@@ -71,6 +71,15 @@ namespace Calvetro.FieldService.ViewModels
             this.HandleReachability();
         }
 
+        /// <summary>
+        /// Whether the free field was edited here: its property, or the property related to it, is
+        /// dirty, as the save reads it.
+        /// </summary>
+        private bool FieldHasDifferentValue(FreeField field)
+        {
+            return field.RequestProperty != null && (field.RequestProperty.IsDirty() || (field.RequestProperty.RelatedProperty != null && field.RequestProperty.RelatedProperty.IsDirty()));
+        }
+
         public override bool OnBackButtonPressed()
         {
             // Back navigates straight away only when no free field and not the location differ
@@ -416,7 +425,7 @@ namespace Calvetro.FieldService.ViewModels
                     switch (result.Exception)
                     { 
                         case CalvetroAuthenticationException ex:
-                            await Utilities.HandleException(ex, methodName: nameof(HandleSave));
+                            await Utilities.HandleException(ex, memberName: nameof(HandleSave));
                             break;
                     }
                     break;

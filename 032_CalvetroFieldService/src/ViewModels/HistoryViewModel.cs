@@ -313,7 +313,7 @@ namespace Calvetro.FieldService.ViewModels
 						HistoryList.Add(header);
 					}
 
-					var todoCellModel = new ToDoCellModel(rsp, false, true, isFutureOrOlder, Parameter.IsRelated ? ItemType.RelatedJob : ItemType.History);
+					var todoCellModel = new ToDoCellModel(rsp, false, true, isFutureOrOlder, Parameter.IsRelated ? ItemType.Related : ItemType.History);
 					// The handler is attached to every new cell; cells removed by Clear are not
 					// unsubscribed.
 					todoCellModel.Tapped += Cell_Tapped;

@@ -1077,7 +1077,7 @@ namespace Calvetro.FieldService.ViewModels
 					StatusColor = (Color)Application.Current.Resources["NeutralDark"];
 				}
 
-				RequestColor = _toDoItem.RequestColor.GetHexColor();
+				RequestColor = Utilities.GetHexColor(_toDoItem.RequestColor);
 				ActivityDescription = _toDoItem.ActivityTypeDescription;
 				RequestDescription = mainCard.RequestDescription;
 

@@ -66,7 +66,7 @@ namespace Calvetro.FieldService.ViewModels
 
             Titlebar = new ConnectionTitlebarViewModel(Translator.Translate("40849", "Problem & Solution"), "", true);
 
-            SaveButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(Constants.CoreIcons.OK),
+            SaveButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CyveTix.App.Constants.CoreIcons.OK),
                 Translator.Translate("31381", "Done"),
                 false,
                 true,
@@ -156,7 +156,7 @@ namespace Calvetro.FieldService.ViewModels
                 }
 
                 _parameter = value;
-                Set(() => Parameter);
+                RaisePropertyChanged(() => Parameter);
             }
         }
 
@@ -195,7 +195,7 @@ namespace Calvetro.FieldService.ViewModels
                 }
 
                 problemValue = value;
-                Set(() => ProblemValue);
+                RaisePropertyChanged(() => ProblemValue);
             }
         }
 
@@ -210,7 +210,7 @@ namespace Calvetro.FieldService.ViewModels
                 }
 
                 solutionValue = value;
-                Set(() => SolutionValue);
+                RaisePropertyChanged(() => SolutionValue);
             }
         }
 
@@ -225,7 +225,7 @@ namespace Calvetro.FieldService.ViewModels
                 }
 
                 solutionNote = value;
-                Set(() => SolutionNote);
+                RaisePropertyChanged(() => SolutionNote);
             }
         }
 
@@ -240,7 +240,7 @@ namespace Calvetro.FieldService.ViewModels
                 }
 
                 problemNote = value;
-                Set(() => ProblemNote);
+                RaisePropertyChanged(() => ProblemNote);
             }
         }
 
@@ -255,13 +255,13 @@ namespace Calvetro.FieldService.ViewModels
                 }
 
                 isEditable = value;
-                Set(() => IsEditable);
+                RaisePropertyChanged(() => IsEditable);
             }
         }
 
-        public System.IO.Stream BrowserIcon => SvgIconLoader.GetStream(Constants.CoreIcons.CalvetroBrowser);
+        public System.IO.Stream BrowserIcon => SvgIconLoader.GetStream(CyveTix.App.Constants.CoreIcons.CalvetroBrowser);
 
-        public System.IO.Stream BackSpaceIcon => SvgIconLoader.GetStream(Constants.CoreIcons.BackSpace);
+        public System.IO.Stream BackSpaceIcon => SvgIconLoader.GetStream(CyveTix.App.Constants.CoreIcons.BackSpace);
 
         public ConnectionTitlebarViewModel Titlebar
         {
@@ -273,7 +273,7 @@ namespace Calvetro.FieldService.ViewModels
                     return;
                 }
                 titlebarViewModel = value;
-                Set(() => Titlebar);
+                RaisePropertyChanged(() => Titlebar);
             }
         }
 
@@ -288,7 +288,7 @@ namespace Calvetro.FieldService.ViewModels
                 }
 
                 saveButton = value;
-                Set(() => SaveButton);
+                RaisePropertyChanged(() => SaveButton);
             }
         }
 
@@ -305,7 +305,7 @@ namespace Calvetro.FieldService.ViewModels
                 }
 
                 saveCommand = value;
-                Set(() => SaveCommand);
+                RaisePropertyChanged(() => SaveCommand);
             }
         }
 
@@ -320,7 +320,7 @@ namespace Calvetro.FieldService.ViewModels
                 }
 
                 changeProblemCommand = value;
-                Set(() => ChangeProblemCommand);
+                RaisePropertyChanged(() => ChangeProblemCommand);
             }
         }
 
@@ -335,7 +335,7 @@ namespace Calvetro.FieldService.ViewModels
                 }
 
                 changeSolutionCommand = value;
-                Set(() => ChangeSolutionCommand);
+                RaisePropertyChanged(() => ChangeSolutionCommand);
             }
         }
 
@@ -350,7 +350,7 @@ namespace Calvetro.FieldService.ViewModels
                 }
 
                 clearProblemCommand = value;
-                Set(() => ClearProblemCommand);
+                RaisePropertyChanged(() => ClearProblemCommand);
             }
         }
 
@@ -365,7 +365,7 @@ namespace Calvetro.FieldService.ViewModels
                 }
 
                 clearSolutionCommand = value;
-                Set(() => ClearSolutionCommand);
+                RaisePropertyChanged(() => ClearSolutionCommand);
             }
         }
 

@@ -1075,7 +1075,7 @@ namespace Calvetro.FieldService.ViewModels
             // the last update.
             _lastUpdated = DateTime.Now;
 
-            var progressViewModel = new ProgressViewModel(_workRepository);
+            var progressViewModel = new ProgressViewModel(_workRepository, null);
             progressViewModel.SetTitle(Translator.Translate("17136", "Updating all work"));
             await _navigationService.ShowPopUpAsync<IProgressViewModel>(progressViewModel);
 
@@ -1336,7 +1336,7 @@ namespace Calvetro.FieldService.ViewModels
                         if (mainCard.Data != null)
                         {
                             item.Status = mainCard.Data.Status;
-                            hasLocalChanges = mainCard.Data.Status != FieldServiceStatus.Neutral || mainCard.Data.Lines.Count(c => c.Status != FieldServiceStatus.Neutral) > 0;
+                            hasLocalChanges = mainCard.Data.Status != Status.NoChange || mainCard.Data.Lines.Count(c => c.Status != Status.NoChange) > 0;
                         }
                         else
                         {
@@ -1347,7 +1347,7 @@ namespace Calvetro.FieldService.ViewModels
 
                     }
 
-                    var cell = new ToDoCellModel(item, hasLocalChanges, hasMainCardData, showDateInCell);
+                    var cell = new ToDoCellModel(item, hasLocalChanges, hasMainCardData, showDateInCell, ItemType.TODO);
 
                     cell.Tapped += Cell_Tapped;
                     cell.MoreTapped += MoreTapped;
@@ -1447,7 +1447,7 @@ namespace Calvetro.FieldService.ViewModels
 
             CyveTix.Helpers.AnalyticsCore.SendEvent(AnalyticsScreenName, "RefreshDayTapped", e.date.ToLongDateString());
 
-            var progressViewModel = new ProgressViewModel(_workRepository);
+            var progressViewModel = new ProgressViewModel(_workRepository, null);
             await _navigationService.ShowPopUpAsync<IProgressViewModel>(progressViewModel);
 
             // Title is set after the popup is shown, so it appears once the popup is already open.
@@ -1469,7 +1469,7 @@ namespace Calvetro.FieldService.ViewModels
                     foreach (var dataItem in result.Data)
                     {
                         item.LastUpdatedText = Helpers.Utilities.GetUpdatedStringFromDate(dataItem.LastUpdated);
-                        var itemModel = new ToDoCellModel(dataItem, false, true, item.ShowDateInCells);
+                        var itemModel = new ToDoCellModel(dataItem, false, true, item.ShowDateInCells, ItemType.TODO);
                         itemModel.Tapped += Cell_Tapped;
                         itemModel.MoreTapped += MoreTapped;
                         item.Add(itemModel);
