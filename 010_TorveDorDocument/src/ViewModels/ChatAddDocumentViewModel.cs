@@ -161,7 +161,7 @@ namespace TorveDor.Document.ViewModels
                     SearchOverlay.SetBusy(true);
                     // The flag is true only for TitleAndContent. Any other option searches titles
                     // only.
-                    data = await _repository.SearchDocumentsAsync(_searchParameter.SearchTerm, _searchParameter.Option == SearchOption.TitleAndContent);
+                    data = await _repository.SearchDocumentsAsync(_searchParameter.SearchTerm, _searchParameter.Option == SearchOption.TitleAndContent, null);
                 }
                 else
                 {

@@ -1,6 +1,6 @@
 using System;
 using CyveTix.App.Controls;
-using CyveTix.Synergy.Helpers;
+using CyveTix.App.Helpers;
 using TorveDor.Document.Controls.CellViews;
 using Xamarin.Forms;
 
