@@ -704,7 +704,7 @@ namespace TorveDor.Document.Repositories
             // Tries the current culture first. If that fails, it falls back to the invariant fixed
             // pattern.
             if (DateTime.TryParse(item.Value.ToString(), out var dateresult)) return dateresult;
-            if (DateTime.TryParseCalvetro(item.Value.ToString(), "yyyy-MM-ddTHH:mm:s",
+            if (DateTime.TryParseExact(item.Value.ToString(), "yyyy-MM-ddTHH:mm:s",
                 System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var dateresultInvariant))
                 return dateresultInvariant;
             return null;
