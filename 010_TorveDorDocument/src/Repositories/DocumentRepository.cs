@@ -74,31 +74,31 @@ namespace TorveDor.Document.Repositories
             {
                 if ("Archive".Equals(name))
                 {
-                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document archived"), "");
+                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document archived"), "", 0);
                 }
                 if ("Restore".Equals(name))
                 {
-                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document restored from archive"), "");
+                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document restored from archive"), "", 0);
                 }
                 if ("CheckOut".Equals(name))
                 {
-                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document checked out"), "");
+                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document checked out"), "", 0);
                 }
                 if ("CheckIn".Equals(name))
                 {
-                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document checked in"), "");
+                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document checked in"), "", 0);
                 }
                 if ("Draft".Equals(name))
                 {
-                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document saved as Draft"), "");
+                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document saved as Draft"), "", 0);
                 }
                 if ("Approve".Equals(name))
                 {
-                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document approved"), "");
+                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document approved"), "", 0);
                 }
                 if ("Reject".Equals(name))
                 {
-                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document rejected"), "");
+                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document rejected"), "", 0);
                 }
         
             }

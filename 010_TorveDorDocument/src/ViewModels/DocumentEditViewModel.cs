@@ -660,7 +660,7 @@ namespace TorveDor.Document.ViewModels
             {
                 if (await _documentRepository.DeleteDocument(_document.Id))
                 {
-                    CyveTix.App.Helpers.NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Deleted successfully"));
+                    CyveTix.App.Helpers.NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Deleted successfully"), "", 0);
                     await AfterSave(Parameter.CurrentDocument, false, "Delete");
                 }
             }

@@ -1369,7 +1369,7 @@ namespace TorveDor.Document.ViewModels
                 else
                 {
                     AnalyticsCore.SendEvent(AnalyticsScreenName, "SalaryDocumentTapped");
-                    await _navigationService.NavigateTo<IWebViewerViewModel>(new WebViewerNavigationParameter(new Uri(_documentRepository.GetDocumentUrl(cell.Id)),subject:cell.Subject,compat:false));
+                    await _navigationService.NavigateTo<IWebViewerViewModel>(new WebViewerNavigationParameter(new Uri(_documentRepository.GetDocumentUrl(cell.Id)), cell.Subject));
                 }
             }
         }

@@ -56,7 +56,7 @@ namespace TorveDor.Document.ViewModels
 
             _fullList = new List<GroupingCollection<DocumentTypeCellModel>>();
 
-            Titlebar = new TitlebarViewModel("", hasBackButton: false);
+            Titlebar = new TitlebarViewModel("");
             Titlebar.AddRightButton(SearchButton);
         }
 
