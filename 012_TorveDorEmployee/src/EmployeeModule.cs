@@ -25,7 +25,7 @@ namespace TorveDor.Employee
 
             // Adds employee support to chat, resolved through the shared chat entity handler
             // interface.
-            registrator.Register<Core.App.Interfaces.IChatEntityHandler, EmployeeChatHandler>();
+            registrator.Register<CyveTix.App.Interfaces.IChatEntityHandler, EmployeeChatHandler>();
 
             // Registered as a popup, so the add-employee view opens over the chat.
             registrator.RegisterPopupViewModel<IChatAddEmployeeViewModel, ChatAddEmployeeViewModel, ChatAddEmployeeView>();

@@ -12,6 +12,7 @@ using CyveTix.App.Models;
 using CyveTix.App.Models.Chat;
 using CyveTix.App.ViewModels;
 using CyveTix.DataSources;
+using ISettingsDataSource = CyveTix.DataSources.Interfaces.ISettingsDataSource;
 using CyveTix.Helpers;
 using CyveTix.Synergy.DataSources;
 using CyveTix.Synergy.Helpers;
@@ -75,7 +76,7 @@ namespace TorveDor.Employee.ViewModels
             {
 				Utilities.ShowMessage(Translator.TranslateToDo("Unable to make the call, check if your device supports calling."));
                 AnalyticsCore.SendException(featureNotSupportedException,
-                    nameof(EmployeeCardViewModel), nameof(HandleCallCommand), message:"Handled");
+                    nameof(EmployeeCardViewModel), nameof(HandleCallCommand), label: "Handled");
             }
             catch (Exception exception)
             {
@@ -106,7 +107,7 @@ namespace TorveDor.Employee.ViewModels
                 {
                     Utilities.ShowMessage(Translator.TranslateToDo("Unable to send email. Check if you have an email client configured."));
                     AnalyticsCore.SendException(featureNotSupportedException
-                        , nameof(EmployeeCardViewModel), nameof(HandleEmailCommand), message: "Handled");
+                        , nameof(EmployeeCardViewModel), nameof(HandleEmailCommand), label: "Handled");
                 }
                 catch (Exception exception)
                 {

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using CyveTix.App.Constants;
 using CyveTix.App.Controls;
 using CyveTix.App.Controls.ViewModels;
-using CyveTix.App.Exceptions;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.App.Models;
@@ -253,7 +252,7 @@ namespace TorveDor.Employee.ViewModels
                 // instead of opening the details page.
                 if (EntityHandled != null)
                 {
-                    EntityHandled(this, new EntityResult() { Type = Core.App.Models.Chat.ChatAttachmentType.ERPObject, Identifier = cell.Id.ToString() });
+                    EntityHandled(this, new EntityResult() { Type = CyveTix.App.Models.Chat.ChatAttachmentType.ERPObject, Identifier = cell.Id.ToString() });
                     await _navigationService.GoBack();
                 }
                 else

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using CyveTix.App.Controls.ViewModels;
-using CyveTix.App.Exceptions;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
 using CyveTix.App.ViewModels.BaseClasses;

@@ -1,5 +1,5 @@
 using CyveTix.App.Controls;
-using CyveTix.Synergy.Helpers;
+using CyveTix.App.Helpers;
 using TorveDor.Employee.Controls.CellViews;
 using TorveDor.Employee.Models;
 using System;
