@@ -15,16 +15,16 @@ namespace CyveTix.App.Controls.Behaviors
         protected override void OnAttachedTo(View bindable)
         {
             base.OnAttachedTo(bindable);
-            bindable.PropertyChanged += OnPropertyChanged;
+            bindable.PropertyChanged += OnViewPropertyChanged;
         }
 
         protected override void OnDetachingFrom(View bindable)
         {
-            bindable.PropertyChanged -= OnPropertyChanged;
+            bindable.PropertyChanged -= OnViewPropertyChanged;
             base.OnDetachingFrom(bindable);
         }
 
-        private static void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private static void OnViewPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName != nameof(Element.Parent))
             {
