@@ -1,4 +1,6 @@
+using System.Linq;
 using System.Net;
+using CyveTix.App.Controls;
 using System.Threading.Tasks;
 using CyveTix.App.Helpers;
 using CyveTix.App.ViewModels;
@@ -38,6 +40,22 @@ namespace CyveTix.Synergy.Tests
                 _pinged = (string)args[0];
                 return Task.FromResult(new PingResult { Status = PingStatus.Success, AuthenticationScheme = "NTLM" });
             };
+        }
+
+        // Agreeing on the Synergy welcome screen leaves demo mode and opens the login selection.
+        [Fact]
+        public async Task WelcomeButtonOpensTheLoginSelection()
+        {
+            _settings.Object.UseDemo = true;
+            var welcome = new WelcomeViewModel(_navigation.Object, _settings.Object, _connection.Object, _applicationInfo.Object, _reachability.Object);
+            var view = new CyveTix.Synergy.Views.WelcomeFlow.WelcomeView { BindingContext = welcome };
+            var button = view.Descendants().OfType<CalvetroButton>().Single(b => b.AutomationId == "WelcomeView_btnLogin");
+
+            button.Command.Execute(null);
+            await _navigated.Task.Within();
+
+            Assert.True(_navigation.Called("NavigateTo", typeof(ILoginSelectionViewModel)));
+            Assert.False(_settings.Object.UseDemo);
         }
 
         private LoginAddressViewModel AddressScreen() =>
