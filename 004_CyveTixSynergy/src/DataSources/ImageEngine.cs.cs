@@ -70,6 +70,12 @@ namespace CyveTix.Synergy.DataSources
 			return await CheckSynergyForEmployee(employeeId);
 		}
 		
+		public async void ClearEmployeeImageFromDBAndMemory(int employeeId)
+		{
+			await _sqlDataSource.Connection.DeleteAsync<DbEmployeeImage>(employeeId.ToString());
+			Clear();
+		}
+
 		public string GetEmployeeImageUrl(int employeeId)
 		{
 			return _imageDataSource.GetEmployeeImageUrl(employeeId);

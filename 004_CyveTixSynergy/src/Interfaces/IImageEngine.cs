@@ -31,5 +31,10 @@ namespace CyveTix.Synergy.Interfaces
         /// </summary>
         byte[] TryGetEmployeeImage(int employeeId);
         string GetEmployeeImageUrl(int employeeId);
+
+        /// <summary>
+        /// Forgets the stored picture of an employee, so the next load fetches it anew.
+        /// </summary>
+        void ClearEmployeeImageFromDBAndMemory(int employeeId);
     }
 }
