@@ -544,7 +544,7 @@ namespace Calvetro.FieldService.ViewModels
                                         IsReadOnly = field.ReadOnly || !IsEditable,
                                     };
 
-                                    intRequestProperty.DataType = CyveTix.Synergy.DataModels.DataType.Int64;
+                                    intRequestProperty.DataType = CyveTix.Synergy.DataModels.DataType.Int;
                                     intRequestProperty.SetInitialValue(intRequestProperty.Value);
 
                                     NumericCellModel intNumericCell = new NumericCellModel(intRequestProperty);
@@ -580,7 +580,7 @@ namespace Calvetro.FieldService.ViewModels
                                     Value = field.DateValue,
                                     Caption = field.FieldDescription,
                                     IsReadOnly = field.ReadOnly || !IsEditable,
-                                    DataType = CyveTix.Synergy.DataModels.DataType.DateTime,
+                                    DataType = CyveTix.Synergy.DataModels.DataType.Date,
                                 };
                                 dateRequestProperty.SetInitialValue(field.DateValue);
 
