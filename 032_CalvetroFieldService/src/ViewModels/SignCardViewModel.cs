@@ -30,7 +30,6 @@ using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using TorveDor.Account;
-using TorveDor.Account.Controls.ViewModels;
 using Plugin.DeviceOrientation;
 using Plugin.DeviceOrientation.Abstractions;
 using SignaturePad.Forms;
