@@ -587,11 +587,11 @@ namespace Calvetro.FieldService.ViewModels
             if (!_settingsDataSource.TipsRead.Contains(FieldServiceTooltips.FirstMasterDataSync))
             {
                 ShowTip(
-                    tipKey: FieldServiceTooltips.FirstMasterDataSync,
-                    tipText: Translator.Translate("43951", "The 'downloaded' list shows the master data that has been downloaded. The 'available' list shows which master data has not yet been downloaded. Make sure you regularly download and update the master data."),
-                    horizontalOptions: LayoutOptions.Center,
-                    verticalOptions: LayoutOptions.Center,
-                    padding: new Thickness(16));
+                    identifier: FieldServiceTooltips.FirstMasterDataSync,
+                    text: Translator.Translate("43951", "The 'downloaded' list shows the master data that has been downloaded. The 'available' list shows which master data has not yet been downloaded. Make sure you regularly download and update the master data."),
+                    horizontalAlignment: LayoutOptions.Center,
+                    verticalAlignment: LayoutOptions.Center,
+                    margin: new Thickness(16));
             }
         }
 

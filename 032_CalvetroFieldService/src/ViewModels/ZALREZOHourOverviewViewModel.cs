@@ -228,8 +228,8 @@ namespace Calvetro.FieldService.ViewModels
                     ShowTip(
                         FieldServiceTooltips.AboutOfflineInMenu,
                         Translator.TranslateToDo("With this app, you can switch to local mode if you expect to be working without an internet connection." + "To work in local mode, you need to download master data to your device and make sure you have the latest service orders downloaded."),
-                        horizontalOptions: LayoutOptions.Center,
-                        verticalOptions: LayoutOptions.Start,
+                        horizontalAlignment: LayoutOptions.Center,
+                        verticalAlignment: LayoutOptions.Start,
                         margin: margin);
                 }
                 else
@@ -239,8 +239,8 @@ namespace Calvetro.FieldService.ViewModels
                         Translator.Translate(
                             "43686",
                             "Your administrator has to enable the use of 'Local mode' in the Mobile settings in Calvetro Synergy Enterprise in order to work in local mode in the Field Service H app."),
-                        horizontalOptions: LayoutOptions.Center,
-                        verticalOptions: LayoutOptions.Start,
+                        horizontalAlignment: LayoutOptions.Center,
+                        verticalAlignment: LayoutOptions.Start,
                         margin: margin);
                 }
 
@@ -265,8 +265,8 @@ namespace Calvetro.FieldService.ViewModels
                 ShowTip(
                     FieldServiceTooltips.MasterDataFromMenu,
                     Translator.TranslateToDo("From the menu you can select ‘Master data’ to download the data needed to make changes to your service orders when working in local mode."),
-                    horizontalOptions: LayoutOptions.Center,
-                    verticalOptions: LayoutOptions.Start,
+                    horizontalAlignment: LayoutOptions.Center,
+                    verticalAlignment: LayoutOptions.Start,
                     margin: margin);
                 this.OpenMenu();
                 return;
