@@ -103,13 +103,13 @@ namespace Calvetro.FieldService.ViewModels
         public bool IsNotRealized
         {
             get => _isNotRealized;
-            set => SetProperty(ref _isNotRealized, value);
+            set => SetValue(ref _isNotRealized, value);
         }
 
         public bool IsRealized
         {
             get => _isRealized;
-            set => SetProperty(ref _isRealized, value);
+            set => SetValue(ref _isRealized, value);
         }
 
         /// <summary>
@@ -124,13 +124,13 @@ namespace Calvetro.FieldService.ViewModels
         public string RelatedJobsLabel
         {
             get => _relatedJobsLabel;
-            set => SetProperty(ref _relatedJobsLabel, value);
+            set => SetValue(ref _relatedJobsLabel, value);
         }
 
         public string RequestIdLabel
         {
             get => _requestIdLabel;
-            set => SetProperty(ref _requestIdLabel, value);
+            set => SetValue(ref _requestIdLabel, value);
         }
 
         public ICommand CancelCommand { get; }

@@ -127,13 +127,13 @@ namespace Calvetro.FieldService.ViewModels
         public bool IsSignListVisible
         {
             get => _isSignListVisible;
-            set => SetProperty(ref _isSignListVisible, value);
+            set => SetValue(ref _isSignListVisible, value);
         }
 
         public bool IsAddToSignListVisible
         {
             get => _isAddToSignListVisible;
-            set => SetProperty(ref _isAddToSignListVisible, value);
+            set => SetValue(ref _isAddToSignListVisible, value);
         }
 
         /// <summary>
@@ -143,13 +143,13 @@ namespace Calvetro.FieldService.ViewModels
         public bool IsRemoveFromSignListVisible
         {
             get => _isRemoveFromSignListVisible;
-            set => SetProperty(ref _isRemoveFromSignListVisible, value);
+            set => SetValue(ref _isRemoveFromSignListVisible, value);
         }
 
         public bool IsNotRealized
         {
             get => _isNotRealized;
-            set => SetProperty(ref _isNotRealized, value);
+            set => SetValue(ref _isNotRealized, value);
         }
 
         /// <summary>
@@ -159,13 +159,13 @@ namespace Calvetro.FieldService.ViewModels
         public bool IsRealized
         {
             get => _isRealized;
-            set => SetProperty(ref _isRealized, value);
+            set => SetValue(ref _isRealized, value);
         }
 
         public bool HasConnection
         {
             get => _hasConnection;
-            set => SetProperty(ref _hasConnection, value);
+            set => SetValue(ref _hasConnection, value);
         }
 
         public string AddToSignListLabel => Translator.Translate("40937", "Add to sign list");
