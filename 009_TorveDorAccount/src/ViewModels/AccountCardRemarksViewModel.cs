@@ -96,7 +96,7 @@ namespace TorveDor.Account.ViewModels
             }
             catch (Exception ex)
             {
-                await ex.HandleException();
+                await Utilities.HandleException(ex);
             }
 
             // Runs even when the upload threw, so a phone navigates back and a tablet accepts the

@@ -89,11 +89,11 @@ namespace TorveDor.Account.ViewModels
                 }
                 catch (CalvetroAuthenticationException authenticationException)
                 {
-                    await authenticationException.HandleAuthenticationException();
+                    await Utilities.HandleAuthenticationException(authenticationException);
                 }
                 catch (Exception exception)
                 {
-                    await exception.HandleException();
+                    await Utilities.HandleException(exception);
                 }
                 // Set even when loading failed, so the account name always shows once Parameter is
                 // present.

@@ -727,7 +727,7 @@ namespace TorveDor.Account.ViewModels
                     // Card is ready, show the UI
                     IsLoading = false;
                     // The image is chosen by account id and account type code.
-                    Image = await ImageLoader.LoadAccountImageAsync(_account.Id, _account.AccountTypeCode);
+                    Image = await ImageLoader.LoadAccountImageAsync(_account.Id) ?? ImageLoader.DefaultAccountImage(_account.AccountTypeCode);
                     // Register opened record
                     _accountRepository.RegisterAccountOpened(Parameter.ToString());
                 }

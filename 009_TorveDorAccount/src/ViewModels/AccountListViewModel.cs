@@ -84,7 +84,7 @@ namespace TorveDor.Account.ViewModels
             RefreshCommand = new Command(HandleRefreshCommand);
             AddCommand = new Command(HandleAddCommand);
 
-            SearchButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.Search), "", colored: false, hasBorder: false)
+            SearchButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.Search), "", border: false)
             {
                 Command = SearchCommand
             };
@@ -605,7 +605,7 @@ namespace TorveDor.Account.ViewModels
                             // project id is shown as the subtitle.
                             Filter.IsVisible = false;
                             AddButton.IsVisible = false;
-                            SearchButton.IconVisible = false;
+                            SearchButton.SetVisible(false);
 
                             _data = await _accountRepository.GetProjectAccounts(Parameter.ProjectId, false);
                             Titlebar?.SetSubTitle(Parameter.ProjectId);

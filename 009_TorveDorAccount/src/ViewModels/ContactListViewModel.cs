@@ -589,7 +589,7 @@ namespace TorveDor.Account.ViewModels
             catch (Exception e)
             {
                 IsEndOfList = true;
-                await e.HandleException();
+                await Utilities.HandleException(e);
             }
 
             // The no-data state is computed from the total number of rows shown, and it is marked

@@ -517,7 +517,7 @@ namespace TorveDor.Account.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    await ex.HandleException();
+                    await Utilities.HandleException(ex);
                 }
             }
         }

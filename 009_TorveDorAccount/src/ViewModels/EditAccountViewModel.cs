@@ -78,7 +78,7 @@ namespace TorveDor.Account.ViewModels
 
             IsNavigationBarVisible = false;
             Titlebar = new TitlebarViewModel
-            (title: "", hasBackButton: true, hasActivityIndicator: false);
+            (title: "");
             Titlebar.AddRightButton(SaveButton);
 
             AccountNameField = new EditableFieldViewModel(EditableFieldViewModel.FieldType.EditField, Translator.Translate("206", "Name"), "", isMandatory: true);

@@ -197,14 +197,14 @@ namespace TorveDor.Account.ViewModels
                 if (width > 500 && !isModal)
                 {
                     view.GoToState("wide");
-                    this.PinPointButton.IsLabelVisible = true;
+                    this.PinPointButton.Label = Translator.Translate("42789", "Locate All");
                     this.PinPointButton.SetVisible(true);
                     ShowPinPointFrame = false;
                 }
                 else
                 {
                     view.GoToState("tall");
-                    this.PinPointButton.IsLabelVisible = false;
+                    this.PinPointButton.Label = string.Empty;
                     this.PinPointButton.SetVisible(true);
                     ShowPinPointFrame = true;
                 }

@@ -68,7 +68,7 @@ namespace TorveDor.Account.ViewModels
             _accountRepository = accountRepository;
             _navigationService = navigationService;
             AnalyticsScreenName = "PersonLinks";
-            Titlebar = new TitlebarViewModel(Translator.Translate("8731", "Links"), withReturn: true, withMenuButton: false);
+            Titlebar = new TitlebarViewModel(Translator.Translate("8731", "Links"));
         }
 
         protected override void OnInitialized()

@@ -111,8 +111,8 @@ namespace TorveDor.Account.ViewModels
             _nearbyRepository = nearbyRepository;
             AnalyticsScreenName = "PinPoint";
             PinPointAllCommand = new Command(HandlePinpointAllCommand);
-            PinPointAllButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(GetType(), AccountIcons.PinPointAll), Translator.Translate("42789", "Locate All"), isResizeIconFirst: false, cornerLeftRightToRound: true, cornerTopBottomToRound: true, modifyIconOnLoaded: false, showIcon: true) { Command = PinPointAllCommand };
-            Titlebar = new TitlebarViewModel($"{Translator.Translate("9", "Accounts")}", withReturn: true, withMenuButton: false);
+            PinPointAllButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(GetType(), AccountIcons.PinPointAll), Translator.Translate("42789", "Locate All"), border: true) { Command = PinPointAllCommand };
+            Titlebar = new TitlebarViewModel($"{Translator.Translate("9", "Accounts")}");
         }
         /// <summary>
         /// IsNotPinPointing becomes true only after loading finishes, so the idle state is not
