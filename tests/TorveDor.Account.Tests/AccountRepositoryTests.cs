@@ -17,7 +17,7 @@ namespace TorveDor.Account.Tests;
 
 public class AccountRepositoryTests
 {
-    private class TestApplicationInfo : CyveTix.Synergy.Models.ApplicationInfo
+    internal class TestApplicationInfo : CyveTix.Synergy.Models.ApplicationInfo
     {
         public override double MinimumVersion => 0;
         public override Dictionary<string, Dictionary<string, Type>> SynergySettingsToRetrieve => new Dictionary<string, Dictionary<string, Type>>();
