@@ -14,6 +14,7 @@ using Xunit;
 
 namespace TorveDor.Request.Tests;
 
+[Collection("IoC")]
 public class RequestWorkflowTests
 {
     private static Models.Request NewLeave()
