@@ -20,8 +20,7 @@ namespace TorveDor.Social.Tests
         [Fact]
         public async Task SharedFilesAreUploadedAsTheAttachmentsOfThePost()
         {
-            Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
-            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new Xamarin.Forms.ResourceDictionary { { "LoadingIndicatorColor", Xamarin.Forms.Color.Gray } } };
+            Phone.Start();
             var server = new FakeExternalDataSource();
             var app = FakeApplicationInfo.Create(262);
             var page = new NewSocialPostViewModel(new SocialRepository(null, server, null, app, null), app)
@@ -51,7 +50,7 @@ namespace TorveDor.Social.Tests
             Assert.All(files, f => Assert.False(string.IsNullOrEmpty(f.Identifier)));
             Assert.True(files[0].IsPhoto);
             Assert.True(files[1].IsAttachment);
-            Assert.Equal(1, files.Select(f => f.FeedID).Distinct().Count());
+            Assert.Single(files.Select(f => f.FeedID).Distinct());
             Assert.Equal(2, server.Asked.Count(a => a.StartsWith("api/feed/addAttachment/")));
             Assert.True(page.SelectedImages.Last().IsAddButton);
 

@@ -65,8 +65,7 @@ namespace TorveDor.Social.Tests
         [Fact]
         public async Task KindsSwitchedOffStayOffAndSwitchingOneOnRemovesItsBlock()
         {
-            Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
-            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new Xamarin.Forms.ResourceDictionary { { "TitlebarHeight", 56 }, { "SingleCellHeight", 48d } } };
+            Phone.Start();
             var sql = new TempSqlDataSource();
             await sql.Connection.InsertAsync(new DBSocialPushType { ID = 3, Type = "like", Blocked = true });
             var settings = new SocialSettings();

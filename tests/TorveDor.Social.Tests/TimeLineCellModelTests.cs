@@ -12,6 +12,22 @@ using Xunit;
 namespace TorveDor.Social.Tests
 {
     /// <summary>
+    /// The phone the screens run on: Forms started on the Android stand-in, with the app's light
+    /// theme, common styles and values.
+    /// </summary>
+    public static class Phone
+    {
+        public static void Start()
+        {
+            Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
+            var resources = new CyveTix.App.Themes.LightTheme();
+            resources.MergedDictionaries.Add(new CyveTix.App.Themes.CommonStyles());
+            resources.MergedDictionaries.Add(new CyveTix.App.Themes.Values());
+            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = resources };
+        }
+    }
+
+    /// <summary>
     /// A service that has nothing: every call answers the default value (no picture, no image).
     /// </summary>
     public class Nothing : DispatchProxy
@@ -45,7 +61,7 @@ namespace TorveDor.Social.Tests
     {
         public TimeLineCellModelTests()
         {
-            Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
+            Phone.Start();
             IoC.Container = new Container();
             IoC.Container.RegisterInstance(Nothing.Of<IImageEngine>());
         }
