@@ -1,4 +1,3 @@
-using CyveTix.Api;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Exceptions;
 using CyveTix.Helpers;

@@ -176,7 +176,7 @@ namespace TorveDor.Absence.ViewModels
             // EditCommand.
             Mode = CardMode.View;
 
-            Titlebar.AddRightButton(SvgIconLoader.GetStream(Core.App.Constants.CoreIcons.Edit), Translator.Translate("25319","edit"), EditCommand);
+            Titlebar.AddRightButton(SvgIconLoader.GetStream(CyveTix.App.Constants.CoreIcons.Edit), Translator.Translate("25319","edit"), EditCommand);
         }
 
         protected override List<IRequestProperty> OnPrepareProperties(List<IRequestProperty> properties)

@@ -1,15 +1,12 @@
 using DryIoc;
 using CyveTix.App;
 using CyveTix.App.Constants;
-using CyveTix.App.Controls.Buttons;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Exceptions;
 using CyveTix.Helpers.Collections;
 using CyveTix.Synergy.Interfaces;
-using CyveTix.Synergy.Validations;
-using CyveTix.ViewModels;
 using TorveDor.Absence.Cells.CellModels;
 using TorveDor.Absence.Models;
 using TorveDor.Absence.Repositories;
@@ -412,7 +409,7 @@ namespace TorveDor.Absence.ViewModels
                 _isDoingAction = true;
                 AddButton.IsDoingAction = true;
 
-                var loader = Core.App.IoC.Container.Resolve<IEntityLoader<Guid>>("TimeOff");
+                var loader = CyveTix.App.IoC.Container.Resolve<IEntityLoader<Guid>>("TimeOff");
 
                 var newParameters = new RequestProperty<int?>()
                 {

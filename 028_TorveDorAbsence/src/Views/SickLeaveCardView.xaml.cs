@@ -1,10 +1,4 @@
-using CyveTix.App.Extensions;
-using TorveDor.Absence.Localization;
-using TorveDor.Absence.Resx;
-using TorveDor.Absence.Services.Contracts;
 using TorveDor.Request;
-using TorveDor.Request.Enumerations;
-using TorveDor.Request.Services.Contracts;
 using TorveDor.Request.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

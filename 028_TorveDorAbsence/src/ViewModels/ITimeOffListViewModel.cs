@@ -1,0 +1,9 @@
+namespace TorveDor.Absence.ViewModels
+{
+    /// <summary>
+    /// Registration and navigation key of the time-off list.
+    /// </summary>
+    public interface ITimeOffListViewModel
+    {
+    }
+}
