@@ -14,10 +14,8 @@ using TorveDor.Request.DataSources;
 using CyveTix.Synergy.Interfaces;
 using System.Collections.Generic;
 using CyveTix.App.Interfaces;
-using CyveTix.Synergy.Api;
 using CyveTix.Synergy.Models;
 using CyveTix.DataSources;
-using CyveTix.Synergy.Actions;
 
 namespace TorveDor.Request.Droid
 {
