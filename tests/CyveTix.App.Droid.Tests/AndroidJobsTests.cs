@@ -20,6 +20,7 @@ namespace CyveTix.App.Droid.Tests
     /// The Android side's jobs on the host stand-in: a file shared into the app, a file shared out
     /// of it, and a push notification that is tapped.
     /// </summary>
+    [Collection("Device")]
     public class AndroidJobsTests
     {
         private sealed class MainActivity : BaseActivity

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using CyveTix.App.Droid;
 using CyveTix.App.Models.Chat;
 using CyveTix.Models;
@@ -17,32 +16,14 @@ namespace CyveTix.App.Droid.Tests
     /// Chat pushes on Android: which payload opens the chat room, and the hub template the device
     /// registers for the user's chat messages.
     /// </summary>
+    [Collection("Device")]
     public class ChatPushTests
     {
-        /// <summary>
-        /// Answers the application info's ServerInfo and UserInfo; nothing else is asked.
-        /// </summary>
-        public class ApplicationInfoProxy : DispatchProxy
-        {
-            public ServerInfo Server { get; set; }
-
-            public UserInfo User { get; set; }
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args) => targetMethod.Name switch
-            {
-                "get_ServerInfo" => Server,
-                "get_UserInfo" => User,
-                _ => throw new NotSupportedException(targetMethod.Name),
-            };
-        }
-
         private static AndroidChatPushHandler CreateHandler(bool chatPushEnabled, Guid socialId)
         {
-            var info = DispatchProxy.Create<IApplicationInfo, ApplicationInfoProxy>();
-            var proxy = (ApplicationInfoProxy)(object)info;
-            proxy.Server = new ServerInfo { CompanyGuid = "ab12", ChatPushEnabled = chatPushEnabled };
-            proxy.User = new UserInfo { SocialIdentity = socialId };
-            Android.App.Instrumentation.DataDirectory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            var info = ApplicationInfoProxy.Create(
+                ("ServerInfo", new ServerInfo { CompanyGuid = "ab12", ChatPushEnabled = chatPushEnabled }),
+                ("UserInfo", new UserInfo { SocialIdentity = socialId }));
             return new AndroidChatPushHandler(info, new ChatSettingsDataSource(new AndroidSettings()));
         }
 
