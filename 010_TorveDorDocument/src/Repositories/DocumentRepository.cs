@@ -74,31 +74,31 @@ namespace TorveDor.Document.Repositories
             {
                 if ("Archive".Equals(name))
                 {
-                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document archived"), "");
+                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document archived"), "", 0);
                 }
                 if ("Restore".Equals(name))
                 {
-                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document restored from archive"), "");
+                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document restored from archive"), "", 0);
                 }
                 if ("CheckOut".Equals(name))
                 {
-                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document checked out"), "");
+                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document checked out"), "", 0);
                 }
                 if ("CheckIn".Equals(name))
                 {
-                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document checked in"), "");
+                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document checked in"), "", 0);
                 }
                 if ("Draft".Equals(name))
                 {
-                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document saved as Draft"), "");
+                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document saved as Draft"), "", 0);
                 }
                 if ("Approve".Equals(name))
                 {
-                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document approved"), "");
+                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document approved"), "", 0);
                 }
                 if ("Reject".Equals(name))
                 {
-                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document rejected"), "");
+                    NotificationService.ShowNotificationBarOnly(Translator.TranslateToDo("Document rejected"), "", 0);
                 }
         
             }
@@ -704,7 +704,7 @@ namespace TorveDor.Document.Repositories
             // Tries the current culture first. If that fails, it falls back to the invariant fixed
             // pattern.
             if (DateTime.TryParse(item.Value.ToString(), out var dateresult)) return dateresult;
-            if (DateTime.TryParseCalvetro(item.Value.ToString(), "yyyy-MM-ddTHH:mm:s",
+            if (DateTime.TryParseExact(item.Value.ToString(), "yyyy-MM-ddTHH:mm:s",
                 System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var dateresultInvariant))
                 return dateresultInvariant;
             return null;
