@@ -44,6 +44,7 @@ public class FakeApplicationInfo : DispatchProxy
     }
 }
 
+[Collection("Absence")]
 public class AbsenceRepositoryTests
 {
     private readonly FakeRestClient _client = new FakeRestClient();
