@@ -15,6 +15,7 @@ using CyveTix.App.Controls.ViewModels;
 using TorveDor.Request.ViewModels;
 using TorveDor.Request.Helpers;
 using TorveDor.Request.Controls.ViewModels;
+using TorveDor.Absence.Helpers;
 using TorveDor.Absence.Repositories;
 using TorveDor.Absence.Models;
 using CyveTix.App.Interfaces;
@@ -233,7 +234,7 @@ namespace TorveDor.Absence.ViewModels
         #region Constructors
         public NewTimeOffViewModel(IRequestRepository requestRepository, IApplicationInfo applicationInfo, INavigationService navigationService, ITimeOffRepository timeOffRepository, IMediaHandler mediaHandler) : base(navigationService, requestRepository, mediaHandler)
         {
-            Mode = CardMode.Editing;
+            Mode = CardMode.Edit;
             IsNavigationBarVisible = false;
             // Starts in editing mode with the loading indicator on. The base class is expected to
             // clear it.

@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Input;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
+using TorveDor.Absence.Helpers;
 using TorveDor.Absence.Constants;
 using TorveDor.Request.Helpers;
 using TorveDor.Request.Models;
