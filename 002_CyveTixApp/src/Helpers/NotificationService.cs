@@ -101,7 +101,7 @@ namespace CyveTix.App.Helpers
             return -1;
         }
 
-        public static void ShowNotificationBarOnly(string message, string subTitle, int identifier, int delayInMilliseconds = 0, bool noAutoClose = false, int timeOutInSeconds = 7, string type = "")
+        public static void ShowNotificationBarOnly(string message, string subTitle = "", int identifier = 0, int delayInMilliseconds = 0, bool noAutoClose = false, int timeOutInSeconds = 7, string type = "")
         {
             // The type is passed as the linked id too, so a bar shown this way carries no separate
             // linked entity.

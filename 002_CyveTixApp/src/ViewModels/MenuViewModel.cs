@@ -9,6 +9,7 @@ using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.App.ViewModels.UserSettings;
+using CyveTix.App.Views;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using Xamarin.Forms;
@@ -92,6 +93,33 @@ namespace CyveTix.App.ViewModels
         public ICommand CloseMenuCommand { get; }
 
         public ICommand AllItemsCommand { get; }
+
+        /// <summary>
+        /// Lays a tip balloon over the menu; dismissing it removes it and tells the owner.
+        /// </summary>
+        public void ShowTip(BaseViewModel owner, string identifier, string text, LayoutOptions horizontalAlignment, LayoutOptions verticalAlignment,
+            Thickness margin, TipHelper.TipDirection direction, LayoutOptions iconAlignment, int rotation)
+        {
+            var tip = PageView.CreateTip(identifier, text, horizontalAlignment, verticalAlignment, new Thickness(0), direction, iconAlignment, rotation);
+            tip.DismissTapped += (sender, e) =>
+            {
+                RemoveTip(identifier);
+                owner?.TipDismissed(identifier);
+            };
+            TipMargin = margin;
+            TipBalloon = tip;
+        }
+
+        /// <summary>
+        /// Takes the menu's tip away (whichever it is for null) without reporting it as dismissed.
+        /// </summary>
+        public void RemoveTip(string identifier)
+        {
+            if (identifier == null || identifier == TipBalloon?.Identifier)
+            {
+                TipBalloon = null;
+            }
+        }
 
         /// <summary>
         /// Called by the shell when the menu opens or closes; opening refreshes the rows, the

@@ -97,21 +97,9 @@ namespace CyveTix.App.Views
         /// Lays a tip balloon over the view; dismissing it removes it and tells the view model.
         /// </summary>
         public void ShowTip(BaseViewModel owner, string identifier, string text, LayoutOptions horizontalAlignment, LayoutOptions verticalAlignment,
-            Thickness margin, TipHelper.TipDirection direction, LayoutOptions iconAlignment)
+            Thickness margin, TipHelper.TipDirection direction, LayoutOptions iconAlignment, int rotation = 0)
         {
-            var tip = new TipBalloonViewModel(identifier)
-            {
-                Text = text,
-                Margin = margin,
-                HorizontalAlignment = horizontalAlignment,
-                VerticalAlignment = verticalAlignment,
-                IconAlignment = iconAlignment,
-                ShowIconInTop = direction == TipHelper.TipDirection.Up || direction == TipHelper.TipDirection.Top || direction == TipHelper.TipDirection.Custom,
-                ShowIconInBottom = direction == TipHelper.TipDirection.Down || direction == TipHelper.TipDirection.Bottom || direction == TipHelper.TipDirection.BottomRight,
-                IconRotation = GetIconRotation(direction),
-                TipIcon = SvgIconLoader.GetStream(CoreIcons.ArrowRight)
-            };
-
+            var tip = CreateTip(identifier, text, horizontalAlignment, verticalAlignment, margin, direction, iconAlignment, rotation);
             var tipLayer = new Grid { BackgroundColor = Color.FromRgba(0, 0, 0, 0.3) };
             tipLayer.Children.Add(tip.View);
             tip.DismissTapped += (sender, e) =>
@@ -122,6 +110,34 @@ namespace CyveTix.App.Views
             RemoveTip(identifier);
             _tips[identifier] = tipLayer;
             _root.Children.Add(tipLayer);
+        }
+
+        /// <summary>
+        /// A tip balloon whose arrow points the direction's way, turned by rotation degrees more.
+        /// </summary>
+        public static TipBalloonViewModel CreateTip(string identifier, string text, LayoutOptions horizontalAlignment, LayoutOptions verticalAlignment,
+            Thickness margin, TipHelper.TipDirection direction, LayoutOptions iconAlignment, int rotation)
+        {
+            return new TipBalloonViewModel(identifier)
+            {
+                Text = text,
+                Margin = margin,
+                HorizontalAlignment = horizontalAlignment,
+                VerticalAlignment = verticalAlignment,
+                IconAlignment = iconAlignment,
+                ShowIconInTop = direction == TipHelper.TipDirection.Up || direction == TipHelper.TipDirection.Top || direction == TipHelper.TipDirection.Custom,
+                ShowIconInBottom = direction == TipHelper.TipDirection.Down || direction == TipHelper.TipDirection.Bottom || direction == TipHelper.TipDirection.BottomRight,
+                IconRotation = GetIconRotation(direction) + rotation,
+                TipIcon = SvgIconLoader.GetStream(CoreIcons.ArrowRight)
+            };
+        }
+
+        public void RemoveAllTips()
+        {
+            foreach (var identifier in new List<string>(_tips.Keys))
+            {
+                RemoveTip(identifier);
+            }
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace CyveTix.Synergy.ViewModels
     protected IApplicationInfo _applicationInfo;
 
     /// <summary>
-    /// Invoked on non-tablet idioms after the selection highlight has moved.
+    /// Invoked on tablets after the selection highlight has moved.
     /// </summary>
     protected abstract void HandleMonitorTapCommandForTablet(MonitorItem item);
 
@@ -141,7 +141,7 @@ namespace CyveTix.Synergy.ViewModels
 
       CreateMonitor();
 
-      if (Device.Idiom != TargetIdiom.Tablet)
+      if (Device.Idiom == TargetIdiom.Tablet)
       {
         if (navigateToFirstOnLoad)
         {
@@ -174,7 +174,7 @@ namespace CyveTix.Synergy.ViewModels
       cell.Item.Parameters = GetParametersForMonitor(cell.Item);
 
       var viewModelType = cell.Item.ViewModelType;
-      if (Device.Idiom == TargetIdiom.Tablet)
+      if (Device.Idiom != TargetIdiom.Tablet)
       {
         await _navigationService.NavigateTo(viewModelType, cell.Item, null, true);
       }

@@ -92,7 +92,7 @@ namespace CyveTix.App.Controls.ViewModels
 
         public ICommand TextChangedCommand { get; }
 
-        public ICommand CancelCommand { get; }
+        public ICommand CancelCommand { get; set; }
 
         public void SetAnalyticsScreenName(string analyticsScreenName)
         {

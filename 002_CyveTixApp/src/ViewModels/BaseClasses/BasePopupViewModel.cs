@@ -18,6 +18,14 @@ namespace CyveTix.App.ViewModels.BaseClasses
     {
         private Func<bool, Task> _closeAction;
         private Action<double, double> _sizeAction;
+        private bool _closeWhenBackgroundIsClicked = true;
+        private bool _allowCloseViaHardwareBack = true;
+
+        /// <summary>
+        /// Set while the view model closes the popup itself: Close then only calls OnBeforeClose,
+        /// and neither a tap on the background nor the hardware back closes the popup.
+        /// </summary>
+        protected bool _noDefaultClose;
 
         protected BasePopupViewModel()
         {
@@ -60,11 +68,19 @@ namespace CyveTix.App.ViewModels.BaseClasses
 
         public LayoutOptions VerticalContentAlignment { get; set; } = LayoutOptions.FillAndExpand;
 
-        public bool CloseWhenBackgroundIsClicked { get; set; } = true;
+        public bool CloseWhenBackgroundIsClicked
+        {
+            get => _closeWhenBackgroundIsClicked && !_noDefaultClose;
+            set => _closeWhenBackgroundIsClicked = value;
+        }
 
         public bool CanBeClosedViaSwipeDown { get; set; }
 
-        public bool AllowCloseViaHardwareBack { get; set; } = true;
+        public bool AllowCloseViaHardwareBack
+        {
+            get => _allowCloseViaHardwareBack && !_noDefaultClose;
+            set => _allowCloseViaHardwareBack = value;
+        }
 
         public bool IsOpen => _closeAction != null;
 
@@ -111,6 +127,11 @@ namespace CyveTix.App.ViewModels.BaseClasses
             }
 
             OnBeforeClose();
+            if (_noDefaultClose)
+            {
+                return;
+            }
+
             _closeAction = null;
             await closeAction(animated);
             Destroy();

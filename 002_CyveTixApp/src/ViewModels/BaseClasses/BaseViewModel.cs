@@ -268,22 +268,50 @@ namespace CyveTix.App.ViewModels.BaseClasses
         #region Tips
 
         /// <summary>
-        /// Shows a tip balloon on the hosting page; dismissing it calls TipDismissed.
+        /// Shows a tip balloon on the hosting page; dismissing it calls TipDismissed. Rotation turns
+        /// the arrow by that many degrees from the direction's own.
         /// </summary>
-        protected async void ShowTip(string identifier, string text, LayoutOptions horizontalAlignment, LayoutOptions verticalAlignment,
-            Thickness margin, TipHelper.TipDirection direction = TipHelper.TipDirection.None, LayoutOptions? iconAlignment = null, int delayInMilliseconds = 0)
+        protected void ShowTip(string identifier, string text, LayoutOptions horizontalAlignment, LayoutOptions verticalAlignment,
+            Thickness margin, TipHelper.TipDirection direction = TipHelper.TipDirection.None, LayoutOptions? iconAlignment = null, int rotation = 0)
         {
-            if (delayInMilliseconds > 0)
-            {
-                await Task.Delay(delayInMilliseconds);
-            }
-            _page?.ShowTip(this, identifier, text, horizontalAlignment, verticalAlignment, margin, direction, iconAlignment ?? LayoutOptions.Center);
+            _page?.ShowTip(this, identifier, text, horizontalAlignment, verticalAlignment, margin, direction, iconAlignment ?? LayoutOptions.Center, rotation);
+        }
+
+        /// <summary>
+        /// Shows a tip balloon on the side menu, which OpenMenu shows; dismissing it calls TipDismissed.
+        /// </summary>
+        protected void ShowTipInMenu(string identifier, string text, LayoutOptions horizontalAlignment, LayoutOptions verticalAlignment,
+            Thickness margin, TipHelper.TipDirection direction = TipHelper.TipDirection.None, LayoutOptions? iconAlignment = null, int rotation = 0)
+        {
+            Menu?.ShowTip(this, identifier, text, horizontalAlignment, verticalAlignment, margin, direction, iconAlignment ?? LayoutOptions.Center, rotation);
         }
 
         protected void RemoveTip(string identifier)
         {
             _page?.RemoveTip(identifier);
         }
+
+        /// <summary>
+        /// Takes every tip away, from the page and from the side menu.
+        /// </summary>
+        protected void RemoveAllTips()
+        {
+            _page?.RemoveAllTips();
+            Menu?.RemoveTip(null);
+        }
+
+        /// <summary>
+        /// Opens the side menu of the shell.
+        /// </summary>
+        protected void OpenMenu()
+        {
+            if (Application.Current?.MainPage is FlyoutPage shell)
+            {
+                shell.IsPresented = true;
+            }
+        }
+
+        private static MenuViewModel Menu => (Application.Current?.MainPage as FlyoutPage)?.Flyout?.BindingContext as MenuViewModel;
 
         public virtual void TipDismissed(string identifier)
         {
