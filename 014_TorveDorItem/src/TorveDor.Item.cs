@@ -6,17 +6,14 @@ using Xamarin.Forms.Xaml;
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
 using CyveTix.App.Controls;
-using CyveTix.App.Controls.Models;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.App.Models;
 using CyveTix.App.Models.Chat;
-using CyveTix.App.Repositories;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Exceptions;
 using CyveTix.Synergy;
-using CyveTix.Synergy.Enumerations;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Synergy.Interfaces;
 using CyveTix.Synergy.ViewModels;
@@ -24,7 +21,6 @@ using TorveDor.Item.Controls.CellModels;
 using TorveDor.Item.Models;
 using TorveDor.Item.Repositories;
 using TorveDor.Item.ViewModels;
-using TorveDor.Item.Workflows;
 using FFImageLoading.Forms;
 
 namespace TorveDor.Item

@@ -13,7 +13,6 @@ using TorveDor.Item.Controls.CellModels;
 using TorveDor.Item.Handlers;
 using TorveDor.Item.Models;
 using TorveDor.Item.Repositories;
-using TorveDor.Item.Workflows;
 using Xamarin.Forms;
 
 namespace TorveDor.Item.ViewModels

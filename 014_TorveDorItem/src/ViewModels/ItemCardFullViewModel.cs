@@ -1,13 +1,13 @@
 using System;
+using System.IO;
+using DryIoc;
+using CyveTix.App;
 using System.Collections.Generic;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
-using CyveTix.App.Repositories;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.Synergy.Attributes;
 using CyveTix.Synergy.Helpers;
 using CyveTix.Synergy.Interfaces;
-using CyveTix.Synergy.Services;
 using CyveTix.Synergy.ViewModels;
 using TorveDor.Item.Models;
 using TorveDor.Item.Repositories;
@@ -263,7 +263,8 @@ namespace TorveDor.Item.ViewModels
                     ItemOwner = item.OwnerPersonName;
                     // The image is requested with the code that the item itself returned, which
                     // ItemCode now holds.
-                    ItemImage = await ImageLoader.LoadItemImage(ItemCode);
+                    var image = await IoC.Container.Resolve<IImageEngine>().LoadItemImageAsync(ItemCode);
+                    ItemImage = image == null ? null : ImageSource.FromStream(() => new MemoryStream(image));
                 }
             }
             catch (Exception ex)

@@ -1,4 +1,8 @@
 using System;
+using System.IO;
+using DryIoc;
+using CyveTix.App;
+using CyveTix.Synergy.Interfaces;
 using CyveTix.App.Helpers;
 using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.Synergy.Helpers;
@@ -137,7 +141,8 @@ namespace TorveDor.Item.ViewModels
                     ItemCode = item.ItemCode;
                     ItemDescription = item.Description;
                     Note = item.Note;
-                    ItemImage = await ImageLoader.LoadItemImage(ItemCode);
+                    var image = await IoC.Container.Resolve<IImageEngine>().LoadItemImageAsync(ItemCode);
+                    ItemImage = image == null ? null : ImageSource.FromStream(() => new MemoryStream(image));
                 }
             }
             catch (Exception ex)

@@ -1,4 +1,9 @@
 using System;
+using System.IO;
+using DryIoc;
+using CyveTix.App;
+using CyveTix.App.Helpers;
+using CyveTix.Synergy.Interfaces;
 using System.Threading.Tasks;
 using CyveTix.App.Controls;
 using CyveTix.Synergy.Helpers;
@@ -40,7 +45,8 @@ namespace TorveDor.Item.Controls.CellModels
             Task.Run(async () =>
             {
                 // Runs off the UI thread; a null result leaves the placeholder in place.
-                var imageSource = await ImageLoader.LoadItemImage(item.ItemCode);
+                var image = await IoC.Container.Resolve<IImageEngine>().LoadItemImageAsync(item.ItemCode);
+                var imageSource = image == null ? null : ImageSource.FromStream(() => new MemoryStream(image));
                 if (imageSource != null)
                 {
                     _loadedImage = imageSource;
