@@ -487,7 +487,7 @@ namespace CyveTix.App.Helpers
                     {
                         await PopupNavigation.Instance.RemovePageAsync(host, closeAnimated);
                     }
-                }, sizeAction);
+                }, sizeAction, host is FlyoutContainerView);
             }
             viewModel.Attach(host);
             return PopupNavigation.Instance.PushAsync(host, animated);

@@ -27,6 +27,11 @@ namespace CyveTix.App.ViewModels.BaseClasses
         /// </summary>
         protected bool _noDefaultClose;
 
+        /// <summary>
+        /// Set when the popup is shown as a flyout rather than as a drawer.
+        /// </summary>
+        protected bool _isFlyout;
+
         protected BasePopupViewModel()
         {
             CloseCommand = new Command(async () =>
@@ -87,10 +92,11 @@ namespace CyveTix.App.ViewModels.BaseClasses
         /// <summary>
         /// Set by the navigation service when the popup is shown.
         /// </summary>
-        public void SetPopupHost(Func<bool, Task> closeAction, Action<double, double> sizeAction)
+        public void SetPopupHost(Func<bool, Task> closeAction, Action<double, double> sizeAction, bool isFlyout = false)
         {
             _closeAction = closeAction;
             _sizeAction = sizeAction;
+            _isFlyout = isFlyout;
         }
 
         /// <summary>

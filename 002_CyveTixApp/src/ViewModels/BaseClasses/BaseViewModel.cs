@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -263,6 +264,15 @@ namespace CyveTix.App.ViewModels.BaseClasses
             {
                 shell.IsGestureEnabled = !locked;
             }
+        }
+
+        /// <summary>
+        /// Focuses the element of the view that has the given x:Name.
+        /// </summary>
+        protected void SetFocus(string elementName)
+        {
+            _hostPage?.Descendants().OfType<ContentView>().Where(view => view.BindingContext == this)
+                .Select(view => view.FindByName<VisualElement>(elementName)).FirstOrDefault(element => element != null)?.Focus();
         }
 
         #region Tips

@@ -19,7 +19,10 @@ namespace CyveTix.Helpers.Collections
         {
         }
 
-        public void AddRange(IEnumerable<T> collection)
+        /// <summary>
+        /// Adds the items with one notification: a reset, or with Add one change that names them.
+        /// </summary>
+        public void AddRange(IEnumerable<T> collection, NotifyCollectionChangedAction notificationMode = NotifyCollectionChangedAction.Reset)
         {
             if (collection == null)
             {
@@ -27,14 +30,21 @@ namespace CyveTix.Helpers.Collections
             }
 
             CheckReentrancy();
-            var added = false;
+            var startIndex = Count;
+            var added = new List<T>();
             foreach (var item in collection)
             {
                 Items.Add(item);
-                added = true;
+                added.Add(item);
             }
 
-            if (added)
+            if (added.Count > 0 && notificationMode == NotifyCollectionChangedAction.Add)
+            {
+                OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
+                OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, added, startIndex));
+            }
+            else if (added.Count > 0)
             {
                 RaiseReset();
             }

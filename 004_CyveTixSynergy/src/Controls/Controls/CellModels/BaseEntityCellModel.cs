@@ -26,6 +26,11 @@ namespace CyveTix.Synergy.Controls.Controls.CellModels
         public Stream MandatoryIcon => SvgIconLoader.GetStream(CoreIcons.Mandatory);
         public Stream ChevronRightIcon => SvgIconLoader.GetStream(CoreIcons.ChevronRight);
 
+        /// <summary>
+        /// The cell's place among the fields of its form.
+        /// </summary>
+        public int Order { get; set; }
+
         private string _caption;
 
         public string Caption
