@@ -71,6 +71,7 @@ public class EmployeeCardViewModelTests
 
         Assert.False(card.IsEditVisible);
         Assert.Equal(new[] { card.ChatCommand, card.CallCommand }, card.ActionButtons.Select(b => b.Action));
+        card.MonitorTapCommand.Execute(card.MonitorCells.Single());
         var team = new TeamMonitorItem { Parameters = card.MonitorCells.Single().Item.Parameters };
         Assert.Equal((8, 9, "Boss", 0), (team.ResourceId, team.ManagerId, team.ManagerFullName, team.SubordinateCount));
     }
