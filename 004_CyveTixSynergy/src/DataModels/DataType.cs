@@ -13,5 +13,16 @@ namespace CyveTix.Synergy.DataModels {
         Date = 5,
         Time = 6,
         Guid = 7,
+        Entity = 8,
+
+        // The names that the document and survey cards use for the same types.
+        Text = String,
+        Integer = Int,
+        Int32 = Int,
+        BigInt = Int,
+        Decimal = Double,
+        Boolean = Bool,
+        DateTime = Date,
+        Unknown = None,
     }
 }
