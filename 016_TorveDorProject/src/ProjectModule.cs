@@ -1,4 +1,3 @@
-using CyveTix.App.Extensions;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using TorveDor.Project.DataSources;

@@ -1,6 +1,5 @@
 using DryIoc;
 using CyveTix.App;
-using CyveTix.App.Attributes;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.App.Models.Chat;

@@ -265,8 +265,10 @@ namespace TorveDor.Project.Repositories
                 case SortingOption.Number:
                     endpoint.OrderBy = $"ProjectNumber {order}";
                     break;
-                // Any SortingOption not listed throws, so a new enum value needs its own case
-                // here.
+                case SortingOption.NameAscending:
+                    endpoint.OrderBy = "ProjectDescription asc";
+                    break;
+                // Any other SortingOption throws, so a new enum value needs its own case here.
                 default:
                     throw new ArgumentOutOfRangeException(nameof(sortingOption), sortingOption, null);
             }

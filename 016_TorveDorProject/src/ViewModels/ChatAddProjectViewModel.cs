@@ -19,7 +19,6 @@ using TorveDor.Project.Controls.CellModels;
 using TorveDor.Project.Models;
 using TorveDor.Project.Repositories;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.App.ViewModels.Interfaces;
 
 namespace TorveDor.Project.ViewModels
 {
@@ -333,7 +332,7 @@ namespace TorveDor.Project.ViewModels
                 }
                 else
                 {
-                    items = await _repository.SearchProject(_searchParameter);
+                    items = await _repository.SearchProject(_searchParameter, isNext);
                 }
 
                 if (items != null)
@@ -393,9 +392,9 @@ namespace TorveDor.Project.ViewModels
             try
             {
                 var filters = new List<IFilter>();
-                filters.Add(new BoolFilter("and", nameof(ProjectListItem.IsProjectManager), true));
+                filters.Add(new BoolFilter("and", nameof(DataModels.ProjectListData.IsProjectManager), true));
 
-                var items = await _repository.GetPersonalProjectList(userId, SortingOption.NameAscending, false, null);
+                var items = await _repository.GetPersonalProjectList(userId, SortingOption.NameAscending, false, filters, isNext);
 
                 if (items != null)
                 {
@@ -446,7 +445,7 @@ namespace TorveDor.Project.ViewModels
             try
             {
                 var filters = new List<IFilter>();
-                filters.Add(new BoolFilter("and", nameof(ProjectListItem.IsProjectManager), true));
+                filters.Add(new BoolFilter("and", nameof(DataModels.ProjectListData.IsProjectManager), true));
 
                 var items = await _repository.GetPersonalProjectList(userId, SortingOption.NameAscending, false, filters, isNext);
 

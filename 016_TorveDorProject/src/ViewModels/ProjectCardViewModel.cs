@@ -14,7 +14,6 @@ using TorveDor.Project.Models;
 using TorveDor.Project.Repositories;
 using Xamarin.Forms;
 using Task=System.Threading.Tasks.Task;
-using TaskData=CyveTix.Synergy.Entities.TaskData;
 
 namespace TorveDor.Project.ViewModels
 {

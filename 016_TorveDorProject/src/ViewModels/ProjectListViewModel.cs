@@ -131,13 +131,13 @@ namespace TorveDor.Project.ViewModels
             _filterData.HasSummary = false;
             _filterData.Sorting.SelectedColumn = filterSettings != null
                 ? filterSettings.SelectedSorting
-                : SortingOption.ProjectNo;
+                : (int)SortingOption.ProjectNo;
 
-            _filterData.Sorting.SortingColumns = new Dictionary<SortingOption, string>
+            _filterData.Sorting.SortingColumns = new Dictionary<int, string>
             {
-                {SortingOption.ProjectNo, Translator.Translate("2690", "Project Number")},
-                {SortingOption.EndDate, Translator.Translate("22526", "End Date")},
-                {SortingOption.StartDate, Translator.Translate("3392", "StartDate")}
+                {(int)SortingOption.ProjectNo, Translator.Translate("2690", "Project Number")},
+                {(int)SortingOption.EndDate, Translator.Translate("22526", "End Date")},
+                {(int)SortingOption.StartDate, Translator.Translate("3392", "StartDate")}
             };
 
             Filter.IsVisible = true;
@@ -154,7 +154,7 @@ namespace TorveDor.Project.ViewModels
                                  Parameter?.Resource != null && Device.Idiom != TargetIdiom.Tablet;
             ReserveSpaceForTitleBar = Device.Idiom == TargetIdiom.Tablet || !reserveSpace;
 
-            Titlebar?.ShowHide(ReserveSpaceForTitleBar, animate:true);
+            Titlebar?.ShowHide(ReserveSpaceForTitleBar, alsoShowHideSubTitle:true);
 
             // Marks the screen as set up after the filters exist and the first load has started.
             _isInitialized = true;
@@ -571,7 +571,7 @@ namespace TorveDor.Project.ViewModels
                     if (_searchParameter != null)
                         result = await _projectRepository.SearchProject(_searchParameter.SearchTerm, isNext);
                     else
-                        result = await _projectRepository.GetPersonalProjectList(userId, _filterData.Sorting.SelectedColumn,
+                        result = await _projectRepository.GetPersonalProjectList(userId, (SortingOption)_filterData.Sorting.SelectedColumn,
                         _filterData.Sorting.IsDescending, GetIFilter(_filterData), isNext);
 
                     if (Parameter != null && Parameter.Resource != null)

@@ -1,12 +1,10 @@
 using CyveTix.App.Controls;
-using CyveTix.App.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 
 namespace TorveDor.Project.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProjectCardViewTablet : ContentView
     {
         /// <summary>

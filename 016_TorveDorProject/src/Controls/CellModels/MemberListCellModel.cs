@@ -2,6 +2,7 @@ namespace TorveDor.Project.Controls.CellModels
 {
     using System.Threading.Tasks;
     using CyveTix.App.Controls;
+    using CyveTix.App.Helpers;
     using CyveTix.Synergy.Helpers;
     using TorveDor.Project.Controls.CellViews;
     using TorveDor.Project.Models;
