@@ -7,12 +7,15 @@ namespace TorveDor.Project.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProjectCardView : ContentView
     {
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private StackLayout Monitor;
-
         public ProjectCardView()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(Monitor, new DataTemplate(() => new MonitorTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
+        }
+
+        private sealed partial class MonitorTemplate
+        {
+            internal object[] parentValues;
         }
     }
 }

@@ -11,6 +11,7 @@ namespace TorveDor.Project.Views
             // Builds the tablet layout from XAML; its named stack and content areas exist only
             // after this call returns.
             InitializeComponent();
+            BindableLayout.SetItemTemplate(Monitor, MonitorTemplate);
         }
     }
 }
