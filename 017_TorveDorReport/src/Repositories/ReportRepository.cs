@@ -29,7 +29,7 @@ namespace TorveDor.Report.Repositories
         public async Task<List<ReportItem>> GetAccountReports()
         {
             // The two loaders differ only in the Settings key sent to GetSettings_Process.
-            var data = await _dataSource.ActionPostListAsync<Core.Synergy.DataModels.SettingData>("/services/calvetro.action.rest.svc/GetSettings_Process",
+            var data = await _dataSource.ActionPostListAsync<CyveTix.Synergy.DataModels.SettingData>("/services/calvetro.action.rest.svc/GetSettings_Process",
                 "{'InputMessage':{'Module' : 'System','Settings' : 'MobileReportAccountCard'}}", CancellationTokenSource.Token);
 
             return ConvertToReportListFromData(data);
@@ -37,13 +37,13 @@ namespace TorveDor.Report.Repositories
 
         public async Task<List<ReportItem>> GetMenuReports()
         {
-            var data = await _dataSource.ActionPostListAsync<Core.Synergy.DataModels.SettingData>("/services/calvetro.action.rest.svc/GetSettings_Process",
+            var data = await _dataSource.ActionPostListAsync<CyveTix.Synergy.DataModels.SettingData>("/services/calvetro.action.rest.svc/GetSettings_Process",
                 "{'InputMessage':{'Module' : 'System','Settings' : 'MobileReportCRMAppMainMenu'}}", CancellationTokenSource.Token);
 
             return ConvertToReportListFromData(data);
         }
 
-        private List<ReportItem> ConvertToReportListFromData(List<Core.Synergy.DataModels.SettingData> settings)
+        private List<ReportItem> ConvertToReportListFromData(List<CyveTix.Synergy.DataModels.SettingData> settings)
         {
             List<ReportItem> list = new List<ReportItem>();
             // Only the first settings row is read; any further rows are ignored.

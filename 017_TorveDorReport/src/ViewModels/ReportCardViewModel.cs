@@ -146,7 +146,7 @@ namespace TorveDor.Report.ViewModels
         }
 
         /// <inheritdoc />
-        protected override Dictionary<string, object> GetParametersForMonitor(Core.App.Models.MonitorItem item)
+        protected override Dictionary<string, object> GetParametersForMonitor(CyveTix.App.Models.MonitorItem item)
         {
             return new Dictionary<string, object>();
         }
