@@ -13,6 +13,18 @@ namespace CyveTix.Synergy.Controls.CellModels
     {
         private string _value;
 
+        /// <summary>
+        /// A cell with no property; the caller sets Name, Caption, Value and IsEnabled.
+        /// </summary>
+        public ValueCellModel() : base(null, null)
+        {
+        }
+
+        public ValueCellModel(IEntityProperty prop, bool searchMode) : this(prop)
+        {
+            SearchMode = searchMode;
+        }
+
         public ValueCellModel(IEntityProperty prop) : base(prop, null)
         {
             // A null property leaves every field unset.
@@ -23,6 +35,11 @@ namespace CyveTix.Synergy.Controls.CellModels
             Value = prop.ToString();
             IsEnabled = NavigationService.CanNavigateToEntity(prop.Entity);
         }
+
+        /// <summary>
+        /// Set for a value that is looked up by searching, such as the managers' cost center.
+        /// </summary>
+        public bool SearchMode { get; }
 
         public string Value
         {
