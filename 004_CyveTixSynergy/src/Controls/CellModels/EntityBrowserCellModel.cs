@@ -50,12 +50,16 @@ namespace CyveTix.Synergy.Controls.CellModels
 			// Refresh runs before the commands exist, so it must not depend on them.
 			Refresh();
 			BrowserTappedCommand = new Command(HandleBrowserTapped);
-			ClearCommand = new Command(HandleClearCommand);
+			ClearCommand = new Command(Clear);
 		}
 
 		public ICommand ClearCommand { get; }
 		
-		private void HandleClearCommand()
+		/// <summary>
+		/// Empties the property, as the clear button does; dependent fields clear each other this
+		/// way.
+		/// </summary>
+		public void Clear()
 		{
 			Property.Clear();
 			BrowseDescription = string.Empty;
@@ -154,6 +158,15 @@ namespace CyveTix.Synergy.Controls.CellModels
 				if (row != null)
 					vm.SetBrowserValue(row);
 			}
+		}
+
+		/// <summary>
+		/// Fills an empty field when the lookup offers a single row; a value already set is kept.
+		/// </summary>
+		public void PresetValue()
+		{
+			if (Property.IsEmpty())
+				DoPrefetch();
 		}
 
 		public void ResetSearch()
