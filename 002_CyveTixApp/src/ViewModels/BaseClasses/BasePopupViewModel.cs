@@ -18,6 +18,19 @@ namespace CyveTix.App.ViewModels.BaseClasses
     {
         private Func<bool, Task> _closeAction;
         private Action<double, double> _sizeAction;
+        private bool _closeWhenBackgroundIsClicked = true;
+        private bool _allowCloseViaHardwareBack = true;
+
+        /// <summary>
+        /// Set while the view model closes the popup itself: Close then only calls OnBeforeClose,
+        /// and neither a tap on the background nor the hardware back closes the popup.
+        /// </summary>
+        protected bool _noDefaultClose;
+
+        /// <summary>
+        /// Set when the popup is shown as a flyout rather than as a drawer.
+        /// </summary>
+        protected bool _isFlyout;
 
         protected BasePopupViewModel()
         {
@@ -60,21 +73,30 @@ namespace CyveTix.App.ViewModels.BaseClasses
 
         public LayoutOptions VerticalContentAlignment { get; set; } = LayoutOptions.FillAndExpand;
 
-        public bool CloseWhenBackgroundIsClicked { get; set; } = true;
+        public bool CloseWhenBackgroundIsClicked
+        {
+            get => _closeWhenBackgroundIsClicked && !_noDefaultClose;
+            set => _closeWhenBackgroundIsClicked = value;
+        }
 
         public bool CanBeClosedViaSwipeDown { get; set; }
 
-        public bool AllowCloseViaHardwareBack { get; set; } = true;
+        public bool AllowCloseViaHardwareBack
+        {
+            get => _allowCloseViaHardwareBack && !_noDefaultClose;
+            set => _allowCloseViaHardwareBack = value;
+        }
 
         public bool IsOpen => _closeAction != null;
 
         /// <summary>
         /// Set by the navigation service when the popup is shown.
         /// </summary>
-        public void SetPopupHost(Func<bool, Task> closeAction, Action<double, double> sizeAction)
+        public void SetPopupHost(Func<bool, Task> closeAction, Action<double, double> sizeAction, bool isFlyout = false)
         {
             _closeAction = closeAction;
             _sizeAction = sizeAction;
+            _isFlyout = isFlyout;
         }
 
         /// <summary>
@@ -111,6 +133,11 @@ namespace CyveTix.App.ViewModels.BaseClasses
             }
 
             OnBeforeClose();
+            if (_noDefaultClose)
+            {
+                return;
+            }
+
             _closeAction = null;
             await closeAction(animated);
             Destroy();
