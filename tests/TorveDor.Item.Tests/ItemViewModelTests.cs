@@ -222,6 +222,7 @@ public class ItemViewModelTests
             MonitorItems = new List<MonitorItem> { documents, requests }
         };
         card.Attach(null);
+        card.MonitorTapCommand.Execute(card.MonitorCells[0]);
         card.MonitorTapCommand.Execute(card.MonitorCells[1]);
 
         Assert.Equal(new[] { "item P-2", "opened P-2" }, _repository.Calls);
