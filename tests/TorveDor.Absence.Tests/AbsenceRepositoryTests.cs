@@ -27,6 +27,7 @@ public class FakeApplicationInfo : DispatchProxy
         var settings = ((FakeApplicationInfo)(object)info).Settings;
         settings.Add(new SynergySetting { Name = "VacationRequestType", Value = vacationRequestType });
         settings.Add(new SynergySetting { Name = "SickRequestType", Value = sickRequestType });
+        settings.Add(new SynergySetting { Name = "ViewHourDay", Value = false });
         return info;
     }
 
