@@ -65,11 +65,11 @@ namespace CyveTix.App.Droid.ControlRenderers
 			}
 		}
 
-		private PaintDrawable GetBox(Color color, int cornerRadius)
+		private PaintDrawable GetBox(Color color, double cornerRadius)
 		{
 			var box = new PaintDrawable(color.ToAndroid());
 			// CornerRadius is taken in dp and converted to pixels for the drawable.
-			box.SetCornerRadius(DroidUtilities.DpToPixels(Context, cornerRadius));
+			box.SetCornerRadius(DroidUtilities.DpToPixels(Context, (int)cornerRadius));
 			return box;
 		}
 	}

@@ -1,0 +1,9 @@
+// Stands in for Xamarin.Essentials' Platform, of which the Android renderers use only AppContext:
+// the application's Android Context, here the one the Android stand-in keeps.
+namespace Xamarin.Essentials
+{
+    public static class Platform
+    {
+        public static Android.Content.Context AppContext => Android.App.Application.Context;
+    }
+}
