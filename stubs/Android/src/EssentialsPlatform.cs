@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Essentials' Platform, of which the Android renderers use only AppContext:
+// Stands in for Xamarin.Essentials' Platform on Android, of which the renderers use only AppContext:
 // the application's Android Context, here the one the Android stand-in keeps.
 namespace Xamarin.Essentials
 {
