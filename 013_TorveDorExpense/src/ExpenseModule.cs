@@ -20,7 +20,7 @@ namespace TorveDor.Expense
             registrator.RegisterViewModel<IExpenseListViewModel, ExpenseListViewModel, ExpenseListView>();
             // Keyed "Expense": the open-in handler resolves the loader by this calvetro key, so both
             // strings must stay the same.
-            registrator.Register<IEntityLoader<System.Guid>, ExpenseRequestLoader>("Expense");
+            registrator.Register<IEntityLoader<System.Guid>, ExpenseRequestLoader>(serviceKey: "Expense");
             registrator.Register<CyveTix.App.Interfaces.IOpenInHandler, ExpenseOpenInHandler>();
         }
     }

@@ -18,10 +18,10 @@ namespace TorveDor.Expense
     /// </summary>
     public class ExpenseOpenInHandler : IOpenInHandler
     {
-        private readonly Core.Synergy.Interfaces.IApplicationInfo _applicationInfo;
+        private readonly CyveTix.Synergy.Interfaces.IApplicationInfo _applicationInfo;
         private readonly INavigationService _navigationService;
 
-        public ExpenseOpenInHandler(INavigationService navigationService, Core.Synergy.Interfaces.IApplicationInfo applicationInfo)
+        public ExpenseOpenInHandler(INavigationService navigationService, CyveTix.Synergy.Interfaces.IApplicationInfo applicationInfo)
         {
             _applicationInfo = applicationInfo;
             _navigationService = navigationService;

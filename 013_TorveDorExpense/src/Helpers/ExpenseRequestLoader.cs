@@ -42,7 +42,7 @@ namespace TorveDor.Expense.Helpers
                 }
                 else
                 {
-                    var entity = IoC.Container.Resolve<Core.App.Models.ICalvetroEntity>("Expense");
+                    var entity = IoC.Container.Resolve<CyveTix.App.Models.ICalvetroEntity>("Expense");
                     return entity?.CardConfiguration?.Interface;
                 }
             }

@@ -3,18 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
-using CyveTix.App.Cells.ViewModels;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.App.Models;
-using CyveTix.App.Properties;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.App.Views.Base;
 using CyveTix.Helpers;
-using CyveTix.Logging;
 using CyveTix.Models;
-using CyveTix.Synergy.Attributes;
 using CyveTix.Synergy.DataModels;
 using TorveDor.Expense.Views;
 using TorveDor.Request.Models;
@@ -282,7 +277,7 @@ namespace TorveDor.Expense.ViewModels {
             // Logged before navigating, so the tap is recorded even if navigation fails.
             AnalyticsCore.SendEvent(AnalyticsScreenName, "EditTapped");
             _navigationService.NavigateTo<INewExpenseClaimViewModel>(
-                new RequestNavigationParameter(CurrentRequest.RequestId, CardMode.Edit), isLoaderNeeded: true
+                new RequestNavigationParameter(CurrentRequest.RequestId, CardMode.Edit)
             );
         }
     }

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using DryIoc;
 using CyveTix.App;
-using CyveTix.App.Cells.ViewModels;
 using CyveTix.App.Constants;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
@@ -14,13 +13,11 @@ using CyveTix.App.Models;
 using CyveTix.Exceptions;
 using CyveTix.Helpers;
 using CyveTix.Helpers.Collections;
-using CyveTix.Logging;
 using CyveTix.Synergy.Interfaces;
 using TorveDor.Expense.Cells.CellModels;
 using TorveDor.Expense.Repositories;
 using TorveDor.Expense.Views;
 using TorveDor.Request.Controls.ViewModels;
-using TorveDor.Request.Cells.ViewModels;
 using TorveDor.Request.Models;
 using TorveDor.Request.ViewModels;
 using TorveDor.Request.Views;
@@ -356,7 +353,7 @@ namespace TorveDor.Expense.ViewModels {
                     var type = await loader.LoadNewEntityCard(new List<object> { requestTypeProperty }, "Expense");
                     // A null result means no card was produced, and the user stays on the list.
                     if (type != null) {
-                        await _navigationService.NavigateTo(type.Item1, new RequestNavigationParameter(type.Item2, CardMode.Edit), isLoaderNeeded: true);
+                        await _navigationService.NavigateTo(type.Item1, new RequestNavigationParameter(type.Item2, CardMode.Edit));
                     }
                 } catch (CalvetroAuthenticationException ex) {
                     await Utilities.HandleAuthenticationException(ex);
@@ -387,7 +384,7 @@ namespace TorveDor.Expense.ViewModels {
                 AnalyticsCore.SendEvent(AnalyticsScreenName, "ItemTapped");
                 try {
                     var type = await loader.LoadEntityCard(cell.RequestId);
-                    await _navigationService.NavigateTo(type, new RequestNavigationParameter(cell.RequestId, CardMode.View), isLoaderNeeded: true);
+                    await _navigationService.NavigateTo(type, new RequestNavigationParameter(cell.RequestId, CardMode.View));
                 }
                 catch (CalvetroAuthenticationException e) {
                     await Utilities.HandleAuthenticationException(e);

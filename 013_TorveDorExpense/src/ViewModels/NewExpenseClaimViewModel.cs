@@ -40,7 +40,7 @@ namespace TorveDor.Expense.ViewModels
             IExpenseRepository expenseRepository,
             IMediaHandler mediaHandler) : base(navigationService, requestRepository, mediaHandler)
         {
-            Mode = CardMode.CreateEdit;
+            Mode = CardMode.Edit;
             IsNavigationBarVisible = false;
             // Loading stays on until the base view model has loaded the request and prepared its
             // properties.
@@ -175,7 +175,7 @@ namespace TorveDor.Expense.ViewModels
                     var p = (RequestProperty<string>)prop;
                     DescriptionField = new TextCellModel(p, _page);
                 }
-                else if (nameof(CurrentRequest.Amount).Equals(prop.Name, StringComparison.OrdinalIgnoreCase))
+                else if ("Amount".Equals(prop.Name, StringComparison.OrdinalIgnoreCase))
                 {
                     // The cast assumes the Amount property is typed as double?.
                     _amount = (RequestProperty<double?>)prop;

@@ -1,0 +1,6 @@
+namespace TorveDor.Expense.ViewModels
+{
+    public interface INewExpenseClaimViewModel
+    {
+    }
+}
