@@ -2,6 +2,7 @@ using CyveTix.App;
 using CyveTix.App.Constants;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
+using CyveTix.Synergy;
 using Calvetro.Expenses.Helpers;
 using TorveDor.Account;
 using TorveDor.Account.Constants;
@@ -27,7 +28,7 @@ using Xamarin.Forms.Xaml;
 [assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 namespace Calvetro.Expenses
 {
-    public partial class App : CalvetroApplication
+    public partial class App : SynergyApplication
     {
         /// <summary>
         /// ExpensesApplicationInfo is handed to the shared core before any XAML or container setup
@@ -35,10 +36,7 @@ namespace Calvetro.Expenses
         /// </summary>
         public App(PlatformSetup setup) : base(setup, new ExpensesApplicationInfo())
         {
-            // App.xaml resources are loaded before Init, so they exist during container setup.
             InitializeComponent();
-
-            Init(IoC.Container);
         }
 
         protected override Dictionary<string, string> ProvideTerms()

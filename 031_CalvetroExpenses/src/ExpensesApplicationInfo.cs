@@ -12,7 +12,7 @@ namespace Calvetro.Expenses
     /// Module registration: one menu entry leading to the expense list, plus the identity, version
     /// and back-office settings the host reads.
     /// </summary>
-    public class ExpensesApplicationInfo : ApplicationInfo
+    public class ExpensesApplicationInfo : CyveTix.Synergy.Models.ApplicationInfo
     {
         public override void BuildMenu()
         {
@@ -41,7 +41,11 @@ namespace Calvetro.Expenses
         /// </summary>
         public override double MinimumVersion => 252;
 
-        public override string AnalyticsProperty => "UA-00000000-0";
+        public override string AndroidAnalyticsProperty => "UA-00000000-0";
+
+        public override string iOSAnalyticsProperty => "UA-00000000-0";
+
+        public override string UWPAnalyticsProperty => "UA-00000000-0";
 
         public override string ApplicationGlyph => "";
 

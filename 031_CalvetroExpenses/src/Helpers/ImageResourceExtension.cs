@@ -19,7 +19,7 @@ namespace Calvetro.Expenses.Helpers
 				return null;
 			}
 
-            return ImageSource.FromResource(Source, null);
+            return ImageSource.FromResource(Source, (System.Reflection.Assembly)null);
         }
     }
 }
