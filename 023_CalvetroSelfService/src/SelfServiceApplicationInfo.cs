@@ -1,10 +1,8 @@
 using Calvetro.SelfService.Constants;
-using Calvetro.SelfService.Resources;
 using CyveTix.App;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
 using CyveTix.App.Models;
-using CyveTix.App.Preferences;
 using CyveTix.App.ViewModels;
 using CyveTix.Synergy.Interfaces;
 using CyveTix.Synergy.Models;
@@ -22,6 +20,7 @@ using TorveDor.Absence.ViewModels;
 using Calvetro.SelfService.ViewModels;
 using TorveDor.Request.Helpers;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace Calvetro.SelfService
 {
@@ -61,9 +60,9 @@ namespace Calvetro.SelfService
         /// <summary>
         /// The base reset runs first, then the social module's database is reset as well.
         /// </summary>
-        public override void ResetData()
+        public override async Task ResetData()
         {
-            base.ResetData();
+            await base.ResetData();
             SocialModule.ResetDatabase();
         }
 

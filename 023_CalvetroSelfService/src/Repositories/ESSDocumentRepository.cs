@@ -1,5 +1,3 @@
-using CyveTix.Authentication;
-using CyveTix.DataModels;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using CyveTix.Repositories;
@@ -7,7 +5,6 @@ using CyveTix.Synergy.Interfaces;
 using TorveDor.Document.DataModels;
 using TorveDor.Document.Models;
 using TorveDor.Document.Repositories;
-using Calvetro.SelfService.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;

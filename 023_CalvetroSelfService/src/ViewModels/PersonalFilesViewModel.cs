@@ -8,7 +8,6 @@ using CyveTix.App.Helpers;
 using CyveTix.Exceptions;
 using TorveDor.Document.ViewModels;
 using CyveTix.App.Models;
-using CyveTix.Localization;
 using Calvetro.SelfService.Repositories;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.ViewModels.BaseClasses;
