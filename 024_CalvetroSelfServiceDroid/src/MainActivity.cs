@@ -3,6 +3,7 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
+using Android.Runtime;
 using CyveTix.App;
 using Android.Views;
 using CyveTix.App.Droid;
