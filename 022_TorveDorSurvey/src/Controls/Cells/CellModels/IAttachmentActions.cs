@@ -1,3 +1,4 @@
+using TorveDor.Request.Controls.Cells.CellModels;
 using TorveDor.Survey.Repositories;
 
 namespace TorveDor.Survey.Controls.Cells.CellModels
