@@ -17,6 +17,7 @@ using TorveDor.Expense.Constants;
 using TorveDor.Expense.ViewModels;
 using TorveDor.Item.Constants;
 using TorveDor.Item.ViewModels;
+using TorveDor.Opportunity.ViewModels;
 using TorveDor.Project.Constants;
 using TorveDor.Project.ViewModels;
 using TorveDor.Report.Constants;
@@ -29,6 +30,7 @@ using TorveDor.Social.Constants;
 using TorveDor.Social.ViewModels;
 using TorveDor.Survey.Constants;
 using TorveDor.Survey.ViewModels;
+using Calvetro.SelfService.ViewModels;
 using Calvetro.Synergy.Constants;
 using Calvetro.Synergy.ViewModels;
 

@@ -20,6 +20,6 @@ namespace Calvetro.Synergy.Repositories
         /// <summary>
         /// Fetches a single request by its identifier instead of a page.
         /// </summary>
-        Task<Modules.Request.Models.Request> GetRequest(Guid requestId);
+        Task<TorveDor.Request.Models.Request> GetRequest(Guid requestId);
     }
 }

@@ -5,7 +5,6 @@ using CyveTix.Helpers;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Repositories;
 using TorveDor.Account.Models.Contacts;
-using Calvetro.Synergy.Models;
 
 namespace Calvetro.Synergy.Repositories
 {

@@ -12,7 +12,6 @@ using CyveTix.App.ViewModels.BaseClasses;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Models;
 using CyveTix.Synergy.DataSources;
-using CyveTix.Synergy.DataSources.Interfaces;
 using Calvetro.Synergy.Constants;
 using Xamarin.Forms;
 using CyveTix.App.Models;

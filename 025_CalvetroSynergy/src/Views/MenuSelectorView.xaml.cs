@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Calvetro.Synergy.Views
 {
-	[XamlFilePath("Views\\MenuSelectorView.xaml")]
 	public partial class MenuSelectorView : ContentView
 	{
 		public MenuSelectorView()

@@ -1,6 +1,6 @@
 using CyveTix.Helpers;
 
-namespace ObvoDex.DataSources
+namespace Calvetro.Synergy.DataSources
 {
     /// <summary>
     /// Stored preferences for Synergy screens.

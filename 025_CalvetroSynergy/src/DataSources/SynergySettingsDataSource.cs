@@ -1,7 +1,7 @@
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 
-namespace ObvoDex.DataSources
+namespace Calvetro.Synergy.DataSources
 {
     public class SynergySettingsDataSource : ISynergySettingsDataSource
     {
