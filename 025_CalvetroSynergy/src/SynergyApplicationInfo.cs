@@ -29,6 +29,7 @@ using TorveDor.Social.Constants;
 using TorveDor.Social.ViewModels;
 using TorveDor.Survey.Constants;
 using TorveDor.Survey.ViewModels;
+using TorveDor.Opportunity.ViewModels;
 using Calvetro.Synergy.Constants;
 using Calvetro.Synergy.ViewModels;
 

@@ -16,5 +16,6 @@ namespace TorveDor.Opportunity.Constants
         public static string Account = "TorveDor.Opportunity.Assets.Icons.Account.svg";
         public static string Owner = "TorveDor.Opportunity.Assets.Icons.Owner.svg";
         public static string Request = "TorveDor.Opportunity.Assets.Icons.Request.svg";
+        public static string Remark = "TorveDor.Opportunity.Assets.Icons.Remark.svg";
     }
 }

@@ -3,7 +3,7 @@ using System;
 namespace TorveDor.Opportunity.DataModels
 {
     /// <summary>
-    /// Service shape of an OpportunityAccount row. Property names must match the service fields.
+    /// Account that appears as a competitor.
     /// </summary>
     public class CompetitorListItemData
     {

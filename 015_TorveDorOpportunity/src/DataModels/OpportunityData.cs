@@ -1,11 +1,10 @@
 using System;
-using CyveTix.Helpers;
 
 namespace TorveDor.Opportunity.DataModels
 {
     /// <summary>
-    /// Service shape of an Opportunity entity. Property names must match the service fields, since
-    /// they are bound by name.
+    /// Full opportunity record; LostReason pairs with LostReasonDescription, and LostTo with
+    /// LostToName.
     /// </summary>
     public class OpportunityData
     {
@@ -19,6 +18,9 @@ namespace TorveDor.Opportunity.DataModels
 
         public string Currency { get; set; }
 
+        /// <summary>
+        /// Planned amount as a float, alongside Currency.
+        /// </summary>
         public float PlannedAmountFC { get; set; }
 
         public string AccountID { get; set; }
@@ -39,6 +41,9 @@ namespace TorveDor.Opportunity.DataModels
 
         public DateTime? FollowUpDate { get; set; }
 
+        /// <summary>
+        /// Held as a string, unlike the integer ID.
+        /// </summary>
         public string ActiveRequestID { get; set; }
 
         public string LostReason { get; set; }
@@ -48,6 +53,5 @@ namespace TorveDor.Opportunity.DataModels
         public string LostTo { get; set; }
 
         public string LostToName { get; set; }
-
     }
 }

@@ -3,8 +3,7 @@ using System;
 namespace TorveDor.Opportunity.DataModels
 {
     /// <summary>
-    /// Service shape of an OpportunityList row. RequestID is a GUID in text form, or null for a
-    /// plain opportunity.
+    /// Summary row for the opportunity list; OpportunityID may be null.
     /// </summary>
     public class OpportunityListItemData
     {
@@ -24,6 +23,9 @@ namespace TorveDor.Opportunity.DataModels
 
         public string Description { get; set; }
 
+        /// <summary>
+        /// Nullable double here, whereas OpportunityData uses a non-nullable float.
+        /// </summary>
         public double? Amount { get; set; }
 
         public string CurrencyCode { get; set; }
@@ -35,6 +37,5 @@ namespace TorveDor.Opportunity.DataModels
         public string OwnerName { get; set; }
 
         public string RequestID { get; set; }
-
     }
 }

@@ -1,11 +1,12 @@
 namespace TorveDor.Opportunity.DataModels
 {
     /// <summary>
-    /// Service shape of an OpportunityReason row.
+    /// Code and description pair for a lost reason.
     /// </summary>
     public class ReasonListItemData
     {
         public string Code { get; set; }
+
         public string Description { get; set; }
     }
 }

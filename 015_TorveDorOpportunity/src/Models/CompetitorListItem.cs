@@ -3,12 +3,11 @@ using System;
 namespace TorveDor.Opportunity.Models
 {
     /// <summary>
-    /// A competing account linked to an opportunity.
+    /// Account that competes on an opportunity.
     /// </summary>
     public class CompetitorListItem
     {
-        public Guid AccountId { get; set; }
-
-        public string AccountName { get; set; }
+        public Guid AccountId { get; set; }        
+        public string AccountName { get; set; }      
     }
 }

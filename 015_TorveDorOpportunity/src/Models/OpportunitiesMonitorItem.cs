@@ -5,19 +5,30 @@ using System;
 namespace TorveDor.Opportunity.Models
 {
     /// <summary>
-    /// Monitor item whose settings live in the base Parameters dictionary. A missing key reads as a
-    /// default value.
+    /// Monitor settings for an opportunity list, kept in the Parameters dictionary.
     /// </summary>
     public class OpportunitiesMonitorItem : MonitorItem
     {
-        public Enums.OpportunityStatus OpportunityGroupType
+        /// <summary>
+        /// Determines if we're showing open(upcoming) (default) or closed(history) opportunities
+        /// </summary>
+        public OpportunityStatus OpportunityGroupType
         {
             get
             {
-                // Defaults to Open when no group type is stored. A stored value of another type
-                // makes the cast throw.
-                return Parameters.ContainsKey(MonitorParameters.OpportunityGroupType) ? (Enums.OpportunityStatus) Parameters[MonitorParameters.OpportunityGroupType] : Enums.OpportunityStatus.Open;
+                // Falls back to Open when no group type has been stored.
+                if (Parameters.ContainsKey(MonitorParameters.OpportunityGroupType))
+                {
+                    return (OpportunityStatus)Parameters[MonitorParameters.OpportunityGroupType];
+                }
+                else
+                {
+                    return OpportunityStatus.Open;
+                }
             }
+
+            // Adds the key on first set and overwrites it afterwards, so a duplicate key is never
+            // added.
             set
             {
                 if (Parameters.ContainsKey(MonitorParameters.OpportunityGroupType))
@@ -31,12 +42,21 @@ namespace TorveDor.Opportunity.Models
             }
         }
 
+        /// <summary>
+        /// Guid.Empty when no account is stored, meaning no account filter.
+        /// </summary>
         public Guid AccountId
         {
             get
             {
-                // Guid.Empty when no account is stored.
-                return Parameters.ContainsKey(MonitorParameters.AccountId) ? (Guid) Parameters[MonitorParameters.AccountId] : Guid.Empty;
+                if (Parameters.ContainsKey(MonitorParameters.AccountId))
+                {
+                    return (Guid)Parameters[MonitorParameters.AccountId];
+                }
+                else
+                {
+                    return Guid.Empty;
+                }
             }
 
             set
@@ -52,14 +72,20 @@ namespace TorveDor.Opportunity.Models
             }
         }
 
-
+        /// <summary>
+        /// The stored value is parsed from its text, so it may be held as a number or a string; 0
+        /// when absent.
+        /// </summary>
         public int Resource
         {
             get
             {
-                // Parsed through its string form, so the stored value can be an int or a numeric
-                // string. A missing key gives 0. Non-numeric text makes Parse throw.
-                return Parameters.ContainsKey(MonitorParameters.Resource) ? int.Parse($"{Parameters[MonitorParameters.Resource]}") : 0;
+                if (Parameters.ContainsKey(MonitorParameters.Resource))
+                {
+                    // A key present with a null value makes int.Parse throw.
+                    return int.Parse(Parameters[MonitorParameters.Resource]?.ToString());
+                }
+                return default;
             }
 
             set

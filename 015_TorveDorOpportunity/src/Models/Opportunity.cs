@@ -1,58 +1,38 @@
+using System;
+
 namespace TorveDor.Opportunity.Models
 {
-    using System;
-
     /// <summary>
-    /// Opportunity record that the edit screen loads into its fields and then changes in place
-    /// before it is sent to the repository.
+    /// Full opportunity as edited and saved by the repository.
     /// </summary>
     public class Opportunity
     {
-        /// <summary>
-        /// Reference to the BusinessCaseCode or OutgoingOrder.
-        /// </summary>
-        public string SAOrderId { get; set; }
-
-        /// <summary>
-        /// The OrderNumber of the BusinessCase or OutgoingOrder.
-        /// (already rendered to be more user friendly)
-        /// </summary>
-        public string SAOrderDescription { get; set; }
-
-        /// <summary>
-        /// The target entity
-        /// </summary>
-        public ReferencedOrderEntityCode SAOrderKey { get; set; }
-
-        public string OpportunityCode { get; set; }
-
+        public int Id { get; set; }
+        public string StageDescription { get; set; }
         public string Description { get; set; }
-
-        public int Status { get; set; }
-
-        public string Remarks { get; set; }
-
-        public DateTime CreatedAt { get; set; }
-
         public DateTime? PlannedEndDate { get; set; }
-
-        public string CurrencyCode { get; set; }
-
-        public float PlannedAmount { get; set; }
-
-        /// <summary>
-        /// Currency code that the amount cell shows next to PlannedAmountFC.
-        /// </summary>
         public string Currency { get; set; }
-
         /// <summary>
-        /// The edit screen shows and saves this amount, not PlannedAmount. It is stored as a float,
-        /// so the double the editor holds is narrowed on save.
+        /// Planned amount in the opportunity's currency.
         /// </summary>
         public float PlannedAmountFC { get; set; }
-
+        public string AccountID { get; set; }
+        public string AccountName { get; set; }
+        public string AccountType { get; set; }
+        public string Owner { get; set; }
+        public string DealStatus { get; set; }
+        public string Remarks { get; set; }
+        public DateTime? DealLostDate { get; set; }
+        public DateTime? DealWonDate { get; set; }
         public DateTime? FollowUpDate { get; set; }
+        /// <summary>
+        /// Set from the query that requests the active request id.
+        /// </summary>
+        public string ActiveRequestID { get; set; }
 
-        public string FollowUpCode { get; set; }
+        public String LostReason { get; set; }
+        public String LostReasonDescription { get; set; }
+        public String LostTo { get; set; }
+        public String LostToName { get; set; }     
     }
 }

@@ -1,19 +1,12 @@
 using CyveTix.App.Models;
-using TorveDor.Opportunity.Helpers;
 
 namespace TorveDor.Opportunity.Models
 {
     /// <summary>
-    /// Entity descriptor that identifies this module's records as "Opportunity".
+    /// Names the Opportunity entity for shared entity handling.
     /// </summary>
     public sealed class OpportunityEntity : CalvetroEntity
     {
-        public override string EntityName
-        {
-            get
-            {
-                return "Opportunity";
-            }
-        }
+        public override string EntityName => "Opportunity";
     }
 }

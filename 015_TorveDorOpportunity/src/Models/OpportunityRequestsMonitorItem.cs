@@ -4,7 +4,7 @@ using System;
 namespace TorveDor.Opportunity.Models
 {
     /// <summary>
-    /// Monitor item for opportunity requests, stored in the base Parameters dictionary.
+    /// Monitor settings for an opportunity's requests, with its account.
     /// </summary>
     public class OpportunityRequestsMonitorItem : MonitorItem
     {
@@ -12,9 +12,12 @@ namespace TorveDor.Opportunity.Models
         {
             get
             {
-                // Parsed through its string form. A missing key gives 0. Non-numeric text makes
-                // Parse throw.
-                return Parameters.ContainsKey(MonitorParameters.OpportunityID) ? int.Parse($"{Parameters[MonitorParameters.OpportunityID]}") : 0;
+                if (Parameters.ContainsKey(MonitorParameters.OpportunityID))
+                {
+                    // 0 when absent; a null or non-numeric stored value makes int.Parse throw.
+                    return int.Parse(Parameters[MonitorParameters.OpportunityID]?.ToString());
+                }
+                return default;
             }
 
             set
@@ -30,12 +33,19 @@ namespace TorveDor.Opportunity.Models
             }
         }
 
-        public string OpportunityDescription 
-        { 
+        public string OpportunityDescription
+        {
             get
             {
-                // Empty string when missing. A stored null value would throw on ToString.
-                return Parameters.ContainsKey(MonitorParameters.OpportunityDescription) ? Parameters[MonitorParameters.OpportunityDescription].ToString() : string.Empty;
+                if (Parameters.ContainsKey(MonitorParameters.OpportunityDescription))
+                {
+                    // A key stored with a null value throws here.
+                    return Parameters[MonitorParameters.OpportunityDescription].ToString();
+                }
+                else
+                {
+                    return string.Empty;
+                }
             }
 
             set
@@ -55,8 +65,15 @@ namespace TorveDor.Opportunity.Models
         {
             get
             {
-                // Guid.Empty when no account is stored.
-                return Parameters.ContainsKey(MonitorParameters.AccountId) ? (Guid)Parameters[MonitorParameters.AccountId] : Guid.Empty;
+                if (Parameters.ContainsKey(MonitorParameters.AccountId))
+                {
+                    // The stored value must be a Guid, or the cast throws.
+                    return (Guid)Parameters[MonitorParameters.AccountId];
+                }
+                else
+                {
+                    return Guid.Empty;
+                }
             }
 
             set
@@ -72,13 +89,22 @@ namespace TorveDor.Opportunity.Models
             }
         }
 
+        /// <summary>
+        /// Unlike the description, this returns null rather than empty when absent.
+        /// </summary>
         public string AccountName
         {
             get
             {
-                // Unlike OpportunityDescription, a missing name reads as null, not as an empty
-                // string.
-                return Parameters.ContainsKey(MonitorParameters.AccountName) ? Parameters[MonitorParameters.AccountName].ToString() : null;
+                if (Parameters.ContainsKey(MonitorParameters.AccountName))
+                {
+                    // A key stored with a null value throws here.
+                    return Parameters[MonitorParameters.AccountName].ToString();
+                }
+                else
+                {
+                    return null;
+                }
             }
 
             set

@@ -1,7 +1,7 @@
 namespace TorveDor.Opportunity.Models
 {
     /// <summary>
-    /// Loss reason choice. Code and Description are copied from ReasonListItemData.
+    /// Code and text of one reason a deal was lost.
     /// </summary>
     public class ReasonLostListItem
     {

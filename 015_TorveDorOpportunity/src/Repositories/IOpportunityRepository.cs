@@ -1,44 +1,48 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using CyveTix.Synergy;
+using TorveDor.Opportunity.Helpers;
 using TorveDor.Opportunity.Models;
-using Opp = TorveDor.Opportunity.Models.Opportunity;
+using CyveTix.Repositories;
 
 namespace TorveDor.Opportunity.Repositories
 {
     /// <summary>
-    /// Data access for deals. Every list method returns an empty list, never null, when the service
-    /// gives no data.
+    /// Opportunities use int ids, but account lookup takes a Guid account id and person lookup an
+    /// int person id.
     /// </summary>
-    public interface IOpportunityRepository
+    public interface IOpportunityRepository : IBaseRepository
     {
-        Task<List<CompetitorListItem>> GetCompetitorList(int id);
+        Task<List<OpportunityListItem>> GetOpportunityListForAccount(Guid accountId, OpportunityStatus groupBy);
+
+        Task<List<OpportunityListItem>> GetOpportunityListForPerson(int personId, OpportunityStatus groupBy);
 
         /// <summary>
-        /// Continues from the last page loaded by any list or history call, not only by
-        /// GetOpportunityList.
+        /// The sort option is passed as a string, so callers convert the stored sorting setting
+        /// before calling.
+        /// </summary>
+        Task<List<OpportunityListItem>> GetOpportunityList(string sortOption);
+
+        /// <summary>
+        /// Continues the list from GetOpportunityList; use the same sort option or the pages will
+        /// not line up.
         /// </summary>
         Task<List<OpportunityListItem>> GetNextOpportunityList(string sortOption);
-
-        Task<Opp> GetOpportunity(int id);
-
-        Task<List<OpportunityListItem>> GetOpportunityList(string sortOption);
 
         Task<List<OpportunityListItem>> GetOpportunityHistory(string sortOption);
 
         Task<List<OpportunityListItem>> GetNextOpportunityHistory(string sortOption);
 
-        Task<List<OpportunityListItem>> GetOpportunityListForAccount(Guid accountId, Helpers.Enums.OpportunityStatus groupBy);
-
-        Task<List<OpportunityListItem>> GetOpportunityListForPerson(int personId, Helpers.Enums.OpportunityStatus groupBy);
-
         Task<List<ReasonLostListItem>> GetReasonsLost();
 
-        Task UpdateOpportunity(Opp opportunity);
+        Task<List<CompetitorListItem>> GetCompetitorList(int id);
+
+        Task<Models.Opportunity> GetOpportunity(int id);
+
+        Task UpdateOpportunity(Models.Opportunity opportunity);
 
         /// <summary>
-        /// Fire-and-forget: it returns before the log request completes.
+        /// Synchronous and returns nothing, so callers get no completion or failure signal.
         /// </summary>
         void RegisterOpportunityOpened(int id);
     }

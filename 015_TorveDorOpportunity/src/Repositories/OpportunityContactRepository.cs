@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using CyveTix.Constants;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using CyveTix.Repositories;

@@ -1,46 +1,43 @@
+using CyveTix.DataSources.Interfaces;
+using CyveTix.Helpers;
+using CyveTix.Repositories;
+using CyveTix.Synergy.Interfaces;
+using TorveDor.Opportunity.DataModels;
+using TorveDor.Opportunity.Helpers;
+using TorveDor.Opportunity.Models;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
-using CyveTix.Helpers;
-using CyveTix.Extensions;
-using CyveTix.App.Resources;
-using CyveTix.Repositories;
-using CyveTix.Synergy.Interfaces;
-using TorveDor.Opportunity.DataModels;
-using TorveDor.Opportunity.DataSources;
-using TorveDor.Opportunity.Models;
-using CyveTix.DataSources.Interfaces;
-using Opp = TorveDor.Opportunity.Models.Opportunity;
-using TorveDor.Opportunity.Helpers;
 
 namespace TorveDor.Opportunity.Repositories
 {
     /// <summary>
-    /// Reads and writes deals through the REST data source. One instance keeps paging state for the
-    /// user's own list and history, so only one of those can be paged at a time.
+    /// Repository for opportunities, competitors and lost reasons; list paging state is kept per
+    /// instance in _skipToken.
     /// </summary>
-    public class OpportunityRepository : BaseRepository, IOpportunityRepository
+    public class OpportunityRepository : BaseRepository, IOpportunityRepository, IBaseRepository
     {
-
         /// <summary>
-        /// Continuation token from the last GetOpportunityList call. It is overwritten on every
-        /// such call, first pages included, so a "next" call continues whichever list was loaded
-        /// most recently.
+        /// Continuation token from the last list call; only GetOpportunityList stores it, and
+        /// "next" calls reuse it.
         /// </summary>
-        string _skipToken = null;
+        private string _skipToken;
         private readonly ISynergyDataSource _dataSource;
         private readonly IApplicationInfo _applicationInfo;
 
         public OpportunityRepository(ISynergyDataSource dataSource, IApplicationInfo applicationInfo)
         {
-            this._dataSource = dataSource;
-            this._applicationInfo = applicationInfo;
+            _dataSource = dataSource;
+            _applicationInfo = applicationInfo;
         }
 
+        /// <summary>
+        /// Returns the accounts linked to the opportunity with type "C", ordered by name; a null
+        /// response gives an empty list.
+        /// </summary>
         public async Task<List<CompetitorListItem>> GetCompetitorList(int id)
         {
-            // Competitors are the opportunity's account links of type "C", sorted by name.
             var eb = new EndpointBuilder("/services/calvetro.entity.rest.svc/OpportunityAccount")
             {
                 Filters = new List<IFilter>
@@ -48,10 +45,9 @@ namespace TorveDor.Opportunity.Repositories
                     new IntegerFilter("OpportunityID", id),
                     new StringFilter("and", "Type", "C")
                 },
-                OrderBy = $"AccountName",
+                OrderBy = "AccountName"
             };
 
-            // ConvertToCompetitorListFromData turns a null result into an empty list.
             var data = await _dataSource.GetListAsync<CompetitorListItemData>(eb.Build(), CancellationTokenSource.Token);
 
             return ConvertToCompetitorListFromData(data);
@@ -62,18 +58,18 @@ namespace TorveDor.Opportunity.Repositories
             return await GetOpportunityList(sortOption, true);
         }
 
-        public async Task<Opp> GetOpportunity(int id)
+        /// <summary>
+        /// Returns null when the data source yields no entity.
+        /// </summary>
+        public async Task<Models.Opportunity> GetOpportunity(int id)
         {
             var eb = new EndpointBuilder("/services/calvetro.entity.rest.svc/Opportunity");
             eb.Filters.Add(new IntegerFilter("ID", id));
-            // Asks the service to also fill ActiveRequestID on the returned entity.
             eb.Filters.Add(new BoolFilter("and", "GetActiveRequestID", true));
 
-            var opportunityData = await _dataSource.GetEntityAsync<OpportunityData>(eb.Build(), CancellationTokenSource.Token);
+            var data = await _dataSource.GetEntityAsync<OpportunityData>(eb.Build(), CancellationTokenSource.Token);
 
-            // Null when the service returns no entity for this id.
-            return ConvertToOpportunityFromData(opportunityData);
-
+            return ConvertToOpportunityFromData(data);
         }
 
         public async Task<List<OpportunityListItem>> GetOpportunityHistory(string sortOption)
@@ -92,68 +88,66 @@ namespace TorveDor.Opportunity.Repositories
         }
 
         /// <summary>
-        /// Loads one page of 20 undecided deals owned by the current user. The normal list keeps
-        /// deals whose sortOption date is after the first day of last month. History keeps those
-        /// before it. isNext continues from the stored skip token.
+        /// Loads one page of 20 open ("U") deals owned by the current user, sorted descending on
+        /// the field named by sortOption.
         /// </summary>
         private async Task<List<OpportunityListItem>> GetOpportunityList(string sortOption, bool isNext, bool isHistory = false)
         {
-            // Local time, not UTC, so the cut-off follows the device clock.
-            var currentDate = DateTime.Now;
-            var lastMonth = currentDate.AddMonths(-1);
-            // Truncated to the first of the month. On 15 March the cut-off is 1 February.
-            lastMonth = new DateTime(lastMonth.Year, lastMonth.Month, 1);
+            // The date cut-off is the first day of the previous month, e.g. on 15 March it is 1
+            // February; history takes earlier dates, the current list takes later ones.
+            var now = DateTime.Now;
 
             var eb = new EndpointBuilder("/services/calvetro.entity.rest.svc/OpportunityList")
             {
                 Top = 20,
+
                 Filters = new List<IFilter>
                 {
                     new IntegerFilter("OwnerID", _applicationInfo.UserInfo.ResourceId),
                     new StringFilter("and", "DealStatus", "U"),
-                    new DateFilter("and", isHistory ? "lt" : "gt", sortOption, lastMonth)
+                    new DateFilter("and", isHistory ? "lt" : "gt", sortOption, new DateTime(now.Year, now.Month, 1).AddMonths(-1))
                 },
-                OrderBy = $"{sortOption} desc"
+                OrderBy = sortOption + " desc"
             };
 
-            // Only servers above version 253.1 get this flag, so older servers never receive it.
+            // The IncludeEmptyDates filter is only sent to servers above version 253.1.
             if (isHistory && _applicationInfo.ServerInfo.ServerVersion > 253.1)
             {
                 eb.Filters.Add(new BoolFilter("and", "IncludeEmptyDates", true));
             }
 
+            // A first-page call leaves SkipToken unset, so it starts from the top even if an
+            // earlier token is stored.
             if (isNext)
             {
-                // When isNext is false the token is left unset, so a first page always starts from
-                // the top.
                 eb.SkipToken = _skipToken;
             }
+
             var data = await _dataSource.GetListAsync<OpportunityListItemData>(eb.Build(), CancellationTokenSource.Token);
 
-            // Read right after the call, because the data source holds the token of its most
-            // recent list request.
+            // Stored after every call, so a first-page call resets where the next page continues
+            // from.
             _skipToken = _dataSource.SkipToken;
 
             return ConvertToOpportunityListFromData(data);
         }
 
         /// <summary>
-        /// Deals for one account, filtered by the status group. Lost and won deals come first,
-        /// newest first, then open deals by planned end date.
+        /// No Top is set here, so the request is not limited to a page of 20 and no skip token is
+        /// kept.
         /// </summary>
-        async Task<List<OpportunityListItem>> IOpportunityRepository.GetOpportunityListForAccount(Guid accountId, Helpers.Enums.OpportunityStatus groupBy)
+        async Task<List<OpportunityListItem>> IOpportunityRepository.GetOpportunityListForAccount(Guid accountId, OpportunityStatus groupBy)
         {
             var eb = new EndpointBuilder("/services/calvetro.entity.rest.svc/OpportunityList")
             {
                 Filters = new List<IFilter>
                 {
-                    new GuidFilter("AccountID", accountId),
+                    new GuidFilter("AccountID", accountId)
                 },
                 OrderBy = "DealLostDate desc, DealWonDate desc, PlannedEndDate asc"
             };
 
-            // groupBy only adds filters to eb, which is already a reference type, so the ref is
-            // not required for that.
+            // Adds the status filter after the account filter, so it joins with "and".
             SetDealStatusQuery(groupBy, ref eb);
 
             var data = await _dataSource.GetListAsync<OpportunityListItemData>(eb.Build(), CancellationTokenSource.Token);
@@ -162,10 +156,11 @@ namespace TorveDor.Opportunity.Repositories
         }
 
         /// <summary>
-        /// Same query as the account version, keyed on owner instead of account.
+        /// Same query as the account variant, keyed on OwnerID instead of AccountID.
         /// </summary>
-        async Task<List<OpportunityListItem>> IOpportunityRepository.GetOpportunityListForPerson(int personId, Helpers.Enums.OpportunityStatus groupBy)
+        async Task<List<OpportunityListItem>> IOpportunityRepository.GetOpportunityListForPerson(int personId, OpportunityStatus groupBy)
         {
+
             var eb = new EndpointBuilder("/services/calvetro.entity.rest.svc/OpportunityList")
             {
                 Filters = new List<IFilter>
@@ -179,263 +174,242 @@ namespace TorveDor.Opportunity.Repositories
 
             var data = await _dataSource.GetListAsync<OpportunityListItemData>(eb.Build(), CancellationTokenSource.Token);
 
-            return ConvertToOpportunityListFromData(data);
+            return ConvertToOpportunityListFromData(data);            
         }
 
         /// <summary>
-        /// Lost means any status other than "W" (won) or "U" (open). A value outside the three
-        /// cases adds no status filter.
+        /// Lost means neither won ("W") nor open ("U"); any other status adds no filter and returns
+        /// all deals.
         /// </summary>
-        private void SetDealStatusQuery(Helpers.Enums.OpportunityStatus groupBy, ref EndpointBuilder eb)
+        void SetDealStatusQuery(OpportunityStatus groupBy, ref EndpointBuilder eb)
         {
             switch (groupBy)
             {
-                case Helpers.Enums.OpportunityStatus.Lost:
-                    // This overload takes an operator before the field name, unlike the
-                    // three-argument form used for Won and Open.
+                case OpportunityStatus.Lost:
                     eb.Filters.Add(new StringFilter("and", "ne", "DealStatus", "W"));
                     eb.Filters.Add(new StringFilter("and", "ne", "DealStatus", "U"));
                     break;
-                case Helpers.Enums.OpportunityStatus.Won:
+                case OpportunityStatus.Won:
                     eb.Filters.Add(new StringFilter("and", "DealStatus", "W"));
                     break;
-                case Helpers.Enums.OpportunityStatus.Open:
+                case OpportunityStatus.Open:
                     eb.Filters.Add(new StringFilter("and", "DealStatus", "U"));
+                    break;
+                default:
                     break;
             }
         }
 
+        /// <summary>
+        /// Returns the reason codes and descriptions ordered by description.
+        /// </summary>
         async Task<List<ReasonLostListItem>> IOpportunityRepository.GetReasonsLost()
         {
             var eb = new EndpointBuilder("/services/calvetro.entity.rest.svc/OpportunityReason")
             {
-                OrderBy = "Description",
+                OrderBy = "Description"
             };
 
-            var data = await _dataSource.GetListAsync<ReasonListItemData>(eb.Build(), CancellationTokenSource.Token);
+            var reasonsData = await _dataSource.GetListAsync<ReasonListItemData>(eb.Build(), CancellationTokenSource.Token);
 
-            List<ReasonLostListItem> list = new List<ReasonLostListItem>();
+            var reasons = new List<ReasonLostListItem>();
 
-            foreach (var opportunityReason in data)
+            foreach (var reasonData in reasonsData)
             {
-                ReasonLostListItem item = new ReasonLostListItem
+                var reason = new ReasonLostListItem
                 {
-                    Code = opportunityReason.Code,
-                    Description = opportunityReason.Description
+                    Code = reasonData.Code,
+                    Description = reasonData.Description
                 };
 
-                list.Add(item);
+                reasons.Add(reason);
             }
 
-            return list;
+            return reasons;
         }
 
         /// <summary>
-        /// Sends a partial update (merge) for the opportunity. The body is built by hand in the
-        /// single-quoted form the service accepts. Text fields are escaped with EscapeJsonString.
+        /// Builds the merge body by hand; free-text fields have single quotes escaped with a
+        /// backslash so they do not end the quoted value.
         /// </summary>
-        public async Task UpdateOpportunity(Opp opportunity)
+        public async Task UpdateOpportunity(Models.Opportunity opportunity)
         {
-            EndpointBuilder eb = new EndpointBuilder($"/services/calvetro.entity.rest.svc/Opportunity({opportunity.Id})");
+            var eb = new EndpointBuilder(string.Format("/services/calvetro.entity.rest.svc/Opportunity({0})", opportunity.Id));
 
-            // "yyy" formats the year with at least three digits, so 2024 gives "2024-05-31". A
-            // null date is sent as a literal null, which clears the field.
-            string PlannedEndDate = opportunity.PlannedEndDate == null ? "null" :
-                "'" + opportunity.PlannedEndDate.Value.ToString("yyy-MM-dd") + "'";
+            // A null date is sent as an unquoted null so the server clears it.
+            var pStr = opportunity.PlannedEndDate == null ? "null" : "'" + opportunity.PlannedEndDate.Value.ToString("yyy-MM-dd") + "'";
+            var fStr = opportunity.FollowUpDate == null ? "null" : "'" + opportunity.FollowUpDate.Value.ToString("yyy-MM-dd") + "'";
 
-            string FollowUpDate = opportunity.FollowUpDate == null ? "null" :
-                "'" + opportunity.FollowUpDate.Value.ToString("yyy-MM-dd") + "'";
 
-            // Start the query
-            string entity = "{";
+            // Null Remarks and Description are sent as empty strings, so a save always overwrites
+            // both.
+            var body = "{";
 
             if (opportunity.Remarks != null)
             {
-                entity += "'Remarks':'" + EscapeJsonString(opportunity.Remarks) + "',";
+                body += "'Remarks':'" + opportunity.Remarks.Replace("'", "\\'") + "',";
             }
             else
             {
-                // Null Remarks and Description are sent as empty strings, so saving always
-                // overwrites them.
-                entity += "'Remarks':'',";
+                body += "'Remarks':" + "'',";
             }
 
             if (opportunity.Description != null)
             {
-                entity += "'Description': '" + EscapeJsonString(opportunity.Description) + "',";
+                body += "'Description': '" + opportunity.Description.Replace("'", "\\'") + "',";
             }
             else
             {
-                entity += "'Description': '',";
+                body += "'Description': '',";
             }
 
-            // The decimal separator is forced to "." so device cultures that use "," still produce
-            // a valid number. For example, 1234.5 is sent as 1234.5.
-            entity += "'PlannedAmountFC': " + opportunity.PlannedAmountFC.ToString(new NumberFormatInfo() { NumberDecimalSeparator = "." }) + ",";
-            entity += "'PlannedEndDate': " + PlannedEndDate + ",";
-            entity += "'FollowUpDate': " + FollowUpDate + ",";
+            // A fixed "." separator keeps the amount valid in the body whatever the device
+            // culture, e.g. 1250.5 rather than 1250,5.
+            body += "'PlannedAmountFC': " + opportunity.PlannedAmountFC.ToString(new NumberFormatInfo { NumberDecimalSeparator = "." }) + ",";
+            body += "'PlannedEndDate': " + pStr + ",";
+            body += "'FollowUpDate': " + fStr + ",";
 
-            // Empty optional fields are left out of the body, so merging cannot clear them on the
-            // server.
+            // Empty status and lost-reason fields are left out, so the server keeps their stored
+            // values.
             if (!string.IsNullOrEmpty(opportunity.DealStatus))
             {
-                entity += "'DealStatus': '" + EscapeJsonString(opportunity.DealStatus) + "',";
+                body += "'DealStatus': '" + opportunity.DealStatus + "',";
             }
 
             if (!string.IsNullOrEmpty(opportunity.LostReason))
             {
-                entity += "'LostReason': '" + EscapeJsonString(opportunity.LostReason) + "',";
+                body += "'LostReason': '" + opportunity.LostReason + "',";
             }
 
             if (!string.IsNullOrEmpty(opportunity.LostReasonDescription))
             {
-                entity += "'LostReasonDescription': '" + EscapeJsonString(opportunity.LostReasonDescription) + "',";
+                body += "'LostReasonDescription': '" + opportunity.LostReasonDescription.Replace("'", "\\'") + "',";
             }
 
             if (!string.IsNullOrEmpty(opportunity.LostTo))
             {
-                entity += "'LostTo': '" + EscapeJsonString(opportunity.LostTo) + "',";
+                body += "'LostTo': '" + opportunity.LostTo + "',";
             }
 
             if (!string.IsNullOrEmpty(opportunity.LostToName))
             {
-                entity += "'LostToName': '" + EscapeJsonString(opportunity.LostToName) + "',";
+                body += "'LostToName': '" + opportunity.LostToName.Replace("'", "\\'") + "',";
             }
 
-            // Currency is written last, with no trailing comma, so the object stays well formed
-            // whichever optional fields were skipped. A null currency is sent as ''.
-            entity += "'Currency': '" + EscapeJsonString(opportunity.Currency) + "'";
+            // Currency comes last because it carries no trailing comma before the closing brace.
+            body += "'Currency': '" + opportunity.Currency + "'";
 
-            // Close the query
-            entity += "}";
+            body += "}";
 
-            await _dataSource.MergeAsync(eb.Build(), entity, CancellationTokenSource.Token);
-
+            await _dataSource.MergeAsync(eb.Build(), body, CancellationTokenSource.Token);
         }
 
         /// <summary>
-        /// Escapes backslash first, then single quote, so the backslashes added for quotes are not
-        /// doubled again. For example, O'Neil becomes O\'Neil.
-        /// </summary>
-        private static string EscapeJsonString(string value)
-        {
-            if (value == null)
-            {
-                return string.Empty;
-            }
-
-            return value.Replace("\\", "\\\\").Replace("'", "\\'");
-        }
-
-        /// <summary>
-        /// async void: the caller cannot await this, and an exception here will not reach the
-        /// caller.
+        /// async void: the caller cannot await this, and an exception from the send is not returned
+        /// to the caller.
         /// </summary>
         public async void RegisterOpportunityOpened(int id)
         {
-            // Doubled braces are literal braces in the interpolated string. For id 42 the body is
-            // { 'InputMessage': { 'Entity':'Opportunity', 'Value':'42'} }.
-            var entity = $"{{ 'InputMessage': {{ 'Entity':'Opportunity', 'Value':'{id}'}} }}";
-            await _dataSource.SendBacoAppLogAsync(entity);
+            var inputMessage = string.Format("{{ 'InputMessage': {{ 'Entity':'Opportunity', 'Value':'{0}'}} }}", id);
+            await _dataSource.SendBacoAppLogAsync(inputMessage);
         }
 
-        #region Conversion
-
         /// <summary>
-        /// A null list gives an empty list, never null.
+        /// Null input gives an empty list rather than null.
         /// </summary>
         private List<CompetitorListItem> ConvertToCompetitorListFromData(List<CompetitorListItemData> list)
         {
-            var competitorListItemList = new List<CompetitorListItem>();
+            var result = new List<CompetitorListItem>();
 
-            if (list != null)
+            if (list == null)
+                return result;
+
+            foreach (var data in list)
             {
-                foreach (var item in list)
-                {
-                    var listItem = new CompetitorListItem
-                    {
-                        AccountId = item.AccountID,
-                        AccountName = item.AccountName
-                    };
-                    competitorListItemList.Add(listItem);
-                }
+                var item = new CompetitorListItem { AccountId = data.AccountID, AccountName = data.AccountName };
+
+                result.Add(item);
             }
-            return competitorListItemList;
+
+            return result;
         }
 
-        /// <summary>
-        /// Returns null when data is null. Callers must check for it.
-        /// </summary>
-        private Opp ConvertToOpportunityFromData(OpportunityData data)
+        private Models.Opportunity ConvertToOpportunityFromData(OpportunityData data)
         {
-            Opp opportunity = null;
+            Models.Opportunity result = null;
 
-            if (data != null)
+            if (data == null)
+
+                return result;
+
+            result = new Models.Opportunity
             {
-                opportunity = new Opp()
-                {
-                    Id = data.ID,
-                    StageDescription = data.StageDescription,
-                    Description = data.Description,
-                    PlannedEndDate = data.PlannedEndDate,
-                    Currency = data.Currency,
-                    PlannedAmountFC = data.PlannedAmountFC,
-                    AccountID = data.AccountID,
-                    AccountName = data.AccountName,
-                    AccountType = data.AccountType,
-                    Owner = data.Owner,
-                    DealStatus = data.DealStatus,
-                    Remarks = data.Remarks,
-                    DealLostDate = data.DealLostDate,
-                    DealWonDate = data.DealWonDate,
-                    FollowUpDate = data.FollowUpDate,
-                    ActiveRequestID = data.ActiveRequestID,
-                    LostReason = data.LostReason,
-                    LostReasonDescription = data.LostReasonDescription,
-                    LostTo = data.LostTo,
-                    LostToName = data.LostToName
+                Id = data.ID,
+                StageDescription = data.StageDescription,
+                Description = data.Description,
+                PlannedEndDate = data.PlannedEndDate,
+                Currency = data.Currency,
+                PlannedAmountFC = data.PlannedAmountFC,
+                AccountID = data.AccountID,
+                AccountName = data.AccountName,
+                AccountType = data.AccountType,
+                Owner = data.Owner,
+                DealStatus = data.DealStatus,
+                Remarks = data.Remarks,
+                DealLostDate = data.DealLostDate,
+                DealWonDate = data.DealWonDate,
+                FollowUpDate = data.FollowUpDate,
+                ActiveRequestID = data.ActiveRequestID,
+                LostReason = data.LostReason,
+                LostReasonDescription = data.LostReasonDescription,
+                LostTo = data.LostTo,
+                LostToName = data.LostToName
+            };
 
-                };
-            }
-            return opportunity;
+            return result;
         }
 
         /// <summary>
-        /// A null input gives an empty list. A null Amount becomes 0.
+        /// A null response gives an empty list.
         /// </summary>
         private List<OpportunityListItem> ConvertToOpportunityListFromData(List<OpportunityListItemData> data)
         {
-            List<OpportunityListItem> newList = new List<OpportunityListItem>();
+            var result = new List<OpportunityListItem>();
 
-            if (data != null)
+            if (data == null)
+                return result;
+
+            foreach (OpportunityListItemData listItemData in data)
             {
-                foreach (var item in data)
+                var opportunity = new OpportunityListItem
                 {
-                    var listItem = new OpportunityListItem
-                    {
-                        Id = item.OpportunityID,
-                        AccountName = item.AccountName,
-                        Amount = item.Amount ?? 0,
-                        Currency = item.CurrencyCode,
-                        Description = item.Description,
-                        EndDate = item.PlannedEndDate,
-                        FollowUpDate = item.FollowUpDate,
-                        LostDate = item.DealLostDate,
-                        WonDate = item.DealWonDate,
-                        Status = item.DealStatus,
-                        OwnerFullName = item.OwnerName,
-                        OwnerId = item.OwnerID,
-                        IsMine = item.OwnerID.Equals(_applicationInfo.UserInfo.ResourceId),
-                        RequestId = item.RequestID == null ? Guid.Empty : new Guid(item.RequestID),
-                        StageDescription = item.StageDescription,
-                        IsOpportunity = item.RequestID == null
-                    };
-                    newList.Add(listItem);
-                }
+                    Id = listItemData.OpportunityID,
+                    AccountName = listItemData.AccountName,
+                    Amount = listItemData.Amount.GetValueOrDefault(),
+                    Currency = listItemData.CurrencyCode,
+                    Description = listItemData.Description,
+                    EndDate = listItemData.PlannedEndDate,
+                    FollowUpDate = listItemData.FollowUpDate,
+                    LostDate = listItemData.DealLostDate,
+                    WonDate = listItemData.DealWonDate,
+                    Status = listItemData.DealStatus,
+                    OwnerFullName = listItemData.OwnerName,
+                    OwnerId = listItemData.OwnerID,
+                    IsMine = listItemData.OwnerID.Equals(_applicationInfo.UserInfo.ResourceId),
+                    RequestId = listItemData.RequestID == null ? Guid.Empty : new Guid(listItemData.RequestID),
+                    StageDescription = listItemData.StageDescription,
+                    IsOpportunity = listItemData.RequestID == null
+                };
+
+                result.Add(opportunity);
             }
-            return newList;
+
+            return result;
         }
 
-        #endregion
+        void IBaseRepository.Cancel()
+        {
+            base.Cancel();
+        }
     }
 }

@@ -1,97 +1,90 @@
+using DryIoc;
+using CyveTix.App;
+using CyveTix.App.Constants;
+using CyveTix.App.Controls.ViewModels;
+using CyveTix.App.Helpers;
+using CyveTix.App.Interfaces;
+using CyveTix.Synergy.DataModels;
+using CyveTix.Synergy.Interfaces;
+using TorveDor.Opportunity.Constants;
+using TorveDor.Opportunity.Models;
+using TorveDor.Opportunity.Repositories;
+using CyveTix.Synergy.Controls.Controls.CellModels;
+using TorveDor.Request.Controls.ViewModels;
+using TorveDor.Request.Helpers;
+using TorveDor.Request.Interfaces;
+using TorveDor.Request.Models;
+using TorveDor.Request.Repositories;
+using System;
+using System.IO;
+using System.Windows.Input;
+using Xamarin.Forms;
+
 namespace TorveDor.Opportunity.ViewModels
 {
-    using CyveTix.App;
-    using CyveTix.App.Constants;
-    using CyveTix.App.Controls.ViewModels;
-    using CyveTix.App.Helpers;
-    using CyveTix.App.Interfaces;
-    using CyveTix.App.ViewModels.BaseClasses;
-    using CyveTix.Helpers;
-    using CyveTix.Synergy.Controls.Controls.CellModels;
-    using CyveTix.Synergy.DataModels;
-    using CyveTix.Synergy.Interfaces;
-    using TorveDor.Opportunity.Models;
-    using TorveDor.Opportunity.Repositories;
-    using TorveDor.Request.Controls.ViewModels;
-    using TorveDor.Request.Helpers;
-    using TorveDor.Request.Interfaces;
-    using TorveDor.Request.Models;
-    using TorveDor.Request.Repositories;
-    using DryIoc;
-    using System;
-    using System.IO;
-    using System.Windows.Input;
-    using Xamarin.Forms;
-
     /// <summary>
-    /// Edits one Opportunity passed in as Parameter. It also receives the text from the remark
-    /// editor through IRemarksCallback.
+    /// This view model edits an existing opportunity passed in through Parameter and saves it
+    /// through the opportunity repository.
     /// </summary>
-    public class EditOpportunityViewModel : BaseViewModel, IEditOpportunityViewModel, IRemarksCallback
+    public class EditOpportunityViewModel : CyveTix.App.ViewModels.BaseClasses.BaseViewModel, IEditOpportunityViewModel, IRemarksCallback
     {
         private readonly IOpportunityRepository _repository;
-        private readonly IRequestRepository _requestRepository;
         private readonly INavigationService _navigationService;
         private readonly IApplicationInfo _applicationInfo;
+
+        private Models.Opportunity _opportunity;
+
         private RequestProperty<double?> _amountProperty;
         private RequestProperty<DateTime?> _endDateProperty;
         private RequestProperty<DateTime?> _followUpDateProperty;
-        private Opportunity _opportunity;
-        private TitlebarViewModel _titlebarVM;
-        private IconLabelButtonViewModel _okButton;
-        private IconLabelButtonViewModel _cancelButton;
-        private AmountCellModel _amountCell;
-        private DateTimeCellModel _endDateCell;
-        private DateTimeCellModel _followUpDateCell;
-        private EditableFieldViewModel _descriptionField;
-        private string _remarks;
 
-        public Opportunity Parameter
+        public Models.Opportunity Parameter
         {
             get => _opportunity;
-            // The equality guard skips the change notification when the same instance is assigned
-            // again.
             set
             {
+                // The setters skip unchanged values so that no redundant change notifications are
+                // raised.
                 if (Equals(_opportunity, value))
                 {
                     return;
                 }
-
                 _opportunity = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(Parameter));
             }
         }
 
+        private TitlebarViewModel _titlebar;
         public TitlebarViewModel Titlebar
         {
-            get => _titlebarVM;
+            get => _titlebar;
             set
             {
-                if (Equals(_titlebarVM, value))
+                if (Equals(_titlebar, value))
                 {
                     return;
                 }
-
-                _titlebarVM = value;
-                OnPropertyChanged();
+                _titlebar = value;
+                OnPropertyChanged(nameof(Titlebar));
             }
         }
+
+        private IconLabelButtonViewModel _saveButton;
         public IconLabelButtonViewModel SaveButton
         {
-            get => _okButton;
+            get => _saveButton;
             set
             {
-                if (Equals(_okButton, value))
+                if (Equals(_saveButton, value))
                 {
                     return;
                 }
-
-                _okButton = value;
-                OnPropertyChanged();
+                _saveButton = value;
+                OnPropertyChanged(nameof(SaveButton));
             }
         }
 
+        private IconLabelButtonViewModel _cancelButton;
         public IconLabelButtonViewModel CancelButton
         {
             get => _cancelButton;
@@ -101,12 +94,27 @@ namespace TorveDor.Opportunity.ViewModels
                 {
                     return;
                 }
-
                 _cancelButton = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(CancelButton));
             }
         }
 
+        private string _description;
+        public string Description
+        {
+            get => _description;
+            set
+            {
+                if (string.Equals(_description, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+                _description = value;
+                OnPropertyChanged(nameof(Description));
+            }
+        }
+
+        private AmountCellModel _amountCell;
         public AmountCellModel AmountCell
         {
             get => _amountCell;
@@ -116,12 +124,12 @@ namespace TorveDor.Opportunity.ViewModels
                 {
                     return;
                 }
-
                 _amountCell = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(AmountCell));
             }
         }
 
+        private DateTimeCellModel _endDateCell;
         public DateTimeCellModel EndDateCell
         {
             get => _endDateCell;
@@ -131,12 +139,12 @@ namespace TorveDor.Opportunity.ViewModels
                 {
                     return;
                 }
-
                 _endDateCell = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(EndDateCell));
             }
         }
 
+        private DateTimeCellModel _followUpDateCell;
         public DateTimeCellModel FollowUpDateCell
         {
             get => _followUpDateCell;
@@ -146,84 +154,71 @@ namespace TorveDor.Opportunity.ViewModels
                 {
                     return;
                 }
-
                 _followUpDateCell = value;
-                OnPropertyChanged();
-            }
-        }
-
-        public Stream ChevronIcon => SvgIconLoader.GetStream(CoreIcons.ChevronRight);
-
-        public EditableFieldViewModel DescriptionField
-        {
-            get => _descriptionField;
-            set
-            {
-                if (Equals(_descriptionField, value))
-                    return;
-
-                _descriptionField = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(FollowUpDateCell));
             }
         }
 
         public string RemarksCaption => Translator.Translate("228", "Remarks");
 
+        public string DescriptionCaption => Translator.Translate("4243", "Description");
+
+        private string _remarks;
         public string Remarks
         {
             get => _remarks;
             set
             {
-                // Uses an ordinal comparison, so a value that differs only in case or culture
-                // still counts as a change and raises a notification.
-                if (string.Equals(_remarks, value, System.StringComparison.Ordinal))
+                if (string.Equals(_remarks, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-
                 _remarks = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(Remarks));
             }
         }
+
+        public Stream CommentIcon => SvgIconLoader.GetStream(GetType(), OpportunityIcons.Remark);
         public ICommand RemarksCommand { get; }
 
         private void HandleRemarksCommand()
         {
-            // Passes this object as the callback, so the editor's result comes back through
-            // RemarkDone.
-            RemarkEditorParameter parameters = new RemarkEditorParameter(_applicationInfo.UserInfo.FullName,
-                RemarksCaption, RemarkEditorMode.Active, true, true, Remarks, false, false, this);
-            _navigationService.NavigateTo<IRemarkEditorViewModel>(parameters);
+            // This screen passes itself as the callback, so the remark editor reports the edited
+            // text back through RemarkDone.
+            var parameter = new RemarkEditorParameter(_applicationInfo.UserInfo.FullName, RemarksCaption, RemarkEditorMode.Normal, true, true, Remarks, false, false, this);
+            _navigationService.NavigateTo<IRemarkEditorViewModel>(parameter, null, true);
         }
 
         public ICommand CancelCommand { get; }
 
         private void HandleCancelCommand()
         {
-            AnalyticsCore.SendEvent(AnalyticsScreenName, "CancelTapped");
+            Analytics.SendEvent(AnalyticsScreenName, "CancelTapped");
             _navigationService.GoBack();
         }
 
         public ICommand SaveCommand { get; }
 
         /// <summary>
-        /// This handler is async void, so every exception must be caught here; one that escapes
-        /// cannot be observed by the caller.
+        /// This is async void because it is the target of a Command. Exceptions not caught below
+        /// cannot be observed by the caller, so every failure must be handled inside.
         /// </summary>
         private async void HandleSaveCommand()
         {
-            AnalyticsCore.SendEvent(AnalyticsScreenName, "SaveTapped");
-            // The edits are copied into the Parameter instance itself. If the update fails, that
-            // object still holds the edited values.
-            Parameter.Description = DescriptionField.TextValue;
+            Analytics.SendEvent(AnalyticsScreenName, "SaveTapped");
+
+            // The edited values are written into the same Models.Opportunity instance that was passed in,
+            // before the server call. If the update fails, that object still holds the unsaved
+            // edits.
+            Parameter.Description = Description;
             Parameter.Remarks = Remarks;
             Parameter.PlannedEndDate = _endDateProperty.Value;
             Parameter.FollowUpDate = _followUpDateProperty.Value;
-            // The nullable double is cast to float here, so precision beyond float is dropped.
+            // The amount cell edits a nullable double, but the model field is a float: the cast
+            // truncates precision, and a cleared amount (null) makes the explicit conversion throw
+            // before any save is attempted.
             Parameter.PlannedAmountFC = (float)_amountProperty.Value;
 
-            // Stays set while the update runs. The general failure path clears it before
-            // returning; the success path leaves the page instead.
             IsLoading = true;
 
             var failure = false;
@@ -231,120 +226,134 @@ namespace TorveDor.Opportunity.ViewModels
             {
                 await _repository.UpdateOpportunity(Parameter);
             }
-            catch (Core.Exceptions.CalvetroAuthenticationException e)
+            catch (CyveTix.Exceptions.CalvetroAuthenticationException ex)
             {
-                // failure stays false on this path, so execution continues to the refresh message
-                // and navigation below.
-                await Utilities.HandleAuthenticationException(e);
+                await Utilities.HandleAuthenticationException(ex);
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
+                // Only non-authentication failures keep the user on the screen. After an
+                // authentication exception, failure stays false, so the refresh message is still
+                // sent and the screen navigates back.
                 failure = true;
-                await Utilities.HandleException(ex);
+                await Utilities.ShowErrorMessage(ex.Message);
+                // The loading indicator is cleared only on the error path. On success the view is
+                // left, so it is not reset here.
                 IsLoading = false;
             }
 
-            if (failure)
+            if (!failure)
             {
-                return;
+                // Other screens subscribe to this message to reload the opportunity. It is sent
+                // before navigating back so they refresh against the saved data.
+                MessagingCenter.Instance.Send<IEditOpportunityViewModel>(this, "OpportunityRefresh");
+                await _navigationService.GoBack(true);
             }
-
-            // Request was successful
-            MessagingCenter.Instance.Send<IEditOpportunityViewModel>(this, "OpportunityRefresh");
-            await _navigationService.GoBack(true);
         }
 
-        public EditOpportunityViewModel(IOpportunityRepository repository, IRequestRepository requestRepository,
-            INavigationService navigationService, IApplicationInfo applicationInfo)
+        public EditOpportunityViewModel(IOpportunityRepository repository, INavigationService navigationService, IApplicationInfo applicationInfo)
         {
             _repository = repository;
-            _requestRepository = requestRepository;
             _navigationService = navigationService;
             _applicationInfo = applicationInfo;
-            // This name is attached to every analytics event this screen sends.
             AnalyticsScreenName = "EditOpportunityCard";
 
             SaveCommand = new Command(HandleSaveCommand);
             CancelCommand = new Command(HandleCancelCommand);
             RemarksCommand = new Command(HandleRemarksCommand);
 
-            Titlebar = new TitlebarViewModel(Translator.Translate("41548", "Edit Opportunity"), true, false);
-            SaveButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.OK), Translator.Translate("24522", "Save")) { Command = SaveCommand };
-            CancelButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.Cancel), Translator.Translate("1021", "Cancel")) { Command = CancelCommand };
+            Titlebar = new TitlebarViewModel(Translator.Translate("41548", "Edit Opportunity"), "");
+
+            SaveButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.OK), Translator.Translate("24522", "Save"), false, true, false, false, false)
+            {
+                Command = SaveCommand
+            };
+            CancelButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.Cancel), Translator.Translate("1021", "Cancel"), false, false, false, false, false)
+            {
+                Command = CancelCommand
+            };
+
             IsNavigationBarVisible = false;
 
-            // These properties only get their values in InitFields. Until then the cells and the
-            // save logic have no data.
-            _endDateProperty = new RequestProperty<DateTime?>
-            {
-                DataType = DataType.DateTime,
-                Name = "CloseDate",
-                Caption = Translator.Translate("50914", "Close Date")
-            };
-            _followUpDateProperty = new RequestProperty<DateTime?>
-            {
-                DataType = DataType.DateTime,
-                Name = "FollowUpDate",
-                Caption = Translator.Translate("13098", "Follow-Up date")
-            };
-            _amountProperty = new RequestProperty<double?>
-            {
-                DataType = DataType.Int32,
+            // The three properties are created once in the constructor and kept in fields. Save
+            // reads their current values even though the cells are recreated in InitFields.
+            var endDateProperty = new RequestProperty<DateTime?>();
+            ((IRequestProperty)endDateProperty).DataType = DataType.Date;
+            ((IRequestProperty)endDateProperty).Name = "CloseDate";
+            ((IRequestProperty)endDateProperty).Caption = Translator.Translate("50914", "Close Date");
+            _endDateProperty = endDateProperty;
 
-                Name = "Amount",
-                Caption = Translator.Translate("4182", "Amount")
-            };
-            // Only Save goes into the title bar; CancelButton is exposed separately.
-            Titlebar.AddRightButton(SaveButton);
+            var followUpDateProperty = new RequestProperty<DateTime?>();
+            ((IRequestProperty)followUpDateProperty).DataType = DataType.Date;
+            ((IRequestProperty)followUpDateProperty).Name = "FollowUpDate";
+            ((IRequestProperty)followUpDateProperty).Caption = Translator.Translate("13098", "Follow-Up date");
+            _followUpDateProperty = followUpDateProperty;
 
-            // Starts empty; InitFields fills in the opportunity's description.
-            DescriptionField = new EditableFieldViewModel(EditableFieldViewModel.FieldType.Input,
-                Translator.Translate("4243", "Description"), string.Empty, true);
+            var amountProperty = new RequestProperty<double?>();
+            ((IRequestProperty)amountProperty).DataType = DataType.Double;
+            ((IRequestProperty)amountProperty).Name = "Amount";
+            ((IRequestProperty)amountProperty).Caption = Translator.Translate("4182", "Amount");
+            _amountProperty = amountProperty;
         }
 
         protected override void OnInitialized()
         {
             base.OnInitialized();
-            // Parameter must be set before initialization, because InitFields reads its members
-            // directly.
+            // Parameter is assigned by navigation after construction, so fields can only be filled
+            // once initialization runs. A null Parameter would throw in InitFields.
             InitFields(Parameter);
-            // Clears any loading state once the fields are filled.
             IsLoading = false;
         }
 
-        private void InitFields(Opportunity opportunity)
+        /// <summary>
+        /// Each RequestProperty gets its initial value before a cell model wraps it, so the cell
+        /// starts from the stored value rather than an empty one.
+        /// </summary>
+        private void InitFields(Models.Opportunity opportunity)
         {
-            DescriptionField?.UpdateTextValue(opportunity.Description);
+            Description = opportunity.Description;
             Remarks = opportunity.Remarks;
+
             _endDateProperty.SetInitialValue(opportunity.PlannedEndDate);
-            // Each cell is created after its property gets its initial value, so the cell starts
-            // with the loaded date.
             EndDateCell = new DateTimeCellModel(_endDateProperty);
 
             _followUpDateProperty.SetInitialValue(opportunity.FollowUpDate);
             FollowUpDateCell = new DateTimeCellModel(_followUpDateProperty);
 
             _amountProperty.SetInitialValue(opportunity.PlannedAmountFC);
-            // Currency is passed through a related property, so the amount cell can show it. The
-            // same value serves as both the key and the display text.
-            RequestProperty<string> currencyProperty = new RequestProperty<string>();
-            currencyProperty.SetInitialBrowserValue(opportunity.Currency, opportunity.Currency);
-            _amountProperty.RelatedProperty = currencyProperty;
+            // The amount cell reads the currency through RelatedProperty. It is built fresh each
+            // time from the opportunity's currency, which is used as both the value and its
+            // display text. The currency itself is not editable here and is never written back on
+            // save.
+            var currencyProperty = new RequestProperty<string>();
+            ((IRequestProperty)currencyProperty).SetInitialBrowserValue(opportunity.Currency, opportunity.Currency);
+            ((IRequestProperty)_amountProperty).RelatedProperty = currencyProperty;
+            // The locale is resolved from the container here rather than injected through the
+            // constructor, and is passed to the amount cell for number formatting.
             var locale = IoC.Container.Resolve<ILocale>();
-            // The locale is resolved from the container at this point, not injected through the
-            // constructor.
-            AmountCell = new AmountCellModel(_amountProperty, null, null, _requestRepository, _navigationService, locale);
+            AmountCell = new AmountCellModel(_amountProperty, null, null, null, _navigationService, locale);
         }
 
-        public void RemarkUploaded(string result, System.Guid? messageId, bool isWorkflowRemark)
+        /// <summary>
+        /// This callback is required by IRemarksCallback. Remarks are saved together with the
+        /// opportunity, not uploaded separately.
+        /// </summary>
+        public void RemarkUploaded(string result, Guid? messageId, bool isWorkflowRemark)
         {
         }
 
+        /// <summary>
+        /// This only updates the local Remarks field; nothing is sent to the server until Save is
+        /// tapped.
+        /// </summary>
         public void RemarkDone(string result)
         {
-            // Called by the remark editor with the final text. Any edited remark replaces the
-            // current one and is only stored on Save.
             Remarks = result;
         }
+    }
+
+    public struct OpportunityParameter
+    {
+        public bool IsHistory { get; set; }
     }
 }

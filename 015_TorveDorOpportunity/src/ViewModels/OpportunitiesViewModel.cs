@@ -1,6 +1,8 @@
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
+using CyveTix.App.Models;
 using CyveTix.App.ViewModels.BaseClasses;
+using CyveTix.Exceptions;
 using CyveTix.Helpers;
 using CyveTix.Helpers.Collections;
 using TorveDor.Opportunity.Cells.CellModels;
@@ -11,28 +13,27 @@ using TorveDor.Opportunity.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
 
 namespace TorveDor.Opportunity.ViewModels
 {
-    public class OpportunitiesViewModel : BaseViewModel, IOpportunitiesViewModel
+    public class OpportunitiesViewModel :
+        BaseViewModel,
+        IOpportunitiesViewModel,
+        ISortingListViewDelegate<SortingOption>
     {
         private bool _initialized;
-
         private readonly IOpportunityRepository _opportunityRepository;
         private readonly INavigationService _navigationService;
-        private readonly IOpportunitySettingsDataSource _opportunitySettingsDataSource;
-
-
-        private TitlebarViewModel _titlebar;
-        public TitlebarViewModel Titlebar
+        private readonly IOpportunitySettingsDataSource _crmSettingsDataSource;
+        
+        private CyveTix.App.Controls.ViewModels.TitlebarViewModel _titlebar;
+        public CyveTix.App.Controls.ViewModels.TitlebarViewModel Titlebar
         {
-            get
-            {
-                return _titlebar;
-            }
+            get => _titlebar;
             set
             {
                 if (Equals(_titlebar, value))
@@ -41,28 +42,59 @@ namespace TorveDor.Opportunity.ViewModels
                 }
 
                 _titlebar = value;
-                RaisePropertyChanged();
+                OnPropertyChanged(nameof(Titlebar));
             }
         }
 
-        public string OlderText => Translator.Translate("41767", "Older or without date");
+        public SortingListViewModel<SortingOption> SortingControl { get; }
+
+        public string OlderText => Translator.Translate("41767", "Older or without date"); //41767 = Older or without date
+
+        private bool _olderVisible;
+        public bool OlderVisible
+        {
+            get => _olderVisible;
+            set
+            {
+                if (_olderVisible == value)
+                {
+                    return;
+                }
+
+                _olderVisible = value;
+                OnPropertyChanged(nameof(OlderVisible));
+            }
+        }
+
+        private OpportunityParameter _parameter;
+        public OpportunityParameter Parameter
+        {
+            get => _parameter;
+            set
+            {
+                if (Equals(_parameter, value))
+                {
+                    return;
+                }
+
+                _parameter = value;
+                OnPropertyChanged(nameof(Parameter));
+            }
+        }
 
         private ObservableCollection<GroupingCollection<OpportunityCellModel>> _list;
         public ObservableCollection<GroupingCollection<OpportunityCellModel>> List
         {
-            get
-            {
-                return _list;
-            }
+            get => _list;
             set
             {
-                if (Equals(_list, value))
+                if (Equals(List, value))
                 {
                     return;
                 }
 
                 _list = value;
-                RaisePropertyChanged();
+                OnPropertyChanged(nameof(List));
             }
         }
 
@@ -78,7 +110,7 @@ namespace TorveDor.Opportunity.ViewModels
                 }
 
                 _isEndOfList = value;
-                RaisePropertyChanged();
+                OnPropertyChanged(nameof(IsEndOfList));
             }
         }
 
@@ -94,7 +126,7 @@ namespace TorveDor.Opportunity.ViewModels
                 }
 
                 _isRefreshing = value;
-                RaisePropertyChanged();
+                OnPropertyChanged(nameof(IsRefreshing));
             }
         }
 
@@ -110,52 +142,50 @@ namespace TorveDor.Opportunity.ViewModels
                 }
 
                 _isRetrievingNextPage = value;
-                RaisePropertyChanged();
+                OnPropertyChanged(nameof(IsRetrievingNextPage));
             }
         }
 
-        private FilterControlViewModel _filter;
-        public FilterControlViewModel Filter
-        {
-            get
-            {
-                return _filter;
-            }
-            set
-            {
-                if (Equals(_filter, value))
-                {
-                    return;
-                }
-
-                _filter = value;
-                RaisePropertyChanged();
-            }
-        }
+        public Stream OverdueIcon => SvgIconLoader.GetStream(GetType(), OpportunityIcons.Overdue);
 
         public ICommand TapCommand { get; }
+
         private async void HandleTapCommand(OpportunityCellModel cell)
         {
-            AnalyticsCore.SendEvent(AnalyticsScreenName, "ItemTapped");
+            Analytics.SendEvent(AnalyticsScreenName, "ItemTapped");
+
             if (cell.IsOpportunity)
             {
                 await _navigationService.NavigateToEntity("Opportunity", cell.Id);
-            }
+            } 
             else
             {
-                // Non-opportunity cells are opened as a sales forecast through RequestId, so such
-                // cells are expected to carry a value there.
+                // Non-opportunity cells open a forecast by RequestId, which must have a value for
+                // these cells.
                 await _navigationService.NavigateToEntity("SalesForecast", cell.RequestId.Value);
             }
         }
 
+        public ICommand OlderCommand { get; }
+
+        private void HandleOlderCommand()
+        {
+            Analytics.SendEvent(AnalyticsScreenName, "OlderTapped");
+
+            // Opens a second instance of this screen in history mode, where the Older entry is
+            // hidden so it cannot nest further.
+            _navigationService.NavigateTo(typeof(IOpportunitiesViewModel),
+                                          new OpportunityParameter {  IsHistory = true });
+        }
+
         public ICommand NextPageCommand { get; }
-        /// <summary>
-        /// Paging is ignored once the end of the list has been reached.
-        /// </summary>
+
         private void HandleNextPageCommand()
         {
-            AnalyticsCore.SendEvent(AnalyticsScreenName, "GetNextPage");
+            Analytics.SendEvent(AnalyticsScreenName, "GetNextPage");
+
+            // Does nothing once the last page has arrived, so the repository is not asked past the
+            // end.
             if (!IsEndOfList)
             {
                 GetData(false, true);
@@ -163,139 +193,140 @@ namespace TorveDor.Opportunity.ViewModels
         }
 
         public ICommand RefreshCommand { get; }
+
         private void HandleRefreshCommand()
         {
             GetData(true, false);
         }
 
-        FilterData _filterData;
-        public OpportunitiesViewModel(IOpportunityRepository opportunityRepository, INavigationService navigationService, IOpportunitySettingsDataSource opportunitySettingsDataSource)
+        public OpportunitiesViewModel(IOpportunityRepository opportunityRepository, 
+                                      INavigationService navigationService,
+                                      IOpportunitySettingsDataSource crmSettingsDataSource)
         {
             _opportunityRepository = opportunityRepository;
             _navigationService = navigationService;
-            _opportunitySettingsDataSource = opportunitySettingsDataSource;
+            _crmSettingsDataSource = crmSettingsDataSource;
 
-            Titlebar = new TitlebarViewModel(Translator.Translate("34680", "Opportunities"), false, true);
+            Titlebar = new CyveTix.App.Controls.ViewModels.TitlebarViewModel(Translator.Translate("34680", "Opportunities"), ""); 
 
-            // Commands
+            OlderCommand = new Command(HandleOlderCommand);
             NextPageCommand = new Command(HandleNextPageCommand);
             RefreshCommand = new Command(HandleRefreshCommand);
             TapCommand = new Command<OpportunityCellModel>(HandleTapCommand);
 
-            // Configure Data Interaction View
+            var fields = new ObservableCollection<SortingListViewItem<SortingOption>>();
+            SortingControl = new SortingListViewModel<SortingOption>(this, Translator.Translate("40248", "Order By")); //40248 = Order By
+            fields.Add(new SortingListViewItem<SortingOption>
+            {
+                Key = SortingOption.OpportunityCloseDate,
+                Description = Translator.Translate("50914", "Close Date") //50914 = Close Date
+            });
+
+            fields.Add(new SortingListViewItem<SortingOption>
+            {
+                Key = SortingOption.OpportunityFollowUpDate,
+                Description = Translator.Translate("13098", "Follow Up Date")  // 13098 = Follow Up Date
+            });
+
+            SortingControl.SortingOptions = fields;
+
+            SortingControl.Show();
+
             List = new ObservableCollection<GroupingCollection<OpportunityCellModel>>();
 
-            // Both messages trigger a full reload; the subscriptions are removed in
-            // OnViewDestroyed so a destroyed view is no longer refreshed.
-            MessagingCenter.Subscribe<IEditOpportunityViewModel>(this, "OpportunityRefresh", (sender) =>
+            // Either message reloads the first page so edits or failures on other screens show up
+            // here; both are removed in OnViewDestroyed to stop reloads after the view is gone.
+            MessagingCenter.Subscribe<IEditOpportunityViewModel>(this, "OpportunityRefresh", sender =>
             {
                 GetData(true, false);
             });
 
-            MessagingCenter.Subscribe<IOpportunityCardViewModel>(this, "OpportunityFailed", (sender) =>
+            MessagingCenter.Subscribe<IOpportunityCardViewModel>(this, "OpportunityFailed", sender =>
             {
                 GetData(true, false);
             });
-
-            Filter = new FilterControlViewModel(_navigationService);
-            _filterData = new FilterData();
-            // The keys of the sorting columns are SortingOption values, so the selected column can
-            // be cast back to SortingOption when it is saved.
-            _filterData.Sorting.SortingColumns = new Dictionary<int, string>()
-            {
-                { (int)SortingOption.CloseDate, Translator.Translate("50914", "Close Date")},
-                { (int)SortingOption.FollowupDate, Translator.Translate("13098", "Follow Up Date")}
-            };
-            _filterData.Sorting.SelectedColumn = (int)SortingOption.CloseDate;
-            // Only the column can be chosen; the direction is left to the repository.
-            _filterData.HasAscendingDescending = false;
-            _filterData.Filters.Add(
-                new Filter
-                {
-                    Identifier = "showOlder",
-                    Caption = Translator.Translate("55478", "View by"),
-                    Icon = SvgIconLoader.GetStream(typeof(OpportunityIcons), OpportunityIcons.Overdue),
-                    Options = new Dictionary<int, string>()
-                    {
-                        { (int)FilterView.Older, OlderText },
-                        { (int)FilterView.Active, Translator.Translate("2212", "Active") },
-                    },
-                    SelectedOption = (int)FilterView.Active
-                });
-
-
-            Filter.Init(_filterData, ApplyFilter);
-
-            AnalyticsScreenName = "OpportunityList";
         }
 
         public override void OnViewDestroyed()
         {
             base.OnViewDestroyed();
+
             MessagingCenter.Unsubscribe<IEditOpportunityViewModel>(this, "OpportunityRefresh");
             MessagingCenter.Unsubscribe<IOpportunityCardViewModel>(this, "OpportunityFailed");
         }
 
-        /// <summary>
-        /// The saved sorting is applied before the first load so the initial data uses it; an
-        /// undefined value is first replaced by Close Date and stored.
-        /// </summary>
         protected override void OnInitialized()
         {
             base.OnInitialized();
 
-            //Default sorting options for Opportunity
-            if (_opportunitySettingsDataSource.OpportuntiesSortingOption == SortingOption.Undefined)
+            // Parameter is read without a null check, so navigation to this screen must supply
+            // one.
+            if (Parameter.IsHistory)
             {
-                _opportunitySettingsDataSource.OpportuntiesSortingOption = SortingOption.CloseDate;
+                AnalyticsScreenName = "OpportunityHistoryList";
+                Titlebar.Title = OlderText;
+                OlderVisible = false;
+            }
+            else
+            {
+                AnalyticsScreenName = "OpportunityList";
+                OlderVisible = true;
             }
 
-            _filterData.Sorting.SelectedColumn = (int)_opportunitySettingsDataSource.OpportuntiesSortingOption;
+            // An unset preference defaults to close date and is saved, so later screens start from
+            // the same order.
+            if (_crmSettingsDataSource.OpportuntiesSortingOption == SortingOption.None)
+            {
+                _crmSettingsDataSource.OpportuntiesSortingOption = SortingOption.OpportunityCloseDate;
+            }
 
-            Filter?.UpdateHeader(_filterData);
-
-            Filter.IsVisible = true;
-
-            GetData(false, false);
+            // Falls back to no selection if the stored option is not in the list, and GetData then
+            // reads Key from that null selection.
+            SortingControl.SelectedSortingOption = SortingControl.SortingOptions.FirstOrDefault
+                (f => f.Key == _crmSettingsDataSource.OpportuntiesSortingOption);
 
             _initialized = true;
         }
 
-        private void ApplyFilter(FilterData filterData)
+        /// <summary>
+        /// Called when the user picks an option and also when OnInitialized assigns the stored
+        /// option; the initialized flag keeps that first call from sending analytics or rewriting
+        /// the setting, but both calls load the first page.
+        /// </summary>
+        public void SortingChanged(SortingListViewItem<SortingOption> option)
         {
-            // The chosen column is stored in settings so the next time the screen opens it starts
-            // with the same sorting.
-            _filterData = filterData;
-            AnalyticsCore.SendEvent(AnalyticsScreenName, "SortingChanged", _filterData.Sorting.SelectedColumn.ToString());
-            _opportunitySettingsDataSource.OpportuntiesSortingOption = (SortingOption)_filterData.Sorting.SelectedColumn;
-
-            // Choosing the older view switches the analytics screen name, and it is not switched
-            // back when Active is chosen again.
-            if (_filterData.Filters.First().SelectedOption == (int)FilterView.Older)
+            if (_initialized)
             {
-                this.AnalyticsScreenName = "OpportunityHistoryList";
+                Analytics.SendEvent(AnalyticsScreenName, "SortingChanged", option.Key.ToString(), 0);
+                _crmSettingsDataSource.OpportuntiesSortingOption = option.Key;
             }
 
+            // The subtitle shows the chosen order; the null check covers a call before the title
+            // bar exists.
+            Titlebar?.SetSubTitle(option.Description);
             GetData(false, false);
-
-            Filter?.UpdateHeader(_filterData);
         }
 
         public override void OnLoadingCancelled()
         {
             base.OnLoadingCancelled();
-            // Cancelling the loading indicator also cancels the pending repository request.
+
+            // Cancelling asks the repository to stop its request; the pending GetData still
+            // finishes and clears the loading flags.
             _opportunityRepository.Cancel();
         }
 
         private async void GetData(bool refreshing, bool isNext)
         {
-            // The end flag is cleared before every load so a fresh load or refresh can page again;
-            // a failure sets it back to true in the catch, which stops further paging after an
-            // error.
+            // The end-of-list flag is cleared before every load so a refresh or sort change can
+            // page again after an earlier short page or error.
             IsEndOfList = false;
+
             try
             {
+                // A pull-to-refresh uses its own indicator and a next-page load uses
+                // IsRetrievingNextPage, so the full-screen loading state is only for a fresh first
+                // load.
                 if (refreshing)
                 {
                     IsRefreshing = true;
@@ -305,99 +336,104 @@ namespace TorveDor.Opportunity.ViewModels
                     IsLoading = true;
                 }
 
-                // Close Date maps to the "PlannedEndDate" field; any other selected column except
-                // FollowupDate also falls back to it.
-                string sortField = "PlannedEndDate";
-                if (_filterData.Sorting.SelectedColumn == (int)SortingOption.FollowupDate)
-                    sortField = "FollowUpDate";
+                var orderBy = "PlannedEndDate";
+                // Close date is the default ordering; only follow-up date changes the field sent
+                // to the repository.
+                if (SortingControl.SelectedSortingOption.Key == SortingOption.OpportunityFollowUpDate)
+                {
+                    orderBy = "FollowUpDate";
+                }
 
-                List<OpportunityListItem> opportunitiesResult;
+                List<OpportunityListItem> opportunities;
                 if (isNext)
                 {
-                    AnalyticsCore.SendEvent(AnalyticsScreenName, "GetNextPage");
+                    Analytics.SendEvent(AnalyticsScreenName, "GetNextPage");
+                    
                     IsRetrievingNextPage = true;
-                    // The first filter is taken as the "showOlder" view filter added in the
-                    // constructor; this relies on it staying first in Filters.
-                    if (_filterData.Filters.First().SelectedOption == (int)FilterView.Older)
+
+                    if (Parameter.IsHistory)
                     {
-                        opportunitiesResult = await _opportunityRepository.GetNextOpportunityHistory(sortField);
+                        opportunities = await _opportunityRepository.GetNextOpportunityHistory(orderBy);
                     }
                     else
                     {
-                        opportunitiesResult = await _opportunityRepository.GetNextOpportunityList(sortField);
+                        opportunities = await _opportunityRepository.GetNextOpportunityList(orderBy);
                     }
+
+                    // Left set if the request throws, because the catch blocks do not clear it.
                     IsRetrievingNextPage = false;
                 }
                 else
                 {
-                    if (_filterData.Filters.First().SelectedOption == (int)FilterView.Older)
+                    if (Parameter.IsHistory)
                     {
-                        opportunitiesResult = await _opportunityRepository.GetOpportunityHistory(sortField);
+                        opportunities = await _opportunityRepository.GetOpportunityHistory(orderBy);
                     }
                     else
                     {
-                        opportunitiesResult = await _opportunityRepository.GetOpportunityList(sortField);
+                        opportunities = await _opportunityRepository.GetOpportunityList(orderBy);
                     }
-                    // The list is cleared only after the repository call returns, so the old items
-                    // stay on screen while a first page or refresh is loading. Next-page results
-                    // skip this and are appended to the existing groups.
+
+                    // The list is cleared only after the first page arrives, so the old items stay
+                    // on screen while it loads; an exception skips this and keeps them.
                     List.Clear();
                 }
 
-                if (opportunitiesResult != null)
+                if (opportunities != null)
                 {
-                    // A page shorter than 20 items is taken as the last one, so NextPageCommand
-                    // stops asking for more; a full page of exactly 20 leaves the list open and
-                    // one more request is made.
-                    IsEndOfList = (opportunitiesResult.Count < 20);
-                    foreach (var item in opportunitiesResult)
+                    // A page shorter than 20 items is taken as the last one, so next-page requests
+                    // stop; a full final page of exactly 20 still allows one more request, which
+                    // returns fewer items and then sets the flag.
+                    IsEndOfList = opportunities.Count < 20;
+
+                    foreach (var item in opportunities)
                     {
-                        // Items without the chosen date get DateTime.MinValue, which is then used
-                        // as the marker for the "No Date" group.
-                        DateTime date = (item.EndDate == null) ? DateTime.MinValue : item.EndDate.Value;
-                        if (sortField == "FollowUpDate")
-                            date = (item.FollowUpDate == null) ? DateTime.MinValue : item.FollowUpDate.Value;
-                        // Groups are keyed by month text, for example "March 2024", so items from
-                        // the same month across pages land in one group. Group order follows the
-                        // order in which months first appear in the results, not a date sort.
-                        string currentGroupName = date == DateTime.MinValue ? Translator.TranslateToDo("No Date") : date.ToString("MMMM yyyy");
-
-                        // Lookup is by header text, so a next page that continues an existing
-                        // month adds to that group instead of creating a second one.
-                        var currentGroup = List.Where(e => e.GroupHeader.Equals(currentGroupName)).FirstOrDefault();
-
-                        if (currentGroup == null)
+                        // A missing date becomes DateTime.MinValue, which maps to the "No Date"
+                        // group below; a date stored as MinValue itself lands there too.
+                        var rawDate = item.EndDate.HasValue ? item.EndDate.Value : DateTime.MinValue;
+                        if (SortingControl.SelectedSortingOption.Key == SortingOption.OpportunityFollowUpDate)
                         {
-                            currentGroup = new GroupingCollection<OpportunityCellModel>(currentGroupName);
-                            List.Add(currentGroup);
+                            rawDate = item.FollowUpDate.HasValue ? item.FollowUpDate.Value : DateTime.MinValue;
                         }
 
-                        bool IsAdmin = true;
-                        currentGroup.Add(new OpportunityCellModel(item, false, IsAdmin));
-                    }
+                        var currentGroupName = rawDate == DateTime.MinValue ?
+                                                    Translator.TranslateToDo("No Date") :
+                                                    rawDate.ToString("MMMM yyyy");
+                        // Items are placed by header text, so a later page whose first items share
+                        // the last header's month appends to that group instead of opening a
+                        // duplicate one.
+                        var group = List.Where(e => e.GroupHeader.Equals(currentGroupName)).FirstOrDefault();
+                        if (group is null)
+                        {
+                            group = new GroupingCollection<OpportunityCellModel>(currentGroupName); //does not need to be translated. We do the translations above
+                            List.Add(group);
+                        }
 
+                        group.Add(new OpportunityCellModel
+                                        (item, 
+                                         false, 
+                                         SortingControl.SelectedSortingOption.Key == SortingOption.OpportunityCloseDate));
+                    }
                 }
             }
-            catch (Exception ex)
+            catch (CalvetroAuthenticationException err)
             {
+                await Utilities.HandleAuthenticationException(err);
+            }
+            catch (Exception err)
+            {
+                // After a failure paging stops, so scrolling does not repeat the failing request;
+                // a refresh resets it.
                 IsEndOfList = true;
-                await Utilities.HandleException(ex);
+                await Utilities.ShowErrorMessage(err.Message);
             }
 
-            // Runs after success and failure alike, so the empty-state check always sees the final
-            // item count.
-            CheckNoDataFound(List.Count, "");
-
-            // Both indicators are reset regardless of which one was set, so a load that fails
-            // still clears them.
+            // This runs after success and after either exception, so the empty state always
+            // reflects what the list now holds.
+            CheckNoDataFound(List.Count, "", false);
+            
             IsLoading = false;
             IsRefreshing = false;
-        }
-
-        private enum FilterView
-        {
-            Older = 0,
-            Active
         }
     }
 }

@@ -1,1109 +1,1380 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using TorveDor.Opportunity.Cells.CellModels;
+using TorveDor.Opportunity.Constants;
+using TorveDor.Opportunity.Helpers;
+using TorveDor.Opportunity.Models;
+using TorveDor.Opportunity.Repositories;
 using CyveTix.App.Constants;
 using CyveTix.App.Controls;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.Helpers;
-using CyveTix.Interfaces;
+using CyveTix.Exceptions;
 using CyveTix.Synergy.Helpers;
+using CyveTix.Synergy.DataModels;
 using CyveTix.Synergy.Interfaces;
-using TorveDor.Account.Interfaces;
-using TorveDor.Account.Repositories;
-using TorveDor.Account.Views;
-using TorveDor.Employee.Interfaces;
+using CyveTix.Synergy.ViewModels;
+using TorveDor.Account.Models.Contacts;
+using TorveDor.Employee.Models;
 using TorveDor.Employee.Repositories;
-using TorveDor.Opportunity.Constants;
-using TorveDor.Opportunity.Helpers.Enums;
-using TorveDor.Opportunity.Models;
-using TorveDor.Opportunity.Repositories;
 using TorveDor.Request.Controls.ViewModels;
 using TorveDor.Request.Helpers;
+using TorveDor.Request.Interfaces;
 using TorveDor.Request.Models;
-using TorveDor.Request.Repositories;
-using TorveDor.Request.Tiles.ViewModels;
 using TorveDor.Request.ViewModels;
-using Calvetro.Synergy.Cells.CellModels;
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.IO;
-using System.Linq;
-using System.Threading.Tasks;
-using System.Windows.Input;
 using Xamarin.Forms;
 
 namespace TorveDor.Opportunity.ViewModels
 {
-    public class OpportunityCardViewModel : CyveTix.Synergy.ViewModels.BaseCardViewModel, IOpportunityCardViewModel
+    public class OpportunityCardViewModel : BaseCardViewModel, IOpportunityCardViewModel
     {
-        #region Properties
-
         private readonly IOpportunityRepository _opportunityRepository;
         private readonly IEmployeeRepository _employeeRepository;
-        private readonly IRequestRepository _requestRepository;
-        private readonly IContactRepository _contactRepository;
-
+        private readonly ICRMRequestRepository _requestRepository;
+        private readonly IOpportunityContactRepository _contactRepository;
+        
         private Models.Opportunity _currentOpportunity;
         private Guid _contactId;
         private int _actorResId;
-        private ActionSheet _moreOptions;
-        #endregion
-
-        #region Public Properties
-
-        private int _parameter;
-
-        public int Parameter
-        {
-            get => _parameter;
-            set
-            {
-                if (_parameter == value) return;
-                _parameter = value;
-                RaisePropertyChanged(nameof(Parameter));
-            }
-        }
-
-        public Stream PriceIcon => Core.App.Helpers.SvgIconLoader.GetStream(GetType(), OpportunityIcons.Pricetag);
-        public Stream ChevronIcon => Core.App.Helpers.SvgIconLoader.GetStream(CoreIcons.ChevronRight);
-
-        private string _stageDescription;
-        public string StageDescription
-        {
-            get => _stageDescription;
-            set
-            {
-                if (string.Equals(_stageDescription, value)) return;
-                _stageDescription = value;
-                RaisePropertyChanged(nameof(StageDescription));
-            }
-        }
-
-
-        private string _statusLabel;
-        public string StatusLabel
-        {
-            get => _statusLabel;
-            set
-            {
-                if (string.Equals(_statusLabel, value)) return;
-                _statusLabel = value;
-                RaisePropertyChanged(nameof(StatusLabel));
-            }
-        }
-
-        private Color _statusColor;
-        public Color StatusColor
-        {
-            get => _statusColor;
-            set
-            {
-                if (_statusColor == value) return;
-                _statusColor = value;
-                RaisePropertyChanged(nameof(StatusColor));
-            }
-        }
-
-        private string _amount;
-        public string Amount
-        {
-            get => _amount;
-            set
-            {
-                if (string.Equals(_amount, value)) return;
-                _amount = value;
-                RaisePropertyChanged(nameof(Amount));
-            }
-        }
-
-        private bool _accountVisible;
-        public bool AccountVisible
-        {
-            get => _accountVisible;
-            set
-            {
-                if (_accountVisible == value) return;
-                _accountVisible = value;
-                RaisePropertyChanged(nameof(AccountVisible));
-            }
-        }
-
-        private string _accountName;
-        public string AccountName
-        {
-            get => _accountName;
-            set
-            {
-                if (string.Equals(_accountName, value)) return;
-                _accountName = value;
-                RaisePropertyChanged(nameof(AccountName));
-            }
-        }
-
-        public string AccountSubTitle => Translator.Translate("8", "Account");
-            
-
-        private bool _employeeVisible;
-        public bool EmployeeVisible
-        {
-            get => _employeeVisible;
-            set
-            {
-                if (_employeeVisible == value) return;
-                _employeeVisible = value;
-                RaisePropertyChanged(nameof(EmployeeVisible));
-            }
-        }
-
-        private string _employeeName;
-        public string EmployeeName
-        {
-            get => _employeeName;
-            set
-            {
-                if (string.Equals(_employeeName, value)) return;
-                _employeeName = value;
-                RaisePropertyChanged(nameof(EmployeeName));
-            }
-        }
-
-        public string EmployeeSubTitle => Translator.Translate("398", "Owner");
-        public string HistoryLabel => Translator.Translate("34967", "Opportunity History");
-
-        private bool _contactVisible;
-        public bool ContactVisible
-        {
-            get => _contactVisible;
-            set
-            {
-                if (_contactVisible == value) return;
-                _contactVisible = value;
-                RaisePropertyChanged(nameof(ContactVisible));
-            }
-        }
-
-        private string _contactName;
-        public string ContactName
-        {
-            get => _contactName;
-            set
-            {
-                if (string.Equals(_contactName, value)) return;
-                _contactName = value;
-                RaisePropertyChanged(nameof(ContactName));
-            }
-        }
-
-        private string _contactSubTitle;
-        public string ContactSubTitle
-        {
-            get => _contactSubTitle;
-            set
-            {
-                if (string.Equals(_contactSubTitle, value)) return;
-                _contactSubTitle = value;
-                RaisePropertyChanged(nameof(ContactSubTitle));
-            }
-        }
-
-        private bool _putToLostVisible;
-        public bool PutToLostVisible
-        {
-            get => _putToLostVisible;
-            set
-            {
-                if (_putToLostVisible == value) return;
-                _putToLostVisible = value;
-                RaisePropertyChanged(nameof(PutToLostVisible));
-            }
-        }
-
-        private string _remarks;
-        public string Remarks
-        {
-            get => _remarks;
-            set
-            {
-                if (string.Equals(_remarks, value)) return;
-                _remarks = value;
-                RaisePropertyChanged(nameof(Remarks));
-            }
-        }
-
-        private string _rightDateSubLabel;
-        public string RightDateSubLabel
-        {
-            get => _rightDateSubLabel;
-            set
-            {
-                if (string.Equals(_rightDateSubLabel, value)) return;
-                _rightDateSubLabel = value;
-                RaisePropertyChanged(nameof(RightDateSubLabel));
-            }
-        }
-
-        private Stream _rightDateIcon;
-        public Stream RightDateIcon
-        {
-            get => _rightDateIcon;
-            set
-            {
-                if (Equals(_rightDateIcon, value)) return;
-                _rightDateIcon = value;
-                RaisePropertyChanged(nameof(RightDateIcon));
-            }
-        }
-
-        private string _rightDateLabel;
-        public string RightDateLabel
-        {
-            get => _rightDateLabel;
-            set
-            {
-                if (string.Equals(_rightDateLabel, value)) return;
-                _rightDateLabel = value;
-                RaisePropertyChanged(nameof(RightDateLabel));
-            }
-        }
-
-        private bool _hasTwoDates;
-        public bool HasTwoDates
-        {
-            get => _hasTwoDates;
-            set
-            {
-                if (_hasTwoDates == value) return;
-                _hasTwoDates = value;
-                RaisePropertyChanged(nameof(HasTwoDates));
-            }
-        }
-
-        private bool _hasSingleDate;
-        public bool HasSingleDate
-        {
-            get => _hasSingleDate;
-            set
-            {
-                if (_hasSingleDate == value) return;
-                _hasSingleDate = value;
-                RaisePropertyChanged(nameof(HasSingleDate));
-            }
-        }
-
-        private string _leftDateSubLabel;
-        public string LeftDateSubLabel
-        {
-            get => _leftDateSubLabel;
-            set
-            {
-                if (string.Equals(_leftDateSubLabel, value)) return;
-                _leftDateSubLabel = value;
-                RaisePropertyChanged(nameof(LeftDateSubLabel));
-            }
-        }
-
-        private Stream _leftDateIcon;
-        public Stream LeftDateIcon
-        {
-            get => _leftDateIcon;
-            set
-            {
-                if (Equals(_leftDateIcon, value)) return;
-                _leftDateIcon = value;
-                RaisePropertyChanged(nameof(LeftDateIcon));
-            }
-        }
-
-        private string _leftDateLabel;
-        public string LeftDateLabel
-        {
-            get => _leftDateLabel;
-            set
-            {
-                if (string.Equals(_leftDateLabel, value)) return;
-                _leftDateLabel = value;
-                RaisePropertyChanged(nameof(LeftDateLabel));
-            }
-        }
-
-        private string _actorName;
-        public string ActorName
-        {
-            get => _actorName;
-            set
-            {
-                if (string.Equals(_actorName, value)) return;
-                _actorName = value;
-                RaisePropertyChanged(nameof(ActorName));
-            }
-        }
-
-        private string _actionName;
-        public string ActionName
-        {
-            get => _actionName;
-            set
-            {
-                if (string.Equals(_actionName, value)) return;
-                _actionName = value;
-                RaisePropertyChanged(nameof(ActionName));
-            }
-        }
-
-        private bool _requestEnabled;
-        public bool RequestEnabled
-        {
-            get => _requestEnabled;
-            set
-            {
-                if (_requestEnabled == value) return;
-                _requestEnabled = value;
-                RaisePropertyChanged(nameof(RequestEnabled));
-            }
-        }
-
-        private bool _requestVisible;
-        public bool RequestVisible
-        {
-            get => _requestVisible;
-            set
-            {
-                if (_requestVisible == value) return;
-                _requestVisible = value;
-                RaisePropertyChanged(nameof(RequestVisible));
-            }
-        }
-
-        private ObservableCollection<OpportunityHistoryCellModel> _history;
-        public ObservableCollection<OpportunityHistoryCellModel> History
-        {
-            get => _history;
-            set
-            {
-                if (Equals(_history, value)) return;
-                _history = value;
-                RaisePropertyChanged(nameof(History));
-            }
-        }
-
-        public string AmountLabel => Translator.Translate("34821", "Planned Amount");
-        public string RemarksLabel => Translator.Translate("228", "Remarks");
-
-        private IconLabelButtonViewModel _editButton;
-        public IconLabelButtonViewModel EditButton
-        {
-            get => _editButton;
-            set
-            {
-                if (Equals(_editButton, value)) return;
-                _editButton = value;
-                RaisePropertyChanged(nameof(EditButton));
-            }
-        }
-
-        private IconLabelButtonViewModel _optionsButton;
-        public IconLabelButtonViewModel OptionsButton
-        {
-            get => _optionsButton;
-            set
-            {
-                if (Equals(_optionsButton, value)) return;
-                _optionsButton = value;
-                RaisePropertyChanged(nameof(OptionsButton));
-            }
-        }
-
-        private TitlebarViewModel _titlebar;
-        public TitlebarViewModel Titlebar
-        {
-            get => _titlebar;
-            set
-            {
-                if (Equals(_titlebar, value)) return;
-                _titlebar = value;
-                RaisePropertyChanged(nameof(Titlebar));
-            }
-        }
-
-        private ImageSource _employeeImage;
-        public ImageSource EmployeeImage
-        {
-            get => _employeeImage;
-            set
-            {
-                if (Equals(_employeeImage, value)) return;
-                _employeeImage = value;
-                RaisePropertyChanged(nameof(EmployeeImage));
-            }
-        }
-
-        private ImageSource _contactImage;
-        public ImageSource ContactImage
-        {
-            get => _contactImage;
-            set
-            {
-                if (Equals(_contactImage, value)) return;
-                _contactImage = value;
-                RaisePropertyChanged(nameof(ContactImage));
-            }
-        }
-
-        private ImageSource _accountImage;
-        public ImageSource AccountImage
-        {
-            get => _accountImage;
-            set
-            {
-                if (Equals(_accountImage, value)) return;
-                _accountImage = value;
-                RaisePropertyChanged(nameof(AccountImage));
-            }
-        }
-
-        private ImageSource _requestImage;
-        public ImageSource RequestImage
-        {
-            get => _requestImage;
-            set
-            {
-                if (Equals(_requestImage, value)) return;
-                _requestImage = value;
-                RaisePropertyChanged(nameof(RequestImage));
-            }
-        }
-
-        private double _historyHeight;
-        public double HistoryHeight
-        {
-            get => _historyHeight;
-            set
-            {
-                if (_historyHeight == value) return;
-                _historyHeight = value;
-                RaisePropertyChanged(nameof(HistoryHeight));
-            }
-        }
-
-        private int _requestIndex;
-        public int RequestIndex
-        {
-            get => _requestIndex;
-            set
-            {
-                if (_requestIndex == value) return;
-                _requestIndex = value;
-                RaisePropertyChanged(nameof(RequestIndex));
-            }
-        }
-
-        private bool _historyPopupVisible;
-        public bool HistoryPopupVisible
-        {
-            get => _historyPopupVisible;
-            set
-            {
-                if (_historyPopupVisible == value) return;
-                _historyPopupVisible = value;
-                RaisePropertyChanged(nameof(HistoryPopupVisible));
-            }
-        }
-
-        #endregion
-
-        #region Commands
-
-        private ICommand _remarksCommand;
-        public ICommand RemarksCommand
-        {
-            get => _remarksCommand;
-            set
-            {
-                if (Equals(_remarksCommand, value)) return;
-                _remarksCommand = value;
-                RaisePropertyChanged(nameof(RemarksCommand));
-            }
-        }
-        private void HandleRemarksCommand()
-        {
-            // The editor opens in edit mode, prefilled with the current remarks.
-            RemarkEditorParameter prm = new RemarkEditorParameter(_applicationInfo.UserInfo.FullName, RemarksLabel, RemarkEditorMode.Edit, false, false, Remarks, false, false, null);
-            _navigationService.NavigateTo<IRemarkEditorViewModel>(prm);
-        }
         
-
-        public ICommand EditCommand { get; }
-        private void HandleEditCommand()
-        {
-            _navigationService.NavigateTo<IEditOpportunityViewModel>(_currentOpportunity);
-        }
-
-        public ICommand MoreOptionsCommand { get; }
-        private void HandleMoreOptionsCommand()
-        {
-            // The sheet is created in the constructor, so the null check covers only the time
-            // before that.
-            _moreOptions?.Show();
-        }
-
-        private void MoreOptionsButtonTapped(string identifier, object arg2, object arg3)
-        {
-            // These identifiers must match the ones given to AddButton in the constructor. They
-            // are compared case-insensitively, and an unknown identifier is ignored.
-            if ("lost".Equals(identifier, StringComparison.OrdinalIgnoreCase))
-                HandleLostCommand();
-            else if ("newRequest".Equals(identifier, StringComparison.OrdinalIgnoreCase))
-                HandleAddCommand();
-            else if ("history".Equals(identifier, StringComparison.OrdinalIgnoreCase))
-                HandleHistoryCommand();
-        }
-
-        public ICommand HistoryCommand { get; }
-        private void HandleHistoryCommand()
-        {
-            HistoryPopupVisible = true;
-        }
-
-        public ICommand EmployeeCommand { get; }
-        private void HandleEmployeeCommand()
-        {
-            // Owner must be numeric here, because int.Parse throws on anything else. The employee
-            // opens as a "Resource" entity.
-            _navigationService.NavigateToEntity("Resource", int.Parse(_currentOpportunity.Owner));
-        }
-
-        public ICommand AccountCommand { get; }
-        private void HandleAccountCommand()
-        {
-            // Guid.Parse throws when AccountID is empty or malformed. The account row is shown
-            // only when AccountID is not blank.
-            _navigationService.NavigateToEntity("Account", Guid.Parse(_currentOpportunity.AccountID));
-        }
-
-        public ICommand RequestCommand { get; }
-        private void HandleRequestCommand()
-        {
-            Guid requestId = Guid.Empty;
-            // TryParse leaves Guid.Empty on an empty or malformed ID, so the tap does nothing in
-            // that case.
-            Guid.TryParse(_currentOpportunity.ActiveRequestID, out requestId);
-            if (!Guid.Empty.Equals(requestId))
-            {
-                _navigationService.NavigateToEntity("Request", requestId);
-            }
-        }
-
-        public ICommand ContactCommand { get; }
-        private void HandleContactCommand()
-        {
-            // _contactId stays Guid.Empty until a main contact has been loaded, so the tap is
-            // ignored without one.
-            if (!Guid.Empty.Equals(_contactId))
-            {
-                _navigationService.NavigateToEntity("ContactPerson", _contactId);
-            }
-        }
-
-        public ICommand LostCommand { get; }
-        private void HandleLostCommand()
-        {
-            AnalyticsCore.SendEvent(AnalyticsScreenName, "LostTapped");
-
-            // The dialog is built here and not resolved from the container, so the success handler
-            // can be attached before the popup opens.
-            var lostDialog = new OpportunityLostViewModel(_opportunityRepository, _applicationInfo, _navigationService);
-            lostDialog.Parameter = _currentOpportunity;
-            // On success, the card switches to Lost locally without reloading. The request section
-            // is disabled, other screens are told through OpportunityFailed, and the dialog is
-            // closed last.
-            lostDialog.FailedWithSuccess += (async (sender, args) =>
-            {
-                BuildStatus(OpportunityStatus.Lost);
-                RequestEnabled = false;
-                MessagingCenter.Instance.Send<IOpportunityCardViewModel>(this, "OpportunityFailed");
-                lostDialog.Close(true);
-            });
-
-            _navigationService.ShowPopUp<IOpportunityLostViewModel>(lostDialog);
-        }
-
-        public ICommand HistoryCloseCommand { get; }
-        private void HandleHistoryCloseCommand()
-        {
-            HistoryPopupVisible = false;
-        }
-
-        public ICommand AddCommand { get; }
-        private async void HandleAddCommand()
-        {
-            // IsLoading guards against a second tap starting another navigation while the first is
-            // still awaited.
-            if (IsLoading) return;
-            IsLoading = true;
-
-            List<object> prefillData = new List<object>
-            {
-                new RequestProperty<int?>
-                {
-                    Name = "OpportunityID",
-                    Value = _currentOpportunity.Id,
-                    DataType = Core.Synergy.DataModels.DataType.Int,
-                    BrowserDisplayValue = _currentOpportunity.Description
-                },
-                new RequestProperty<Guid?>
-                {
-                    Name = "AccountID",
-                    Value = new Guid(_currentOpportunity.AccountID),
-                    DataType = Core.Synergy.DataModels.DataType.Guid,
-                    BrowserDisplayValue = _currentOpportunity.AccountName
-                },
-            };
-
-            // Passing this card as BackTo lets the request flow return here when it finishes.
-            var nextPageContext = this;
-            await _navigationService.NavigateTo<IRequestTypeListViewModel>(
-                new RequestTypeListParameter
-                {
-                    Mode = RequestTypeListMode.Open,
-                    PrefillData = prefillData,
-                    BackTo = nextPageContext
-                });
-
-            IsLoading = false;
-        }
-
-        private async void HistoryCellTapped(object sender, EventArgs e)
-        {
-            // Only history cells carry a RequestID, so other senders are ignored.
-            if (sender is OpportunityHistoryCellModel historyCell)
-            {
-                await _navigationService.NavigateToEntity("Request", historyCell.RequestID);
-            }
-        }
-        #endregion
-
-        #region Constructor
-        public OpportunityCardViewModel(IOpportunityRepository opportunityRepository,
-            INavigationService navigationService,
-            IEmployeeRepository employeeRepository,
-            IRequestRepository requestRepository,
-            IApplicationInfo applicationInfo,
-            IContactRepository contactRepository) : base(navigationService, applicationInfo)
+        public OpportunityCardViewModel(
+            IOpportunityRepository opportunityRepository, 
+            INavigationService navigationService, 
+            IEmployeeRepository employeeRepository, 
+            ICRMRequestRepository requestRepository,
+            IApplicationInfo applicationInfo, 
+            IOpportunityContactRepository contactRepository) : base(navigationService, applicationInfo)
         {
             _opportunityRepository = opportunityRepository;
             _employeeRepository = employeeRepository;
             _requestRepository = requestRepository;
             _contactRepository = contactRepository;
-            AnalyticsScreenName = "OpportunityCard";
+            this.AnalyticsScreenName = "OpportunityCard";
+            
+            this.EmployeeCommand = new Command(this.HandleEmployeeCommand);
+            this.AccountCommand = new Command(this.HandleAccountCommand);
+            this.ContactCommand = new Command(this.HandleContactCommand);
+            this.RequestCommand = new Command(this.HandleRequestCommand);
+            this.LostCommand = new Command(this.HandleLostCommand);
+            this.AddCommand = new Command(this.HandleAddCommand);
+            this.EditCommand = new Command(this.HandleEditCommand);
+            this.MoreOptionsCommand = new Command(this.HandleMoreOptionsCommand);
+            this.HistoryCommand = new Command(this.HandleHistoryCommand);
+            this.MoreOptionsCloseCommand = new Command(this.HandleMoreOptionsCloseCommand);
+            this.HistoryCloseCommand = new Command(this.HandleHistoryCloseCommand);
+            this.RemarksCommand = new Command(this.HandleRemarksCommand);
+            this.Titlebar = new TitlebarViewModel(Translator.Translate("34831", "Opportunity"), "");
 
-            EmployeeCommand = new Command(HandleEmployeeCommand);
-            AccountCommand = new Command(HandleAccountCommand);
-            ContactCommand = new Command(HandleContactCommand);
-            RequestCommand = new Command(HandleRequestCommand);
-            LostCommand = new Command(HandleLostCommand);
-            AddCommand = new Command(HandleAddCommand);
-            EditCommand = new Command(HandleEditCommand);
-            MoreOptionsCommand = new Command(HandleMoreOptionsCommand);
-            HistoryCommand = new Command(HandleHistoryCommand);
-            HistoryCloseCommand = new Command(HandleHistoryCloseCommand);
-            RemarksCommand = new Command(HandleRemarksCommand);
-
-            OptionsButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.VerticalDots), "")
+            // A null source means the message is accepted from any sender of the given type. Both
+            // handlers reload the whole card and show the loading state while doing so.
+            MessagingCenter.Subscribe<IEditOpportunityViewModel>(this, "OpportunityRefresh", async sender =>
             {
-                Command = MoreOptionsCommand
-            };
+                this.IsLoading = true;
+                await this.LoadOpportunity();
+                this.IsLoading = false;
+            }, null);
 
-            EditButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.Edit), "")
+            MessagingCenter.Subscribe<BaseRequestViewModel>(this, "WorkflowRefresh", async sender =>
             {
-                Command = EditCommand
-            };
-
-            Titlebar = new TitlebarViewModel(Translator.Translate("34831", "Opportunity"));
-            Titlebar.AddRightButton(EditButton);
-            Titlebar.AddRightButton(OptionsButton);
-
-            // Both subscriptions reload the card in place and are removed in OnViewDestroyed.
-            // Without that removal, a destroyed card would keep reloading.
-            MessagingCenter.Subscribe<IEditOpportunityViewModel>(this, "OpportunityRefresh", async (sender) =>
-            {
-                IsLoading = true;
-                await LoadOpportunity();
-                IsLoading = false;
-            });
-
-            MessagingCenter.Subscribe<BaseRequestViewModel>(this, "WorkflowRefresh", async (sender) =>
-            {
-                
-                IsLoading = true;
-                await LoadOpportunity();
-                IsLoading = false;
-            });
-
-            _moreOptions = new ActionSheet();
-            // The first argument is the identifier matched in MoreOptionsButtonTapped and in
-            // ShowHideButton calls, so a rename must change all three places.
-            _moreOptions.AddButton("lost", Translator.Translate("34948", "Lost"), SvgIconLoader.GetStream(GetType(), OpportunityIcons.OpportunityLost));
-            _moreOptions.AddButton("newRequest", Translator.Translate("36666", "New Request"), SvgIconLoader.GetStream(GetType(), OpportunityIcons.Request));
-            _moreOptions.AddButton("history", Translator.Translate("34967", "Opportunity History"), SvgIconLoader.GetStream(GetType(), OpportunityIcons.Overdue));
-            _moreOptions.ButtonTapped = MoreOptionsButtonTapped;
+                this.IsLoading = true;
+                await this.LoadOpportunity();
+                this.IsLoading = false;
+            }, null);
         }
-        #endregion
-
-        #region Lifecycle
+        
+        /// <summary>
+        /// The message names must match those used in the constructor. After this call, refresh
+        /// messages no longer reload a card whose view is gone.
+        /// </summary>
         public override void OnViewDestroyed()
         {
             base.OnViewDestroyed();
-
             MessagingCenter.Unsubscribe<IEditOpportunityViewModel>(this, "OpportunityRefresh");
             MessagingCenter.Unsubscribe<BaseRequestViewModel>(this, "WorkflowRefresh");
         }
 
+        /// <summary>
+        /// IsLoading is cleared here and not inside LoadOpportunity, because LoadOpportunity is
+        /// also used by the refresh handlers that set it themselves.
+        /// </summary>
         protected override async void OnInitialized()
         {
             base.OnInitialized();
-            // The card frame is built before the data arrives. IsLoading is cleared only after
-            // LoadOpportunity has finished or navigated away.
-            BuildCard(false);
-            await LoadOpportunity();
-            IsLoading = false;
+            this.BuildCard(false);
+            await this.LoadOpportunity();
+            this.IsLoading = false;
         }
 
-        #endregion
-
-        #region Cardview
-
+        /// <summary>
+        /// On tablets, navigates to the tile's own view model type and passes the tile as its
+        /// parameter.
+        /// </summary>
         protected override void HandleMonitorTapCommandForTablet(MonitorItem item)
         {
-            _navigationService.NavigateTo(item.ViewModelType, item);
+            this._navigationService.NavigateTo(item.ViewModelType, item, null);
         }
-
+		
+        /// <summary>
+        /// Builds the parameters passed to the monitor screen for a tapped tile. It needs
+        /// _currentOpportunity to be loaded. The requests tile also requires AccountID to hold a
+        /// GUID string, since new Guid throws on null or malformed input.
+        /// </summary>
         protected override Dictionary<string, object> GetParametersForMonitor(MonitorItem item)
         {
             var parameters = new Dictionary<string, object>();
             if (item.Identifier != null)
             {
-                // Documents, contacts and requests monitors all receive the opportunity ID and
-                // description. Contacts and requests monitors also receive the account.
-                // _currentOpportunity must already be loaded, and the account variant needs a
-                // valid AccountID GUID.
-                if (new[] { "OpportunityDocuments", "OpportunityContacts", "OpportunityRequests" }.Contains(item.Identifier))
+                if (item.Identifier.Equals("OpportunityDocuments") || item.Identifier.Equals("OpportunityContacts") ||
+                    item.Identifier.Equals("OpportunityRequests"))
                 {
-                    parameters.Add(MonitorParameters.OpportunityID, Parameter);
-                    parameters.Add(MonitorParameters.OpportunityDescription, _currentOpportunity.Description);
+                    parameters.Add(MonitorParameters.OpportunityID, this.Parameter);
+                    parameters.Add(MonitorParameters.OpportunityDescription, this._currentOpportunity.Description);
                 }
-                if (new[] { "OpportunityContacts", "OpportunityRequests" }.Contains(item.Identifier))
+
+                if (item.Identifier.Equals("OpportunityRequests"))
                 {
-                    parameters.Add(MonitorParameters.AccountName, _currentOpportunity.AccountName);
-                    parameters.Add(MonitorParameters.AccountId, new Guid(_currentOpportunity.AccountID));
+                    parameters.Add(MonitorParameters.AccountName, this._currentOpportunity.AccountName);
+                    parameters.Add(MonitorParameters.AccountId, new Guid(this._currentOpportunity.AccountID));
                 }
             }
 
             return parameters;
         }
 
+        /// <summary>
+        /// A single load calls all four repositories, so all four are cancelled.
+        /// </summary>
         public override void OnLoadingCancelled()
         {
             base.OnLoadingCancelled();
-            // All four repositories are cancelled, so any lookup still running in LoadOpportunity
-            // stops when loading is cancelled.
-            _opportunityRepository.Cancel();
-            _contactRepository.Cancel();
-            _employeeRepository.Cancel();
-            _requestRepository.Cancel();
+            this._opportunityRepository.Cancel();
+            this._contactRepository.Cancel();
+            this._employeeRepository.Cancel();
+            this._requestRepository.Cancel();
         }
-
-        #endregion
-
-        #region Private Methods
-
+        
+        /// <summary>
+        /// Loads the opportunity and its owner, active request, main contact and request history,
+        /// then fills every bound property. On failure or on a missing opportunity it navigates
+        /// back.
+        /// </summary>
         private async Task LoadOpportunity()
         {
-            // These stay null when the opportunity has no owner, no active request or no main
-            // contact, and a null value hides the matching section below.
-            TorveDor.Employee.Models.EmployeeItem owner = null;
-            Request.Models.Request request = null;
-            TorveDor.Account.Models.Contacts.ContactListItem contact = null;
-            List<Request.Models.RequestListItem> historyData = null;
-
+            EmployeeItem owner = null;
+            TorveDor.Request.Models.Request request = null;
+            ContactListItem contact = null;
+            List<RequestListItem> historyData = null;
+            
+            // Results go into locals and are applied only after the try block, so a failed fetch
+            // leaves the bound properties as they were.
             try
             {
-                _currentOpportunity = await _opportunityRepository.GetOpportunity(Parameter);
-
-                if (_currentOpportunity != null)
+                this._currentOpportunity = await this._opportunityRepository.GetOpportunity(this.Parameter);
+                
+                if (this._currentOpportunity != null)
                 {
-                    _opportunityRepository.RegisterOpportunityOpened(_currentOpportunity.Id);
+                    this._opportunityRepository.RegisterOpportunityOpened(this._currentOpportunity.Id);
+                    
+                    // Owner holds a numeric employee id as text. A blank owner skips the lookup
+                    // and hides the owner row.
+                    if (!string.IsNullOrWhiteSpace(this._currentOpportunity.Owner))
+                    {
+                        owner = await this._employeeRepository.GetEmployee(int.Parse(this._currentOpportunity.Owner));
+                    }
 
-                    if (!string.IsNullOrWhiteSpace(_currentOpportunity.Owner))
-                        owner = await _employeeRepository.GetEmployee(int.Parse(_currentOpportunity.Owner));
+                    if (!string.IsNullOrWhiteSpace(this._currentOpportunity.ActiveRequestID))
+                    {
+                        request = await this._requestRepository.GetRequest(new Guid(this._currentOpportunity.ActiveRequestID));
+                    }
+                    
+                    contact = await this._contactRepository.GetMainOpportunityContact(this._currentOpportunity.Id);
 
-                    if (!string.IsNullOrWhiteSpace(_currentOpportunity.ActiveRequestID))
-                        request = await _requestRepository.GetRequest(new Guid(_currentOpportunity.ActiveRequestID));
-
-                    contact = await _contactRepository.GetMainOpportunityContact(_currentOpportunity.Id);
-
-                    historyData = await _requestRepository.GetOpportunityLogRequests(_currentOpportunity.Id);
+                    historyData = await this._requestRepository.GetOpportunityLogRequests(this._currentOpportunity.Id);
                 }
+            }
+            catch (CalvetroAuthenticationException ex)
+            {
+                await Utilities.HandleAuthenticationException(ex);
             }
             catch (Exception ex)
             {
-                // Any failure, including in RegisterOpportunityOpened or one of the related
-                // lookups, abandons the whole card. Nothing partly loaded is shown.
-                await Utilities.HandleException(ex);
-                // When registering on usage of an opportunity, something goes wrong and we cannot access the opportunity anymore. An opportunity cannot be retrieved either.
-                // For this reason we need to go back so the user does not end up on a blank page
-                await _navigationService.GoBack();
-                // Returning skips the build steps, which would otherwise dereference data that was
-                // never fetched.
+                await Utilities.ShowErrorMessage(ex.Message);
+                await this._navigationService.GoBack();
                 return;
             }
-            // A null result with no exception means the opportunity does not exist. Listeners get
-            // OpportunityFailed before the page closes.
-            if (_currentOpportunity == null)
+
+            // Reached when the repository returns null or the authentication path left nothing
+            // loaded. "OpportunityFailed" is broadcast before going back so that subscribers to
+            // that message can react.
+            if (this._currentOpportunity == null)
             {
-                await Utilities.ShowMessage(Translator.Translate("43415", "Oops someting went wrong") + " " + Translator.Translate("43416", "The request cannot be found."));
+                await Utilities.ShowMessage(
+                    Translator.Translate("43415", "Oops someting went wrong") + " " +
+                    Translator.Translate("43416", "The request cannot be found."));
                 MessagingCenter.Instance.Send<IOpportunityCardViewModel>(this, "OpportunityFailed");
-                await _navigationService.GoBack();
+                await this._navigationService.GoBack();
+                return;
+            }
+            
+            OpportunityStatus status = GetStatus(this._currentOpportunity);
+            
+            this.BuildStatus(status);
+            this.BuildRequest(status, request);
+            this.BuildHistory(historyData);
+            this.BuildDates();
+            // BuildRequest has no await, so it finishes synchronously and sets _actorResId before
+            // LoadImages reads it for RequestImage. LoadImages is async void and is not awaited,
+            // so the image loads may still run after this method returns.
+            this.LoadImages();
+
+            if (this.Titlebar != null)
+            {
+                // An empty description keeps the translated "Opportunity" title set in the
+                // constructor.
+                if (!string.IsNullOrEmpty(this._currentOpportunity?.Description))
+                {
+                    this.Titlebar.Title = this._currentOpportunity.Description;
+                }
+            }
+
+            this.Titlebar?.SetSubTitle(this._currentOpportunity.StageDescription);
+            
+            // "F2" always gives two decimals with no grouping, using the current culture's
+            // separator. For example, a currency of "EUR" with 1250.5 gives "EUR 1250.50".
+            this.Amount = this._currentOpportunity.Currency + " " + this._currentOpportunity.PlannedAmountFC.ToString("F2");
+            this.Remarks = this._currentOpportunity.Remarks;
+            
+            if (owner != null)
+            {
+                this.EmployeeName = owner.Name;
+                this.EmployeeVisible = true;
             }
             else
             {
-                OpportunityStatus status = GetStatus(_currentOpportunity);
-                BuildStatus(status);
-                // BuildRequest takes the status computed just above, so a lost or won opportunity
-                // hides the request section even when an active request exists.
-                BuildRequest(status, request);
-                BuildHistory(historyData);
-                BuildDates();
-                // LoadImages reads _actorResId, which BuildRequest sets. BuildRequest contains no
-                // await, so it finishes before this line and the request image uses the current
-                // actor. It reads _contactId as it stands at this point, before the contact block
-                // below runs.
-                LoadImages();
-
-                if (Titlebar != null)
+                this.EmployeeVisible = false;
+            }
+            
+            // Visibility follows AccountID, not AccountName, so an account with an empty name
+            // still shows its row.
+            if (!string.IsNullOrWhiteSpace(this._currentOpportunity.AccountID))
+            {
+                this.AccountName = this._currentOpportunity.AccountName;
+                this.AccountVisible = true;
+            }
+            else
+            {
+                this.AccountVisible = false;
+            }
+            
+            if (contact != null)
+            {
+                this.ContactName = contact.FullName;
+                
+                // Falls back to the generic "Contact" label when the contact has no role.
+                if (!string.IsNullOrWhiteSpace(contact.RoleDescription))
                 {
-                    if(!string.IsNullOrEmpty(_currentOpportunity?.Description))
-                        Titlebar.Title = _currentOpportunity.Description;
-                }
-                StageDescription = _currentOpportunity.StageDescription.ToUpperInvariant();
-                // F2 always gives two decimals in the current culture. For example, Currency "EUR"
-                // and 1234.5 show as "EUR 1234.50", or "EUR 1234,50" where the comma is the
-                // decimal separator.
-                Amount = _currentOpportunity.Currency + " " + _currentOpportunity.PlannedAmountFC.ToString("F2");
-                Remarks = _currentOpportunity.Remarks;
-
-                if (owner != null)
-                {
-                    EmployeeName = owner.Name;
-                    EmployeeVisible = true;
+                    this.ContactSubTitle = contact.RoleDescription;
                 }
                 else
                 {
-                    EmployeeVisible = false;
+                    this.ContactSubTitle = Translator.Translate("19654", "Contact");
                 }
 
-                if (!string.IsNullOrWhiteSpace(_currentOpportunity.AccountID))
-                {
-                    AccountName = _currentOpportunity.AccountName;
-                    AccountVisible = true;
-                }
-                else
-                {
-                    AccountVisible = false;
-                }
+                this._contactId = contact.Id;
 
-                if (contact != null)
-                {
-                    ContactName = contact.FullName;
-                    // When the contact has no role, the generic "Contact" label is used as the
-                    // subtitle.
-                    ContactSubTitle = string.IsNullOrWhiteSpace(contact.RoleDescription) ? Translator.Translate("19654", "Contact") : contact.RoleDescription;
-                    _contactId = contact.Id;
-                    ContactVisible = true;
-                }
-                else
-                {
-                    ContactVisible = false;
-                }
+                this.ContactVisible = true;
+            }
+            else
+            {
+                this.ContactVisible = false;
             }
         }
 
+        /// <summary>
+        /// Maps DealStatus to the card status. Only "L" and "W" have a meaning here.
+        /// </summary>
         private static OpportunityStatus GetStatus(Models.Opportunity opportunity)
         {
-            // DealStatus is compared case-insensitively. "L" means lost and "W" means won. Any
-            // other value, including null or empty, counts as open.
+            // Case-insensitive, so "l" and "w" also match. Any other value, including null, counts
+            // as Open.
             if ("L".Equals(opportunity.DealStatus, StringComparison.OrdinalIgnoreCase))
+            {
                 return OpportunityStatus.Lost;
+            }
+            
             if ("W".Equals(opportunity.DealStatus, StringComparison.OrdinalIgnoreCase))
+            {
                 return OpportunityStatus.Won;
-
+            }
+            
             return OpportunityStatus.Open;
         }
 
-        private void BuildHistory(List<Request.Models.RequestListItem> data)
+        /// <summary>
+        /// Rebuilds the history list from the logged requests of this opportunity, leaving out the
+        /// one shown as the active request.
+        /// </summary>
+        private void BuildHistory(List<RequestListItem> data)
         {
-            History = new ObservableCollection<OpportunityHistoryCellModel>();
-            // Numbering starts at 1, and each history row takes the current value before the
-            // increment.
-            RequestIndex = 1;
-            foreach (Request.Models.RequestListItem request in data)
+            this.History = new ObservableCollection<OpportunityHistoryCellModel>();
+            this.RequestIndex = 1;
+
+            foreach (var requestItem in data)
             {
-                // The active request is already shown in the request section, so it is left out of
-                // the history. The comparison is on the GUID's default string form, so
-                // ActiveRequestID must use the same format and casing to be skipped.
-                if (request.RequestId.ToString().Equals(_currentOpportunity.ActiveRequestID))
-                    continue;
-
-                OpportunityHistoryCellModel cellModel = new OpportunityHistoryCellModel(request, RequestIndex++);
-                cellModel.IsEnabled = true;
-                cellModel.RequestID = request.RequestId;
-                cellModel.ActionTapped += HistoryCellTapped;
-                History.Add(cellModel);
+                // Ordinal comparison against Guid.ToString(), which is lowercase with hyphens, so
+                // ActiveRequestID must use that same form. Otherwise the active request is not
+                // skipped and appears in both the request panel and the history.
+                if (!requestItem.RequestId.ToString().Equals(this._currentOpportunity.ActiveRequestID))
+                {
+                    var model = new OpportunityHistoryCellModel(requestItem, this.RequestIndex++);
+                    model.IsEnabled = true;
+                    model.RequestID = requestItem.RequestId;
+                    model.ActionTapped += this.HistoryCellTapped;
+                    this.History.Add(model);
+                }
             }
+            
+            // Items are numbered 1..n in the order the repository returns them, then reversed. The
+            // last request returned is listed first and carries the highest number.
+            this.History = new ObservableCollection<OpportunityHistoryCellModel>(this.History.Reverse());
 
-            // Rows are numbered in the order the repository returns them. Reversing here puts the
-            // highest number at the top without renumbering.
-            History = new ObservableCollection<OpportunityHistoryCellModel>(History.Reverse());
-            // The history option in the action sheet is shown only on phones and only when at
-            // least one earlier request was added. Other idioms never get it from this line.
-            _moreOptions?.ShowHideButton("history", RequestIndex > 1 && Device.Idiom.Equals(TargetIdiom.Phone));
-            // After the loop, RequestIndex is one more than the number of history rows. The height
-            // therefore includes one extra 40-unit slot. For example, three earlier requests leave
-            // RequestIndex at 4, giving a HistoryHeight of 160.
-            HistoryHeight = RequestIndex * 40;
+            // After the loop RequestIndex is the item count plus one. The list is visible only
+            // when at least one request was added.
+            this.HistoryVisible = RequestIndex > 1;
+            // One row more than the items, at 40 units each. For example, 3 history items give
+            // RequestIndex 4 and a height of 160.
+            this.HistoryHeight = (this.RequestIndex) * 40;
         }
 
-        private async void BuildRequest(OpportunityStatus status, Request.Models.Request request)
+        private async void BuildRequest(OpportunityStatus status, TorveDor.Request.Models.Request request)
         {
-            if (request != null && status != OpportunityStatus.Lost && status != OpportunityStatus.Won)
+            // Won and lost opportunities hide the request panel. An open opportunity without an
+            // active request keeps the panel visible but disabled.
+            if (request == null || status == OpportunityStatus.Lost || status == OpportunityStatus.Won)
             {
-                RequestVisible = true;
+                this.RequestEnabled = false;
 
-                // Person actors take precedence. Role actors are used only when the current stage
-                // has no person actors.
-                Actor actor = null;
-                if (request.CurrentStage.PersonActors.Count > 0)
-                    actor = request.CurrentStage.PersonActors.FirstOrDefault();
-                else if (request.CurrentStage.RoleActors.Count > 0)
-                    actor = request.CurrentStage.RoleActors.FirstOrDefault();
-
-                if (actor != null)
-                {
-                    ActorName = actor.Name;
-                    // This ID is used by LoadImages for the request image.
-                    _actorResId = actor.PersonId;
-                }
-
-                ActionName = Translator.Translate("10221", "action") + ": " + request.StatusDescription;
-                RequestEnabled = true;
-            }
-            else
-            {
-                RequestEnabled = false;
                 if (status == OpportunityStatus.Lost || status == OpportunityStatus.Won)
                 {
-                    RequestVisible = false;
+                    this.RequestVisible = false;
                 }
                 else
                 {
-                    RequestVisible = true;
+                    this.RequestVisible = true;
                 }
-            }
-        }
 
+                return;
+            }
+            
+            this.RequestVisible = true;
+            Actor actor = null;
+            
+            // Person actors take precedence over role actors, and only the first one is used. With
+            // no actor, ActorName and _actorResId keep whatever they held before.
+            if (request.CurrentStage.PersonActors.Count > 0)
+            {
+                actor = request.CurrentStage.PersonActors.FirstOrDefault();
+            }
+            else if (request.CurrentStage.RoleActors.Count > 0)
+            {
+                actor = request.CurrentStage.RoleActors.FirstOrDefault();
+            }
+
+            if (actor != null)
+            {
+                this.ActorName = actor.Name;
+                this._actorResId = actor.PersonId;
+            }
+            
+            // For example, with a translation of "action" and a StatusDescription of "Pending",
+            // this gives "action: Pending".
+            this.ActionName = $"{Translator.Translate("10221", "action")}: {request.StatusDescription}";
+            this.RequestEnabled = true;
+        }
+        
+        /// <summary>
+        /// With both dates, the follow-up date goes left and the close date goes right. With only
+        /// one date, it takes the left slot. With neither, both flags are false and the old labels
+        /// stay but are hidden.
+        /// </summary>
         private void BuildDates()
         {
-            // When both dates exist, the follow-up date goes left and the close date right. When
-            // only one exists, it takes the left slot alone. When neither exists, both date
-            // layouts are hidden.
-            if (_currentOpportunity.FollowUpDate != null && _currentOpportunity.PlannedEndDate != null)
+            if (this._currentOpportunity.FollowUpDate != null && this._currentOpportunity.PlannedEndDate != null)
             {
-                // The "d" format gives the short date pattern of the current culture.
-                LeftDateLabel = _currentOpportunity.FollowUpDate.Value.ToString("d") ?? "";
-                LeftDateIcon = SvgIconLoader.GetStream(GetType(), OpportunityIcons.FollowUpDate);
-                LeftDateSubLabel = Translator.Translate("13098", "Follow up date");
-                RightDateLabel = _currentOpportunity.PlannedEndDate.Value.ToString("d") ?? "";
-                RightDateIcon = SvgIconLoader.GetStream(GetType(), OpportunityIcons.EndDate);
-                RightDateSubLabel = Translator.Translate("50914", "Close date");
-                HasSingleDate = false;
-                HasTwoDates = true;
-
-                return;
+                // "d" is the current culture's short date pattern.
+                this.LeftDateLabel = this._currentOpportunity.FollowUpDate.Value.ToString("d") ?? "";
+                this.LeftDateIcon = SvgIconLoader.GetStream(GetType(), OpportunityIcons.FollowUpDate);
+                this.LeftDateSubLabel = Translator.Translate("13098", "Follow up date");
+                this.RightDateLabel = this._currentOpportunity.PlannedEndDate.Value.ToString("d") ?? "";
+                this.RightDateIcon = SvgIconLoader.GetStream(GetType(), OpportunityIcons.EndDate);
+                this.RightDateSubLabel = Translator.Translate("50914", "Close date");
+                this.HasSingleDate = false;
+                this.HasTwoDates = true;
             }
-
-            if (_currentOpportunity.PlannedEndDate != null)
+            else if (this._currentOpportunity.PlannedEndDate != null)
             {
-                LeftDateLabel = _currentOpportunity.PlannedEndDate.Value.ToString("d") ?? "";
-                LeftDateIcon = SvgIconLoader.GetStream(GetType(), OpportunityIcons.EndDate);
-                LeftDateSubLabel = Translator.Translate("50914", "Close date");
-                HasSingleDate = true;
-                HasTwoDates = false;
-
-                return;
+                this.LeftDateLabel = this._currentOpportunity.PlannedEndDate.Value.ToString("d") ?? "";
+                this.LeftDateIcon = SvgIconLoader.GetStream(GetType(), OpportunityIcons.EndDate);
+                this.LeftDateSubLabel = Translator.Translate("50914", "Close date");
+                this.HasSingleDate = true;
+                this.HasTwoDates = false;
             }
-
-            if (_currentOpportunity.FollowUpDate != null)
+            else if (this._currentOpportunity.FollowUpDate != null)
             {
-                LeftDateLabel = _currentOpportunity.FollowUpDate.Value.ToString("d") ?? "";
-                LeftDateIcon = SvgIconLoader.GetStream(GetType(), OpportunityIcons.FollowUpDate);
-                LeftDateSubLabel = Translator.Translate("13098", "Follow up date");
-                HasSingleDate = true;
-                HasTwoDates = false;
-
-                return;
-            }
-
-            HasSingleDate = false;
-            HasTwoDates = false;
-        }
-
-        private void BuildStatus(OpportunityStatus status)
-        {
-            // The lost option appears only when the deal is not already lost and the server
-            // version is above 253.1. A won deal still gets it.
-            if ((status != OpportunityStatus.Lost) && (_applicationInfo.ServerInfo.ServerVersion > 253.1))
-            {
-                _moreOptions?.ShowHideButton("lost", true);
+                this.LeftDateLabel = this._currentOpportunity.FollowUpDate.Value.ToString("d") ?? "";
+                this.LeftDateIcon = SvgIconLoader.GetStream(GetType(), OpportunityIcons.FollowUpDate);
+                this.LeftDateSubLabel = Translator.Translate("13098", "Follow up date");
+                this.HasSingleDate = true;
+                this.HasTwoDates = false;
             }
             else
             {
-                _moreOptions?.ShowHideButton("lost", false);
+                this.HasSingleDate = false;
+                this.HasTwoDates = false;
+            }
+        }
+        
+        /// <summary>
+        /// Sets the action visibility and the status badge (icon, color and label) for the given
+        /// status.
+        /// </summary>
+        private void BuildStatus(OpportunityStatus status)
+        {
+            // The lost action is offered for open and won opportunities, and only when the server
+            // version is strictly above 253.1. A server reporting exactly 253.1 does not get it.
+            if (status != OpportunityStatus.Lost && this._applicationInfo.ServerInfo.ServerVersion > 253.1)
+            {
+                this.LostCommandVisible = true;
+            }
+            else
+            {
+                this.LostCommandVisible = false;
             }
 
-            // Editing is offered only while the deal is open.
-            EditButton?.SetVisible(status == OpportunityStatus.Open);
-
+            // Only open opportunities can be edited. Won and lost ones hide the edit action.
+            this.EditCommandVisible = status == OpportunityStatus.Open;
+            
             if (status == OpportunityStatus.Won)
             {
-                // These colour keys must exist in the application resources. The
-                // ResourceDictionary indexer throws on a missing key.
-                StatusColor = (Color)Application.Current.Resources["GreenMedium"];
-                StatusLabel = Translator.Translate("34947", "Won");
+                this.StatusIcon = SvgIconLoader.GetStream(GetType(), OpportunityIcons.OpportunityWon);
+                // These keys must exist in the application resources and hold Color values, or the
+                // lookup and cast fail.
+                this.StatusColor = (Color)Application.Current.Resources["GreenMedium"];
+                this.StatusLabel = Translator.Translate("34947", "Won");
             }
             else if (status == OpportunityStatus.Lost)
             {
-                StatusColor = (Color)Application.Current.Resources["RedMedium"];
-                StatusLabel = Translator.Translate("34948", "Lost");
+                this.StatusIcon = SvgIconLoader.GetStream(GetType(), OpportunityIcons.OpportunityLost);
+                this.StatusColor = (Color)Application.Current.Resources["RedMedium"];
+                this.StatusLabel = Translator.Translate("34948", "Lost");
             }
             else
             {
-                StatusColor = (Color)Application.Current.Resources["Yellow"];
-                StatusLabel = Translator.Translate("8878", "Open");
+                this.StatusIcon = SvgIconLoader.GetStream(GetType(), OpportunityIcons.Opportunity);
+                this.StatusColor = (Color)Application.Current.Resources["BlueMedium"];
+                this.StatusLabel = Translator.Translate("8878", "Open");
             }
         }
 
+        /// <summary>
+        /// Loads the account, owner, contact and actor images one after another. Each image is
+        /// assigned as soon as it is ready.
+        /// </summary>
         private async void LoadImages()
         {
-            if (!string.IsNullOrWhiteSpace(_currentOpportunity.AccountID))
-                AccountImage = await ImageLoader.LoadAccountImageAsync(Guid.Parse(_currentOpportunity.AccountID), _currentOpportunity.AccountType);
-            if (!string.IsNullOrWhiteSpace(_currentOpportunity.Owner))
-                EmployeeImage = await ImageLoader.LoadEmployeeImageAsync(int.Parse(_currentOpportunity.Owner));
-            ContactImage = await ImageLoader.LoadContactImageAsync(_contactId);
-            RequestImage = await ImageLoader.LoadEmployeeImageAsync(_actorResId);
+            if (!string.IsNullOrWhiteSpace(this._currentOpportunity.AccountID))
+            {
+                this.AccountImage = await ImageLoader.LoadAccountImageAsync(Guid.Parse(this._currentOpportunity.AccountID));
+            }
+
+            if (!string.IsNullOrWhiteSpace(this._currentOpportunity.Owner))
+            {
+                this.EmployeeImage = await ImageLoader.LoadEmployeeImageAsync(int.Parse(this._currentOpportunity.Owner));
+            }
+
+            this.ContactImage = await ImageLoader.LoadContactImageAsync(this._contactId);
+            this.RequestImage = await ImageLoader.LoadEmployeeImageAsync(this._actorResId);
         }
+        
+        #region properties
+
+        /// <summary>
+        /// The opportunity id this card shows. It is passed to the repository and to monitor
+        /// screens.
+        /// </summary>
+        public int Parameter
+        {
+            get { return this._parameter; }
+            set
+            {
+                // Like every setter below, it raises PropertyChanged only when the value actually
+                // changes.
+                if (this._parameter == value)
+                {
+                    return;
+                }
+                this._parameter = value;
+                this.OnPropertyChanged(nameof(Parameter));
+            }
+        }
+
+		private int _parameter;
+        
+        /// <summary>
+        /// Each read of these icon properties calls SvgIconLoader.GetStream again.
+        /// </summary>
+        public Stream OptionsIcon => SvgIconLoader.GetStream(CoreIcons.VerticalDots);
+        public Stream PriceIcon => SvgIconLoader.GetStream(this.GetType(), OpportunityIcons.Pricetag);
+        public Stream LostIcon => SvgIconLoader.GetStream(this.GetType(), OpportunityIcons.OpportunityLost);
+        public Stream EditIcon => SvgIconLoader.GetStream(CoreIcons.Edit);
+        public Stream RequestIcon => SvgIconLoader.GetStream(this.GetType(), OpportunityIcons.Request);
+        public Stream OverdueIcon => SvgIconLoader.GetStream(this.GetType(), OpportunityIcons.Overdue);
+        
+        public string StatusLabel
+		{
+			get { return this._statusLabel; }
+            set
+            {
+                if (string.Equals(this._statusLabel, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+                this._statusLabel = value;
+                this.OnPropertyChanged(nameof(StatusLabel));
+            }
+        }
+
+		private string _statusLabel;
+        
+        public Color StatusColor
+		{
+			get { return this._statusColor; }
+            set
+            {
+                if (this._statusColor == value)
+                {
+                    return;
+                }
+                this._statusColor = value;
+                this.OnPropertyChanged(nameof(StatusColor));
+            }
+        }
+
+		private Color _statusColor;
+        
+        public Stream StatusIcon
+		{
+			get { return this._statusIcon; }
+            set
+            {
+                if (object.Equals(this._statusIcon, value))
+                {
+                    return;
+                }
+
+                this._statusIcon = value;
+                this.OnPropertyChanged(nameof(StatusIcon));
+            }
+        }
+
+		private Stream _statusIcon;
+        
+        public string Amount
+		{
+			get { return this._amount; }
+            set
+            {
+                if (string.Equals(this._amount, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+                this._amount = value;
+                this.OnPropertyChanged(nameof(Amount));
+            }
+        }
+
+		private string _amount;
+        
+        public bool AccountVisible
+		{
+			get { return this._accountVisible; }
+            set
+            {
+                if (this._accountVisible == value)
+                {
+                    return;
+                }
+                this._accountVisible = value;
+                this.OnPropertyChanged(nameof(AccountVisible));
+            }
+        }
+
+		private bool _accountVisible;
+
+        public string AccountName
+        {
+            get { return this._accountName; }
+            set
+            {
+                if (string.Equals(this._accountName, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+                this._accountName = value;
+                this.OnPropertyChanged(nameof(AccountName));
+            }
+        }
+
+		private string _accountName;
+
+        public string AccountSubTitle => Translator.Translate("8", "Account");
+
+        public bool EmployeeVisible
+		{
+			get { return this._employeeVisible; }
+            set
+            {
+                if (this._employeeVisible == value)
+                {
+                    return;
+                }
+                this._employeeVisible = value;
+                this.OnPropertyChanged(nameof(EmployeeVisible));
+            }
+        }
+
+		private bool _employeeVisible;
+
+        public string EmployeeName
+        {
+            get { return this._employeeName; }
+            set
+            {
+                if (string.Equals(this._employeeName, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+                this._employeeName = value;
+                this.OnPropertyChanged(nameof(EmployeeName));
+            }
+        }
+
+		private string _employeeName;
+
+        public string EmployeeSubTitle => Translator.Translate("398", "Owner");
+
+        public bool ContactVisible
+		{
+			get { return this._contactVisible; }
+            set
+            {
+                if (this._contactVisible == value)
+                {
+                    return;
+                }
+                this._contactVisible = value;
+                this.OnPropertyChanged(nameof(ContactVisible));
+            }
+        }
+
+		private bool _contactVisible;
+
+        public string ContactName
+        {
+            get { return this._contactName; }
+            set
+            {
+                if (string.Equals(this._contactName, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+                this._contactName = value;
+                this.OnPropertyChanged(nameof(ContactName));
+            }
+        }
+
+		private string _contactName;
+
+        public string ContactSubTitle
+        {
+            get { return this._contactSubTitle; }
+            set
+            {
+                if (string.Equals(this._contactSubTitle, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+                this._contactSubTitle = value;
+                this.OnPropertyChanged(nameof(ContactSubTitle));
+            }
+        }
+
+		private string _contactSubTitle;
+
+        public bool PutToLostVisible
+		{
+			get { return this._putToLostVisible; }
+            set
+            {
+                if (this._putToLostVisible == value)
+                {
+                    return;
+                }
+                this._putToLostVisible = value;
+                this.OnPropertyChanged(nameof(PutToLostVisible));
+            }
+        }
+
+		private bool _putToLostVisible;
+
+        public string Remarks
+        {
+            get { return this._remarks; }
+            set
+            {
+                if (string.Equals(this._remarks, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+                this._remarks = value;
+                this.OnPropertyChanged(nameof(Remarks));
+            }
+        }
+
+		private string _remarks;
+
+        public string RightDateSubLabel
+        {
+            get { return this._rightDateSubLabel; }
+            set
+            {
+                if (string.Equals(this._rightDateSubLabel, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+                this._rightDateSubLabel = value;
+                this.OnPropertyChanged(nameof(RightDateSubLabel));
+            }
+        }
+
+		private string _rightDateSubLabel;
+
+        public Stream RightDateIcon
+		{
+			get { return this._rightDateIcon; }
+            set
+            {
+                if (object.Equals(this._rightDateIcon, value))
+                {
+                    return;
+                }
+
+                this._rightDateIcon = value;
+                this.OnPropertyChanged(nameof(RightDateIcon));
+            }
+        }
+
+		private Stream _rightDateIcon;
+
+        public string RightDateLabel
+        {
+            get { return this._rightDateLabel; }
+            set
+            {
+                if (string.Equals(this._rightDateLabel, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+                this._rightDateLabel = value;
+                this.OnPropertyChanged(nameof(RightDateLabel));
+            }
+        }
+
+		private string _rightDateLabel;
+
+        public bool HasTwoDates
+		{
+			get { return this._hasTwoDates; }
+            set
+            {
+                if (this._hasTwoDates == value)
+                {
+                    return;
+                }
+                this._hasTwoDates = value;
+                this.OnPropertyChanged(nameof(HasTwoDates));
+            }
+        }
+
+		private bool _hasTwoDates;
+
+        public bool HasSingleDate
+		{
+			get { return this._hasSingleDate; }
+            set
+            {
+                if (this._hasSingleDate == value)
+                {
+                    return;
+                }
+                this._hasSingleDate = value;
+                this.OnPropertyChanged(nameof(HasSingleDate));
+            }
+        }
+
+		private bool _hasSingleDate;
+
+        public string LeftDateSubLabel
+        {
+            get { return this._leftDateSubLabel; }
+            set
+            {
+                if (string.Equals(this._leftDateSubLabel, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+                this._leftDateSubLabel = value;
+                this.OnPropertyChanged(nameof(LeftDateSubLabel));
+            }
+        }
+
+		private string _leftDateSubLabel;
+
+        public Stream LeftDateIcon
+		{
+			get { return this._leftDateIcon; }
+            set
+            {
+                if (object.Equals(this._leftDateIcon, value))
+                {
+                    return;
+                }
+
+                this._leftDateIcon = value;
+                this.OnPropertyChanged(nameof(LeftDateIcon));
+            }
+        }
+
+		private Stream _leftDateIcon;
+
+        public string LeftDateLabel
+        {
+            get { return this._leftDateLabel; }
+            set
+            {
+                if (string.Equals(this._leftDateLabel, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+                this._leftDateLabel = value;
+                this.OnPropertyChanged(nameof(LeftDateLabel));
+            }
+        }
+
+		private string _leftDateLabel;
+
+        public string ActorName
+        {
+            get { return this._actorName; }
+            set
+            {
+                if (string.Equals(this._actorName, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+                this._actorName = value;
+                this.OnPropertyChanged(nameof(ActorName));
+            }
+        }
+
+		private string _actorName;
+
+        public string ActionName
+        {
+            get { return this._actionName; }
+            set
+            {
+                if (string.Equals(this._actionName, value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+                this._actionName = value;
+                this.OnPropertyChanged(nameof(ActionName));
+            }
+        }
+
+		private string _actionName;
+
+        public bool RequestEnabled
+		{
+			get { return this._requestEnabled; }
+            set
+            {
+                if (this._requestEnabled == value)
+                {
+                    return;
+                }
+                this._requestEnabled = value;
+                this.OnPropertyChanged(nameof(RequestEnabled));
+            }
+        }
+
+		private bool _requestEnabled;
+
+        public bool RequestVisible
+		{
+			get { return this._requestVisible; }
+            set
+            {
+                if (this._requestVisible == value)
+                {
+                    return;
+                }
+                this._requestVisible = value;
+                this.OnPropertyChanged(nameof(RequestVisible));
+            }
+        }
+
+		private bool _requestVisible;
+
+        public bool LostCommandVisible
+		{
+			get { return this._lostCommandVisible; }
+            set
+            {
+                if (this._lostCommandVisible == value)
+                {
+                    return;
+                }
+                this._lostCommandVisible = value;
+                this.OnPropertyChanged(nameof(LostCommandVisible));
+            }
+        }
+
+		private bool _lostCommandVisible;
+
+        public ObservableCollection<OpportunityHistoryCellModel> History
+		{
+			get { return this._history; }
+            set
+            {
+                if (object.Equals(this.History, value))
+                {
+                    return;
+                }
+                this._history = value;
+                this.OnPropertyChanged(nameof(History));
+            }
+        }
+
+		private ObservableCollection<OpportunityHistoryCellModel> _history;
+
+        public bool EditCommandVisible
+		{
+			get { return this._editCommandVisible; }
+            set
+            {
+                if (this._editCommandVisible == value)
+                {
+                    return;
+                }
+                this._editCommandVisible = value;
+                this.OnPropertyChanged(nameof(EditCommandVisible));
+            }
+        }
+
+		private bool _editCommandVisible;
+
+        public bool MoreOptionsVisible
+		{
+			get { return this._moreOptionsVisible; }
+            set
+            {
+                if (this._moreOptionsVisible == value)
+                {
+                    return;
+                }
+                this._moreOptionsVisible = value;
+                this.OnPropertyChanged(nameof(MoreOptionsVisible));
+            }
+        }
+
+		private bool _moreOptionsVisible;
+
+        public string LostLabel => Translator.Translate("34948", "Lost");
+        public string EditLabel => Translator.Translate("25319", "Edit");
+        public string AmountLabel => Translator.Translate("34821", "Planned Amount");
+        public string RemarksLabel => Translator.Translate("228", "Remarks");
+        public string AddLabel => Translator.Translate("36666", "New Request");
+        public string HistoryLabel => Translator.Translate("34967", "Opportunity History");
+        public string MoreLabel => Translator.Translate("4637", "Info");
+        
+        public TitlebarViewModel Titlebar
+        {
+            get { return this._titlebar; }
+            set
+            {
+                if (object.Equals(this._titlebar, value))
+                {
+                    return;
+                }
+
+                this._titlebar = value;
+                this.OnPropertyChanged(nameof(Titlebar));
+            }
+        }
+
+        private TitlebarViewModel _titlebar;
+
+        public ImageSource EmployeeImage
+		{
+			get { return this._employeeImage; }
+            set
+            {
+                if (object.Equals(this._employeeImage, value))
+                {
+                    return;
+                }
+
+                this._employeeImage = value;
+                this.OnPropertyChanged(nameof(EmployeeImage));
+            }
+        }
+
+		private ImageSource _employeeImage;
+
+        public ImageSource ContactImage
+		{
+			get { return this._contactImage; }
+            set
+            {
+                if (object.Equals(this._contactImage, value))
+                {
+                    return;
+                }
+
+                this._contactImage = value;
+                this.OnPropertyChanged(nameof(ContactImage));
+            }
+        }
+
+		private ImageSource _contactImage;
+
+        public ImageSource AccountImage
+		{
+			get { return this._accountImage; }
+            set
+            {
+                if (object.Equals(this._accountImage, value))
+                {
+                    return;
+                }
+
+                this._accountImage = value;
+                this.OnPropertyChanged(nameof(AccountImage));
+            }
+        }
+
+		private ImageSource _accountImage;
+
+        public ImageSource RequestImage
+		{
+			get { return this._requestImage; }
+            set
+            {
+                if (object.Equals(this._requestImage, value))
+                {
+                    return;
+                }
+
+                this._requestImage = value;
+                this.OnPropertyChanged(nameof(RequestImage));
+            }
+        }
+
+		private ImageSource _requestImage;
+
+        public bool HistoryVisible
+		{
+			get { return this._historyVisible; }
+            set
+            {
+                if (this._historyVisible == value)
+                {
+                    return;
+                }
+                this._historyVisible = value;
+                this.OnPropertyChanged(nameof(HistoryVisible));
+            }
+        }
+
+		private bool _historyVisible;
+
+        public double HistoryHeight
+		{
+			get { return this._historyHeight; }
+            set
+            {
+                if (this._historyHeight == value)
+                {
+                    return;
+                }
+                this._historyHeight = value;
+                this.OnPropertyChanged(nameof(HistoryHeight));
+            }
+        }
+
+		private double _historyHeight;
+
+        public int RequestIndex
+		{
+			get { return this._requestIndex; }
+            set
+            {
+                if (this._requestIndex == value)
+                {
+                    return;
+                }
+                this._requestIndex = value;
+                this.OnPropertyChanged(nameof(RequestIndex));
+            }
+        }
+
+		private int _requestIndex;
+
+        public bool HistoryPopupVisible
+		{
+			get { return this._historyPopupVisible; }
+            set
+            {
+                if (this._historyPopupVisible == value)
+                {
+                    return;
+                }
+                this._historyPopupVisible = value;
+                this.OnPropertyChanged(nameof(HistoryPopupVisible));
+            }
+        }
+
+		private bool _historyPopupVisible;
+        
+        public ICommand RemarksCommand
+		{
+			get { return this._remarksCommand; }
+            set
+            {
+                if (object.Equals(this._remarksCommand, value))
+                {
+                    return;
+                }
+
+                this._remarksCommand = value;
+                this.OnPropertyChanged(nameof(RemarksCommand));
+            }
+        }
+
+		private ICommand _remarksCommand;
+
+        /// <summary>
+        /// Opens the remarks in display mode, under the current user's name.
+        /// </summary>
+        private void HandleRemarksCommand()
+        {
+            var parameters = new RemarkEditorParameter(this._applicationInfo.UserInfo.FullName,
+                this.RemarksLabel, RemarkEditorMode.ReadOnly, false, false, this.Remarks);
+            this._navigationService.NavigateTo<IRemarkEditorViewModel>(parameters);
+        }
+        
+        public ICommand EditCommand { get; }
+        
+        /// <summary>
+        /// Closes the options menu before leaving. Saving in the editor reloads this card through
+        /// the "OpportunityRefresh" subscription.
+        /// </summary>
+        private void HandleEditCommand()
+        {
+            this.MoreOptionsVisible = false;
+            this._navigationService.NavigateTo<IEditOpportunityViewModel>(this._currentOpportunity);
+        }
+
+        public ICommand MoreOptionsCommand { get; }
+
+        private void HandleMoreOptionsCommand()
+        {
+            this.MoreOptionsVisible = !this.MoreOptionsVisible;
+        }
+
+        public ICommand HistoryCommand { get; }
+
+        /// <summary>
+        /// HandleMoreOptionsCommand toggles the menu. It therefore closes the menu only if the menu
+        /// was open when history was chosen.
+        /// </summary>
+        private void HandleHistoryCommand()
+        {
+            this.HistoryPopupVisible = true;
+            this.HandleMoreOptionsCommand();
+        }
+
+        public ICommand EmployeeCommand { get; }
+
+        /// <summary>
+        /// int.Parse throws if Owner is empty or not numeric.
+        /// </summary>
+        private void HandleEmployeeCommand()
+        {
+            this._navigationService.NavigateToEntity<int>("Resource",
+                int.Parse(this._currentOpportunity.Owner));
+        }
+
+        public ICommand AccountCommand { get; }
+
+        /// <summary>
+        /// Guid.Parse throws if AccountID is empty or not a GUID.
+        /// </summary>
+        private void HandleAccountCommand()
+        {
+            this._navigationService.NavigateToEntity<Guid>("Account",
+                Guid.Parse(this._currentOpportunity.AccountID));
+        }
+        
+        public ICommand RequestCommand { get; }
+
+        private void HandleRequestCommand()
+        {
+            var activeRequestId = Guid.Empty;
+            // TryParse leaves Guid.Empty when the id is missing or unparsable, so such a tap does
+            // nothing.
+            Guid.TryParse(this._currentOpportunity.ActiveRequestID, out activeRequestId);
+            
+            var emptyGuid = Guid.Empty;
+            var isEmpty = emptyGuid.Equals(activeRequestId);
+            
+            if (!isEmpty)
+            {
+                this._navigationService.NavigateToEntity<Guid>("Request", activeRequestId);
+            }
+        }
+        
+        public ICommand ContactCommand { get; }
+        
+        private void HandleContactCommand()
+        {
+            // _contactId stays Guid.Empty until a main contact has been loaded, and the tap is
+            // ignored until then.
+            if (!Guid.Empty.Equals(this._contactId))
+            {
+                this._navigationService.NavigateToEntity<Guid>("ContactPerson", this._contactId);
+            }
+        }
+        
+        public ICommand LostCommand { get; }
+
+        private void HandleLostCommand()
+        {
+            Analytics.SendEvent(AnalyticsScreenName, "LostTapped");
+            this.MoreOptionsVisible = false;
+            // Passes the currently loaded opportunity to the lost dialog. The dialog is built
+            // here, and the handler below closes it.
+            var lostDialog = new OpportunityLostViewModel(this._opportunityRepository, this._applicationInfo,
+                this._navigationService);
+            
+            lostDialog.Parameter = this._currentOpportunity;
+            // On success the card is updated locally without reloading from the server.
+            // BuildStatus(Lost) hides the lost and edit actions and paints the lost badge. The
+            // request panel stays visible but is disabled.
+            lostDialog.FailedWithSuccess += async (sender, args) =>
+            {
+                this.BuildStatus(OpportunityStatus.Lost);
+                this.RequestEnabled = false;
+                // The same message the not-found path sends, so its subscribers react to an
+                // opportunity being marked lost.
+                MessagingCenter.Instance.Send<IOpportunityCardViewModel>(this, "OpportunityFailed");
+                lostDialog.Close(true);
+            };
+            
+            this._navigationService.ShowPopUp<IOpportunityLostViewModel>(lostDialog);
+        }
+        
+        public ICommand MoreOptionsCloseCommand { get; }
+
+        private void HandleMoreOptionsCloseCommand()
+        {
+            this.MoreOptionsVisible = false;
+        }
+        
+        public ICommand HistoryCloseCommand { get; }
+
+        private void HandleHistoryCloseCommand()
+        {
+            this.HistoryPopupVisible = false;
+        }
+
+        public ICommand AddCommand { get; }
+        
+        private async void HandleAddCommand()
+        {
+            // Ignores taps while the card is loading or while a previous tap is still navigating.
+            // This prevents the request type list from opening twice.
+            if (this.IsLoading)
+            {
+                return;
+            }
+
+            this.IsLoading = true;
+
+            // Prefills the new request with this opportunity and its account. new Guid throws on a
+            // null or malformed AccountID, so this needs an opportunity that has an account.
+            var prefillData = new List<object>
+            {
+                new RequestProperty<int?>
+                {
+                    Name = "OpportunityID",
+                    Value = this._currentOpportunity.Id,
+                    DataType = DataType.Integer,
+                    BrowserDisplayValue = this._currentOpportunity.Description,
+                },
+
+                new RequestProperty<Guid?>
+                {
+                    Name = "AccountID",
+                    Value = new Guid(this._currentOpportunity.AccountID),
+                    DataType = DataType.Guid,
+                    BrowserDisplayValue = this._currentOpportunity.AccountName,
+                }
+            };
+
+            await this._navigationService.NavigateTo<IRequestTypeListViewModel>(
+                new RequestTypeListParameter()
+                {
+                    Mode = RequestTypeListMode.Normal, 
+                    PrefillData = prefillData, 
+                    BackTo = this
+                });
+
+            // Reset only after the navigation call completes, so the guard above stays up during
+            // it.
+            this.IsLoading = false;
+        }
+
+        private async void HistoryCellTapped(object sender, EventArgs e)
+        {
+            // Only history cells open a request. Taps from any other sender are ignored.
+            if (sender is OpportunityHistoryCellModel cellModel)
+            {
+                await this._navigationService.NavigateToEntity<Guid>("Request", cellModel.RequestID);
+            }
+        }
+
         #endregion
-
-
-
     }
 }

@@ -3,42 +3,21 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using CyveTix.App.Controls.CellModels;
-using CyveTix.App.Helpers;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.Helpers;
 using TorveDor.Opportunity.Models;
+using CyveTix.App.Helpers;
 using Xamarin.Forms;
 
 namespace TorveDor.Opportunity.ViewModels
 {
     /// <summary>
-    /// Popup list used for both the lost-reason and competitor pickers; the chosen row is passed
-    /// back through SelectionChanged as code and description.
+    /// Pop-up list for picking either a lost reason or the competitor an opportunity was lost to;
+    /// CurrentType records which of the two it is showing.
     /// </summary>
     public class OpportunityLostBrowserViewModel : BasePopupViewModel, IOpportunityLostBrowserViewModel
     {
         private BrowserType _currentType;
-        private ObservableCollection<SingleLineBrowserCellModel> _rows;
-
-        public event EventHandler<KeyValuePair<string, string>> SelectionChanged;
-
-        public enum BrowserType
-        {
-            Reasons,
-            Competitors
-        }
-      
-        public BrowserType CurrentType { get => _currentType; set { if (_currentType == value) return; _currentType = value; OnPropertyChanged(); } }
-        public ObservableCollection<SingleLineBrowserCellModel> Rows { get => _rows; set { if (Equals(_rows, value)) return; _rows = value; OnPropertyChanged(); } }
-        
-        public ICommand ItemTappedCommand { get; }
-
-        private void HandleItemTappedCommand(SingleLineBrowserCellModel cell)
-        {
-            // The key is the code that gets saved and the value is the text shown in the field, so
-            // the listener has to keep both.
-            SelectionChanged?.Invoke(this, new KeyValuePair<string, string>(cell.BrowserCode, cell.BrowserDescription));
-        }
+        private ObservableCollection<SingleLineBrowserCellModel> rows;
 
         public OpportunityLostBrowserViewModel()
         {
@@ -47,13 +26,62 @@ namespace TorveDor.Opportunity.ViewModels
             ItemTappedCommand = new Command<SingleLineBrowserCellModel>(HandleItemTappedCommand);
         }
 
+        public BrowserType CurrentType
+        {
+            get
+            {
+                return _currentType;
+            }
+            set
+            {
+                if (_currentType == value)
+                {
+                    return;
+                }
+                _currentType = value;
+                OnPropertyChanged();
+            }
+        }
+
         /// <summary>
-        /// Rows are appended, not replaced, so each instance is meant to be filled once; a null
-        /// list throws here.
+        /// Raised with the tapped row's code and description; for competitors the code is the
+        /// account id as text.
+        /// </summary>
+        public event EventHandler<KeyValuePair<string, string>> SelectionChanged;
+
+        public ObservableCollection<SingleLineBrowserCellModel> Rows
+        {
+            get
+            {
+                return rows;
+            }
+            set
+            {
+                if (Equals(Rows, value))
+                {
+                    return;
+                }
+                rows = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public ICommand ItemTappedCommand { get; }
+
+        private void HandleItemTappedCommand(SingleLineBrowserCellModel cell)
+        {
+            // The cell is used without a null check, so the command must always be given a row.
+            SelectionChanged?.Invoke(this, new KeyValuePair<string, string>(cell.BrowserCode, cell.BrowserDescription));
+        }
+
+        /// <summary>
+        /// Rows are appended, never cleared, so each instance should be initialised only once, with
+        /// one list; a null list throws.
         /// </summary>
         public void InitReasons(List<ReasonLostListItem> data)
         {
             CurrentType = BrowserType.Reasons;
+
             SetTitle(Translator.Translate("34678", "Reason"));
 
             foreach (var item in data)
@@ -61,24 +89,28 @@ namespace TorveDor.Opportunity.ViewModels
                 Rows.Add(new SingleLineBrowserCellModel(item.Code, item.Description));
             }
 
-            // do not allow to go to next page because browsers return all results in 1 go
-            CheckNoDataFound(Rows.Count, false);
+            CheckNoDataFound(Rows.Count);
         }
 
         public void InitCompetitors(List<CompetitorListItem> data)
         {
             CurrentType = BrowserType.Competitors;
+
             SetTitle(Translator.Translate("34822", "Lost to Competitor"));
 
-            foreach (var item in data)
+            foreach (CompetitorListItem competitor in data)
             {
-                // Competitors are keyed by account id as text, which becomes the LostTo value on
-                // save.
-                Rows.Add(new SingleLineBrowserCellModel(item.AccountId.ToString(), item.AccountName));
+                // The Guid-like account id is turned into a string so both browser types share the
+                // same code/description row.
+                Rows.Add(new SingleLineBrowserCellModel(competitor.AccountId.ToString(), competitor.AccountName));
             }
 
-            // do not allow to go to next page because browsers return all results in 1 go
-            CheckNoDataFound(Rows.Count, false);
+            CheckNoDataFound(Rows.Count);
+        }
+
+        public enum BrowserType
+        {
+            Reasons, Competitors,
         }
     }
 }

@@ -1,207 +1,339 @@
 using System;
-using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using CyveTix.App.Controls.ViewModels;
-using CyveTix.App.Helpers;
-using CyveTix.App.Models;
+using CyveTix.Exceptions;
+using System.Collections.ObjectModel;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.Helpers;
-using TorveDor.Opportunity.Cells.CellModels;
-using TorveDor.Opportunity.Constants;
-using TorveDor.Opportunity.Helpers.Enums;
+using CyveTix.App.Helpers;
+using CyveTix.App.Controls.ViewModels;
+using TorveDor.Opportunity.Helpers;
 using TorveDor.Opportunity.Models;
-using TorveDor.Opportunity.Repositories;
+using TorveDor.Opportunity.Cells.CellModels;
+using System.Collections.Generic;
 using Xamarin.Forms;
+using TorveDor.Opportunity.Repositories;
 
 namespace TorveDor.Opportunity.ViewModels
 {
-    /// <summary>
-    /// Lists a person's or an account's deals, filtered by a single Open/Won/Lost status filter.
-    /// </summary>
-    public class OpportunityWonLostViewModel : BaseViewModel, IOpportunityWonLostViewModel
-    {
-        private readonly INavigationService _navigationService;
-        private readonly IOpportunityRepository _opportunityRepository;
-        private FilterData _filterData;
-        private bool _initialized;
-        private FilterControlViewModel _filter;
-        private TitlebarViewModel _titlebar;
-        private bool _reserveSpaceForTitleBar;
-        private OpportunitiesMonitorItem _parameter;
-        private ObservableCollection<OpportunityCellModel> _list;
-        private bool _isRefreshing;
-        
-        public FilterControlViewModel Filter { get => _filter; set { if (Equals(_filter, value)) return; _filter = value; OnPropertyChanged(); } }
-        public TitlebarViewModel Titlebar { get => _titlebar; set { if (Equals(_titlebar, value)) return; _titlebar = value; OnPropertyChanged(); } }
-        public bool ReserveSpaceForTitleBar { get => _reserveSpaceForTitleBar; set { if (_reserveSpaceForTitleBar == value) return; _reserveSpaceForTitleBar = value; OnPropertyChanged(); } }
-        public OpportunitiesMonitorItem Parameter { get => _parameter; set { if (Equals(_parameter, value)) return; _parameter = value; OnPropertyChanged(); } }
-        public ObservableCollection<OpportunityCellModel> List { get => _list; set { if (Equals(_list, value)) return; _list = value; OnPropertyChanged(); } }
-        public bool IsRefreshing  { get => _isRefreshing; set { if (_isRefreshing == value) return; _isRefreshing = value; OnPropertyChanged(); } }
-        
-        public OpportunityWonLostViewModel(INavigationService navigationService, IOpportunityRepository opportunityRepository)
-        {
-            _navigationService = navigationService;
-            _opportunityRepository = opportunityRepository;
-            Titlebar = new TitlebarViewModel(Translator.Translate("34680","Opportunities"), true, false);
-            AnalyticsScreenName = "OtherOpportunityList";
-            
-            RefreshCommand = new Command(HandleRefreshCommand);
-            TapCommand = new Command<OpportunityCellModel>(HandleTapCommand);
+	/// <summary>
+	/// This view model lists opportunities for an account or a person, filtered by status. It also
+	/// acts as the delegate of whichever sorting control is active.
+	/// </summary>
+	public class OpportunityWonLostViewModel : BaseViewModel, IOpportunityWonLostViewModel, ISortingListViewDelegate<OpportunityStatus>
+	{
+		readonly INavigationService _navigationService;
+		readonly IOpportunityRepository _opportunityRepository;
+		bool _initialized;
 
-            List = new ObservableCollection<OpportunityCellModel>();
-            
-            // Edits and lost-marking elsewhere trigger a reload so the list shows the new status;
-            // both subscriptions are removed in OnViewDestroyed.
+		public OpportunityWonLostViewModel(INavigationService navigationService, IOpportunityRepository opportunityRepository)
+		{
+			_navigationService = navigationService;
+			_opportunityRepository = opportunityRepository;
+
+			Titlebar = new TitlebarViewModel(Translator.Translate("34680", defaultValue: "Opportunities"), "");
+			AnalyticsScreenName = "OtherOpportunityList";
+
+			RefreshCommand = new Command(HandleRefreshCommand);
+			TapCommand = new Command<OpportunityCellModel>(HandleTapCommand);
+
+			List = new ObservableCollection<OpportunityCellModel>();
+            // Edits and card failures elsewhere trigger a reload with the refresh indicator shown.
+            // Both subscriptions are removed in OnViewDestroyed.
             MessagingCenter.Subscribe<IEditOpportunityViewModel>(this, "OpportunityRefresh", sender =>
             {
                 GetData(true);
             });
-            
             MessagingCenter.Subscribe<IOpportunityCardViewModel>(this, "OpportunityFailed", sender =>
             {
                 GetData(true);
             });
+		}
 
-            // filter
-            Filter = new FilterControlViewModel(_navigationService);
-            _filterData = new FilterData {HasSorting = false, HasSummary = false};
-            _filterData.Filters.Add(new Filter
-            {
-                Identifier = "Status",
-                Icon = SvgIconLoader.GetStream(typeof(OpportunityIcons), OpportunityIcons.Opportunity),
-                Caption = Translator.Translate("4332", "Status"),
-                SelectedOption = (int)OpportunityStatus.Open,
-                Options = new System.Collections.Generic.Dictionary<int, string>
-                {
-                    {(int)OpportunityStatus.Open, Translator.Translate("21257", "Open")},
-                    {(int)OpportunityStatus.Won, Translator.Translate("34947", "Won")},
-                    {(int)OpportunityStatus.Lost, Translator.Translate("34948", "Lost")}
-                }
-            });
-
-            Filter.Init(_filterData, ApplyFilter);
-        }
-
-        public ICommand TapCommand { get; }
-
-        private async void HandleTapCommand(OpportunityCellModel cell)
-        {
-            AnalyticsCore.SendEvent(AnalyticsScreenName, "ItemTapped");
-
+		public ICommand TapCommand { get; }
+		async void HandleTapCommand(OpportunityCellModel cell)
+		{
+			Analytics.SendEvent(AnalyticsScreenName, "ItemTapped");
             if (cell.IsOpportunity)
             {
-                await _navigationService.NavigateToEntity("Opportunity", cell.Id);
+                await _navigationService.NavigateToEntity<int?>("Opportunity", cell.Id);
             }
             else
             {
-                await _navigationService.NavigateToEntity("Request", cell.RequestId.Value);
+                // Cells that are not opportunities are requests, and RequestId must then have a
+                // value or .Value throws.
+                await _navigationService.NavigateToEntity<Guid>("Request", cell.RequestId.Value);
             }
-        }
-
-        public ICommand RefreshCommand { get; }
-
-        private void HandleRefreshCommand()
-        {
+		}
+        
+		public ICommand RefreshCommand { get; }
+		private void HandleRefreshCommand()
+		{
             GetData(true);
-        }
+		}
 
         public override void OnViewDestroyed()
         {
             base.OnViewDestroyed();
-
             MessagingCenter.Unsubscribe<IEditOpportunityViewModel>(this, "OpportunityRefresh");
             MessagingCenter.Unsubscribe<IOpportunityCardViewModel>(this, "OpportunityFailed");
         }
 
         protected override void OnInitialized()
-        {
-            base.OnInitialized();
+		{
+			base.OnInitialized();
 
-            // The parameter counts as having an owner when it has a non-empty account id or a
-            // non-zero resource.
-            var reserveSpace = Parameter != null && (!Parameter.AccountId.Equals(Guid.Empty) || Parameter.Resource != 0);
-            // This is true on phones always, and on other devices only when there is no account or
-            // person.
-            ReserveSpaceForTitleBar = Device.Idiom == TargetIdiom.Phone || (Device.Idiom != TargetIdiom.Phone && !reserveSpace);
+            // Phones always keep the title bar. On other idioms the title bar is kept only for the
+            // unscoped list, meaning no parameter, or an empty account id with resource 0. A
+            // scoped list on a tablet uses the alternate title bar and hosts the filter there.
+            var reserveSpaceForTitleBar = Device.Idiom == TargetIdiom.Phone || (Device.Idiom != TargetIdiom.Phone && (Parameter == null || (Guid.Empty.Equals(Parameter.AccountId) && Parameter.Resource == 0)));
+			ReserveSpaceForTitleBar = reserveSpaceForTitleBar;
+			AlternateTitleBarVisible = !reserveSpaceForTitleBar;
 
-            Titlebar?.ShowHide(ReserveSpaceForTitleBar, true);
+			var options = new ObservableCollection<SortingListViewItem<OpportunityStatus>>();
+			options.Add(new SortingListViewItem<OpportunityStatus> { Key = OpportunityStatus.Open, Description = Translator.Translate("21257", defaultValue: "Open") });
+			options.Add(new SortingListViewItem<OpportunityStatus> { Key = OpportunityStatus.Won, Description = Translator.Translate("34947", defaultValue: "Won") });
+			options.Add(new SortingListViewItem<OpportunityStatus> { Key = OpportunityStatus.Lost, Description = Translator.Translate("34948", defaultValue: "Lost") });
 
-            // This dereferences Parameter without the null check used above, so Parameter must be
-            // set before initialisation.
-            if (Parameter.Parameters.ContainsKey(MonitorParameters.AccountName))
-            {
-                // The account name wins over the person name when both are present.
-                Titlebar?.SetSubTitle(Parameter.Parameters[MonitorParameters.AccountName].ToString());
-            }
-            else if (Parameter.Parameters.ContainsKey(MonitorParameters.PersonName))
-            {
-                Titlebar?.SetSubTitle(Parameter.Parameters[MonitorParameters.PersonName].ToString());
-            }
-            
-            // _initialized is set only after the first load has been started, not after it
-            // finishes.
-            GetData(false);
-            _initialized = true;
-        }
+			if (AlternateTitleBarVisible)
+			{
+				AlternateSortingControl = new SortingListViewModel<OpportunityStatus>(this, Translator.Translate("1378", defaultValue: "Filter"));
+				AlternateSortingControl.SortingOptions = options;
+				AlternateSortingControl.Show();
+				// CurrentSortingControl always points to the control that was actually created, so
+				// GetData reads the selection without knowing which layout is in use.
+				CurrentSortingControl = AlternateSortingControl;
+			}
+			else
+			{
+				SortingControl = new SortingListViewModel<OpportunityStatus>(this, Translator.Translate("1378", defaultValue: "Filter"));
+				SortingControl.SortingOptions = options;
+				SortingControl.Show();
+				CurrentSortingControl = SortingControl;
+			}
 
-        public override void OnLoadingCancelled()
-        {
-            base.OnLoadingCancelled();
+			// Setting the selection is expected to call back into SortingChanged, which loads the
+			// first page. _initialized is still false at that point, so this default pick sends no
+			// "SortingChanged" analytics event.
+			CurrentSortingControl.SelectedSortingOption = CurrentSortingControl.SortingOptions.FirstOrDefault(f => f.Key == OpportunityStatus.Open);
+			_initialized = true;
+		}
 
+		public override void OnLoadingCancelled()
+		{
+			base.OnLoadingCancelled();
+            // This cancels any in-flight repository call, which then ends in GetData's generic
+            // catch or returns normally, depending on the repository.
             _opportunityRepository.Cancel();
-        }
+		}
 
-        private void ApplyFilter(FilterData filterData)
+		public void SortingChanged(SortingListViewItem<OpportunityStatus> option)
         {
-            _filterData = filterData;
-            
-            // This reads the first filter, which is the only one, the status filter added in the
-            // constructor.
-            AnalyticsCore.SendEvent(AnalyticsScreenName, "SortingChanged", _filterData.Filters.First().SelectedOption.ToString());
-            
-            GetData(false);
-            Filter?.UpdateHeader(_filterData);
-        }
-        
-        private async void GetData(bool refreshing)
+            // Only user-driven filter changes are reported to analytics. The initial default
+            // selection made in OnInitialized is not.
+            if (_initialized)
+                Analytics.SendEvent(AnalyticsScreenName, "SortingChanged", option.Key.ToString());
+			Titlebar?.SetSubTitle(option.Description);
+			AlternateSubTitle = option.Description;
+			GetData(false);
+		}
+
+		/// <summary>
+		/// This is async void, so exceptions not caught here would escape to the synchronization
+		/// context. Overlapping calls are not serialized, so two loads can interleave their Clear
+		/// and Add on List.
+		/// </summary>
+		async void GetData(bool refreshing)
         {
-            try
-            {
-                if (refreshing) IsRefreshing = true;
+        	try
+        	{
+        		if (refreshing)
+        			IsRefreshing = true;
                 
-                // SelectedOption holds the OpportunityStatus value cast to int in the filter
-                // options.
-                var opportunityStatus = (OpportunityStatus) _filterData.Filters.First().SelectedOption;
-                
-                // An empty account id means the list is for a person, selected by
-                // Parameter.Resource.
-                var opportunities = Parameter.AccountId.Equals(Guid.Empty) ? 
-                    await _opportunityRepository.GetOpportunityListForPerson(Parameter.Resource, opportunityStatus) :
-                    await _opportunityRepository.GetOpportunityListForAccount(Parameter.AccountId, opportunityStatus);  
-                              
-                // A null result keeps the current rows instead of clearing them.
-                if (opportunities != null)
-                {
-                    List.Clear();
-                    foreach (var item in opportunities)
-                    {
-                        // The second argument is true when the list is per account.
-                        List.Add(new OpportunityCellModel(item, !Parameter.AccountId.Equals(Guid.Empty), true));
-                    }
-                }
-            }
-            catch (Exception exception)
+        		List<OpportunityListItem> result;
+				// A non-empty account id takes precedence, and the resource is then ignored.
+				// Parameter is dereferenced without a null check, so it must be set before the
+				// first load.
+				if (!Guid.Empty.Equals(Parameter.AccountId))
+					result = await _opportunityRepository.GetOpportunityListForAccount(Parameter.AccountId, CurrentSortingControl.SelectedSortingOption.Key);
+				else
+					result = await _opportunityRepository.GetOpportunityListForPerson(Parameter.Resource, CurrentSortingControl.SelectedSortingOption.Key);
+
+				// A null result leaves the previous rows in place rather than clearing the list. A
+				// non-null empty result does clear it.
+				if (result != null)
+				{
+					List.Clear();
+					foreach (var opportunity in result)
+					{
+						// The second argument is true only when the list is scoped to an account.
+						List.Add(new OpportunityCellModel(opportunity, !Guid.Empty.Equals(Parameter.AccountId), true));
+					}
+				}
+        	}
+            catch (CalvetroAuthenticationException ex)
             {
-                await Utilities.HandleException(exception);
+                await Utilities.HandleAuthenticationException(ex);
             }
-            
-            // This runs even after an exception, so the loading and refreshing flags are always
-            // reset.
-            CheckNoDataFound(List.Count);
-            
-            IsLoading = false;
-            IsRefreshing = false;
-        }
-    }
+        	catch (Exception e)
+        	{
+        		await Utilities.ShowErrorMessage(e.Message);
+        	}
+
+			// This runs after both success and failure, so the no-data state and both spinners are
+			// always reset, even when an exception was shown.
+			CheckNoDataFound(List.Count, "");
+			IsLoading = false;
+			IsRefreshing = false;
+		}
+
+		TitlebarViewModel _titlebar;
+		public TitlebarViewModel Titlebar
+		{
+			get { return _titlebar; }
+			set
+			{
+				if (Equals(_titlebar, value))
+				{
+					return;
+				}
+				_titlebar = value;
+				OnPropertyChanged();
+			}
+		}
+
+		bool _reserveSpaceForTitleBar;
+		public bool ReserveSpaceForTitleBar
+		{
+			get { return _reserveSpaceForTitleBar; }
+			set
+			{
+				if (_reserveSpaceForTitleBar == value)
+				{
+					return;
+				}
+				_reserveSpaceForTitleBar = value;
+				OnPropertyChanged();
+			}
+		}
+
+		SortingListViewModel<OpportunityStatus> _sortingControl;
+		public SortingListViewModel<OpportunityStatus> SortingControl
+		{
+			get { return _sortingControl; }
+			private set
+			{
+				if (Equals(SortingControl, value))
+				{
+					return;
+				}
+				_sortingControl = value;
+				OnPropertyChanged();
+			}
+		}
+
+		SortingListViewModel<OpportunityStatus> _alternateSortingControl;
+		public SortingListViewModel<OpportunityStatus> AlternateSortingControl
+		{
+			get { return _alternateSortingControl; }
+			private set
+			{
+				if (Equals(AlternateSortingControl, value))
+				{
+					return;
+				}
+				_alternateSortingControl = value;
+				OnPropertyChanged();
+			}
+		}
+
+		SortingListViewModel<OpportunityStatus> _currentSortingControl;
+		public SortingListViewModel<OpportunityStatus> CurrentSortingControl
+		{
+			get { return _currentSortingControl; }
+			private set
+			{
+				if (Equals(CurrentSortingControl, value))
+				{
+					return;
+				}
+				_currentSortingControl = value;
+				OnPropertyChanged();
+			}
+		}
+
+		OpportunitiesMonitorItem _parameter;
+        public OpportunitiesMonitorItem Parameter
+		{
+			get { return _parameter; }
+			set
+			{
+				if (Equals(_parameter, value))
+				{
+					return;
+				}
+				_parameter = value;
+				OnPropertyChanged();
+			}
+		}
+
+		ObservableCollection<OpportunityCellModel> _list;
+		public ObservableCollection<OpportunityCellModel> List
+		{
+			get { return _list; }
+			set
+			{
+				if (Equals(_list, value))
+				{
+					return;
+				}
+				_list = value;
+				OnPropertyChanged();
+			}
+		}
+
+		bool _isRefreshing;
+		public bool IsRefreshing
+		{
+			get { return _isRefreshing; }
+			set
+			{
+				if (_isRefreshing == value)
+				{
+					return;
+				}
+				_isRefreshing = value;
+				OnPropertyChanged();
+			}
+		}
+
+		bool _alternateTitleBarVisible;
+		public bool AlternateTitleBarVisible
+		{
+			get { return _alternateTitleBarVisible; }
+			set
+			{
+				if (_alternateTitleBarVisible == value)
+				{
+					return;
+				}
+				_alternateTitleBarVisible = value;
+				OnPropertyChanged();
+			}
+		}
+
+		string _alternateSubTitle;
+		public string AlternateSubTitle
+		{
+			get { return _alternateSubTitle; }
+			set
+			{
+				if (string.Equals(_alternateSubTitle, value, StringComparison.Ordinal))
+				{
+					return;
+				}
+				_alternateSubTitle = value;
+				OnPropertyChanged();
+			}
+		}
+	}
 }

@@ -8,7 +8,7 @@ namespace TorveDor.Opportunity.Views
   {
     public EditOpportunityView()
     {
-      // Builds the XAML tree; bindings resolve against a BindingContext supplied from outside.
+      // Builds the compiled XAML layout; without it the view stays empty.
       InitializeComponent();
     }
   }

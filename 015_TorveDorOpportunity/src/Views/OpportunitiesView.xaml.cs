@@ -1,15 +1,16 @@
+using CyveTix.App.Constants;
+using CyveTix.App.Helpers;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 namespace TorveDor.Opportunity.Views
 {
-    using Xamarin.Forms;
-    using Xamarin.Forms.Xaml;
-
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OpportunitiesView : ContentView
     {
         public OpportunitiesView()
         {
-            // Must run first; until the XAML tree is built, the view has no content.
-            this.InitializeComponent();
+            // Builds the compiled XAML tree; bindings resolve once BindingContext is assigned.
+            InitializeComponent();
         }
     }
 }

@@ -8,15 +8,9 @@ using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Opportunity.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public class OpportunityCardView : ContentView
+    public partial class OpportunityCardView : ContentView
     {
         private AvatarView AccountImageAvatar;
-
-        public OpportunityCardView()
-        {
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {
@@ -52,7 +46,7 @@ namespace TorveDor.Opportunity.Views
             };
 
             var accountChevron = new Image { WidthRequest = 16, HeightRequest = 16, VerticalOptions = LayoutOptions.Center };
-            accountChevron.SetBinding(Image.SourceProperty, nameof(OpportunityCardViewModel.ChevronIcon), converter: chevronConverter);
+            accountChevron.SetBinding(Image.SourceProperty, nameof(OpportunityCardViewModel.ChevronRightIcon), converter: chevronConverter);
 
             Grid.SetColumn(AccountImageAvatar, 0);
             Grid.SetColumn(accountTexts, 1);
@@ -88,7 +82,7 @@ namespace TorveDor.Opportunity.Views
             };
 
             var contactChevron = new Image { WidthRequest = 16, HeightRequest = 16, VerticalOptions = LayoutOptions.Center };
-            contactChevron.SetBinding(Image.SourceProperty, nameof(OpportunityCardViewModel.ChevronIcon), converter: chevronConverter);
+            contactChevron.SetBinding(Image.SourceProperty, nameof(OpportunityCardViewModel.ChevronRightIcon), converter: chevronConverter);
 
             Grid.SetColumn(contactImageAvatar, 0);
             Grid.SetColumn(contactTexts, 1);

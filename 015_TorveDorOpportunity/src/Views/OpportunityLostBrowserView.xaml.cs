@@ -1,22 +1,19 @@
+using CyveTix.App.Helpers;
+using TorveDor.Request.Models;
+using TorveDor.Request.Views;
+using TorveDor.Request.ViewModels;
+using CyveTix.App.Constants;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Opportunity.Views
 {
-    /// <summary>
-    /// Opportunity Lost Browse page
-    /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class OpportunityLostBrowserView : ContentView
-    {
-
-        /// <summary>
-        /// default constructor
-        /// </summary>
+    public partial class OpportunityLostBrowserView : ContentView{
         public OpportunityLostBrowserView()
         {
-            // Builds the list and no-data notice, which share one grid cell; the later-declared
-            // notice draws on top.
+            // Builds the compiled XAML layout; this view never sets the BindingContext its
+            // bindings need.
             InitializeComponent();
         }
     }

@@ -1,4 +1,3 @@
-using CyveTix.App.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -9,7 +8,7 @@ namespace TorveDor.Opportunity.Views
     {
         public OpportunityWonLostView()
         {
-            // Builds the controls declared in the XAML, so it must run first.
+            // Builds the compiled XAML layout; every binding resolves against BindingContext.
             InitializeComponent();
         }
     }

@@ -1,215 +1,207 @@
-using CyveTix.App.Controls;
-using CyveTix.App.Helpers;
+using System;
+using TorveDor.Opportunity.Models;
 using TorveDor.Opportunity.Cells.CellViews;
 using TorveDor.Opportunity.Constants;
-using System;
-using System.IO;
+using CyveTix.App.Controls;
+using CyveTix.App.Helpers;
 
 namespace TorveDor.Opportunity.Cells.CellModels
 {
     /// <summary>
-    /// Cell model for one row in an opportunity list, used for both current opportunities and
-    /// opportunity history; each setter raises a change notification only when the value really
-    /// differs, so rebinding the same data does not redraw the row.
+    /// Cell model behind one opportunity row; every setter returns early on an equal value, so
+    /// bindings only refresh on a real change.
     /// </summary>
     public class OpportunityCellModel : BaseCellModel<OpportunityCellView>
     {
-        private bool _isOpportunity;
-        private int? _id;
-        private string _description;
-        private string _accountName;
-        private string _opportunityDate;
-        private string _amount;
-        private string _stage;
-        private Guid? _requestId;
-        private Stream _accountIcon;
-        private bool _accountVisibile;
-        private bool _stageVisible;
-
         /// <summary>
-        ///  Checks if it is an opportunity or history opportunity
+        /// Fills the row from a list item. The account line is hidden when the list already
+        /// belongs to one account; the date shown is the close date, or else the follow-up date.
         /// </summary>
+        public OpportunityCellModel(OpportunityListItem item, bool hideAccount, bool closeDate)
+        {
+            Id = item.Id;
+            IsOpportunity = item.IsOpportunity;
+            RequestId = item.RequestId;
+            Description = item.Description;
+            AccountName = item.AccountName;
+            AccountIcon = SvgIconLoader.GetStream(GetType(), OpportunityIcons.Account);
+            AccountVisible = !hideAccount && !string.IsNullOrWhiteSpace(item.AccountName);
+            Stage = item.StageDescription;
+            StageVisible = !string.IsNullOrWhiteSpace(item.StageDescription);
+            OpportunityDate = (closeDate ? item.EndDate : item.FollowUpDate)?.ToString("d");
+            Amount = item.Currency + " " + item.Amount.ToString("F2");
+        }
+
+        bool _IsOpportunity;
         public bool IsOpportunity
         {
-            get => _isOpportunity;
+            get { return _IsOpportunity; }
             set
             {
-                // An equal value returns early so the bound cell is not refreshed for nothing.
-                if (_isOpportunity == value)
+                if (_IsOpportunity == value)
                     return;
 
-                _isOpportunity = value;
+                _IsOpportunity = value;
                 OnPropertyChanged();
             }
         }
 
-        /// <summary>
-        ///  Opportunity Id
-        /// </summary>
+        int? _Id;
         public int? Id
         {
-            get => _id;
+            get { return _Id; }
             set
             {
-                if (_id == value)
+                if (_Id == value)
                     return;
 
-                _id = value;
+                _Id = value;
                 OnPropertyChanged();
             }
         }
 
-        /// <summary>
-        ///  Opportunity Description
-        /// </summary>
+        string _Description;
         public string Description
         {
-            get => _description;
+            get { return _Description; }
             set
             {
-                // Ordinal comparison treats strings differing only in case or culture as changed,
-                // and null equals null, so clearing an already empty description raises nothing.
-                if (string.Equals(_description, value, StringComparison.Ordinal))
+                if (_Description == value)
                     return;
 
-                _description = value;
+                _Description = value;
                 OnPropertyChanged();
             }
         }
 
-        /// <summary>
-        ///  Opportunity Account Name
-        /// </summary>
+        string _AccountName;
         public string AccountName
         {
-            get => _accountName;
+            get { return _AccountName; }
             set
             {
-                if (string.Equals(_accountName, value, StringComparison.Ordinal))
+                if (_AccountName == value)
                     return;
 
-                _accountName = value;
+                _AccountName = value;
                 OnPropertyChanged();
             }
         }
 
-        /// <summary>
-        ///  Opportunity Date
-        /// </summary>
+        string _OpportunityDate;
         public string OpportunityDate
         {
-            get => _opportunityDate;
+            get { return _OpportunityDate; }
             set
             {
-                // The date is kept as display text, so equality is on the formatted string, not on
-                // the underlying date.
-                if (string.Equals(_opportunityDate, value, StringComparison.Ordinal))
+                if (_OpportunityDate == value)
                     return;
 
-                _opportunityDate = value;
+                _OpportunityDate = value;
                 OnPropertyChanged();
             }
         }
 
         /// <summary>
-        ///  Opportunity Amount
+        /// Amount and OpportunityDate are held as display strings, so callers must format numbers
+        /// and dates before assigning them.
         /// </summary>
+        string _Amount;
         public string Amount
         {
-            get => _amount;
+            get { return _Amount; }
             set
             {
-                // The amount is display text; two amounts formatted differently count as a change
-                // even if numerically equal.
-                if (string.Equals(_amount, value, StringComparison.Ordinal))
+                if (_Amount == value)
                     return;
 
-                _amount = value;
+                _Amount = value;
                 OnPropertyChanged();
             }
         }
 
-        /// <summary>
-        ///  Opportunity Stage
-        /// </summary>
+        string _Stage;
         public string Stage
         {
-            get => _stage;
+            get { return _Stage; }
             set
             {
-                if (string.Equals(_stage, value, StringComparison.Ordinal))
+                if (_Stage == value)
                     return;
 
-                _stage = value;
+                _Stage = value;
                 OnPropertyChanged();
             }
         }
 
-        /// <summary>
-        ///  Opportunity RequestId
-        /// </summary>
+        Guid? _RequestId;
         public Guid? RequestId
         {
-            get => _requestId;
+            get { return _RequestId; }
             set
             {
-                if (_requestId == value)
+                if (_RequestId == value)
                     return;
 
-                _requestId = value;
+                _RequestId = value;
                 OnPropertyChanged();
             }
         }
 
-        public Stream AccountIcon
+        /// <summary>
+        /// Compared with Equals, which for streams is reference identity, so assigning a fresh
+        /// stream with the same content still raises a change.
+        /// </summary>
+        System.IO.Stream _AccountIcon;
+        public System.IO.Stream AccountIcon
         {
-            get => _accountIcon;
+            get { return _AccountIcon; }
             set
             {
-                // Streams are compared with object.Equals, which for streams is reference
-                // equality, so a new stream with the same bytes still raises a change.
-                if (object.Equals(_accountIcon, value))
+                if (Equals(_AccountIcon, value))
                     return;
 
-                _accountIcon = value;
+                _AccountIcon = value;
                 OnPropertyChanged();
             }
         }
 
         /// <summary>
-        /// Computed on every read, so each binding read gets the stream returned by the loader for
-        /// this call rather than a cached one, and no change notification is ever raised for it.
+        /// Builds a new stream on every read and has no backing field or change notification; each
+        /// binding read gets its own stream.
         /// </summary>
-        public Stream OpportunitiesIcon => SvgIconLoader.GetStream(GetType(), OpportunityIcons.Opportunity);
-
-        /// <summary>
-        ///  Opportunity Account Name Visibility
-        /// </summary>
-        public bool AccountVisibile
+        public System.IO.Stream OpportunitiesIcon
         {
-            get => _accountVisibile;
+            get
+            {
+                return SvgIconLoader.GetStream(GetType(), OpportunityIcons.Opportunity);
+            }
+        }
+
+        bool _AccountVisible;
+        public bool AccountVisible
+        {
+            get { return _AccountVisible; }
             set
             {
-                if (_accountVisibile == value)
+                if (_AccountVisible == value)
                     return;
 
-                _accountVisibile = value;
+                _AccountVisible = value;
                 OnPropertyChanged();
             }
         }
 
-        /// <summary>
-        ///  Opportunity Stage Visibility
-        /// </summary>
+        bool _StageVisible;
         public bool StageVisible
         {
-            get => _stageVisible;
+            get { return _StageVisible; }
             set
             {
-                if (_stageVisible == value)
+                if (_StageVisible == value)
                     return;
 
-                _stageVisible = value;
+                _StageVisible = value;
                 OnPropertyChanged();
             }
         }

@@ -1,17 +1,13 @@
-using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-
-using CyveTix.App.Controls;
-using CyveTix.App.Constants;
 
 namespace TorveDor.Opportunity.Cells.CellViews
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class OpportunityCellView : BaseViewCell
+	public partial class OpportunityCellView : global::CyveTix.App.Controls.BaseViewCell
 	{
 		public OpportunityCellView()
 		{
-			// Loads the XAML layout, compiled at build time by XamlCompilation.
+			// Loads the compiled XAML; its bindings read each row's BindingContext.
 			InitializeComponent();
 		}
 	}

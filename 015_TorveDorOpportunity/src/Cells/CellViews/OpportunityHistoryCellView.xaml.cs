@@ -1,13 +1,14 @@
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Opportunity.Cells.CellViews
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class OpportunityHistoryCellView
+    public partial class OpportunityHistoryCellView : CyveTix.App.Controls.BaseViewCell
     {
         public OpportunityHistoryCellView()
         {
-            // Loads the compiled XAML layout; without it the cell has no view.
+            // Builds the row from the compiled XAML; without it the cell is empty.
             InitializeComponent();
         }
     }

@@ -1,0 +1,63 @@
+using CyveTix.App.Models;
+
+namespace TorveDor.Opportunity.Models
+{
+    /// <summary>
+    /// Monitor settings for an opportunity's documents, kept in Parameters.
+    /// </summary>
+    public class OpportunityDocumentsMonitorItem : MonitorItem
+    {
+        public int OpportunityId
+        {
+            get
+            {
+                if (Parameters.ContainsKey(MonitorParameters.OpportunityID))
+                {
+                    // 0 when absent; a null or non-numeric stored value makes int.Parse throw.
+                    return int.Parse(Parameters[MonitorParameters.OpportunityID]?.ToString());
+                }
+                return default;
+            }
+
+            set
+            {
+                if (Parameters.ContainsKey(MonitorParameters.OpportunityID))
+                {
+                    Parameters[MonitorParameters.OpportunityID] = value;
+                }
+                else
+                {
+                    Parameters.Add(MonitorParameters.OpportunityID, value);
+                }
+            }
+        }
+
+        public string OpportunityDescription
+        {
+            get
+            {
+                if (Parameters.ContainsKey(MonitorParameters.OpportunityDescription))
+                {
+                    // A key stored with a null value throws here.
+                    return Parameters[MonitorParameters.OpportunityDescription].ToString();
+                }
+                else
+                {
+                    return string.Empty;
+                }
+            }
+
+            set
+            {
+                if (Parameters.ContainsKey(MonitorParameters.OpportunityDescription))
+                {
+                    Parameters[MonitorParameters.OpportunityDescription] = value;
+                }
+                else
+                {
+                    Parameters.Add(MonitorParameters.OpportunityDescription, value);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace TorveDor.Opportunity.ViewModels
+{
+    /// <summary>
+    /// Registration and navigation key of the card's documents tab.
+    /// </summary>
+    public interface IOpportunityDocumentListViewModel
+    {
+    }
+}
