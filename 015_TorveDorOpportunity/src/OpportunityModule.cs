@@ -79,7 +79,7 @@ namespace TorveDor.Opportunity
 			};
 			registrator.RegisterEntity(new OpportunityEntity
 			{
-				CardConfiguration = new CardConfiguration<IOpportunityCardViewModel, OpportunityCardViewModel, OpportunityCardView>(monitorItems)
+				CardConfiguration = new CardConfiguration<IOpportunityCardViewModel, OpportunityCardViewModel, OpportunityCardView, OpportunityCardViewTablet>(monitorItems)
 			});
 			registrator.RegisterEntity(new SalesForecastEntity
 			{

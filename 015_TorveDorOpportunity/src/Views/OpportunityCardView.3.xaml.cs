@@ -4,6 +4,7 @@ using System.IO;
 using TorveDor.Opportunity.ViewModels;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Opportunity.Views
@@ -11,6 +12,12 @@ namespace TorveDor.Opportunity.Views
     public partial class OpportunityCardView : ContentView
     {
         private AvatarView AccountImageAvatar;
+        private StackLayout Monitor;
+
+        private sealed partial class MonitorItemTemplate
+        {
+            internal object[] parentValues;
+        }
 
         private void InitializeComponent()
         {
@@ -94,6 +101,15 @@ namespace TorveDor.Opportunity.Views
             var contactSeparator = new BoxView { HeightRequest = 1, Color = Color.LightGray };
             contactSeparator.SetBinding(IsVisibleProperty, nameof(OpportunityCardViewModel.ContactVisible));
 
+            // The tabs: one row per monitor cell, built by MonitorItemTemplate, which finds
+            // "Monitor" through this view's name scope.
+            Monitor = new StackLayout { Spacing = 0, AutomationId = "OpportunityCardView_gridMonitor" };
+            var nameScope = new NameScope();
+            NameScope.SetNameScope(this, nameScope);
+            ((INameScope)nameScope).RegisterName("Monitor", Monitor);
+            BindableLayout.SetItemTemplate(Monitor, new DataTemplate(() => new MonitorItemTemplate { parentValues = new object[] { Monitor, this } }.LoadDataTemplate()));
+            Monitor.SetBinding(BindableLayout.ItemsSourceProperty, nameof(OpportunityCardViewModel.MonitorCells));
+
             Content = new StackLayout
             {
                 Padding = new Thickness(16),
@@ -105,7 +121,8 @@ namespace TorveDor.Opportunity.Views
                     accountGrid,
                     accountSeparator,
                     contactGrid,
-                    contactSeparator
+                    contactSeparator,
+                    Monitor
                 }
             };
         }

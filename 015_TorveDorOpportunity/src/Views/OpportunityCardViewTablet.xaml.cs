@@ -1,4 +1,3 @@
-using TorveDor.Request.Model.Request;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -11,6 +10,12 @@ namespace TorveDor.Opportunity.Views
         {
             // Builds the controls declared in the XAML file, compiled at build time.
             InitializeComponent();
+            BindableLayout.SetItemTemplate(Monitor, new DataTemplate(() => new MonitorItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
+        }
+
+        private sealed partial class MonitorItemTemplate
+        {
+            internal object[] parentValues;
         }
     }
 }
