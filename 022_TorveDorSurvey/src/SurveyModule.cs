@@ -6,7 +6,9 @@ using TorveDor.Survey.ViewModels;
 using TorveDor.Survey.Views;
 using DryIoc;
 using TorveDor.Survey.Controls.ViewModels;
-using TorveDor.Survey.Controls.Views;
+using TorveDor.Request.Controls.ViewModels;
+using TorveDor.Request.Controls.Views;
+using AttachmentEditorViewModel = TorveDor.Survey.Controls.ViewModels.AttachmentEditorViewModel;
 using TorveDor.Request.Helpers;
 using System;
 
@@ -37,6 +39,9 @@ namespace TorveDor.Survey
                 .RegisterViewModel<ISurveyListViewModel, SurveyListViewModel, SurveyListView>();
 
             registrator
+                .RegisterViewModel<ISurveyHeaderViewModel, SurveyHeaderViewModel, SurveyHeaderView>();
+
+            registrator
                 .RegisterViewModel<ISurveyGroupViewModel, SurveyGroupViewModel, SurveyGroupView>();
 
             registrator
@@ -58,6 +63,9 @@ namespace TorveDor.Survey
             // they open over the current screen.
             registrator
                 .RegisterPopupViewModel<IItemBrowserViewModel, ItemBrowserViewModel, ItemBrowserView>();
+
+            registrator
+                .RegisterPopupViewModel<IEmailBrowserViewModel, EmailBrowserViewModel, EmailBrowserView>();
 
             registrator
                 .RegisterPopupViewModel<IAttachmentEditorViewModel, AttachmentEditorViewModel, AttachmentEditorView>();

@@ -1,4 +1,6 @@
 using System;
+using CyveTix.DataSources.DataModels;
+using TorveDor.Request.Models;
 using DryIoc;
 using CyveTix.App;
 using CyveTix.DataSources;

@@ -6,14 +6,11 @@ namespace TorveDor.Survey.Repositories
     using System.Threading.Tasks;
     using CyveTix.App.Helpers;
     using CyveTix.DataSources.Interfaces;
-    using CyveTix.DataSources.TableDataSources;
     using CyveTix.Helpers;
     using CyveTix.Repositories;
     using TorveDor.Survey.DataModels;
     using TorveDor.Survey.DataSources;
-    using TorveDor.Survey.DataSources.Interfaces;
     using TorveDor.Survey.Models;
-    using TorveDor.Survey.Repositories.Interfaces;
     using Newtonsoft.Json.Linq;
 
     /// <summary>

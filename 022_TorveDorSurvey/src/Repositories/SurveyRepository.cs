@@ -13,6 +13,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SQLite;
 using System;
+using CyveTix.DataSources.DataModels;
+using TorveDor.Request.Models;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -227,7 +229,7 @@ namespace TorveDor.Survey.Repositories
             var data = DataFromSurveyHeader(surveyHeader);
             // Posts the whole header. The header returned by the server is mapped back, so
             // server-assigned values such as ID come from that response.
-            var surveyHeaderData = await _synergyDataSource.PostAsync<SurveyHeaderData>(eB.Build(), body: JsonConvert.SerializeObject(data), CancellationTokenSource.Token);
+            var surveyHeaderData = await _synergyDataSource.PostAsync<SurveyHeaderData>(eB.Build(), postData: JsonConvert.SerializeObject(data), CancellationTokenSource.Token);
 
             return SurveyHeaderFromData(surveyHeaderData);
         }
@@ -237,7 +239,7 @@ namespace TorveDor.Survey.Repositories
             var eB = new EndpointBuilder("/services/calvetro.entity.rest.svc/CSSSSurveyResponses");
 
             var data = DataFromSurveyQuestion(surveyQuestion);
-            var surveyResponseData = await _synergyDataSource.PostAsync<SurveyResponseData>(eB.Build(), body: JsonConvert.SerializeObject(data), CancellationTokenSource.Token);
+            var surveyResponseData = await _synergyDataSource.PostAsync<SurveyResponseData>(eB.Build(), postData: JsonConvert.SerializeObject(data), CancellationTokenSource.Token);
 
             return SurveyResponseFromData(surveyResponseData);
         }
@@ -870,18 +872,18 @@ namespace TorveDor.Survey.Repositories
                 {
                     //Sort on date in c# is needed 
                     if (filterData.Sorting.IsDescending)
-                        surveyItems = surveyItems.OrderByDescending(r => r.SurveyStarted).ThenByDescending(r => DateTime.ParseCalvetro(r.StartDate, "dd-MM-yyyy", null)).ThenByDescending(r => r.Description).ToList();
+                        surveyItems = surveyItems.OrderByDescending(r => r.SurveyStarted).ThenByDescending(r => DateTime.ParseExact(r.StartDate, "dd-MM-yyyy", null)).ThenByDescending(r => r.Description).ToList();
                     else
-                        surveyItems = surveyItems.OrderBy(r => r.SurveyStarted).ThenBy(r => DateTime.ParseCalvetro(r.StartDate, "dd-MM-yyyy", null)).ThenBy(r => r.Description).ToList();
+                        surveyItems = surveyItems.OrderBy(r => r.SurveyStarted).ThenBy(r => DateTime.ParseExact(r.StartDate, "dd-MM-yyyy", null)).ThenBy(r => r.Description).ToList();
 
                 }
                 else
                 {
                     //Sort on date in c# is needed 
                     if (filterData.Sorting.IsDescending)
-                        surveyItems = surveyItems.OrderByDescending(r => DateTime.ParseCalvetro(r.StartDate, "dd-MM-yyyy", null)).ThenByDescending(r => r.Description).ToList();
+                        surveyItems = surveyItems.OrderByDescending(r => DateTime.ParseExact(r.StartDate, "dd-MM-yyyy", null)).ThenByDescending(r => r.Description).ToList();
                     else
-                        surveyItems = surveyItems.OrderBy(r => DateTime.ParseCalvetro(r.StartDate, "dd-MM-yyyy", null)).ThenBy(r => r.Description).ToList();
+                        surveyItems = surveyItems.OrderBy(r => DateTime.ParseExact(r.StartDate, "dd-MM-yyyy", null)).ThenBy(r => r.Description).ToList();
                 }
                 // Started surveys first, then the ones not started. This holds for both sort
                 // directions.
@@ -902,7 +904,7 @@ namespace TorveDor.Survey.Repositories
             if(!string.IsNullOrEmpty(data.SurveyStartdate))
             {
                 var date = data.SurveyStartdate.Split(' ')[0];
-                if (DateTime.TryParseCalvetro(date, "dd-MM-yyyy", CultureInfo.CreateSpecificCulture("nl-NL"), DateTimeStyles.None, out _))
+                if (DateTime.TryParseExact(date, "dd-MM-yyyy", CultureInfo.CreateSpecificCulture("nl-NL"), DateTimeStyles.None, out _))
                 {
                     // This changes the passed-in data object itself.
                     data.SurveyStartdate = date;
@@ -1075,7 +1077,7 @@ namespace TorveDor.Survey.Repositories
                 var attachment = new AttachmentListItem
                 {
                     Id = data.ID,
-                    DocumentId = data.DocumentId,
+                    DocumentId = data.DocumentID,
                     AttachmentFileName = data.AttachmentFileName
                 };
 

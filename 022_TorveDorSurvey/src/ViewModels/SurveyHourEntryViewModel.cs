@@ -28,9 +28,9 @@ namespace TorveDor.Survey.ViewModels
         private readonly INavigationService _navigationService;
         private readonly Repositories.ISurveyRepository _surveyRepository;
         private readonly IHourEntryRepository _hourEntryRepository;
-        private readonly Core.Synergy.Interfaces.IApplicationInfo _appInfo;
+        private readonly CyveTix.Synergy.Interfaces.IApplicationInfo _appInfo;
         private bool _needsRefresh;
-        private Core.App.Controls.ViewModels.TitlebarViewModel _titlebar;
+        private CyveTix.App.Controls.ViewModels.TitlebarViewModel _titlebar;
         private bool _isRefreshing;
         private ObservableCollection<SurveyHourEntryCellModel> _hourEntryList;
         private RoundButtonViewModel _addButton;
@@ -41,7 +41,7 @@ namespace TorveDor.Survey.ViewModels
 
         #region CTor
 
-        public SurveyHourEntryViewModel(INavigationService navigationService, Repositories.ISurveyRepository surveyRepository, IHourEntryRepository hourEntryRepository, Core.Synergy.Interfaces.IApplicationInfo applicationInfo)
+        public SurveyHourEntryViewModel(INavigationService navigationService, Repositories.ISurveyRepository surveyRepository, IHourEntryRepository hourEntryRepository, CyveTix.Synergy.Interfaces.IApplicationInfo applicationInfo)
         {
             _navigationService = navigationService;
             _surveyRepository = surveyRepository;
@@ -205,33 +205,33 @@ namespace TorveDor.Survey.ViewModels
                     // day.
                     Name = "StartDate",
                     Value = startDate,
-                    DataType = Core.Synergy.DataModels.DataType.DateTime
+                    DataType = CyveTix.Synergy.DataModels.DataType.DateTime
                 },
                 new Request.Models.RequestProperty<DateTime?>
                 {
                     Name = "EndDate",
                     Value = startDate,
-                    DataType = Core.Synergy.DataModels.DataType.DateTime
+                    DataType = CyveTix.Synergy.DataModels.DataType.DateTime
                 },
                 new Request.Models.RequestProperty<string>
                 {
                     Name = "ProjectNumber",
                     BrowserDisplayValue = Parameter.ProjectNumber,
                     Value = Parameter.ProjectNumber,
-                    DataType = Core.Synergy.DataModels.DataType.String
+                    DataType = CyveTix.Synergy.DataModels.DataType.String
                 },
                 new Request.Models.RequestProperty<Guid?>
                 {
                     Name = "AccountID",
                     Value = Parameter.AccountID,
                     BrowserDisplayValue = Parameter.AccountName,
-                    DataType = Core.Synergy.DataModels.DataType.Entity
+                    DataType = CyveTix.Synergy.DataModels.DataType.Entity
                 },
                 new Request.Models.RequestProperty<string>
                 {
                     Name = "Description",
                     Value = description,
-                    DataType = Core.Synergy.DataModels.DataType.String
+                    DataType = CyveTix.Synergy.DataModels.DataType.String
                 }
             };
 
@@ -250,7 +250,7 @@ namespace TorveDor.Survey.ViewModels
                     {
                         Value = useRequestType,
                         Name = "RequestType",
-                        DataType = Core.Synergy.DataModels.DataType.Integer
+                        DataType = CyveTix.Synergy.DataModels.DataType.Integer
                     });
                 }
                 catch
@@ -269,7 +269,7 @@ namespace TorveDor.Survey.ViewModels
                     // is still released at the end.
                     if (entity != null)
                     {
-                        var parameter = new Request.ViewModels.RequestNavigationParameter(entity.Item2, Request.ViewModels.CardMode.NewWithData);
+                        var parameter = new Request.ViewModels.RequestNavigationParameter(entity.Item2, Request.ViewModels.CardMode.New);
                         parameter.BackTo = Parameter.BackTo;
 
                         await _navigationService.NavigateTo(entity.Item1, parameter);
@@ -377,7 +377,7 @@ namespace TorveDor.Survey.ViewModels
             IsLoading = false;
             IsRefreshing = false;
         }
-        private void Cell_CellTapped(object sender, Core.App.Controls.BaseCellModel e)
+        private void Cell_CellTapped(object sender, CyveTix.App.Controls.BaseCellModel e)
         {
             HandleTapCommand(e as SurveyHourEntryCellModel);
         }

@@ -5,28 +5,24 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
-using CyveTix.App.Application;
 using CyveTix.App.Constants;
 using CyveTix.App.Controls;
 using CyveTix.App.Controls.ViewModels;
 using CyveTix.App.Helpers;
 using CyveTix.App.Models;
-using CyveTix.App.Services;
 using CyveTix.App.ViewModels;
 using CyveTix.App.ViewModels.BaseClasses;
-using CyveTix.App.ViewModels.Selector.BaseClasses;
-using CyveTix.Constants;
-using CyveTix.Controls;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using CyveTix.Synergy.DataSources;
 using CyveTix.Synergy.Interfaces;
 using TorveDor.Request.Constants;
+using TorveDor.Request.HourEntry.Controls.CellModels;
 using TorveDor.Survey.Constants;
 using TorveDor.Survey.Controls.CellModels;
 using TorveDor.Survey.DataSources;
 using TorveDor.Survey.Helpers;
-using TorveDor.Survey.Helpers.Collections;
+using TorveDor.Request.HourEntry.Helpers.Collections;
 using TorveDor.Survey.Models;
 using TorveDor.Survey.Repositories;
 using Xamarin.CommunityToolkit.Helpers;
@@ -219,7 +215,7 @@ namespace TorveDor.Survey.ViewModels
 				Caption = Translator.Translate("294938", "Show questions per group"),
 				Options = yesNo,
 				SelectedOption = _filterSettings?.SelectedFilters.ContainsKey("Group") == true ? _filterSettings.SelectedFilters["Group"] : 0,
-				DataType = FilterDataType.List,
+				DataType = FilterDataType.Integer,
 				Icon = SvgIconLoader.GetStream(typeof(SurveyIcons), SurveyIcons.Survey),
 				Identifier = "Group"
 			});
@@ -234,7 +230,7 @@ namespace TorveDor.Survey.ViewModels
 				Caption = Translator.Translate("294951", "Show completed surveys"),
 				Options = yesNo,
 				SelectedOption = _filterSettings?.SelectedFilters.ContainsKey("IncludeCompleted") == true ? _filterSettings.SelectedFilters["IncludeCompleted"] : 0,
-				DataType = FilterDataType.List,
+				DataType = FilterDataType.Integer,
 				Icon = SvgIconLoader.GetStream(typeof(SurveyIcons), SurveyIcons.SurveyDone),
 				Identifier = "IncludeCompleted"
 			});
@@ -808,9 +804,9 @@ namespace TorveDor.Survey.ViewModels
 					foreach (var SurveyListItem in Data.Where(d => d.StartDate != null))
 					{
 						// StartDate must be in d-M-yyyy form (for example 5-3-2025); any other
-						// form makes ParseCalvetro throw, which the catch below reports and which
+						// form makes ParseExact throw, which the catch below reports and which
 						// leaves the list cleared.
-						var dateTime = DateTime.ParseCalvetro(SurveyListItem.StartDate, "d-M-yyyy", null, System.Globalization.DateTimeStyles.None);
+						var dateTime = DateTime.ParseExact(SurveyListItem.StartDate, "d-M-yyyy", null, System.Globalization.DateTimeStyles.None);
 						// Parsed dates have no time part, so comparing against the 23:59:59 end
 						// includes the whole last day.
 						if (dateTime >= _currentStartofWeek && dateTime <= _currentEndOfWeek)
@@ -853,13 +849,13 @@ namespace TorveDor.Survey.ViewModels
 		private List<WeekListGroupingCollection<BaseCellModel>> divideRecordsIntoDays(DateTime? startOfWeek, bool isExtended, List<SurveyListItem> tempData)
 		{
 			var weekList = new List<WeekListGroupingCollection<BaseCellModel>>();
-			var mondaySchedule = new WeekListGroupingCollection<BaseCellModel>(Translator.Translate("37616", "Monday"), startOfWeek.Value);
-			var tuesdaySchedule = new WeekListGroupingCollection<BaseCellModel>(Translator.Translate("37617", "Tuesday"), startOfWeek.Value.AddDays(1));
-			var wednesdaySchedule = new WeekListGroupingCollection<BaseCellModel>(Translator.Translate("37618", "Wednesday"), startOfWeek.Value.AddDays(2));
-			var thursdaySchedule = new WeekListGroupingCollection<BaseCellModel>(Translator.Translate("37619", "Thursday"), startOfWeek.Value.AddDays(3));
-			var fridaySchedule = new WeekListGroupingCollection<BaseCellModel>(Translator.Translate("37620", "Friday"), startOfWeek.Value.AddDays(4));
-			var saturdaySchedule = new WeekListGroupingCollection<BaseCellModel>(Translator.Translate("37621", "Saturday"), startOfWeek.Value.AddDays(5));
-			var sundaySchedule = new WeekListGroupingCollection<BaseCellModel>(Translator.Translate("37622", "Sunday"), startOfWeek.Value.AddDays(6));
+			var mondaySchedule = new WeekListGroupingCollection<BaseCellModel>(Translator.Translate("37616", "Monday"), startOfWeek.Value, null);
+			var tuesdaySchedule = new WeekListGroupingCollection<BaseCellModel>(Translator.Translate("37617", "Tuesday"), startOfWeek.Value.AddDays(1), null);
+			var wednesdaySchedule = new WeekListGroupingCollection<BaseCellModel>(Translator.Translate("37618", "Wednesday"), startOfWeek.Value.AddDays(2), null);
+			var thursdaySchedule = new WeekListGroupingCollection<BaseCellModel>(Translator.Translate("37619", "Thursday"), startOfWeek.Value.AddDays(3), null);
+			var fridaySchedule = new WeekListGroupingCollection<BaseCellModel>(Translator.Translate("37620", "Friday"), startOfWeek.Value.AddDays(4), null);
+			var saturdaySchedule = new WeekListGroupingCollection<BaseCellModel>(Translator.Translate("37621", "Saturday"), startOfWeek.Value.AddDays(5), null);
+			var sundaySchedule = new WeekListGroupingCollection<BaseCellModel>(Translator.Translate("37622", "Sunday"), startOfWeek.Value.AddDays(6), null);
 
 
 			if (_currentSortingOption.Equals(SORTING_WEEK))
@@ -877,7 +873,7 @@ namespace TorveDor.Survey.ViewModels
 				// In day mode the seven weekday groups are still built and filled with
 				// placeholders below, but they are not in weekList, so only onlyDay is returned.
 				// onlyDay gets no placeholder when it is empty.
-				var onlyDay = new WeekListGroupingCollection<BaseCellModel>("", startOfWeek.Value);
+				var onlyDay = new WeekListGroupingCollection<BaseCellModel>("", startOfWeek.Value, null);
 				weekList.Add(onlyDay);
 			}
 
@@ -889,7 +885,7 @@ namespace TorveDor.Survey.ViewModels
 
 				// Groups are matched on the date part only; StartDate on each group is the period
 				// start plus its day offset.
-				WeekListGroupingCollection<BaseCellModel> c = weekList.Where(e => e.StartDate.Date.Equals(DateTime.ParseCalvetro(item.StartDate, "d-M-yyyy", null, System.Globalization.DateTimeStyles.None))).FirstOrDefault();
+				WeekListGroupingCollection<BaseCellModel> c = weekList.Where(e => e.StartDate.Date.Equals(DateTime.ParseExact(item.StartDate, "d-M-yyyy", null, System.Globalization.DateTimeStyles.None))).FirstOrDefault();
 				c?.Add(schedule);
 			}
 
@@ -897,43 +893,43 @@ namespace TorveDor.Survey.ViewModels
 			// so all seven days stay visible.
 			if (!mondaySchedule.Any())
 			{
-				var dateEmptyCellModel = new NothingPlannedCellModel();
+				var dateEmptyCellModel = new NothingPlannedCellModel(mondaySchedule.StartDate);
 				mondaySchedule.Add(dateEmptyCellModel);
 			}
 
 			if (!tuesdaySchedule.Any())
 			{
-				var dateEmptyCellModel = new NothingPlannedCellModel();
+				var dateEmptyCellModel = new NothingPlannedCellModel(tuesdaySchedule.StartDate);
 				tuesdaySchedule.Add(dateEmptyCellModel);
 			}
 
 			if (!wednesdaySchedule.Any())
 			{
-				var dateEmptyCellModel = new NothingPlannedCellModel();
+				var dateEmptyCellModel = new NothingPlannedCellModel(wednesdaySchedule.StartDate);
 				wednesdaySchedule.Add(dateEmptyCellModel);
 			}
 
 			if (!thursdaySchedule.Any())
 			{
-				var dateEmptyCellModel = new NothingPlannedCellModel();
+				var dateEmptyCellModel = new NothingPlannedCellModel(thursdaySchedule.StartDate);
 				thursdaySchedule.Add(dateEmptyCellModel);
 			}
 
 			if (!fridaySchedule.Any())
 			{
-				var dateEmptyCellModel = new NothingPlannedCellModel();
+				var dateEmptyCellModel = new NothingPlannedCellModel(fridaySchedule.StartDate);
 				fridaySchedule.Add(dateEmptyCellModel);
 			}
 
 			if (!saturdaySchedule.Any())
 			{
-				var dateEmptyCellModel = new NothingPlannedCellModel();
+				var dateEmptyCellModel = new NothingPlannedCellModel(saturdaySchedule.StartDate);
 				saturdaySchedule.Add(dateEmptyCellModel);
 			}
 
 			if (!sundaySchedule.Any())
 			{
-				var dateEmptyCellModel = new NothingPlannedCellModel();
+				var dateEmptyCellModel = new NothingPlannedCellModel(sundaySchedule.StartDate);
 				sundaySchedule.Add(dateEmptyCellModel);
 			}
 

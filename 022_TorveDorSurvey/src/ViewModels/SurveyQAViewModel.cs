@@ -6,7 +6,6 @@ namespace TorveDor.Survey.ViewModels
     using CyveTix.App.Constants;
     using CyveTix.App.Helpers;
     using CyveTix.App.Interfaces;
-    using CyveTix.App.NavigationParameters;
     using CyveTix.App.ViewModels;
     using CyveTix.App.ViewModels.BaseClasses;
     using CyveTix.App.Views;
@@ -14,10 +13,8 @@ namespace TorveDor.Survey.ViewModels
     using TorveDor.Survey.Controls.Cells;
     using TorveDor.Survey.Controls.CellModels;
     using TorveDor.Survey.DataSources;
-    using TorveDor.Survey.DataSources.Interfaces;
     using TorveDor.Survey.Models;
     using TorveDor.Survey.Repositories;
-    using TorveDor.Survey.Repositories.Interfaces;
     using TorveDor.Survey.ViewModels;
     using TorveDor.Survey.Views;
     using SkiaSharp.Views.Forms;
@@ -579,7 +576,7 @@ namespace TorveDor.Survey.ViewModels
             }
             catch (Exception ex)
             {
-                await ex.HandleException();
+                await Utilities.HandleException(ex);
             }
 
             IsLoading = false;

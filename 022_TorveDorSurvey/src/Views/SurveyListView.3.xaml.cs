@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Survey.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SurveyListView : ContentView
     {
         /// <summary>

@@ -3,8 +3,7 @@ using Xamarin.Forms.Xaml;
 using CyveTix.App.Controls;
 using CyveTix.App.Helpers;
 using TorveDor.Survey.ViewModels;
-using TorveDor.Survey.Helpers.Collections;
-using TorveDor.Survey.Models.Survey;
+using TorveDor.Request.HourEntry.Helpers.Collections;
 
 
 namespace TorveDor.Survey.Views
@@ -20,6 +19,7 @@ namespace TorveDor.Survey.Views
 		{
 			// Compiled XAML is built here; named panels are not available before this call.
 			InitializeComponent();
+			SurveyGroupedList.GroupHeaderTemplate = CreateGroupHeaderTemplate();
 		}
 	}
 }

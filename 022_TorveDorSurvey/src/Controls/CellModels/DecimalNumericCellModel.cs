@@ -324,6 +324,8 @@ namespace TorveDor.Survey.Controls.CellModels
             return null;
         }
 
+        public override bool IsAnswered => _surveyQAItem.AnswerAmount != null;
+
         public override void Refresh()
         {
             SetDisplayValues();

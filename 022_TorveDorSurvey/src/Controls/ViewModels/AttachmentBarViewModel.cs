@@ -282,7 +282,7 @@ namespace TorveDor.Survey.Controls.ViewModels
         /// <summary>
         /// Accesses the underlying svg/png icon.
         /// </summary>
-        public Stream PaperClipIcon => SvgIconLoader.GetStream(Core.App.Constants.CoreIcons.PaperClip);
+        public Stream PaperClipIcon => SvgIconLoader.GetStream(CyveTix.App.Constants.CoreIcons.PaperClip);
 
         private void HandleAttachmentCommand()
         {

@@ -8,13 +8,12 @@ using CyveTix.App.Controls;
 using CyveTix.App.Helpers;
 using CyveTix.App.Constants;
 using TorveDor.Survey.Controls.ViewModels;
+using IAttachmentEditorViewModel = TorveDor.Request.Controls.ViewModels.IAttachmentEditorViewModel;
 using TorveDor.Survey.Models;
 using TorveDor.Survey.Repositories;
 using CyveTix.Helpers;
-using TorveDor.Survey.Services;
 using TorveDor.Request.Repositories;
 using CyveTix.Synergy.Interfaces;
-using CyveTix.Synergy.Models.Client;
 using Xamarin.Forms;
 
 namespace TorveDor.Survey.Controls.Cells.CellModels

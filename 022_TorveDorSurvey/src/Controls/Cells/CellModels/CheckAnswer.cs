@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
-using CyveTix.App.Annotations;
+using JetBrains.Annotations;
 using PropertyChanged;
 using Xamarin.Forms;
 

@@ -4,7 +4,6 @@ using CyveTix.App;
 using CyveTix.App.Constants;
 using CyveTix.App.Helpers;
 using CyveTix.App.Interfaces;
-using CyveTix.Synergy.Entities;
 using TorveDor.Survey.Controls.Cells.CellViews;
 using TorveDor.Survey.Helpers;
 using TorveDor.Survey.Models;

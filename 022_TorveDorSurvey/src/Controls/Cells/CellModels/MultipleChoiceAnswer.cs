@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Input;
-using CyveTix.App.Annotations;
+using JetBrains.Annotations;
 using CyveTix.App.Constants;
 using CyveTix.App.Helpers;
 using PropertyChanged;

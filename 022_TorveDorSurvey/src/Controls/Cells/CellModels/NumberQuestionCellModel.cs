@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using Xamarin.Forms;
-using CyveTix.App.Interfaces.FormComponents;
 using TorveDor.Survey.Controls.Cells.CellViews;
 using TorveDor.Survey.Models;
 using CyveTix.App.Helpers;

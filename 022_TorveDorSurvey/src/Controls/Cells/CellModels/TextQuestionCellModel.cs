@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using CyveTix.App.Interfaces.FormComponents;
 using TorveDor.Survey.Controls.Cells.CellViews;
 using TorveDor.Survey.Models;
 using CyveTix.App.Helpers;

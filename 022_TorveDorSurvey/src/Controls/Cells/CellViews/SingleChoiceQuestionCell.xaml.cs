@@ -5,7 +5,7 @@ using Xamarin.Forms.Xaml;
 namespace TorveDor.Survey.Controls.Cells.CellViews
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class SingleChoiceQuestionCell : Core.App.Controls.NonTappableViewCell
+    public partial class SingleChoiceQuestionCell : CyveTix.App.Controls.NonTappableViewCell
     {
         public SingleChoiceQuestionCell()
         {
