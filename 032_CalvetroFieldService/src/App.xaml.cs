@@ -55,7 +55,7 @@ namespace Calvetro.FieldService
         {
             // Starts from the field service terms and then adds the extra set, so the added terms
             // land in the same dictionary that gets returned.
-            var terms = Terms.GetFieldServiceTerms();
+            var terms = Helpers.Terms.GetFieldServiceTerms();
             ZALREZOTerms.AddCSFieldServiceTerms(terms);
 
             return terms;

@@ -3,7 +3,6 @@ using CyveTix.App.Helpers;
 using CyveTix.App.Models;
 using CyveTix.Helpers;
 using CyveTix.Synergy;
-using CyveTix.Synergy.Constants;
 using CyveTix.Synergy.Interfaces;
 using CyveTix.Synergy.Models;
 using TorveDor.Account;
@@ -41,6 +40,7 @@ using TorveDor.Project.ViewModels;
 using TorveDor.Project.Views;
 using TorveDor.Request.HourEntry;
 using TorveDor.Request.HourEntry.Helpers;
+using TorveDor.Request.HourEntry.Models;
 using TorveDor.Request.HourEntry.ViewModels;
 using TorveDor.Request.HourEntry.Views;
 using TorveDor.Request.Models;
@@ -53,6 +53,7 @@ using TorveDor.Document.Models;
 using TorveDor.Document.ViewModels;
 using TorveDor.Document.Views;
 using TorveDor.Request.Helpers;
+using TorveDor.Request.Constants;
 using Terms = TorveDor.Request.HourEntry.Helpers.Terms;
 
 namespace Calvetro.HourEntry
@@ -76,12 +77,12 @@ namespace Calvetro.HourEntry
         /// </summary>
         protected override Dictionary<string, string> ProvideTerms()
 		{
-            var projectTerms = Modules.Project.Helpers.Terms.GetProjectTerms();
-            var accoutTerms = Modules.Account.Helpers.Terms.GetAccountTerms();
+            var projectTerms = TorveDor.Project.Helpers.Terms.GetProjectTerms();
+            var accoutTerms = TorveDor.Account.Helpers.Terms.GetAccountTerms();
 
            // The PSA table is the merge target, so the project and account entries are added into
            // the dictionary that GetPSATerms returns.
-           var returnList = Modules.Request.HourEntry.Helpers.Terms.GetPSATerms();
+           var returnList = TorveDor.Request.HourEntry.Helpers.Terms.GetPSATerms();
             foreach (var item in projectTerms)
             {
                 returnList.Add(item.Key, item.Value);

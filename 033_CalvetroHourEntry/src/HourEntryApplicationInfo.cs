@@ -183,13 +183,13 @@ namespace Calvetro.HourEntry
                     // The description is taken from the first request type whose ID matches. break
                     // only leaves the inner loop, so a later category with the same ID would add a
                     // second entry.
-                    foreach (RequestTypeCategory category in await requestRepository.GetRequestTypeList(RequestTypeListMode.All))
+                    foreach (RequestTypeCategory category in await requestRepository.GetRequestTypeList(RequestTypeListMode.Normal))
                     {
                         foreach (RequestType type in category.RequestTypes)
                         {
                             if (type.ID == requestType)
                             {
-                                SynergySettings.Add(new Core.Models.SynergySetting { Name = "HourPlanningRequestTypeDescription", Value = type.RequestTypeDescription });
+                                SynergySettings.Add(new CyveTix.Models.SynergySetting { Name = "HourPlanningRequestTypeDescription", Value = type.RequestTypeDescription });
                                 break;
                             }
                         }
@@ -200,7 +200,7 @@ namespace Calvetro.HourEntry
                 // used as the fallback.
                 if (!SynergySettings.Contains("HourPlanningRequestTypeDescription"))
                 {
-                    SynergySettings.Add(new Core.Models.SynergySetting { Name = "HourPlanningRequestTypeDescription", Value = Translator.Translate("38549", "Hour planning") });
+                    SynergySettings.Add(new CyveTix.Models.SynergySetting { Name = "HourPlanningRequestTypeDescription", Value = Translator.Translate("38549", "Hour planning") });
                 }
             }
         }
@@ -213,13 +213,13 @@ namespace Calvetro.HourEntry
         public override void BuildMenu()
         {
             Menu = new List<IMenuItem> {
-                new NavigationMenuItem("Weeklist") { Caption = "$Weeklist", TermId="27459", AnalyticsEvent = "Hour Entries", IconSource = SvgIconLoader.GetStream(typeof(HourEntryIcons), HourEntryIcons.Weeklist), ViewModelType = typeof(Modules.Request.HourEntry.ViewModels.IWeekListViewModel), HasUnreadCounter = false, AvailableForHomeView = true},
-                new NavigationMenuItem("Overduelist") {Caption= "$Overdue" , TermId="226", AnalyticsEvent = "Overdue", IconSource = SvgIconLoader.GetStream(typeof(HourEntryIcons), HourEntryIcons.Overdue), ViewModelType = typeof(Modules.Request.HourEntry.ViewModels.IOverdueListViewModel), HasUnreadCounter = true, AvailableForHomeView = false},
+                new NavigationMenuItem("Weeklist") { Caption = "$Weeklist", TermId="27459", AnalyticsEvent = "Hour Entries", IconSource = SvgIconLoader.GetStream(typeof(HourEntryIcons), HourEntryIcons.Weeklist), ViewModelType = typeof(TorveDor.Request.HourEntry.ViewModels.IWeekListViewModel), HasUnreadCounter = false, AvailableForHomeView = true},
+                new NavigationMenuItem("Overduelist") {Caption= "$Overdue" , TermId="226", AnalyticsEvent = "Overdue", IconSource = SvgIconLoader.GetStream(typeof(HourEntryIcons), HourEntryIcons.Overdue), ViewModelType = typeof(TorveDor.Request.HourEntry.ViewModels.IOverdueListViewModel), HasUnreadCounter = true, AvailableForHomeView = false},
                 new SeperatorMenuItem("Separator1")
             };
             if (ServerInfo.ServerVersion >= 262.1)
             {
-                Menu.Add(new NavigationMenuItem("Projects") { Caption = "$Projects", TermId="8671", AnalyticsEvent = "RecentProjectList", IconSource = SvgIconLoader.GetStream(typeof(Modules.Project.Constants.ProjectIcons), Modules.Project.Constants.ProjectIcons.Project), ViewModelType = typeof(Modules.Project.ViewModels.IProjectListViewModel), HasUnreadCounter = false});
+                Menu.Add(new NavigationMenuItem("Projects") { Caption = "$Projects", TermId="8671", AnalyticsEvent = "RecentProjectList", IconSource = SvgIconLoader.GetStream(typeof(TorveDor.Project.Constants.ProjectIcons), TorveDor.Project.Constants.ProjectIcons.Project), ViewModelType = typeof(TorveDor.Project.ViewModels.IProjectListViewModel), HasUnreadCounter = false});
             }
 
             // DefaultOrder starts at 1 and follows list position: Weeklist=1, Overdue=2,

@@ -267,7 +267,7 @@ namespace TorveDor.Request.ViewModels
             }
         }
 
-        private async void HandleAddCommand()
+        protected virtual async void HandleAddCommand()
         {
             AnalyticsCore.SendEvent(AnalyticsScreenName, "AddTapped");
             await _navigationService.NavigateTo<IRequestTypeListViewModel>(new RequestTypeListParameter { Mode = RequestTypeListMode.Normal, BackTo = this });

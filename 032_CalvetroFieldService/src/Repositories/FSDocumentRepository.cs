@@ -779,7 +779,7 @@ namespace Calvetro.FieldService.Repositories
 
             // Braces are removed so that both GUIDs are sent as bare strings. The JSON is built by
             // string concatenation, so file name and extension go in as they are.
-            var result = await _fieldServiceDataSource.PostAsync<AttachmentListItemData>("/services/calvetro.entity.rest.svc/DocumentAttachment",
+            var result = await _fieldServiceDataSource.PostAsync<CyveTix.DataSources.DataModels.AttachmentListItemData>("/services/calvetro.entity.rest.svc/DocumentAttachment",
                     "{ \"MessageID\": \"" + messageId.ToString().Replace("{", "").Replace("}", "") + "\", \"DocumentID\":\"" + documentId.ToString().Replace("{", "").Replace("}", "") + "\",\"AttachmentFileName\":\"" + fileName + "\", \"AttachmentFileExtension\":\"" + extension + "\"" + extra + "}",
                     CancellationTokenSource.Token);
             return result != null;

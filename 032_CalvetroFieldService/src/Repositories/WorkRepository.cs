@@ -572,7 +572,7 @@ namespace Calvetro.FieldService.Repositories
         /// </summary>
         private async Task UploadAttachmentBatch(MainCard data, Guid currentDocumentId, List<Attachment> attachmentsBatch)
         {
-            var imageResult = await _documentRepository.UploadImages(attachmentsBatch, documentType: null, jobDetail: null, mainCard: data);
+            var imageResult = await _documentRepository.UploadImages(attachmentsBatch, uploadProgress: null, fastProgress: null, mainCard: data);
             if (imageResult.Type == RepositoryResultType.Ok)
             {
                 foreach (var item in attachmentsBatch)
@@ -950,7 +950,7 @@ namespace Calvetro.FieldService.Repositories
 
                     if (!string.IsNullOrEmpty(ConfigurationAddressID))
                     {
-                        var caddress = await _fieldServiceDataSource.GetEntityAsync<SVConfigurationAddress>("/services/calvetro.entity.rest.svc/Address(guid'" + ConfigurationAddressID + "')", retrieveAll: true, filter: null, cancellationToken: CancellationTokenSource.Token);
+                        var caddress = await _fieldServiceDataSource.GetEntityAsync<SVConfigurationAddress>("/services/calvetro.entity.rest.svc/Address(guid'" + ConfigurationAddressID + "')", true, CancellationTokenSource.Token);
 
                         await GetDataSource().Connection.ExecuteAsync("UPDATE DBMainCard SET ConfigurationAddressID = ?, ConfigurationAddress = ?, ConfigurationCity = ?, ConfigurationZip = ? WHERE JobDetailID = ?", caddress.ID, caddress.AddressLine1, caddress.City, caddress.PostCode, mainCard.JobDetailID);
                     }
@@ -1033,7 +1033,7 @@ namespace Calvetro.FieldService.Repositories
                                 svConfigurationAddress = await
                                     _fieldServiceDataSource.GetEntityAsync<SVConfigurationAddress>(
                                         "/services/calvetro.entity.rest.svc/Address(guid'" +
-                                        svMainCard.ConfigurationAddress + "')", retrieveAll: true, filter: null,
+                                        svMainCard.ConfigurationAddress + "')", true,
                                         cancellationToken: CancellationTokenSource.Token);
                             }
                             catch (Exception)
@@ -1241,27 +1241,27 @@ namespace Calvetro.FieldService.Repositories
                                 // null date becomes DateTime.MinValue. Null numbers stay null.
                                 if (description.ColumnName.StartsWith("TextField", StringComparison.Ordinal))
                                 {
-                                    dbFreeField.Type = FreeFieldType.Text;
+                                    dbFreeField.Type = (int)FreeFieldType.String;
                                     dbFreeField.Value = value != null ? value.ToString() : string.Empty;
                                 }
                                 else if (description.ColumnName.StartsWith("NumberField", StringComparison.Ordinal))
                                 {
-                                    dbFreeField.Type = FreeFieldType.Number;
+                                    dbFreeField.Type = (int)FreeFieldType.Number;
                                     dbFreeField.DoubleValue = value == null ? (double?)null : double.Parse($"{value}");
                                 }
                                 else if (description.ColumnName.StartsWith("NumberIntField", StringComparison.Ordinal))
                                 {
-                                    dbFreeField.Type = FreeFieldType.NumberInt;
+                                    dbFreeField.Type = (int)FreeFieldType.NumberInt;
                                     dbFreeField.IntValue = value == null ? (int?)null : int.Parse($"{value}");
                                 }
                                 else if (description.ColumnName.StartsWith("BoolField", StringComparison.Ordinal))
                                 {
-                                    dbFreeField.Type = FreeFieldType.Bool;
+                                    dbFreeField.Type = (int)FreeFieldType.Bool;
                                     dbFreeField.BooleanValue = value != null ? bool.Parse(value.ToString()) : false;
                                 }
                                 else if (description.ColumnName.StartsWith("DateField", StringComparison.Ordinal))
                                 {
-                                    dbFreeField.Type = FreeFieldType.Date;
+                                    dbFreeField.Type = (int)FreeFieldType.Date;
                                     dbFreeField.DateValue = value != null ? (DateTime?)value : DateTime.MinValue;
                                 }
                                 resultFreeFields.Add(new FreeField(dbFreeField));
@@ -1325,27 +1325,27 @@ namespace Calvetro.FieldService.Repositories
 
                                 if (description.ColumnName.StartsWith("TextField", StringComparison.Ordinal))
                                 {
-                                    dbFreeField.Type = FreeFieldType.Text;
+                                    dbFreeField.Type = (int)FreeFieldType.String;
                                     dbFreeField.Value = value != null ? value.ToString() : string.Empty;
                                 }
                                 else if (description.ColumnName.StartsWith("NumberField", StringComparison.Ordinal))
                                 {
-                                    dbFreeField.Type = FreeFieldType.Number;
+                                    dbFreeField.Type = (int)FreeFieldType.Number;
                                     dbFreeField.DoubleValue = value == null ? (double?)null : double.Parse($"{value}");
                                 }
                                 else if (description.ColumnName.StartsWith("NumberIntField", StringComparison.Ordinal))
                                 {
-                                    dbFreeField.Type = FreeFieldType.NumberInt;
+                                    dbFreeField.Type = (int)FreeFieldType.NumberInt;
                                     dbFreeField.IntValue = value == null ? (int?)null : int.Parse($"{value}");
                                 }
                                 else if (description.ColumnName.StartsWith("BoolField", StringComparison.Ordinal))
                                 {
-                                    dbFreeField.Type = FreeFieldType.Bool;
+                                    dbFreeField.Type = (int)FreeFieldType.Bool;
                                     dbFreeField.BooleanValue = value != null ? bool.Parse(value.ToString()) : false;
                                 }
                                 else if (description.ColumnName.StartsWith("DateField", StringComparison.Ordinal))
                                 {
-                                    dbFreeField.Type = FreeFieldType.Date;
+                                    dbFreeField.Type = (int)FreeFieldType.Date;
                                     dbFreeField.DateValue = value != null ? (DateTime?)value : DateTime.MinValue;
                                 }
                                 resultFreeFields.Add(new FreeField(dbFreeField));

@@ -25,7 +25,7 @@ using Xamarin.Forms;
 
 namespace Calvetro.FieldService.ViewModels
 {
-    public partial class AddPhotoViewModel : BaseFieldServicePopupViewModel, IAddPhotoViewModel, IPhotoCellActions, IUploadImagesProgress
+    public partial class AddPhotoViewModel : BaseFieldServicePopupViewModel, IAddPhotoViewModel, IPhotoCellActions, IUploadImagesProgress, IUploadProgress
     {
         private IWorkRepository _workRepository;
         private ISettings _settings;
@@ -455,7 +455,7 @@ namespace Calvetro.FieldService.ViewModels
                     FileName = $"Serviceslip-{date}.jpg",
                     Extension = "jpg",
                     DocumentID = _documentId,
-                    Data = file.StreamToByteArray(),
+                    Data = Utilities.StreamToByteArray(file),
                     AccountID = Parameter.AccountID,
                     ServiceActivityID = Parameter.ServiceActivityID,
                     ConfigurationID = Parameter.ConfigurationID,

@@ -305,11 +305,11 @@ namespace Calvetro.FieldService.ViewModels
 				{
 					if (isNext)
 					{
-						documentsData = await _repository.SearchNextDocumentsAsync(searchTerm);
+						documentsData = await _repository.SearchNextDocumentsAsync(searchTerm, false, null);
 					}
 					else
 					{
-						documentsData = await _repository.SearchDocumentsAsync(searchTerm);
+						documentsData = await _repository.SearchDocumentsAsync(searchTerm, false, null);
 						// A new search replaces the collection instance rather than only clearing
 						// it.
 						Documents= new ObservableCollection<GroupingCollection<FSDocumentCellModel>>();

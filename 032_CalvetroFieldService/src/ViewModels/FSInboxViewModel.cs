@@ -25,7 +25,7 @@ namespace Calvetro.FieldService.ViewModels
         private bool _isLocal;
         private bool _isDisconnected;
 
-        public FSInboxViewModel(IRequestRepository requestRepository, INavigationService navigationService, IRequestSettingsDataSource settingsDataSource, IApplicationInfo applicationInfo, ISettings settings, ISettingsDataSource realsettingsDataSource) : base(requestRepository, navigationService, settingsDataSource, applicationInfo)
+        public FSInboxViewModel(IRequestRepository requestRepository, INavigationService navigationService, IRequestSettingsDataSource settingsDataSource, IApplicationInfo applicationInfo, ISettings settings, ISettingsDataSource realsettingsDataSource) : base(navigationService, requestRepository, settingsDataSource)
         {
             _settings = settings;
             _settingsDataSource = realsettingsDataSource;

@@ -1336,7 +1336,7 @@ namespace Calvetro.FieldService.ViewModels
 					prefillData.Add(new RequestProperty<Guid>() { Name = "AccountContactID", Value = _mainCard.AccountContactID.Value, DataType = DataType.Guid, BrowserDisplayValue = _mainCard.AccountContactName });
 				prefillData.Add(new RequestProperty<Guid>() { Name = "RelatedRequestID", Value = new Guid(_mainCard.RequestID), DataType = DataType.Guid, BrowserDisplayValue = _mainCard.RequestDescription });
 
-				await _navigationService.NavigateTo<IRequestTypeListViewModel>(new RequestTypeListParameter { Mode = RequestTypeListMode.Search, PrefillData = prefillData, BackTo = this }, null, true);
+				await _navigationService.NavigateTo<IRequestTypeListViewModel>(new RequestTypeListParameter { Mode = RequestTypeListMode.Normal, PrefillData = prefillData, BackTo = this }, null, true);
 			}
 			else
 			{
