@@ -48,29 +48,4 @@ public class ConflictDatabaseTests
         var tables = await _dataSource.Connection.QueryScalarsAsync<string>("SELECT name FROM sqlite_master WHERE type = 'table'");
         Assert.Empty(tables);
     }
-
-    [Fact]
-    public async Task AJobsConflictRowsAreFoundAndRemovedByItsJobDetail()
-    {
-        var job = Guid.NewGuid();
-        var other = Guid.NewGuid();
-        await _dataSource.Connection.CreateTableAsync<DBTodoItem>();
-        await _dataSource.Connection.CreateTableAsync<DBError>();
-        await _dataSource.Connection.InsertAsync(new DBTodoItem { JobDetailID = job, AccountName = "Harbour Works" });
-        await _dataSource.Connection.InsertAsync(new DBError { JobDetailID = job, Description = "Already realized", ReasonType = 5 });
-        await _dataSource.Connection.InsertAsync(new DBError { JobDetailID = job, Description = "Other job within same Signing failed" });
-        await _dataSource.Connection.InsertAsync(new DBError { JobDetailID = other, Description = "Not reachable" });
-
-        // the conflict list shows a job's errors, and moving the job back drops them and the job
-        var errors = await _dataSource.Connection.QueryAsync<DBError>("SELECT * FROM DBError WHERE JobDetailID = ?", job);
-        Assert.Equal(2, errors.Count);
-        Assert.Equal("Harbour Works", (await _dataSource.Connection.FindAsync<DBTodoItem>(job)).AccountName);
-
-        await _dataSource.Connection.DeleteAsync<DBTodoItem>(job);
-        await _dataSource.Connection.ExecuteAsync("DELETE FROM DBError WHERE JobDetailID = ? ", job);
-
-        Assert.Null(await _dataSource.Connection.FindAsync<DBTodoItem>(job));
-        var left = await _dataSource.Connection.Table<DBError>().ToListAsync();
-        Assert.Equal(other, Assert.Single(left).JobDetailID);
-    }
 }

@@ -2501,7 +2501,7 @@ namespace Calvetro.FieldService.Repositories
                                 var errorList = new List<DBError>();
                                 // Each partner job gets its own error with the FailedSigningOther
                                 // reason, which separates it from the job that actually failed.
-                                var error = new DBError { Description = "Other job within same Signing failed", ReasonType = (int)ErrorReasonType.OtherJobInSigning, ClassificationType = 0 };
+                                var error = new DBError { JobDetailID = relatedMainCard.JobDetailID, Description = "Other job within same Signing failed", ReasonType = (int)ErrorReasonType.OtherJobInSigning, ClassificationType = 0 };
                                 errorList.Add(error);
                                 await Move(relatedMainCard.JobDetailID, errorList, true, true);
                             }
