@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -41,5 +42,17 @@ public class AppRegistrationTests
             info.Menu.Select(m => m.Identifier));
         var screens = info.Menu.OfType<NavigationMenuItem>().Select(m => m.ViewModelType).ToList();
         Assert.All(screens, type => Assert.True(container.IsRegistered(type, null), type.Name));
+    }
+
+    [Fact]
+    public void TheServiceTermsAndTheHourModulesTermsMergeWithoutAClash()
+    {
+        var app = (App)RuntimeHelpers.GetUninitializedObject(typeof(App));
+        var provide = typeof(App).GetMethod("ProvideTerms", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        var terms = (Dictionary<string, string>)provide.Invoke(app, null);
+
+        Assert.Equal("Service List", terms["40910"]);
+        Assert.Equal("Break 1", terms["219725"]);
     }
 }
