@@ -77,6 +77,7 @@ namespace Calvetro.Synergy
             {
                 TorveDor.Request.HourEntry.Helpers.Terms.GetPSATerms(),
                 TorveDor.Opportunity.Helpers.Terms.GetOpportunityTerms(),
+                TorveDor.Account.Helpers.Terms.GetAccountTerms(),
                 TorveDor.Employee.Helpers.Terms.GetEmployeeTerms(),
                 TorveDor.Expense.Helpers.Terms.GetExpenseTerms(),
                 TorveDor.Document.Helpers.Terms.GetDocumentTerms(),

@@ -143,6 +143,23 @@ public class SynergyAppTests
     }
 
     [Fact]
+    public void TheTermsOfEveryModuleOnTheMenuAreMerged()
+    {
+        var app = (App)RuntimeHelpers.GetUninitializedObject(typeof(App));
+        var terms = (Dictionary<string, string>)typeof(App).GetMethod("ProvideTerms", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(app, null);
+
+        var tables = new[]
+        {
+            TorveDor.Request.Helpers.Terms.GetRequestTerms(), TorveDor.Request.HourEntry.Helpers.Terms.GetPSATerms(),
+            TorveDor.Opportunity.Helpers.Terms.GetOpportunityTerms(), TorveDor.Account.Helpers.Terms.GetAccountTerms(),
+            TorveDor.Employee.Helpers.Terms.GetEmployeeTerms(),
+            TorveDor.Expense.Helpers.Terms.GetExpenseTerms(), TorveDor.Document.Helpers.Terms.GetDocumentTerms(),
+            TorveDor.Project.Helpers.Terms.GetProjectTerms(), TorveDor.Social.Helpers.Terms.GetSocialTerms()
+        };
+        Assert.All(tables.SelectMany(table => table.Keys), key => Assert.True(terms.ContainsKey(key), key));
+    }
+
+    [Fact]
     public async System.Threading.Tasks.Task WorkflowCountsUnreadRequestsOverduelistOverdueHoursAndOtherItemsNothing()
     {
         IoC.Container = new Container();
