@@ -1,7 +1,7 @@
-using ObvoDex.Models;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using CyveTix.Repositories;
+using TorveDor.Account.Models.Contacts;
 using System;
 using System.Collections.Generic;
 using System.Linq;

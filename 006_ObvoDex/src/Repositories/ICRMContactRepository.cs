@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using ObvoDex.Models;
 using TorveDor.Account.Models.Contacts;
 using CyveTix.Repositories;
 
