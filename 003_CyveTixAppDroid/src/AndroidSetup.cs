@@ -41,6 +41,8 @@ namespace CyveTix.App.Droid
             registrator.Register<IShare, AndroidShare>();
             registrator.Register<IEnvironment, Environment_Android>(Reuse.Singleton);
             registrator.Register<IWebViewEditorSource, AndroidWebViewEditorSource>(Reuse.Singleton);
+            registrator.Register<IRestHttpClient, NetRestHttpClient>(Reuse.Singleton);
+            registrator.Register<IWebHttpClient, NetWebHttpClient>(Reuse.Singleton);
 
             // The status bar is asked for through Xamarin.Forms' DependencyService.
             DependencyService.Register<IStatusBar, StatusbarRenderer>();

@@ -540,6 +540,12 @@ namespace Android.App
         /// <summary>Runs the action on the main thread and waits for it.</summary>
         public static void RunOnMainSync(Action action) => Looper.MainLooper.SynchronizationContext.Send(_ => action(), null);
 
+        /// <summary>True while the main thread runs a message or has one due.</summary>
+        public static bool IsMainThreadBusy => Looper.MainLooper.IsBusy;
+
+        /// <summary>The async void methods (commands, event handlers) started on the main thread that are still running.</summary>
+        public static int PendingAsyncOperations => Looper.MainLooper.PendingOperations;
+
         /// <summary>Waits until the main thread has no message to run.</summary>
         public static void WaitForIdleSync()
         {

@@ -144,6 +144,9 @@ namespace Android.OS
             }
         }
 
+        /// <summary>The async void methods started on this looper's thread that have not finished yet.</summary>
+        internal int PendingOperations;
+
         /// <summary>Raised on the looper's thread each time it has run all due messages.</summary>
         internal event Action Idle;
 
@@ -276,5 +279,9 @@ namespace Android.OS
         }
 
         public override SynchronizationContext CreateCopy() => this;
+
+        public override void OperationStarted() => Interlocked.Increment(ref _looper.PendingOperations);
+
+        public override void OperationCompleted() => Interlocked.Decrement(ref _looper.PendingOperations);
     }
 }
