@@ -370,7 +370,13 @@ namespace Device
                     continue;
                 }
 
-                if (Instrumentation.IsMainThreadBusy || _http.Active > 0)
+                var attached = false;
+                if (!Instrumentation.IsMainThreadBusy)
+                {
+                    Instrumentation.RunOnMainSync(() => attached = _screen.Attach(Xamarin.Forms.Forms.CurrentApplication));
+                }
+
+                if (attached || Instrumentation.IsMainThreadBusy || _http.Active > 0)
                 {
                     quietSince = null;
                 }

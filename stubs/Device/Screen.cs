@@ -101,6 +101,39 @@ namespace Device
             return true;
         }
 
+        /// <summary>
+        /// Marks the pages on show as rendered, as a platform renderer does when it attaches: only
+        /// then does a page send its alerts. True if a page was new to the screen.
+        /// </summary>
+        public bool Attach(Application application)
+        {
+            var attached = false;
+            var main = application?.MainPage;
+            var roots = main == null ? Enumerable.Empty<Page>() : new[] { main }.Concat(main.Navigation.ModalStack).Concat(PopupNavigation.Instance.PopupStack);
+            foreach (var page in roots.SelectMany(Chain))
+            {
+                if (!page.IsPlatformEnabled)
+                {
+                    page.IsPlatformEnabled = true;
+                    attached = true;
+                }
+            }
+
+            return attached;
+        }
+
+        /// <summary>A page and the pages shown in it, down through flyout, navigation and tabs.</summary>
+        static IEnumerable<Page> Chain(Page root)
+        {
+            for (var page = root; page != null;)
+            {
+                yield return page;
+                page = page is FlyoutPage flyout ? (flyout.IsPresented ? flyout.Flyout : flyout.Detail)
+                    : page is Shell shell ? shell.CurrentPage
+                    : (page as IPageContainer<Page>)?.CurrentPage;
+            }
+        }
+
         public string Read(Application application)
         {
             var text = new StringBuilder();
@@ -151,14 +184,7 @@ namespace Device
                 layer = null;
             }
 
-            var chain = new List<Page>();
-            for (var page = root; page != null;)
-            {
-                chain.Add(page);
-                page = page is FlyoutPage flyout ? (flyout.IsPresented ? flyout.Flyout : flyout.Detail)
-                    : page is Shell shell ? shell.CurrentPage
-                    : (page as IPageContainer<Page>)?.CurrentPage;
-            }
+            var chain = Chain(root).ToList();
 
             var shown = chain.Last();
             var title = Enumerable.Reverse(chain).Select(p => p.Title).FirstOrDefault(t => !string.IsNullOrEmpty(t));
