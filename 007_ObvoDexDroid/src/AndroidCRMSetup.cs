@@ -5,8 +5,6 @@ using CyveTix.App.Helpers;
 using CyveTix.Synergy;
 using TorveDor.Account.Droid;
 using TorveDor.Document.Droid;
-using TorveDor.Employee.Droid;
-using TorveDor.Project.Droid;
 using TorveDor.Report.Droid;
 using TorveDor.Social.Droid;
 using TorveDor.Request.Droid;

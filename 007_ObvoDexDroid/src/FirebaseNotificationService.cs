@@ -1,6 +1,5 @@
 using Android.App;
 using Firebase.Messaging;
-using CyveTix.Synergy.Request;
 using Android.Content;
 using TorveDor.Request.Droid;
 using CyveTix.App.Droid.Helpers;

@@ -1,6 +1,7 @@
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
+using Android.Views;
 using CyveTix.App.Droid;
 using CyveTix.App.Droid.Helpers;
 using CyveTix.Synergy;

@@ -16,6 +16,7 @@ using WindowsAzure.Messaging.NotificationHubs;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Activity = Android.App.Activity;
+using Log = Android.Util.Log;
 using Exception = System.Exception;
 using String = System.String;
 using Xamarin.Essentials;

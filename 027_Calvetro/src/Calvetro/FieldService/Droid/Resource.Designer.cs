@@ -14,6 +14,20 @@ namespace Calvetro.FieldService.Droid {
 		{
 			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 		}
+		
+		public partial class Layout
+		{
+			
+			// aapt resource value: 0x7f0c0000
+			public const int Tabbar = 2131492864;
+			
+			// aapt resource value: 0x7f0c0001
+			public const int Toolbar = 2131492865;
+			
+			private Layout()
+			{
+			}
+		}
 	}
 }
 #pragma warning restore 1591
