@@ -166,6 +166,11 @@ namespace WindowsAzure.Messaging.NotificationHubs
             }
         }
 
+        /// <summary>The listener that the hub hands each push message to.</summary>
+        public static INotificationListener Listener { get; private set; }
+
+        public static void SetListener(INotificationListener listener) => Listener = listener;
+
         public static void Start(Application application, string hubName, string connectionString)
         {
             HubName = hubName;

@@ -45,6 +45,7 @@ namespace Calvetro.Synergy.Droid
 
             this.LoadApplication(CurrentApplication);
 
+            NotificationHub.SetListener(new NotificationListener());
             NotificationHub.Start(this.Application, CurrentApplication.ApplicationInfo.PushHubPath, connectionString);
             CurrentApplication.PushIdentifier = NotificationHub.PushChannel;
 
