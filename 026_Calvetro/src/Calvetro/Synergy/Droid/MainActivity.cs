@@ -1,6 +1,7 @@
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
+using Android.Views;
 using CyveTix.App.Droid;
 using CyveTix.App.Droid.Helpers;
 using CyveTix.Synergy;
@@ -44,6 +45,7 @@ namespace Calvetro.Synergy.Droid
 
             this.LoadApplication(CurrentApplication);
 
+            NotificationHub.SetListener(new NotificationListener());
             NotificationHub.Start(this.Application, CurrentApplication.ApplicationInfo.PushHubPath, connectionString);
             CurrentApplication.PushIdentifier = NotificationHub.PushChannel;
 
