@@ -30,7 +30,6 @@ using TorveDor.Social.Constants;
 using TorveDor.Social.ViewModels;
 using TorveDor.Survey.Constants;
 using TorveDor.Survey.ViewModels;
-using TorveDor.Opportunity.ViewModels;
 using Calvetro.SelfService.ViewModels;
 using Calvetro.Synergy.Constants;
 using Calvetro.Synergy.ViewModels;
