@@ -23,10 +23,14 @@ public class RecordingNavigation : DispatchProxy
 {
     public List<(string Entity, object Key)> Opened { get; } = new List<(string, object)>();
 
+    public List<object> Shown { get; } = new List<object>();
+
     protected override object Invoke(MethodInfo targetMethod, object[] args)
     {
         if (targetMethod.Name == "NavigateToEntity")
             Opened.Add(((string)args[0], args[1]));
+        if (targetMethod.Name == "ShowFlyout" || targetMethod.Name == "ShowPopUp")
+            Shown.Add(args[0]);
         return targetMethod.ReturnType == typeof(Task) ? Task.CompletedTask : null;
     }
 }
