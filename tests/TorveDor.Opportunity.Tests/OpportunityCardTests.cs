@@ -1,7 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using CyveTix.App;
+using CyveTix.App.Models;
+using DryIoc;
+using TorveDor.Opportunity.Models;
 using System.Threading.Tasks;
 using CyveTix.App.Helpers;
 using CyveTix.DataSources;
+using CyveTix.DataSources.Interfaces;
 using CyveTix.Models;
 using CyveTix.Tests;
 using TorveDor.Employee.Repositories;
@@ -15,7 +23,11 @@ namespace TorveDor.Opportunity.Tests;
 [Collection("Forms")]
 public class OpportunityCardTests
 {
-    private static async Task<OpportunityCardViewModel> OpenCard(string dealStatus)
+    private readonly INavigationService _navigation = DispatchProxy.Create<INavigationService, RecordingNavigation>();
+    private FakeRestClient _client;
+    private SynergyDataSource _dataSource;
+
+    private async Task<OpportunityCardViewModel> OpenCard(string dealStatus, List<MonitorItem> tabs = null)
     {
         Forms.Init(new Android.App.Activity(), null);
         Application.Current = new Application
@@ -23,7 +35,7 @@ public class OpportunityCardTests
             Resources = new ResourceDictionary { { "PageBackground", Color.White }, { "RoundButtonColor", Color.Blue }, { "ButtonsHaveExtraBorders", false }, { "TitlebarHeight", 56 }, { "SingleCellHeight", 48 },
                 { "GreenMedium", Color.Green }, { "RedMedium", Color.Red }, { "BlueMedium", Color.Blue } }
         };
-        var client = new FakeRestClient
+        var client = _client = new FakeRestClient
         {
             Reply = sent => sent.Uri.ToString().Contains("/Opportunity?")
                 ? "{\"d\":{\"results\":[{\"ID\":7,\"Description\":\"Fleet renewal\",\"StageDescription\":\"Offer\",\"Currency\":\"EUR\",\"PlannedAmountFC\":1250.5,\"AccountID\":\"00000000-0000-0000-0001-000000000001\",\"AccountName\":\"Groot BV\",\"DealStatus\":\"" + dealStatus + "\"}]}}"
@@ -32,10 +44,10 @@ public class OpportunityCardTests
                     : "{\"d\":{\"results\":[]}}"
         };
         var connection = new FakeConnection("http://127.0.0.1:5080", client);
-        var dataSource = new SynergyDataSource(connection, new TranslationEngine(), new FakeReachability(), null);
+        var dataSource = _dataSource = new SynergyDataSource(connection, new TranslationEngine(), new FakeReachability(), null);
         var info = new OpportunityRepositoryTests.TestApplicationInfo { ServerInfo = new ServerInfo { ServerVersion = 268 }, UserInfo = new UserInfo { ResourceId = 42 } };
-        var card = new OpportunityCardViewModel(new OpportunityRepository(dataSource, info), DispatchProxy.Create<INavigationService, RecordingNavigation>(),
-            new EmployeeRepository(info, dataSource, null, connection), new CRMRequestRepository(dataSource, null), info, new OpportunityContactRepository(dataSource)) { Parameter = 7 };
+        var card = new OpportunityCardViewModel(new OpportunityRepository(dataSource, info), _navigation,
+            new EmployeeRepository(info, dataSource, null, connection), new CRMRequestRepository(dataSource, null), info, new OpportunityContactRepository(dataSource)) { Parameter = 7, MonitorItems = tabs };
         card.Attach(null);
         for (int i = 0; i < 100 && card.IsLoading; i++) await Task.Delay(10);
         return card;
@@ -67,5 +79,33 @@ public class OpportunityCardTests
         Assert.False(card.EditCommandVisible);
         Assert.True(card.LostCommandVisible);
         Assert.False(card.RequestVisible);
+    }
+
+    [Fact]
+    public async Task TheDocumentsTabOpensWithThisOpportunityAndListsItsDocuments()
+    {
+        var container = new Container();
+        OpportunityModule.Register(new DependencyRegistrator(container, new NavigationService()));
+        var card = await OpenCard("U", container.Resolve<ICalvetroEntity>("Opportunity").CardConfiguration.MonitorItems);
+
+        card.MonitorTapCommand.Execute(card.MonitorCells.Single(c => c.Item.Identifier == "OpportunityDocuments"));
+
+        var (target, parameter) = Assert.Single(((RecordingNavigation)(object)_navigation).Visited);
+        Assert.Equal(typeof(IOpportunityDocumentListViewModel), target);
+        var tab = Assert.IsType<OpportunityDocumentsMonitorItem>(parameter);
+        Assert.Equal(7, tab.OpportunityId);
+        Assert.Equal("Fleet renewal", tab.OpportunityDescription);
+
+        _client.Sent.Clear();
+        container.RegisterInstance<ISynergyDataSource>(_dataSource);
+        container.RegisterInstance(_navigation);
+        var documents = Assert.IsType<OpportunityDocumentListViewModel>(container.Resolve<IOpportunityDocumentListViewModel>());
+        documents.Parameter = tab;
+        documents.Attach(null);
+        for (int i = 0; i < 50 && _client.Sent.Count == 0; i++) await Task.Delay(10);
+
+        var query = Uri.UnescapeDataString(_client.Sent.Single().Uri.ToString());
+        Assert.Contains("/services/calvetro.entity.rest.svc/Document", query);
+        Assert.Contains("OpportunityID eq 7", query);
     }
 }

@@ -25,10 +25,14 @@ public class RecordingNavigation : DispatchProxy
 
     public List<object> Shown { get; } = new List<object>();
 
+    public List<(Type Target, object Parameter)> Visited { get; } = new List<(Type, object)>();
+
     protected override object Invoke(MethodInfo targetMethod, object[] args)
     {
         if (targetMethod.Name == "NavigateToEntity")
             Opened.Add(((string)args[0], args[1]));
+        if (targetMethod.Name == "NavigateTo" && args.Length > 1 && args[0] is Type target)
+            Visited.Add((target, args[1]));
         if (targetMethod.Name == "ShowFlyout" || targetMethod.Name == "ShowPopUp")
             Shown.Add(args[0]);
         return targetMethod.ReturnType == typeof(Task) ? Task.CompletedTask : null;
