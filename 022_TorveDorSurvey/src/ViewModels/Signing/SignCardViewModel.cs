@@ -138,7 +138,7 @@ namespace TorveDor.Survey.ViewModels
         /// <summary>
         /// Checks the e-mail addresses and asks before signing without a signature, then signs.
         /// </summary>
-        public async Task HandleNext()
+        private async Task HandleNext()
         {
             if (IsSaving)
             {
