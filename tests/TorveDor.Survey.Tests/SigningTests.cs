@@ -43,7 +43,7 @@ public class Answering : DispatchProxy
 }
 
 /// <summary>
-/// A Forms application whose alerts are recorded and answered with Accept.
+/// A Forms application in the light theme whose alerts are recorded and answered with Accept.
 /// </summary>
 public sealed class FormsHost : IDisposable
 {
@@ -55,10 +55,7 @@ public sealed class FormsHost : IDisposable
         Forms.Init(new Android.App.Activity(), null);
         IoC.Container = new Container();
         Application.Current = new Application();
-        foreach (var key in new[] { "AccentColor", "NeutralMedium", "NeutralLight" })
-        {
-            Application.Current.Resources[key] = Color.Gray;
-        }
+        Application.Current.Resources.MergedDictionaries.Add(new CyveTix.App.Themes.LightTheme());
         Application.Current.Resources["TitlebarHeight"] = 56;
         Application.Current.Resources["SingleCellHeight"] = 48;
         Application.Current.MainPage = new ContentPage { IsPlatformEnabled = true };
