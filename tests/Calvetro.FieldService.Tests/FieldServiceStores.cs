@@ -21,6 +21,7 @@ public class FieldServiceStores
     public ConflictSqlDataSource Conflicts { get; }
     public FieldServiceApplicationInfo Info { get; }
     public WorkRepository Work { get; }
+    public MasterDataRepository MasterData { get; }
 
     private FieldServiceStores()
     {
@@ -35,6 +36,7 @@ public class FieldServiceStores
         };
         Settings.SetBoolValue("FieldServiceLocal", true);
         Work = new WorkRepository(null, null, null, null, null, Local, Conflicts, Settings, Info, SettingsDataSource);
+        MasterData = new MasterDataRepository(null, Local, Settings, Info);
     }
 
     public static async Task<FieldServiceStores> Create()
