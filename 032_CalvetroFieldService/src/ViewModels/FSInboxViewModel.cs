@@ -58,8 +58,8 @@ namespace Calvetro.FieldService.ViewModels
 
         protected override void HandleAddCommand()
         {
-            // On the first add in local mode the tip is shown and the add is cancelled. The next
-            // tap marks the tip as read and goes on to add.
+            // On the first add in local mode the tip is shown and the add is cancelled. Once the
+            // tip is dismissed it is stored as read, and the next tap goes on to add.
             if(_isLocal && !_isDisconnected  && !_settingsDataSource.TipsRead.Contains(FieldServiceTooltips.NewRequestWhenLocal))
             {
                 ShowTip(FieldServiceTooltips.NewRequestWhenLocal, Translator.Translate("43971", "When working locally, you will be able to create a request if you have an internet connection." + "Saving a request will directly save it in Synergy." + "Internet connection is not available"), LayoutOptions.Center, LayoutOptions.Center, new Thickness(16), TipHelper.TipDirection.BottomRight);
@@ -72,6 +72,13 @@ namespace Calvetro.FieldService.ViewModels
             TipHelper.StoreReadSetting(FieldServiceTooltips.NewRequestWhenLocal, this._settingsDataSource);
 
             base.HandleAddCommand();
+        }
+
+        public override void TipDismissed(string identifier)
+        {
+            base.TipDismissed(identifier);
+
+            TipHelper.StoreReadSetting(identifier, _settingsDataSource);
         }
     }
 }

@@ -40,17 +40,17 @@ public class RecordingNavigation : DispatchProxy
 }
 
 /// <summary>
-/// A service order as its card shows it from the local database, and the hour and material line
-/// popups saving through the work repository, with the alerts they show.
+/// A service order as its card shows it from the local database, the hour and material line
+/// popups saving through the work repository, with the alerts they show, and the workflow inbox.
 /// </summary>
 [Collection("IoC")]
-public class ServiceOrderViewModelTests : IDisposable
+public class ScreenTests : IDisposable
 {
     private readonly List<string> _alerts = new List<string>();
     private readonly TaskCompletionSource<bool> _saved = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
     private readonly MainCard _card = new MainCard { JobDetailID = Guid.NewGuid(), JobHeaderID = "H1", Division = "100" };
 
-    public ServiceOrderViewModelTests()
+    public ScreenTests()
     {
         Forms.Init(new Android.App.Activity(), null);
         Application.Current = new Application();
@@ -211,5 +211,31 @@ public class ServiceOrderViewModelTests : IDisposable
 
         Assert.Contains("|This service order is not available anymore. We go will go back and refresh the list", _alerts);
         Assert.Contains("GoBack", navigation.Calls);
+    }
+
+    [Fact]
+    public async Task WorkingLocallyANewRequestFromTheInboxWaitsUntilItsTipIsDismissed()
+    {
+        var stores = await FieldServiceStores.Create();
+        var container = new Container();
+        var app = (App)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(App));
+        typeof(App).GetMethod("RegisterDependencies", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(app, new object[] { new DependencyRegistrator(container, new NavigationService()) });
+        var navigationService = DispatchProxy.Create<INavigationService, RecordingNavigation>();
+        container.RegisterInstance(navigationService);
+        container.Unregister<TorveDor.Request.Repositories.IRequestRepository>();
+        container.RegisterInstance(DispatchProxy.Create<TorveDor.Request.Repositories.IRequestRepository, RecordingNavigation>());
+        container.RegisterInstance<CyveTix.Synergy.Interfaces.IApplicationInfo>(stores.Info);
+        container.RegisterInstance<CyveTix.DataSources.Interfaces.ISettings>(stores.Settings);
+        container.RegisterInstance<CyveTix.DataSources.Interfaces.ISettingsDataSource>(stores.SettingsDataSource);
+        var inbox = (CyveTix.App.ViewModels.BaseClasses.BaseViewModel)container.Resolve<TorveDor.Request.ViewModels.IInboxViewModel>();
+        var add = ((TorveDor.Request.ViewModels.InboxViewModel)inbox).AddButton.Command;
+        var calls = ((RecordingNavigation)(object)navigationService).Calls;
+
+        add.Execute(null);
+        Assert.Empty(calls);
+        inbox.TipDismissed(Constants.FieldServiceTooltips.NewRequestWhenLocal);
+        add.Execute(null);
+
+        Assert.Equal(new[] { "NavigateTo" }, calls);
     }
 }
