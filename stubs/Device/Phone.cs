@@ -117,6 +117,11 @@ namespace Device
                 return "(the app is closed)";
             }
 
+            if (_states[Top] != State.Resumed)
+            {
+                return "(the app is in the background)";
+            }
+
             string text = null;
             Instrumentation.RunOnMainSync(() => text = _screen.Read(Xamarin.Forms.Forms.CurrentApplication));
             return text;
