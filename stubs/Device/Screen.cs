@@ -249,10 +249,10 @@ namespace Device
 
                     return;
                 case Button button:
-                    Add(text, "button", string.IsNullOrEmpty(button.Text) ? Icon(button.ImageSource) : button.Text, button.SendClicked, enabled: enabled);
+                    Add(text, "button", string.IsNullOrEmpty(button.Text) ? Unnamed(button, Icon(button.ImageSource)) : button.Text, button.SendClicked, enabled: enabled);
                     return;
                 case ImageButton imageButton:
-                    Add(text, "button", Icon(imageButton.Source), imageButton.SendClicked, enabled: enabled);
+                    Add(text, "button", Unnamed(imageButton, Icon(imageButton.Source)), imageButton.SendClicked, enabled: enabled);
                     return;
                 case Entry entry:
                     Add(text, "entry", Field(entry.Text, entry.Placeholder, entry.IsPassword), type: value => entry.Text = value, enabled: enabled && !entry.IsReadOnly);
@@ -506,14 +506,18 @@ namespace Device
 
         static string TextOf(Label label) => Clean(label.Text ?? label.FormattedText?.ToString());
 
-        /// <summary>How a container reads: the texts of the labels in it, else its icon.</summary>
+        /// <summary>An element without text reads as its automation id, else its icon, else its type.</summary>
+        static string Unnamed(Xamarin.Forms.Element element, string icon) =>
+            !string.IsNullOrEmpty(element.AutomationId) ? "(" + element.AutomationId + ")" : icon ?? "(" + element.GetType().Name + ")";
+
+        /// <summary>How a container reads: the texts of the labels in it, else as Unnamed.</summary>
         static string Summary(Xamarin.Forms.Element element)
         {
             var texts = new List<string>();
             var icons = new List<string>();
             Collect(element, texts, icons);
             var summary = string.Join(" | ", texts.Where(t => !string.IsNullOrWhiteSpace(t)));
-            return summary.Length > 0 ? summary : icons.FirstOrDefault() ?? "(" + element.GetType().Name + ")";
+            return summary.Length > 0 ? summary : Unnamed(element, icons.FirstOrDefault());
         }
 
         static void Collect(Xamarin.Forms.Element element, List<string> texts, List<string> icons)
