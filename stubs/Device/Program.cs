@@ -52,6 +52,11 @@ namespace Device
                     Console.WriteLine("? " + ex.Message);
                     continue;
                 }
+                catch (Exception ex)
+                {
+                    // The app failed in a lifecycle call; the phone reports it and goes on.
+                    Console.Error.WriteLine("Unhandled exception in the app: " + ex);
+                }
 
                 if (line.Trim() == "quit")
                 {
