@@ -41,6 +41,11 @@ namespace CyveTix.App.Droid
             registrator.Register<IShare, AndroidShare>();
             registrator.Register<IEnvironment, Environment_Android>(Reuse.Singleton);
             registrator.Register<IWebViewEditorSource, AndroidWebViewEditorSource>(Reuse.Singleton);
+            registrator.Register<IRestHttpClient, NetRestHttpClient>(Reuse.Singleton);
+            registrator.Register<IWebHttpClient, NetWebHttpClient>(Reuse.Singleton);
+            registrator.Register<IConnectionHelper, AndroidConnectionHelper>(Reuse.Singleton);
+            registrator.Register<ISecurityHandler, AndroidSecurityHandler>(Reuse.Singleton);
+            registrator.Register<IMediaHandler, AndroidMediaHandler>();
 
             // The status bar is asked for through Xamarin.Forms' DependencyService.
             DependencyService.Register<IStatusBar, StatusbarRenderer>();

@@ -13,7 +13,8 @@ namespace Calvetro.Expenses.Droid
             base.RegisterDependencies(registrator);
 
             // With singleton reuse, every resolve of IAnalytics returns the one shared
-            // AndroidAnalytics instance.
+            // AndroidAnalytics instance, which takes the place of the core's.
+            registrator.Unregister<IAnalytics>();
             registrator.Register<IAnalytics, AndroidAnalytics>(Reuse.Singleton);
         }
     }

@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Hosting;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -23,14 +24,18 @@ namespace Server
         public const string EntityService = "/services/calvetro.entity.rest.svc/";
         public static Store Store;
 
-        public static void Main(string[] args)
+        public static void Main(string[] args) => Start(args).WaitForShutdown();
+
+        /// <summary>Starts the server on the --urls given and returns it running (tests start it in their own process).</summary>
+        public static WebApplication Start(string[] args)
         {
             var builder = WebApplication.CreateBuilder(args);
             var shipped = Path.Combine(AppContext.BaseDirectory, "data");
             Store = new Store(shipped, builder.Configuration["data-dir"]);
             var app = builder.Build();
             app.Run(Handle);
-            app.Run();
+            app.Start();
+            return app;
         }
 
         static async Task Handle(HttpContext ctx)

@@ -403,6 +403,11 @@ namespace Android.Content.PM
     {
         internal static readonly PackageManager Instance = new PackageManager();
 
+        public const string FeatureFingerprint = "android.hardware.fingerprint";
+
+        /// <summary>The device has no camera, sensors or other hardware features to offer.</summary>
+        public bool HasSystemFeature(string featureName) => false;
+
         public ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags)
         {
             if (packageName != Android.App.Application.Context.PackageName)

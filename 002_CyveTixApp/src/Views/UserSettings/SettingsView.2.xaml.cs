@@ -26,7 +26,7 @@ namespace CyveTix.App.Views.UserSettings
 
             // All paths resolve against the inherited BindingContext. nameof keeps them in step
             // with the SettingsViewModel property names.
-            var pinRow = CreateSettingRow(nameof(SettingsViewModel.PinLabel), nameof(SettingsViewModel.PinSubLabel), null, null, null, null);
+            var pinRow = CreateSettingRow(nameof(SettingsViewModel.PinLabel), nameof(SettingsViewModel.PinSubLabel), null, nameof(SettingsViewModel.SecurityCommand), null, null);
             sections.Children.Add(pinRow);
 
             // The header and the rows sit in one container, so a single flag hides the whole
