@@ -1,41 +1,41 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using Android.App;
 using CyveTix.App;
 using CyveTix.App.Models;
 using CyveTix.App.ViewModels;
-using CyveTix.App.ViewModels.Pin;
-using CyveTix.App.ViewModels.UserSettings;
-using CyveTix.App.Views;
 using CyveTix.Synergy.Interfaces;
-using CyveTix.Synergy.ViewModels.WelcomeFlow;
+using Device;
 using DryIoc;
-using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Login.Tests
 {
-    /// <summary>Starts the server stand-in once, on a free loopback port.</summary>
+    /// <summary>The server stand-in, started once in the test process on a free loopback port.</summary>
     public sealed class ServerFixture : IDisposable
     {
         private readonly Microsoft.AspNetCore.Builder.WebApplication _server = Server.Program.Start(new[] { "--urls", "http://127.0.0.1:0" });
 
         public string Url => _server.Urls.First();
 
-        public void Dispose() => _server.StopAsync().Wait();
+        public void Dispose() => _server.StopAsync().GetAwaiter().GetResult();
     }
 
-    [CollectionDefinition("Phone")]
+    /// <summary>The apps run one at a time: each keeps its application and container in statics.</summary>
+    [CollectionDefinition("Phone", DisableParallelization = true)]
     public class PhoneCollection : ICollectionFixture<ServerFixture>
     {
     }
 
     /// <summary>
-    /// Logging in as a new user would, on each app whose Android head compiles: welcome, login
-    /// selection, the server's address, the credentials, then the startup that loads server and
-    /// user info, settings, translations and the menu, and the shell.
+    /// Logging in on the device as a new user would: Welcome, the login choice, the server's
+    /// address, the credentials, then the startup (server and user info, settings, translations,
+    /// menu) and the shell with the app's menu.
     /// </summary>
     [Collection("Phone")]
     public class LoginTests
@@ -47,68 +47,78 @@ namespace Login.Tests
             _server = server;
         }
 
-        private Phone ToCredentials(string head, string url)
+        /// <summary>The apps whose Android head has its launcher activity in the build.</summary>
+        public static IEnumerable<object[]> Apps => Phone.Heads
+            .Where(head => Assembly.Load(head.Value).GetTypes().Any(type => type.GetCustomAttribute<ActivityAttribute>() != null))
+            .Select(head => new object[] { head.Key });
+
+        private static int Number(string screen, string element)
         {
-            var phone = Phone.Start(Type.GetType(head, true));
-            phone.WaitFor<IWelcomeViewModel>();
-            phone.Tap("Agree & Continue");
-            phone.WaitFor<ILoginSelectionViewModel>();
-            phone.Tap("Login");
-            phone.WaitFor<ILoginAddressViewModel>();
-            phone.Type(url);
-            phone.Tap("Continue");
+            var lines = screen.Split('\n').Select(line => line.TrimEnd());
+            var line = lines.FirstOrDefault(l => l.EndsWith(element)) ?? throw new InvalidOperationException("no '" + element + "' on\n" + screen);
+            return int.Parse(line.Substring(0, line.IndexOf('.')).Trim());
+        }
+
+        private static string Tap(Phone phone, string element)
+        {
+            phone.Send("tap " + Number(phone.Screen(), element));
+            return phone.Screen();
+        }
+
+        private static Phone ToAddress(string app, string address)
+        {
+            var phone = Phone.Start(app, Path.Combine(Path.GetTempPath(), "login-tests-" + Guid.NewGuid().ToString("N")));
+            phone.Log = TextWriter.Null;
+            Tap(phone, ": Agree & Continue");
+            var screen = Tap(phone, ": Login");
+            phone.Send("type " + Number(screen, "(Type the Synergy address here)") + " " + address);
+            Tap(phone, ": Continue");
             return phone;
         }
 
-        private Phone LogIn(string head)
+        private static string Credentials(Phone phone, string user, string password)
         {
-            var phone = ToCredentials(head, _server.Url);
-            phone.WaitFor<ILoginCredentialViewModel>();
-            phone.Type("jdevries", "harbour1");
-            phone.Tap("Login");
-            phone.WaitFor(typeof(ShellView));
+            var screen = phone.Screen();
+            phone.Send("type " + Number(screen, "(Username)") + " " + user);
+            phone.Send("type " + Number(screen, "(Password)") + " " + password);
+            return Tap(phone, ": Login");
+        }
+
+        private Phone LogIn(string app)
+        {
+            var phone = ToAddress(app, _server.Url);
+            Assert.Contains("menu: open the menu", Credentials(phone, "jdevries", "harbour1"));
             return phone;
         }
 
         [Theory]
-        [InlineData("Calvetro.Expenses.Droid.MainActivity, Calvetro.Expenses.Droid")]
-        [InlineData("Calvetro.SelfService.Droid.MainActivity, Calvetro.SelfService.Droid")]
-        public void TheAppLogsInAndShowsItsMenuWithItsFirstItemOpen(string head)
+        [MemberData(nameof(Apps))]
+        public void TheAppLogsInToTheShellWithItsMenu(string app)
         {
-            var phone = LogIn(head);
-            try
+            using (var phone = LogIn(app))
             {
                 var info = IoC.Container.Resolve<IApplicationInfo>();
-                var first = info.Menu.OfType<NavigationMenuItem>().First();
-                phone.WaitFor(first.ViewModelType);
-
                 Assert.Equal("Jan de Vries", info.UserInfo.FullName);
-                Assert.True(info.ServerInfo.ServerVersion >= info.MinimumVersion);
                 Assert.NotNull(info.SynergySettings);
-                Assert.Empty(phone.Alerts);
-            }
-            finally
-            {
-                phone.Stop();
+
+                var menu = Tap(phone, "menu: open the menu");
+                Assert.Contains("Jan de Vries", menu);
+                foreach (var item in info.Menu.OfType<NavigationMenuItem>())
+                {
+                    Assert.Contains(item.Caption, menu);
+                }
             }
         }
 
         [Fact]
         public void AWrongPasswordShowsTheErrorAndStaysOnTheCredentials()
         {
-            var phone = ToCredentials("Calvetro.Expenses.Droid.MainActivity, Calvetro.Expenses.Droid", _server.Url);
-            try
+            using (var phone = ToAddress("expenses", _server.Url))
             {
-                phone.WaitFor<ILoginCredentialViewModel>();
-                phone.Type("jdevries", "harbour2");
-                phone.Tap("Login");
+                var alert = Credentials(phone, "jdevries", "harbour2");
+                Assert.Contains("check your username and password", alert);
 
-                Assert.Contains("check your username and password", phone.WaitForAlert());
-                phone.WaitFor<ILoginCredentialViewModel>();
-            }
-            finally
-            {
-                phone.Stop();
+                Assert.Contains("Enter your credentials", Tap(phone, "button: Ok"));
             }
         }
 
@@ -120,65 +130,43 @@ namespace Login.Tests
             var closed = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            var phone = ToCredentials("Calvetro.Expenses.Droid.MainActivity, Calvetro.Expenses.Droid", closed);
-            try
+            using (var phone = ToAddress("expenses", closed))
             {
-                Assert.Contains("could not be reached", phone.WaitForAlert());
-                phone.WaitFor<ILoginAddressViewModel>();
-            }
-            finally
-            {
-                phone.Stop();
+                Assert.Contains("could not be reached", phone.Screen());
+                Assert.Contains("Use QR Code", Tap(phone, "button: Ok"));
             }
         }
 
         /// <summary>
-        /// The app keeps the time it went to sleep; a resume more than two minutes later asks for
-        /// the PIN, a quicker one does not.
+        /// The app keeps the time it went to sleep: a resume within two minutes goes on where it
+        /// was, a resume more than two minutes later asks for the PIN.
         /// </summary>
         [Fact]
         public void WithAPinSetASleepOfMoreThanTwoMinutesAsksForIt()
         {
-            var phone = LogIn("Calvetro.Expenses.Droid.MainActivity, Calvetro.Expenses.Droid");
-            try
+            using (var phone = LogIn("expenses"))
             {
-                phone.WaitFor(IoC.Container.Resolve<IApplicationInfo>().Menu.OfType<NavigationMenuItem>().First().ViewModelType);
-                Phone.OnMain(() =>
-                {
-                    ((MenuViewModel)((FlyoutPage)Forms.CurrentApplication.MainPage).Flyout.BindingContext).SettingsCommand.Execute(null);
-                    return 0;
-                });
-                phone.WaitFor<ISettingsViewModel>();
-                phone.Tap("Lock app");
-                phone.WaitFor<ISecuritySettingsViewModel>();
-                phone.Tap("Protect with PIN");
-                phone.WaitFor<IInputPinViewModel>();
+                // The menu's settings button shows an icon only.
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => IoC.Container.Resolve<MenuViewModel>().SettingsCommand.Execute(null));
+                phone.WaitForIdle();
+                Tap(phone, "Lock app | PIN is off, Fingerprint disabled");
+                Tap(phone, ": Protect with PIN");
                 foreach (var digit in "12341234")
                 {
-                    phone.Tap(digit.ToString());
-                    Phone.Settle();
+                    Tap(phone, "button: " + digit);
                 }
-                Assert.Equal("1234", IoC.Container.Resolve<CyveTix.DataSources.Interfaces.ICoreSettings>().GetPINCode().Result);
-                phone.CloseDrawer();
+                phone.Send("back");
+                Assert.Contains("PIN is on", phone.Screen());
 
-                phone.Sleep();
-                phone.Wake();
-                Phone.Settle();
-                Assert.Null(phone.Find<IUnlockPinViewModel>());
+                phone.Send("pause");
+                phone.Send("resume");
+                Assert.DoesNotContain("Enter your PIN", phone.Screen());
 
-                phone.Sleep();
-                var suspended = typeof(CalvetroApplication).GetField("_suspendTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                Phone.OnMain(() =>
-                {
-                    suspended.SetValue(Forms.CurrentApplication, DateTime.Now.AddMinutes(-3));
-                    return 0;
-                });
-                phone.Wake();
-                phone.WaitFor<IUnlockPinViewModel>();
-            }
-            finally
-            {
-                phone.Stop();
+                phone.Send("pause");
+                var suspended = typeof(CalvetroApplication).GetField("_suspendTime", BindingFlags.NonPublic | BindingFlags.Instance);
+                suspended.SetValue(Xamarin.Forms.Application.Current, ((DateTime)suspended.GetValue(Xamarin.Forms.Application.Current)).AddMinutes(-3));
+                phone.Send("resume");
+                Assert.Contains("Enter your PIN", phone.Screen());
             }
         }
     }

@@ -4,18 +4,19 @@ using System.IO;
 using TorveDor.Opportunity.ViewModels;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Opportunity.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public class OpportunityCardView : ContentView
+    public partial class OpportunityCardView : ContentView
     {
         private AvatarView AccountImageAvatar;
+        private StackLayout Monitor;
 
-        public OpportunityCardView()
+        private sealed partial class MonitorItemTemplate
         {
-            InitializeComponent();
+            internal object[] parentValues;
         }
 
         private void InitializeComponent()
@@ -52,7 +53,7 @@ namespace TorveDor.Opportunity.Views
             };
 
             var accountChevron = new Image { WidthRequest = 16, HeightRequest = 16, VerticalOptions = LayoutOptions.Center };
-            accountChevron.SetBinding(Image.SourceProperty, nameof(OpportunityCardViewModel.ChevronIcon), converter: chevronConverter);
+            accountChevron.SetBinding(Image.SourceProperty, nameof(OpportunityCardViewModel.ChevronRightIcon), converter: chevronConverter);
 
             Grid.SetColumn(AccountImageAvatar, 0);
             Grid.SetColumn(accountTexts, 1);
@@ -88,7 +89,7 @@ namespace TorveDor.Opportunity.Views
             };
 
             var contactChevron = new Image { WidthRequest = 16, HeightRequest = 16, VerticalOptions = LayoutOptions.Center };
-            contactChevron.SetBinding(Image.SourceProperty, nameof(OpportunityCardViewModel.ChevronIcon), converter: chevronConverter);
+            contactChevron.SetBinding(Image.SourceProperty, nameof(OpportunityCardViewModel.ChevronRightIcon), converter: chevronConverter);
 
             Grid.SetColumn(contactImageAvatar, 0);
             Grid.SetColumn(contactTexts, 1);
@@ -99,6 +100,15 @@ namespace TorveDor.Opportunity.Views
 
             var contactSeparator = new BoxView { HeightRequest = 1, Color = Color.LightGray };
             contactSeparator.SetBinding(IsVisibleProperty, nameof(OpportunityCardViewModel.ContactVisible));
+
+            // The tabs: one row per monitor cell, built by MonitorItemTemplate, which finds
+            // "Monitor" through this view's name scope.
+            Monitor = new StackLayout { Spacing = 0, AutomationId = "OpportunityCardView_gridMonitor" };
+            var nameScope = new NameScope();
+            NameScope.SetNameScope(this, nameScope);
+            ((INameScope)nameScope).RegisterName("Monitor", Monitor);
+            BindableLayout.SetItemTemplate(Monitor, new DataTemplate(() => new MonitorItemTemplate { parentValues = new object[] { Monitor, this } }.LoadDataTemplate()));
+            Monitor.SetBinding(BindableLayout.ItemsSourceProperty, nameof(OpportunityCardViewModel.MonitorCells));
 
             Content = new StackLayout
             {
@@ -111,7 +121,8 @@ namespace TorveDor.Opportunity.Views
                     accountGrid,
                     accountSeparator,
                     contactGrid,
-                    contactSeparator
+                    contactSeparator,
+                    Monitor
                 }
             };
         }
