@@ -115,14 +115,14 @@ namespace Server
                         ["DocumentTypeDescription"] = S.Rows(Set("DocumentTypeList"), user).FirstOrDefault(t => (string)t["DocumentType"] == (string)row["Type"])?["DocumentTypeDescription"],
                         ["Created"] = Text(row["CreatedDate"]), ["Creator"] = row["Creator"] ?? me["ResID"], ["CreatorName"] = row["CreatorName"] ?? me["FullName"],
                         ["Modified"] = Text(row["ModifiedDate"]), ["Modifier"] = row["Modifier"] ?? me["ResID"], ["ModifierName"] = row["ModifierName"] ?? me["FullName"],
-                        ["DocumentAttachmentCount"] = attachments.Count, ["Status"] = status, ["StatusDescription"] = status == 2 ? "Archived" : "Active",
+                        ["DocumentAttachmentCount"] = attachments.Count, ["Status"] = status, ["StatusDescription"] = row["StatusDescription"] ?? (status == 100 ? "Archived" : "Active"),
                         ["UseApproval"] = false, ["UseCheckOut"] = false, ["UseAttachments"] = true, ["VersionType"] = "", ["CheckedOut"] = "", ["CheckedOutBy"] = 0
                     };
                     form["Attachments"] = new JObject { ["results"] = new JArray(attachments.Select(a => new JObject
                     {
                         ["ID"] = a["ID"], ["DocumentID"] = a["DocumentID"], ["AttachmentFileName"] = a["AttachmentFileName"], ["AttachmentFileExtension"] = a["AttachmentFileExtension"]
                     })) };
-                    actions.AddRange(row["ID"] == null ? new[] { "Save" } : new[] { "Save", "Delete", status == 2 ? "Restore" : "Archive" });
+                    actions.AddRange(row["ID"] == null ? new[] { "Save" } : new[] { "Save", "Delete", status == 100 ? "Restore" : "Archive" });
                     break;
                 case "Account":
                     form[kind.Header] = new JObject
@@ -229,7 +229,12 @@ namespace Server
                 if (changes["Status"] != null) changes["StatusDescription"] = Status[(int)changes["Status"]];
                 changes["IsRead"] = false;
             }
-            if (kind.Set == "Document" && (name == "Archive" || name == "Restore")) changes["Status"] = name == "Archive" ? 2 : 1;
+            // Documents: 10 draft, 20 approved, 30 active, 100 archived.
+            if (kind.Set == "Document" && (name == "Archive" || name == "Restore"))
+            {
+                changes["Status"] = name == "Archive" ? 100 : 30;
+                changes["StatusDescription"] = changes["StatusText"] = name == "Archive" ? "Archived" : "Active";
+            }
             if (row == null)
             {
                 changes[kind.TypeField] = probe[kind.TypeField];
