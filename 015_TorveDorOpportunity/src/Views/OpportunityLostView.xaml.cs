@@ -6,11 +6,11 @@ namespace TorveDor.Opportunity.Views
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class OpportunityLostView : ContentView
 	{
-
-        public OpportunityLostView()
+		public OpportunityLostView()
 		{
-			// Builds the XAML tree; bindings resolve once a parent sets BindingContext.
+			// ReasonVisible and CompetitorVisible resolve against each field's own BindingContext,
+			// not this view's.
 			InitializeComponent();
 		}
-    }
+	}
 }

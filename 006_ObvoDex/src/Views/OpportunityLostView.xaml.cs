@@ -1,16 +1,16 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace TorveDor.Opportunity.Views
+namespace ObvoDex.Views
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class OpportunityLostView : ContentView
 	{
-		public OpportunityLostView()
+
+        public OpportunityLostView()
 		{
-			// ReasonVisible and CompetitorVisible resolve against each field's own BindingContext,
-			// not this view's.
+			// Builds the XAML tree; bindings resolve once a parent sets BindingContext.
 			InitializeComponent();
 		}
-	}
+    }
 }
