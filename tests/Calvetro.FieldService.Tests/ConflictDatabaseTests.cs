@@ -2,8 +2,11 @@ using System;
 using System.Threading.Tasks;
 using Calvetro.FieldService.DataModels.Database;
 using Calvetro.FieldService.DataSources;
+using CyveTix.App;
 using CyveTix.DataSources;
+using CyveTix.DataSources.Interfaces;
 using CyveTix.Tests;
+using DryIoc;
 using Xunit;
 
 namespace Calvetro.FieldService.Tests;
@@ -12,6 +15,7 @@ namespace Calvetro.FieldService.Tests;
 /// FSConflicts.db: the local database of the jobs that could not be sent, as the conflict code
 /// reads and writes it.
 /// </summary>
+[Collection("IoC")]
 public class ConflictDatabaseTests
 {
     private readonly MemorySettings _store = new MemorySettings();
@@ -47,5 +51,24 @@ public class ConflictDatabaseTests
         Assert.NotSame(before, _dataSource.Connection);
         var tables = await _dataSource.Connection.QueryScalarsAsync<string>("SELECT name FROM sqlite_master WHERE type = 'table'");
         Assert.Empty(tables);
+    }
+
+    [Fact]
+    public async Task AtStartBothDatabasesGetTheirTablesAndKeepWhatTheyHold()
+    {
+        var local = new SqlDataSource(new SettingsDataSource(_store), _files);
+        await _dataSource.Connection.CreateTableAsync<DBTodoItem>();
+        var job = Guid.NewGuid();
+        await _dataSource.Connection.InsertAsync(new DBTodoItem { JobDetailID = job });
+        IoC.Container = new Container();
+        IoC.Container.RegisterInstance<ISqlDataSource>(local);
+        IoC.Container.RegisterInstance<IConflictSqlDataSource>(_dataSource);
+
+        await new FieldServiceApplicationInfo().EnsureData();
+
+        Assert.NotNull(await _dataSource.Connection.FindAsync<DBTodoItem>(job));
+        Assert.Empty(await _dataSource.Connection.Table<DBError>().ToListAsync());
+        Assert.Empty(await local.Connection.Table<DBMainCard>().ToListAsync());
+        Assert.Empty(await local.Connection.Table<DBSignData>().ToListAsync());
     }
 }
