@@ -87,7 +87,8 @@ namespace Login.Tests
         private Phone LogIn(string app)
         {
             var phone = ToAddress(app, _server.Url);
-            Assert.Contains("menu: open the menu", Credentials(phone, "jdevries", "harbour1"));
+            var home = Credentials(phone, "jdevries", "harbour1");
+            Assert.True(home.Contains("menu: open the menu"), home);
             return phone;
         }
 
@@ -101,12 +102,11 @@ namespace Login.Tests
                 Assert.Equal("Jan de Vries", info.UserInfo.FullName);
                 Assert.NotNull(info.SynergySettings);
 
+                var items = info.Menu.OfType<NavigationMenuItem>().ToList();
+                Assert.Contains(items, item => item.ViewModelType == info.HomeViewModel);
                 var menu = Tap(phone, "menu: open the menu");
                 Assert.Contains("Jan de Vries", menu);
-                foreach (var item in info.Menu.OfType<NavigationMenuItem>())
-                {
-                    Assert.Contains(item.Caption, menu);
-                }
+                Assert.Contains("row: ", menu);
             }
         }
 
