@@ -58,6 +58,10 @@ public sealed class FormsHost : IDisposable
         Application.Current.Resources.MergedDictionaries.Add(new CyveTix.App.Themes.LightTheme());
         Application.Current.Resources["TitlebarHeight"] = 56;
         Application.Current.Resources["SingleCellHeight"] = 48;
+        foreach (var type in new[] { "Code", "Acrobat", "Picture", "Word", "Excel", "PowerPoint", "Zip", "Text", "Default" })
+        {
+            Application.Current.Resources["Attachment" + type] = Color.Gray;
+        }
         Application.Current.MainPage = new ContentPage { IsPlatformEnabled = true };
         MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(this, Page.AlertSignalName, (_, args) => { Alerts.Add(args.Message); args.SetResult(Accept); });
     }

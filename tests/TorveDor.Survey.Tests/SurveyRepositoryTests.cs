@@ -164,4 +164,21 @@ public class SurveyRepositoryTests
         Assert.Equal(("1", AnswerType.Amount, 4f), (question.SurveyHeaderID, question.AnswerType, question.AnswerAmount));
         Assert.True(question.IsAnswered);
     }
+
+    [Fact]
+    public async Task AQuestionsAttachmentsAreListedByItsAttachmentsIdWithTheirExtensionWithoutTheDot()
+    {
+        var attachmentsId = Guid.NewGuid();
+        _client.Reply = _ => Rows(
+            "{\"ID\":\"" + Guid.NewGuid() + "\",\"DocumentID\":\"" + attachmentsId + "\",\"AttachmentFileName\":\"pump.jpg\",\"AttachmentFileExtension\":\".jpg\"}",
+            "{\"ID\":\"" + Guid.NewGuid() + "\",\"DocumentID\":\"" + attachmentsId + "\",\"AttachmentFileName\":\"report.v2.pdf\",\"AttachmentFileExtension\":null}");
+
+        var attachments = (await Repository(268).GetAttachmentListAsync(attachmentsId)).ToList();
+
+        var query = Uri.UnescapeDataString(_client.Sent.Single().Uri.ToString());
+        Assert.Contains("CSSSSurveyAttachments", query);
+        Assert.Contains($"DocumentID eq guid'{attachmentsId}' and ShowActiveVersions eq true", query);
+        Assert.Equal(new[] { "jpg", "pdf" }, attachments.Select(a => a.AttachmentFileExtension));
+        Assert.All(attachments, a => Assert.Equal(attachmentsId, a.DocumentId));
+    }
 }
