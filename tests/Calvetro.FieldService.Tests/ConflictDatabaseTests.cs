@@ -2,8 +2,11 @@ using System;
 using System.Threading.Tasks;
 using Calvetro.FieldService.DataModels.Database;
 using Calvetro.FieldService.DataSources;
+using CyveTix.App;
 using CyveTix.DataSources;
+using CyveTix.DataSources.Interfaces;
 using CyveTix.Tests;
+using DryIoc;
 using Xunit;
 
 namespace Calvetro.FieldService.Tests;
@@ -12,6 +15,7 @@ namespace Calvetro.FieldService.Tests;
 /// FSConflicts.db: the local database of the jobs that could not be sent, as the conflict code
 /// reads and writes it.
 /// </summary>
+[Collection("IoC")]
 public class ConflictDatabaseTests
 {
     private readonly MemorySettings _store = new MemorySettings();
@@ -50,27 +54,21 @@ public class ConflictDatabaseTests
     }
 
     [Fact]
-    public async Task AJobsConflictRowsAreFoundAndRemovedByItsJobDetail()
+    public async Task AtStartBothDatabasesGetTheirTablesAndKeepWhatTheyHold()
     {
-        var job = Guid.NewGuid();
-        var other = Guid.NewGuid();
+        var local = new SqlDataSource(new SettingsDataSource(_store), _files);
         await _dataSource.Connection.CreateTableAsync<DBTodoItem>();
-        await _dataSource.Connection.CreateTableAsync<DBError>();
-        await _dataSource.Connection.InsertAsync(new DBTodoItem { JobDetailID = job, AccountName = "Harbour Works" });
-        await _dataSource.Connection.InsertAsync(new DBError { JobDetailID = job, Description = "Already realized", ReasonType = 5 });
-        await _dataSource.Connection.InsertAsync(new DBError { JobDetailID = job, Description = "Other job within same Signing failed" });
-        await _dataSource.Connection.InsertAsync(new DBError { JobDetailID = other, Description = "Not reachable" });
+        var job = Guid.NewGuid();
+        await _dataSource.Connection.InsertAsync(new DBTodoItem { JobDetailID = job });
+        IoC.Container = new Container();
+        IoC.Container.RegisterInstance<ISqlDataSource>(local);
+        IoC.Container.RegisterInstance<IConflictSqlDataSource>(_dataSource);
 
-        // the conflict list shows a job's errors, and moving the job back drops them and the job
-        var errors = await _dataSource.Connection.QueryAsync<DBError>("SELECT * FROM DBError WHERE JobDetailID = ?", job);
-        Assert.Equal(2, errors.Count);
-        Assert.Equal("Harbour Works", (await _dataSource.Connection.FindAsync<DBTodoItem>(job)).AccountName);
+        await new FieldServiceApplicationInfo().EnsureData();
 
-        await _dataSource.Connection.DeleteAsync<DBTodoItem>(job);
-        await _dataSource.Connection.ExecuteAsync("DELETE FROM DBError WHERE JobDetailID = ? ", job);
-
-        Assert.Null(await _dataSource.Connection.FindAsync<DBTodoItem>(job));
-        var left = await _dataSource.Connection.Table<DBError>().ToListAsync();
-        Assert.Equal(other, Assert.Single(left).JobDetailID);
+        Assert.NotNull(await _dataSource.Connection.FindAsync<DBTodoItem>(job));
+        Assert.Empty(await _dataSource.Connection.Table<DBError>().ToListAsync());
+        Assert.Empty(await local.Connection.Table<DBMainCard>().ToListAsync());
+        Assert.Empty(await local.Connection.Table<DBSignData>().ToListAsync());
     }
 }
