@@ -139,7 +139,7 @@ namespace Login.Tests
 
         /// <summary>
         /// The app keeps the time it went to sleep: a resume within two minutes goes on where it
-        /// was, a resume more than two minutes later asks for the PIN.
+        /// was, a resume more than two minutes later asks for the PIN, which leads back to where it was.
         /// </summary>
         [Fact]
         public void WithAPinSetASleepOfMoreThanTwoMinutesAsksForIt()
@@ -167,6 +167,12 @@ namespace Login.Tests
                 suspended.SetValue(Xamarin.Forms.Application.Current, ((DateTime)suspended.GetValue(Xamarin.Forms.Application.Current)).AddMinutes(-3));
                 phone.Send("resume");
                 Assert.Contains("Enter your PIN", phone.Screen());
+
+                foreach (var digit in "1234")
+                {
+                    Tap(phone, "button: " + digit);
+                }
+                Assert.Contains("Lock app | PIN is on", phone.Screen());
             }
         }
     }
