@@ -5,7 +5,8 @@ using SQLite;
 namespace CyveTix.App.Droid
 {
     /// <summary>
-    /// SQLite databases in the app's files folder, by file name.
+    /// SQLite databases in the app's files folder, by file name. Dates are stored as text, which the
+    /// code's own SQL compares with date('now', …).
     /// </summary>
     public class AndroidSQLite : ISQLite
     {
@@ -14,7 +15,7 @@ namespace CyveTix.App.Droid
         public SQLiteAsyncConnection GetAsyncConnection(string fileName)
         {
             Directory.CreateDirectory(Android.App.Application.Context.FilesDir.Path);
-            return new SQLiteAsyncConnection(GetPath(fileName));
+            return new SQLiteAsyncConnection(GetPath(fileName), storeDateTimeAsTicks: false);
         }
 
         public bool DatabaseExists(string fileName) => File.Exists(GetPath(fileName));

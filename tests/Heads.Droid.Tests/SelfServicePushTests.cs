@@ -1,3 +1,4 @@
+using CyveTix.App.Engines;
 using System.Collections.Generic;
 using System.Linq;
 using Calvetro.SelfService.Droid;
@@ -44,6 +45,9 @@ namespace Heads.Droid.Tests
                 Assert.True(Device.Eventually(() => Device.SavedNotification("r8") != null));
             }
             Assert.Equal("Expense of Ben", Device.SavedNotification("r8").Message);
+            // the start's cleanup of rows older than a week keeps today's
+            NotificationEngine.CleanupNotifications(new CyveTix.App.Droid.AndroidSQLite());
+            Assert.NotNull(Device.SavedNotification("r8"));
             Assert.DoesNotContain(Device.Notifications.ActiveNotifications.Values, n => n.ContentText == "Expense of Ben");
         }
     }
