@@ -316,6 +316,14 @@ namespace Server
         {
             IEnumerable<JObject> result = rows;
             var filter = option("$filter");
+            // A set with a period (its start and end fields) is asked for the rows of a period as
+            // "Start eq A and End eq B": a row counts when it overlaps A to B.
+            if (!string.IsNullOrWhiteSpace(filter) && set.Options?["period"] is JArray period)
+            {
+                string start = (string)period[0], end = (string)period[1];
+                filter = System.Text.RegularExpressions.Regex.Replace(filter, @"\b(" + start + "|" + end + @")\s+eq\s+(datetime'[^']*')",
+                    m => m.Groups[1].Value == start ? end + " ge " + m.Groups[2].Value : start + " le " + m.Groups[2].Value);
+            }
             if (!string.IsNullOrWhiteSpace(filter))
             {
                 var f = ParseFilter(filter, set.Fields.Contains);
