@@ -123,6 +123,9 @@ namespace Server
         /// <summary>A done result: its ErrorMessage stays null, which the apps read as no error.</summary>
         static JObject Ok(string result = "OK") => new JObject { ["Result"] = result };
 
+        /// <summary>A list the way the action services nest it: {"results": [...]}.</summary>
+        static JObject Results(IEnumerable<JToken> items) => new JObject { ["results"] = new JArray(items) };
+
         static JObject Success() => new JObject { ["Result"] = "success", ["ResponseResult"] = "success", ["ReturnValue"] = 1 };
 
         /// <summary>The bytes uploaded in Binary chunks under a message ID, in sequence.</summary>
@@ -277,8 +280,8 @@ namespace Server
                 .Where(c => accounts.Any(a => Query.Compare(a, (string)c["AccountID"]) == 0) && !string.IsNullOrEmpty((string)c["Email"])).ToList();
             return new JObject
             {
-                ["FullNames"] = new JArray(contacts.Select(c => c["FullName"])),
-                ["EmailAddresses"] = new JArray(contacts.Select(c => c["Email"]))
+                ["FullNames"] = Results(contacts.Select(c => c["FullName"])),
+                ["EmailAddresses"] = Results(contacts.Select(c => c["Email"]))
             };
         }
 
@@ -354,8 +357,8 @@ namespace Server
             }
             return new JObject
             {
-                ["JobDetailIDsOut"] = new JArray(jobs.Select(j => j["JobDetailID"])),
-                ["MessageIDs"] = messages,
+                ["JobDetailIDsOut"] = Results(jobs.Select(j => j["JobDetailID"])),
+                ["MessageIDs"] = Results(messages),
                 ["FullNames"] = contacts["FullNames"],
                 ["EmailAddresses"] = contacts["EmailAddresses"],
                 ["Result"] = "success"

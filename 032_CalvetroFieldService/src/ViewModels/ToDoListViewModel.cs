@@ -289,14 +289,14 @@ namespace Calvetro.FieldService.ViewModels
                 OfflineTextSpacing = 0;
 
                 //To show 2 lines of text
-                OfflineTextHeight = (double)Application.Current.Resources["DoubleCellHeight"];
+                OfflineTextHeight = Convert.ToDouble(Application.Current.Resources["DoubleCellHeight"]);
             }
             else
             {
                 OfflineTextOrientation = StackOrientation.Horizontal;
                 OfflineTextSpacing = 16;
 
-                OfflineTextHeight = (double)Application.Current.Resources["SingleCellHeight"];
+                OfflineTextHeight = Convert.ToDouble(Application.Current.Resources["SingleCellHeight"]);
             }
 
             SearchOverlay.ShowMyAll = false;
