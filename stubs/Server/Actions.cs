@@ -225,7 +225,7 @@ namespace Server
             double taken = S.Rows(Set("Request"), user)
                 .Where(r => (int?)r["PersonID"] == (int)me["ResID"] && (int?)r["RequestType"] == vacationType
                     && r["StartDate"] != null && Date(r["StartDate"]).Year == year && (int?)r["Status"] != 3)
-                .Sum(r => (double?)r["DurationInHour"] ?? 0);
+                .Sum(r => Math.Abs((double?)r["DurationInHour"] ?? 0));
             return new JObject { ["Balance"] = (double)entitlement["Entitlement"] - taken, ["Unit"] = entitlement["Unit"], ["Year"] = year };
         }
 

@@ -303,6 +303,18 @@ namespace Server
             }).Where(r => radius == null || (double)r["Distance"] <= radius).ToList();
         }
 
+        /// <summary>
+        /// A set with "period" [start, end] takes "start eq a and end eq b" as a period: the rows
+        /// that overlap it (a week's hours and schedule).
+        /// </summary>
+        static string Period(string filter, string start, string end)
+        {
+            var from = System.Text.RegularExpressions.Regex.Match(filter, @"\b" + start + @"\s+eq\s+(datetime'[^']*')");
+            var to = System.Text.RegularExpressions.Regex.Match(filter, @"\b" + end + @"\s+eq\s+(datetime'[^']*')");
+            if (!from.Success || !to.Success) return filter;
+            return filter.Replace(from.Value, end + " ge " + from.Groups[1].Value).Replace(to.Value, start + " le " + to.Groups[1].Value);
+        }
+
         public class Page
         {
             public List<JObject> Rows;
@@ -316,6 +328,8 @@ namespace Server
         {
             IEnumerable<JObject> result = rows;
             var filter = option("$filter");
+            if (set.Options?["period"] is JArray period && filter != null)
+                filter = Period(filter, (string)period[0], (string)period[1]);
             if (!string.IsNullOrWhiteSpace(filter))
             {
                 var f = ParseFilter(filter, set.Fields.Contains);

@@ -52,6 +52,9 @@ namespace TorveDor.Expense.ViewModels {
             ) : base(navigationService, requestRepository, mediaHandler) {
             // Setup titlebar and possible titlebar buttons
             Titlebar = new TitlebarViewModel("", true, false);
+            // An expense claim is edited on its own card, so the edit button takes this card's command.
+            EditCommand = new Command(HandleEditCommand);
+            EditButton.Command = EditCommand;
             // EditButton is added in the constructor, so it is present before any request is
             // loaded.
             Titlebar.AddRightButton(EditButton);

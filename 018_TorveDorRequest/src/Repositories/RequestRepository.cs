@@ -809,6 +809,13 @@ namespace TorveDor.Request.Repositories
                 }
             }
 
+            // An amount is shown and edited with its currency; the currency stays a field of its own, so it is saved.
+            var amount = request.RequestProperties.FirstOrDefault(p => p.Name.Equals("Amount", StringComparison.OrdinalIgnoreCase));
+            if (amount != null)
+            {
+                amount.RelatedProperty = request.RequestProperties.FirstOrDefault(p => p.Name.Equals("CurrencyCode", StringComparison.OrdinalIgnoreCase));
+            }
+
             foreach (var action in data.Actions?.results ?? new List<ActionData>())
             {
                 request.Actions.Add(new Action { Name = action.Name, Caption = action.Caption });
