@@ -303,6 +303,18 @@ namespace Server
             }).Where(r => radius == null || (double)r["Distance"] <= radius).ToList();
         }
 
+        /// <summary>
+        /// A set with "period" [start, end] takes "start eq a and end eq b" as a period: the rows
+        /// that overlap it (a week's hours and schedule).
+        /// </summary>
+        static string Period(string filter, string start, string end)
+        {
+            var from = System.Text.RegularExpressions.Regex.Match(filter, @"\b" + start + @"\s+eq\s+(datetime'[^']*')");
+            var to = System.Text.RegularExpressions.Regex.Match(filter, @"\b" + end + @"\s+eq\s+(datetime'[^']*')");
+            if (!from.Success || !to.Success) return filter;
+            return filter.Replace(from.Value, end + " ge " + from.Groups[1].Value).Replace(to.Value, start + " le " + to.Groups[1].Value);
+        }
+
         public class Page
         {
             public List<JObject> Rows;
@@ -316,14 +328,8 @@ namespace Server
         {
             IEnumerable<JObject> result = rows;
             var filter = option("$filter");
-            // A set with a period (its start and end fields) is asked for the rows of a period as
-            // "Start eq A and End eq B": a row counts when it overlaps A to B.
-            if (!string.IsNullOrWhiteSpace(filter) && set.Options?["period"] is JArray period)
-            {
-                string start = (string)period[0], end = (string)period[1];
-                filter = System.Text.RegularExpressions.Regex.Replace(filter, @"\b(" + start + "|" + end + @")\s+eq\s+(datetime'[^']*')",
-                    m => m.Groups[1].Value == start ? end + " ge " + m.Groups[2].Value : start + " le " + m.Groups[2].Value);
-            }
+            if (set.Options?["period"] is JArray period && filter != null)
+                filter = Period(filter, (string)period[0], (string)period[1]);
             if (!string.IsNullOrWhiteSpace(filter))
             {
                 var f = ParseFilter(filter, set.Fields.Contains);
