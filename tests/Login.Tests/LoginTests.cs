@@ -8,7 +8,6 @@ using System.Reflection;
 using Android.App;
 using CyveTix.App;
 using CyveTix.App.Models;
-using CyveTix.App.ViewModels;
 using CyveTix.Synergy.Interfaces;
 using Device;
 using DryIoc;
@@ -87,8 +86,9 @@ namespace Login.Tests
         private Phone LogIn(string app)
         {
             var phone = ToAddress(app, _server.Url);
+            // The shell: its menu button, or the menu itself where the first start opens it with a tip.
             var home = Credentials(phone, "jdevries", "harbour1");
-            Assert.True(home.Contains("menu: open the menu"), home);
+            Assert.True(home.Contains("menu: open the menu") || home.Contains("menu: close the menu"), home);
             return phone;
         }
 
@@ -104,7 +104,11 @@ namespace Login.Tests
 
                 var items = info.Menu.OfType<NavigationMenuItem>().ToList();
                 Assert.Contains(items, item => item.ViewModelType == info.HomeViewModel);
-                var menu = Tap(phone, "menu: open the menu");
+                var menu = phone.Screen();
+                if (menu.Contains("menu: open the menu"))
+                {
+                    menu = Tap(phone, "menu: open the menu");
+                }
                 Assert.Contains("Jan de Vries", menu);
                 Assert.Contains("row: ", menu);
             }
@@ -146,9 +150,8 @@ namespace Login.Tests
         {
             using (var phone = LogIn("expenses"))
             {
-                // The menu's settings button shows an icon only.
-                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => IoC.Container.Resolve<MenuViewModel>().SettingsCommand.Execute(null));
-                phone.WaitForIdle();
+                Tap(phone, "menu: open the menu");
+                Tap(phone, "(MenuView_Settings)");
                 Tap(phone, "Lock app | PIN is off, Fingerprint disabled");
                 Tap(phone, ": Protect with PIN");
                 foreach (var digit in "12341234")
