@@ -360,10 +360,17 @@ namespace CyveTix.App.Helpers
             return NavigateFromMenu(card.Interface, key, card.MonitorItems);
         }
 
-        public Task NavigateToEntity<T>(string entityName, T key)
+        /// <summary>
+        /// An entity with a loader under its name (a request) is loaded first; the loader names the
+        /// card that shows it.
+        /// </summary>
+        public async Task NavigateToEntity<T>(string entityName, T key)
         {
             var card = GetCard(entityName);
-            return NavigateTo(card.Interface, key, card.MonitorItems);
+            var loader = IoC.Container.Resolve<IEntityLoader<T>>(entityName, IfUnresolved.ReturnDefault);
+            var viewModelType = loader == null ? card.Interface : await loader.LoadEntityCard(key) ?? card.Interface;
+            var monitorItems = IoC.Container.ResolveMany<ICalvetroEntity>().FirstOrDefault(e => e.CardConfiguration?.Interface == viewModelType)?.CardConfiguration.MonitorItems;
+            await NavigateTo(viewModelType, key, monitorItems ?? card.MonitorItems);
         }
 
         private static CardConfiguration GetCard(string entityName)

@@ -279,6 +279,9 @@ namespace CyveTix.Synergy.Controls.ViewModels
 					BrowserList.Clear();
 					IsEndOfList = false;
 					data = await _repository.GetBrowserData(Property, _type, _id, searchText);
+					// Cleared again: the tab selection and the appearing view each start a fresh
+					// load, and both awaits may finish after both clears.
+					BrowserList.Clear();
                     // Search fields and tab captions are built from the column info of the first
                     // response only; ResetSearch makes the next fresh load rebuild them.
                     if (!_searchControlsSet)
