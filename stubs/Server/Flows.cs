@@ -168,7 +168,7 @@ namespace Server
 
         static string Text(JToken t) => t == null || t.Type == JTokenType.Null ? "" : t.Type == JTokenType.Date ? ((DateTime)t).ToString("s") : (string)t;
 
-        /// <summary>A request's workflow: requested by its writer, approved by their manager, then processed.</summary>
+        /// <summary>A request's workflow: requested by its writer, approved by their manager, then processed; a rejected one stays at the approval.</summary>
         static JObject Stages(JObject row, int status)
         {
             var people = S.Rows(Set("Resource"), null);
@@ -184,7 +184,7 @@ namespace Server
             var manager = people.FirstOrDefault(p => (string)p["ID"] == (string)row["PersonID"])?["ManagerId"] ?? JValue.CreateNull();
             return new JObject
             {
-                ["Current"] = status == 0 ? "Approve" : status == 1 ? "Process" : status == 4 ? "Request" : "Realized",
+                ["Current"] = status == 0 || status == 3 ? "Approve" : status == 1 ? "Process" : status == 4 ? "Request" : "Realized",
                 ["Stages"] = new JObject { ["results"] = new JArray(
                     Stage("Request", Actor(row["PersonID"] ?? JValue.CreateNull(), Text(row["CreatedDate"]))),
                     Stage("Approve", Actor(manager, status == 1 || status == 2 ? Text(row["ModifiedDate"]) : "")),
