@@ -269,16 +269,19 @@ namespace Server
                     ["CountPerType"] = g.Count()
                 }));
 
-        /// <summary>The contacts of the accounts of the jobs, with their e-mail addresses.</summary>
+        /// <summary>The contacts with an e-mail address of the accounts signed for: the jobs' accounts, or a survey's (named by its header ID).</summary>
         static JToken SignEmailAddresses(JObject input, string user)
         {
-            var accounts = Jobs(input, user).Select(j => (string)j["AccountID"]).ToList();
+            var ids = (input["JobDetailIDs"]?["results"] ?? new JArray()).Select(t => (string)t).ToList();
+            var accounts = Jobs(input, user).Select(j => (string)j["AccountID"])
+                .Concat(S.Rows(Set("CSSSSurveyRequests"), user).Where(r => ids.Contains((string)r["SurveyHeaderID"])).Select(r => (string)r["AccountID"])).ToList();
             var contacts = S.Rows(Set("ContactPerson"), user)
                 .Where(c => accounts.Any(a => Query.Compare(a, (string)c["AccountID"]) == 0) && !string.IsNullOrEmpty((string)c["Email"])).ToList();
             return new JObject
             {
-                ["FullNames"] = new JArray(contacts.Select(c => c["FullName"])),
-                ["EmailAddresses"] = new JArray(contacts.Select(c => c["Email"]))
+                // Each list comes as a collection: {"results": [...]}.
+                ["FullNames"] = new JObject { ["results"] = new JArray(contacts.Select(c => c["FullName"])) },
+                ["EmailAddresses"] = new JObject { ["results"] = new JArray(contacts.Select(c => c["Email"])) }
             };
         }
 
@@ -297,18 +300,26 @@ namespace Server
             var questions = Set("CSSSSurveyQuestionList");
             var question = S.Rows(questions, user).FirstOrDefault(q => Query.Compare((string)q["SurveyHeaderID"], (string)input["SurveyHeaderID"]) == 0
                 && Query.Compare((string)q["SurveyQuestionGUID"], (string)input["SurveyQuestion"]) == 0);
+            // AnswerValues holds "responseID,choice;" per chosen option; the question keeps the choices as "2,5".
+            var choices = ((string)input["AnswerValues"] ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries)
+                .Select(v => v.Substring(v.IndexOf(',') + 1)).Where(c => c != "").ToList();
             if (question != null)
                 S.Merge(questions, Store.KeyOf(questions, question), new JObject
                 {
                     ["SurveyResponseID"] = response["ID"],
                     ["AnswerText"] = input["AnswerText"],
-                    ["AnswerChoice"] = input["AnswerValues"],
+                    ["AnswerChoice"] = input["AnswerValues"] == null ? null : string.Join(",", choices),
+                    ["AnswerTextDescription"] = input["AnswerValues"] == null ? null : string.Join(", ", choices.Select(c => Caption((string)question["AnswerOptions"], c))),
                     ["AnswerAmount"] = input["AnswerAmount"],
                     ["AnswerNumber"] = input["AnswerNumber"],
                     ["AnswerAdditionalRemark"] = input["AdditionalRemark"]
                 });
             return new JObject { ["ID"] = response["ID"] };
         }
+
+        /// <summary>The caption of an option in a question's options XML.</summary>
+        static string Caption(string options, string value) =>
+            System.Xml.Linq.XElement.Parse(options ?? "<Options />").Elements().FirstOrDefault(o => (string)o.Attribute("Value") == value)?.Attribute("Description")?.Value ?? value;
 
         /// <summary>Completes the survey and files the signed copy with the signature as a document.</summary>
         static JToken SignSurvey(JObject input, string user)

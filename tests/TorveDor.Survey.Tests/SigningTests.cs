@@ -106,7 +106,7 @@ public class SigningTests : IDisposable
             {
                 SurveyHeaderID = "3",
                 AccountName = "Harbour",
-                EmailAddresses = new List<string>(),
+                EmailAddresses = new List<string> { "jan@harbour.nl" },
                 SurveyTypeEnterHours = enterHours,
                 ProjectNumber = "PRJ-3",
                 RequestNumber = 4003

@@ -62,7 +62,7 @@ namespace TorveDor.Survey.DataModels
         public string AccountCode { get; set; }
         public string AccountName { get; set; }
         public string AccountAddress { get; set; }
-        public string AccountZipCode { get; set; }
+        public string AccountZip { get; set; }
         public string AccountCity { get; set; }
         public string ProjectNumber { get; set; }
         public string ProjectDescription { get; set; }

@@ -24,6 +24,7 @@ using Calvetro.FieldService.Controls;
 using Calvetro.FieldService.Controls.CellModels;
 using Calvetro.FieldService.Controls.ViewModels;
 using Calvetro.FieldService.Repositories;
+using TorveDor.Survey.ViewModels;
 
 namespace Calvetro.FieldService.ViewModels
 {

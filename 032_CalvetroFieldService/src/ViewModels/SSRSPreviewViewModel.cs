@@ -19,6 +19,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using CyveTix.App.Constants;
 using CyveTix.DataSources.Interfaces;
+using TorveDor.Survey.ViewModels;
 
 namespace Calvetro.FieldService.ViewModels
 {

@@ -82,9 +82,13 @@ namespace TorveDor.Survey.ViewModels
             FullName = Parameter?.AccountContactName;
             try
             {
-                if (Parameter?.JobDetails?.Count > 0)
+                // A survey has no jobs: unless its caller hands addresses, the server takes them
+                // from the contacts of the survey's account.
+                var signed = Parameter?.JobDetails?.Count > 0 ? Parameter.JobDetails
+                    : Parameter?.SurveyHeaderID != null && !(Parameter.EmailAddresses?.Count > 0) ? new List<string> { Parameter.SurveyHeaderID } : null;
+                if (signed != null)
                 {
-                    _emailParameter.EmailAddresses = await _signRepository.GetEmailAddresses(Parameter.JobDetails);
+                    _emailParameter.EmailAddresses = await _signRepository.GetEmailAddresses(signed);
                 }
                 else
                 {
