@@ -125,6 +125,8 @@ namespace Calvetro.Synergy
             CoreModule.Register(container);
             RequestModule.Register(container);
             TorveDor.Opportunity.OpportunityModule.Register(container);
+            // A forecast row opens its request in the sales forecast card, as in ObvoDex.
+            container.Register<IEntityLoader<System.Guid>, ObvoDex.Helpers.CRMRequestLoader>(serviceKey: "SalesForecast");
             AbsenceModule.Register(container);
             ExpenseModule.Register(container);
             AccountModule.Register(container);
