@@ -442,7 +442,7 @@ namespace Server
         /// <summary>A new post: shared with groups or people (SharedTo), else with everyone.</summary>
         static JObject NewPost(JObject input, string sender)
         {
-            var shared = (input["SharedTo"] as JArray ?? new JArray()).Select(s => (string)(s is JObject o ? o["Id"] ?? o["Identifier"] ?? o["Value"] : s))
+            var shared = (input["SharedTo"] as JArray ?? new JArray()).Select(s => (string)(s is JObject o ? o["Id"] ?? o["IdentityKey"] ?? o["Identifier"] ?? o["Value"] : s))
                 .Where(s => !string.IsNullOrEmpty(s)).Select(s => s.Trim('{', '}')).ToList();
             var groups = Rows("SocialGroup").Select(g => ((string)g["ID"]).ToLowerInvariant()).ToHashSet();
             var group = shared.FirstOrDefault(s => groups.Contains(s.ToLowerInvariant()));
@@ -455,7 +455,7 @@ namespace Server
                 ["Kind"] = "post",
                 ["Type"] = 1,
                 ["Text"] = input["Text"],
-                ["GroupID"] = group,
+                ["GroupID"] = group != null ? (JToken)group : JValue.CreateNull(),
                 ["SharedTo"] = new JArray(shared.Where(s => s != group)),
                 ["CreatedDate"] = DateTime.Now
             });
