@@ -17,7 +17,7 @@ namespace Apps.Jobs.Tests
         [Fact]
         public void TheExpenseClaimsListTheClaimsAndOneOpensOnItsCard()
         {
-            var list = Menu(_phone, "Expense claim");
+            var list = Menu(_phone, "Expense Claim");
             Assert.Contains("Lunch with client | Tulip Foods | Rejected | 210.00 | EUR", list);
             Assert.Contains("Hotel Düsseldorf | Kestrel Systems GmbH | Approved", list);
 
@@ -33,7 +33,7 @@ namespace Apps.Jobs.Tests
         [Fact]
         public void EditingAClaimChangesItsAmountInItsCurrency()
         {
-            Menu(_phone, "Expense claim");
+            Menu(_phone, "Expense Claim");
             Tap(_phone, "Hotel Düsseldorf");
             var edit = Tap(_phone, "Edit");
             Assert.Contains("(AmountCell_btnCurrency)", edit);

@@ -31,7 +31,7 @@ namespace Apps.Jobs.Tests
         [Fact]
         public void TimeOffListsTheLeaveRequestsAndOneOpensOnItsCard()
         {
-            var list = Menu(_phone, "TimeOff");
+            var list = Menu(_phone, "Time Off");
             Assert.Contains("Christmas holiday | Open | 32", list);
             Assert.Contains("Summer holiday | Approved | 80", list);
 
@@ -62,7 +62,7 @@ namespace Apps.Jobs.Tests
         [Fact]
         public void SalarySlipsListTheUsersPayslips()
         {
-            var list = Menu(_phone, "Salary Slips");
+            var list = Menu(_phone, "Payroll Slips");
             Assert.Contains("Payslip November 2026", list);
             Assert.Contains("Payslip October 2026", list);
         }

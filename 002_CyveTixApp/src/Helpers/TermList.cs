@@ -180,6 +180,25 @@ namespace CyveTix.App.Helpers
                 { "43886", "You can hide menu items you do not want to use." },
                 { "43887", "You can not modify the menu." },
                 { "44126", "You can save your mobile settings like the menu and homepage in Synergy, so these are available for you when re-installing the app or after logging out of the app." },
+                // The apps' menu items, whose own captions only mark a missing term ("$Workflow");
+                // the texts are those their screens give the same terms.
+                { "9", "Accounts" },
+                { "17", "Requests" },
+                { "224", "Workflow" },
+                { "291", "Contacts" },
+                { "1004", "Payroll Slips" },
+                { "3220", "Personal Files" },
+                { "6193", "Groups" },
+                { "8422", "Calendar" },
+                { "8557", "Employees" },
+                { "9889", "Items" },
+                { "34680", "Opportunities" },
+                { "37025", "Time Off" },
+                { "37213", "Reports" },
+                { "37718", "Sick Leave" },
+                { "40572", "Expense Claim" },
+                { "42512", "Nearby" },
+                { "42826", "Timeline" },
             };
         }
 
