@@ -17,9 +17,10 @@ namespace Calvetro.FieldService.DataModels.Database
 			this.Score = score;
 		}
 
-		[PrimaryKey]
+		[PrimaryKey, Column("SMSJobDetailID")]
 		public Guid JobDetailID { get; set; }
 
+		[Column("Rating")]
 		public int Score { get; set; }
 	}
 }

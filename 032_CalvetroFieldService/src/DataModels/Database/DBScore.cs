@@ -9,6 +9,7 @@ namespace Calvetro.FieldService.DataModels.Database
 		{
 		}
 
+		[SQLite.Column("Rating")]
 		public int Score { get; set; }
 	}
 }
