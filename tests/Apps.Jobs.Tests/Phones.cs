@@ -17,7 +17,7 @@ namespace Apps.Jobs.Tests
         private Phone _phone;
         private string _app;
 
-        /// <summary>The app's phone after the login, showing its home screen.</summary>
+        /// <summary>The app's phone after the login.</summary>
         public Phone LoggedIn(string app)
         {
             if (_app != app)
@@ -32,6 +32,12 @@ namespace Apps.Jobs.Tests
                 _phone.Send("type " + Number(credentials, "(Username)") + " jdevries");
                 _phone.Send("type " + Number(credentials, "(Password)") + " harbour1");
                 Assert.Contains("menu: open the menu", Tap(_phone, "Login"));
+            }
+
+            // What an earlier test left open (an error) is closed, so each test starts from the app's screens.
+            for (var i = 0; i < 3 && _phone.Screen().Contains("(alert)"); i++)
+            {
+                _phone.Send("back");
             }
 
             return _phone;
