@@ -16,9 +16,8 @@ namespace Apps.Jobs.Tests
             _phone = phones.LoggedIn("hourentry");
         }
 
-        /// <summary>The server's data lies in the week of 7 December 2026; the list opens on today's week.</summary>
-        [Fact]
-        public void TheWeekListsEachDaysHoursAndScheduleAndAnEntryOpensOnItsCard()
+        /// <summary>The week list on the week of 7 December 2026, where the server's hours lie; it opens on today's week.</summary>
+        private string Week()
         {
             var week = Menu(_phone, "Hour Entries");
             var monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
@@ -32,13 +31,33 @@ namespace Apps.Jobs.Tests
                 week = _phone.Screen();
             }
 
+            return week;
+        }
+
+        /// <summary>An entry's realize button submits its planned hours, which the day then counts.</summary>
+        [Fact]
+        public void RealizingAnEntrySubmitsItsPlannedHours()
+        {
+            var lines = Week().Split('\n').ToList();
+            var realize = lines.Skip(lines.FindIndex(line => line.Contains("Year plan 2027"))).First(line => line.EndsWith("(WeekListCell_btnRealize)"));
+            _phone.Send("tap " + realize.Substring(0, realize.IndexOf('.')).Trim());
+
+            var week = _phone.Screen();
+            Assert.Contains("Your hours have been submitted", week);
+            Assert.Contains("group: WED 9 DEC 2026 | 12:00 / 8:00", week);
+        }
+
+        [Fact]
+        public void TheWeekListsEachDaysHoursAndScheduleAndAnEntryOpensOnItsCard()
+        {
+            var week = Week();
             Assert.Contains("07 Dec 2026 - 13 Dec 2026", week);
             Assert.Contains("group: MON 7 DEC 2026 | 8:00 / 8:00", week);
             Assert.Contains("Board meetings | 12/07/2026", week);
 
             var card = Tap(_phone, "Year plan 2027");
-            Assert.Contains("label: Planned hours: 4:00", card);
-            Assert.Contains("tap: Edit", card);
+            Assert.True(card.Contains("label: Year plan 2027"), card);
+            Assert.Contains("label: Hour planning", card);
         }
 
         [Fact]

@@ -137,13 +137,14 @@ namespace Xamarin.Forms.Platform.Android
 
     /// <summary>
     /// Sends Appearing and Disappearing as the renderers do on a phone: whenever the main thread is
-    /// idle, the pages on screen (the top modal page or the main page, down through navigation, tabs
+    /// idle or a navigation page pushes or pops, the pages on screen (the top modal page or the main page, down through navigation, tabs
     /// and flyout detail) are compared with those before.
     /// </summary>
     static class PageLifecycle
     {
         static Application s_application;
         static List<Page> s_shown = new List<Page>();
+        static readonly HashSet<NavigationPage> s_navigations = new HashSet<NavigationPage>();
 
         public static void Track(Application application)
         {
@@ -163,6 +164,14 @@ namespace Xamarin.Forms.Platform.Android
             while (page != null)
             {
                 shown.Add(page);
+                // A push or pop swaps the pages before the app's await of it goes on, as the
+                // renderers' transaction does on a phone.
+                if (page is NavigationPage navigation && s_navigations.Add(navigation))
+                {
+                    navigation.Pushed += (sender, e) => Update();
+                    navigation.Popped += (sender, e) => Update();
+                }
+
                 page = page is FlyoutPage flyout ? flyout.Detail
                     : page is Shell shell ? shell.CurrentPage
                     : (page as IPageContainer<Page>)?.CurrentPage;
