@@ -330,6 +330,10 @@ namespace Server
             var filter = option("$filter");
             if (set.Options?["period"] is JArray period && filter != null)
                 filter = Period(filter, (string)period[0], (string)period[1]);
+            // A set's "widen" flags are parameters that take more rows rather than fewer: the
+            // survey list's "IsCompleted eq true" asks for the completed surveys too.
+            foreach (var flag in set.Options?["widen"] ?? new JArray())
+                filter = filter?.Replace((string)flag + " eq true", "true");
             if (!string.IsNullOrWhiteSpace(filter))
             {
                 var f = ParseFilter(filter, set.Fields.Contains);

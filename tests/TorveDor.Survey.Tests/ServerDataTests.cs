@@ -77,10 +77,14 @@ public class ServerDataTests : IDisposable
     }
 
     [Fact]
-    public async Task ASurveyWithHoursHandsItsAccountAndHoursOnAndTheListShowsItsZipCode()
+    public async Task TheListWithCompletedSurveysShowsTheOpenOnesTooAndASurveyWithHoursHandsItsAccountAndHoursOn()
     {
         var repository = Repository();
-        var survey = (await repository.SearchSurveys(1003, new CyveTix.App.Controls.ViewModels.FilterData(), null)).Single(s => s.SurveyHeaderId == "3");
+        var filters = new CyveTix.App.Controls.ViewModels.FilterData();
+        filters.Filters.Add(new CyveTix.App.Controls.ViewModels.Filter { Identifier = "IncludeCompleted", SelectedOption = 0 });
+        var surveys = await repository.SearchSurveys(1003, filters, null);
+        Assert.Equal(new[] { "1", "2", "3" }, surveys.Select(s => s.SurveyHeaderId).OrderBy(id => id));
+        var survey = surveys.Single(s => s.SurveyHeaderId == "3");
         Assert.Equal("2517 AB", survey.AccountZipCode);
         var header = new SurveyHeaderViewModel(repository, _navigation, _info, new SurveySettingsDataSource(new MemorySettings()))
         {
