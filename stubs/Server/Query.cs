@@ -334,6 +334,11 @@ namespace Server
             // survey list's "IsCompleted eq true" asks for the completed surveys too.
             foreach (var flag in set.Options?["widen"] ?? new JArray())
                 filter = filter?.Replace((string)flag + " eq true", "true");
+            // "Entity eq 'Opportunity' and Value eq '3'" asks for the rows linked to one entity;
+            // a set's "entities" names the field that holds each link.
+            if (set.Options?["entities"] is JObject entities && filter != null)
+                filter = System.Text.RegularExpressions.Regex.Replace(filter, @"Entity eq '(\w+)' and Value eq ('[^']*')",
+                    m => entities[m.Groups[1].Value] is JToken field ? (string)field + " eq " + m.Groups[2].Value : m.Value);
             if (!string.IsNullOrWhiteSpace(filter))
             {
                 var f = ParseFilter(filter, set.Fields.Contains);

@@ -71,4 +71,14 @@ public class ServerDataTests
         Assert.Equal(("Maintenance contract 2027", true), (forecast.Titlebar.Title, forecast.RequestEnabled));
         Assert.Equal(("Solar inverter service", false), (plain.Titlebar.Title, plain.RequestEnabled));
     }
+
+    [Fact]
+    public async Task ADealsHistoryAndRequestsTabsListOnlyTheRequestsLinkedToIt()
+    {
+        var requests = new CRMRequestRepository(_dataSource, null);
+
+        Assert.Equal(new[] { "Maintenance contract 2027" }, (await requests.GetOpportunityLogRequests(1)).Select(r => r.Description));
+        Assert.Empty(await requests.GetOpportunityLogRequests(3));
+        Assert.Empty(await requests.GetOpportunityRequestsAsync(3));
+    }
 }
