@@ -366,6 +366,13 @@ namespace CyveTix.App.Helpers
         /// </summary>
         public async Task NavigateToEntity<T>(string entityName, T key)
         {
+            // A push hands its key as object; the loader is registered for the key's own type.
+            if (typeof(T) == typeof(object) && key != null && key.GetType() != typeof(object))
+            {
+                await (Task)GetType().GetMethod(nameof(NavigateToEntity)).MakeGenericMethod(key.GetType()).Invoke(this, new object[] { entityName, key });
+                return;
+            }
+
             var card = GetCard(entityName);
             var loader = IoC.Container.Resolve<IEntityLoader<T>>(entityName, IfUnresolved.ReturnDefault);
             var viewModelType = loader == null ? card.Interface : await loader.LoadEntityCard(key) ?? card.Interface;
@@ -406,6 +413,15 @@ namespace CyveTix.App.Helpers
         /// </summary>
         public async Task GoBack(int numberOfPages, bool animated)
         {
+            // An open popup goes first, as with the back key (a phone's new-post popup closes this way).
+            var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
+            if (popup != null)
+            {
+                await PopupNavigation.Instance.RemovePageAsync(popup, animated);
+                Destroy(popup);
+                return;
+            }
+
             var navigation = CurrentNavigation;
             if (navigation == null)
             {

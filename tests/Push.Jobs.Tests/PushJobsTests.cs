@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Device;
+using Firebase.Messaging;
+using WindowsAzure.Messaging.NotificationHubs;
+using Xunit;
+
+namespace Push.Jobs.Tests
+{
+    /// <summary>The server stand-in, started once in the test process on a free loopback port.</summary>
+    public sealed class ServerFixture : IDisposable
+    {
+        private readonly Microsoft.AspNetCore.Builder.WebApplication _server = Server.Program.Start(new[] { "--urls", "http://127.0.0.1:0" });
+
+        public string Url => _server.Urls.First();
+
+        public void Dispose() => _server.StopAsync().GetAwaiter().GetResult();
+    }
+
+    /// <summary>The apps run one at a time: each keeps its application and container in statics.</summary>
+    [CollectionDefinition("Phone", DisableParallelization = true)]
+    public class PhoneCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+
+    /// <summary>
+    /// The jobs that reach an app from outside its screens, run on the phone against the server: a
+    /// tapped notification (the intent extras that the head hands to the push handlers), a message
+    /// that arrives while the app is in front (the notification centre), and a file shared into the app.
+    /// </summary>
+    [Collection("Phone")]
+    public class PushJobsTests
+    {
+        private const string LeaveRequest = "00000000-0000-0000-0008-000000000001";
+
+        private static readonly Dictionary<string, string> RequestMessage = new Dictionary<string, string>
+        {
+            ["type"] = "request", ["id"] = LeaveRequest, ["requesttype"] = "1", ["msg"] = "Maria Bakker asks for leave",
+        };
+
+        private readonly ServerFixture _server;
+
+        public PushJobsTests(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        /// <summary>The number of the first element whose line holds the text.</summary>
+        private static int Number(string screen, string element)
+        {
+            var lines = screen.Split('\n').Select(line => line.TrimEnd());
+            var line = lines.FirstOrDefault(l => l.EndsWith(element)) ?? lines.FirstOrDefault(l => l.Contains(element)) ?? throw new InvalidOperationException("no '" + element + "' on\n" + screen);
+            return int.Parse(line.Substring(0, line.IndexOf('.')).Trim());
+        }
+
+        private static string Tap(Phone phone, string element)
+        {
+            phone.Send("tap " + Number(phone.Screen(), element));
+            return phone.Screen();
+        }
+
+        private static string Send(Phone phone, string command)
+        {
+            phone.Send(command);
+            return phone.Screen();
+        }
+
+        private Phone LogIn(string app)
+        {
+            var phone = Phone.Start(app, Path.Combine(Path.GetTempPath(), "push-jobs-" + Guid.NewGuid().ToString("N")));
+            phone.Log = TextWriter.Null;
+            Tap(phone, ": Agree & Continue");
+            var screen = Tap(phone, ": Login");
+            phone.Send("type " + Number(screen, "(Type the Synergy address here)") + " " + _server.Url);
+            screen = Tap(phone, ": Continue");
+            phone.Send("type " + Number(screen, "(Username)") + " jdevries");
+            phone.Send("type " + Number(screen, "(Password)") + " harbour1");
+            Assert.Contains("menu: open the menu", Tap(phone, ": Login"));
+            return phone;
+        }
+
+        private static string Shared()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "push-jobs-receipt-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(path, "Taxi to Tulip Foods, EUR 23.50");
+            return path;
+        }
+
+        /// <summary>
+        /// The push carries the request's id as the handler's key: the card opens once the loader
+        /// has fetched the request (it used to open empty and throw).
+        /// </summary>
+        [Theory]
+        [InlineData("synergy")]
+        [InlineData("obvodex")]
+        [InlineData("selfservice")]
+        public void ARequestPushOpensThatRequest(string app)
+        {
+            using (var phone = LogIn(app))
+            {
+                var card = Send(phone, "push type=request id=" + LeaveRequest);
+                Assert.Contains("label: Christmas holiday", card);
+                Assert.Contains("row: Requested by | Maria Bakker", card);
+            }
+        }
+
+        [Fact]
+        public void APushTappedWhileTheAppIsClosedOpensItsTargetAfterTheStart()
+        {
+            using (var phone = LogIn("synergy"))
+            {
+                phone.Send("quit");
+                Assert.Contains("label: Christmas holiday", Send(phone, "push type=request id=" + LeaveRequest));
+            }
+        }
+
+        [Fact]
+        public void ASocialPushOpensThePost()
+        {
+            using (var phone = LogIn("selfservice"))
+            {
+                var post = Send(phone, "push type=post postid=00000000-0000-0000-0023-000000000002");
+                Assert.Contains("label: Maria Bakker's post", post);
+                Assert.Contains("Well done Maria!", post);
+            }
+        }
+
+        [Fact]
+        public void AChatPushOpensTheChat()
+        {
+            using (var phone = LogIn("synergy"))
+            {
+                var chat = Send(phone, "push type=chat postid=00000000-0000-0000-0027-000000000003");
+                Assert.Contains("Chat With Jan de Vries, Maria Bakker, Peter Jansen", chat);
+                Assert.Contains("row: Fine by me. | Maria Bakker", chat);
+            }
+        }
+
+        private sealed class HubMessage : INotificationMessage
+        {
+            public IDictionary<string, string> Data { get; } = new Dictionary<string, string>(RequestMessage);
+        }
+
+        /// <summary>
+        /// A message that arrives while the app is in front shows a bar and is kept: the menu's
+        /// bell counts it, the notification centre lists it, and its row opens the request.
+        /// Synergy hears its hub's listener, SelfService its Firebase service.
+        /// </summary>
+        [Theory]
+        [InlineData("synergy")]
+        [InlineData("selfservice")]
+        public void TheNotificationCentreListsWhatArrivedInTheForeground(string app)
+        {
+            using (var phone = LogIn(app))
+            {
+                if (app == "synergy")
+                {
+                    NotificationHub.Listener.OnPushNotificationReceived(Android.App.Application.Context, new HubMessage());
+                }
+                else
+                {
+                    new Calvetro.SelfService.Droid.FirebaseNotificationService().OnMessageReceived(new RemoteMessage(new Dictionary<string, string>(RequestMessage)));
+                }
+
+                phone.WaitForIdle();
+                Assert.Contains("tap: Maria Bakker asks for leave | New Request", phone.Screen());
+
+                Tap(phone, "menu: open the menu");
+                var centre = Tap(phone, "tap: 1");
+                Assert.Contains("label: Notifications", centre);
+                Assert.Contains("Maria Bakker asks for leave | New Request", centre);
+                Assert.Contains("label: Christmas holiday", Tap(phone, "row: Maria Bakker asks for leave | New Request"));
+            }
+        }
+
+        [Fact]
+        public void AFileSharedIntoTheAppOffersWhatTheAppCanDoWithIt()
+        {
+            using (var phone = LogIn("synergy"))
+            {
+                var path = Shared();
+                var openIn = Send(phone, "share " + path);
+                Assert.Contains("label: " + Path.GetFileName(path), openIn);
+                Assert.Contains("row: Create an expense claim", openIn);
+                Assert.Contains("row: Share an update", openIn);
+
+                var types = Tap(phone, "row: Create a request");
+                Assert.Contains("label: Create a request", types);
+                Assert.Contains("row: Sick leave", types);
+            }
+        }
+
+        /// <summary>The new claim carries the shared file (the server's expense claim form offers attachments).</summary>
+        [Fact]
+        public void AFileSharedIntoExpensesBecomesANewClaimWithItAttached()
+        {
+            using (var phone = LogIn("expenses"))
+            {
+                phone.Send("share " + Shared());
+                var claim = Tap(phone, "row: Create an expense claim");
+                Assert.Contains("tap: Save", claim);
+                Assert.Contains("tap: 1 Attachments", claim);
+            }
+        }
+
+        /// <summary>Posting from the popup closes it (on a phone it goes back) and the post reaches the server.</summary>
+        [Fact]
+        public void AFileSharedAsAnUpdateIsPosted()
+        {
+            using (var phone = LogIn("synergy"))
+            {
+                phone.Send("share " + Shared());
+                var popup = Tap(phone, "row: Share an update");
+                phone.Send("type " + Number(popup, "editor: (Share an update)") + " Receipt from the Tulip Foods visit");
+                Tap(phone, "tap: Next");
+                Tap(phone, "row: Management");
+                var after = Tap(phone, "tap: Post | (1)");
+
+                Assert.DoesNotContain("popup", after);
+                Assert.Contains(Server.Program.Store.Get("SocialPost").Rows, post => (string)post["Text"] == "Receipt from the Tulip Foods visit");
+            }
+        }
+    }
+}
