@@ -88,7 +88,7 @@ namespace ObvoDex.Tests
             Assert.DoesNotContain("Warehouse pumps", home);
         }
 
-        /// <summary>An opportunity opens on its card, with its active request loaded and its earlier steps in the history.</summary>
+        /// <summary>An opportunity opens on its card, with the steps of its sales cycle in the history.</summary>
         [Fact]
         public void AnOpportunityOpensOnItsCardWithItsHistory()
         {
@@ -98,7 +98,6 @@ namespace ObvoDex.Tests
             Assert.Contains("tap: Daan de Boer | Contact", card);
 
             var model = Current<OpportunityCardViewModel>();
-            Assert.True(model.RequestEnabled);
             Assert.Equal(new Guid("00000000-0000-0000-0008-000000000026"), Assert.Single(model.History).RequestID);
         }
 
