@@ -78,7 +78,7 @@ public class ServerDataTests
         var requests = new CRMRequestRepository(_dataSource, null);
 
         Assert.Equal(new[] { "Maintenance contract 2027" }, (await requests.GetOpportunityLogRequests(1)).Select(r => r.Description));
-        Assert.Empty(await requests.GetOpportunityLogRequests(3));
-        Assert.Empty(await requests.GetOpportunityRequestsAsync(3));
+        Assert.Equal(new[] { "Solar inverter service - lead" }, (await requests.GetOpportunityLogRequests(3)).Select(r => r.Description));
+        Assert.Equal(new[] { "Site visit Polder Energy" }, (await requests.GetOpportunityRequestsAsync(3)).Select(r => r.Description));
     }
 }
