@@ -146,11 +146,12 @@ namespace Push.Jobs.Tests
         /// <summary>
         /// A message that arrives while the app is in front shows a bar and is kept: the menu's
         /// bell counts it, the notification centre lists it, and its row opens the request.
-        /// Synergy hears its hub's listener, SelfService its Firebase service.
+        /// Synergy hears its hub's listener, SelfService and ObvoDex their Firebase services.
         /// </summary>
         [Theory]
         [InlineData("synergy")]
         [InlineData("selfservice")]
+        [InlineData("obvodex")]
         public void TheNotificationCentreListsWhatArrivedInTheForeground(string app)
         {
             using (var phone = LogIn(app))
@@ -161,7 +162,8 @@ namespace Push.Jobs.Tests
                 }
                 else
                 {
-                    new Calvetro.SelfService.Droid.FirebaseNotificationService().OnMessageReceived(new RemoteMessage(new Dictionary<string, string>(RequestMessage)));
+                    var service = app == "selfservice" ? (FirebaseMessagingService)new Calvetro.SelfService.Droid.FirebaseNotificationService() : new ObvoDex.Droid.FirebaseNotificationService();
+                    service.OnMessageReceived(new RemoteMessage(new Dictionary<string, string>(RequestMessage)));
                 }
 
                 phone.WaitForIdle();
@@ -172,6 +174,28 @@ namespace Push.Jobs.Tests
                 Assert.Contains("label: Notifications", centre);
                 Assert.Contains("Maria Bakker asks for leave | New Request", centre);
                 Assert.Contains("label: Christmas holiday", Tap(phone, "row: Maria Bakker asks for leave | New Request"));
+            }
+        }
+
+        /// <summary>
+        /// A message that arrives while the app is away becomes a system notification whose intent
+        /// carries the message; tapping it brings the app back on the request.
+        /// </summary>
+        [Fact]
+        public void AMessageThatArrivesInTheBackgroundIsANotificationThatOpensTheRequest()
+        {
+            using (var phone = LogIn("synergy"))
+            {
+                phone.Send("pause");
+                NotificationHub.Listener.OnPushNotificationReceived(Android.App.Application.Context, new HubMessage());
+                phone.WaitForIdle();
+
+                var manager = (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
+                var notification = Assert.Single(manager.ActiveNotifications.Values, n => n.ContentText == "Maria Bakker asks for leave");
+
+                notification.ContentIntent.Send();
+                phone.WaitForIdle();
+                Assert.Contains("label: Christmas holiday", phone.Screen());
             }
         }
 
