@@ -200,7 +200,7 @@ namespace Push.Jobs.Tests
         }
 
         [Fact]
-        public void AFileSharedIntoTheAppOffersWhatTheAppCanDoWithIt()
+        public void AFileSharedIntoTheAppIsOfferedToItsHandlersAndANewRequestCarriesIt()
         {
             using (var phone = LogIn("synergy"))
             {
@@ -212,7 +212,7 @@ namespace Push.Jobs.Tests
 
                 var types = Tap(phone, "row: Create a request");
                 Assert.Contains("label: Create a request", types);
-                Assert.Contains("row: Sick leave", types);
+                Assert.Contains("tap: 1 Attachments", Tap(phone, "row: Expense claim | 3"));
             }
         }
 
