@@ -190,6 +190,7 @@ namespace CyveTix.App.Helpers
                 { "3220", "Personal Files" },
                 { "6193", "Groups" },
                 { "8422", "Calendar" },
+                { "8550", "Documents" },
                 { "8557", "Employees" },
                 { "9889", "Items" },
                 { "34680", "Opportunities" },
