@@ -143,7 +143,7 @@ namespace Synergy.Jobs.Tests
             {
                 Assert.Contains("Christmas holiday", phone.Screen());
                 var card = Tap(phone, "tap: Train tickets customer visit | Expense claim | Approve | Dune Logistics | 12/05/2026");
-                Assert.Contains("row: Amount | 84.50", card);
+                Assert.Contains("row: Amount | EUR 84.50", card);
                 Assert.Contains("tap: Approve", card);
             }
         }
@@ -246,7 +246,7 @@ namespace Synergy.Jobs.Tests
             {
                 Assert.Contains("Solar inverter service", phone.Screen());
                 var card = Tap(phone, "row: Maintenance contract 2027 | Proposal | Bright Marine BV | 01/31/2027 | EUR 24000.00");
-                Assert.Contains("row: Amount | 24000.00", card);
+                Assert.Contains("row: Amount | EUR 24000.00", card);
             }
         }
     }
