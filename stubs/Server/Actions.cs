@@ -198,7 +198,7 @@ namespace Server
 
         static double Hours(string time) => TimeSpan.TryParse(time, CultureInfo.InvariantCulture, out var t) ? t.TotalHours : 0;
 
-        static JToken RequestDuration(JObject input, string user)
+        internal static JToken RequestDuration(JObject input, string user)
         {
             var days = WorkingDays(Date(input["StartDate"]), Date(input["EndDate"]));
             double hours = days.Count * 8;

@@ -210,7 +210,12 @@ namespace Server
             var probe = row ?? new JObject { [kind.TypeField] = values.TryGetValue("Type", out var t) ? Typed(kind, (string)t["Value"]) : null };
             foreach (var def in Definitions(service, probe, kind))
                 if (values.TryGetValue((string)def["Name"], out var p) && !((bool?)def["IsReadOnly"] ?? false))
-                    changes[(string)def["Name"]] = Value((string)def["DataType"], (string)p["Value"]);
+                {
+                    var value = Value((string)def["DataType"], (string)p["Value"]);
+                    // The apps send dates as days: a day that the row holds keeps its time.
+                    if (value.Type == JTokenType.Date && row?[(string)def["Name"]]?.Type == JTokenType.Date && ((DateTime)row[(string)def["Name"]]).Date == (DateTime)value) continue;
+                    changes[(string)def["Name"]] = value;
+                }
             changes["ModifiedDate"] = DateTime.Now;
             changes["Modifier"] = me["ResID"];
             changes["ModifierName"] = me["FullName"];
@@ -227,6 +232,14 @@ namespace Server
                     case "Process": changes["Status"] = 2; changes["CurrentActorID"] = null; break;
                 }
                 if (changes["Status"] != null) changes["StatusDescription"] = Status[(int)changes["Status"]];
+                // An absence's hours are the server's: its working days, taken off (negative).
+                var start = changes["StartDate"] ?? row?["StartDate"];
+                if (Definitions(service, probe, kind).Any(d => (string)d["Name"] == "DurationInHour" && (bool)d["IsReadOnly"]) && Has(start))
+                {
+                    var hours = (double)Actions.RequestDuration(new JObject { ["StartDate"] = start, ["EndDate"] = Has(changes["EndDate"] ?? row?["EndDate"]) ? changes["EndDate"] ?? row["EndDate"] : start }, user)["Duration"];
+                    changes["DurationInHour"] = -hours;
+                    changes["DurationInDay"] = -hours / 8;
+                }
                 changes["IsRead"] = false;
             }
             // Documents: 10 draft, 20 approved, 30 active, 100 archived.

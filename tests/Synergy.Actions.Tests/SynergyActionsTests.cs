@@ -1,0 +1,157 @@
+using System;
+using System.IO;
+using System.Linq;
+using CyveTix.App;
+using CyveTix.App.Helpers;
+using CyveTix.App.Models;
+using CyveTix.Synergy.Interfaces;
+using Device;
+using DryIoc;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Synergy.Actions.Tests
+{
+    /// <summary>The server stand-in in the test process and Jan de Vries's logged-in data folder.</summary>
+    public sealed class ServerFixture : IDisposable
+    {
+        private readonly Microsoft.AspNetCore.Builder.WebApplication _server = Server.Program.Start(new[] { "--urls", "http://127.0.0.1:0" });
+        private string _folder;
+
+        public string LoggedIn()
+        {
+            if (_folder == null)
+            {
+                _folder = Path.Combine(Path.GetTempPath(), "synergy-actions-" + Guid.NewGuid().ToString("N"));
+                using (var phone = Phone.Start("synergy", _folder))
+                {
+                    phone.Log = TextWriter.Null;
+                    SynergyActionsTests.Tap(phone, ": Agree & Continue");
+                    SynergyActionsTests.Tap(phone, ": Login");
+                    SynergyActionsTests.Type(phone, "(Type the Synergy address here)", _server.Urls.First());
+                    SynergyActionsTests.Tap(phone, ": Continue");
+                    SynergyActionsTests.Type(phone, "(Username)", "jdevries");
+                    SynergyActionsTests.Type(phone, "(Password)", "harbour1");
+                    Assert.Contains("menu: open the menu", SynergyActionsTests.Tap(phone, ": Login"));
+                }
+            }
+            return _folder;
+        }
+
+        public void Dispose() => _server.StopAsync().GetAwaiter().GetResult();
+    }
+
+    [CollectionDefinition("Phone", DisableParallelization = true)]
+    public class PhoneCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+
+    /// <summary>Synergy's write jobs, run on the phone as Jan de Vries against the server: the result is checked on the server and in the list.</summary>
+    [Collection("Phone")]
+    public class SynergyActionsTests
+    {
+        private readonly ServerFixture _fixture;
+
+        public SynergyActionsTests(ServerFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        private static int Number(string screen, string element)
+        {
+            var lines = screen.Split('\n').Select(l => l.TrimEnd());
+            var line = lines.FirstOrDefault(l => l.EndsWith(element)) ?? lines.FirstOrDefault(l => l.Contains(element))
+                ?? throw new InvalidOperationException("no '" + element + "' on\n" + screen);
+            return int.Parse(line.Substring(0, line.IndexOf('.')).Trim());
+        }
+
+        internal static string Tap(Phone phone, string element)
+        {
+            phone.Send("tap " + Number(phone.Screen(), element));
+            return phone.Screen();
+        }
+
+        internal static void Type(Phone phone, string element, string text) => phone.Send("type " + Number(phone.Screen(), element) + " " + text);
+
+        private static JObject Row(string set, string field, string value) =>
+            Server.Program.Store.Get(set).Rows.FirstOrDefault(r => (string)r[field] == value);
+
+        /// <summary>Starts Synergy logged in and opens the menu item with that identifier (from View All where the menu doesn't show it).</summary>
+        private Phone Open(string identifier)
+        {
+            var phone = Phone.Start("synergy", _fixture.LoggedIn());
+            phone.Log = TextWriter.Null;
+            var info = IoC.Container.Resolve<IApplicationInfo>();
+            var item = info.EditableMenu.Concat(info.Menu).OfType<NavigationMenuItem>().First(i => i.Identifier == identifier);
+            var caption = Translator.Translate(item.TermId, item.Caption).Trim();
+            if (!Tap(phone, "menu: open the menu").Contains("row: " + caption + "\n"))
+            {
+                Tap(phone, ": View All");
+            }
+            Tap(phone, "row: " + caption);
+            return phone;
+        }
+    
+        private static JObject Request(string description) => Row("Request", "Description", description);
+
+        /// <summary>Approving moves the request on to its processing and takes it out of the approver's inbox.</summary>
+        [Fact]
+        public void ApprovingFromTheInboxMovesTheRequestOn()
+        {
+            using (var phone = Open("Workflow"))
+            {
+                Tap(phone, "tap: Long weekend | Leave");
+                Assert.Contains("tap: Process | Peter Jansen", Tap(phone, "tap: Approve"));
+                Assert.Equal(1, (int)Request("Long weekend")["Status"]);
+                phone.Send("back");
+                Assert.DoesNotContain("Long weekend", phone.Screen());
+            }
+        }
+
+        /// <summary>The card sends its dates as days: the times that the request had stay (the approval used to move it to midnight).</summary>
+        [Fact]
+        public void RejectingKeepsTheRequestsTimes()
+        {
+            using (var phone = Open("Workflow"))
+            {
+                Tap(phone, "tap: Christmas holiday | Leave");
+                Assert.Contains("label: Rejected", Tap(phone, "tap: Reject"));
+                var request = Request("Christmas holiday");
+                Assert.Equal(3, (int)request["Status"]);
+                Assert.Equal(new DateTime(2026, 12, 28, 9, 0, 0), (DateTime)request["StartDate"]);
+                Assert.Equal(new DateTime(2026, 12, 31, 17, 0, 0), (DateTime)request["EndDate"]);
+            }
+        }
+
+        /// <summary>Requests' "+" opens the type browser; the new card, saved, reaches the server and heads the list.</summary>
+        [Fact]
+        public void ANewRequestIsSavedAndListed()
+        {
+            using (var phone = Open("Requests"))
+            {
+                Tap(phone, "tap: (RoundButtonView_btn)");
+                Tap(phone, "row: Service call | 8");
+                Type(phone, "entry: (empty)", "Pump noise at Tulip Foods");
+                var list = Tap(phone, "tap: Save");
+                Assert.Contains("row: Pump noise at Tulip Foods | Service call | Open", list);
+                Assert.Equal(1001, (int)Request("Pump noise at Tulip Foods")["PersonID"]);
+            }
+        }
+
+        /// <summary>A new time off is saved with the hours of its working days taken off, and the list shows it.</summary>
+        [Fact]
+        public void ANewTimeOffIsSavedWithItsHoursAndListed()
+        {
+            using (var phone = Open("TimeOff"))
+            {
+                Tap(phone, "tap: (RoundButtonView_btn)");
+                Type(phone, "entry: (empty)", "Ski trip");
+                phone.Send("type " + Number(phone.Screen(), "date: ") + " 2027-02-01");
+                phone.Send("type " + (Number(phone.Screen(), "tap: End") + 2) + " 2027-02-05");
+                var list = Tap(phone, "tap: Save");
+                Assert.Contains("Ski trip", list);
+                Assert.Equal(-40, (double)Request("Ski trip")["DurationInHour"]);
+            }
+        }
+    }
+}
