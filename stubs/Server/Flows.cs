@@ -262,6 +262,11 @@ namespace Server
                     if (changes["Status"] == null) { changes["Status"] = 4; changes["StatusDescription"] = Status[4]; }
                 }
                 if (kind.Set == "Document")
+                {
+                    changes["AttachmentCount"] = 0;
+                    changes["IsEmail"] = false;
+                }
+                if (kind.Set == "Document")
                     changes["TypeName"] = S.Rows(Set("DocumentTypeList"), user).FirstOrDefault(r => (string)r["DocumentType"] == (string)changes["Type"])?["DocumentTypeDescription"];
                 row = S.Insert(set, changes);
                 id = Store.KeyOf(set, row);

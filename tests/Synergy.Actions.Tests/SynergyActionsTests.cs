@@ -153,5 +153,38 @@ namespace Synergy.Actions.Tests
                 Assert.Equal(-40, (double)Request("Ski trip")["DurationInHour"]);
             }
         }
+
+        /// <summary>An expense claim saved from the Expense claim list's "+" reaches the server and the list.</summary>
+        [Fact]
+        public void ANewExpenseClaimIsSavedAndListed()
+        {
+            using (var phone = Open("ExpenseClaim"))
+            {
+                Tap(phone, "tap: (RoundButtonView_btn)");
+                Type(phone, "entry: (empty)", "Taxi to Tulip Foods");
+                Type(phone, "entry: (0)", "23");
+                Type(phone, "entry: (00)", "50");
+                phone.Send("type " + Number(phone.Screen(), "date: ") + " 2026-12-11");
+                Assert.Contains("row: Taxi to Tulip Foods | Open | 23.50", Tap(phone, "tap: Save"));
+                Assert.Equal(23.5, (double)Request("Taxi to Tulip Foods")["Amount"]);
+            }
+        }
+
+        /// <summary>A new note saved from Documents' "+" heads the list (the list used to fail on its missing attachment count).</summary>
+        [Fact]
+        public void ANewDocumentIsSavedAndListed()
+        {
+            using (var phone = Open("Documents"))
+            {
+                Tap(phone, "tap: (RoundButtonView_btn)");
+                Tap(phone, "row: Note");
+                Tap(phone, "tap: Info");
+                Type(phone, "entry: (empty)", "Notes from the Tulip Foods visit");
+                var list = Tap(phone, "tap: Save");
+                Assert.DoesNotContain("(alert)", list);
+                Assert.Contains("Notes from the Tulip Foods visit", list);
+                Assert.NotNull(Row("Document", "Subject", "Notes from the Tulip Foods visit"));
+            }
+        }
     }
 }
