@@ -7,8 +7,10 @@ namespace CyveTix.App.ViewModels.Pin
   using Interfaces;
   
   using ViewModels.BaseClasses;
-  using DataSources.Interfaces;
+  using CyveTix.DataSources.Interfaces;
   using Models;
+  using CyveTix.Synergy.Interfaces;
+  using Xamarin.Forms;
 
   /// <summary>
   /// Clears a forgotten PIN once the user re-enters the stored account password.
