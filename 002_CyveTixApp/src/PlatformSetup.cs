@@ -107,6 +107,7 @@ namespace CyveTix.App
             registrator.RegisterPopupViewModel<ISecuritySettingsViewModel, SecuritySettingsViewModel, SecuritySettingsView>();
             registrator.RegisterViewModel<IAboutViewModel, AboutViewModel, AboutView>();
             registrator.RegisterViewModel<IVersionHistoryViewModel, VersionHistoryViewModel, VersionHistoryView>();
+            registrator.RegisterViewModel<ILicensesViewModel, LicensesViewModel, LicensesView>();
             registrator.RegisterViewModel<IInputPinViewModel, InputPinViewModel, InputPinView>();
             registrator.RegisterViewModel<IUnlockPinViewModel, UnlockPinViewModel, UnlockPinView>();
             registrator.RegisterPopupViewModel<IWebViewerPopoverViewModel, WebViewerPopoverViewModel, WebViewerPopoverView>();

@@ -268,7 +268,7 @@ namespace Device
                     }, enabled: enabled);
                     return;
                 case Switch toggle:
-                    Add(text, "switch", toggle.IsToggled ? "on" : "off", () => toggle.IsToggled = !toggle.IsToggled, enabled: enabled);
+                    Add(text, "switch", toggle.IsToggled ? "on" : "off", PassesTouches(toggle) ? Beneath(toggle) : () => toggle.IsToggled = !toggle.IsToggled, enabled: enabled);
                     return;
                 case CheckBox check:
                     Add(text, "check", check.IsChecked ? "on" : "off", () => check.IsChecked = !check.IsChecked, enabled: enabled);
@@ -502,6 +502,25 @@ namespace Device
 
             var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired <= 1).ToList();
             return taps.Count == 0 ? (Action)null : () => taps.ForEach(t => t.SendTapped(view));
+        }
+
+        /// <summary>Whether the element lets touches through: it or a layout that cascades it to its children is input-transparent.</summary>
+        static bool PassesTouches(Xamarin.Forms.Element element) =>
+            element is View view && (view.InputTransparent || view.Parent is Layout layout && layout.CascadeInputTransparent && PassesTouches(layout));
+
+        /// <summary>A tap that passes through an element lands on the nearest container under it that takes taps.</summary>
+        static Action Beneath(Xamarin.Forms.Element element)
+        {
+            for (var parent = element.Parent; parent != null; parent = parent.Parent)
+            {
+                var tap = TapOf(parent);
+                if (tap != null)
+                {
+                    return tap;
+                }
+            }
+
+            return null;
         }
 
         static string TextOf(Label label) => Clean(label.Text ?? label.FormattedText?.ToString());

@@ -15,9 +15,9 @@ namespace CyveTix.App.Views.UserSettings
 			internal object LoadDataTemplate()
 			{
 				var PushOptions = new ClickableContainer();
-				// The source is the container itself, so the command comes from the inherited
-				// screen-level binding context rather than the row item.
-				PushOptions.SetBinding(Controls.ClickableContainer.CommandProperty, new Binding("BindingContext.PushCellCommand", source: PushOptions));
+				// The source is the settings screen, so the command comes from its binding context
+				// rather than the row item.
+				PushOptions.SetBinding(Controls.ClickableContainer.CommandProperty, new Binding("BindingContext.PushCellCommand", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(SettingsView))));
 				// The row's own item becomes the command parameter, so the command knows which
 				// notification subject was tapped.
 				PushOptions.SetBinding(Controls.ClickableContainer.CommandParameterProperty, new Binding("."));
@@ -65,7 +65,7 @@ namespace CyveTix.App.Views.UserSettings
 				chevron.VerticalOptions = LayoutOptions.Center;
 				// The icon also comes from the screen's context, not the item, so every row shows
 				// the same chevron.
-				chevron.SetBinding(CalvetroSvgIcon.IconStreamProperty, new Binding("BindingContext.ChevronIcon", source: PushOptions));
+				chevron.SetBinding(CalvetroSvgIcon.IconStreamProperty, new Binding("BindingContext.ChevronIcon", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(SettingsView))));
 				chevron.SetDynamicResource(CalvetroSvgIcon.ColorProperty, "NeutralSuperDark");
 				grid.Children.Add(chevron);
 
