@@ -222,6 +222,13 @@ namespace Device
             text.AppendLine(enabled ? string.Empty : " (disabled)");
         }
 
+        /// <summary>Typing goes into a focused box, as on a phone: the box takes the focus first.</summary>
+        static void Typed(VisualElement box, Action type)
+        {
+            ((IElementController)box).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            type();
+        }
+
         /// <summary>
         /// Lists an element and what it holds. Labels inside a tappable container or a list row are
         /// read as part of it (absorb) and not listed on their own.
@@ -255,10 +262,10 @@ namespace Device
                     Add(text, "button", Unnamed(imageButton, Icon(imageButton.Source)), imageButton.SendClicked, enabled: enabled);
                     return;
                 case Entry entry:
-                    Add(text, "entry", Field(entry.Text, entry.Placeholder, entry.IsPassword), type: value => entry.Text = value, enabled: enabled && !entry.IsReadOnly);
+                    Add(text, "entry", Field(entry.Text, entry.Placeholder, entry.IsPassword), type: value => Typed(entry, () => entry.Text = value), enabled: enabled && !entry.IsReadOnly);
                     return;
                 case Editor editor:
-                    Add(text, "editor", Field(editor.Text, editor.Placeholder, false), type: value => editor.Text = value, enabled: enabled && !editor.IsReadOnly);
+                    Add(text, "editor", Field(editor.Text, editor.Placeholder, false), type: value => Typed(editor, () => editor.Text = value), enabled: enabled && !editor.IsReadOnly);
                     return;
                 case SearchBar search:
                     Add(text, "search", Field(search.Text, search.Placeholder, false), type: value =>

@@ -127,6 +127,34 @@ namespace Push.Jobs.Tests
             }
         }
 
+        /// <summary>Typing into "Add a reply" focuses the box, which shows the send button; the reply lands under the post.</summary>
+        [Fact]
+        public void AReplyTypedOnAPostIsSentAndShownUnderIt()
+        {
+            using (var phone = LogIn("selfservice"))
+            {
+                var post = Send(phone, "push type=post postid=00000000-0000-0000-0023-000000000002");
+                phone.Send("type " + Number(post, "editor: (empty)") + " Congratulations from me too");
+                Assert.Contains("row: Jan de Vries | ", Tap(phone, "(PostCardView_btnPostComment)").Split('\n').Single(l => l.EndsWith("Congratulations from me too")));
+            }
+        }
+
+        /// <summary>The like count on a post's card follows the user's taps: unlike, then like again.</summary>
+        [Fact]
+        public void ALikeOnAPostIsTakenAndGivenBack()
+        {
+            using (var phone = LogIn("synergy"))
+            {
+                var post = Send(phone, "push type=post postid=00000000-0000-0000-0023-000000000002");
+                var like = " " + (Number(post, "(PostCardCell_btnShowMore)") + 1) + ". ";
+                Assert.Contains(like + "tap: 2", post);
+                phone.Send("tap " + like.Trim(' ', '.'));
+                Assert.Contains(like + "tap: 1", phone.Screen());
+                phone.Send("tap " + like.Trim(' ', '.'));
+                Assert.Contains(like + "tap: 2", phone.Screen());
+            }
+        }
+
         [Fact]
         public void AChatPushOpensTheChat()
         {
