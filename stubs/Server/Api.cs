@@ -413,6 +413,19 @@ namespace Server
                 ["AttachmentData"] = new JArray(),
                 ["ImageAttachmentData"] = new JArray()
             };
+            var poll = Rows("SocialPoll").FirstOrDefault(r => Same(r["PostID"], id));
+            if (poll != null)
+            {
+                var votes = (JArray)poll["Votes"];
+                var options = (JArray)poll["Options"];
+                post["EntityInfo"] = new JObject { ["PollInfo"] = new JObject
+                {
+                    ["PollID"] = poll["ID"], ["PollQuestion"] = poll["Question"], ["PollType"] = 1, ["PollStatus"] = 0, ["PollResultType"] = 1,
+                    ["PollAnsWers"] = new JObject(options.Select((o, i) => new JProperty((i + 1).ToString(CultureInfo.InvariantCulture), o))),
+                    ["PollVoteCount"] = votes.Select(v => (string)v["Sid"]).Distinct().Count(), ["IsVoted"] = votes.Any(v => Same(v["Sid"], sid)),
+                    ["IsPollCreator"] = Same(f["Sid"], sid)
+                } };
+            }
             if (f["GroupID"] != null && f["GroupID"].Type != JTokenType.Null)
             {
                 var g = Rows("SocialGroup").FirstOrDefault(r => Same(r["ID"], (string)f["GroupID"]));

@@ -155,6 +155,21 @@ namespace Push.Jobs.Tests
             }
         }
 
+        /// <summary>A post's poll shows its answers; a vote reaches the server and the count takes it.</summary>
+        [Fact]
+        public void AVoteOnAPostsPollIsCounted()
+        {
+            using (var phone = LogIn("selfservice"))
+            {
+                var post = Send(phone, "push type=post postid=00000000-0000-0000-0023-000000000001");
+                Assert.Contains("label: Which snacks?", post);
+                Tap(phone, "tap: Cheese");
+                var voted = Tap(phone, "tap: Vote");
+                Assert.Contains("label: 2 Votes", voted);
+                Assert.DoesNotContain("tap: Vote", voted);
+            }
+        }
+
         [Fact]
         public void AChatPushOpensTheChat()
         {
