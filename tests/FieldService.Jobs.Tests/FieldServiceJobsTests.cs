@@ -71,7 +71,11 @@ namespace FieldService.Jobs.Tests
 
         private string Menu(string item)
         {
-            Tap("menu: open the menu");
+            if (_phone.Screen().Contains("menu: open the menu"))
+            {
+                Tap("menu: open the menu");
+            }
+
             return Tap("row: " + item);
         }
 
@@ -211,6 +215,13 @@ namespace FieldService.Jobs.Tests
             Menu("Master data");
             Tap(": Got it!");
             var data = Tap("button: Download");
+            // The download runs on after the phone is idle.
+            for (var wait = 0; wait < 20 && !data.Contains("tap: Downloaded | 2"); wait++)
+            {
+                System.Threading.Thread.Sleep(250);
+                data = _phone.Screen();
+            }
+
             Assert.Contains("tap: Downloaded | 2", data);
         }
 
@@ -222,10 +233,31 @@ namespace FieldService.Jobs.Tests
             Assert.Contains("Long weekend | Leave", list);
         }
 
+        /// <summary>
+        /// Jobs changed while working locally are sent on synchronising; the one whose service
+        /// activity the office has realized meanwhile is refused and moves to the conflict list.
+        /// </summary>
         [Fact]
-        public void WithNoFailedUploadTheConflictListIsEmpty()
+        public void AChangeTheServerRefusesMovesTheJobToTheConflictList()
         {
-            Assert.Contains("No Data Found", Menu("Conflict list"));
+            Tap("menu: open the menu");
+            Tap("tap: Online");
+            var work = IoC.Container.Resolve<IWorkRepository>();
+            Task.Run(async () =>
+            {
+                foreach (var job in new[] { Job1, "00000000-0000-0000-0042-000000000002" })
+                {
+                    var hourLine = (await work.GetMainCard(Guid.Parse(job), false)).Data.Lines.OfType<Calvetro.FieldService.Models.HourLine>().First();
+                    hourLine.Quantity = 3;
+                    await work.UpdateHourLine(hourLine);
+                }
+            }).GetAwaiter().GetResult();
+            Server.Program.Store.Merge(Server.Program.Store.Get("SMSServiceActivity"), "00000000-0000-0000-0044-000000000001", new JObject { ["Status"] = "R" });
+
+            Task.Run(() => work.SynchronizeWork()).GetAwaiter().GetResult();
+            var conflicts = Menu("Conflict list");
+            Assert.Contains("Bright Marine BV - Pump P-12 leaking", conflicts);
+            Assert.DoesNotContain("Dune Logistics - Yearly maintenance", conflicts);
         }
 
         /// <summary>A rating given while working locally is kept on the phone and sent with the next synchronisation.</summary>
