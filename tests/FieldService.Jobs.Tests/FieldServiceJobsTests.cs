@@ -183,7 +183,7 @@ namespace FieldService.Jobs.Tests
         [Fact]
         public void TheWorkflowInboxListsTheRequestsToActOnAndOpensThem()
         {
-            var inbox = Menu("$Workflow");
+            var inbox = Menu("Workflow");
             Assert.Contains("Pump P-200 noisy | Service call | Approve", inbox);
             var card = Tap("tap: Pump P-12 leaking | Service call | Approve | Bright Marine BV | 12/08/2026");
             Assert.Contains("label: SERVICE CALL", card);
@@ -228,7 +228,7 @@ namespace FieldService.Jobs.Tests
         [Fact]
         public void TheRequestsListShowsTheUsersRequests()
         {
-            var list = Menu("$Requests");
+            var list = Menu("Requests");
             Assert.Contains("Pump P-12 leaking | Service call", list);
             Assert.Contains("Long weekend | Leave", list);
         }
