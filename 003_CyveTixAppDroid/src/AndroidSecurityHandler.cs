@@ -39,23 +39,17 @@ namespace CyveTix.App.Droid
         public int NumberOfRetries => 3;
 
         /// <summary>
-        /// Without a sensor there is no fingerprint to read: the user falls back to the PIN.
+        /// Reading a fingerprint takes the sensor's own prompt; with no sensor to prompt, the user
+        /// falls back to the PIN.
         /// </summary>
         public Task<SecurityAuthenticationResult> HandleSecurityAsync()
         {
-            return Task.FromResult(IsSupported && IsEnabled ? SecurityAuthenticationResult.Failed : SecurityAuthenticationResult.FailbackRequested);
+            return Task.FromResult(SecurityAuthenticationResult.FailbackRequested);
         }
 
         public void HandleSecurity(IFingerprintAuthenticationCallbacks callbacks)
         {
-            if (!IsSupported)
-            {
-                callbacks.FingerprintNotSupported();
-            }
-            else
-            {
-                callbacks.FingerprintsNotEnrolled();
-            }
+            callbacks.FingerprintNotSupported();
         }
 
         public void Cancel()
