@@ -233,7 +233,8 @@ namespace Server
             {
                 ["IdentityID"] = sid,
                 ["Name"] = identity?["Name"],
-                ["RefLink"] = "",
+                // The app reads the person's resource id from the link's "?ID=".
+                ["RefLink"] = identity == null ? "" : "/docs/Person.aspx?ID=" + identity["IdentityKey"],
                 ["ImageSource"] = identity == null ? "" : "SysImage.aspx?Table=humres&ID=" + identity["IdentityKey"],
                 ["IdentityType"] = 1,
                 ["Status"] = "",
@@ -386,7 +387,7 @@ namespace Server
                 ["Id"] = id,
                 ["SocialIdentity"] = f["Sid"],
                 ["CreatorName"] = creator["Name"],
-                ["CreatorLink"] = "",
+                ["CreatorLink"] = creator["RefLink"],
                 ["ImageSource"] = creator["ImageSource"],
                 ["Type"] = f["Type"],
                 ["Title"] = f["Title"],
@@ -431,7 +432,7 @@ namespace Server
                 ["Text"] = c["Text"],
                 ["IsLongText"] = false,
                 ["CreatorName"] = creator["Name"],
-                ["CreatorLink"] = "",
+                ["CreatorLink"] = creator["RefLink"],
                 ["ImageSource"] = creator["ImageSource"],
                 ["CreatedDate"] = ((DateTime)c["CreatedDate"]).ToString("s"),
                 ["CanDelete"] = Same(c["Sid"], sid),
