@@ -6,19 +6,11 @@ using Device;
 using Firebase.Messaging;
 using WindowsAzure.Messaging.NotificationHubs;
 using Xunit;
+using Jobs.Shared;
+using static Jobs.Shared.PhoneSteps;
 
 namespace Push.Jobs.Tests
 {
-    /// <summary>The server stand-in, started once in the test process on a free loopback port.</summary>
-    public sealed class ServerFixture : IDisposable
-    {
-        private readonly Microsoft.AspNetCore.Builder.WebApplication _server = Server.Program.Start(new[] { "--urls", "http://127.0.0.1:0" });
-
-        public string Url => _server.Urls.First();
-
-        public void Dispose() => _server.StopAsync().GetAwaiter().GetResult();
-    }
-
     /// <summary>The apps run one at a time: each keeps its application and container in statics.</summary>
     [CollectionDefinition("Phone", DisableParallelization = true)]
     public class PhoneCollection : ICollectionFixture<ServerFixture>
@@ -45,20 +37,6 @@ namespace Push.Jobs.Tests
         public PushJobsTests(ServerFixture server)
         {
             _server = server;
-        }
-
-        /// <summary>The number of the first element whose line holds the text.</summary>
-        private static int Number(string screen, string element)
-        {
-            var lines = screen.Split('\n').Select(line => line.TrimEnd());
-            var line = lines.FirstOrDefault(l => l.EndsWith(element)) ?? lines.FirstOrDefault(l => l.Contains(element)) ?? throw new InvalidOperationException("no '" + element + "' on\n" + screen);
-            return int.Parse(line.Substring(0, line.IndexOf('.')).Trim());
-        }
-
-        private static string Tap(Phone phone, string element)
-        {
-            phone.Send("tap " + Number(phone.Screen(), element));
-            return phone.Screen();
         }
 
         private static string Send(Phone phone, string command)

@@ -9,19 +9,11 @@ using CyveTix.DataSources.Interfaces;
 using Device;
 using DryIoc;
 using Xunit;
+using Jobs.Shared;
+using static Jobs.Shared.PhoneSteps;
 
 namespace Settings.Jobs.Tests
 {
-    /// <summary>The server stand-in, started once in the test process on a free loopback port.</summary>
-    public sealed class ServerFixture : IDisposable
-    {
-        private readonly Microsoft.AspNetCore.Builder.WebApplication _server = Server.Program.Start(new[] { "--urls", "http://127.0.0.1:0" });
-
-        public string Url => _server.Urls.First();
-
-        public void Dispose() => _server.StopAsync().GetAwaiter().GetResult();
-    }
-
     /// <summary>The apps run one at a time: each keeps its application and container in statics.</summary>
     [CollectionDefinition("Phone", DisableParallelization = true)]
     public class PhoneCollection : ICollectionFixture<ServerFixture>
@@ -46,20 +38,6 @@ namespace Settings.Jobs.Tests
         public static IEnumerable<object[]> Apps => Phone.Heads
             .Where(head => Assembly.Load(head.Value).GetTypes().Any(type => type.GetCustomAttribute<ActivityAttribute>() != null))
             .Select(head => new object[] { head.Key });
-
-        /// <summary>The number of the first element whose line ends with the text, else holds it.</summary>
-        private static int Number(string screen, string element)
-        {
-            var lines = screen.Split('\n').Select(line => line.TrimEnd());
-            var line = lines.FirstOrDefault(l => l.EndsWith(element)) ?? lines.FirstOrDefault(l => l.Contains(element)) ?? throw new InvalidOperationException("no '" + element + "' on\n" + screen);
-            return int.Parse(line.Substring(0, line.IndexOf('.')).Trim());
-        }
-
-        private static string Tap(Phone phone, string element)
-        {
-            phone.Send("tap " + Number(phone.Screen(), element));
-            return phone.Screen();
-        }
 
         private static void Digits(Phone phone, string digits)
         {

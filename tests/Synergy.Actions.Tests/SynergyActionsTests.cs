@@ -9,6 +9,7 @@ using Device;
 using DryIoc;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Jobs.Shared.PhoneSteps;
 
 namespace Synergy.Actions.Tests
 {
@@ -26,13 +27,13 @@ namespace Synergy.Actions.Tests
                 using (var phone = Phone.Start("synergy", _folder))
                 {
                     phone.Log = TextWriter.Null;
-                    SynergyActionsTests.Tap(phone, ": Agree & Continue");
-                    SynergyActionsTests.Tap(phone, ": Login");
+                    Tap(phone, ": Agree & Continue");
+                    Tap(phone, ": Login");
                     SynergyActionsTests.Type(phone, "(Type the Synergy address here)", _server.Urls.First());
-                    SynergyActionsTests.Tap(phone, ": Continue");
+                    Tap(phone, ": Continue");
                     SynergyActionsTests.Type(phone, "(Username)", "jdevries");
                     SynergyActionsTests.Type(phone, "(Password)", "harbour1");
-                    Assert.Contains("menu: open the menu", SynergyActionsTests.Tap(phone, ": Login"));
+                    Assert.Contains("menu: open the menu", Tap(phone, ": Login"));
                 }
             }
             return _folder;
@@ -55,20 +56,6 @@ namespace Synergy.Actions.Tests
         public SynergyActionsTests(ServerFixture fixture)
         {
             _fixture = fixture;
-        }
-
-        private static int Number(string screen, string element)
-        {
-            var lines = screen.Split('\n').Select(l => l.TrimEnd());
-            var line = lines.FirstOrDefault(l => l.EndsWith(element)) ?? lines.FirstOrDefault(l => l.Contains(element))
-                ?? throw new InvalidOperationException("no '" + element + "' on\n" + screen);
-            return int.Parse(line.Substring(0, line.IndexOf('.')).Trim());
-        }
-
-        internal static string Tap(Phone phone, string element)
-        {
-            phone.Send("tap " + Number(phone.Screen(), element));
-            return phone.Screen();
         }
 
         internal static void Type(Phone phone, string element, string text) => phone.Send("type " + Number(phone.Screen(), element) + " " + text);
