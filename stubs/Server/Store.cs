@@ -164,13 +164,22 @@ namespace Server
         public JObject Find(EntitySet set, string key, string user) =>
             Rows(set, user).FirstOrDefault(r => KeyOf(set, r) == NormKey(set, key));
 
-        /// <summary>Adds a row, giving it a key when it has none: a new GUID, or the next number.</summary>
+        /// <summary>Adds a row, giving it a key when it has none: a new GUID, or the next number.
+        /// A row whose key already stands updates that row (the apps save existing rows by POST too).</summary>
         public JObject Insert(EntitySet set, JObject row)
         {
             lock (Lock)
             {
                 var source = Source(set);
                 row = ToSource(set, row);
+                var existing = source.Key.All(k => !string.IsNullOrEmpty((string)row[k]) && (string)row[k] != Guid.Empty.ToString())
+                    ? source.Rows.FirstOrDefault(r => KeyOf(source, r) == KeyOf(source, row)) : null;
+                if (existing != null)
+                {
+                    foreach (var p in row.Properties()) existing[p.Name] = p.Value;
+                    Save(source);
+                    return existing;
+                }
                 foreach (var k in source.Key)
                 {
                     var v = row[k];
