@@ -15,8 +15,8 @@ namespace TorveDor.Opportunity.ViewModels
 {
     /// <summary>
     /// Card view model for one sales forecast or opportunity. OnPrepareProperties takes the
-    /// request's properties, lifts the key fields into header properties (summary mode) or to the
-    /// top of the list (detail mode), and returns the rest as the visible list.
+    /// request's properties, lifts the key fields into header properties (view mode) or to the
+    /// top of the list (edit mode), and returns the rest as the visible list.
     /// </summary>
     public class SalesForecastViewModel : BaseRequestViewModel, ISalesForecastViewModel
     {
@@ -56,9 +56,9 @@ namespace TorveDor.Opportunity.ViewModels
 
             foreach (var property in properties)
             {
-                // Description is pulled out only in detail mode. In summary mode it falls through
-                // and is listed like any other property if it is not empty.
-                if (Mode == CardMode.View && "Description".Equals(property.Name))
+                // Description is pulled out only in edit mode. In view mode it falls through and
+                // is listed like any other property if it is not empty.
+                if (Mode == CardMode.Edit && "Description".Equals(property.Name))
                 {
                     description = property as RequestProperty<string>;
                     continue;
@@ -98,9 +98,9 @@ namespace TorveDor.Opportunity.ViewModels
                     stage = property as RequestProperty<string>;
                     continue;
                 }
-                // Summary mode hides empty properties. Detail mode lists every remaining property,
-                // even empty ones.
-                if (Mode != CardMode.View && property.IsEmpty())
+                // View mode hides empty properties. Edit mode lists every remaining property, even
+                // empty ones.
+                if (Mode != CardMode.Edit && property.IsEmpty())
                 {
                     continue;
                 }
@@ -112,7 +112,7 @@ namespace TorveDor.Opportunity.ViewModels
             // FollowUpDate, EndDate, OpportunityStage, ResourceID, Amount, AccountID,
             // AccountContactID, then the rest. To change the order, reverse the block order as
             // well.
-            if (Mode == CardMode.View)
+            if (Mode == CardMode.Edit)
             {
                 if (decider != null)
                 {
@@ -147,9 +147,8 @@ namespace TorveDor.Opportunity.ViewModels
                     visibleProperties.Insert(0, description);
                 }
 
-                // Detail mode returns here, so the header fields, status, dates, stored ids and
-                // images below are never set. The ids stay at their defaults, and the navigation
-                // commands do nothing.
+                // Edit mode returns here: the header (fields, status, dates, stored ids and
+                // images) below is built in view mode only.
                 HasSingleDate = true;
                 HasTwoDates = false;
                 return visibleProperties;

@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.IO;
+using CyveTix.App.Controls;
+using CyveTix.App.Helpers;
 using TorveDor.Opportunity.ViewModels;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
@@ -22,6 +24,61 @@ namespace TorveDor.Opportunity.Views
         private void InitializeComponent()
         {
             var chevronConverter = new StreamImageSourceConverter();
+
+            // The header: the title bar (name and stage) with the edit and options buttons, then
+            // the status, the dates and the owner.
+            var titlebar = new UserControlContainer();
+            titlebar.SetBinding(BindingContextProperty, nameof(OpportunityCardViewModel.Titlebar));
+
+            var editButton = CreateActionRow(nameof(OpportunityCardViewModel.EditIcon), null, nameof(OpportunityCardViewModel.EditCommand), "OpportunityCardView_btnEdit");
+            editButton.SetBinding(IsVisibleProperty, nameof(OpportunityCardViewModel.EditCommandVisible));
+            var optionsButton = CreateActionRow(nameof(OpportunityCardViewModel.OptionsIcon), null, nameof(OpportunityCardViewModel.MoreOptionsCommand), "OpportunityCardView_btnOptions");
+            var titlebarGrid = new Grid
+            {
+                Children =
+                {
+                    titlebar,
+                    new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Start, Children = { editButton, optionsButton } }
+                }
+            };
+
+            var statusIcon = new CalvetroSvgIcon { Size = 18, VerticalOptions = LayoutOptions.Center };
+            statusIcon.SetBinding(CalvetroSvgIcon.IconStreamProperty, nameof(OpportunityCardViewModel.StatusIcon));
+            statusIcon.SetBinding(CalvetroSvgIcon.ColorProperty, nameof(OpportunityCardViewModel.StatusColor));
+            var statusLabel = new Label { VerticalOptions = LayoutOptions.Center };
+            statusLabel.SetBinding(Label.TextProperty, nameof(OpportunityCardViewModel.StatusLabel));
+            statusLabel.SetBinding(Label.TextColorProperty, nameof(OpportunityCardViewModel.StatusColor));
+            var statusRow = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 5, Children = { statusIcon, statusLabel } };
+
+            var singleDate = CreateDate(nameof(OpportunityCardViewModel.LeftDateIcon), nameof(OpportunityCardViewModel.LeftDateLabel), nameof(OpportunityCardViewModel.LeftDateSubLabel));
+            singleDate.SetBinding(IsVisibleProperty, nameof(OpportunityCardViewModel.HasSingleDate));
+            var twoDates = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Spacing = 10,
+                Children =
+                {
+                    CreateDate(nameof(OpportunityCardViewModel.LeftDateIcon), nameof(OpportunityCardViewModel.LeftDateLabel), nameof(OpportunityCardViewModel.LeftDateSubLabel)),
+                    CreateDate(nameof(OpportunityCardViewModel.RightDateIcon), nameof(OpportunityCardViewModel.RightDateLabel), nameof(OpportunityCardViewModel.RightDateSubLabel))
+                }
+            };
+            twoDates.SetBinding(IsVisibleProperty, nameof(OpportunityCardViewModel.HasTwoDates));
+
+            var employeeTap = new TapGestureRecognizer();
+            employeeTap.SetBinding(TapGestureRecognizer.CommandProperty, nameof(OpportunityCardViewModel.EmployeeCommand));
+            var employeeGrid = CreateRowGrid();
+            employeeGrid.GestureRecognizers.Add(employeeTap);
+            employeeGrid.SetBinding(IsVisibleProperty, nameof(OpportunityCardViewModel.EmployeeVisible));
+            var employeeImageAvatar = new AvatarView { Size = 40, VerticalOptions = LayoutOptions.Center };
+            employeeImageAvatar.SetBinding(AvatarView.SourceProperty, nameof(OpportunityCardViewModel.EmployeeImage));
+            var employeeNameLabel = new Label { FontAttributes = FontAttributes.Bold };
+            employeeNameLabel.SetBinding(Label.TextProperty, nameof(OpportunityCardViewModel.EmployeeName));
+            var employeeSubTitleLabel = new Label { FontSize = 12 };
+            employeeSubTitleLabel.SetBinding(Label.TextProperty, nameof(OpportunityCardViewModel.EmployeeSubTitle));
+            var employeeTexts = new StackLayout { Spacing = 2, VerticalOptions = LayoutOptions.Center, Children = { employeeNameLabel, employeeSubTitleLabel } };
+            Grid.SetColumn(employeeTexts, 1);
+            employeeGrid.Children.Add(employeeImageAvatar);
+            employeeGrid.Children.Add(employeeTexts);
 
             var amountLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = 20 };
             amountLabel.SetBinding(Label.TextProperty, nameof(OpportunityCardViewModel.Amount));
@@ -110,12 +167,32 @@ namespace TorveDor.Opportunity.Views
             BindableLayout.SetItemTemplate(Monitor, new DataTemplate(() => new MonitorItemTemplate { parentValues = new object[] { Monitor, this } }.LoadDataTemplate()));
             Monitor.SetBinding(BindableLayout.ItemsSourceProperty, nameof(OpportunityCardViewModel.MonitorCells));
 
-            Content = new StackLayout
+            // The options menu (lost, history) and the history popup lie over the card; a tap
+            // beside them closes them.
+            var lostRow = CreateActionRow(nameof(OpportunityCardViewModel.LostIcon), nameof(OpportunityCardViewModel.LostLabel), nameof(OpportunityCardViewModel.LostCommand), "OpportunityCardView_btnLost");
+            lostRow.SetBinding(IsVisibleProperty, nameof(OpportunityCardViewModel.LostCommandVisible));
+            var historyRow = CreateActionRow(nameof(OpportunityCardViewModel.OverdueIcon), nameof(OpportunityCardViewModel.HistoryLabel), nameof(OpportunityCardViewModel.HistoryCommand), "OpportunityCardView_btnHistory");
+            historyRow.SetBinding(IsVisibleProperty, nameof(OpportunityCardViewModel.HistoryVisible));
+            var options = CreateOverlay(nameof(OpportunityCardViewModel.MoreOptionsVisible), nameof(OpportunityCardViewModel.MoreOptionsCloseCommand), lostRow, historyRow);
+
+            var historyTitle = new Label { FontAttributes = FontAttributes.Bold, Margin = new Thickness(10) };
+            historyTitle.SetBinding(Label.TextProperty, nameof(OpportunityCardViewModel.HistoryLabel));
+            var historyList = new BaseListView { ItemTemplate = new GenericDataTemplateSelector(), AutomationId = "OpportunityCardView_lvHistory" };
+            historyList.SetBinding(ListView.ItemsSourceProperty, nameof(OpportunityCardViewModel.History));
+            historyList.SetBinding(HeightRequestProperty, nameof(OpportunityCardViewModel.HistoryHeight));
+            var history = CreateOverlay(nameof(OpportunityCardViewModel.HistoryPopupVisible), nameof(OpportunityCardViewModel.HistoryCloseCommand), historyTitle, historyList);
+
+            var card = new StackLayout
             {
                 Padding = new Thickness(16),
                 Spacing = 8,
                 Children =
                 {
+                    titlebarGrid,
+                    statusRow,
+                    singleDate,
+                    twoDates,
+                    employeeGrid,
                     amountLabel,
                     amountCaptionLabel,
                     accountGrid,
@@ -125,6 +202,67 @@ namespace TorveDor.Opportunity.Views
                     Monitor
                 }
             };
+            Content = new Grid { Children = { card, options, history } };
+        }
+
+        /// <summary>
+        /// A tappable icon with an optional caption, running the named command.
+        /// </summary>
+        private static ClickableContainer CreateActionRow(string icon, string caption, string command, string automationId)
+        {
+            var iconView = new CalvetroSvgIcon { Size = 24, VerticalOptions = LayoutOptions.Center };
+            iconView.SetBinding(CalvetroSvgIcon.IconStreamProperty, icon);
+            var row = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 10, Padding = new Thickness(12), Children = { iconView } };
+            if (caption != null)
+            {
+                var label = new Label { VerticalOptions = LayoutOptions.Center };
+                label.SetBinding(Label.TextProperty, caption);
+                row.Children.Add(label);
+            }
+
+            var button = new ClickableContainer { AutomationId = automationId, Children = { row } };
+            button.SetBinding(ClickableContainer.CommandProperty, command);
+            return button;
+        }
+
+        /// <summary>
+        /// An icon over a date and its caption.
+        /// </summary>
+        private static StackLayout CreateDate(string icon, string date, string caption)
+        {
+            var iconView = new CalvetroSvgIcon { Size = 24, VerticalOptions = LayoutOptions.Center };
+            iconView.SetBinding(CalvetroSvgIcon.IconStreamProperty, icon);
+            var dateLabel = new Label();
+            dateLabel.SetBinding(Label.TextProperty, date);
+            var captionLabel = new Label { FontSize = 12 };
+            captionLabel.SetBinding(Label.TextProperty, caption);
+            return new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Spacing = 5,
+                Children = { iconView, new StackLayout { Spacing = 0, Children = { dateLabel, captionLabel } } }
+            };
+        }
+
+        /// <summary>
+        /// A panel shown while the named flag is set, over a backdrop whose tap runs the close
+        /// command.
+        /// </summary>
+        private static Grid CreateOverlay(string visible, string close, params View[] children)
+        {
+            var backdrop = new BoxView { Color = Color.FromRgba(0, 0, 0, 0.4), AutomationId = "OpportunityCardView_btnClose" };
+            var closeTap = new TapGestureRecognizer();
+            closeTap.SetBinding(TapGestureRecognizer.CommandProperty, close);
+            backdrop.GestureRecognizers.Add(closeTap);
+            var panel = new StackLayout { BackgroundColor = Color.White, Spacing = 0, VerticalOptions = LayoutOptions.Center, Margin = new Thickness(24) };
+            foreach (var child in children)
+            {
+                panel.Children.Add(child);
+            }
+
+            var overlay = new Grid { Children = { backdrop, panel } };
+            overlay.SetBinding(IsVisibleProperty, visible);
+            return overlay;
         }
 
         /// <summary>
