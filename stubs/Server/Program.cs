@@ -180,7 +180,12 @@ namespace Server
             }
             else if ((method == "MERGE" || method == "PUT" || method == "PATCH") && key != null)
             {
-                if (!store.Merge(set, key, ParseBody(body), method == "PUT"))
+                // A set's "required" fields can't be emptied.
+                var changes = ParseBody(body);
+                var emptied = (store.Source(set).Options["required"] as JArray)?.Select(f => (string)f).FirstOrDefault(f => changes[f] != null && string.IsNullOrWhiteSpace((string)changes[f]));
+                if (emptied != null)
+                    throw new ServerError(400, "The field '" + emptied + "' is mandatory.");
+                if (!store.Merge(set, key, changes, method == "PUT"))
                     throw new ServerError(404, "Resource not found for the segment '" + segment + "'.");
                 ctx.Response.StatusCode = 204;
             }

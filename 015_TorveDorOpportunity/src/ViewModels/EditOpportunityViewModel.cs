@@ -214,16 +214,16 @@ namespace TorveDor.Opportunity.ViewModels
             Parameter.Remarks = Remarks;
             Parameter.PlannedEndDate = _endDateProperty.Value;
             Parameter.FollowUpDate = _followUpDateProperty.Value;
-            // The amount cell edits a nullable double, but the model field is a float: the cast
-            // truncates precision, and a cleared amount (null) makes the explicit conversion throw
-            // before any save is attempted.
-            Parameter.PlannedAmountFC = (float)_amountProperty.Value;
 
             IsLoading = true;
 
             var failure = false;
             try
             {
+                // The amount cell edits a nullable double, but the model field is a float: the
+                // cast truncates precision, and a cleared amount (null) makes the explicit
+                // conversion throw, which the error path below answers before any save.
+                Parameter.PlannedAmountFC = (float)_amountProperty.Value;
                 await _repository.UpdateOpportunity(Parameter);
             }
             catch (CyveTix.Exceptions.CalvetroAuthenticationException ex)
