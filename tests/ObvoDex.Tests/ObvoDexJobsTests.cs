@@ -148,7 +148,7 @@ namespace ObvoDex.Tests
         }
     }
 
-    /// <summary>The card's edit and lost actions (which its phone view shows no button for), each on a phone of its own; the lost one on a deal that the other tests don't open.</summary>
+    /// <summary>The card's edit and lost actions, each on a phone of its own; the lost one on a deal that the other tests don't open.</summary>
     [Collection("IoC")]
     public class ObvoDexEditTests : IClassFixture<CrmPhone>
     {
@@ -163,8 +163,7 @@ namespace ObvoDex.Tests
         public void EditingAnOpportunitySavesItOnTheServer()
         {
             Tap(_phone, "Solar inverter service");
-            ObvoDexJobsTests.Run(_phone, ObvoDexJobsTests.Current<OpportunityCardViewModel>().EditCommand);
-            var edit = _phone.Screen();
+            var edit = Tap(_phone, "OpportunityCardView_btnEdit");
             _phone.Send("type " + Number(edit, "\"6400\"") + " 7100");
             _phone.Send("tap " + Number(edit, "(IconLabelButtonView_btnIcon)"));
             Assert.Contains("label: EUR 7100.00", _phone.Screen());
@@ -186,8 +185,8 @@ namespace ObvoDex.Tests
         public void MarkingAnOpportunityLostTakesAReasonAndACompetitor()
         {
             Tap(_phone, "Heat pump retrofit");
-            ObvoDexJobsTests.Run(_phone, ObvoDexJobsTests.Current<OpportunityCardViewModel>().LostCommand);
-            var lost = _phone.Screen();
+            Tap(_phone, "OpportunityCardView_btnOptions");
+            var lost = Tap(_phone, "Lost");
             var reason = Number(lost, "(EditableFieldView_btnValue)");
             _phone.Send("tap " + reason);
             Tap(_phone, "Price too high");
@@ -196,7 +195,11 @@ namespace ObvoDex.Tests
             Assert.Contains("Reason | Price too high | Lost to Competitor | Nordwave Tech", filled);
 
             _phone.Send("tap " + filled.Split('\n').Last(line => line.EndsWith("tap: Lost")).Split('.')[0].Trim());
+            Assert.Contains("label: Lost", _phone.Screen());
             Assert.False(ObvoDexJobsTests.Current<OpportunityCardViewModel>().LostCommandVisible);
+            Tap(_phone, "Tulip Foods");
+            _phone.Send("type " + Number(Tap(_phone, "Opportunities"), "\"Open\"") + " Lost");
+            Assert.Contains("Heat pump retrofit", _phone.Screen());
             Assert.DoesNotContain("Heat pump retrofit", Menu(_phone, "Opportunities"));
         }
     }

@@ -246,7 +246,7 @@ namespace Synergy.Jobs.Tests
             {
                 Assert.Contains("Solar inverter service", phone.Screen());
                 var card = Tap(phone, "row: Maintenance contract 2027 | Proposal | Bright Marine BV | 01/31/2027 | EUR 24000.00");
-                Assert.Contains("row: Amount | EUR 24000.00", card);
+                Assert.Contains("label: EUR 24000.00", card);
             }
         }
     }
