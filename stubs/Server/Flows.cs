@@ -204,6 +204,7 @@ namespace Server
             if (name == "Delete")
             {
                 S.Delete(set, id);
+                if (kind.Set == "Request") Hours.Deleted(id);
                 return new JObject { [kind.Header] = new JObject { [kind.Id] = id }, ["Actions"] = new JObject { ["results"] = new JArray() } };
             }
             var changes = new JObject();
@@ -231,6 +232,8 @@ namespace Server
                     case "Reject": changes["Status"] = 3; changes["CurrentActorID"] = null; break;
                     case "Process": changes["Status"] = 2; changes["CurrentActorID"] = null; break;
                 }
+                // An hour planning goes to its writer, who realizes its hours next (Process), as the hour entries' repository takes it.
+                if (name == "Submit" && Hours.IsHours(probe[kind.TypeField], out var nonProject) && !nonProject) { changes["Status"] = 1; changes["CurrentActorID"] = me["ResID"]; }
                 if (changes["Status"] != null) changes["StatusDescription"] = Status[(int)changes["Status"]];
                 // An absence's hours are the server's: its working days, taken off (negative).
                 var start = changes["StartDate"] ?? row?["StartDate"];
@@ -273,6 +276,7 @@ namespace Server
             }
             else
                 S.Merge(set, id, changes);
+            if (kind.Set == "Request") Hours.Written(S.Find(set, id, user), name, user);
             return Form(service, kind, S.Find(set, id, user), user);
         }
 

@@ -818,6 +818,11 @@ namespace TorveDor.Request.HourEntry.ViewModels
 				if (_startDateProperty?.Value != null)
 				{
 					_startDateProperty.Value = _startDateProperty.Value.Value.Date;
+					// The entry lies on that day: the end, prefilled with the day the list offered, moves with it.
+					if (CurrentRequest.RequestProperties.FirstOrDefault(p => "EndDate".Equals(p.Name, StringComparison.OrdinalIgnoreCase)) is RequestProperty<DateTime?> endDate)
+					{
+						endDate.Value = _startDateProperty.Value;
+					}
 				}
 
 				CurrentRequest = await _requestRepository.SubmitRequest(CurrentRequest.RequestType, SelectRequestPropertiesForSave());

@@ -897,8 +897,8 @@ namespace TorveDor.Request.HourEntry.ViewModels
                     CapacityTotal = $"{capacityResult.PlannedHours} h";
                     // The progress is realized hours divided by planned hours as a percentage
                     // rounded to a whole number. For example, 30 realized of 40 planned reads "75%
-                    // Completed".
-                    CapacityProgress = $"{Math.Round((capacityResult.RealizedHours / capacityResult.PlannedHours) * 100, 0)}% {Translator.Translate("10813", "Completed")}";
+                    // Completed"; a week with nothing planned reads "0% Completed".
+                    CapacityProgress = $"{(capacityResult.PlannedHours <= 0 ? 0 : Math.Round((capacityResult.RealizedHours / capacityResult.PlannedHours) * 100, 0))}% {Translator.Translate("10813", "Completed")}";
                 }
                 else
                 {

@@ -1,0 +1,56 @@
+// Stand-in for the business server: the hour views (PSAHourWeekOverview, and the overdue and capacity
+// views over it) and the day schedules (PSAScheduleHours) follow the hour requests that the request flow writes.
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace Server
+{
+    public static class Hours
+    {
+        static Store S => Program.Store;
+
+        static JToken Setting(string name) => S.Rows(S.Get("Settings"), null).FirstOrDefault(r => (string)r["SettingName"] == name)?["SettingValue1"]?["results"];
+
+        /// <summary>The request types the hour views show: the hour planning type (project hours) and the non-project types.</summary>
+        public static bool IsHours(JToken type, out bool nonProject)
+        {
+            nonProject = Setting("NonProjectHoursRequestTypes")?.Any(t => (string)t == (string)type) == true;
+            return nonProject || (string)Setting("HourPlanningRequestType")?.FirstOrDefault() == (string)type;
+        }
+
+        /// <summary>
+        /// The request's row in the week overview, written after each action on it: its planned and realized hours,
+        /// and its status there (0 to realize, 1 realized, 2 rejected). A request realized (Process) adds its hours to its day's schedule.
+        /// </summary>
+        public static void Written(JObject request, string action, string user)
+        {
+            if (request == null || !IsHours(request["RequestType"], out var nonProject)) return;
+            var overview = S.Get("PSAHourWeekOverview");
+            int status = (int?)request["Status"] ?? 0;
+            double planned = (double?)request["DurationInHour"] ?? 0, realized = (double?)request["DurationInHourRealized"] ?? 0;
+            var project = S.Rows(S.Get("Project"), user).FirstOrDefault(p => (string)p["ProjectNumber"] == (string)request["ProjectNumber"]);
+            var account = S.Rows(S.Get("Account"), user).FirstOrDefault(a => Query.Compare((string)a["ID"], (string)request["AccountID"]) == 0);
+            S.Insert(overview, new JObject
+            {
+                ["RequestID"] = request["ID"], ["RequestNumber"] = request["RequestNumber"], ["RequestType"] = request["RequestType"],
+                ["RequestTypeDesc"] = request["RequestTypeDescription"], ["Description"] = request["Description"],
+                ["StartDate"] = request["StartDate"], ["EndDate"] = request["EndDate"] ?? request["StartDate"],
+                ["Duration"] = nonProject ? planned : realized, ["Status"] = status == 2 ? 1 : status == 3 ? 2 : 0, ["Section"] = nonProject ? 1 : 0,
+                ["ProjectID"] = request["ProjectNumber"], ["ProjectId"] = request["ProjectNumber"], ["ProjectName"] = project?["Description"] ?? request["ProjectDescription"],
+                ["AccountID"] = request["AccountID"], ["AccountName"] = account?["AccountName"] ?? request["AccountName"],
+                ["PlannedHours"] = planned, ["RealizedHours"] = realized, ["RemainingHours"] = Math.Max(planned - realized, 0),
+                ["ResourceID"] = request["PersonID"]
+            });
+            if (action != "Process" || nonProject) return;
+            var day = ((DateTime?)request["StartDateRealized"] ?? (DateTime?)request["StartDate"])?.Date;
+            var schedules = S.Get("PSAScheduleHours");
+            var schedule = S.Rows(schedules, user).FirstOrDefault(r => (string)r["ResourceID"] == (string)request["PersonID"] && ((DateTime)r["StartDate"]).Date == day);
+            if (schedule != null)
+                S.Merge(schedules, Store.KeyOf(schedules, schedule), new JObject { ["TotalRealized"] = ((double?)schedule["TotalRealized"] ?? 0) + realized });
+        }
+
+        /// <summary>A deleted request leaves the week overview.</summary>
+        public static void Deleted(string id) => S.Delete(S.Get("PSAHourWeekOverview"), id);
+    }
+}
