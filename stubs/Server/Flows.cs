@@ -233,7 +233,7 @@ namespace Server
                     case "Process": changes["Status"] = 2; changes["CurrentActorID"] = null; break;
                 }
                 // An hour planning goes to its writer, who realizes its hours next (Process), as the hour entries' repository takes it.
-                if (name == "Submit" && Hours.IsHours(probe[kind.TypeField], out var nonProject) && !nonProject) { changes["Status"] = 1; changes["CurrentActorID"] = me["ResID"]; }
+                if (name == "Submit" && Hours.IsHours(probe[kind.TypeField])) { changes["Status"] = 1; changes["CurrentActorID"] = me["ResID"]; }
                 if (changes["Status"] != null) changes["StatusDescription"] = Status[(int)changes["Status"]];
                 // An absence's hours are the server's: its working days, taken off (negative).
                 var start = changes["StartDate"] ?? row?["StartDate"];

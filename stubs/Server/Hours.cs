@@ -12,12 +12,8 @@ namespace Server
 
         static JToken Setting(string name) => S.Rows(S.Get("Settings"), null).FirstOrDefault(r => (string)r["SettingName"] == name)?["SettingValue1"]?["results"];
 
-        /// <summary>The request types the hour views show: the hour planning type (project hours) and the non-project types.</summary>
-        public static bool IsHours(JToken type, out bool nonProject)
-        {
-            nonProject = Setting("NonProjectHoursRequestTypes")?.Any(t => (string)t == (string)type) == true;
-            return nonProject || (string)Setting("HourPlanningRequestType")?.FirstOrDefault() == (string)type;
-        }
+        /// <summary>Project hours: requests of the hour planning type, which the hour views show.</summary>
+        public static bool IsHours(JToken type) => (string)Setting("HourPlanningRequestType")?.FirstOrDefault() == (string)type;
 
         /// <summary>
         /// The request's row in the week overview, written after each action on it: its planned and realized hours,
@@ -25,7 +21,7 @@ namespace Server
         /// </summary>
         public static void Written(JObject request, string action, string user)
         {
-            if (request == null || !IsHours(request["RequestType"], out var nonProject)) return;
+            if (request == null || !IsHours(request["RequestType"])) return;
             var overview = S.Get("PSAHourWeekOverview");
             int status = (int?)request["Status"] ?? 0;
             double planned = (double?)request["DurationInHour"] ?? 0, realized = (double?)request["DurationInHourRealized"] ?? 0;
@@ -36,13 +32,13 @@ namespace Server
                 ["RequestID"] = request["ID"], ["RequestNumber"] = request["RequestNumber"], ["RequestType"] = request["RequestType"],
                 ["RequestTypeDesc"] = request["RequestTypeDescription"], ["Description"] = request["Description"],
                 ["StartDate"] = request["StartDate"], ["EndDate"] = request["EndDate"] ?? request["StartDate"],
-                ["Duration"] = nonProject ? planned : realized, ["Status"] = status == 2 ? 1 : status == 3 ? 2 : 0, ["Section"] = nonProject ? 1 : 0,
+                ["Duration"] = realized, ["Status"] = status == 2 ? 1 : status == 3 ? 2 : 0, ["Section"] = 0,
                 ["ProjectID"] = request["ProjectNumber"], ["ProjectId"] = request["ProjectNumber"], ["ProjectName"] = project?["Description"] ?? request["ProjectDescription"],
                 ["AccountID"] = request["AccountID"], ["AccountName"] = account?["AccountName"] ?? request["AccountName"],
                 ["PlannedHours"] = planned, ["RealizedHours"] = realized, ["RemainingHours"] = Math.Max(planned - realized, 0),
                 ["ResourceID"] = request["PersonID"]
             });
-            if (action != "Process" || nonProject) return;
+            if (action != "Process") return;
             var day = ((DateTime?)request["StartDateRealized"] ?? (DateTime?)request["StartDate"])?.Date;
             var schedules = S.Get("PSAScheduleHours");
             var schedule = S.Rows(schedules, user).FirstOrDefault(r => (string)r["ResourceID"] == (string)request["PersonID"] && ((DateTime)r["StartDate"]).Date == day);
