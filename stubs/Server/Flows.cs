@@ -116,7 +116,7 @@ namespace Server
                         ["Created"] = Text(row["CreatedDate"]), ["Creator"] = row["Creator"] ?? me["ResID"], ["CreatorName"] = row["CreatorName"] ?? me["FullName"],
                         ["Modified"] = Text(row["ModifiedDate"]), ["Modifier"] = row["Modifier"] ?? me["ResID"], ["ModifierName"] = row["ModifierName"] ?? me["FullName"],
                         ["DocumentAttachmentCount"] = attachments.Count, ["Status"] = status, ["StatusDescription"] = row["StatusDescription"] ?? (status == 100 ? "Archived" : "Active"),
-                        ["UseApproval"] = false, ["UseCheckOut"] = false, ["UseAttachments"] = true, ["VersionType"] = "", ["CheckedOut"] = "", ["CheckedOutBy"] = 0
+                        ["UseApproval"] = false, ["UseCheckOut"] = false, ["UseAttachments"] = true, ["VersionType"] = "N", ["CheckedOut"] = "", ["CheckedOutBy"] = 0
                     };
                     form["Attachments"] = new JObject { ["results"] = new JArray(attachments.Select(a => new JObject
                     {
@@ -181,7 +181,7 @@ namespace Server
                 ["RoleActors"] = new JObject { ["results"] = new JArray() }, ["PersonRemarked"] = new JObject { ["results"] = new JArray() },
                 ["RejectedBy"] = status == 3 && name == "Approve" ? Actor(row["LastActorID"], Text(row["ModifiedDate"])) : null, ["RejectedOn"] = ""
             };
-            var manager = people.FirstOrDefault(p => (string)p["ID"] == (string)row["PersonID"])?["ManagerId"] ?? JValue.CreateNull();
+            var manager = people.FirstOrDefault(p => (string)p["ID"] == (string)row["PersonID"])?["ManagerID"] ?? JValue.CreateNull();
             return new JObject
             {
                 ["Current"] = status == 0 || status == 3 ? "Approve" : status == 1 ? "Process" : status == 4 ? "Request" : "Realized",
@@ -222,7 +222,7 @@ namespace Server
             changes["LastActorID"] = me["ResID"];
             if (kind.Set == "Request")
             {
-                var manager = (int?)S.Rows(Set("Resource"), user).FirstOrDefault(r => (int)r["ID"] == (int)me["ResID"])?["ManagerId"];
+                var manager = (int?)S.Rows(Set("Resource"), user).FirstOrDefault(r => (int)r["ID"] == (int)me["ResID"])?["ManagerID"];
                 switch (name)
                 {
                     case "Submit": changes["Status"] = 0; changes["CurrentActorID"] = manager ?? (int)me["ResID"]; break;
@@ -265,9 +265,10 @@ namespace Server
                 {
                     changes["AttachmentCount"] = 0;
                     changes["IsEmail"] = false;
+                    changes["DocumentType"] = changes["Type"];
                 }
                 if (kind.Set == "Document")
-                    changes["TypeName"] = S.Rows(Set("DocumentTypeList"), user).FirstOrDefault(r => (string)r["DocumentType"] == (string)changes["Type"])?["DocumentTypeDescription"];
+                    changes["TypeName"] = changes["DocumentTypeDescription"] = S.Rows(Set("DocumentTypeList"), user).FirstOrDefault(r => (string)r["DocumentType"] == (string)changes["Type"])?["DocumentTypeDescription"];
                 row = S.Insert(set, changes);
                 id = Store.KeyOf(set, row);
             }

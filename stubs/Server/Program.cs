@@ -153,7 +153,8 @@ namespace Server
                     return;
                 }
                 var rows = store.Rows(set, user);
-                var result = Query.Apply(set, rows, Option);
+                // A set's "orderby" is its order when the app asks for none (a recent list: the latest first).
+                var result = Query.Apply(set, rows, o => Option(o) ?? (o == "$orderby" ? (string)set.Options?["orderby"] : null));
                 if (count)
                 {
                     ctx.Response.ContentType = "text/plain";
@@ -206,6 +207,15 @@ namespace Server
                 var blob = Actions.Blob((string)row["MessageID"]);
                 if (blob.Length > 0) row["Content"] = Convert.ToBase64String(blob);
             }
+            // A document saved whole (a note) is stamped; a new one is also created now.
+            if (set.Name == "Document")
+            {
+                row["ModifiedDate"] = DateTime.Now;
+                if (string.IsNullOrEmpty((string)row["ID"]) || (string)row["ID"] == Guid.Empty.ToString()) row["CreatedDate"] = DateTime.Now;
+            }
+            // A contact's full name is built from its parts.
+            var name = string.Join(" ", new[] { "FirstName", "MiddleName", "LastName" }.Select(f => (string)row[f]).Where(p => !string.IsNullOrWhiteSpace(p)));
+            if (set.Name == "ContactPerson" && name != "") row["FullName"] = name;
         }
 
         public static Task Json(HttpContext ctx, int status, JToken json)

@@ -1269,6 +1269,12 @@ namespace TorveDor.Document.ViewModels
 				RedrawStatus();
 				Source = new UrlWebViewSource { Url = _documentRepository.GetDocumentUrl(Parameter) };
 				SetDocumentFields(_currentDocument);
+				// An edit may have changed the subject shown above the segments.
+				if (_titleField != null)
+				{
+					TitleCell = new ValueCellModel(_titleField);
+					TitleLabel = _titleField.RawValue?.ToString();
+				}
 			}
 		}
 

@@ -5,11 +5,12 @@ using Xamarin.Forms.Xaml;
 
 namespace TorveDor.Document.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DocumentCardView : ContentView
     {
         private sealed partial class AttachmentTemplate
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds the visual tree for one attachment card each time the template is
             /// instantiated.

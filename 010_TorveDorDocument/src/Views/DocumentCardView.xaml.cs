@@ -10,6 +10,7 @@ namespace TorveDor.Document.Views
         public DocumentCardView()
         {
             InitializeComponent();
+            attachmentsList.ItemTemplate = new DataTemplate(new AttachmentTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
         }
 
         protected override void OnBindingContextChanged()

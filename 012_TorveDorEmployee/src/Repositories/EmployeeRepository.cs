@@ -223,10 +223,12 @@ namespace TorveDor.Employee.Repositories
                 Filters = new List<IFilter>
                 {
                     new StringFilter("Status", "A"),
-                    new StringFilter("and", "ResourceType", "E"),
+                    new OpenBracketFilter("and"),
+                    new StringFilter("ResourceType", "E"),
                     new StringFilter("or", "ResourceType", "C"),
                     new StringFilter("or", "ResourceType", "T"),
                     new StringFilter("or", "ResourceType", "S"),
+                    new CloseBracketFilter(),
                     new BoolFilter("and", $"substringof('{query}', FullName)", true)
                 }
             };

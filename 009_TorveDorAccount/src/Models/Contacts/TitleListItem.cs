@@ -7,5 +7,10 @@ namespace TorveDor.Account.Models.Contacts
     {
         public string TitleCode { get; set; }
         public string Description { get; set; }
+
+        /// <summary>
+        /// The text shown where the item itself is bound (the edit screen's page title).
+        /// </summary>
+        public override string ToString() => Description;
     }
 }
