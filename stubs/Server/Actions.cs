@@ -279,11 +279,11 @@ namespace Server
             var accounts = Jobs(input, user).Select(j => (string)j["AccountID"])
                 .Concat(S.Rows(Set("CSSSSurveyRequests"), user).Where(r => ids.Contains((string)r["SurveyHeaderID"])).Select(r => (string)r["AccountID"])).ToList();
             var contacts = S.Rows(Set("ContactPerson"), user)
-                .Where(c => accounts.Any(a => Query.Compare(a, (string)c["AccountID"]) == 0) && !string.IsNullOrEmpty((string)c["Email"])).ToList();
+                .Where(c => accounts.Any(a => Query.Compare(a, (string)c["AccountID"]) == 0) && !string.IsNullOrEmpty((string)c["EmailAddress"])).ToList();
             return new JObject
             {
                 ["FullNames"] = Results(contacts.Select(c => c["FullName"])),
-                ["EmailAddresses"] = Results(contacts.Select(c => c["Email"]))
+                ["EmailAddresses"] = Results(contacts.Select(c => c["EmailAddress"]))
             };
         }
 
