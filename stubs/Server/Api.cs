@@ -64,9 +64,11 @@ namespace Server
                     var roomId = (string)line["Room"]?["Id"];
                     var chat = Rows("ChatRoom").FirstOrDefault(r => Same(r["ID"], roomId)) ?? throw new ServerError(404, "No chat room " + roomId + ".");
                     var now = DateTime.Now;
-                    S.Insert(Set("ChatMessage"), new JObject { ["RoomId"] = chat["ID"], ["CreatorSid"] = At(3), ["CreatedDate"] = now, ["Text"] = line["Text"], ["Status"] = 0 });
+                    S.Insert(Set("ChatMessage"), new JObject { ["RoomId"] = chat["ID"], ["CreatorSid"] = At(3), ["CreatedDate"] = now, ["Text"] = line["Text"], ["Status"] = 0, ["AttachedObject"] = line["AttachedObject"] });
                     S.Merge(Set("ChatRoom"), (string)chat["ID"], new JObject { ["LastPostedChat"] = now });
                     line["CreatedDate"] = now;
+                    // The app sends the attachment as an object and reads it back as its JSON text.
+                    if (line["AttachedObject"] is JObject sent) line["AttachedObject"] = sent.ToString(Newtonsoft.Json.Formatting.None);
                     result = line;
                     break;
                 // ---- files
@@ -155,7 +157,7 @@ namespace Server
                     var post = Rows("SocialPost").FirstOrDefault(f => Same(f["ID"], At(2)));
                     if (post == null || !Same(post["Sid"], sid)) throw new ServerError(403, "Only the writer can delete a post.");
                     S.Delete(Set("SocialPost"), (string)post["ID"]);
-                    result = "OK";
+                    result = "";
                     break;
                 case "exs/feed":
                     if (At(2) == "dismiss")
@@ -185,7 +187,7 @@ namespace Server
                     var own = Comments(At(2)).FirstOrDefault(c => Same(c["ID"], At(3)));
                     if (own == null || !Same(own["Sid"], sid)) throw new ServerError(403, "Only the writer can delete a comment.");
                     S.Delete(Set("SocialComment"), (string)own["ID"]);
-                    result = "OK";
+                    result = "";
                     break;
                 case "likepost/add":
                     if (!Likes(At(2)).Any(l => Same(l["Sid"], sid)))
@@ -263,8 +265,9 @@ namespace Server
             ["CreatedDate"] = m["CreatedDate"],
             ["Text"] = m["Text"],
             ["Status"] = m["Status"],
-            ["AttachmentData"] = new JArray(),
-            ["ImageAttachmentData"] = new JArray()
+            ["EntityInfo"] = Attached(m["AttachedObject"], null, out var files, out var images),
+            ["AttachmentData"] = files,
+            ["ImageAttachmentData"] = images
         };
 
         /// <summary>Stores the files of a multipart upload as attachments; gives their IDs.</summary>
@@ -402,7 +405,7 @@ namespace Server
                 ["DateFormatted"] = ((DateTime)f["CreatedDate"]).ToString("d MMM yyyy HH:mm", CultureInfo.InvariantCulture),
                 ["CreatedDateFormatted"] = ((DateTime)f["CreatedDate"]).ToString("d MMM yyyy HH:mm", CultureInfo.InvariantCulture),
                 ["CommentsCount"] = Comments(id).Count,
-                ["Comments"] = new JArray(Comments(id).TakeLast(2).Select(c => Comment(c, sid))),
+                ["Comments"] = new JArray(Comments(id).Select(c => Comment(c, sid))),
                 ["Likes"] = new JArray(),
                 ["LikeInfo"] = LikeInfo(id, sid),
                 ["CanDelete"] = Same(f["Sid"], sid),
@@ -411,8 +414,9 @@ namespace Server
                 ["CanLike"] = true,
                 ["CanShare"] = true,
                 ["Labels"] = new JArray(),
-                ["AttachmentData"] = new JArray(),
-                ["ImageAttachmentData"] = new JArray()
+                ["EntityInfo"] = Attached(f["AttachedObject"], f, out var files, out var images, sid),
+                ["AttachmentData"] = files,
+                ["ImageAttachmentData"] = images
             };
             var poll = Rows("SocialPoll").FirstOrDefault(r => Same(r["PostID"], id));
             if (poll != null)
@@ -427,7 +431,9 @@ namespace Server
                     ["IsPollCreator"] = Same(f["Sid"], sid)
                 } };
             }
-            if (f["GroupID"] != null && f["GroupID"].Type != JTokenType.Null)
+            if (post["EntityInfo"].Type == JTokenType.Null) post.Remove("EntityInfo");
+            // The app reads a post's group info or its entity info, not both: what the post carries wins.
+            if (f["GroupID"] != null && f["GroupID"].Type != JTokenType.Null && post["EntityInfo"] == null)
             {
                 var g = Rows("SocialGroup").FirstOrDefault(r => Same(r["ID"], (string)f["GroupID"]));
                 if (g != null) post["GroupInfo"] = GroupInfo(g);
@@ -447,7 +453,9 @@ namespace Server
                 ["CreatorName"] = creator["Name"],
                 ["CreatorLink"] = creator["RefLink"],
                 ["ImageSource"] = creator["ImageSource"],
-                ["CreatedDate"] = ((DateTime)c["CreatedDate"]).ToString("s"),
+                // The app shows a comment's date as it comes.
+                ["CreatedDate"] = ((DateTime)c["CreatedDate"]).ToString("d MMM yyyy HH:mm", CultureInfo.InvariantCulture),
+                ["ParentComment"] = Rows("SocialComment").Where(p => Same(p["ID"], (string)c["ParentCommentID"])).Select(p => Comment(p, sid)).FirstOrDefault(),
                 ["CanDelete"] = Same(c["Sid"], sid),
                 ["LikeInfo"] = LikeInfo((string)c["ID"], sid)
             };
@@ -471,8 +479,81 @@ namespace Server
                 ["Text"] = input["Text"],
                 ["GroupID"] = group != null ? (JToken)group : JValue.CreateNull(),
                 ["SharedTo"] = new JArray(shared.Where(s => s != group)),
+                ["AttachedObject"] = input["AttachedObject"],
                 ["CreatedDate"] = DateTime.Now
             });
+        }
+
+        /// <summary>
+        /// What a post or chat line carries, from the AttachedObject the app sends (a reshared Feed, an
+        /// Attachment of uploaded files, one record, or Multiple of these as JSON texts) and a post's
+        /// project, in the form the app reads: the entity info's lists (null when none), files and images.
+        /// </summary>
+        static JToken Attached(JToken attached, JObject post, out JArray files, out JArray images, string sid = null)
+        {
+            var info = new JObject();
+            var fileList = new JArray();
+            var imageList = new JArray();
+            void Add(string list, JObject item) => ((JArray)(info[list] ??= new JArray())).Add(item);
+            void Read(JToken token)
+            {
+                if (token is JValue text && text.Type == JTokenType.String) token = JToken.Parse((string)text);
+                if (!(token is JObject a)) return;
+                var value = ((string)a["Value"])?.Trim('{', '}');
+                var title = (string)a["Properties"]?["EntityTitle"];
+                var link = "?ID=" + value;
+                switch ((string)a["Type"])
+                {
+                    case "Multiple":
+                        foreach (var part in ((JObject)a["Properties"]).Properties()) Read(part.Value);
+                        break;
+                    case "Feed":
+                        var original = Rows("SocialPost").FirstOrDefault(r => Same(r["ID"], value));
+                        if (original != null) info["FeedInfo"] = Post(original, sid);
+                        break;
+                    case "Attachment":
+                        foreach (var part in ((JObject)a["Properties"]).Properties())
+                        {
+                            var id = part.Name.Trim('{', '}');
+                            var row = Rows("DocumentAttachment").FirstOrDefault(r => Same(r["ID"], id));
+                            var name = (string)row?["AttachmentFileName"] ?? (string)part.Value;
+                            var url = "DocBinBlob.aspx?AttID=" + id;
+                            if (new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".heic" }.Contains(Path.GetExtension(name ?? "").ToLowerInvariant()))
+                                imageList.Add(new JObject { ["attachmentID"] = id, ["attachmentFileName"] = name, ["src"] = url, ["thumbNail"] = url, ["imageURL"] = url });
+                            else
+                                fileList.Add(new JObject { ["attachmentID"] = id, ["attachmentFileName"] = name, ["attachmentFileFullName"] = name, ["attachmentURL"] = url,
+                                    ["attachmentSize"] = ((((string)row?["Content"])?.Length ?? 0) * 3 / 4 / 1024 + 1) + " KB" });
+                        }
+                        break;
+                    case "Account":
+                        Add("ActInfo", new JObject { ["EntityValue"] = value, ["AccTitle"] = title, ["AccLink"] = "AccountCard.aspx" + link, ["AccType"] = "" });
+                        break;
+                    case "Document":
+                        Add("DocInfo", new JObject { ["EntityValue"] = value, ["DocTitle"] = title, ["DocLink"] = "DocView.aspx" + link, ["DocText"] = "" });
+                        break;
+                    case "Item":
+                        Add("ItemInfo", new JObject { ["EntityValue"] = value, ["ItemTitle"] = title, ["ItemLink"] = "ItemCard.aspx" + link, ["ItemStatus"] = "" });
+                        break;
+                    case "Project":
+                        var project = Rows("Project").FirstOrDefault(r => (string)r["ProjectNumber"] == value);
+                        Add("ProjectInfo", new JObject { ["EntityValue"] = value, ["ProjectTitle"] = title ?? (string)project?["Description"] + " - " + value, ["ProjectLink"] = "ProjectCard.aspx" + link,
+                            ["ProjectManager"] = project?["ProjectManagerName"], ["ProjectStatus"] = project?["StatusDescription"] });
+                        break;
+                    case "Person":
+                        Add("PersonInfo", new JObject { ["EntityValue"] = value, ["PersonTitle"] = title, ["PersonLink"] = "Person.aspx" + link, ["PersonImgSrc"] = "SysImage.aspx?Table=humres&ID=" + value, ["PersonJobTitle"] = "" });
+                        break;
+                    case "Request":
+                        Add("RequestInfo", new JObject { ["EntityValue"] = value, ["RequestTitle"] = title, ["RequestLink"] = "Request.aspx" + link, ["RequestStatusCaption"] = "" });
+                        break;
+                }
+            }
+            Read(attached);
+            // A post linked to a project (entity type 1) carries that project.
+            if ((int?)post?["EntityType"] == 1 && !string.IsNullOrEmpty((string)post["EntityKey"]))
+                Read(new JObject { ["Type"] = "Project", ["Value"] = post["EntityKey"] });
+            files = fileList;
+            images = imageList;
+            return info.HasValues ? info : JValue.CreateNull();
         }
 
         /// <summary>Votes are the chosen option numbers, joined by commas; a user votes once.</summary>

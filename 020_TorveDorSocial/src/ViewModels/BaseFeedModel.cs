@@ -251,13 +251,14 @@ namespace TorveDor.Social.ViewModels
         }
 
         /// <summary>
-        /// Only deletions are handled. A deletion error shows a message and leaves the feed
+        /// Deleted and hidden posts are handled. An error shows a message and leaves the feed
         /// unchanged. On success the matching cell is removed locally, with no reload.
         /// </summary>
         private async void PostOptionsOverlay_ActionCompleted(object sender, Controls.PostOptionResult result)
         {
             switch (result.Action)
             {
+                case PostOptionsOverlay.PostAction.Dismissed:
                 case PostOptionsOverlay.PostAction.PostDeleted:
 
                     if (!string.IsNullOrWhiteSpace(result.Error))
