@@ -487,7 +487,8 @@ namespace Server
         /// <summary>
         /// What a post or chat line carries, from the AttachedObject the app sends (a reshared Feed, an
         /// Attachment of uploaded files, one record, or Multiple of these as JSON texts) and a post's
-        /// project, in the form the app reads: the entity info's lists (null when none), files and images.
+        /// project, in the form the app reads: the entity info (null when nothing is carried; a post's
+        /// files and images are read only under one), the files and the images.
         /// </summary>
         static JToken Attached(JToken attached, JObject post, out JArray files, out JArray images, string sid = null)
         {
@@ -553,7 +554,7 @@ namespace Server
                 Read(new JObject { ["Type"] = "Project", ["Value"] = post["EntityKey"] });
             files = fileList;
             images = imageList;
-            return info.HasValues ? info : JValue.CreateNull();
+            return info.HasValues || fileList.HasValues || imageList.HasValues ? info : JValue.CreateNull();
         }
 
         /// <summary>Votes are the chosen option numbers, joined by commas; a user votes once.</summary>

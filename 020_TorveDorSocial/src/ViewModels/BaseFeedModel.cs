@@ -102,9 +102,13 @@ namespace TorveDor.Social.ViewModels
                 _needsRefresh = true;
             });
 
+            // A new post sent from a composer this feed did not open (a file shared into the app)
+            // reloads the feed when that popup closes too, as the feed's own composers do.
             MessagingCenter.Subscribe<BasePopupViewModel>(this, "FeedRefresh", (sender) =>
             {
                     _needsRefresh = true;
+                    if (sender is NewSocialPostMainViewModel composer && composer != _newPostView)
+                        composer.PopupClosed += NewMode_PopupClosed;
             });
 
             // A voted poll replaces its cell at the same index with a new cell built from the
