@@ -39,6 +39,8 @@ namespace Server
                     else
                     {
                         var before = Time(At(3));
+                        // The app cuts its first page's cursor (now) to the whole second: one of the last seconds means now.
+                        if (before > DateTime.UtcNow.AddSeconds(-2)) before = DateTime.MaxValue;
                         int count = int.TryParse(At(4), out var n) ? n : 20;
                         result = new JArray(Rows("ChatMessage").Where(m => Same(m["RoomId"], At(2)) && (DateTime)m["CreatedDate"] < before)
                             .OrderByDescending(m => (DateTime)m["CreatedDate"]).Take(count).Select(Message));
@@ -484,6 +486,17 @@ namespace Server
             });
         }
 
+        /// <summary>The records a post or chat line links: the app's list and field prefix, the set, key, title and text.</summary>
+        static readonly Dictionary<string, (string List, string Prefix, string Set, string Key, string Title, string TextField, string Text, string Page)> Records = new()
+        {
+            ["Account"] = ("ActInfo", "Acc", "Account", "ID", "AccountName", "CustomerTypeDescription", "AccType", "AccountCard.aspx"),
+            ["Document"] = ("DocInfo", "Doc", "Document", "ID", "Subject", "Body", "DocText", "DocView.aspx"),
+            ["Item"] = ("ItemInfo", "Item", "Item", "ItemCode", "Description", "ItemStatus", "ItemStatus", "ItemCard.aspx"),
+            ["Project"] = ("ProjectInfo", "Project", "Project", "ProjectNumber", "Description", "ProjectManagerName", "ProjectManager", "ProjectCard.aspx"),
+            ["Person"] = ("PersonInfo", "Person", "Resource", "ID", "FullName", "JobTitleDescription", "PersonJobTitle", "Person.aspx"),
+            ["Request"] = ("RequestInfo", "Request", "Request", "ID", "Description", "RequestTypeDescription", "RequestStatusCaption", "Request.aspx")
+        };
+
         /// <summary>
         /// What a post or chat line carries, from the AttachedObject the app sends (a reshared Feed, an
         /// Attachment of uploaded files, one record, or Multiple of these as JSON texts) and a post's
@@ -526,25 +539,15 @@ namespace Server
                                     ["attachmentSize"] = ((((string)row?["Content"])?.Length ?? 0) * 3 / 4 / 1024 + 1) + " KB" });
                         }
                         break;
-                    case "Account":
-                        Add("ActInfo", new JObject { ["EntityValue"] = value, ["AccTitle"] = title, ["AccLink"] = "AccountCard.aspx" + link, ["AccType"] = "" });
-                        break;
-                    case "Document":
-                        Add("DocInfo", new JObject { ["EntityValue"] = value, ["DocTitle"] = title, ["DocLink"] = "DocView.aspx" + link, ["DocText"] = "" });
-                        break;
-                    case "Item":
-                        Add("ItemInfo", new JObject { ["EntityValue"] = value, ["ItemTitle"] = title, ["ItemLink"] = "ItemCard.aspx" + link, ["ItemStatus"] = "" });
-                        break;
-                    case "Project":
-                        var project = Rows("Project").FirstOrDefault(r => (string)r["ProjectNumber"] == value);
-                        Add("ProjectInfo", new JObject { ["EntityValue"] = value, ["ProjectTitle"] = title ?? (string)project?["Description"] + " - " + value, ["ProjectLink"] = "ProjectCard.aspx" + link,
-                            ["ProjectManager"] = project?["ProjectManagerName"], ["ProjectStatus"] = project?["StatusDescription"] });
-                        break;
-                    case "Person":
-                        Add("PersonInfo", new JObject { ["EntityValue"] = value, ["PersonTitle"] = title, ["PersonLink"] = "Person.aspx" + link, ["PersonImgSrc"] = "SysImage.aspx?Table=humres&ID=" + value, ["PersonJobTitle"] = "" });
-                        break;
-                    case "Request":
-                        Add("RequestInfo", new JObject { ["EntityValue"] = value, ["RequestTitle"] = title, ["RequestLink"] = "Request.aspx" + link, ["RequestStatusCaption"] = "" });
+                    default:
+                        // One record, titled and described from where the server keeps it.
+                        if (!Records.TryGetValue((string)a["Type"] ?? "", out var kind)) break;
+                        var record = Rows(kind.Set).FirstOrDefault(r => Same(r[kind.Key], value));
+                        Add(kind.List, new JObject
+                        {
+                            ["EntityValue"] = value, [kind.Prefix + "Title"] = (string)record?[kind.Title] ?? title, [kind.Prefix + "Link"] = kind.Page + link,
+                            [kind.Text] = record?[kind.TextField], [kind.Prefix + "ImgSrc"] = kind.Set == "Resource" ? "SysImage.aspx?Table=humres&ID=" + value : null
+                        });
                         break;
                 }
             }
