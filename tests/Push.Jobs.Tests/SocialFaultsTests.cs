@@ -106,16 +106,23 @@ namespace Push.Jobs.Tests
             }
         }
 
+        /// <summary>A post hidden on the timeline or on its card leaves the timeline (the card closes).</summary>
         [Fact]
         public void AHiddenPostLeavesTheTimeline()
         {
             Post(Maria, "Who has the van keys?");
+            Post(Maria, "Lunch is on the house");
             using (var phone = LogIn())
             {
                 phone.Send("tap " + After(phone.Screen(), "Who has the van keys?", "(TimeLineCellView_btnOptions)"));
                 var timeline = Choose(phone, "tap: Hide");
                 Assert.DoesNotContain("Who has the van keys?", timeline);
+
+                Tap(phone, "tap: Lunch is on the house");
+                Tap(phone, "(PostCardCell_btnOptions)");
+                timeline = Choose(phone, "tap: Hide");
                 Assert.Contains("label: Timeline", timeline);
+                Assert.DoesNotContain("Lunch is on the house", timeline);
             }
         }
 

@@ -482,9 +482,9 @@ namespace TorveDor.Social.ViewModels
                     MessagingCenter.Send(Post, "UpdateCommentInFeed");
                     MessagingCenter.Send(this, "UpdateCommentsInPostCard");
                 }
-                else if (result.Action == PostOptionsOverlay.PostAction.PostDeleted)
+                else if (result.Action == PostOptionsOverlay.PostAction.PostDeleted || result.Action == PostOptionsOverlay.PostAction.Dismissed)
                 {
-                    // Deleting and translating both remove the post from the feed and close the
+                    // Deleting, hiding and translating remove the post from the feed and close the
                     // card. This uses Post.Identifier, so Post must be set when an option
                     // completes.
                     MessagingCenter.Send(Post.Identifier, "RemovePostFromFeed");
