@@ -39,6 +39,8 @@ namespace Server
                     else
                     {
                         var before = Time(At(3));
+                        // The app cuts its first page's cursor (now) to the whole second: one of the last seconds means now.
+                        if (before > DateTime.UtcNow.AddSeconds(-2)) before = DateTime.MaxValue;
                         int count = int.TryParse(At(4), out var n) ? n : 20;
                         result = new JArray(Rows("ChatMessage").Where(m => Same(m["RoomId"], At(2)) && (DateTime)m["CreatedDate"] < before)
                             .OrderByDescending(m => (DateTime)m["CreatedDate"]).Take(count).Select(Message));
@@ -64,9 +66,11 @@ namespace Server
                     var roomId = (string)line["Room"]?["Id"];
                     var chat = Rows("ChatRoom").FirstOrDefault(r => Same(r["ID"], roomId)) ?? throw new ServerError(404, "No chat room " + roomId + ".");
                     var now = DateTime.Now;
-                    S.Insert(Set("ChatMessage"), new JObject { ["RoomId"] = chat["ID"], ["CreatorSid"] = At(3), ["CreatedDate"] = now, ["Text"] = line["Text"], ["Status"] = 0 });
+                    S.Insert(Set("ChatMessage"), new JObject { ["RoomId"] = chat["ID"], ["CreatorSid"] = At(3), ["CreatedDate"] = now, ["Text"] = line["Text"], ["Status"] = 0, ["AttachedObject"] = line["AttachedObject"] });
                     S.Merge(Set("ChatRoom"), (string)chat["ID"], new JObject { ["LastPostedChat"] = now });
                     line["CreatedDate"] = now;
+                    // The app sends the attachment as an object and reads it back as its JSON text.
+                    if (line["AttachedObject"] is JObject sent) line["AttachedObject"] = sent.ToString(Newtonsoft.Json.Formatting.None);
                     result = line;
                     break;
                 // ---- files
@@ -155,7 +159,7 @@ namespace Server
                     var post = Rows("SocialPost").FirstOrDefault(f => Same(f["ID"], At(2)));
                     if (post == null || !Same(post["Sid"], sid)) throw new ServerError(403, "Only the writer can delete a post.");
                     S.Delete(Set("SocialPost"), (string)post["ID"]);
-                    result = "OK";
+                    result = "";
                     break;
                 case "exs/feed":
                     if (At(2) == "dismiss")
@@ -185,7 +189,7 @@ namespace Server
                     var own = Comments(At(2)).FirstOrDefault(c => Same(c["ID"], At(3)));
                     if (own == null || !Same(own["Sid"], sid)) throw new ServerError(403, "Only the writer can delete a comment.");
                     S.Delete(Set("SocialComment"), (string)own["ID"]);
-                    result = "OK";
+                    result = "";
                     break;
                 case "likepost/add":
                     if (!Likes(At(2)).Any(l => Same(l["Sid"], sid)))
@@ -263,8 +267,9 @@ namespace Server
             ["CreatedDate"] = m["CreatedDate"],
             ["Text"] = m["Text"],
             ["Status"] = m["Status"],
-            ["AttachmentData"] = new JArray(),
-            ["ImageAttachmentData"] = new JArray()
+            ["EntityInfo"] = Attached(m["AttachedObject"], null, out var files, out var images),
+            ["AttachmentData"] = files,
+            ["ImageAttachmentData"] = images
         };
 
         /// <summary>Stores the files of a multipart upload as attachments; gives their IDs.</summary>
@@ -402,7 +407,7 @@ namespace Server
                 ["DateFormatted"] = ((DateTime)f["CreatedDate"]).ToString("d MMM yyyy HH:mm", CultureInfo.InvariantCulture),
                 ["CreatedDateFormatted"] = ((DateTime)f["CreatedDate"]).ToString("d MMM yyyy HH:mm", CultureInfo.InvariantCulture),
                 ["CommentsCount"] = Comments(id).Count,
-                ["Comments"] = new JArray(Comments(id).TakeLast(2).Select(c => Comment(c, sid))),
+                ["Comments"] = new JArray(Comments(id).Select(c => Comment(c, sid))),
                 ["Likes"] = new JArray(),
                 ["LikeInfo"] = LikeInfo(id, sid),
                 ["CanDelete"] = Same(f["Sid"], sid),
@@ -411,8 +416,9 @@ namespace Server
                 ["CanLike"] = true,
                 ["CanShare"] = true,
                 ["Labels"] = new JArray(),
-                ["AttachmentData"] = new JArray(),
-                ["ImageAttachmentData"] = new JArray()
+                ["EntityInfo"] = Attached(f["AttachedObject"], f, out var files, out var images, sid),
+                ["AttachmentData"] = files,
+                ["ImageAttachmentData"] = images
             };
             var poll = Rows("SocialPoll").FirstOrDefault(r => Same(r["PostID"], id));
             if (poll != null)
@@ -427,7 +433,9 @@ namespace Server
                     ["IsPollCreator"] = Same(f["Sid"], sid)
                 } };
             }
-            if (f["GroupID"] != null && f["GroupID"].Type != JTokenType.Null)
+            if (post["EntityInfo"].Type == JTokenType.Null) post.Remove("EntityInfo");
+            // The app reads a post's group info or its entity info, not both: what the post carries wins.
+            if (f["GroupID"] != null && f["GroupID"].Type != JTokenType.Null && post["EntityInfo"] == null)
             {
                 var g = Rows("SocialGroup").FirstOrDefault(r => Same(r["ID"], (string)f["GroupID"]));
                 if (g != null) post["GroupInfo"] = GroupInfo(g);
@@ -447,7 +455,9 @@ namespace Server
                 ["CreatorName"] = creator["Name"],
                 ["CreatorLink"] = creator["RefLink"],
                 ["ImageSource"] = creator["ImageSource"],
-                ["CreatedDate"] = ((DateTime)c["CreatedDate"]).ToString("s"),
+                // The app shows a comment's date as it comes.
+                ["CreatedDate"] = ((DateTime)c["CreatedDate"]).ToString("d MMM yyyy HH:mm", CultureInfo.InvariantCulture),
+                ["ParentComment"] = Rows("SocialComment").Where(p => Same(p["ID"], (string)c["ParentCommentID"])).Select(p => Comment(p, sid)).FirstOrDefault(),
                 ["CanDelete"] = Same(c["Sid"], sid),
                 ["LikeInfo"] = LikeInfo((string)c["ID"], sid)
             };
@@ -471,8 +481,83 @@ namespace Server
                 ["Text"] = input["Text"],
                 ["GroupID"] = group != null ? (JToken)group : JValue.CreateNull(),
                 ["SharedTo"] = new JArray(shared.Where(s => s != group)),
+                ["AttachedObject"] = input["AttachedObject"],
                 ["CreatedDate"] = DateTime.Now
             });
+        }
+
+        /// <summary>The records a post or chat line links: the app's list and field prefix, the set, key, title and text.</summary>
+        static readonly Dictionary<string, (string List, string Prefix, string Set, string Key, string Title, string TextField, string Text, string Page)> Records = new()
+        {
+            ["Account"] = ("ActInfo", "Acc", "Account", "ID", "AccountName", "CustomerTypeDescription", "AccType", "AccountCard.aspx"),
+            ["Document"] = ("DocInfo", "Doc", "Document", "ID", "Subject", "Body", "DocText", "DocView.aspx"),
+            ["Item"] = ("ItemInfo", "Item", "Item", "ItemCode", "Description", "ItemStatus", "ItemStatus", "ItemCard.aspx"),
+            ["Project"] = ("ProjectInfo", "Project", "Project", "ProjectNumber", "Description", "ProjectManagerName", "ProjectManager", "ProjectCard.aspx"),
+            ["Person"] = ("PersonInfo", "Person", "Resource", "ID", "FullName", "JobTitleDescription", "PersonJobTitle", "Person.aspx"),
+            ["Request"] = ("RequestInfo", "Request", "Request", "ID", "Description", "RequestTypeDescription", "RequestStatusCaption", "Request.aspx")
+        };
+
+        /// <summary>
+        /// What a post or chat line carries, from the AttachedObject the app sends (a reshared Feed, an
+        /// Attachment of uploaded files, one record, or Multiple of these as JSON texts) and a post's
+        /// project, in the form the app reads: the entity info (null when nothing is carried; a post's
+        /// files and images are read only under one), the files and the images.
+        /// </summary>
+        static JToken Attached(JToken attached, JObject post, out JArray files, out JArray images, string sid = null)
+        {
+            var info = new JObject();
+            var fileList = new JArray();
+            var imageList = new JArray();
+            void Add(string list, JObject item) => ((JArray)(info[list] ??= new JArray())).Add(item);
+            void Read(JToken token)
+            {
+                if (token is JValue text && text.Type == JTokenType.String) token = JToken.Parse((string)text);
+                if (!(token is JObject a)) return;
+                var value = ((string)a["Value"])?.Trim('{', '}');
+                var title = (string)a["Properties"]?["EntityTitle"];
+                var link = "?ID=" + value;
+                switch ((string)a["Type"])
+                {
+                    case "Multiple":
+                        foreach (var part in ((JObject)a["Properties"]).Properties()) Read(part.Value);
+                        break;
+                    case "Feed":
+                        var original = Rows("SocialPost").FirstOrDefault(r => Same(r["ID"], value));
+                        if (original != null) info["FeedInfo"] = Post(original, sid);
+                        break;
+                    case "Attachment":
+                        foreach (var part in ((JObject)a["Properties"]).Properties())
+                        {
+                            var id = part.Name.Trim('{', '}');
+                            var row = Rows("DocumentAttachment").FirstOrDefault(r => Same(r["ID"], id));
+                            var name = (string)row?["AttachmentFileName"] ?? (string)part.Value;
+                            var url = "DocBinBlob.aspx?AttID=" + id;
+                            if (new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".heic" }.Contains(Path.GetExtension(name ?? "").ToLowerInvariant()))
+                                imageList.Add(new JObject { ["attachmentID"] = id, ["attachmentFileName"] = name, ["src"] = url, ["thumbNail"] = url, ["imageURL"] = url });
+                            else
+                                fileList.Add(new JObject { ["attachmentID"] = id, ["attachmentFileName"] = name, ["attachmentFileFullName"] = name, ["attachmentURL"] = url,
+                                    ["attachmentSize"] = ((((string)row?["Content"])?.Length ?? 0) * 3 / 4 / 1024 + 1) + " KB" });
+                        }
+                        break;
+                    default:
+                        // One record, titled and described from where the server keeps it.
+                        if (!Records.TryGetValue((string)a["Type"] ?? "", out var kind)) break;
+                        var record = Rows(kind.Set).FirstOrDefault(r => Same(r[kind.Key], value));
+                        Add(kind.List, new JObject
+                        {
+                            ["EntityValue"] = value, [kind.Prefix + "Title"] = (string)record?[kind.Title] ?? title, [kind.Prefix + "Link"] = kind.Page + link,
+                            [kind.Text] = record?[kind.TextField], [kind.Prefix + "ImgSrc"] = kind.Set == "Resource" ? "SysImage.aspx?Table=humres&ID=" + value : null
+                        });
+                        break;
+                }
+            }
+            Read(attached);
+            // A post linked to a project (entity type 1) carries that project.
+            if ((int?)post?["EntityType"] == 1 && !string.IsNullOrEmpty((string)post["EntityKey"]))
+                Read(new JObject { ["Type"] = "Project", ["Value"] = post["EntityKey"] });
+            files = fileList;
+            images = imageList;
+            return info.HasValues || fileList.HasValues || imageList.HasValues ? info : JValue.CreateNull();
         }
 
         /// <summary>Votes are the chosen option numbers, joined by commas; a user votes once.</summary>

@@ -102,9 +102,13 @@ namespace TorveDor.Social.ViewModels
                 _needsRefresh = true;
             });
 
+            // A new post sent from a composer this feed did not open (a file shared into the app)
+            // reloads the feed when that popup closes too, as the feed's own composers do.
             MessagingCenter.Subscribe<BasePopupViewModel>(this, "FeedRefresh", (sender) =>
             {
                     _needsRefresh = true;
+                    if (sender is NewSocialPostMainViewModel composer && composer != _newPostView)
+                        composer.PopupClosed += NewMode_PopupClosed;
             });
 
             // A voted poll replaces its cell at the same index with a new cell built from the
@@ -251,13 +255,14 @@ namespace TorveDor.Social.ViewModels
         }
 
         /// <summary>
-        /// Only deletions are handled. A deletion error shows a message and leaves the feed
+        /// Deleted and hidden posts are handled. An error shows a message and leaves the feed
         /// unchanged. On success the matching cell is removed locally, with no reload.
         /// </summary>
         private async void PostOptionsOverlay_ActionCompleted(object sender, Controls.PostOptionResult result)
         {
             switch (result.Action)
             {
+                case PostOptionsOverlay.PostAction.Dismissed:
                 case PostOptionsOverlay.PostAction.PostDeleted:
 
                     if (!string.IsNullOrWhiteSpace(result.Error))
