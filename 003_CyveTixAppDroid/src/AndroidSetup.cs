@@ -46,6 +46,9 @@ namespace CyveTix.App.Droid
             registrator.Register<IConnectionHelper, AndroidConnectionHelper>(Reuse.Singleton);
             registrator.Register<ISecurityHandler, AndroidSecurityHandler>(Reuse.Singleton);
             registrator.Register<IMediaHandler, AndroidMediaHandler>();
+            registrator.Register<IMailClientHandler, AndroidMailClientHandler>(Reuse.Singleton);
+            registrator.Register<IMapsHandler, AndroidMapsHandler>(Reuse.Singleton);
+            registrator.Register<IMapsHandler, GoogleMapsHandler>(Reuse.Singleton);
 
             // The status bar is asked for through Xamarin.Forms' DependencyService.
             DependencyService.Register<IStatusBar, StatusbarRenderer>();

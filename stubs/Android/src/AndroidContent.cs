@@ -208,6 +208,7 @@ namespace Android.Content
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
         public const string ActionSendMultiple = "android.intent.action.SEND_MULTIPLE";
+        public const string ActionSendto = "android.intent.action.SENDTO";
         public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";

@@ -93,6 +93,12 @@ namespace CyveTix.App.ViewModels.UserSettings
             IsResetTipsVisible = _applicationInfo.UseTips;
         }
 
+        public override void TipDismissed(string identifier)
+        {
+            base.TipDismissed(identifier);
+            TipHelper.StoreReadSetting(identifier, _settings);
+        }
+
         protected override void OnInitialized()
         {
             base.OnInitialized();

@@ -126,15 +126,15 @@ namespace CyveTix.App.ViewModels.WelcomeFlow
 
     public void HandleEulaCommand()
     {
-      // The page is loaded from an embedded asset path, with a translated title for the viewer.
-      _navigationService.NavigateTo<IWebViewerViewModel>(new WebViewerNavigationParameter("Assets.EULA.html", Translator.Translate("41550", "End User License Agreement")));
+      // The page is loaded from the embedded asset, with a translated title for the viewer.
+      _navigationService.NavigateTo<IWebViewerViewModel>(new WebViewerNavigationParameter(FileReader.LoadEula(_applicationInfo), Translator.Translate("41550", "End User License Agreement")));
     }
 
     public ICommand PrivacyStatementCommand { get; }
 
     public void HandlePrivacyStatementCommand()
     {
-      _navigationService.NavigateTo<IWebViewerViewModel>(new WebViewerNavigationParameter("Assets.PrivacyStatement.html", Translator.Translate("41646", "Privacy Statement")));
+      _navigationService.NavigateTo<IWebViewerViewModel>(new WebViewerNavigationParameter(FileReader.LoadPrivacyStatement(_applicationInfo), Translator.Translate("41646", "Privacy Statement")));
     }
   }
 }

@@ -26,6 +26,13 @@ namespace CyveTix.App.Views.UserSettings
 
             // All paths resolve against the inherited BindingContext. nameof keeps them in step
             // with the SettingsViewModel property names.
+            sections.Children.Add(CreateHeader(nameof(SettingsViewModel.MenuSettingsHeader)));
+            sections.Children.Add(CreateSettingRow(nameof(SettingsViewModel.HomePageLabel), nameof(SettingsViewModel.HomePageSubLabel), null, nameof(SettingsViewModel.HomePageCommand), null, nameof(SettingsViewModel.ShowHomePageOptions)));
+            sections.Children.Add(CreateSettingRow(nameof(SettingsViewModel.MenuEntriesLabel), nameof(SettingsViewModel.MenuEntriesSubLabel), null, nameof(SettingsViewModel.MenuEntriesCommand), null, null));
+            sections.Children.Add(CreateSettingRow(nameof(SettingsViewModel.AppearanceLabel), nameof(SettingsViewModel.AppearanceSubLabel), null, nameof(SettingsViewModel.AppearanceCommand), null, nameof(SettingsViewModel.IsAppearanceVisible)));
+            sections.Children.Add(CreateSettingRow(nameof(SettingsViewModel.MenuTypeLabel), nameof(SettingsViewModel.MenuTypeSubLabel), null, nameof(SettingsViewModel.MenuTypeCommand), null, null));
+            sections.Children.Add(CreateSettingRow(nameof(SettingsViewModel.MenuCustomizationDescription), nameof(SettingsViewModel.MenuCustomizationSubDescription), null, nameof(SettingsViewModel.FilterCommand), null, nameof(SettingsViewModel.IsFilterVisible)));
+
             var pinRow = CreateSettingRow(nameof(SettingsViewModel.PinLabel), nameof(SettingsViewModel.PinSubLabel), null, nameof(SettingsViewModel.SecurityCommand), null, null);
             sections.Children.Add(pinRow);
 
@@ -93,6 +100,10 @@ namespace CyveTix.App.Views.UserSettings
             versionHistoryLabel.SetBinding(Label.TextProperty, nameof(SettingsViewModel.VersionHistoryLabel));
             versionHistoryRow.Children.Add(versionHistoryLabel);
             sections.Children.Add(versionHistoryRow);
+
+            sections.Children.Add(CreateSettingRow(nameof(SettingsViewModel.ResetTipsLabel), null, null, nameof(SettingsViewModel.ResetTipsCommand), null, nameof(SettingsViewModel.IsResetTipsVisible)));
+            sections.Children.Add(CreateSettingRow(nameof(SettingsViewModel.FeedbackLabel), null, null, nameof(SettingsViewModel.FeedbackCommand), null, nameof(SettingsViewModel.IsFeedbackVisible)));
+            sections.Children.Add(CreateSettingRow(nameof(SettingsViewModel.LogoutLabel), null, null, nameof(SettingsViewModel.LogoutCommand), null, null));
 
             return sections;
         }

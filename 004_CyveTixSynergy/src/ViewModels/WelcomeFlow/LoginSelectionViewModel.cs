@@ -141,8 +141,10 @@ namespace CyveTix.Synergy.ViewModels.WelcomeFlow
                 }
                 else
                 {
-                    // Only the failure message is produced here. The user is not shown anything.
-                    Translator.TranslateToDo("The Demo environment could not be reached. Please try again later.");
+                    // The user is told that the demo could not be reached and stays on this screen;
+                    // the demo is not in use, so a login after this goes to the address typed in.
+                    _settingsDataSource.UseDemo = false;
+                    await Utilities.ShowMessage(Translator.TranslateToDo("The Demo environment could not be reached. Please try again later."));
                 }
             }
             finally
