@@ -27,10 +27,10 @@ namespace CyveTix.App.Droid
 
         public bool IsCurrentDefault
         {
-            get => _settings.GetStringValue(SelectedKey) == Caption;
+            get => _settings.GetStringValue(SelectedKey) == GetType().Name;
             set
             {
-                if (value || IsCurrentDefault) _settings.SetStringValue(SelectedKey, value ? Caption : null);
+                if (value || IsCurrentDefault) _settings.SetStringValue(SelectedKey, value ? GetType().Name : null);
             }
         }
 

@@ -93,6 +93,14 @@ namespace CyveTix.Synergy.ViewModels.WelcomeFlow
 
             try
             {
+                // As for the demo, a first login does not open with the release notes of the
+                // version it starts on; they show after an update.
+                var version = _applicationInfo.WhatsNew.FirstOrDefault()?.VersionNumber;
+                if (version != null)
+                {
+                    _settingsDataSource.LastSeenWhatsNewVersion = version;
+                }
+
                 await _navigationService.NavigateTo<ILoginAddressViewModel>();
             }
             finally
