@@ -150,6 +150,29 @@ namespace Settings.Jobs.Tests
             }
         }
 
+        /// <summary>The app's notes of this version; what's new shows them once after an update.</summary>
+        [Fact]
+        public void TheReleaseNotesShowUnderVersionInformationAndOnceAfterAnUpdate()
+        {
+            var folder = Folder();
+            using (var phone = LogIn(folder))
+            {
+                Settings(phone);
+                var versions = Tap(phone, ": Version Information");
+                Assert.Contains("Version 1.0.0", versions);
+                Assert.Contains("The first version of this app.", versions);
+                // As an older version of the app leaves it.
+                IoC.Container.Resolve<ICoreSettings>().LastSeenWhatsNewVersion = "0.9";
+                phone.Send("quit");
+            }
+
+            using (var phone = Start(folder))
+            {
+                Assert.Contains("What's new", phone.Screen());
+                Assert.Contains("menu: open the menu", Tap(phone, ": Ok"));
+            }
+        }
+
         /// <summary>The maps app chosen under the default apps is the one that an account's Navigate opens.</summary>
         [Fact]
         public void NavigateOnAnAccountOpensTheMapsAppChosenInSettings()
