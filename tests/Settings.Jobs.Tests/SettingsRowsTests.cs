@@ -93,7 +93,8 @@ namespace Settings.Jobs.Tests
         [Fact]
         public void AMenuItemHiddenInTheEditorLeavesTheMenu()
         {
-            using (var phone = LogIn())
+            var folder = Folder();
+            using (var phone = LogIn(folder))
             {
                 Settings(phone);
                 var editor = Tap(phone, "tap: Edit Menu");
@@ -102,6 +103,12 @@ namespace Settings.Jobs.Tests
                 var menu = Menu(phone);
                 Assert.DoesNotContain("row: Groups", menu);
                 Assert.Contains("row: Chats", menu);
+                phone.Send("quit");
+            }
+
+            using (var phone = Start(folder))
+            {
+                Assert.DoesNotContain("row: Groups", Menu(phone));
             }
         }
 
