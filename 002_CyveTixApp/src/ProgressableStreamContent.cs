@@ -34,15 +34,20 @@ namespace CyveTix.App
             var buffer = new byte[_bufferSize];
             TryComputeLength(out var total);
             var sent = 0L;
-            using (var source = await _content.ReadAsStreamAsync())
+            // The body stays open and is read from its start each time: the handler sends it again
+            // after the server's 401 challenge.
+            var source = await _content.ReadAsStreamAsync();
+            if (source.CanSeek)
             {
-                int read;
-                while ((read = await source.ReadAsync(buffer, 0, buffer.Length)) > 0)
-                {
-                    await stream.WriteAsync(buffer, 0, read);
-                    sent += read;
-                    _progress?.Invoke(sent, total, FileNumber);
-                }
+                source.Position = 0;
+            }
+
+            int read;
+            while ((read = await source.ReadAsync(buffer, 0, buffer.Length)) > 0)
+            {
+                await stream.WriteAsync(buffer, 0, read);
+                sent += read;
+                _progress?.Invoke(sent, total, FileNumber);
             }
         }
 

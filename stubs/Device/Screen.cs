@@ -240,7 +240,13 @@ namespace Device
                 return;
             }
 
-            var enabled = (element as VisualElement)?.IsEnabled ?? true;
+            // A disabled container takes its children's touches, as Android's renderers do.
+            var enabled = true;
+            for (var e = element; e != null; e = e.Parent)
+            {
+                enabled &= (e as VisualElement)?.IsEnabled ?? true;
+            }
+
             var tapGesture = TapOf(element);
             switch (element)
             {

@@ -340,7 +340,10 @@ namespace Server
             var jobs = Jobs(input, user);
             if (jobs.Count == 0) return new JObject { ["ResponseResult"] = "failed", ["ErrorMessage"] = "No jobs to sign." };
             foreach (var job in jobs)
+            {
                 S.Merge(Set("SMSJob"), (string)job["JobDetailID"], new JObject { ["Signed"] = true, ["ReadOnly"] = true });
+                S.Merge(Set("SMSJobDetail"), (string)job["JobDetailID"], new JObject { ["Signed"] = true });
+            }
             var slip = (int?)S.Rows(Set("Settings"), user).FirstOrDefault(r => (string)r["SettingName"] == "DocTypeServiceSlip")?["SettingValue1"]?["results"]?[0] ?? 40;
             NewDocument(user, slip, (string)input["Subject"], (string)input["DocumentContent"], (string)input["Filename"], (string)input["SignatureMessageID"],
                 new JObject { ["JobHeaderID"] = jobs[0]["JobHeaderID"], ["AccountID"] = jobs[0]["AccountID"] });
@@ -358,7 +361,7 @@ namespace Server
             var messages = new JArray();
             foreach (var job in jobs)
             {
-                var lines = S.Rows(Set("SMSJobDetail"), user).Where(l => Query.Compare((string)l["JobHeaderID"], (string)job["JobHeaderID"]) == 0);
+                var lines = S.Rows(Set("SMSJobDetail"), user).Where(l => Query.Compare((string)l["JobHeader"], (string)job["JobHeaderID"]) == 0);
                 var text = "Service slip " + job["RequestHID"] + " - " + job["RequestDescription"] + "\n" + job["AccountName"] + ", " + job["City"] + "\n\n"
                     + string.Join("\n", lines.Select(l => l["ItemCode"] + "  " + l["Description"] + "  " + l["Quantity"] + " " + l["ItemUnit"]));
                 var message = Guid.NewGuid().ToString();
@@ -379,6 +382,7 @@ namespace Server
         {
             var key = (string)input["JobDetailID"];
             return key != null && S.Merge(Set("SMSJob"), key, new JObject { ["ActualRealization"] = realized })
+                && S.Merge(Set("SMSJobDetail"), key, new JObject { ["Realized"] = realized, ["ActualRealization"] = realized })
                 ? Ok() : new JObject { ["Result"] = "", ["ErrorMessage"] = "Job not found." };
         }
 
@@ -391,15 +395,38 @@ namespace Server
             return new JObject { ["ID"] = doc["ID"] };
         }
 
+        /// <summary>
+        /// The job takes over the problem and solution that the app posted on its service activity
+        /// (SMSServiceActivity's Problem and Solution), so that its card and lists show them.
+        /// </summary>
+        static JObject FollowServiceActivity(JObject j)
+        {
+            var activity = S.Find(Set("SMSServiceActivity"), (string)j["ServiceActivityID"], null);
+            if (string.IsNullOrEmpty((string)activity?["Problem"])) return j;
+            var problem = S.Find(Set("SMSProblems"), (string)activity["Problem"], null);
+            var solution = string.IsNullOrEmpty((string)activity["Solution"]) ? null : S.Find(Set("SMSSolutions"), (string)activity["Solution"], null);
+            var changes = new JObject
+            {
+                ["ProblemID"] = activity["Problem"], ["ProblemCode"] = problem?["ProblemCode"], ["ProblemDescription"] = problem?["ProblemDescription"],
+                ["ProblemNote"] = problem?["ProblemNote"], ["SolutionID"] = solution?["SolutionID"], ["SolutionCode"] = solution?["SolutionCode"],
+                ["ProblemSolution"] = solution?["SolutionDescription"] ?? ""
+            };
+            S.Merge(Set("SMSJob"), (string)j["JobDetailID"], changes);
+            foreach (var p in changes.Properties()) j[p.Name] = p.Value;
+            return j;
+        }
+
         /// <summary>A job with its lines, configuration, request and service activity, as the work list takes it.</summary>
         static JObject Job(JObject j)
         {
+            j = FollowServiceActivity(j);
             JObject Address() => new JObject { ["ID"] = j["AddressID"], ["AddressLine1"] = j["AddressLine1"], ["AddressLine2"] = j["AddressLine2"],
                 ["PostalCode"] = j["ZipCode"], ["City"] = j["City"], ["Country"] = j["Country"] };
-            var lines = S.Rows(Set("SMSJobDetail"), null).Where(l => Query.Compare((string)l["JobHeaderID"], (string)j["JobHeaderID"]) == 0).Select(l =>
+            var lines = S.Rows(Set("SMSJobDetail"), null).Where(l => Query.Compare((string)l["JobHeader"], (string)j["JobHeaderID"]) == 0).Select(l =>
             {
                 var line = (JObject)l.DeepClone();
                 line["JobDetailID"] = l["ID"];
+                line["ResourceID"] = l["Resource"];
                 line["ResourceFullName"] = j["ResourceName"];
                 line["ActualRealisation"] = l["Realized"];
                 line["ReadOnly"] = j["ReadOnly"];
@@ -428,7 +455,7 @@ namespace Server
                 {
                     ["ID"] = j["ServiceActivityID"], ["Description"] = j["ActivityDescription"], ["CompanyNr"] = j["Division"], ["TypeDescription"] = j["ActivityTypeDescription"],
                     ["ProblemID"] = j["ProblemID"], ["ProblemCode"] = j["ProblemCode"], ["ProblemDescription"] = j["ProblemDescription"], ["ProblemNote"] = j["ProblemNote"],
-                    ["SolutionID"] = j["SolutionID"], ["SolutionDescription"] = j["ProblemSolution"], ["Address"] = Address()
+                    ["SolutionID"] = j["SolutionID"], ["SolutionCode"] = j["SolutionCode"], ["SolutionDescription"] = j["ProblemSolution"], ["Address"] = Address()
                 }
             };
         }

@@ -12,7 +12,7 @@ namespace Server
     {
         /// <summary>
         /// A field that no row of the set has stands for a parameter of the set
-        /// (GetActiveRequestID, ExcludingJobDetail, ...): a comparison on it holds.
+        /// (GetActiveRequestID, ...): a comparison on it holds.
         /// </summary>
         sealed class Parameter { public static readonly Parameter Value = new Parameter(); }
 
@@ -334,6 +334,8 @@ namespace Server
             // survey list's "IsCompleted eq true" asks for the completed surveys too.
             foreach (var flag in set.Options?["widen"] ?? new JArray())
                 filter = filter?.Replace((string)flag + " eq true", "true");
+            // "ExcludingJobDetail eq X" (a job's history and related jobs) leaves that job detail out.
+            filter = filter?.Replace("ExcludingJobDetail eq", "JobDetailID ne");
             // "Entity eq 'Opportunity' and Value eq '3'" asks for the rows linked to one entity;
             // a set's "entities" names the field that holds each link.
             if (set.Options?["entities"] is JObject entities && filter != null)

@@ -489,7 +489,8 @@ namespace Calvetro.FieldService.ViewModels
             var mediumText = Translator.Translate("252", "Medium");
             var smallText = Translator.Translate("14720", "Small");
 
-            string action = await _page.DisplayActionSheet($"{Translator.Translate("29555", "Photo")} : {Translator.Translate("5810", "Size")}", null, null, new string[] { originalText, largeText, mediumText, smallText });
+            // This screen is a popup, which has no host page: the sheet opens on the main page then.
+            string action = await ((Page)_page ?? Application.Current.MainPage).DisplayActionSheet($"{Translator.Translate("29555", "Photo")} : {Translator.Translate("5810", "Size")}", null, null, new string[] { originalText, largeText, mediumText, smallText });
 
             // A dismissed action sheet returns null and defaults to full size; any unmatched text
             // also leaves the default PhotoSize from ResizeOptions.

@@ -519,11 +519,10 @@ namespace Calvetro.FieldService.ViewModels
                 return;
             }
             // An empty or whitespace-only EmailText skips validation, so no recipients is allowed.
-            // The whole text is checked as one value, including any ';' separators added by
-            // EmailSelected.
+            // Each address is checked, split at the ';' that EmailSelected adds or a typed ','.
             if (!string.IsNullOrWhiteSpace(EmailText))
             {
-                if (!CyveTix.App.Helpers.Utilities.IsValidEmailAddress(EmailText))
+                if (!EmailText.Split(';', ',').All(address => CyveTix.App.Helpers.Utilities.IsValidEmailAddress(address.Trim())))
                 {
                     await CyveTix.App.Helpers.Utilities.ShowMessage(Translator.Translate("442", "Validation"), Translator.Translate("38291", "Invalid email address"));
                     IsSaving = false;

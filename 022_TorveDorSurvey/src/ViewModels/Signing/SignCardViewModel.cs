@@ -149,7 +149,7 @@ namespace TorveDor.Survey.ViewModels
                 return;
             }
 
-            if (!string.IsNullOrWhiteSpace(EmailText) && !Utilities.IsValidEmailAddress(EmailText))
+            if (!string.IsNullOrWhiteSpace(EmailText) && !EmailText.Split(';', ',').All(address => Utilities.IsValidEmailAddress(address.Trim())))
             {
                 await Utilities.ShowMessage(Translator.Translate("442", "Validation"), Translator.Translate("38291", "Invalid email address"));
                 return;

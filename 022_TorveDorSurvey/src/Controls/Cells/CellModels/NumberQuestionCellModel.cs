@@ -34,9 +34,8 @@ namespace TorveDor.Survey.Controls.Cells.CellModels
 
         private void HandlePlusCommand()
         {
-            // Adding to a null int? stays null, so plus does nothing until a number has been
-            // typed.
-            _answer = (_answer + 1);
+            // An empty answer counts from zero, so the first plus gives 1.
+            _answer = (_answer ?? 0) + 1;
             SetDisplayValues();
         }
 
