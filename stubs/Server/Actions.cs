@@ -424,9 +424,12 @@ namespace Server
                 ["PostalCode"] = j["ZipCode"], ["City"] = j["City"], ["Country"] = j["Country"] };
             var lines = S.Rows(Set("SMSJobDetail"), null).Where(l => Query.Compare((string)l["JobHeader"], (string)j["JobHeaderID"]) == 0).Select(l =>
             {
+                // A line the app added names only its job header: it takes the job's request, which the hour overview shows.
+                if (l["RequestHID"] == null)
+                    S.Merge(Set("SMSJobDetail"), (string)l["ID"], new JObject { ["RequestHID"] = j["RequestHID"], ["RequestDescription"] = j["RequestDescription"] });
                 var line = (JObject)l.DeepClone();
                 line["JobDetailID"] = l["ID"];
-                line["ResourceID"] = l["Resource"];
+                line["ResourceID"] = (int?)l["Resource"] ?? (int)j["ResourceID"];
                 line["ResourceFullName"] = j["ResourceName"];
                 line["ActualRealisation"] = l["Realized"];
                 line["ReadOnly"] = j["ReadOnly"];

@@ -16,7 +16,7 @@ namespace FieldService.Jobs.Tests
     /// FieldService's jobs on the phone, logged in as the service engineer (pjansen), whose service
     /// orders the server holds: each menu item, the service order card and what its buttons open.
     /// </summary>
-    public class FieldServiceJobsTests : IDisposable
+    public partial class FieldServiceJobsTests : IDisposable
     {
         // Each test has its own server, so what one test writes is not seen by the next; it keeps
         // the first one's address, as the app keeps what it learnt of the server in statics.

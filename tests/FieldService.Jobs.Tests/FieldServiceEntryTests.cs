@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Calvetro.FieldService.Helpers.Collections;
+using Calvetro.FieldService.Repositories;
+using CyveTix.App;
+using DryIoc;
+using Xunit;
+
+namespace FieldService.Jobs.Tests
+{
+    /// <summary>
+    /// What the engineer enters on a service order (issue 31): hour and material lines, problem and
+    /// solution, photos and files, signing; and the order's history.
+    /// </summary>
+    public partial class FieldServiceJobsTests
+    {
+        private const string Job2 = "00000000-0000-0000-0042-000000000002";
+
+        private string OpenDune() => Tap("tap: 13:00 | 16:00 | Dune Logistics - Yearly maintenance | Maintenance | Dune Logistics | PMP-200 SN-2001");
+
+        /// <summary>The hour-type browser may stand over the hour line: it takes the service hour.</summary>
+        private string TakeServiceHour(string screen) => screen.Contains("Hour types") ? Tap("row: Service hour | SRV-HR") : screen;
+
+        private static T Run<T>(Func<Task<T>> work) => Task.Run(work).GetAwaiter().GetResult();
+
+        [Fact]
+        public void AnAddedHourLineShowsOnTheCardWithItsMaterialAndCountsInTheHourOverview()
+        {
+            OpenDune();
+            Tap("tap: (RoundButtonView_btn)");
+            TakeServiceHour(Tap("tap: Add Hour"));
+            TakeServiceHour(Tap("button: Done"));
+            _phone.Send("back");
+            var card = OpenDune();
+            Assert.Contains("row: Service hour | SRV-HR | 1:00", card);
+            Assert.Contains("row: Oil filter cartridge | FLT-01 | 1", card);
+
+            // The card loaded line by line keeps them too.
+            var lines = Run(async () => (await IoC.Container.Resolve<IWorkRepository>().GetMainCard(Guid.Parse(Job2), false)).Data.Lines);
+            Assert.Equal(new[] { "FLT-01", "SRV-HR", "SRV-HR" }, lines.Select(l => l.ItemCode).OrderBy(c => c));
+
+            _phone.Send("back");
+            Menu("Hour overview");
+            _phone.Send("type " + Number("date: " + DateTime.Today.ToString("yyyy-MM-dd")) + " 2026-12-14");
+            Assert.Contains("group: Entered hours | (08:00)", _phone.Screen());
+        }
+
+        /// <summary>The next start reads the order from the server's work list.</summary>
+        [Fact]
+        public void AChosenSolutionIsKeptForTheNextStart()
+        {
+            OpenDune();
+            Tap("tap: MAINT | Maintenance");
+            Tap("button: ChangeSolution");
+            Assert.Contains("entry: \"DONE - Maintenance done\"", Tap("row: Maintenance done | DONE"));
+            Tap("tap: (IconLabelButtonView_btnIcon)");
+
+            var work = IoC.Container.Resolve<IWorkRepository>();
+            var card = Run(async () =>
+            {
+                await work.GetWorkList(GroupTypes.All);
+                return await work.GetMainCardFromDatabase(Guid.Parse(Job2), false);
+            });
+            Assert.Equal(("MAINT", "DONE", "Maintenance done"), (card.ProblemCode, card.SolutionCode, card.SolutionDescription));
+        }
+
+        [Fact]
+        public void APhotoFromTheCameraAndAFileAreUploadedWithTheOrder()
+        {
+            var media = Path.Combine(Xamarin.Essentials.Host.DataFolder.Location, "media");
+            Directory.CreateDirectory(media);
+            File.WriteAllBytes(Path.Combine(media, "pump.png"), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGP4z8AARAwQCgAf7gP9i18U1AAAAABJRU5ErkJggg=="));
+            OpenDune();
+            Tap("tap: (RoundButtonView_btn)");
+            Tap("tap: Photo");
+            Tap("button: Camera");
+            var photos = Tap("button: Original");
+            Tap("button: File");
+            photos = Tap("button: Original");
+            Assert.Equal(2, photos.Split('\n').Count(l => l.Contains("(PhotoCell_btnDelete)")));
+
+            Type("(empty)", "Pump photos");
+            Assert.Contains("Images uploaded successfully", Tap("button: Save"));
+            var store = Server.Program.Store;
+            var document = store.Rows(store.Get("Document"), null).Single(d => (string)d["Subject"] == "Pump photos");
+            Assert.Equal(2, store.Rows(store.Get("DocumentAttachment"), null).Count(a => (string)a["DocumentID"] == (string)document["ID"] && ((string)a["Content"]).Length > 0));
+        }
+
+        /// <summary>
+        /// The sign pad's Done stays disabled while nothing is drawn; two addresses picked from the
+        /// contacts sign the order, which the list and the card then show as signed.
+        /// </summary>
+        [Fact]
+        public void AnOrderSignedForTwoPickedAddressesShowsAsSigned()
+        {
+            OpenOrder();
+            Tap("tap: (RoundButtonView_btn)");
+            Tap("tap: Sign now");
+            Tap("tap: (IconLabelButtonView_btnIcon)");
+            Assert.Contains("tap: (IconLabelButtonView_btnIcon) (disabled)", Tap("button: SignatureTapped"));
+            _phone.Send("back");
+
+            Tap("button: BrowseEmail");
+            Tap("row: Anna Groot | anna@bright.example");
+            Tap("button: BrowseEmail");
+            Assert.Contains("entry: \"anna@bright.example;bram@bright.example\"", Tap("row: Bram van Dijk | bram@bright.example"));
+            Tap("tap: Finish");
+            Assert.Contains("Signing was succesful.", Tap("button: Yes"));
+            Tap("button: Ok");
+            Assert.Contains("label: SIGNED", Tap("tap: 08:00 | 12:00 | Bright Marine BV - Pump P-12 leaking | Repair | Bright Marine BV | PMP-100 SN-1001 | Signed"));
+        }
+
+        [Fact]
+        public void AnOrdersHistoryLeavesTheOrderItselfOut()
+        {
+            Tap("tap: Wed 9 Dec | 08:00 | 10:00 | Bright Marine BV - Replace filter | Maintenance | Bright Marine BV | PMP-100 SN-1001 | Signed");
+            Tap("tap: (IconLabelButtonView_btnIcon)");
+            var history = Tap("tap: History");
+            Assert.Contains("label: History", history);
+            Assert.DoesNotContain("Replace filter", history);
+        }
+    }
+}
