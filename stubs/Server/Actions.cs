@@ -402,13 +402,13 @@ namespace Server
         static JObject FollowServiceActivity(JObject j)
         {
             var activity = S.Find(Set("SMSServiceActivity"), (string)j["ServiceActivityID"], null);
-            if (string.IsNullOrEmpty((string)activity?["Problem"])) return j;
-            var problem = S.Find(Set("SMSProblems"), (string)activity["Problem"], null);
+            if (activity?["Problem"] == null) return j;
+            var problem = string.IsNullOrEmpty((string)activity["Problem"]) ? null : S.Find(Set("SMSProblems"), (string)activity["Problem"], null);
             var solution = string.IsNullOrEmpty((string)activity["Solution"]) ? null : S.Find(Set("SMSSolutions"), (string)activity["Solution"], null);
             var changes = new JObject
             {
-                ["ProblemID"] = activity["Problem"], ["ProblemCode"] = problem?["ProblemCode"], ["ProblemDescription"] = problem?["ProblemDescription"],
-                ["ProblemNote"] = problem?["ProblemNote"], ["SolutionID"] = solution?["SolutionID"], ["SolutionCode"] = solution?["SolutionCode"],
+                ["ProblemID"] = problem?["ProblemId"], ["ProblemCode"] = problem?["ProblemCode"], ["ProblemDescription"] = problem?["ProblemDescription"],
+                ["SolutionID"] = solution?["SolutionID"], ["SolutionCode"] = solution?["SolutionCode"],
                 ["ProblemSolution"] = solution?["SolutionDescription"] ?? ""
             };
             S.Merge(Set("SMSJob"), (string)j["JobDetailID"], changes);
