@@ -205,8 +205,10 @@ namespace Server
             if (days.Count > 0 && input["StartTime"] != null && input["EndTime"] != null)
             {
                 // The first day starts at StartTime, the last ends at EndTime, within 9:00-17:00.
+                // An end of 00:00 is a day without a time part: it counts whole.
+                var end = Hours((string)input["EndTime"]);
                 hours -= Math.Clamp(Hours((string)input["StartTime"]) - 9, 0, 8);
-                hours -= Math.Clamp(17 - Hours((string)input["EndTime"]), 0, 8);
+                hours -= end == 0 ? 0 : Math.Clamp(17 - end, 0, 8);
             }
             hours = Math.Max(hours, 0);
             return new JObject

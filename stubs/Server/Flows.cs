@@ -83,7 +83,7 @@ namespace Server
             {
                 ["Name"] = def["Name"], ["Caption"] = def["Caption"], ["DataType"] = def["DataType"],
                 ["IsReadOnly"] = (bool?)def["IsReadOnly"] ?? false, ["IsMandatory"] = (bool?)def["IsMandatory"] ?? false,
-                ["IsMandatoryForRejection"] = false, ["IsNoRights"] = false, ["SelectionValues"] = def["SelectionValues"] ?? "",
+                ["IsMandatoryForRejection"] = (bool?)def["IsMandatoryForRejection"] ?? false, ["IsNoRights"] = false, ["SelectionValues"] = def["SelectionValues"] ?? "",
                 ["Value"] = text, ["DisplayValue"] = text, ["DisplayDescription"] = "",
                 ["Entity"] = def["Entity"], ["ResultCol"] = def["ResultCol"], ["IsBrowseable"] = Has(def["Entity"]), ["LeadingFields"] = ""
             };
@@ -231,12 +231,23 @@ namespace Server
                     case "Reject": changes["Status"] = 3; changes["CurrentActorID"] = null; break;
                     case "Process": changes["Status"] = 2; changes["CurrentActorID"] = null; break;
                 }
-                if (changes["Status"] != null) changes["StatusDescription"] = Status[(int)changes["Status"]];
+                if (changes["Status"] != null)
+                {
+                    changes["StatusDescription"] = Status[(int)changes["Status"]];
+                    // The lists show a pending action before the status.
+                    changes["ActionDescription"] = (int)changes["Status"] == 0 ? "Approve" : "";
+                    changes["CurrentActorId"] = changes["CurrentActorID"];
+                }
+                if (changes["AccountID"] != null)
+                    changes["AccountName"] = Has(changes["AccountID"]) ? S.Rows(Set("Account"), user).FirstOrDefault(a => Query.Compare((string)a["ID"], (string)changes["AccountID"]) == 0)?["AccountName"] : null;
                 // An absence's hours are the server's: its working days, taken off (negative).
                 var start = changes["StartDate"] ?? row?["StartDate"];
                 if (Definitions(service, probe, kind).Any(d => (string)d["Name"] == "DurationInHour" && (bool)d["IsReadOnly"]) && Has(start))
                 {
-                    var hours = (double)Actions.RequestDuration(new JObject { ["StartDate"] = start, ["EndDate"] = Has(changes["EndDate"] ?? row?["EndDate"]) ? changes["EndDate"] ?? row["EndDate"] : start }, user)["Duration"];
+                    var end = Has(changes["EndDate"] ?? row?["EndDate"]) ? changes["EndDate"] ?? row["EndDate"] : start;
+                    // The times of day as the new-leave form sends them, so the form and the save agree.
+                    string Time(JToken t) => t.Type == JTokenType.Date ? ((DateTime)t).ToString("HH:mm") : null;
+                    var hours = (double)Actions.RequestDuration(new JObject { ["StartDate"] = start, ["EndDate"] = end, ["StartTime"] = Time(start), ["EndTime"] = Time(end) }, user)["Duration"];
                     changes["DurationInHour"] = -hours;
                     changes["DurationInDay"] = -hours / 8;
                 }
@@ -300,9 +311,17 @@ namespace Server
             if (def == null) return new JObject { ["SessionID"] = 0, ["ColumnInfo"] = new JObject { ["results"] = new JArray() }, ["Rows"] = new JObject { ["results"] = new JArray() } };
             var columns = ((string)def["ResultCol"]).Split(',');
             var search = (body["SearchColumns"] as JArray)?.Select(s => (string)s).FirstOrDefault(s => !string.IsNullOrEmpty(s)) ?? "";
+            // The apps search one column as "column,text".
+            var comma = search.IndexOf(',');
+            var searched = columns;
+            if (comma > 0 && columns.Contains(search.Substring(0, comma)))
+            {
+                searched = new[] { search.Substring(0, comma) };
+                search = search.Substring(comma + 1);
+            }
             int session = (int?)body["SessionID"] ?? 0, batch = (int?)body["BatchSize"] ?? 50;
             var rows = S.Rows(Set((string)def["Entity"]), user)
-                .Where(r => columns.Any(c => ((string)r[c] ?? "").IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
+                .Where(r => searched.Any(c => Text(r[c]).IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
             // The session is the number of rows already handed out.
             var page = rows.Skip(session).Take(batch).ToList();
             return new JObject

@@ -119,13 +119,13 @@ namespace CyveTix.App.Helpers
             return (ContentView)Activator.CreateInstance(viewType);
         }
 
-        private PageView CreatePage(Type viewModelType, object parameter, List<MonitorItem> monitorItems, BaseViewModel instance = null)
+        private PageView CreatePage(Type viewModelType, object parameter, List<MonitorItem> monitorItems, BaseViewModel instance = null, bool initialize = true)
         {
             var viewModel = CreateViewModel(viewModelType, instance, parameter, monitorItems);
             var view = CreateView(viewModelType);
             view.BindingContext = viewModel;
             var page = new PageView { BindingContext = viewModel, CurrentView = view };
-            viewModel.Attach(page);
+            viewModel.Attach(page, initialize);
             return page;
         }
 
@@ -328,7 +328,21 @@ namespace CyveTix.App.Helpers
                 return;
             }
 
-            await navigation.PushAsync(CreatePage(viewModelType, parameter, monitorItems), animated);
+            // A pushed page would show under an open popup: the popups close first. The view model
+            // initialises once its page is on top, so that what it opens then lands above it and a
+            // GoBack then leaves it, not the page under it; a failure takes it off again.
+            var page = CreatePage(viewModelType, parameter, monitorItems, initialize: false);
+            await CloseAllPopups();
+            await navigation.PushAsync(page, animated);
+            try
+            {
+                ((BaseViewModel)page.BindingContext).Initialize();
+            }
+            catch when (navigation.NavigationStack.LastOrDefault() == page)
+            {
+                await navigation.PopAsync(false);
+                throw;
+            }
         }
 
         /// <summary>
@@ -493,6 +507,7 @@ namespace CyveTix.App.Helpers
 
         /// <summary>
         /// Builds the popup at once (a failure throws to the caller); the task ends when it shows.
+        /// The view model initialises once the popup is on top, as a pushed page's does.
         /// </summary>
         private Task ShowInPopup(PopupPage host, Action<ContentView> setView, Type viewModelType, BaseViewModel instance,
             object parameter, bool animated, Action<double, double> sizeAction)
@@ -512,8 +527,18 @@ namespace CyveTix.App.Helpers
                     }
                 }, sizeAction, host is FlyoutContainerView);
             }
-            viewModel.Attach(host);
-            return PopupNavigation.Instance.PushAsync(host, animated);
+            viewModel.Attach(host, false);
+            var shown = PopupNavigation.Instance.PushAsync(host, animated);
+            try
+            {
+                viewModel.Initialize();
+            }
+            catch when (PopupNavigation.Instance.PopupStack.Contains(host))
+            {
+                _ = PopupNavigation.Instance.RemovePageAsync(host, false);
+                throw;
+            }
+            return shown;
         }
 
         private Task ShowDrawerView(Type viewModelType, BaseViewModel instance, object parameter, bool animated = true)

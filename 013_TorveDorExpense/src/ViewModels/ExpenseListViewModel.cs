@@ -425,10 +425,8 @@ namespace TorveDor.Expense.ViewModels {
                     GroupingCollection<ExpenseListCellModel> currentGroup = null;
 
                     foreach (var item in headerItems) {
-                        // StartDate.Value is read before the null check below, so an item without
-                        // a StartDate throws InvalidOperationException, and the exception handler
-                        // then ends the list.
-                        if (currentYear == 0 || currentYear != item.StartDate.Value.Year) {
+                        // An item without a StartDate stays in the current group.
+                        if (currentYear == 0 || currentYear != (item.StartDate?.Year ?? currentYear)) {
                             if (currentGroup != null && currentGroup.Count > 0 ) {
                                 ExpenseList.Add(currentGroup);
                             }

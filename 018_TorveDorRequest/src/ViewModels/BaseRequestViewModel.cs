@@ -591,40 +591,23 @@ namespace TorveDor.Request.ViewModels
                 }
                 if (AttachmentBar.NewlyUploadedAttachments != null)
                 {
-                    // Servers at version 267.1 or later link every new attachment in one call.
-                    // Older servers save each attachment separately, so that path can fail per
-                    // item and still continue with the rest.
-                    if (_applicationInfo.ServerInfo.ServerVersion >= 267.1)
+                    // Each attachment is saved with its own name and extension: the one-call link
+                    // carries neither, and a file without them could not be opened.
+                    foreach (var item in AttachmentBar.NewlyUploadedAttachments)
                     {
-                        var link = new AttachmentLinkPostData();
-                        link.entityId = CurrentRequest.RequestId.ToString();
-                        link.attachmentIds = new List<string>();
-                        foreach (var item in AttachmentBar.NewlyUploadedAttachments)
+                        try
                         {
-                            link.attachmentIds.Add(item.Id.ToString());
+                            await _requestRepository.SaveAttachmentToRequest(CurrentRequest.RequestId, item.Id, item.AttachmentFileName, item.AttachmentFileExtension, newMode);
+                            item.DocumentId = CurrentRequest.RequestId;
+                            CurrentRequest.AttachmentCount++;
                         }
-                        await _requestRepository.LinkAttachmentsToRequest(link);
-                    }
-                    else
-                    {
-                        foreach (var item in AttachmentBar.NewlyUploadedAttachments)
+                        catch (System.Exception ex)
                         {
-                            try
-                            {
-                                await _requestRepository.SaveAttachmentToRequest(CurrentRequest.RequestId, item.Id, item.AttachmentFileName, item.AttachmentFileExtension, newMode);
-                                item.DocumentId = CurrentRequest.RequestId;
-                                // Only the per-item path counts attachments locally. The bulk link
-                                // path leaves AttachmentCount unchanged.
-                                CurrentRequest.AttachmentCount++;
-                            }
-                            catch (System.Exception ex)
-                            {
-                                await Utilities.ShowMessage(ex.Message);
-                                // A failed attachment does not stop the save. The loop keeps
-                                // going, and after navigating back the request is reopened so the
-                                // user can see which attachments actually arrived.
-                                attachmentsWentWrong = true;
-                            }
+                            await Utilities.ShowMessage(ex.Message);
+                            // A failed attachment does not stop the save. The loop keeps
+                            // going, and after navigating back the request is reopened so the
+                            // user can see which attachments actually arrived.
+                            attachmentsWentWrong = true;
                         }
                     }
 

@@ -33,6 +33,7 @@ namespace CyveTix.App.ViewModels.BaseClasses
         protected bool _itemTapped;
 
         private Page _hostPage;
+        private bool _appearingHeld;
         private Orientation _orientation = Orientation.NotSet;
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -85,8 +86,9 @@ namespace CyveTix.App.ViewModels.BaseClasses
         /// <summary>
         /// Called by the navigation service once the view model has its parameter and its view.
         /// The host page's appearing, disappearing and size changes are forwarded from now on.
+        /// Without initialize, Initialize follows once the host is shown.
         /// </summary>
-        public void Attach(Page hostPage)
+        public void Attach(Page hostPage, bool initialize = true)
         {
             Detach();
             _hostPage = hostPage;
@@ -98,10 +100,26 @@ namespace CyveTix.App.ViewModels.BaseClasses
                 _hostPage.SizeChanged += HostPageSizeChanged;
             }
 
+            if (initialize)
+            {
+                Initialize();
+            }
+        }
+
+        /// <summary>
+        /// Runs OnInitialized once; an appearing of the host before it is passed on after it.
+        /// </summary>
+        public void Initialize()
+        {
             if (!IsInitialized)
             {
                 IsInitialized = true;
                 OnInitialized();
+                if (_appearingHeld)
+                {
+                    _appearingHeld = false;
+                    ViewIsAppearing(_hostPage, EventArgs.Empty);
+                }
             }
         }
 
@@ -123,11 +141,26 @@ namespace CyveTix.App.ViewModels.BaseClasses
                 _hostPage.SizeChanged -= HostPageSizeChanged;
             }
             _hostPage = null;
+            _appearingHeld = false;
         }
 
-        private void HostPageAppearing(object sender, EventArgs e) => ViewIsAppearing(sender, e);
+        private void HostPageAppearing(object sender, EventArgs e)
+        {
+            _appearingHeld = !IsInitialized;
+            if (!_appearingHeld)
+            {
+                ViewIsAppearing(sender, e);
+            }
+        }
 
-        private void HostPageDisappearing(object sender, EventArgs e) => ViewIsDisappearing(sender, e);
+        private void HostPageDisappearing(object sender, EventArgs e)
+        {
+            if (!_appearingHeld)
+            {
+                ViewIsDisappearing(sender, e);
+            }
+            _appearingHeld = false;
+        }
 
         private void HostPageSizeChanged(object sender, EventArgs e)
         {

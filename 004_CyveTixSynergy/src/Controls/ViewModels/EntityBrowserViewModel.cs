@@ -232,6 +232,11 @@ namespace CyveTix.Synergy.Controls.ViewModels
         {
             if (SearchOverlay != null)
             {
+                // The search columns come with the first answer: without them the search is dropped.
+                if (!_searchControlsSet)
+                {
+                    await GetData(false);
+                }
                 SearchOverlay.SearchText = value;
                 await GetData(false);
                 SearchOverlay.SearchText = null;
