@@ -271,6 +271,8 @@ namespace Server
                     changes["PersonName"] = me["FullName"];
                     changes["RequestTypeDescription"] = S.Rows(Set("RequestTypeList"), user).FirstOrDefault(r => (string)r["RequestType"] == (string)changes["RequestType"])?["RequestTypeDescription"];
                     if (changes["Status"] == null) { changes["Status"] = 4; changes["StatusDescription"] = Status[4]; }
+                    // An opportunity's Requests tab asks for the requests outside its sales cycle.
+                    changes["IsSalesForecast"] = changes["SalesCycleProcessRelatedMode"] = false;
                 }
                 if (kind.Set == "Document")
                 {

@@ -426,7 +426,7 @@ namespace TorveDor.Expense.ViewModels {
 
                     foreach (var item in headerItems) {
                         // An item without a StartDate stays in the current group.
-                        if (currentYear == 0 || currentYear != (item.StartDate?.Year ?? currentYear)) {
+                        if (currentGroup == null || currentYear != (item.StartDate?.Year ?? currentYear)) {
                             if (currentGroup != null && currentGroup.Count > 0 ) {
                                 ExpenseList.Add(currentGroup);
                             }
