@@ -234,8 +234,8 @@ namespace Server
                 if (changes["Status"] != null)
                 {
                     changes["StatusDescription"] = Status[(int)changes["Status"]];
-                    // The lists show a pending action before the status.
-                    changes["ActionDescription"] = (int)changes["Status"] == 0 ? "Approve" : "";
+                    // The lists show a pending action before the status: once acted on, none is pending.
+                    if ((int)changes["Status"] != 0) changes["ActionDescription"] = "";
                     changes["CurrentActorId"] = changes["CurrentActorID"];
                 }
                 if (changes["AccountID"] != null)
