@@ -64,7 +64,7 @@ namespace Synergy.Actions.Tests
             Server.Program.Store.Get(set).Rows.FirstOrDefault(r => (string)r[field] == value);
 
         /// <summary>Starts Synergy logged in and opens the menu item with that identifier (from View All where the menu doesn't show it).</summary>
-        private Phone Open(string identifier)
+        internal Phone Open(string identifier)
         {
             var phone = Phone.Start("synergy", _fixture.LoggedIn());
             phone.Log = TextWriter.Null;
@@ -95,13 +95,17 @@ namespace Synergy.Actions.Tests
             }
         }
 
-        /// <summary>The card sends its dates as days: the times that the request had stay (the approval used to move it to midnight).</summary>
+        /// <summary>A reject asks for the remark that it needs first. The card sends its dates as days: the times that the request had stay (the approval used to move it to midnight).</summary>
         [Fact]
         public void RejectingKeepsTheRequestsTimes()
         {
             using (var phone = Open("Workflow"))
             {
                 Tap(phone, "tap: Christmas holiday | Leave");
+                Assert.Contains("tap: Cancel", Tap(phone, "tap: Reject"));
+                Tap(phone, "tap: Remarks");
+                Type(phone, "editor: (empty)", "Office closed that week");
+                Tap(phone, "(IconLabelButtonView_btnIcon)");
                 Assert.Contains("label: Rejected", Tap(phone, "tap: Reject"));
                 var request = Request("Christmas holiday");
                 Assert.Equal(3, (int)request["Status"]);
@@ -135,6 +139,7 @@ namespace Synergy.Actions.Tests
                 Type(phone, "entry: (empty)", "Ski trip");
                 phone.Send("type " + Number(phone.Screen(), "date: ") + " 2027-02-01");
                 phone.Send("type " + (Number(phone.Screen(), "tap: End") + 2) + " 2027-02-05");
+                Assert.Contains("(40 hours)", phone.Screen());
                 var list = Tap(phone, "tap: Save");
                 Assert.Contains("Ski trip", list);
                 Assert.Equal(-40, (double)Request("Ski trip")["DurationInHour"]);
