@@ -36,8 +36,7 @@ namespace Apps.Jobs.Tests
             Menu(_phone, "Expense Claim");
             Tap(_phone, "Hotel Düsseldorf");
             var edit = Tap(_phone, "Edit");
-            Assert.Contains("(AmountCell_btnCurrency)", edit);
-            Assert.Contains("entry: \"EUR\"", edit);
+            Assert.Contains("tap: Amount | * | EUR", edit);
 
             _phone.Send("type " + Number(edit, "\"129\"") + " 135");
             var card = Tap(_phone, "Save");

@@ -76,7 +76,7 @@ namespace Synergy.Actions.Tests
                 SynergyActionsTests.Type(phone, "entry: (empty)", "Ferry to Harwich");
                 SynergyActionsTests.Type(phone, "entry: (0)", "40");
                 Tap(phone, "(AmountCell_btnCurrency)");
-                Tap(phone, "row: Pound sterling | GBP");
+                Tap(phone, "row: GBP");
                 Tap(phone, "tap: Account");
                 Tap(phone, "row: Tulip Foods");
                 Assert.Contains("row: Ferry to Harwich | Tulip Foods | Open | 40.00 | GBP", Tap(phone, "tap: Save"));
