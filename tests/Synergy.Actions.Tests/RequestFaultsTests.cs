@@ -83,6 +83,21 @@ namespace Synergy.Actions.Tests
             }
         }
 
+        /// <summary>A new chat opens its room with the employee popup closed; Back returns to the chats.</summary>
+        [Fact]
+        public void ANewChatOpensItsRoomWithoutThePopup()
+        {
+            using (var phone = Open("Chats"))
+            {
+                Assert.Contains("(DrawerView, popup)", Tap(phone, "tap: (RoundButtonView_btn)"));
+                var room = Tap(phone, "row: Emma Mulder");
+                Assert.DoesNotContain("popup", room);
+                Assert.Contains("label: Chat With Emma Mulder", room);
+                phone.Send("back");
+                Assert.Contains("Jan de Vries, Emma Mulder", phone.Screen());
+            }
+        }
+
         /// <summary>Once approved, the list shows the request's new state, not the approval it waited for.</summary>
         [Fact]
         public void AnApprovedRequestNoLongerSaysApproveInTheList()
