@@ -31,9 +31,7 @@ namespace FieldService.Jobs.Tests
             OpenDune();
             Tap("tap: (RoundButtonView_btn)");
             TakeServiceHour(Tap("tap: Add Hour"));
-            TakeServiceHour(Tap("button: Done"));
-            _phone.Send("back");
-            var card = OpenDune();
+            var card = TakeServiceHour(Tap("button: Done"));
             Assert.Contains("row: Service hour | SRV-HR | 1:00", card);
             Assert.Contains("row: Oil filter cartridge | FLT-01 | 1", card);
 

@@ -2059,39 +2059,44 @@ namespace Calvetro.FieldService.Repositories
                         {
                             await GetDataSource().Connection.InsertOrReplaceAsync(new DBMainCard(work, jJobDetailData));
 
-                            // First clear out existing lines local DB
-                            // Hourlines
-                            await GetDataSource().Connection.ExecuteAsync("DELETE FROM DBHourLine WHERE JobHeader = ? AND LineReference = ?", work.JobHeaderID.ToString(), work.JobDetailID.ToString());
-                            //Material
-                            await GetDataSource().Connection.ExecuteAsync("DELETE FROM DBMaterialLine WHERE JobHeader = ? AND LineReference = ?", work.JobHeaderID.ToString(), work.JobDetailID.ToString());
-
-                            foreach (var line in work.JobDetails.results)
+                            // The lines are cleared and stored again in one transaction, so that a card read
+                            // from the database meanwhile (after a saved line) sees all old or all new lines.
+                            await GetDataSource().Connection.RunInTransactionAsync(db =>
                             {
-                                if (line.EntryType.Equals("H"))
+                                // First clear out existing lines local DB
+                                // Hourlines
+                                db.Execute("DELETE FROM DBHourLine WHERE JobHeader = ? AND LineReference = ?", work.JobHeaderID.ToString(), work.JobDetailID.ToString());
+                                //Material
+                                db.Execute("DELETE FROM DBMaterialLine WHERE JobHeader = ? AND LineReference = ?", work.JobHeaderID.ToString(), work.JobDetailID.ToString());
+
+                                foreach (var line in work.JobDetails.results)
                                 {
-                                    var hourline = new DBHourLine(line, work.JobHeaderID.ToString());
-                                    try
+                                    if (line.EntryType.Equals("H"))
                                     {
-                                        await GetDataSource().Connection.InsertOrReplaceAsync(hourline);
+                                        var hourline = new DBHourLine(line, work.JobHeaderID.ToString());
+                                        try
+                                        {
+                                            db.InsertOrReplace(hourline);
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            Utilities.SendExceptionToAnalytics("Error when saving to database DBHourLine " + ex.Message);
+                                        }
                                     }
-                                    catch (Exception ex)
+                                    else
                                     {
-                                        Utilities.SendExceptionToAnalytics("Error when saving to database DBHourLine " + ex.Message);
+                                        var materialLine = new DBMaterialLine(line, work.JobHeaderID.ToString());
+                                        try
+                                        {
+                                            db.InsertOrReplace(materialLine);
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            Utilities.SendExceptionToAnalytics("Error when saving to database DBMaterialLine " + ex.Message);
+                                        }
                                     }
                                 }
-                                else
-                                {
-                                    var materialLine = new DBMaterialLine(line, work.JobHeaderID.ToString());
-                                    try
-                                    {
-                                        await GetDataSource().Connection.InsertOrReplaceAsync(materialLine);
-                                    }
-                                    catch (Exception ex)
-                                    {
-                                        Utilities.SendExceptionToAnalytics("Error when saving to database DBMaterialLine " + ex.Message);
-                                    }
-                                }
-                            }
+                            });
                         }
                     }
                 }
