@@ -403,6 +403,12 @@ namespace Device
 
         public void Dispose()
         {
+            // The app's popups go with the phone: the next phone in this process starts with none.
+            Instrumentation.RunOnMainSync(() =>
+            {
+                foreach (var popup in Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.ToList())
+                    Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(popup, false);
+            });
             Instrumentation.ActivityStartRequested -= OnStartRequested;
             Instrumentation.ActivityFinished -= OnFinished;
             _screen.StopListening();

@@ -153,14 +153,14 @@ namespace Synergy.Actions.Tests
                 phone.Send("type " + (Number(phone.Screen(), "label: First Name") + 1) + " Ivo");
                 phone.Send("type " + (Number(phone.Screen(), "label: Last Name") + 1) + " Jansma");
                 Tap(phone, "button: (EditableFieldView_btnValue)");
-                Tap(phone, "row: Tulip Foods");
+                Tap(phone, "row: Kestrel Systems GmbH");
                 Assert.Contains("row: Ivo Jansma", Tap(phone, "tap: Save"));
             }
             using (var phone = Open("Accounts"))
             {
-                Tap(phone, "row: Tulip Foods");
+                Tap(phone, "row: Kestrel Systems GmbH");
                 var contacts = Tap(phone, "tap: Contacts");
-                Assert.Contains("row: Finn Meijer", contacts);
+                Assert.Contains("row: Eva Koch", contacts);
                 Assert.Contains("row: Ivo Jansma", contacts);
             }
         }
