@@ -202,6 +202,12 @@ namespace Push.Jobs.Tests
                 Tap(phone, "tap: Camera");
                 Tap(phone, "tap: Camera");
                 var photo = Tap(phone, "button: Small");
+                // The photo is resized off the main thread before its upload starts: Save shows once it is uploaded.
+                for (var wait = 0; wait < 100 && !photo.Contains("tap: Save"); wait++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    photo = phone.Screen();
+                }
                 phone.Send("type " + Number(photo, "editor: (Add a comment (optional))") + " The new pump");
                 var room = Tap(phone, "tap: Save");
                 Assert.Contains("row: The new pump | ", room);

@@ -64,9 +64,14 @@ namespace CyveTix.DataSources
         /// </summary>
         public async Task<Guid> PostImageDataAsync(string endPoint, string fileName, Stream stream, CancellationToken cancellationToken)
         {
+            // The caller goes on with its stream while the upload runs (the chat rewinds it), so the
+            // upload sends a copy taken before it starts.
+            var copy = new MemoryStream();
+            stream.CopyTo(copy);
+            copy.Position = 0;
             var client = Prepare();
             var headers = await TokenHeaders();
-            var reply = await Call(() => client.PostImageAsync(BuildUri(endPoint), stream, fileName, headers, cancellationToken));
+            var reply = await Call(() => client.PostImageAsync(BuildUri(endPoint), copy, fileName, headers, cancellationToken));
             return ReadValue<Guid>(reply);
         }
 
