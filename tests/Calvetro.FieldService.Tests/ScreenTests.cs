@@ -69,7 +69,15 @@ public class ScreenTests : IDisposable
     {
         MessagingCenter.Unsubscribe<Page, Xamarin.Forms.Internals.AlertArguments>(this, Page.AlertSignalName);
         MessagingCenter.Unsubscribe<BasePopupViewModel>(this, "LineSaved");
+        // A card of this test must not reload on another test's saved line, from a database that is gone.
+        foreach (var order in Opened)
+        {
+            MessagingCenter.Unsubscribe<BasePopupViewModel>(order, "LineSaved");
+        }
+        Opened.Clear();
     }
+
+    private static readonly List<MainCardViewModel> Opened = new List<MainCardViewModel>();
 
     private async Task Alerted()
     {
@@ -170,6 +178,7 @@ public class ScreenTests : IDisposable
             Parameter = new MainCardParameter { Item = new ToDoItem(new DBTodoItem { JobDetailID = job, RequestColor = "#336699" }) }
         };
         order.Attach(null);
+        Opened.Add(order);
         return order;
     }
 
