@@ -216,11 +216,14 @@ namespace Server
             if (set.Name == "Document")
             {
                 row["ModifiedDate"] = DateTime.Now;
-                if (string.IsNullOrEmpty((string)row["ID"]) || (string)row["ID"] == Guid.Empty.ToString()) row["CreatedDate"] = DateTime.Now;
+                if (!Store.IsKey(row["ID"])) row["CreatedDate"] = DateTime.Now;
             }
             // A contact's full name is built from its parts.
-            var name = string.Join(" ", new[] { "FirstName", "MiddleName", "LastName" }.Select(f => (string)row[f]).Where(p => !string.IsNullOrWhiteSpace(p)));
-            if (set.Name == "ContactPerson" && name != "") row["FullName"] = name;
+            if (set.Name == "ContactPerson")
+            {
+                var name = string.Join(" ", new[] { "FirstName", "MiddleName", "LastName" }.Select(f => (string)row[f]).Where(p => !string.IsNullOrWhiteSpace(p)));
+                if (name != "") row["FullName"] = name;
+            }
         }
 
         public static Task Json(HttpContext ctx, int status, JToken json)

@@ -164,6 +164,9 @@ namespace Server
         public JObject Find(EntitySet set, string key, string user) =>
             Rows(set, user).FirstOrDefault(r => KeyOf(set, r) == NormKey(set, key));
 
+        /// <summary>A key value that the writer set: not empty and not the empty GUID.</summary>
+        public static bool IsKey(JToken v) => !string.IsNullOrEmpty((string)v) && (string)v != Guid.Empty.ToString();
+
         /// <summary>Adds a row, giving it a key when it has none: a new GUID, or the next number.
         /// A row whose key already stands updates that row (the apps save existing rows by POST too).</summary>
         public JObject Insert(EntitySet set, JObject row)
@@ -172,7 +175,7 @@ namespace Server
             {
                 var source = Source(set);
                 row = ToSource(set, row);
-                var existing = source.Key.All(k => !string.IsNullOrEmpty((string)row[k]) && (string)row[k] != Guid.Empty.ToString())
+                var existing = source.Key.All(k => IsKey(row[k]))
                     ? source.Rows.FirstOrDefault(r => KeyOf(source, r) == KeyOf(source, row)) : null;
                 if (existing != null)
                 {
@@ -182,8 +185,7 @@ namespace Server
                 }
                 foreach (var k in source.Key)
                 {
-                    var v = row[k];
-                    if (!string.IsNullOrEmpty((string)v) && (string)v != Guid.Empty.ToString())
+                    if (IsKey(row[k]))
                         continue;
                     var sample = source.Rows.Select(r => r[k]).FirstOrDefault(t => t != null && t.Type != JTokenType.Null);
                     if (sample != null && sample.Type == JTokenType.Integer)
