@@ -29,13 +29,7 @@ namespace Push.Jobs.Tests
         {
             var phone = Phone.Start("synergy", folder ?? Path.Combine(Path.GetTempPath(), "social-faults-" + Guid.NewGuid().ToString("N")));
             phone.Log = TextWriter.Null;
-            Tap(phone, ": Agree & Continue");
-            var screen = Tap(phone, ": Login");
-            phone.Send("type " + Number(screen, "(Type the Synergy address here)") + " " + _server.Url);
-            screen = Tap(phone, ": Continue");
-            phone.Send("type " + Number(screen, "(Username)") + " jdevries");
-            phone.Send("type " + Number(screen, "(Password)") + " harbour1");
-            Assert.Contains("label: Timeline", Tap(phone, ": Login"));
+            Assert.Contains("label: Timeline", PhoneSteps.LogIn(phone, _server.Url, "jdevries", "harbour1"));
             return phone;
         }
 

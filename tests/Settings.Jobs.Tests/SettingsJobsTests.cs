@@ -59,12 +59,7 @@ namespace Settings.Jobs.Tests
         private Phone LogIn(string app, string folder = null)
         {
             var phone = Start(app, folder ?? Folder());
-            Tap(phone, ": Agree & Continue");
-            phone.Send("type " + Number(Tap(phone, ": Login"), "(Type the Synergy address here)") + " " + _server.Url);
-            var credentials = Tap(phone, ": Continue");
-            phone.Send("type " + Number(credentials, "(Username)") + " jdevries");
-            phone.Send("type " + Number(credentials, "(Password)") + " harbour1");
-            Tap(phone, ": Login");
+            PhoneSteps.LogIn(phone, _server.Url, "jdevries", "harbour1");
             return phone;
         }
 

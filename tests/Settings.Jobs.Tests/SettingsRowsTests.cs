@@ -39,12 +39,7 @@ namespace Settings.Jobs.Tests
         private Phone LogIn(string folder = null, TextWriter log = null)
         {
             var phone = Start(folder ?? Folder(), log);
-            Tap(phone, ": Agree & Continue");
-            phone.Send("type " + Number(Tap(phone, ": Login"), "(Type the Synergy address here)") + " " + _server.Url);
-            var credentials = Tap(phone, ": Continue");
-            phone.Send("type " + Number(credentials, "(Username)") + " mbakker");
-            phone.Send("type " + Number(credentials, "(Password)") + " harbour2");
-            Tap(phone, ": Login");
+            PhoneSteps.LogIn(phone, _server.Url, "mbakker", "harbour2");
             return phone;
         }
 

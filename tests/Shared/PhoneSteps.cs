@@ -30,5 +30,16 @@ namespace Jobs.Shared
             phone.Send("tap " + Number(phone.Screen(), element));
             return phone.Screen();
         }
+
+        /// <summary>The first start's login: the terms agreed, the server's address, the user's credentials; the screen after Login.</summary>
+        public static string LogIn(Phone phone, string url, string user, string password)
+        {
+            Tap(phone, ": Agree & Continue");
+            phone.Send("type " + Number(Tap(phone, ": Login"), "(Type the Synergy address here)") + " " + url);
+            var credentials = Tap(phone, ": Continue");
+            phone.Send("type " + Number(credentials, "(Username)") + " " + user);
+            phone.Send("type " + Number(credentials, "(Password)") + " " + password);
+            return Tap(phone, ": Login");
+        }
     }
 }

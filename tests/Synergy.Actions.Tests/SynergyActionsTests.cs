@@ -27,13 +27,7 @@ namespace Synergy.Actions.Tests
                 using (var phone = Phone.Start("synergy", _folder))
                 {
                     phone.Log = TextWriter.Null;
-                    Tap(phone, ": Agree & Continue");
-                    Tap(phone, ": Login");
-                    SynergyActionsTests.Type(phone, "(Type the Synergy address here)", _server.Urls.First());
-                    Tap(phone, ": Continue");
-                    SynergyActionsTests.Type(phone, "(Username)", "jdevries");
-                    SynergyActionsTests.Type(phone, "(Password)", "harbour1");
-                    Assert.Contains("menu: open the menu", Tap(phone, ": Login"));
+                    Assert.Contains("menu: open the menu", LogIn(phone, _server.Urls.First(), "jdevries", "harbour1"));
                 }
             }
             return _folder;
