@@ -385,6 +385,7 @@ namespace Server
             var key = (string)input["JobDetailID"];
             return key != null && S.Merge(Set("SMSJob"), key, new JObject { ["ActualRealization"] = realized })
                 && S.Merge(Set("SMSJobDetail"), key, new JObject { ["Realized"] = realized, ["ActualRealization"] = realized })
+                && S.Merge(Set("SMSServiceActivity"), (string)S.Find(Set("SMSJob"), key, null)["ServiceActivityID"], new JObject { ["Status"] = realized ? "Realized" : "P" })
                 ? Ok() : new JObject { ["Result"] = "", ["ErrorMessage"] = "Job not found." };
         }
 
@@ -434,6 +435,7 @@ namespace Server
                 line["ResourceID"] = (int?)l["Resource"] ?? (int)j["ResourceID"];
                 line["ResourceFullName"] = j["ResourceName"];
                 line["ActualRealisation"] = l["Realized"];
+                line["PackageDescription"] = l["ItemUnit"];
                 line["ReadOnly"] = j["ReadOnly"];
                 return line;
             });
