@@ -271,7 +271,7 @@ namespace Device
                     Add(text, "entry", Field(entry.Text, entry.Placeholder, entry.IsPassword), type: value => Typed(entry, () => entry.Text = value), enabled: enabled && !entry.IsReadOnly);
                     return;
                 case Editor editor:
-                    Add(text, "editor", Field(editor.Text, editor.Placeholder, false), type: value => Typed(editor, () => editor.Text = value), enabled: enabled && !editor.IsReadOnly);
+                    Add(text, "editor", Field(Clean(editor.Text), editor.Placeholder, false), type: value => Typed(editor, () => editor.Text = value), enabled: enabled && !editor.IsReadOnly);
                     return;
                 case SearchBar search:
                     Add(text, "search", Field(search.Text, search.Placeholder, false), type: value =>

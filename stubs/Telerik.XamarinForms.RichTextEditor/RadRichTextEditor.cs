@@ -1,5 +1,9 @@
 // Stand-in for Telerik UI for Xamarin's rich text editor (Telerik.XamarinForms.RichTextEditor): a
-// plain view that holds an HTML document and gives it back; nothing draws or edits it here.
+// plain editor that opens an HTML document as its text, takes the user's typing as any editor does,
+// and gives the document back as HTML, the typed text a paragraph a line. Nothing draws or formats it here.
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -18,10 +22,14 @@ namespace Telerik.XamarinForms.RichTextEditor
         public static RichTextSource FromString(string html) => new RichTextSource(html ?? string.Empty);
     }
 
-    public class RadRichTextEditor : View
+    public class RadRichTextEditor : Editor
     {
         public static readonly BindableProperty SourceProperty =
-            BindableProperty.Create(nameof(Source), typeof(RichTextSource), typeof(RadRichTextEditor));
+            BindableProperty.Create(nameof(Source), typeof(RichTextSource), typeof(RadRichTextEditor),
+                propertyChanged: (editor, oldSource, newSource) => ((RadRichTextEditor)editor).Open((RichTextSource)newSource));
+
+        /// <summary>The text as the document opened, before any typing.</summary>
+        string _opened;
 
         public RichTextSource Source
         {
@@ -29,8 +37,17 @@ namespace Telerik.XamarinForms.RichTextEditor
             set => SetValue(SourceProperty, value);
         }
 
-        /// <summary>The document as it stands now: the source's, as the editor opened it.</summary>
-        public Task<string> GetHtmlAsync() => Task.FromResult(Source?.Html ?? string.Empty);
+        void Open(RichTextSource source)
+        {
+            var text = Regex.Replace(source?.Html ?? string.Empty, @"<\s*(br|/p|/div|/li|/h\d)\s*/?>", "\n", RegexOptions.IgnoreCase);
+            text = WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", string.Empty));
+            Text = _opened = string.Join("\n", text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0));
+        }
+
+        /// <summary>The document as it stands now: the source's while its text is as opened, else the typed text.</summary>
+        public Task<string> GetHtmlAsync() => Task.FromResult(Text == _opened
+            ? Source?.Html ?? string.Empty
+            : string.Concat((Text ?? string.Empty).Split('\n').Where(l => l.Trim().Length > 0).Select(l => "<p>" + WebUtility.HtmlEncode(l.Trim()) + "</p>")));
     }
 }
 
