@@ -204,6 +204,12 @@ namespace Push.Jobs.Tests
                 }
                 phone.Send("type " + Number(photo, "editor: (Add a comment (optional))") + " The new pump");
                 var room = Tap(phone, "tap: Save");
+                // The room shows the message once the post and its reload are done.
+                for (var wait = 0; wait < 100 && !room.Contains("row: The new pump | "); wait++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    room = phone.Screen();
+                }
                 Assert.Contains("row: The new pump | ", room);
                 Assert.Contains(Server.Program.Store.Get("ChatMessage").Rows, m => (string)m["Text"] == "The new pump" && m["AttachedObject"] is JObject);
             }

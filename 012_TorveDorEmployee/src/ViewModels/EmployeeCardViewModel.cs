@@ -817,6 +817,12 @@ namespace TorveDor.Employee.ViewModels
             }
         }
 
+        public override void TipDismissed(string identifier)
+        {
+            base.TipDismissed(identifier);
+            TipHelper.StoreReadSetting(identifier, _settings);
+        }
+
         private ICommand _chatCommand;
         public ICommand ChatCommand
         {

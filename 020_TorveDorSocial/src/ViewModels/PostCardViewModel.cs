@@ -305,8 +305,12 @@ namespace TorveDor.Social.ViewModels
             try
             {
                 // Comment loading errors other than authentication are swallowed, leaving the
-                // current comment cells as they were.
-                BuildCommentCells(await _repository.GetCommentsForPost(Post.Identifier));
+                // current comment cells as they were. The bottom bar counts the post's comments,
+                // so it is built again from the ones just loaded.
+                var comments = await _repository.GetCommentsForPost(Post.Identifier);
+                BuildCommentCells(comments);
+                Post.Comments = comments;
+                Cell?.RefreshBottomBar();
             }
             catch (CalvetroAuthenticationException e)
             {

@@ -150,12 +150,14 @@ namespace CyveTix.Synergy.ViewModels.Chat
         }
 
         /// <summary>
-        /// Cancels any pending repository request when the page goes off screen.
+        /// Cancels any pending repository request when the page goes off screen; the list reloads
+        /// when it shows again, as a room opened from here may have new messages.
         /// </summary>
         protected override void OnViewIsDisappearing(object sender, System.EventArgs e)
         {
             base.OnViewIsDisappearing(sender, e);
             _repository.Cancel();
+            _needsRefresh = true;
         }
 
         /// <summary>
