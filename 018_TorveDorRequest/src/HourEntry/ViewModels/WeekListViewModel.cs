@@ -761,8 +761,8 @@ namespace TorveDor.Request.HourEntry.ViewModels
                             cellModel = weekCellModel;
                         }
 
-                        // Now add in the list
-                        WeekListGroupingCollection<BaseCellModel> group = tempList.Where(e => e.StartDate.Date.Equals(item.StartDate.Value.Date))
+                        // Now add in the list; a day without a schedule has no date and no group
+                        WeekListGroupingCollection<BaseCellModel> group = tempList.Where(e => e.StartDate.Date.Equals(item.StartDate?.Date))
                             .FirstOrDefault();
 
                         group?.Add(cellModel);
@@ -1078,9 +1078,13 @@ namespace TorveDor.Request.HourEntry.ViewModels
                         cell.Duration = PSAHelpers.DurationStringFromQuantity(durationProperty.Value) ?? "";
                     }
 
-                    // Status 1 marks the item as submitted for the cell's display.
+                    // Status 1 marks the item as submitted for the cell's display, on each day of the request.
                     cell.Item.Status = 1;
                     cell.FinishBusyStatus();
+                    foreach (var day in WeekList.SelectMany(g => g).OfType<WeekListCellModel>().Where(c => c.Item.RequestID == cell.Item.RequestID))
+                    {
+                        day.FinishBusyStatus();
+                    }
                     NotificationService.ShowNotificationBarOnly(Translator.Translate("41861", "Your hours have been submitted"), string.Empty, 0);
                 }
             }
@@ -1113,6 +1117,9 @@ namespace TorveDor.Request.HourEntry.ViewModels
                     realList.Add(item);
                     continue;
                 }
+
+                // The request's hours show on its first day
+                DateTime? firstDay = item.StartDate?.Date;
 
                 // Set the dates to the correct week
                 if (item.StartDate < _currentStartofWeek)
@@ -1176,6 +1183,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                     tempItem.RequestNumber = item.RequestNumber;
                     tempItem.RequestTypeDescription = item.RequestTypeDescription;
                     tempItem.Section = item.Section;
+                    tempItem.Duration = newStartDate.Date == firstDay ? item.Duration : 0;
                     realList.Add(tempItem);
                 }
             }
