@@ -241,6 +241,9 @@ namespace Server
                     if ((int)changes["Status"] != 0) changes["ActionDescription"] = "";
                     changes["CurrentActorId"] = changes["CurrentActorID"];
                 }
+                // Hours on a project are its account's: the card shows the project's account without picking it.
+                if (Hours.IsHours(probe[kind.TypeField]) && Has(changes["ProjectNumber"]) && !Has(changes["AccountID"]))
+                    changes["AccountID"] = S.Rows(Set("Project"), user).FirstOrDefault(p => (string)p["ProjectNumber"] == (string)changes["ProjectNumber"])?["CustomerID"];
                 if (changes["AccountID"] != null)
                     changes["AccountName"] = Has(changes["AccountID"]) ? S.Rows(Set("Account"), user).FirstOrDefault(a => Query.Compare((string)a["ID"], (string)changes["AccountID"]) == 0)?["AccountName"] : null;
                 // An absence's hours are the server's: its working days, taken off (negative).
@@ -326,6 +329,8 @@ namespace Server
                 searched = new[] { search.Substring(0, comma) };
                 search = search.Substring(comma + 1);
             }
+            // The entity's other fields follow as hidden columns (a project's account, which the hour card reads).
+            var all = columns.Concat(Set((string)def["Entity"]).Fields.Where(f => !columns.Contains(f))).ToArray();
             int session = (int?)body["SessionID"] ?? 0, batch = (int?)body["BatchSize"] ?? 50;
             var rows = S.Rows(Set((string)def["Entity"]), user)
                 .Where(r => searched.Any(c => Text(r[c]).IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
@@ -334,14 +339,14 @@ namespace Server
             return new JObject
             {
                 ["SessionID"] = session + page.Count,
-                ["ColumnInfo"] = new JObject { ["results"] = new JArray(columns.Select(c => new JObject
+                ["ColumnInfo"] = new JObject { ["results"] = new JArray(all.Select(c => new JObject
                 {
-                    ["BaseName"] = c, ["Name"] = c, ["DataType"] = "String", ["SelectionValues"] = "", ["IsQuickSearch"] = true, ["IsSearchable"] = true, ["IsVisible"] = true
+                    ["BaseName"] = c, ["Name"] = c, ["DataType"] = "String", ["SelectionValues"] = "", ["IsQuickSearch"] = columns.Contains(c), ["IsSearchable"] = columns.Contains(c), ["IsVisible"] = columns.Contains(c)
                 })) },
                 ["Rows"] = new JObject { ["results"] = new JArray(page.Select(r => new JObject
                 {
                     // The apps cut the outer [" and "] and split on \",\" (escaped quotes within).
-                    ["Values"] = "[\"" + string.Join("\\\",\\\"", columns.Select(c => Text(r[c]))) + "\"]"
+                    ["Values"] = "[\"" + string.Join("\\\",\\\"", all.Select(c => Text(r[c]))) + "\"]"
                 })) }
             };
         }

@@ -360,7 +360,7 @@ namespace TorveDor.Request.HourEntry.Repositories
         /// <summary>
         /// Realizes the entry as it was planned: the values of the previous step replace the
         /// request's own, and the planned hours become the realized hours unless realized hours
-        /// were already given. Returns the fields to send with the realize step.
+        /// were already given (none or 0 is not given). Returns the fields to send with the realize step.
         /// </summary>
         private List<IRequestProperty> RealizeAccordingPlanning(Request request, List<IRequestProperty> previousStepProps, bool clearPlannedDuration)
         {
@@ -384,7 +384,7 @@ namespace TorveDor.Request.HourEntry.Repositories
 
             var planned = request.RequestProperties.FirstOrDefault(p => "DurationInHour".Equals(p.Name, StringComparison.OrdinalIgnoreCase)) as RequestProperty<double?>;
             var realized = request.RequestProperties.FirstOrDefault(p => "DurationInHourRealized".Equals(p.Name, StringComparison.OrdinalIgnoreCase)) as RequestProperty<double?>;
-            if (realized?.Value == null && planned?.Value != null)
+            if ((realized?.Value ?? 0) == 0 && planned?.Value != null)
             {
                 RealizeWithNewDuration(request, planned.Value.Value);
             }

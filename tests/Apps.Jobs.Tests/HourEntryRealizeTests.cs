@@ -1,0 +1,79 @@
+using System;
+using System.Linq;
+using Xunit;
+using static Apps.Jobs.Tests.Phones;
+
+namespace Apps.Jobs.Tests
+{
+    /// <summary>HourEntry (issue 35): the plain realize button realizes the planned hours, and a new entry takes its project's account.</summary>
+    [Collection("Phones")]
+    public class HourEntryRealizeTests
+    {
+        private readonly Device.Phone _phone;
+
+        public HourEntryRealizeTests(Phones phones)
+        {
+            _phone = phones.LoggedIn("hourentry");
+        }
+
+        /// <summary>The week list on the week of 14 December 2026 (it opens on today's week).</summary>
+        private string NextWeek()
+        {
+            var week = Menu(_phone, "Hour Entries");
+            var monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
+            var weeks = (monday - new DateTime(2026, 12, 14)).Days / 7;
+            for (var i = 0; i < Math.Abs(weeks); i++)
+            {
+                var arrows = week.Split('\n').Where(line => line.EndsWith("tap: (IconLabelButtonView_btnIcon)")).ToList();
+                var arrow = arrows[weeks > 0 ? 0 : 1];
+                _phone.Send("tap " + arrow.Substring(0, arrow.IndexOf('.')).Trim());
+                week = _phone.Screen();
+            }
+
+            return week;
+        }
+
+        /// <summary>Sends the command to the first element that holds the text.</summary>
+        private void Send(string command, string element)
+        {
+            var line = _phone.Screen().Split('\n').First(l => l.Contains(element));
+            _phone.Send(command.Replace("N", line.Substring(0, line.IndexOf('.')).Trim()));
+        }
+
+        /// <summary>A planning whose realized hours are 0 realizes its planned hours (6 h) with the plain button.</summary>
+        [Fact]
+        public void ThePlainRealizeButtonRealizesThePlannedHours()
+        {
+            var lines = NextWeek().Split('\n').ToList();
+            var realize = lines.Skip(lines.FindIndex(line => line.Contains("Budget review"))).First(line => line.EndsWith("(WeekListCell_btnRealize)"));
+            _phone.Send("tap " + realize.Substring(0, realize.IndexOf('.')).Trim());
+
+            var week = _phone.Screen();
+            Assert.Contains("Your hours have been submitted", week);
+            Assert.Contains("6:00 | hours | Budget review", week);
+        }
+
+        /// <summary>A new entry shows its project's account once the project is picked, and saves with it.</summary>
+        [Fact]
+        public void ANewEntryTakesItsProjectsAccount()
+        {
+            Menu(_phone, "Hour Entries");
+            Tap(_phone, "(RoundButtonView_btn)");
+            if (Tap(_phone, "Hour planning").Contains("(DrawerView, popup)"))
+            {
+                _phone.Send("back");
+            }
+
+            Tap(_phone, "Project | *");
+            Assert.Contains("tap: Account | Bright Marine BV", Tap(_phone, "Pump replacement Bright Marine"));
+            Tap(_phone, "Duration |");
+            Send("type N 2", "picker:");
+            Tap(_phone, "Done");
+            Send("type N 2026-12-17", "date:");
+            Send("type N Pump inspection", "entry:");
+            Assert.DoesNotContain("(alert)", Tap(_phone, "(IconLabelButtonView_btnIcon)"));
+
+            Assert.Contains("Pump inspection | Bright Marine BV | Pump replacement Bright Marine | 12/17/2026", NextWeek());
+        }
+    }
+}
