@@ -237,8 +237,8 @@ namespace Server
                 if (changes["Status"] != null)
                 {
                     changes["StatusDescription"] = Status[(int)changes["Status"]];
-                    // The lists show a pending action before the status: once acted on, none is pending.
-                    if ((int)changes["Status"] != 0) changes["ActionDescription"] = "";
+                    // The lists show a pending action before the status: a request waiting for approval has one, once acted on none is pending.
+                    changes["ActionDescription"] = (int)changes["Status"] == 0 ? "Approve" : "";
                     changes["CurrentActorId"] = changes["CurrentActorID"];
                 }
                 // Hours on a project are its account's: the card shows the project's account without picking it.
@@ -286,6 +286,8 @@ namespace Server
                     changes["IsEmail"] = false;
                     changes["DocumentType"] = changes["Type"];
                 }
+                if (kind.Set == "Account")
+                    changes["CustomerTypeDescription"] = S.Rows(Set("AccountType"), user).FirstOrDefault(r => (string)r["Code"] == (string)changes["CustomerType"])?["Description"];
                 if (kind.Set == "Document")
                     changes["TypeName"] = changes["DocumentTypeDescription"] = S.Rows(Set("DocumentTypeList"), user).FirstOrDefault(r => (string)r["DocumentType"] == (string)changes["Type"])?["DocumentTypeDescription"];
                 row = S.Insert(set, changes);

@@ -212,10 +212,11 @@ namespace Server
                 var blob = Actions.Blob((string)row["MessageID"]);
                 if (blob.Length > 0) row["Content"] = Convert.ToBase64String(blob);
             }
-            // A document saved whole (a note) is stamped; a new one is also created now.
+            // A document saved whole (a note) is stamped and named by its type; a new one is also created now.
             if (set.Name == "Document")
             {
                 row["ModifiedDate"] = DateTime.Now;
+                if (string.IsNullOrEmpty((string)row["TypeName"])) row["TypeName"] = Store.Rows(Store.Get("DocumentTypeList"), null).FirstOrDefault(t => (string)t["DocumentType"] == (string)row["Type"])?["DocumentTypeDescription"];
                 if (!Store.IsKey(row["ID"])) row["CreatedDate"] = DateTime.Now;
             }
             // A contact's full name is built from its parts.
