@@ -289,6 +289,7 @@ namespace Server
                     ["AttachmentFileName"] = file.FileName,
                     ["AttachmentFileExtension"] = Path.GetExtension(file.FileName),
                     ["ContentType"] = file.ContentType,
+                    ["ShowActiveVersions"] = true,
                     ["Content"] = Convert.ToBase64String(memory.ToArray())
                 });
                 ids.Add((string)row["ID"]);

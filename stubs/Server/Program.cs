@@ -219,6 +219,9 @@ namespace Server
                 if (string.IsNullOrEmpty((string)row["TypeName"])) row["TypeName"] = Store.Rows(Store.Get("DocumentTypeList"), null).FirstOrDefault(t => (string)t["DocumentType"] == (string)row["Type"])?["DocumentTypeDescription"];
                 if (!Store.IsKey(row["ID"])) row["CreatedDate"] = DateTime.Now;
             }
+            // A document linked to a service activity is filed under the activity's job header.
+            if (set.Name == "SMSServiceActivityDocLinks")
+                Store.Merge(Store.Get("Document"), (string)row["DocumentID"], new JObject { ["JobHeaderID"] = Store.Rows(Store.Get("SMSJobHeader"), null).FirstOrDefault(h => Query.Compare((string)h["ServiceActivity"], (string)row["ServiceActivityID"]) == 0)?["ID"] });
             // A contact's full name is built from its parts.
             if (set.Name == "ContactPerson")
             {

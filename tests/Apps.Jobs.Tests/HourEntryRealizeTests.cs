@@ -16,35 +16,11 @@ namespace Apps.Jobs.Tests
             _phone = phones.LoggedIn("hourentry");
         }
 
-        /// <summary>The week list on the week of 14 December 2026 (it opens on today's week).</summary>
-        private string NextWeek()
-        {
-            var week = Menu(_phone, "Hour Entries");
-            var monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
-            var weeks = (monday - new DateTime(2026, 12, 14)).Days / 7;
-            for (var i = 0; i < Math.Abs(weeks); i++)
-            {
-                var arrows = week.Split('\n').Where(line => line.EndsWith("tap: (IconLabelButtonView_btnIcon)")).ToList();
-                var arrow = arrows[weeks > 0 ? 0 : 1];
-                _phone.Send("tap " + arrow.Substring(0, arrow.IndexOf('.')).Trim());
-                week = _phone.Screen();
-            }
-
-            return week;
-        }
-
-        /// <summary>Sends the command to the first element that holds the text.</summary>
-        private void Send(string command, string element)
-        {
-            var line = _phone.Screen().Split('\n').First(l => l.Contains(element));
-            _phone.Send(command.Replace("N", line.Substring(0, line.IndexOf('.')).Trim()));
-        }
-
         /// <summary>A planning whose realized hours are 0 realizes its planned hours (6 h) with the plain button.</summary>
         [Fact]
         public void ThePlainRealizeButtonRealizesThePlannedHours()
         {
-            var lines = NextWeek().Split('\n').ToList();
+            var lines = Week(_phone, new DateTime(2026, 12, 14)).Split('\n').ToList();
             var realize = lines.Skip(lines.FindIndex(line => line.Contains("Budget review"))).First(line => line.EndsWith("(WeekListCell_btnRealize)"));
             _phone.Send("tap " + realize.Substring(0, realize.IndexOf('.')).Trim());
 
@@ -67,13 +43,13 @@ namespace Apps.Jobs.Tests
             Tap(_phone, "Project | *");
             Assert.Contains("tap: Account | Bright Marine BV", Tap(_phone, "Pump replacement Bright Marine"));
             Tap(_phone, "Duration |");
-            Send("type N 2", "picker:");
+            Send(_phone, "type N 2", "picker:");
             Tap(_phone, "Done");
-            Send("type N 2026-12-17", "date:");
-            Send("type N Pump inspection", "entry:");
+            Send(_phone, "type N 2026-12-17", "date:");
+            Send(_phone, "type N Pump inspection", "entry:");
             Assert.DoesNotContain("(alert)", Tap(_phone, "(IconLabelButtonView_btnIcon)"));
 
-            Assert.Contains("Pump inspection | Bright Marine BV | Pump replacement Bright Marine | 12/17/2026", NextWeek());
+            Assert.Contains("Pump inspection | Bright Marine BV | Pump replacement Bright Marine | 12/17/2026", Week(_phone, new DateTime(2026, 12, 14)));
         }
     }
 }

@@ -37,46 +37,16 @@ namespace Apps.Jobs.Tests
             Tap(_phone, "open the menu");
             var drawer = Tap(_phone, from + " |");
             var address = drawer.Split('\n').First(l => l.Contains("| Log off")).Split(" | ")[2];
-            Send("tap N", "tap: Log off");
+            Send(_phone, "tap N", "tap: Log off");
             Tap(_phone, "Continue");
-            Tap(_phone, "Agree & Continue");
-            _phone.Send("type " + Number(Tap(_phone, "Login"), "(Type the Synergy address here)") + " " + address);
-            var credentials = Tap(_phone, "Continue");
-            _phone.Send("type " + Number(credentials, "(Username)") + " " + user);
-            _phone.Send("type " + Number(credentials, "(Password)") + " " + password);
-            Assert.Contains("menu: open the menu", Tap(_phone, "Login"));
-        }
-
-        /// <summary>The week list opened anew on the week of the given Monday (it opens on today's week).</summary>
-        private string Week(DateTime monday)
-        {
-            var week = Menu(_phone, "Hour Entries");
-            var today = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
-            var weeks = (today - monday).Days / 7;
-            for (var i = 0; i < Math.Abs(weeks); i++)
-            {
-                var arrow = week.Split('\n').Where(line => line.EndsWith("tap: (IconLabelButtonView_btnIcon)")).ElementAt(weeks > 0 ? 0 : 1);
-                _phone.Send("tap " + arrow.Substring(0, arrow.IndexOf('.')).Trim());
-                week = _phone.Screen();
-            }
-
-            return week;
-        }
-
-        /// <summary>Sends the command to the nth element that ends with the text, or holds it after its number, after the line holding the other text.</summary>
-        private string Send(string command, string element, string after = "", int nth = 0)
-        {
-            var lines = _phone.Screen().Split('\n').ToList();
-            var line = lines.Skip(lines.FindIndex(l => l.Contains(after))).Where(l => l.EndsWith(element) || l.Contains(". " + element)).ElementAt(nth);
-            _phone.Send(command.Replace("N", line.Substring(0, line.IndexOf('.')).Trim()));
-            return _phone.Screen();
+            LogIn(_phone, address, user, password);
         }
 
         /// <summary>Picks the hours and minutes in the open duration picker.</summary>
         private string Duration(int hours, int minutes)
         {
-            Send("type N " + hours, "picker:");
-            Send("type N " + minutes, "picker:", "", 1);
+            Send(_phone, "type N " + hours, "picker:");
+            Send(_phone, "type N " + minutes, "picker:", "", 1);
             return Tap(_phone, "Done");
         }
 
@@ -86,19 +56,19 @@ namespace Apps.Jobs.Tests
             Menu(_phone, "Hour Entries");
             Tap(_phone, "(RoundButtonView_btn)");
             Tap(_phone, "Hour planning | 4");
-            Send("type N " + description, "entry:", "Description");
-            Send("type N " + start, "date:", "Start |");
-            Send("type N " + end, "date:", "End |");
-            Send("type N " + hours, "entry:", "row: Hours");
+            Send(_phone, "type N " + description, "entry:", "Description");
+            Send(_phone, "type N " + start, "date:", "Start |");
+            Send(_phone, "type N " + end, "date:", "End |");
+            Send(_phone, "type N " + hours, "entry:", "row: Hours");
             Assert.DoesNotContain("(alert)", Tap(_phone, "Save"));
         }
 
         /// <summary>Monday's 4:30 on "Pump replacement - engineering" (7-11 December, 12 of 16 hours realized, all on Monday).</summary>
         private void RealizeMondayOfThePumpEngineering()
         {
-            if (!Week(new DateTime(2026, 12, 7)).Contains("(disabled)"))
+            if (!Week(_phone, new DateTime(2026, 12, 7)).Contains("(disabled)"))
             {
-                Send("tap N", " | hours", "MON 7 DEC 2026");
+                Send(_phone, "tap N", " | hours", "MON 7 DEC 2026");
                 Assert.Contains("Your hours have been submitted", Duration(4, 30));
             }
         }
@@ -107,7 +77,7 @@ namespace Apps.Jobs.Tests
         public void HoursEnteredOnADayOfAMultiDayPlanningShowOnThatDayAfterAReload()
         {
             RealizeMondayOfThePumpEngineering();
-            var week = Week(new DateTime(2026, 12, 7));
+            var week = Week(_phone, new DateTime(2026, 12, 7));
             Assert.Contains("row: 4:30 | hours | Pump replacement - engineering | Bright Marine BV | 12/07/2026", week);
             Assert.Contains("row: 0:00 | hours | Pump replacement - engineering | Bright Marine BV | 12/08/2026", week);
         }
@@ -117,14 +87,14 @@ namespace Apps.Jobs.Tests
         public void ADaysHeaderCountsTheHoursRealizedOnce()
         {
             RealizeMondayOfThePumpEngineering();
-            Assert.Contains("group: MON 7 DEC 2026 | 4:30 / 8:00", Week(new DateTime(2026, 12, 7)));
+            Assert.Contains("group: MON 7 DEC 2026 | 4:30 / 8:00", Week(_phone, new DateTime(2026, 12, 7)));
         }
 
         [Fact]
         public void AWeekWithAPlanningOverDaysWithoutAScheduleOpens()
         {
             NewPlanning("Stock count", "2026-11-28", "2026-11-29", 5);
-            var week = Week(new DateTime(2026, 11, 23));
+            var week = Week(_phone, new DateTime(2026, 11, 23));
             Assert.DoesNotContain("(alert)", week);
             Assert.Contains("group: FRI 27 NOV 2026", week);
         }
@@ -133,8 +103,8 @@ namespace Apps.Jobs.Tests
         public void RealizingADayOfAPlanningRealizesItsOtherDays()
         {
             NewPlanning("Pump alignment", "2026-12-16", "2026-12-17", 4);
-            Week(new DateTime(2026, 12, 14));
-            var week = Send("tap N", "(WeekListCell_btnRealize)", "Pump alignment | 12/16/2026");
+            Week(_phone, new DateTime(2026, 12, 14));
+            var week = Send(_phone, "tap N", "(WeekListCell_btnRealize)", "Pump alignment | 12/16/2026");
             Assert.Contains("Your hours have been submitted", week);
             var lines = week.Split('\n').ToList();
             Assert.EndsWith("(WeekListCell_btnRealize) (disabled)", lines.Skip(lines.FindIndex(l => l.Contains("Pump alignment | 12/17/2026"))).First(l => l.Contains("(WeekListCell_btnRealize)")));
@@ -143,13 +113,13 @@ namespace Apps.Jobs.Tests
         [Fact]
         public void HoursAddedFromACapacityRowCountOnItsPlanning()
         {
-            Week(new DateTime(2026, 12, 14));
+            Week(_phone, new DateTime(2026, 12, 14));
             Tap(_phone, "Capacity Planning |");
             Tap(_phone, "Pump replacement - installation");
-            Send("type N 2026-12-15", "date:");
+            Send(_phone, "type N 2026-12-15", "date:");
             Tap(_phone, "Duration |");
             Duration(2, 30);
-            Send("type N Seal kit preparation", "entry:");
+            Send(_phone, "type N Seal kit preparation", "entry:");
             var list = Tap(_phone, "Save");
             Assert.Contains("Pump replacement - installation | Bright Marine BV | Pump replacement Bright Marine | 12/14/2026 - 12/18/2026 | Planned hours: 24:00 | Completed: 2:30", list);
             Assert.DoesNotContain("Seal kit preparation", list);
@@ -158,15 +128,15 @@ namespace Apps.Jobs.Tests
         [Fact]
         public void LeaveShowsInTheWeekAndStaysOutOfTheCapacityList()
         {
-            Week(new DateTime(2026, 12, 14));
+            Week(_phone, new DateTime(2026, 12, 14));
             Tap(_phone, "(RoundButtonView_btn)");
             Tap(_phone, "Leave | 1");
-            Send("type N Family day", "entry:", "Description");
-            Send("type N 2026-12-16", "date:", "Start |");
-            Send("type N 2026-12-16", "date:", "End |");
+            Send(_phone, "type N Family day", "entry:", "Description");
+            Send(_phone, "type N 2026-12-16", "date:", "Start |");
+            Send(_phone, "type N 2026-12-16", "date:", "End |");
             Tap(_phone, "Save");
 
-            Assert.Contains("row: Family day | Leave", Week(new DateTime(2026, 12, 14)));
+            Assert.Contains("row: Family day | Leave", Week(_phone, new DateTime(2026, 12, 14)));
             Assert.DoesNotContain("Family day", Tap(_phone, "Capacity Planning |"));
         }
     }

@@ -26,12 +26,7 @@ namespace Apps.Jobs.Tests
                 _phone = Phone.Start(app, Path.Combine(Path.GetTempPath(), "jobs-tests-" + Guid.NewGuid().ToString("N")));
                 _phone.Log = TextWriter.Null;
                 _app = app;
-                Tap(_phone, "Agree & Continue");
-                _phone.Send("type " + Number(Tap(_phone, "Login"), "(Type the Synergy address here)") + " " + _server.Urls.First());
-                var credentials = Tap(_phone, "Continue");
-                _phone.Send("type " + Number(credentials, "(Username)") + " jdevries");
-                _phone.Send("type " + Number(credentials, "(Password)") + " harbour1");
-                Assert.Contains("menu: open the menu", Tap(_phone, "Login"));
+                LogIn(_phone, _server.Urls.First(), "jdevries", "harbour1");
             }
 
             // What an earlier test left open (an error) is closed, so each test starts from the app's screens.
@@ -41,6 +36,42 @@ namespace Apps.Jobs.Tests
             }
 
             return _phone;
+        }
+
+        /// <summary>The login from Welcome: the terms, the server's address and the user's credentials.</summary>
+        public static void LogIn(Phone phone, string address, string user, string password)
+        {
+            Tap(phone, "Agree & Continue");
+            phone.Send("type " + Number(Tap(phone, "Login"), "(Type the Synergy address here)") + " " + address);
+            var credentials = Tap(phone, "Continue");
+            phone.Send("type " + Number(credentials, "(Username)") + " " + user);
+            phone.Send("type " + Number(credentials, "(Password)") + " " + password);
+            Assert.Contains("menu: open the menu", Tap(phone, "Login"));
+        }
+
+        /// <summary>HourEntry's week list opened anew on the week of the given Monday (it opens on today's week).</summary>
+        public static string Week(Phone phone, DateTime monday)
+        {
+            var week = Menu(phone, "Hour Entries");
+            var today = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
+            var weeks = (today - monday).Days / 7;
+            for (var i = 0; i < Math.Abs(weeks); i++)
+            {
+                var arrow = week.Split('\n').Where(line => line.EndsWith("tap: (IconLabelButtonView_btnIcon)")).ElementAt(weeks > 0 ? 0 : 1);
+                phone.Send("tap " + arrow.Substring(0, arrow.IndexOf('.')).Trim());
+                week = phone.Screen();
+            }
+
+            return week;
+        }
+
+        /// <summary>Sends the command to the nth element that ends with the text, or holds it after its number, after the line holding the other text.</summary>
+        public static string Send(Phone phone, string command, string element, string after = "", int nth = 0)
+        {
+            var lines = phone.Screen().Split('\n').ToList();
+            var line = lines.Skip(lines.FindIndex(l => l.Contains(after))).Where(l => l.EndsWith(element) || l.Contains(". " + element)).ElementAt(nth);
+            phone.Send(command.Replace("N", line.Substring(0, line.IndexOf('.')).Trim()));
+            return phone.Screen();
         }
 
         /// <summary>Opens the menu and its item (a caption that has no translation shows with a $).</summary>

@@ -1,11 +1,16 @@
 using System;
+using System.IO;
+using System.Linq;
+using Calvetro.FieldService.Repositories;
+using CyveTix.App;
+using DryIoc;
 using Xunit;
 
 namespace FieldService.Jobs.Tests
 {
     /// <summary>
     /// What the server's views give back of the engineer's entries (issue 36): a new line's hour type in
-    /// the hour overview and a customer's own sign list.
+    /// the hour overview, a customer's own sign list, and a photo's document with its attachment.
     /// </summary>
     public partial class FieldServiceJobsTests
     {
@@ -34,6 +39,27 @@ namespace FieldService.Jobs.Tests
             var list = Tap("tap: Sign list");
             Assert.Contains("Bright Marine BV - Pump P-12 leaking", list);
             Assert.DoesNotContain("Tulip Foods", list);
+        }
+
+        [Fact]
+        public void APhotosDocumentKeepsItsAttachmentAndIsListedOnline()
+        {
+            var media = Path.Combine(Xamarin.Essentials.Host.DataFolder.Location, "media");
+            Directory.CreateDirectory(media);
+            File.WriteAllBytes(Path.Combine(media, "leak.png"), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGP4z8AARAwQCgAf7gP9i18U1AAAAABJRU5ErkJggg=="));
+            OpenOrder();
+            Tap("tap: (RoundButtonView_btn)");
+            Tap("tap: Photo");
+            Tap("button: Camera");
+            Tap("button: Original");
+            Type("(empty)", "Leak under pump P-12");
+            Assert.Contains("Images uploaded successfully", Tap("button: Save"));
+            var document = Guid.Parse((string)Server.Program.Store.Rows(Server.Program.Store.Get("Document"), null).Single(d => (string)d["Subject"] == "Leak under pump P-12")["ID"]);
+            Assert.Single(Run(() => IoC.Container.Resolve<IFSDocumentRepository>().GetOfflineAttachments(document)));
+
+            Tap("tap: (IconLabelButtonView_btnIcon)");
+            Tap("tap: Documents");
+            Assert.Contains("Leak under pump P-12", Tap("button: Search more online"));
         }
     }
 }

@@ -109,7 +109,7 @@ namespace FieldService.Jobs.Tests
         public void AnHourLineIsSavedWithItsStartAndEnd()
         {
             OpenOrder();
-            var editor = Tap("row: Service hour | SRV-HR | 4:00");
+            var editor = Tap("row: Service hour | SRV-HR | 4:00 hour");
             Assert.Contains("time: 12:00", editor);
 
             var card = Tap("button: Done");

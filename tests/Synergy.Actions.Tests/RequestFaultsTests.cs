@@ -79,7 +79,7 @@ namespace Synergy.Actions.Tests
                 Tap(phone, "row: GBP");
                 Tap(phone, "tap: Account");
                 Tap(phone, "row: Tulip Foods");
-                Assert.Contains("row: Ferry to Harwich | Tulip Foods | Open | 40.00 | GBP", Tap(phone, "tap: Save"));
+                Assert.Contains("row: Ferry to Harwich | Tulip Foods | Approve | 40.00 | GBP", Tap(phone, "tap: Save"));
             }
         }
 

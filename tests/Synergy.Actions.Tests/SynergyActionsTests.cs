@@ -118,7 +118,7 @@ namespace Synergy.Actions.Tests
                 Tap(phone, "row: Service call | 8");
                 Type(phone, "entry: (empty)", "Pump noise at Tulip Foods");
                 var list = Tap(phone, "tap: Save");
-                Assert.Contains("row: Pump noise at Tulip Foods | Service call | Open", list);
+                Assert.Contains("row: Pump noise at Tulip Foods | Service call | Approve", list);
                 Assert.Equal(1001, (int)Request("Pump noise at Tulip Foods")["PersonID"]);
             }
         }
@@ -151,7 +151,7 @@ namespace Synergy.Actions.Tests
                 Type(phone, "entry: (0)", "23");
                 Type(phone, "entry: (00)", "50");
                 phone.Send("type " + Number(phone.Screen(), "date: ") + " 2026-12-11");
-                Assert.Contains("row: Taxi to Tulip Foods | Open | 23.50", Tap(phone, "tap: Save"));
+                Assert.Contains("row: Taxi to Tulip Foods | Approve | 23.50", Tap(phone, "tap: Save"));
                 Assert.Equal(23.5, (double)Request("Taxi to Tulip Foods")["Amount"]);
             }
         }
