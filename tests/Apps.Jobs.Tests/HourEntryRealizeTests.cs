@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Xunit;
 using static Apps.Jobs.Tests.Phones;
 
@@ -20,11 +19,8 @@ namespace Apps.Jobs.Tests
         [Fact]
         public void ThePlainRealizeButtonRealizesThePlannedHours()
         {
-            var lines = Week(_phone, new DateTime(2026, 12, 14)).Split('\n').ToList();
-            var realize = lines.Skip(lines.FindIndex(line => line.Contains("Budget review"))).First(line => line.EndsWith("(WeekListCell_btnRealize)"));
-            _phone.Send("tap " + realize.Substring(0, realize.IndexOf('.')).Trim());
-
-            var week = _phone.Screen();
+            Week(_phone, new DateTime(2026, 12, 14));
+            var week = Send(_phone, "tap N", "(WeekListCell_btnRealize)", "Budget review");
             Assert.Contains("Your hours have been submitted", week);
             Assert.Contains("6:00 | hours | Budget review", week);
         }

@@ -49,7 +49,7 @@ namespace Apps.Jobs.Tests
             Assert.Contains("menu: open the menu", Tap(phone, "Login"));
         }
 
-        /// <summary>HourEntry's week list opened anew on the week of the given Monday (it opens on today's week).</summary>
+        /// <summary>HourEntry's week list opened anew on the week of the given Monday (it opens on today's week), by the arrows beside the week: the previous week, then the next.</summary>
         public static string Week(Phone phone, DateTime monday)
         {
             var week = Menu(phone, "Hour Entries");

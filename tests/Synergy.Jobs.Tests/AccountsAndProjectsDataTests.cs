@@ -1,5 +1,3 @@
-using System.IO;
-using Device;
 using Xunit;
 using static Synergy.Jobs.Tests.SynergyJobsTests;
 
@@ -19,19 +17,10 @@ namespace Synergy.Jobs.Tests
             _fixture = fixture;
         }
 
-        private Phone Open(string caption)
-        {
-            var phone = Phone.Start("synergy", _fixture.LoggedIn("mbakker", "harbour2"));
-            phone.Log = TextWriter.Null;
-            Tap(phone, "menu: open the menu");
-            Tap(phone, "row: " + caption);
-            return phone;
-        }
-
         [Fact]
         public void InvolvementMyListsOnlyTheAccountsTheUserManages()
         {
-            using (var phone = Open("Accounts"))
+            using (var phone = _fixture.Open("mbakker", "harbour2", "Accounts"))
             {
                 phone.Send("type " + Number(Tap(phone, "Involvement | Recently Viewed"), "picker: \"Recently Viewed\"") + " My");
                 var mine = Tap(phone, ": Apply");
@@ -44,7 +33,7 @@ namespace Synergy.Jobs.Tests
         [Fact]
         public void TheNewAccountsTypeListNamesEachType()
         {
-            using (var phone = Open("Accounts"))
+            using (var phone = _fixture.Open("mbakker", "harbour2", "Accounts"))
             {
                 var types = Tap(phone, "tap: (RoundButtonView_btn)");
                 Assert.Contains("row: Competitor", types);
@@ -55,7 +44,7 @@ namespace Synergy.Jobs.Tests
         [Fact]
         public void AProjectCardShowsItsManager()
         {
-            using (var phone = Open("Projects"))
+            using (var phone = _fixture.Open("mbakker", "harbour2", "Projects"))
             {
                 Assert.Contains("tap: Peter Jansen | Service engineer", Tap(phone, "row: Pump replacement Bright Marine | PRJ-001 | 09/01/2026 - | Active"));
             }

@@ -1,5 +1,4 @@
-using System.IO;
-using Device;
+using System.Linq;
 using Xunit;
 using static Synergy.Jobs.Tests.SynergyJobsTests;
 
@@ -7,7 +6,7 @@ namespace Synergy.Jobs.Tests
 {
     /// <summary>
     /// Issue 37: what Jan de Vries adds shows in its list as the server's own rows do: a note with
-    /// its type, an account with its type, a request waiting for approval with its pending action.
+    /// its typed text and its type, an account with its type, a request waiting for approval with its pending action.
     /// </summary>
     [Collection("Phone")]
     public class FlowListTests
@@ -19,29 +18,23 @@ namespace Synergy.Jobs.Tests
             _fixture = fixture;
         }
 
-        private Phone Open(string caption)
-        {
-            var phone = Phone.Start("synergy", _fixture.LoggedIn("jdevries", "harbour1"));
-            phone.Log = TextWriter.Null;
-            Tap(phone, "menu: open the menu");
-            Tap(phone, "row: " + caption);
-            return phone;
-        }
-
+        /// <summary>A new note saves the typed text, its subject is the text's first line, and its row shows its type.</summary>
         [Fact]
-        public void ANewNoteIsListedWithItsType()
+        public void ANewNotesTypedTextIsSavedUnderItsFirstLineWithItsType()
         {
-            using (var phone = Open("Notes"))
+            using (var phone = _fixture.Open("jdevries", "harbour1", "Notes"))
             {
-                Tap(phone, "tap: (RoundButtonView_btn)");
-                Assert.Contains("row: New note | Note", Tap(phone, "tap: Save"));
+                phone.Send("type " + Number(Tap(phone, "tap: (RoundButtonView_btn)"), "editor: (empty)") + " Pump check at Tulip Foods\nSeals ordered");
+                Assert.Contains("row: Pump check at Tulip Foods | Note", Tap(phone, "tap: Save"));
+                var note = Server.Program.Store.Get("Document").Rows.Single(r => (string)r["Subject"] == "Pump check at Tulip Foods");
+                Assert.Equal("<p>Pump check at Tulip Foods</p><p>Seals ordered</p>", (string)note["Body"]);
             }
         }
 
         [Fact]
         public void ANewAccountIsListedWithItsType()
         {
-            using (var phone = Open("Accounts"))
+            using (var phone = _fixture.Open("jdevries", "harbour1", "Accounts"))
             {
                 Tap(phone, "tap: (RoundButtonView_btn)");
                 var form = Tap(phone, "row: Competitor");
@@ -54,7 +47,7 @@ namespace Synergy.Jobs.Tests
         [Fact]
         public void ANewRequestWaitingForApprovalIsListedWithTheApproval()
         {
-            using (var phone = Open("Requests"))
+            using (var phone = _fixture.Open("jdevries", "harbour1", "Requests"))
             {
                 Tap(phone, "tap: (RoundButtonView_btn)");
                 var form = Tap(phone, "row: Service call | 8");

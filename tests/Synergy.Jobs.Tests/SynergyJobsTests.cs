@@ -42,6 +42,16 @@ namespace Synergy.Jobs.Tests
             return folder;
         }
 
+        /// <summary>Starts Synergy logged in as the user and opens the menu's row with that caption.</summary>
+        public Phone Open(string user, string password, string caption)
+        {
+            var phone = Phone.Start("synergy", LoggedIn(user, password));
+            phone.Log = TextWriter.Null;
+            SynergyJobsTests.Tap(phone, "menu: open the menu");
+            SynergyJobsTests.Tap(phone, "row: " + caption);
+            return phone;
+        }
+
         public void Dispose() => _server.StopAsync().GetAwaiter().GetResult();
     }
 
