@@ -152,7 +152,7 @@ namespace Server
             var doc = new JObject
             {
                 ["Subject"] = subject, ["Body"] = body, ["Type"] = type, ["DocumentType"] = type,
-                ["TypeName"] = S.Rows(Set("DocumentTypeList"), user).FirstOrDefault(t => (int)t["DocumentType"] == type)?["DocumentTypeDescription"],
+                ["TypeName"] = Program.DocumentTypeName(type),
                 ["CreatedDate"] = DateTime.Now, ["ModifiedDate"] = DateTime.Now, ["Creator"] = me["ResID"], ["CreatorName"] = me["FullName"],
                 ["SecurityLevel"] = 10, ["IsEmail"] = false, ["AttachmentCount"] = 1, ["Status"] = 1
             };

@@ -13,6 +13,9 @@ namespace Server
         static Store S => Program.Store;
         static EntitySet Set(string name) => S.Get(name);
 
+        /// <summary>An account type's description, as the type list names it.</summary>
+        static JToken AccountTypeName(JToken code, string user) => S.Rows(Set("AccountType"), user).FirstOrDefault(t => (string)t["Code"] == (string)code)?["Description"];
+
         class Kind
         {
             public string Set, Id, TypeField, Header, Properties;
@@ -112,7 +115,7 @@ namespace Server
                     form[kind.Header] = new JObject
                     {
                         ["DocumentID"] = id, ["ParentID"] = null, ["DocumentType"] = row["Type"], ["CategoryID"] = Guid.Empty,
-                        ["DocumentTypeDescription"] = S.Rows(Set("DocumentTypeList"), user).FirstOrDefault(t => (string)t["DocumentType"] == (string)row["Type"])?["DocumentTypeDescription"],
+                        ["DocumentTypeDescription"] = Program.DocumentTypeName(row["Type"]),
                         ["Created"] = Text(row["CreatedDate"]), ["Creator"] = row["Creator"] ?? me["ResID"], ["CreatorName"] = row["CreatorName"] ?? me["FullName"],
                         ["Modified"] = Text(row["ModifiedDate"]), ["Modifier"] = row["Modifier"] ?? me["ResID"], ["ModifierName"] = row["ModifierName"] ?? me["FullName"],
                         ["DocumentAttachmentCount"] = attachments.Count, ["Status"] = status, ["StatusDescription"] = row["StatusDescription"] ?? (status == 100 ? "Archived" : "Active"),
@@ -129,7 +132,7 @@ namespace Server
                     {
                         ["AccountID"] = id, ["Status"] = row["CustomerStatus"] ?? "A", ["StatusDescription"] = (bool?)row["Blocked"] == true ? "Blocked" : "Active",
                         ["AccountType"] = row["CustomerType"],
-                        ["AccountTypeDescription"] = S.Rows(Set("AccountType"), user).FirstOrDefault(t => (string)t["Code"] == (string)row["CustomerType"])?["Description"]
+                        ["AccountTypeDescription"] = AccountTypeName(row["CustomerType"], user)
                     };
                     JObject Field(string group, string name) =>
                         Definitions(service, row, kind).Where(d => (string)d["Group"] == group && (string)d["Part"] == name).Select(d => Property(d, row, user)).FirstOrDefault();
@@ -287,9 +290,9 @@ namespace Server
                     changes["DocumentType"] = changes["Type"];
                 }
                 if (kind.Set == "Account")
-                    changes["CustomerTypeDescription"] = S.Rows(Set("AccountType"), user).FirstOrDefault(r => (string)r["Code"] == (string)changes["CustomerType"])?["Description"];
+                    changes["CustomerTypeDescription"] = AccountTypeName(changes["CustomerType"], user);
                 if (kind.Set == "Document")
-                    changes["TypeName"] = changes["DocumentTypeDescription"] = S.Rows(Set("DocumentTypeList"), user).FirstOrDefault(r => (string)r["DocumentType"] == (string)changes["Type"])?["DocumentTypeDescription"];
+                    changes["TypeName"] = changes["DocumentTypeDescription"] = Program.DocumentTypeName(changes["Type"]);
                 row = S.Insert(set, changes);
                 id = Store.KeyOf(set, row);
             }

@@ -200,6 +200,9 @@ namespace Server
                 throw new ServerError(405, "Method " + method + " is not allowed on '" + segment + "'.");
         }
 
+        /// <summary>A document type's description, as the type list names it.</summary>
+        internal static JToken DocumentTypeName(JToken type) => Store.Rows(Store.Get("DocumentTypeList"), null).FirstOrDefault(t => (string)t["DocumentType"] == (string)type)?["DocumentTypeDescription"];
+
         /// <summary>What a write sets off on the server's side.</summary>
         static void Written(EntitySet set, JObject row)
         {
@@ -216,7 +219,7 @@ namespace Server
             if (set.Name == "Document")
             {
                 row["ModifiedDate"] = DateTime.Now;
-                if (string.IsNullOrEmpty((string)row["TypeName"])) row["TypeName"] = Store.Rows(Store.Get("DocumentTypeList"), null).FirstOrDefault(t => (string)t["DocumentType"] == (string)row["Type"])?["DocumentTypeDescription"];
+                if (string.IsNullOrEmpty((string)row["TypeName"])) row["TypeName"] = DocumentTypeName(row["Type"]);
                 if (!Store.IsKey(row["ID"])) row["CreatedDate"] = DateTime.Now;
             }
             // A document linked to a service activity is filed under the activity's job header.
