@@ -359,13 +359,15 @@ namespace Device
 
         /// <summary>
         /// Waits until the app is idle: the activities it asked for are started, its main thread has
-        /// had nothing to run for a moment, no request is on the network and its async commands are
-        /// done (those that wait on the user, such as an open popup's, for two seconds at most).
+        /// had nothing to run for a moment, no request is on the network, no work of its own runs on the
+        /// thread pool and its async commands are done (those that wait on the user, such as an open
+        /// popup's, for two seconds of that quiet at most).
         /// </summary>
         public void WaitForIdle()
         {
             var clock = Stopwatch.StartNew();
             TimeSpan? quietSince = null;
+            var baseline = int.MaxValue;
             while (clock.Elapsed < IdleTimeout)
             {
                 if (_hostEvents.TryDequeue(out var hostEvent))
@@ -381,7 +383,13 @@ namespace Device
                     Instrumentation.RunOnMainSync(() => attached = _screen.Attach(Xamarin.Forms.Forms.CurrentApplication));
                 }
 
-                if (attached || Instrumentation.IsMainThreadBusy || _http.Active > 0)
+                // The app's work off the main thread (its database, a photo's resizing) runs on the thread pool:
+                // the pool's busy threads above the fewest seen in this wait.
+                ThreadPool.GetMaxThreads(out var maxWorkers, out _);
+                ThreadPool.GetAvailableThreads(out var freeWorkers, out _);
+                var busyWorkers = maxWorkers - freeWorkers;
+                baseline = Math.Min(baseline, busyWorkers);
+                if (attached || Instrumentation.IsMainThreadBusy || _http.Active > 0 || busyWorkers > baseline)
                 {
                     quietSince = null;
                 }

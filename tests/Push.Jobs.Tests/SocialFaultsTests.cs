@@ -196,21 +196,8 @@ namespace Push.Jobs.Tests
                 Tap(phone, "tap: Camera");
                 Tap(phone, "tap: Camera");
                 var photo = Tap(phone, "button: Small");
-                // The photo is resized off the main thread before its upload starts: Save shows once it is uploaded.
-                for (var wait = 0; wait < 100 && !photo.Contains("tap: Save"); wait++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                    photo = phone.Screen();
-                }
                 phone.Send("type " + Number(photo, "editor: (Add a comment (optional))") + " The new pump");
-                var room = Tap(phone, "tap: Save");
-                // The room shows the message once the post and its reload are done.
-                for (var wait = 0; wait < 100 && !room.Contains("row: The new pump | "); wait++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                    room = phone.Screen();
-                }
-                Assert.Contains("row: The new pump | ", room);
+                Assert.Contains("row: The new pump | ", Tap(phone, "tap: Save"));
                 Assert.Contains(Server.Program.Store.Get("ChatMessage").Rows, m => (string)m["Text"] == "The new pump" && m["AttachedObject"] is JObject);
             }
         }
