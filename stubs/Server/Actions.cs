@@ -345,6 +345,7 @@ namespace Server
             {
                 S.Merge(Set("SMSJob"), (string)job["JobDetailID"], new JObject { ["Signed"] = true, ["ReadOnly"] = true });
                 S.Merge(Set("SMSJobDetail"), (string)job["JobDetailID"], new JObject { ["Signed"] = true });
+                S.Merge(Set("SMSServiceActivity"), (string)job["ServiceActivityID"], new JObject { ["Status"] = "Realized" });
             }
             var slip = (int?)S.Rows(Set("Settings"), user).FirstOrDefault(r => (string)r["SettingName"] == "DocTypeServiceSlip")?["SettingValue1"]?["results"]?[0] ?? 40;
             NewDocument(user, slip, (string)input["Subject"], (string)input["DocumentContent"], (string)input["Filename"], (string)input["SignatureMessageID"],
@@ -385,7 +386,6 @@ namespace Server
             var key = (string)input["JobDetailID"];
             return key != null && S.Merge(Set("SMSJob"), key, new JObject { ["ActualRealization"] = realized })
                 && S.Merge(Set("SMSJobDetail"), key, new JObject { ["Realized"] = realized, ["ActualRealization"] = realized })
-                && S.Merge(Set("SMSServiceActivity"), (string)S.Find(Set("SMSJob"), key, null)["ServiceActivityID"], new JObject { ["Status"] = realized ? "Realized" : "P" })
                 ? Ok() : new JObject { ["Result"] = "", ["ErrorMessage"] = "Job not found." };
         }
 
@@ -427,9 +427,14 @@ namespace Server
                 ["PostalCode"] = j["ZipCode"], ["City"] = j["City"], ["Country"] = j["Country"] };
             var lines = S.Rows(Set("SMSJobDetail"), null).Where(l => Query.Compare((string)l["JobHeader"], (string)j["JobHeaderID"]) == 0).Select(l =>
             {
-                // A line the app added names only its job header: it takes the job's request, which the hour overview shows.
+                // A line the app added names only its job header and item: it takes the job's request, which the hour overview shows,
+                // and its item's unit from the hour types' or materials' master data.
                 if (l["RequestHID"] == null)
-                    S.Merge(Set("SMSJobDetail"), (string)l["ID"], new JObject { ["RequestHID"] = j["RequestHID"], ["RequestDescription"] = j["RequestDescription"] });
+                {
+                    l["ItemUnit"] ??= S.Find(Set("SMSHourItems"), (string)l["ItemCode"], null)?["Unit"]
+                        ?? S.Rows(Set("SMSBrowseMaterial"), null).FirstOrDefault(m => Query.Compare((string)m["ItemCode"], (string)l["ItemCode"]) == 0)?["Unit"];
+                    S.Merge(Set("SMSJobDetail"), (string)l["ID"], new JObject { ["RequestHID"] = j["RequestHID"], ["RequestDescription"] = j["RequestDescription"], ["ItemUnit"] = l["ItemUnit"] });
+                }
                 var line = (JObject)l.DeepClone();
                 line["JobDetailID"] = l["ID"];
                 line["ResourceID"] = (int?)l["Resource"] ?? (int)j["ResourceID"];

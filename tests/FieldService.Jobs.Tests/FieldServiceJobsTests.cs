@@ -234,8 +234,8 @@ namespace FieldService.Jobs.Tests
         }
 
         /// <summary>
-        /// Jobs changed while working locally are sent on synchronising; the one whose service
-        /// activity the office has realized meanwhile is refused and moves to the conflict list.
+        /// Jobs changed while working locally are sent on synchronising; the signed one, whose service
+        /// activity is closed, is refused and moves to the conflict list.
         /// </summary>
         [Fact]
         public void AChangeTheServerRefusesMovesTheJobToTheConflictList()
@@ -245,18 +245,17 @@ namespace FieldService.Jobs.Tests
             var work = IoC.Container.Resolve<IWorkRepository>();
             Task.Run(async () =>
             {
-                foreach (var job in new[] { Job1, "00000000-0000-0000-0042-000000000002" })
+                foreach (var job in new[] { "00000000-0000-0000-0042-000000000004", "00000000-0000-0000-0042-000000000002" })
                 {
                     var hourLine = (await work.GetMainCard(Guid.Parse(job), false)).Data.Lines.OfType<Calvetro.FieldService.Models.HourLine>().First();
                     hourLine.Quantity = 3;
                     await work.UpdateHourLine(hourLine);
                 }
             }).GetAwaiter().GetResult();
-            Server.Program.Store.Merge(Server.Program.Store.Get("SMSServiceActivity"), "00000000-0000-0000-0044-000000000001", new JObject { ["Status"] = "R" });
 
             Task.Run(() => work.SynchronizeWork()).GetAwaiter().GetResult();
             var conflicts = Menu("Conflict list");
-            Assert.Contains("Bright Marine BV - Pump P-12 leaking", conflicts);
+            Assert.Contains("Bright Marine BV - Replace filter", conflicts);
             Assert.DoesNotContain("Dune Logistics - Yearly maintenance", conflicts);
         }
 

@@ -17,10 +17,10 @@ namespace FieldService.Jobs.Tests
     {
         private const string Job3 = "00000000-0000-0000-0042-000000000003";
 
-        /// <summary>Tulip Foods' order, which stands on the sign list, with its tips closed and its actions open.</summary>
-        private void OpenTulipActions()
+        /// <summary>An order of the service list, with its tips closed and its actions open.</summary>
+        private void OpenActions(string order)
         {
-            var card = Tap("tap: Tue 15 Dec | 09:00 | 11:00 | Tulip Foods - Cold store pump check | Inspection | Tulip Foods | PMP-200 SN-2002 | On sign list");
+            var card = Tap(order);
             if (card.Contains("tap: Got it!"))
             {
                 Tap("tap: Got it!");
@@ -28,6 +28,9 @@ namespace FieldService.Jobs.Tests
 
             Tap("tap: (RoundButtonView_btn)");
         }
+
+        /// <summary>Tulip Foods' order, which stands on the sign list, with its tips closed and its actions open.</summary>
+        private void OpenTulipActions() => OpenActions("tap: Tue 15 Dec | 09:00 | 11:00 | Tulip Foods - Cold store pump check | Inspection | Tulip Foods | PMP-200 SN-2002 | On sign list");
 
         [Fact]
         public void TheSignListsNextIsDisabledWhileNoOrderIsChecked()
@@ -39,26 +42,44 @@ namespace FieldService.Jobs.Tests
             Assert.Contains("tap: (IconLabelButtonView_btnIcon) (disabled)", list);
         }
 
-        /// <summary>An order taken off the sign list is open again on the server: an hour changed locally is uploaded.</summary>
+        /// <summary>
+        /// Orders that are only on the sign list (Tulip Foods' seeded, Pump P-12 put there online) stay open on the
+        /// server: taken off it in local mode, their changed hours are uploaded, and the removal after them.
+        /// </summary>
         [Fact]
-        public void WorkDoneLocallyAfterRemovingAnOrderFromTheSignListIsUploaded()
+        public void WorkDoneLocallyAfterRemovingOrdersFromTheSignListIsUploaded()
         {
-            OpenTulipActions();
-            Tap("tap: Remove from signlist");
+            const string pump = "tap: 08:00 | 12:00 | Bright Marine BV - Pump P-12 leaking | Repair | Bright Marine BV | PMP-100 SN-1001";
+            OpenActions(pump);
+            Tap("tap: Add to signlist");
             _phone.Send("back");
             Tap("menu: open the menu");
             Tap("tap: Online");
-            var work = IoC.Container.Resolve<IWorkRepository>();
-            Run(async () =>
+            Tap("menu: close the menu");
+            foreach (var order in new[] { pump + " | On sign list", "tap: Tue 15 Dec | 09:00 | 11:00 | Tulip Foods - Cold store pump check | Inspection | Tulip Foods | PMP-200 SN-2002 | On sign list" })
             {
-                var hourLine = (await work.GetMainCard(Guid.Parse(Job3), false)).Data.Lines.OfType<HourLine>().First();
-                hourLine.Quantity = 3;
-                return await work.UpdateHourLine(hourLine);
-            });
+                OpenActions(order);
+                Tap("tap: Remove from signlist");
+                _phone.Send("back");
+            }
+
+            var work = IoC.Container.Resolve<IWorkRepository>();
+            foreach (var job in new[] { Job1, Job3 })
+            {
+                Run(async () =>
+                {
+                    var hourLine = (await work.GetMainCard(Guid.Parse(job), false)).Data.Lines.OfType<HourLine>().First();
+                    hourLine.Quantity = 3;
+                    return await work.UpdateHourLine(hourLine);
+                });
+            }
 
             Run(() => work.SynchronizeWork());
-            Assert.Equal(3, (double)Row("SMSJobDetail", Job3)["Quantity"]);
-            Assert.DoesNotContain("Tulip Foods", Menu("Conflict list"));
+            Assert.Equal(new[] { 3.0, 3.0 }, new[] { Job1, Job3 }.Select(job => (double)Row("SMSJobDetail", job)["Quantity"]));
+            Assert.Equal(new bool?[] { false, false }, new[] { Job1, Job3 }.Select(job => (bool?)Row("SMSJob", job)["ActualRealization"]));
+            var conflicts = Menu("Conflict list");
+            Assert.DoesNotContain("Tulip Foods", conflicts);
+            Assert.DoesNotContain("Pump P-12", conflicts);
         }
 
         [Fact]
