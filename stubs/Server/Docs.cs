@@ -41,7 +41,9 @@ namespace Server
                 case "docview.aspx":
                     var doc = S.Find(S.Get("Document"), Q("DocumentID"), user);
                     if (doc == null) break;
-                    await Html(ctx, (string)doc["Subject"], "<p>" + WebUtility.HtmlEncode((string)doc["Body"] ?? "") + "</p>");
+                    // A body typed on the phone is stored as HTML and served as it is; plain text is encoded.
+                    var body = ((string)doc["Body"] ?? "").Trim();
+                    await Html(ctx, (string)doc["Subject"], body.StartsWith("<") && body.EndsWith(">") ? body : "<p>" + WebUtility.HtmlEncode(body) + "</p>");
                     return;
                 case "ssrsreportbrowser.aspx":
                     var report = S.Rows(S.Get("Report"), user).FirstOrDefault(r => (string)r["Name"] == Q("Report"));

@@ -215,11 +215,12 @@ namespace Server
                 var blob = Actions.Blob((string)row["MessageID"]);
                 if (blob.Length > 0) row["Content"] = Convert.ToBase64String(blob);
             }
-            // A document saved whole (a note) is stamped and named by its type; a new one is also created now.
+            // A document saved whole (a note) is stamped and named by its type, under both names the lists read; a new one is also created now.
             if (set.Name == "Document")
             {
                 row["ModifiedDate"] = DateTime.Now;
                 if (string.IsNullOrEmpty((string)row["TypeName"])) row["TypeName"] = DocumentTypeName(row["Type"]);
+                if (row["Type"] != null) { row["DocumentType"] = row["Type"]; row["DocumentTypeDescription"] = row["TypeName"]; }
                 if (!Store.IsKey(row["ID"])) row["CreatedDate"] = DateTime.Now;
             }
             // A document linked to a service activity is filed under the activity's job header.

@@ -66,7 +66,7 @@ namespace Synergy.Actions.Tests
         {
             using (var phone = Open("Documents"))
             {
-                phone.Send("tap " + (Number(phone.Screen(), "tap: Pump P-12 maintenance manual | Note") + 1));
+                phone.Send("tap " + (Number(phone.Screen(), "tap: Pump P-12 maintenance manual | Memo") + 1));
                 var opened = Launched(() => Tap(phone, "row: PMP-100_manual.txt"));
                 Assert.DoesNotContain("Invalid URI", phone.Screen());
                 Assert.Contains("launcher: file:", opened);

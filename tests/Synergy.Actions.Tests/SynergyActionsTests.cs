@@ -156,14 +156,14 @@ namespace Synergy.Actions.Tests
             }
         }
 
-        /// <summary>A new note saved from Documents' "+" heads the list (the list used to fail on its missing attachment count).</summary>
+        /// <summary>A new memo saved from Documents' "+" heads the list (the list used to fail on its missing attachment count).</summary>
         [Fact]
         public void ANewDocumentIsSavedAndListed()
         {
             using (var phone = Open("Documents"))
             {
                 Tap(phone, "tap: (RoundButtonView_btn)");
-                Tap(phone, "row: Note");
+                Tap(phone, "row: Memo");
                 Tap(phone, "tap: Info");
                 Type(phone, "entry: (empty)", "Notes from the Tulip Foods visit");
                 var list = Tap(phone, "tap: Save");
