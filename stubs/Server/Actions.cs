@@ -152,7 +152,7 @@ namespace Server
             var doc = new JObject
             {
                 ["Subject"] = subject, ["Body"] = body, ["Type"] = type, ["DocumentType"] = type,
-                ["TypeName"] = Program.DocumentTypeName(type),
+                ["TypeName"] = Program.DocumentTypeName(type), ["DocumentTypeDescription"] = Program.DocumentTypeName(type),
                 ["CreatedDate"] = DateTime.Now, ["ModifiedDate"] = DateTime.Now, ["Creator"] = me["ResID"], ["CreatorName"] = me["FullName"],
                 ["SecurityLevel"] = 10, ["IsEmail"] = false, ["AttachmentCount"] = 1, ["Status"] = 1
             };
