@@ -11,7 +11,7 @@ namespace Apps.Jobs.Tests
     /// as him, and back as Jan de Vries when it ends.
     /// </summary>
     [Collection("Phones")]
-    public class HourEntryWeekTests : IDisposable
+    public partial class HourEntryWeekTests : IDisposable
     {
         private readonly Device.Phone _phone;
 
@@ -63,7 +63,7 @@ namespace Apps.Jobs.Tests
             Assert.DoesNotContain("(alert)", Tap(_phone, "Save"));
         }
 
-        /// <summary>Monday's 4:30 on "Pump replacement - engineering" (7-11 December, 12 of 16 hours realized, all on Monday).</summary>
+        /// <summary>Monday's 4:30 on "Pump replacement - engineering" (7-11 December, 12 of 16 hours entered on Monday, none realized).</summary>
         private void RealizeMondayOfThePumpEngineering()
         {
             if (!Week(_phone, new DateTime(2026, 12, 7)).Contains("(disabled)"))
@@ -82,12 +82,12 @@ namespace Apps.Jobs.Tests
             Assert.Contains("row: 0:00 | hours | Pump replacement - engineering | Bright Marine BV | 12/08/2026", week);
         }
 
-        /// <summary>The day counted the planning's 12 hours realized before: Monday's 4:30 take their place.</summary>
+        /// <summary>The day counted 8 hours realized before, not the planning's 12 still to realize: Monday's 4:30 add to them.</summary>
         [Fact]
         public void ADaysHeaderCountsTheHoursRealizedOnce()
         {
             RealizeMondayOfThePumpEngineering();
-            Assert.Contains("group: MON 7 DEC 2026 | 4:30 / 8:00", Week(_phone, new DateTime(2026, 12, 7)));
+            Assert.Contains("group: MON 7 DEC 2026 | 12:30 / 8:00", Week(_phone, new DateTime(2026, 12, 7)));
         }
 
         [Fact]

@@ -1118,7 +1118,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                     continue;
                 }
 
-                // The request's hours show on its first day
+                // A planning's hours show on its first day, a leave's on each day as that day's scheduled hours
                 DateTime? firstDay = item.StartDate?.Date;
 
                 // Set the dates to the correct week
@@ -1183,7 +1183,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                     tempItem.RequestNumber = item.RequestNumber;
                     tempItem.RequestTypeDescription = item.RequestTypeDescription;
                     tempItem.Section = item.Section;
-                    tempItem.Duration = newStartDate.Date == firstDay ? item.Duration : 0;
+                    tempItem.Duration = item.IsNonProject ? scheduleHours?.TotalSchedule ?? 0 : newStartDate.Date == firstDay ? item.Duration : 0;
                     realList.Add(tempItem);
                 }
             }
