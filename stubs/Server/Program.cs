@@ -152,6 +152,7 @@ namespace Server
                     await Json(ctx, 200, new JObject { ["d"] = page.Rows[0] });
                     return;
                 }
+                if (set == store.Get("PSAScheduleHours")) Hours.Schedules(Option("$filter"), user);
                 var rows = store.Rows(set, user);
                 // A set's "orderby" is its order when the app asks for none (a recent list: the latest first).
                 var result = Query.Apply(set, rows, o => Option(o) ?? (o == "$orderby" ? (string)set.Options?["orderby"] : null));
