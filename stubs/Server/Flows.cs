@@ -200,7 +200,8 @@ namespace Server
         {
             var me = Actions.Me(user);
             var set = Set(kind.Set);
-            var values = properties.OfType<JObject>().ToDictionary(p => (string)p["Name"], p => p, StringComparer.OrdinalIgnoreCase);
+            // A save again after a refusal sends the remarks and attachments once more: the last of a name counts.
+            var values = properties.OfType<JObject>().GroupBy(p => (string)p["Name"], StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.Last(), StringComparer.OrdinalIgnoreCase);
             var id = values.TryGetValue("ID", out var idProperty) ? (string)idProperty["Value"] : "";
             var row = string.IsNullOrEmpty(id) ? null : S.Find(set, id, user);
             if (!string.IsNullOrEmpty(id) && row == null) throw new ServerError(404, "No " + kind.Set.ToLowerInvariant() + " " + id + ".");
@@ -220,6 +221,12 @@ namespace Server
                     if (value.Type == JTokenType.Date && row?[(string)def["Name"]]?.Type == JTokenType.Date && ((DateTime)row[(string)def["Name"]]).Date == (DateTime)value) continue;
                     changes[(string)def["Name"]] = value;
                 }
+            // A request's save or submit can't leave a field that its flow marks mandatory empty, as the OData update refuses it.
+            var emptied = kind.Set == "Request" && (name == "Save" || name == "Submit") ? Definitions(service, probe, kind)
+                .Where(d => ((bool?)d["IsMandatory"] ?? false) && !((bool?)d["IsReadOnly"] ?? false)).Select(d => (string)d["Name"])
+                .FirstOrDefault(f => string.IsNullOrWhiteSpace(Text(changes[f] ?? row?[f]))) : null;
+            if (emptied != null)
+                throw new ServerError(400, "The field '" + emptied + "' is mandatory.");
             changes["ModifiedDate"] = DateTime.Now;
             changes["Modifier"] = me["ResID"];
             changes["ModifierName"] = me["FullName"];

@@ -25,6 +25,7 @@ namespace ObvoDex.Tests
             var card = Tap(_phone, "Service call | 8");
             Assert.Contains("Account | Polder Energy", card);
             _phone.Send("type " + Number(card, "(empty)") + " Inverter fan check");
+            Send(_phone, "type N 2026-12-14", "date:");
             Assert.Contains("Inverter fan check | Service call | Open | Polder Energy", Tap(_phone, "Save"));
         }
     }

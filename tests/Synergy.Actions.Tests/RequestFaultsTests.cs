@@ -49,6 +49,8 @@ namespace Synergy.Actions.Tests
                 phone.Send("share " + file);
                 Tap(phone, "row: Create an expense claim");
                 SynergyActionsTests.Type(phone, "entry: (empty)", "Parking Tulip Foods");
+                SynergyActionsTests.Type(phone, "entry: (0)", "6");
+                SynergyActionsTests.Type(phone, "date: ", "2026-12-14");
                 Tap(phone, "tap: Save");
                 Tap(phone, "row: Parking Tulip Foods");
                 Tap(phone, "Attachments");
@@ -75,6 +77,7 @@ namespace Synergy.Actions.Tests
                 Tap(phone, "tap: (RoundButtonView_btn)");
                 SynergyActionsTests.Type(phone, "entry: (empty)", "Ferry to Harwich");
                 SynergyActionsTests.Type(phone, "entry: (0)", "40");
+                SynergyActionsTests.Type(phone, "date: ", "2026-12-14");
                 Tap(phone, "(AmountCell_btnCurrency)");
                 Tap(phone, "row: GBP");
                 Tap(phone, "tap: Account");

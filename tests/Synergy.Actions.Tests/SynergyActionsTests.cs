@@ -117,6 +117,7 @@ namespace Synergy.Actions.Tests
                 Tap(phone, "tap: (RoundButtonView_btn)");
                 Tap(phone, "row: Service call | 8");
                 Type(phone, "entry: (empty)", "Pump noise at Tulip Foods");
+                Type(phone, "date: ", "2026-12-14");
                 var list = Tap(phone, "tap: Save");
                 Assert.Contains("row: Pump noise at Tulip Foods | Service call | Approve", list);
                 Assert.Equal(1001, (int)Request("Pump noise at Tulip Foods")["PersonID"]);

@@ -479,6 +479,8 @@ namespace TorveDor.Social.ViewModels
                     {
                         await _navigationService.GoBack();
                     }
+                    // The timeline counts the post's comments, so the deleted one leaves them too.
+                    Post.Comments?.RemoveAll(x => x.Identifier.Equals(result.ReplyId));
                     MessagingCenter.Send(Post, "UpdateCommentInFeed");
                     MessagingCenter.Send(this, "UpdateCommentsInPostCard");
                 }
