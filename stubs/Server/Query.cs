@@ -341,6 +341,11 @@ namespace Server
             if (set.Options?["entities"] is JObject entities && filter != null)
                 filter = System.Text.RegularExpressions.Regex.Replace(filter, @"Entity eq '(\w+)' and Value eq ('[^']*')",
                     m => entities[m.Groups[1].Value] is JToken field ? (string)field + " eq " + m.Groups[2].Value : m.Value);
+            // A set's "search" fields take part of the text, without case (the item browsers'
+            // "Search eq 'trv'"): each names the field that it searches.
+            if (set.Options?["search"] is JObject search && filter != null)
+                filter = System.Text.RegularExpressions.Regex.Replace(filter, @"\b(\w+) eq ('(?:[^']|'')*')",
+                    m => search[m.Groups[1].Value] is JToken field ? "substringof(" + m.Groups[2].Value + ", " + (string)field + ")" : m.Value);
             if (!string.IsNullOrWhiteSpace(filter))
             {
                 var f = ParseFilter(filter, set.Fields.Contains);

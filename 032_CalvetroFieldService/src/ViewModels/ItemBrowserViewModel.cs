@@ -251,7 +251,8 @@ namespace Calvetro.FieldService.ViewModels
 
         /// <summary>
         /// There are four paths: browse or search, each as a first page or a next page. A first
-        /// page clears Items before the request, and a next page appends to them.
+        /// page clears Items once its answer is in, so two loads side by side (a cancel's and the
+        /// cleared text's search) list each item once; a next page appends to them.
         /// </summary>
         private async void GetData()
         {
@@ -273,11 +274,11 @@ namespace Calvetro.FieldService.ViewModels
                 }
                 else
                 {
-                    Items.Clear();
-
                     result = await _repository.GetMaterialItems(Parameter.Division,
                                                                 Parameter.WarehouseCode,
                                                                 string.Empty, false);
+
+                    Items.Clear();
                 }
             }
             else
@@ -291,12 +292,12 @@ namespace Calvetro.FieldService.ViewModels
                 }
                 else
                 {
-                    Items.Clear();
-
                     result = await _repository.SearchMaterialItems(Parameter.Division,
                                                                    Parameter.WarehouseCode,
                                                                    (ItemSearchType) Segments?.GetSelectedIdentifier(),
                                                                    SearchOverlay?.SearchText);
+
+                    Items.Clear();
                 }
             }
 
