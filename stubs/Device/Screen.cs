@@ -293,6 +293,11 @@ namespace Device
                     Add(text, "picker", Field(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : null, picker.Title, false),
                         type: value => picker.SelectedIndex = picker.Items.IndexOf(value), enabled: enabled);
                     return;
+                case CyveTix.App.Controls.NullableDatePicker nullable:
+                    // As its renderer: the placeholder while the date is empty; a date set is the dialog's Done.
+                    Add(text, "date", nullable.NullableDate == null ? Field(null, nullable.PlaceHolder, false) : nullable.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+                        type: value => nullable.NullableDate = DateTime.Parse(value, CultureInfo.InvariantCulture), enabled: enabled);
+                    return;
                 case DatePicker date:
                     Add(text, "date", date.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), type: value => date.Date = DateTime.Parse(value, CultureInfo.InvariantCulture), enabled: enabled);
                     return;

@@ -240,6 +240,8 @@ namespace FieldService.Jobs.Tests
         [Fact]
         public void AChangeTheServerRefusesMovesTheJobToTheConflictList()
         {
+            Assert.Contains("No Data Found", Menu("Conflict list"));
+            Menu("Service List");
             Tap("menu: open the menu");
             Tap("tap: Online");
             var work = IoC.Container.Resolve<IWorkRepository>();
@@ -257,6 +259,7 @@ namespace FieldService.Jobs.Tests
             var conflicts = Menu("Conflict list");
             Assert.Contains("Bright Marine BV - Replace filter", conflicts);
             Assert.DoesNotContain("Dune Logistics - Yearly maintenance", conflicts);
+            Assert.DoesNotContain("No Data Found", conflicts);
         }
 
         /// <summary>A rating given while working locally is kept on the phone and sent with the next synchronisation.</summary>

@@ -1,10 +1,4 @@
-using System;
 using System.Linq;
-using System.Threading.Tasks;
-using Calvetro.FieldService.Repositories;
-using CyveTix.App;
-using DryIoc;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace FieldService.Jobs.Tests
@@ -60,28 +54,6 @@ namespace FieldService.Jobs.Tests
             Assert.Contains("label: Available documents", documents);
             Assert.Contains("Leak report pump P-12", documents);
             Assert.DoesNotContain("You have no documents downloaded yet", documents);
-        }
-
-        [Fact]
-        public void TheConflictListSaysNoDataOnlyWhileEmpty()
-        {
-            Assert.Contains("No Data Found", Menu("Conflict list"));
-            Menu("Service List");
-            Tap("menu: open the menu");
-            Tap("tap: Online");
-            var work = IoC.Container.Resolve<IWorkRepository>();
-            Task.Run(async () =>
-            {
-                var hourLine = (await work.GetMainCard(Guid.Parse(Job1), false)).Data.Lines.OfType<Calvetro.FieldService.Models.HourLine>().First();
-                hourLine.Quantity = 3;
-                await work.UpdateHourLine(hourLine);
-            }).GetAwaiter().GetResult();
-            Server.Program.Store.Merge(Server.Program.Store.Get("SMSServiceActivity"), "00000000-0000-0000-0044-000000000001", new JObject { ["Status"] = "R" });
-
-            Task.Run(() => work.SynchronizeWork()).GetAwaiter().GetResult();
-            var conflicts = Menu("Conflict list");
-            Assert.Contains("Bright Marine BV - Pump P-12 leaking", conflicts);
-            Assert.DoesNotContain("No Data Found", conflicts);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Xunit;
 using static Synergy.Jobs.Tests.SynergyJobsTests;
@@ -52,7 +51,7 @@ namespace Synergy.Jobs.Tests
             {
                 Tap(phone, "tap: (RoundButtonView_btn)");
                 var form = Tap(phone, "row: Service call | 8");
-                phone.Send("type " + Number(form, "date: " + DateTime.Today.ToString("yyyy-MM-dd")) + " 2026-12-14");
+                phone.Send("type " + Number(form, "date: (empty)") + " 2026-12-14");
                 phone.Send("type " + (Number(form, "row: Description | *") + 2) + " Harbour crane check");
                 Assert.Contains("row: Harbour crane check | Service call | Approve", Tap(phone, "tap: Save"));
             }

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Xunit;
 using static Synergy.Jobs.Tests.SynergyJobsTests;
@@ -23,7 +22,7 @@ namespace Synergy.Jobs.Tests
             {
                 Tap(phone, "tap: (RoundButtonView_btn)");
                 var form = Tap(phone, "row: Service call | 8");
-                phone.Send("type " + Number(form, "date: " + DateTime.Today.ToString("yyyy-MM-dd")) + " 2026-12-14");
+                phone.Send("type " + Number(form, "date: (empty)") + " 2026-12-14");
                 Assert.Contains("label: The field 'Description' is mandatory.", Tap(phone, "tap: Save"));
                 Assert.DoesNotContain(Server.Program.Store.Get("Request").Rows, r => (int?)r["RequestType"] == 8 && r["Description"] == null);
 
