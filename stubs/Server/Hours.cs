@@ -62,11 +62,12 @@ namespace Server
                 S.Merge(schedules, Store.KeyOf(schedules, schedule), new JObject { ["TotalRealized"] = ((double?)schedule["TotalRealized"] ?? 0) + (status == 2 ? realized : 0) - before });
         }
 
-        /// <summary>The resource's schedule of the day, added when it has none as the seeded days are: 8 hours on weekdays, none at weekends.</summary>
+        /// <summary>The resource's schedule of the day, added when it has none as the seeded days are: 8 hours on weekdays, none at weekends or on a public holiday.</summary>
         static JObject Schedule(JToken resource, DateTime day)
         {
             var schedules = S.Get("PSAScheduleHours");
-            double hours = day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday ? 0 : 8;
+            double hours = day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday
+                || S.Get("PublicHoliday").Rows.Any(h => ((DateTime)h["Date"]).Date == day) ? 0 : 8;
             lock (S.Lock)
                 return schedules.Rows.FirstOrDefault(r => (string)r["ResourceID"] == (string)resource && ((DateTime)r["StartDate"]).Date == day)
                     ?? S.Insert(schedules, new JObject { ["ResourceID"] = resource, ["StartDate"] = day, ["EndDate"] = day, ["TotalSchedule"] = hours, ["TotalPlanned"] = hours, ["TotalRealized"] = 0 });

@@ -67,6 +67,7 @@ namespace Apps.Jobs.Tests
             Assert.Contains("group: MON 21 DEC 2026 | 0:00 / 8:00", week);
             Assert.Contains("row: 0:00 | hours | Commissioning | 12/21/2026", week);
             Assert.Contains("row: 0:00 | hours | Commissioning | 12/22/2026", week);
+            Assert.Contains("group: FRI 25 DEC 2026 | 0:00 / 0:00", week);
         }
     }
 }
