@@ -47,12 +47,7 @@ namespace Apps.Jobs.Tests
         public void ALeaveOverTwoDaysShowsEachDaysHours()
         {
             Week(_phone, new DateTime(2026, 12, 14));
-            Tap(_phone, "(RoundButtonView_btn)");
-            Tap(_phone, "Leave | 1");
-            Send(_phone, "type N Training course", "entry:", "Description");
-            Send(_phone, "type N 2026-12-17", "date:", "Start |");
-            Send(_phone, "type N 2026-12-18", "date:", "End |");
-            Tap(_phone, "Save");
+            NewLeave("Training course", "2026-12-17", "2026-12-18");
 
             var week = Week(_phone, new DateTime(2026, 12, 14));
             Assert.EndsWith("| 8:00", Line(week.Substring(week.IndexOf("group: THU 17 DEC 2026")), "row: Training course | Leave"));

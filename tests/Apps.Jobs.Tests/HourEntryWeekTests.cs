@@ -63,6 +63,17 @@ namespace Apps.Jobs.Tests
             Assert.DoesNotContain("(alert)", Tap(_phone, "Save"));
         }
 
+        /// <summary>A new leave from the request types, from one day to another.</summary>
+        private void NewLeave(string description, string start, string end)
+        {
+            Tap(_phone, "(RoundButtonView_btn)");
+            Tap(_phone, "Leave | 1");
+            Send(_phone, "type N " + description, "entry:", "Description");
+            Send(_phone, "type N " + start, "date:", "Start |");
+            Send(_phone, "type N " + end, "date:", "End |");
+            Tap(_phone, "Save");
+        }
+
         /// <summary>Monday's 4:30 on "Pump replacement - engineering" (7-11 December, 12 of 16 hours entered on Monday, none realized).</summary>
         private void RealizeMondayOfThePumpEngineering()
         {
@@ -129,12 +140,7 @@ namespace Apps.Jobs.Tests
         public void LeaveShowsInTheWeekAndStaysOutOfTheCapacityList()
         {
             Week(_phone, new DateTime(2026, 12, 14));
-            Tap(_phone, "(RoundButtonView_btn)");
-            Tap(_phone, "Leave | 1");
-            Send(_phone, "type N Family day", "entry:", "Description");
-            Send(_phone, "type N 2026-12-16", "date:", "Start |");
-            Send(_phone, "type N 2026-12-16", "date:", "End |");
-            Tap(_phone, "Save");
+            NewLeave("Family day", "2026-12-16", "2026-12-16");
 
             Assert.Contains("row: Family day | Leave", Week(_phone, new DateTime(2026, 12, 14)));
             Assert.DoesNotContain("Family day", Tap(_phone, "Capacity Planning |"));

@@ -39,15 +39,8 @@ namespace Apps.Jobs.Tests
         }
 
         /// <summary>The login from Welcome: the terms, the server's address and the user's credentials.</summary>
-        public static void LogIn(Phone phone, string address, string user, string password)
-        {
-            Tap(phone, "Agree & Continue");
-            phone.Send("type " + Number(Tap(phone, "Login"), "(Type the Synergy address here)") + " " + address);
-            var credentials = Tap(phone, "Continue");
-            phone.Send("type " + Number(credentials, "(Username)") + " " + user);
-            phone.Send("type " + Number(credentials, "(Password)") + " " + password);
-            Assert.Contains("menu: open the menu", Tap(phone, "Login"));
-        }
+        public static void LogIn(Phone phone, string address, string user, string password) =>
+            Assert.Contains("menu: open the menu", global::Jobs.Shared.PhoneSteps.LogIn(phone, address, user, password));
 
         /// <summary>HourEntry's week list opened anew on the week of the given Monday (it opens on today's week), by the arrows beside the week: the previous week, then the next.</summary>
         public static string Week(Phone phone, DateTime monday)

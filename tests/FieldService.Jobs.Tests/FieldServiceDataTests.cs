@@ -18,10 +18,7 @@ namespace FieldService.Jobs.Tests
         public void ANewHourLinesTypeShowsInTheHourOverview()
         {
             OpenOrder();
-            Tap("tap: (RoundButtonView_btn)");
-            Tap("tap: Add Hour");
-            Tap("row: Travel hour | SRV-TRV");
-            Tap("button: Done");
+            AddLine("Add Hour", "row: Travel hour | SRV-TRV");
             _phone.Send("back");
             Menu("Hour overview");
             _phone.Send("type " + Number("date: " + DateTime.Today.ToString("yyyy-MM-dd")) + " 2026-12-14");
@@ -44,9 +41,7 @@ namespace FieldService.Jobs.Tests
         [Fact]
         public void APhotosDocumentKeepsItsAttachmentAndIsListedOnline()
         {
-            var media = Path.Combine(Xamarin.Essentials.Host.DataFolder.Location, "media");
-            Directory.CreateDirectory(media);
-            File.WriteAllBytes(Path.Combine(media, "leak.png"), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGP4z8AARAwQCgAf7gP9i18U1AAAAABJRU5ErkJggg=="));
+            MediaPicture("leak.png");
             OpenOrder();
             Tap("tap: (RoundButtonView_btn)");
             Tap("tap: Photo");

@@ -25,6 +25,31 @@ namespace FieldService.Jobs.Tests
 
         private static T Run<T>(Func<Task<T>> work) => Task.Run(work).GetAwaiter().GetResult();
 
+        /// <summary>The order's card as the phone keeps it once it has loaded the server's work list.</summary>
+        private static Calvetro.FieldService.Models.MainCard CardFromWorkList(string job) => Run(async () =>
+        {
+            var work = IoC.Container.Resolve<IWorkRepository>();
+            await work.GetWorkList(GroupTypes.All);
+            return await work.GetMainCardFromDatabase(Guid.Parse(job), false);
+        });
+
+        /// <summary>A picture in the phone's media folder, which the camera and the file picker hand on.</summary>
+        private static void MediaPicture(string name)
+        {
+            var media = Path.Combine(Xamarin.Essentials.Host.DataFolder.Location, "media");
+            Directory.CreateDirectory(media);
+            File.WriteAllBytes(Path.Combine(media, name), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGP4z8AARAwQCgAf7gP9i18U1AAAAABJRU5ErkJggg=="));
+        }
+
+        /// <summary>Adds a line from the card's add button: Add Hour or Add Material, its item's row, Done.</summary>
+        private string AddLine(string add, string item)
+        {
+            Tap("tap: (RoundButtonView_btn)");
+            Tap("tap: " + add);
+            Tap(item);
+            return Tap("button: Done");
+        }
+
         [Fact]
         public void AnAddedHourLineShowsOnTheCardWithItsMaterialAndCountsInTheHourOverview()
         {
@@ -55,21 +80,14 @@ namespace FieldService.Jobs.Tests
             Assert.Contains("entry: \"DONE - Maintenance done\"", Tap("row: Maintenance done | DONE"));
             Tap("tap: (IconLabelButtonView_btnIcon)");
 
-            var work = IoC.Container.Resolve<IWorkRepository>();
-            var card = Run(async () =>
-            {
-                await work.GetWorkList(GroupTypes.All);
-                return await work.GetMainCardFromDatabase(Guid.Parse(Job2), false);
-            });
+            var card = CardFromWorkList(Job2);
             Assert.Equal(("MAINT", "DONE", "Maintenance done"), (card.ProblemCode, card.SolutionCode, card.SolutionDescription));
         }
 
         [Fact]
         public void APhotoFromTheCameraAndAFileAreUploadedWithTheOrder()
         {
-            var media = Path.Combine(Xamarin.Essentials.Host.DataFolder.Location, "media");
-            Directory.CreateDirectory(media);
-            File.WriteAllBytes(Path.Combine(media, "pump.png"), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGP4z8AARAwQCgAf7gP9i18U1AAAAABJRU5ErkJggg=="));
+            MediaPicture("pump.png");
             OpenDune();
             Tap("tap: (RoundButtonView_btn)");
             Tap("tap: Photo");

@@ -1,9 +1,4 @@
-using System;
 using System.Linq;
-using Calvetro.FieldService.Helpers.Collections;
-using Calvetro.FieldService.Repositories;
-using CyveTix.App;
-using DryIoc;
 using Xunit;
 
 namespace FieldService.Jobs.Tests
@@ -15,21 +10,10 @@ namespace FieldService.Jobs.Tests
         public void LinesAddedOnThePhoneComeBackWithTheirItemsUnit()
         {
             OpenOrder();
-            Tap("tap: (RoundButtonView_btn)");
-            Tap("tap: Add Hour");
-            Tap("row: Travel hour | SRV-TRV");
-            Tap("button: Done");
-            Tap("tap: (RoundButtonView_btn)");
-            Tap("tap: Add Material");
-            Tap("row: Hydraulic oil per litre | Code: | OIL-1L");
-            Tap("button: Done");
+            AddLine("Add Hour", "row: Travel hour | SRV-TRV");
+            AddLine("Add Material", "row: Hydraulic oil per litre | Code: | OIL-1L");
 
-            var work = IoC.Container.Resolve<IWorkRepository>();
-            var card = Run(async () =>
-            {
-                await work.GetWorkList(GroupTypes.All);
-                return await work.GetMainCardFromDatabase(Guid.Parse(Job1), false);
-            });
+            var card = CardFromWorkList(Job1);
             Assert.Equal(new[] { "hour", "l" }, new[] { "SRV-TRV", "OIL-1L" }.Select(code => card.Lines.Single(l => l.ItemCode == code).ItemUnit));
         }
     }

@@ -85,12 +85,7 @@ namespace FieldService.Jobs.Tests
         [Fact]
         public void TheWorkListsLinesCarryTheirUnits()
         {
-            var work = IoC.Container.Resolve<IWorkRepository>();
-            var card = Run(async () =>
-            {
-                await work.GetWorkList(GroupTypes.All);
-                return await work.GetMainCardFromDatabase(Guid.Parse(Job1), false);
-            });
+            var card = CardFromWorkList(Job1);
             Assert.Equal(new[] { "hour", "pcs" }, card.Lines.OrderBy(l => l is MaterialLine).Select(l => l.ItemUnit));
         }
     }

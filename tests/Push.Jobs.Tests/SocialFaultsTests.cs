@@ -100,6 +100,23 @@ namespace Push.Jobs.Tests
             }
         }
 
+        /// <summary>Issue 43: a comment deleted on a post's card leaves the timeline's count.</summary>
+        [Fact]
+        public void ACommentDeletedOnTheCardLeavesTheTimelinesCount()
+        {
+            Post(Jan, "Bike shed repainted", Jan, Jan);
+            using (var phone = LogIn())
+            {
+                Assert.Contains("| Bike shed repainted | 2", phone.Screen());
+                var card = Tap(phone, "tap: Bike shed repainted");
+                phone.Send("tap " + After(card, "Bike shed repainted comment 2", "(SocialCommentCellView_btnOptions)"));
+                Assert.DoesNotContain("Bike shed repainted comment 2", Choose(phone, "tap: Delete"));
+
+                phone.Send("back");
+                Assert.Contains("| Bike shed repainted | 1", phone.Screen());
+            }
+        }
+
         /// <summary>A post hidden on the timeline or on its card leaves the timeline (the card closes).</summary>
         [Fact]
         public void AHiddenPostLeavesTheTimeline()

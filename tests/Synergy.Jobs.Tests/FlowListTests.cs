@@ -6,7 +6,8 @@ namespace Synergy.Jobs.Tests
 {
     /// <summary>
     /// Issue 37: what Jan de Vries adds shows in its list as the server's own rows do: a note with
-    /// its typed text and its type, an account with its type, a request waiting for approval with its pending action.
+    /// its typed text and its type, an account with its type, a request waiting for approval with its pending action
+    /// (issue 43: once its mandatory fields are filled in).
     /// </summary>
     [Collection("Phone")]
     public class FlowListTests
@@ -44,15 +45,20 @@ namespace Synergy.Jobs.Tests
             }
         }
 
+        /// <summary>Issue 43: saved with its mandatory Description empty, the request is refused and its form stays open to be filled in.</summary>
         [Fact]
-        public void ANewRequestWaitingForApprovalIsListedWithTheApproval()
+        public void ANewRequestIsRefusedWithItsDescriptionEmptyAndListedWithTheApprovalOnceFilledIn()
         {
             using (var phone = _fixture.Open("jdevries", "harbour1", "Requests"))
             {
                 Tap(phone, "tap: (RoundButtonView_btn)");
                 var form = Tap(phone, "row: Service call | 8");
                 phone.Send("type " + Number(form, "date: (empty)") + " 2026-12-14");
-                phone.Send("type " + (Number(form, "row: Description | *") + 2) + " Harbour crane check");
+                Assert.Contains("label: The field 'Description' is mandatory.", Tap(phone, "tap: Save"));
+                Assert.DoesNotContain(Server.Program.Store.Get("Request").Rows, r => (int?)r["RequestType"] == 8 && r["Description"] == null);
+
+                phone.Send("back");
+                phone.Send("type " + (Number(phone.Screen(), "row: Description | *") + 2) + " Harbour crane check");
                 Assert.Contains("row: Harbour crane check | Service call | Approve", Tap(phone, "tap: Save"));
             }
         }
