@@ -149,10 +149,11 @@ namespace Server
         static JObject NewDocument(string user, int type, string subject, string body, string fileName, string messageId, JObject extra)
         {
             var me = Me(user);
+            var typeName = Program.DocumentTypeName(type);
             var doc = new JObject
             {
                 ["Subject"] = subject, ["Body"] = body, ["Type"] = type, ["DocumentType"] = type,
-                ["TypeName"] = Program.DocumentTypeName(type), ["DocumentTypeDescription"] = Program.DocumentTypeName(type),
+                ["TypeName"] = typeName, ["DocumentTypeDescription"] = typeName,
                 ["CreatedDate"] = DateTime.Now, ["ModifiedDate"] = DateTime.Now, ["Creator"] = me["ResID"], ["CreatorName"] = me["FullName"],
                 ["SecurityLevel"] = 10, ["IsEmail"] = false, ["AttachmentCount"] = 1, ["Status"] = 1
             };
