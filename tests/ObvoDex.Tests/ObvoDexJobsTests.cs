@@ -23,12 +23,7 @@ namespace ObvoDex.Tests
         {
             Phone = Device.Phone.Start("obvodex", Path.Combine(Path.GetTempPath(), "crm-tests-" + Guid.NewGuid().ToString("N")));
             Phone.Log = TextWriter.Null;
-            Tap(Phone, "Agree & Continue");
-            Phone.Send("type " + Number(Tap(Phone, "Login"), "(Type the Synergy address here)") + " " + _server.Urls.First());
-            var credentials = Tap(Phone, "Continue");
-            Phone.Send("type " + Number(credentials, "(Username)") + " mbakker");
-            Phone.Send("type " + Number(credentials, "(Password)") + " harbour2");
-            Tap(Phone, "Login");
+            global::Jobs.Shared.PhoneSteps.LogIn(Phone, _server.Urls.First(), "mbakker", "harbour2");
         }
 
         public Phone Phone { get; }
