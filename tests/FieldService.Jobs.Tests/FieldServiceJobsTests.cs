@@ -30,13 +30,7 @@ namespace FieldService.Jobs.Tests
             _url = _server.Urls.First();
             _phone = Phone.Start("fieldservice", Path.Combine(Path.GetTempPath(), "fs-jobs-" + Guid.NewGuid().ToString("N")));
             _phone.Log = TextWriter.Null;
-            Tap(": Agree & Continue");
-            Tap(": Login");
-            Type("(Type the Synergy address here)", _url);
-            Tap(": Continue");
-            Type("(Username)", "pjansen");
-            Type("(Password)", "harbour3");
-            Tap(": Login");
+            global::Jobs.Shared.PhoneSteps.LogIn(_phone, _url, "pjansen", "harbour3");
             // The first start opens the menu on the tip about local mode.
             Tap(": Got it!");
             Tap("menu: close the menu");

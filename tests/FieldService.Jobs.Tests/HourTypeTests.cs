@@ -23,13 +23,7 @@ namespace FieldService.Jobs.Tests
         {
             _phone = Phone.Start("fieldservice", Path.Combine(Path.GetTempPath(), "fs-hours-" + Guid.NewGuid().ToString("N")));
             _phone.Log = TextWriter.Null;
-            Tap(": Agree & Continue");
-            Tap(": Login");
-            _phone.Send("type " + Number("(Type the Synergy address here)") + " " + _server.Urls.First());
-            Tap(": Continue");
-            _phone.Send("type " + Number("(Username)") + " pjansen");
-            _phone.Send("type " + Number("(Password)") + " harbour3");
-            Tap(": Login");
+            global::Jobs.Shared.PhoneSteps.LogIn(_phone, _server.Urls.First(), "pjansen", "harbour3");
             Tap(": Got it!");
         }
 

@@ -29,13 +29,7 @@ namespace Synergy.Jobs.Tests
                 using (var phone = Phone.Start("synergy", folder))
                 {
                     phone.Log = TextWriter.Null;
-                    SynergyJobsTests.Tap(phone, ": Agree & Continue");
-                    SynergyJobsTests.Tap(phone, ": Login");
-                    phone.Send("type " + SynergyJobsTests.Number(phone.Screen(), "(Type the Synergy address here)") + " " + _server.Urls.First());
-                    SynergyJobsTests.Tap(phone, ": Continue");
-                    phone.Send("type " + SynergyJobsTests.Number(phone.Screen(), "(Username)") + " " + user);
-                    phone.Send("type " + SynergyJobsTests.Number(phone.Screen(), "(Password)") + " " + password);
-                    Assert.Contains("menu: open the menu", SynergyJobsTests.Tap(phone, ": Login"));
+                    Assert.Contains("menu: open the menu", global::Jobs.Shared.PhoneSteps.LogIn(phone, _server.Urls.First(), user, password));
                 }
                 _folders[user] = folder;
             }
