@@ -28,14 +28,7 @@ namespace Apps.Jobs.Tests
         public void APlanningsOwnRealizeKeepsTheHoursAddedFromTheCapacityList()
         {
             NewPlanning("Pump overhaul", "2026-12-14", "2026-12-18", 10);
-            Week(_phone, new DateTime(2026, 12, 14));
-            Tap(_phone, "Capacity Planning |");
-            Tap(_phone, "Pump overhaul");
-            Send(_phone, "type N 2026-12-15", "date:");
-            Tap(_phone, "Duration |");
-            Duration(2, 30);
-            Send(_phone, "type N Bearing check", "entry:");
-            Tap(_phone, "Save");
+            CapacityEntry("Pump overhaul", "2026-12-15", 2, 30, "Bearing check");
 
             Week(_phone, new DateTime(2026, 12, 14));
             Send(_phone, "tap N", " | hours", "Pump overhaul | 12/14/2026");

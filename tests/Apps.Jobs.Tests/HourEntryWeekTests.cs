@@ -74,6 +74,19 @@ namespace Apps.Jobs.Tests
             Tap(_phone, "Save");
         }
 
+        /// <summary>Hours on a planning from the capacity list, on a day of the week of 14 December; the list after Save.</summary>
+        private string CapacityEntry(string planning, string day, int hours, int minutes, string description)
+        {
+            Week(_phone, new DateTime(2026, 12, 14));
+            Tap(_phone, "Capacity Planning |");
+            Tap(_phone, planning);
+            Send(_phone, "type N " + day, "date:");
+            Tap(_phone, "Duration |");
+            Duration(hours, minutes);
+            Send(_phone, "type N " + description, "entry:");
+            return Tap(_phone, "Save");
+        }
+
         /// <summary>Monday's 4:30 on "Pump replacement - engineering" (7-11 December, 12 of 16 hours entered on Monday, none realized).</summary>
         private void RealizeMondayOfThePumpEngineering()
         {
@@ -124,14 +137,7 @@ namespace Apps.Jobs.Tests
         [Fact]
         public void HoursAddedFromACapacityRowCountOnItsPlanning()
         {
-            Week(_phone, new DateTime(2026, 12, 14));
-            Tap(_phone, "Capacity Planning |");
-            Tap(_phone, "Pump replacement - installation");
-            Send(_phone, "type N 2026-12-15", "date:");
-            Tap(_phone, "Duration |");
-            Duration(2, 30);
-            Send(_phone, "type N Seal kit preparation", "entry:");
-            var list = Tap(_phone, "Save");
+            var list = CapacityEntry("Pump replacement - installation", "2026-12-15", 2, 30, "Seal kit preparation");
             Assert.Contains("Pump replacement - installation | Bright Marine BV | Pump replacement Bright Marine | 12/14/2026 - 12/18/2026 | Planned hours: 24:00 | Completed: 2:30", list);
             Assert.DoesNotContain("Seal kit preparation", list);
         }
