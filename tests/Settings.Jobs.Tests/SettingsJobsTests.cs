@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Android.App;
 using CyveTix.App;
+using CyveTix.App.Helpers;
 using CyveTix.DataSources.Interfaces;
 using Device;
 using DryIoc;
@@ -163,6 +164,24 @@ namespace Settings.Jobs.Tests
             {
                 Settings(phone);
                 Assert.Contains("Enable workflow notifications", Tap(phone, "Workflow | On"));
+            }
+        }
+
+        /// <summary>FieldService's own theme follows the system: "Same as system" stands once, as that theme, and stays chosen.</summary>
+        [Fact]
+        public void FieldServiceListsSameAsSystemOnceAsItsOwnTheme()
+        {
+            using (var phone = LogIn("fieldservice"))
+            {
+                Settings(phone);
+                Tap(phone, "Theme | Same as system");
+                Tap(phone, "row: Dark");
+                Assert.Single(Tap(phone, "Theme | Dark").Split('\n'), line => line.Contains("row: Same as system"));
+                Assert.Contains("Theme | Same as system", Tap(phone, "row: Same as system"));
+                Assert.Equal((int)ThemeHelper.Theme.Switch, IoC.Container.Resolve<ICoreSettings>().SelectedTheme);
+                // Opened again, the chosen row is selected: a tap on it leaves the drawer open.
+                Tap(phone, "Theme | Same as system");
+                Assert.Contains("(DrawerView_btnCancel)", Tap(phone, "row: Same as system"));
             }
         }
 

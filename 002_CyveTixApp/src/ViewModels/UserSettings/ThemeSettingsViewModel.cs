@@ -27,8 +27,9 @@ namespace CyveTix.App.ViewModels.UserSettings
     }
 
     /// <summary>
-    /// The appearance drawer: the app's own theme, light, dark or the system's. A choice is stored,
-    /// applied at once and announced with "ThemeChanged".
+    /// The appearance drawer: the app's own theme, light, dark or the system's, each name once (the
+    /// app's own where it follows the system). A choice is stored, applied at once and announced with
+    /// "ThemeChanged".
     /// </summary>
     public class ThemeSettingsViewModel : BasePopupViewModel, IThemeSettingsViewModel
     {
@@ -46,7 +47,7 @@ namespace CyveTix.App.ViewModels.UserSettings
             _applicationInfo = applicationInfo;
 
             Themes = new[] { applicationInfo.DefaultTheme, ThemeHelper.Theme.Light, ThemeHelper.Theme.Dark, ThemeHelper.Theme.System }
-                .Distinct()
+                .DistinctBy(ThemeHelper.GetNameOfTheme)
                 .Select(theme => new ThemeItem(theme))
                 .ToList();
             _selectedTheme = Themes.FirstOrDefault(item => (int)item.Theme == settings.SelectedTheme);
