@@ -36,7 +36,7 @@ namespace Synergy.Actions.Tests
             }
         }
 
-        /// <summary>A file shared into a new claim keeps its name and extension, and opens from the saved claim (which has no date: the list takes it).</summary>
+        /// <summary>A file shared into a new claim keeps its name and extension, outlasts a visit to Remarks before Save, and opens from the saved claim (which has no date: the list takes it).</summary>
         [Fact]
         public void ASharedFileOpensFromTheNewClaim()
         {
@@ -51,6 +51,9 @@ namespace Synergy.Actions.Tests
                 SynergyActionsTests.Type(phone, "entry: (empty)", "Parking Tulip Foods");
                 SynergyActionsTests.Type(phone, "entry: (0)", "6");
                 SynergyActionsTests.Type(phone, "date: ", "2026-12-14");
+                Tap(phone, "tap: Remarks");
+                SynergyActionsTests.Type(phone, "editor: (empty)", "Paid at the gate.");
+                Tap(phone, "(IconLabelButtonView_btnIcon)");
                 Tap(phone, "tap: Save");
                 Tap(phone, "row: Parking Tulip Foods");
                 Tap(phone, "Attachments");
