@@ -79,7 +79,7 @@ namespace TorveDor.Expense
 
                         if (newEntityLoader != null)
                         {
-                            var parameter = new RequestNavigationParameter(newEntityLoader.Item2, CardMode.Edit);
+                            var parameter = new RequestNavigationParameter(newEntityLoader.Item2, CardMode.New);
                             await _navigationService.NavigateTo(newEntityLoader.Item1, parameter);
                         }
                     }

@@ -262,8 +262,8 @@ namespace TorveDor.Request.ViewModels
             base.OnViewIsAppearing(sender, e);
 
             // On the first appearance the screen is always drawn. On later ones, View mode
-            // re-reads the cache to pick up edits made on the edit screen, while Edit mode keeps
-            // its unsaved state after a popup closes.
+            // re-reads the cache to pick up edits made on the edit screen, while Edit and New modes
+            // keep their unsaved state (fields, new attachments) after a popup or page closes.
             if (!_firstLoad)
             {
                 // refresh in case this is an edit request
@@ -272,7 +272,7 @@ namespace TorveDor.Request.ViewModels
                     CurrentRequest = RequestCache.GetRequest(CurrentRequest.RequestId);
                     RedrawScreen();
                 }
-                else if (Mode == CardMode.Edit)
+                else if (Mode == CardMode.Edit || Mode == CardMode.New)
                 {
                     // coming back from a popup, does not need a redraw
                 }
