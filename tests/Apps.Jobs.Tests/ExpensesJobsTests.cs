@@ -26,6 +26,20 @@ namespace Apps.Jobs.Tests
             Assert.Contains("label: EUR", card);
         }
 
+        /// <summary>A claim's account opens on its card, whose tiles read their captions and open their pages.</summary>
+        [Fact]
+        public void AClaimsAccountCardShowsItsTilesAndOneOpensItsPage()
+        {
+            Menu(_phone, "Expense Claim");
+            Tap(_phone, "Lunch with client");
+            var card = Tap(_phone, "Account | Tulip Foods");
+            Assert.Contains("row: Info", card);
+            Assert.Contains("row: Contacts", card);
+            Assert.Contains("row: Social", card);
+
+            Assert.Contains("label: TULIP FOODS", Tap(_phone, "Info"));
+        }
+
         /// <summary>
         /// A claim is edited on the expense card (not the general request card, which this app
         /// lacks), with its amount and the amount's currency.
