@@ -77,7 +77,7 @@ namespace FieldService.Jobs.Tests
             OpenDune();
             Tap("tap: MAINT | Maintenance");
             Tap("button: ChangeSolution");
-            Assert.Contains("entry: \"DONE - Maintenance done\"", Tap("row: Maintenance done | DONE"));
+            Assert.Contains("label: DONE - Maintenance done", Tap("row: Maintenance done | DONE"));
             Tap("tap: (IconLabelButtonView_btnIcon)");
 
             var card = CardFromWorkList(Job2);

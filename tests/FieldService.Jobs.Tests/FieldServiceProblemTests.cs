@@ -2,7 +2,7 @@ using Xunit;
 
 namespace FieldService.Jobs.Tests
 {
-    /// <summary>The problem and solution page (issue 46): the notes are the chosen problem's and solution's own.</summary>
+    /// <summary>The problem and solution page (issues 46, 50): the codes and notes are the chosen problem's and solution's own.</summary>
     public partial class FieldServiceJobsTests
     {
         [Fact]
@@ -14,8 +14,22 @@ namespace FieldService.Jobs.Tests
             Tap("row: Noise | NOISE");
             Tap("button: ChangeSolution");
             var page = Tap("row: Replace bearing | BEAR");
+            Assert.Contains("label: NOISE - Noise", page);
             Assert.Contains("label: Unusual noise during operation", page);
             Assert.DoesNotContain("editor:", page);
+            Assert.DoesNotContain("entry:", page);
+        }
+
+        /// <summary>A material line's item is the one its browser picked (issue 50).</summary>
+        [Fact]
+        public void AMaterialLinesItemShowsAsTextItsBrowserChanges()
+        {
+            OpenOrder();
+            Tap("row: Mechanical seal 12 mm | SEAL-12 | 1 pcs");
+            Tap("button: ChangeItem");
+            var line = Tap("row: Oil filter cartridge | Code: | FLT-01");
+            Assert.Contains("| FLT-01 - Oil filter cartridge |", line);
+            Assert.DoesNotContain("entry: \"FLT-01", line);
         }
     }
 }
