@@ -411,8 +411,8 @@ namespace Server
             var solution = string.IsNullOrEmpty((string)activity["Solution"]) ? null : S.Find(Set("SMSSolutions"), (string)activity["Solution"], null);
             var changes = new JObject
             {
-                ["ProblemID"] = problem?["ProblemId"], ["ProblemCode"] = problem?["ProblemCode"], ["ProblemDescription"] = problem?["ProblemDescription"],
-                ["SolutionID"] = solution?["SolutionID"], ["SolutionCode"] = solution?["SolutionCode"],
+                ["ProblemID"] = problem?["ProblemId"], ["ProblemCode"] = problem?["ProblemCode"], ["ProblemDescription"] = problem?["ProblemDescription"], ["ProblemNote"] = problem?["ProblemNote"],
+                ["SolutionID"] = solution?["SolutionID"], ["SolutionCode"] = solution?["SolutionCode"], ["SolutionNote"] = solution?["SolutionNote"],
                 ["ProblemSolution"] = solution?["SolutionDescription"] ?? ""
             };
             S.Merge(Set("SMSJob"), (string)j["JobDetailID"], changes);
@@ -468,7 +468,7 @@ namespace Server
                 {
                     ["ID"] = j["ServiceActivityID"], ["Description"] = j["ActivityDescription"], ["CompanyNr"] = j["Division"], ["TypeDescription"] = j["ActivityTypeDescription"],
                     ["ProblemID"] = j["ProblemID"], ["ProblemCode"] = j["ProblemCode"], ["ProblemDescription"] = j["ProblemDescription"], ["ProblemNote"] = j["ProblemNote"],
-                    ["SolutionID"] = j["SolutionID"], ["SolutionCode"] = j["SolutionCode"], ["SolutionDescription"] = j["ProblemSolution"], ["Address"] = Address()
+                    ["SolutionID"] = j["SolutionID"], ["SolutionCode"] = j["SolutionCode"], ["SolutionDescription"] = j["ProblemSolution"], ["SolutionNote"] = j["SolutionNote"], ["Address"] = Address()
                 }
             };
         }

@@ -70,7 +70,7 @@ namespace FieldService.Jobs.Tests
             Assert.Contains("group: Entered hours | (08:00)", _phone.Screen());
         }
 
-        /// <summary>The next start reads the order from the server's work list.</summary>
+        /// <summary>The next start reads the order, with its problem's note, from the server's work list.</summary>
         [Fact]
         public void AChosenSolutionIsKeptForTheNextStart()
         {
@@ -81,7 +81,7 @@ namespace FieldService.Jobs.Tests
             Tap("tap: (IconLabelButtonView_btnIcon)");
 
             var card = CardFromWorkList(Job2);
-            Assert.Equal(("MAINT", "DONE", "Maintenance done"), (card.ProblemCode, card.SolutionCode, card.SolutionDescription));
+            Assert.Equal(("MAINT", "Planned maintenance", "DONE", "Maintenance done"), (card.ProblemCode, card.ProblemNote, card.SolutionCode, card.SolutionDescription));
         }
 
         [Fact]
