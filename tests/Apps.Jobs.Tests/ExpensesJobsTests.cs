@@ -42,7 +42,7 @@ namespace Apps.Jobs.Tests
 
         /// <summary>
         /// A claim is edited on the expense card (not the general request card, which this app
-        /// lacks), with its amount and the amount's currency.
+        /// lacks), with its amount and the amount's currency, and its saved currency in the form.
         /// </summary>
         [Fact]
         public void EditingAClaimChangesItsAmountInItsCurrency()
@@ -51,6 +51,7 @@ namespace Apps.Jobs.Tests
             Tap(_phone, "Hotel Düsseldorf");
             var edit = Tap(_phone, "Edit");
             Assert.Contains("tap: Amount | * | EUR", edit);
+            Assert.Contains("row: Currency | EUR", edit);
 
             _phone.Send("type " + Number(edit, "\"129\"") + " 135");
             var card = Tap(_phone, "Save");
