@@ -185,6 +185,20 @@ namespace Synergy.Jobs.Tests
             }
         }
 
+        /// <summary>An account's edit screen lists its section tiles; a tile opens that section's fields.</summary>
+        [Fact]
+        public void AccountEditTilesOpenTheirSectionsFields()
+        {
+            using (var phone = Open(Jan, "Accounts"))
+            {
+                Tap(phone, "row: Tulip Foods | Customer | Amsterdam");
+                Tap(phone, "tap: Edit");
+                var section = Tap(phone, "row: Financial");
+                Assert.Contains("label: FINANCIAL", section);
+                Assert.Contains("row: Credit line", section);
+            }
+        }
+
         /// <summary>A contact's edit screen shows the contact's title from the server's title list.</summary>
         [Fact]
         public void ContactsOpenTheCardAndItsEditScreenWithTheTitle()

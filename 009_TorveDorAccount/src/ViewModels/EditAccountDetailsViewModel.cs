@@ -371,7 +371,7 @@ namespace TorveDor.Account.ViewModels
                         // section list, or -1 when absent; for example, "Source" in marketing gets
                         // Order 2.
                         isVisible = _fieldsPerSection.ContainsKey(Parameter.Section?.Identifier) && _fieldsPerSection[Parameter.Section?.Identifier].Contains(property.Name);
-                        order = _fieldsPerSection[Parameter.Section?.Identifier].IndexOf(property.Name);
+                        order = isVisible ? _fieldsPerSection[Parameter.Section?.Identifier].IndexOf(property.Name) : -1;
                     }
                 }
                 else

@@ -190,6 +190,7 @@ namespace TorveDor.Account.ViewModels
                 Titlebar.Title = Translator.Translate("25319", "Edit");
                 Titlebar.SetSubTitle(Translator.Translate("4637", "Info"));
                 FillFields(Parameter.Account);
+                CreateMonitors();
                 MainContactVisible = false;
                 var defaultImage = _imageEngine.DefaultAccountImage(_account.AccountTypeCode);
                 AccountTypeIcon = ImageSource.FromStream(() => new MemoryStream(defaultImage));
