@@ -27,10 +27,7 @@ namespace FieldService.Jobs.Tests
         public void AMaterialSearchFindsPartOfTheDescriptionAndItsCancelListsEachItemOnce()
         {
             OpenOrder();
-            Tap("tap: (RoundButtonView_btn)");
-            Tap("tap: Add Material");
-            Type("(Search)", "oil");
-            var found = Tap("tap: (SearchOverlayView_btnSearch)");
+            var found = SearchBrowser("Add Material", "oil");
             Assert.Contains("row: Hydraulic oil per litre", found);
             Assert.DoesNotContain("row: Centrifugal pump", found);
 
