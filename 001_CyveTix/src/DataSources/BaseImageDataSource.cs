@@ -103,7 +103,9 @@ namespace CyveTix.DataSources
 			{
 				IWebHttpClient client = _connection.WebHttpClient();
 				var headers = new Dictionary<string, string>();
-				if (_connection.AuthenticationMode == AuthenticationMode.CalvetroOnline)
+				if (_connection.AuthenticationMode == AuthenticationMode.CalvetroOnline
+					&& Uri.TryCreate(_connection.Url, UriKind.Absolute, out Uri baseUri)
+					&& Uri.Compare(baseUri, imageUri, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0)
 				{
 					await _connection.EnsureAccessToken();
 					headers.Add("Authorization", "Bearer " + _connection.AccessToken);
