@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -90,9 +91,12 @@ namespace CyveTix.DataSources
             else
             {
                 var resultsWrapper = results as ResultWrapper<T>;
-                // A wrapped list returns its first item, or null when the list is empty. A
-                // bare-array reply is a SimpleListResultWrapper, so the cast yields null and this
-                // returns null even if items came back.
+                // A wrapped list or a bare-array reply returns its first item, or null when the
+                // list is empty.
+                if (results is SimpleListResultWrapper<T> simpleListResultWrapper)
+                {
+                    return simpleListResultWrapper.d?.FirstOrDefault();
+                }
                 return resultsWrapper?.d.results.FirstOrDefault();
             }
         }
@@ -639,11 +643,10 @@ namespace CyveTix.DataSources
         {
             try
             {
-                // Convert.ChangeType parses with the current culture, so a decimal reply such as
-                // "1.5" can fail or give a different value under a culture that uses a comma
-                // separator. A null reply becomes the default of T for value types rather than an
+                // Convert.ChangeType parses with the invariant culture, matching the server's
+                // reply format. A null reply becomes the default of T for value types rather than an
                 // exception.
-                var val = Convert.ChangeType(result, typeof(T));
+                var val = Convert.ChangeType(result, typeof(T), CultureInfo.InvariantCulture);
                 return (T)val;
             }
             catch (Exception)
