@@ -115,8 +115,8 @@ namespace CyveTix.DataSources
 		}
 
 		/// <summary>
-		/// Fetches one chunk by MessageID and Sequence. It returns null when no row matches or the
-		/// request is cancelled, and callers treat that null as the end of data.
+		/// Fetches one chunk by MessageID and Sequence. It returns null when no row matches, and
+		/// callers treat that null as the end of data; cancellation is passed on to the caller.
 		/// </summary>
 		async Task<string> RetrieveBinaryData(Guid messageId, int sequence, CancellationToken cancellationToken)
 		{
@@ -156,7 +156,7 @@ namespace CyveTix.DataSources
 			}
 			catch (System.OperationCanceledException)
 			{
-				base64EncodedData = null;
+				throw;
 			}
 
 			return base64EncodedData;
