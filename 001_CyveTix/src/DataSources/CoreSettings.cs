@@ -222,9 +222,10 @@ namespace CyveTix.DataSources
     {
       try
       {
-        // A blank PIN removes the secure entry instead of storing an empty value.
+        // A blank PIN removes the secure entry and blanks any plain value.
         if (string.IsNullOrWhiteSpace(pinCode))
         {
+          this.Provider.SetStringValue(PinCodeSettingKeyName, string.Empty);
           SecureStorage.Remove(PinCodeSettingKeyName);
           return;
         }
