@@ -152,6 +152,7 @@ namespace CyveTix.DataSources
             // The cache key is the url as given, not the resolved Uri, so the same picture reached
             // by two spellings is stored twice.
             var dbImage = await _sqlDataSource.Connection.FindAsync<DbSocialImage>(url);
+            if (cancellationToken.IsCancellationRequested) { return; }
             if (dbImage?.Image != null && dbImage.Image.Length != 0)
             {
                 imageLoaded(dbImage.Image, true);
@@ -172,6 +173,8 @@ namespace CyveTix.DataSources
                             Image = imageBytes,
                             DownloadedDate = DateTime.Now
                         };
+
+                        if (cancellationToken.IsCancellationRequested) { return; }
 
                         // The picture is stored before the callback, so a caller reacting to it
                         // will already find it in the cache.
@@ -587,10 +590,13 @@ namespace CyveTix.DataSources
 
         public void Clear()
         {
-            InQueue.Clear();
-            while (!ImageQueue.IsEmpty)
+            lock (AddLock)
             {
-                ImageQueue.TryDequeue(out _);
+                InQueue.Clear();
+                while (!ImageQueue.IsEmpty)
+                {
+                    ImageQueue.TryDequeue(out _);
+                }
             }
         }
 
@@ -627,18 +633,41 @@ namespace CyveTix.DataSources
                         {
                             // The worker exits as soon as the queue is empty; a later Add starts a
                             // new one.
-                            while (ImageQueue.Count > 0)
+                            while (true)
                             {
+                                lock (AddLock)
+                                {
+                                    if (ImageQueue.IsEmpty)
+                                    {
+                                        _currentTask = null;
+                                        return;
+                                    }
+                                }
+
                                 if (ImageQueue.TryDequeue(out var img))
                                 {
-                                    // A failed download ends the worker task and leaves the
-                                    // remaining queued items until the next Add.
-                                    var imageBytes = await _synergyImageDataSource.GetImageAsync(img.ImageUri);
+                                    // A failed download delivers null to the waiting callbacks and
+                                    // the worker carries on with the remaining queued items.
+                                    byte[] imageBytes = null;
+                                    try
+                                    {
+                                        imageBytes = await _synergyImageDataSource.GetImageAsync(img.ImageUri);
+                                    }
+                                    catch (Exception) { }
                                     var delivered = false;
 
-                                    if (InQueue.ContainsKey(img.ImageUri))
+                                    List<Action<byte[]>> actions;
+                                    lock (AddLock)
                                     {
-                                        foreach (var action in InQueue[img.ImageUri])
+                                        if (InQueue.TryGetValue(img.ImageUri, out actions))
+                                        {
+                                            InQueue.Remove(img.ImageUri);
+                                        }
+                                    }
+
+                                    if (actions != null)
+                                    {
+                                        foreach (var action in actions)
                                         {
                                             action(imageBytes);
                                             // The first callback is also in the list, so this
@@ -649,7 +678,6 @@ namespace CyveTix.DataSources
                                                 delivered = true;
                                             }
                                         }
-                                        InQueue.Remove(img.ImageUri);
                                     }
                                     // Reached when Clear removed the waiting list mid-download;
                                     // the original requester still gets the result.
