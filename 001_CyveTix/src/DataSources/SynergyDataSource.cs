@@ -198,6 +198,11 @@ namespace CyveTix.DataSources
                     headers.Add("AccessTokenType", "OAUTH");
                     headers.Add("AccessToken", _connection.AccessToken);
                 }
+                else if (_connection.AuthenticationMode == AuthenticationMode.CalvetroOnline)
+                {
+                    await _connection.EnsureAccessToken();
+                    headers.Add("Authorization", "Bearer " + _connection.AccessToken);
+                }
 
                 var taskResult = await client.GetAsync(uri, headers, CancellationToken.None);
 
