@@ -211,6 +211,7 @@ namespace CyveTix.App
                 // passed; for example, a sleep at 10:00 and a resume at 10:03 shows the unlock
                 // page.
                 var hasPIN = await HasPIN();
+                var relocked = false;
                 if (!hasPIN || _applicationInfo.IsPinUnlocked)
                 {
                     if (hasPIN && _suspendTime.HasValue && _suspendTime.Value.AddMinutes(2) < DateTime.Now)
@@ -218,10 +219,10 @@ namespace CyveTix.App
                         _applicationInfo.IsPinUnlocked = false;
                         if (_navigationService != null)
                         {
-                            // Returns early so push navigation and menu counters wait until the
+                            // Skips push navigation and menu counters so they wait until the
                             // PIN is entered again; PinDone then runs push navigation.
                             _navigationService.SetUnlockPinPage(true);
-                            return;
+                            relocked = true;
                         }
                     }
                     else
@@ -229,7 +230,10 @@ namespace CyveTix.App
                         NavigateFromPush();
                     }
 
-                    MessagingCenter.Send(this, "SetMenuCounters");
+                    if (!relocked)
+                    {
+                        MessagingCenter.Send(this, "SetMenuCounters");
+                    }
                 }
             }
 
