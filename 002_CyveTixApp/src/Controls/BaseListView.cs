@@ -100,8 +100,8 @@ namespace CyveTix.App.Controls
 
 			_preventDoubleClick = true;
 
-			// CanExecute receives the event args, while Execute receives the tapped item.
-			if (e.Item != null && ItemTappedCommand != null && ItemTappedCommand.CanExecute(e))
+			// CanExecute and Execute both receive the tapped item.
+			if (e.Item != null && ItemTappedCommand != null && ItemTappedCommand.CanExecute(e.Item))
 				ItemTappedCommand.Execute(e.Item);
 
 			_preventDoubleClick = false;
