@@ -58,7 +58,10 @@ namespace CyveTix.App.Controls.Behaviors
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
-            BindingContext = AssociatedObject.BindingContext;
+            if (AssociatedObject != null)
+            {
+                BindingContext = AssociatedObject.BindingContext;
+            }
         }
     }
 }
