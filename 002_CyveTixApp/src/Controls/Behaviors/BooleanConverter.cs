@@ -22,7 +22,7 @@ namespace CyveTix.App.Controls.Behaviors
         public object ConvertBack(object value, Type targetType, object parameter,
         CultureInfo culture)
         {
-            return value;
+            return !((bool) value);
         }
 
         /// <summary>
