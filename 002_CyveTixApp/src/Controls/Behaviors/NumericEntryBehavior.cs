@@ -105,28 +105,41 @@ namespace CyveTix.App.Controls.Behaviors
                         ((Entry)sender).Text = e.OldTextValue;
                         // After a rejected edit, the command receives the old value, not the typed
                         // one.
-                        result               = Convert.ToDecimal( e.OldTextValue );
+                        result               = ParseOldValue( e.OldTextValue, culture );
                     }
                 }
                 else
                 {
+                    result               = Math.Truncate( result );
                     ((Entry)sender).Text = result.ToString( culture );
                 }
             }
             else
             {
                 ((Entry)sender).Text = e.OldTextValue;
-                result               = Convert.ToDecimal( e.OldTextValue );
+                result               = ParseOldValue( e.OldTextValue, culture );
             }
-            // CanExecute gets the event args, but Execute gets the parsed decimal.
-            if (NumberChangedCommand == null || !NumberChangedCommand.CanExecute( e ))return;
+            // CanExecute and Execute both get the parsed decimal.
+            if (NumberChangedCommand == null || !NumberChangedCommand.CanExecute( result ))return;
             NumberChangedCommand.Execute( result );
+        }
+
+        private static decimal ParseOldValue( string text, System.Globalization.CultureInfo culture )
+        {
+            decimal.TryParse( (text ?? "").Replace( culture.NumberFormat.NumberGroupSeparator, "" ),
+                              System.Globalization.NumberStyles.Any,
+                              culture.NumberFormat,
+                              out decimal value );
+            return value;
         }
 
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
-            BindingContext = AssociatedObject.BindingContext;
+            if (AssociatedObject != null)
+            {
+                BindingContext = AssociatedObject.BindingContext;
+            }
         }
     }
 }
