@@ -20,7 +20,7 @@ namespace CyveTix.App.Controls.ViewModels
     public class AllMenuItemsViewModel : BaseUserControl<AllMenuItemsView>
     {
         private ObservableCollection<IMenuCellModel> _allItems;
-        private List<IMenuCellModel> _allItemsBackup;
+        private List<IMenuCellModel> _allItemsBackup = new List<IMenuCellModel>();
         private readonly ICoreApplicationInfo _applicationInfo;
         private Xamarin.Forms.View _view;
         private Xamarin.Forms.View _background;
