@@ -199,7 +199,9 @@ namespace CyveTix.App.Controls.ViewModels {
         /// </summary>
         public async void RotateIcon(int rotation, uint duration = 200) {
             // Does nothing when View is not a RoundButtonView or has no icon.
-            await (View as RoundButtonView)?.GetIcon()?.RotateTo(rotation, duration, Easing.Linear);
+            var rotateTask = (View as RoundButtonView)?.GetIcon()?.RotateTo(rotation, duration, Easing.Linear);
+            if (rotateTask == null) return;
+            await rotateTask;
         }
 
         public void SetCounter(int counter) {
