@@ -229,6 +229,8 @@ namespace CyveTix.App.DataSources
             var uriUrl = _imageDataSource.UriFromUrl(url);
 
             var img = await _sqlDataSource.Connection.FindAsync<DBImage>(url);
+            if (cancellationToken.IsCancellationRequested)
+                return;
             if (img?.Image != null && img.Image.Length > 0)
             {
                 imageLoaded.Invoke(img.Image, true);
@@ -249,6 +251,9 @@ namespace CyveTix.App.DataSources
                             Image = image,
                             DownloadedDate = DateTime.Now
                         };
+
+                        if (cancellationToken.IsCancellationRequested)
+                            return;
 
                         await _sqlDataSource.Connection.InsertOrReplaceAsync(dbImage);
 
