@@ -35,11 +35,14 @@ namespace CyveTix.App.DataSources
         /// </summary>
         public void Clear()
         {
-            InQueue.Clear();
-
-            while (!ImageQueue.IsEmpty)
+            lock (AddLock)
             {
-                ImageQueue.TryDequeue(out _);
+                InQueue.Clear();
+
+                while (!ImageQueue.IsEmpty)
+                {
+                    ImageQueue.TryDequeue(out _);
+                }
             }
         }
 
@@ -82,18 +85,40 @@ namespace CyveTix.App.DataSources
 
                 _currentTask = Task.Run(async () =>
                 {
-                    while (ImageQueue.Count > 0)
+                    while (true)
                     {
+                        lock (AddLock)
+                        {
+                            if (ImageQueue.IsEmpty)
+                            {
+                                _currentTask = null;
+                                return;
+                            }
+                        }
+
                         if (!ImageQueue.TryDequeue(out var item))
                             continue;
 
-                        // Callbacks receive whatever GetImageAsync returns, null included.
-                        var image = await _imageDataSource.GetImageAsync(item.ImageUri);
+                        // Callbacks receive whatever GetImageAsync returns, null included; a
+                        // failed download gives null and the loop goes on.
+                        byte[] image = null;
+                        try
+                        {
+                            image = await _imageDataSource.GetImageAsync(item.ImageUri);
+                        }
+                        catch (Exception) { }
                         var handled = false;
 
-                        if (InQueue.ContainsKey(item.ImageUri))
+                        List<Action<byte[]>> callbacks;
+                        lock (AddLock)
                         {
-                            foreach (var callback in InQueue[item.ImageUri])
+                            if (InQueue.TryGetValue(item.ImageUri, out callbacks))
+                                InQueue.Remove(item.ImageUri);
+                        }
+
+                        if (callbacks != null)
+                        {
+                            foreach (var callback in callbacks)
                             {
                                 callback.Invoke(image);
 
@@ -105,8 +130,6 @@ namespace CyveTix.App.DataSources
                                     handled = true;
                                 }
                             }
-
-                            InQueue.Remove(item.ImageUri);
                         }
 
                         if (!handled)
