@@ -21,7 +21,7 @@ namespace CyveTix.App.Helpers
                     var propType = propFrom.PropertyType.UnderlyingSystemType;
                     // Checked in one direction only, e.g. an int source can fill an object target
                     // but not a long target. Nullable int and int count as different types.
-                    if (prop.PropertyType.UnderlyingSystemType.IsAssignableFrom(propType))
+                    if (prop.CanWrite && prop.PropertyType.UnderlyingSystemType.IsAssignableFrom(propType))
                     {
                         var value = propFrom.GetValue(fromObject, null);
                         prop.SetValue(toObject, value, null);
