@@ -110,7 +110,7 @@ namespace CyveTix.App.Helpers
 
         /// <summary>
         /// Fire-and-forget: the bar gets the database id of the saved row, so tapping it can look
-        /// that row up; the refresh message is sent even when no engine exists, with a null sender.
+        /// that row up; the refresh message is sent only when an engine exists.
         /// </summary>
         public static async void ShowAndSaveNotification(string message, string subTitle, string type, string LinkedId, bool noAutoClose = false, int timeOutInSeconds = 7)
         {
@@ -118,12 +118,19 @@ namespace CyveTix.App.Helpers
             var notificationService = GetInstance();
             if (notificationService != null)
             {
-                IncreaseBadgeCount();
-                var identifier = await notificationService.AddNotificationToDB(type, message, subTitle, LinkedId);
+                var identifier = -1;
+                // With no page open the bar helper saves the row itself.
+                if ((Application.Current as CalvetroApplication)?.GetCurrentPageView() != null)
+                {
+                    IncreaseBadgeCount();
+                    identifier = await notificationService.AddNotificationToDB(type, message, subTitle, LinkedId);
+                }
                 ShowNotificationBarInternal(message, subTitle, type, LinkedId, identifier, 0, noAutoClose, timeOutInSeconds);
             }
-            // Listeners refresh their notification list after the row is added.
-            MessagingCenter.Instance.Send<INotificationEngine>(notificationService, "NotificationCenterRefresh");
+            // Listeners refresh their notification list after the row is added, or while it is
+            // being saved when no page is open.
+            if (notificationService != null)
+                MessagingCenter.Instance.Send<INotificationEngine>(notificationService, "NotificationCenterRefresh");
         }
 
         /// <summary>
@@ -213,7 +220,7 @@ namespace CyveTix.App.Helpers
         /// </summary>
         private static async void ShowNotificationBarInternal(string message, string subTitle, string type, string LinkedId, int identifier, int delayInMilliseconds, bool noAutoClose, int timeOutInSeconds)
         {
-            var currentPage = (Application.Current as CalvetroApplication).GetCurrentPageView();
+            var currentPage = (Application.Current as CalvetroApplication)?.GetCurrentPageView();
 
             //Als de ontvangen Notificatie een Chat notificatie is, ga dan na of deze notificatie getoond moet worden, dan wel genegeerd
             if (type.Equals("chat"))
