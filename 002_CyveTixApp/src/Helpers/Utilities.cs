@@ -164,11 +164,9 @@ namespace CyveTix.App.Helpers
             string resourceName = $"CyveTix.Assets.DefaultImages.{filename}";
 
             // The resource name is the fixed folder prefix plus the file name, for example
-            // "CyveTix.Assets.DefaultImages.logo.png". The stream is opened once here, and
-            // the factory hands back that same stream.
-            System.IO.Stream stream = assembly.GetManifestResourceStream(resourceName);
-
-            return ImageSource.FromStream(() => stream);
+            // "CyveTix.Assets.DefaultImages.logo.png". The factory opens a new stream each
+            // time it is called.
+            return ImageSource.FromStream(() => assembly.GetManifestResourceStream(resourceName));
         }
 
         public static void NavigateToAddress(string address)
@@ -226,6 +224,10 @@ namespace CyveTix.App.Helpers
                 return true;
             }
             catch (System.FormatException)
+            {
+                return false;
+            }
+            catch (System.ArgumentException)
             {
                 return false;
             }
