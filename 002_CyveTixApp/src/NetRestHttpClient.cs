@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Net.Security;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -31,6 +32,7 @@ namespace CyveTix.App
         private string _authenticationScheme;
 
         private WebProxy _proxy;
+        private bool _allowSelfSignedCertificates;
 
         #region IRestHttpClient implementation
 
@@ -48,6 +50,7 @@ namespace CyveTix.App
             _credentials = credentials;
             _authenticationScheme = authenticationScheme;
             _proxy = proxy;
+            _allowSelfSignedCertificates = allowSelfSignedCertificates;
             // Init always builds a fresh client and cookie container, which discards the old
             // client and its cookies.
             Reset(_credentials, _authenticationScheme);
@@ -468,6 +471,11 @@ namespace CyveTix.App
             filter.UseProxy = true;
             filter.CookieContainer = _cookieContainer;
             filter.Proxy = _proxy;
+            if (_allowSelfSignedCertificates)
+            {
+                filter.ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) =>
+                    errors == SslPolicyErrors.None || errors == SslPolicyErrors.RemoteCertificateChainErrors;
+            }
 
             // The comparison is ordinal and case-sensitive, so only "Basic" turns this on. With it
             // on, the handler sends the Authorization header up front on later requests instead of
