@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Net.Security;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -33,6 +34,7 @@ namespace CyveTix.App
         private string _url;
         private string _accessToken;
         private WebProxy _proxy;
+        private bool _allowSelfSignedCertificates;
         private IRestHttpClient _restHttpClient;
 
         /// <summary>
@@ -56,6 +58,7 @@ namespace CyveTix.App
             _url = url;
             _restHttpClient = restHttpClient;
             _proxy = proxy;
+            _allowSelfSignedCertificates = allowSelfSignedCertificates;
 
             _client?.Dispose();
             _client = null;
@@ -374,12 +377,14 @@ namespace CyveTix.App
                         multiContent.Add(fileContent, "File", fileNames[i]);
                     }
 
+                    request.Content = multiContent;
+
                     if (DebugFunctions.IsHttpTracing)
                     {
                         HttpTraceHelper.WriteRequest(request, "");
                     }
 
-                    var response = await _client.PostAsync(uri, multiContent, cancellationToken);
+                    var response = await _client.SendAsync(request, cancellationToken);
                     var status = response.StatusCode;
                     // Only 401 is turned into an exception here. Any other status has its body
                     // returned as the result.
@@ -518,6 +523,11 @@ namespace CyveTix.App
             // _proxy must already be set when this runs, which is why Init assigns it before
             // building the client.
             httpclienthandler.Proxy = _proxy;
+            if (_allowSelfSignedCertificates)
+            {
+                httpclienthandler.ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) =>
+                    errors == SslPolicyErrors.None || errors == SslPolicyErrors.RemoteCertificateChainErrors;
+            }
             return httpclienthandler;
         }
 
