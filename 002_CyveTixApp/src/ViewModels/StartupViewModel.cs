@@ -264,9 +264,16 @@ namespace CyveTix.App.ViewModels
 					}
 					else
 					{
-						if ((await CreateConnection(allowOffline)).Result)
+						try
 						{
-							return true;
+							if ((await CreateConnection(allowOffline)).Result)
+							{
+								return true;
+							}
+						}
+						catch (Exception ex)
+						{
+							message = ex.Message;
 						}
 					}
 
