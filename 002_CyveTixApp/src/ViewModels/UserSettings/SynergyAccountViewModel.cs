@@ -239,8 +239,11 @@ namespace CyveTix.App.ViewModels.UserSettings
         else
         {
           // On cancel the flag is reverted without user interaction, so no second dialog appears.
-          // It bypasses the IsDemo setter, so the bound switch is not refreshed here.
+          // It bypasses the IsDemo setter, so the bound switch is refreshed here.
           SetIsDemo(false, false);
+          OnPropertyChanged(nameof(IsAccountEnabled));
+          OnPropertyChanged(nameof(UseDemoSubLabel));
+          OnPropertyChanged(nameof(IsDemo));
         }
       }
     }
