@@ -141,7 +141,14 @@ namespace CyveTix.App.Views
                     return null;
                 }
 
-                return ImageSource.FromStream(() => stream);
+                byte[] bytes;
+                using (var copy = new MemoryStream())
+                {
+                    stream.CopyTo(copy);
+                    bytes = copy.ToArray();
+                }
+
+                return ImageSource.FromStream(() => new MemoryStream(bytes));
             }
 
             /// <summary>

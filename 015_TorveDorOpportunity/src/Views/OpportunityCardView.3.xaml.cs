@@ -291,10 +291,12 @@ namespace TorveDor.Opportunity.Views
             public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
             {
                 var stream = value as Stream;
-                // The factory returns the same Stream instance on every call, so if the image is
-                // loaded twice the second read may start at the end of an already consumed stream.
-                // A null or non-Stream value yields no image.
-                return stream == null ? null : ImageSource.FromStream(() => stream);
+                // The stream is read once here, and the factory hands every call a fresh stream
+                // over those bytes. A null or non-Stream value yields no image.
+                if (stream == null) return null;
+                var copy = new MemoryStream();
+                stream.CopyTo(copy);
+                return ImageSource.FromStream(() => new MemoryStream(copy.ToArray()));
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

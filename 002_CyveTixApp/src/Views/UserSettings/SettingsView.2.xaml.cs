@@ -185,7 +185,10 @@ namespace CyveTix.App.Views.UserSettings
         {
             public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
             {
-                return value is Stream stream ? ImageSource.FromStream(() => stream) : null;
+                if (!(value is Stream stream)) return null;
+                var copy = new MemoryStream();
+                stream.CopyTo(copy);
+                return ImageSource.FromStream(() => new MemoryStream(copy.ToArray()));
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

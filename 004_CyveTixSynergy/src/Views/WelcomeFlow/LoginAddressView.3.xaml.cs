@@ -132,7 +132,9 @@ namespace CyveTix.Synergy.Views.WelcomeFlow
 			{
 				if (value is Stream stream)
 				{
-					return ImageSource.FromStream(() => stream);
+					var copy = new MemoryStream();
+					stream.CopyTo(copy);
+					return ImageSource.FromStream(() => new MemoryStream(copy.ToArray()));
 				}
 
 				// Any value that is not a Stream, including null, leaves the image unset.
