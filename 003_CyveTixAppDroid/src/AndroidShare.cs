@@ -59,6 +59,7 @@ namespace CyveTix.App.Droid
       // under its configured paths, or this throws.
       var uri = FileProvider.GetUriForFile(_activity, _activity.PackageName + ".fileprovider", file);
       shareIntent.PutExtra(Intent.ExtraStream, uri);
+      shareIntent.AddFlags(ActivityFlags.GrantReadUriPermission);
 
       shareIntent.PutExtra(Intent.ExtraText, string.Empty);
       shareIntent.PutExtra(Intent.ExtraSubject, message ?? string.Empty);
