@@ -32,6 +32,7 @@ namespace CyveTix.App.Droid.ControlRenderers
                 // change that came from the element.
                 _dontFireEvent = true;
                 _actualCheckBox.Checked = Element.IsChecked;
+                _dontFireEvent = false;
             }
         }
 
