@@ -35,6 +35,7 @@ namespace CyveTix.App.Droid.ControlRenderers
       if (e.PropertyName.Equals("CircleRadius") || e.PropertyName.Equals("CirclePosition"))
       {
         RedrawCircle(sender as ExtendedMap);
+        RedrawPins();
       }
       else if (e.PropertyName.Equals("CustomPins"))
       {
@@ -78,7 +79,7 @@ namespace CyveTix.App.Droid.ControlRenderers
       var map = Element as ExtendedMap;
       // The list is rebuilt on each redraw, matching the markers Clear left behind.
       _markers = new List<Marker>();
-      if (map.CustomPins != null)
+      if (map.CustomPins != null && NativeMap != null)
       {
         var conf = Bitmap.Config.Argb8888;
 
@@ -161,6 +162,13 @@ namespace CyveTix.App.Droid.ControlRenderers
       if (ThemeHelper.ThemeIsBasedOnDark(ThemeHelper.GetCurrentTheme()))
       {
         NativeMap.SetMapStyle(MapStyleOptions.LoadRawResourceStyle(Context, Resource.Drawable.DarkMap));
+      }
+
+      // Content requested before the map was ready is drawn now, circle first.
+      if (Element is ExtendedMap extendedMap)
+      {
+        RedrawCircle(extendedMap);
+        RedrawPins();
       }
     }
 
