@@ -34,8 +34,9 @@ namespace CyveTix.App.Droid.ControlRenderers
 
             string theName = "LightTheme";
 
-            // SameAsSystem is treated as dark here, whatever the system setting.
-            if (theme == ThemeHelper.Theme.Dark || theme is ThemeHelper.Theme.ZenvaviaSameAsSystem)
+            // SameAsSystem follows the system night mode setting.
+            if (theme == ThemeHelper.Theme.Dark || (theme is ThemeHelper.Theme.ZenvaviaSameAsSystem
+                && (AApplication.Context.Resources.Configuration.UiMode & Android.Content.Res.UiMode.NightMask) == Android.Content.Res.UiMode.NightYes))
             {
                 statusBarVisibility = Android.Views.StatusBarVisibility.Visible;
                 theName = "DarkTheme";
