@@ -62,5 +62,21 @@ namespace Synergy.Jobs.Tests
                 Assert.Contains("row: Harbour crane check | Service call | Approve", Tap(phone, "tap: Save"));
             }
         }
+
+        /// <summary>Hours typed with a third decimal are refused and cleared, so the request is saved without them.</summary>
+        [Fact]
+        public void HoursRefusedForAThirdDecimalAreNotSavedWithTheRequest()
+        {
+            using (var phone = _fixture.Open("jdevries", "harbour1", "Requests"))
+            {
+                Tap(phone, "tap: (RoundButtonView_btn)");
+                var form = Tap(phone, "row: Hour planning | 4");
+                phone.Send("type " + (Number(form, "row: Description | *") + 2) + " Crane planning");
+                phone.Send("type " + Number(form, "date: (empty)") + " 2026-12-14");
+                phone.Send("type " + (Number(form, "row: Hours") + 2) + " 2.555");
+                Assert.Contains("row: Crane planning | Hour planning", Tap(phone, "tap: Save"));
+                Assert.Null((double?)Server.Program.Store.Get("Request").Rows.Single(r => (string)r["Description"] == "Crane planning")["DurationInHour"]);
+            }
+        }
     }
 }

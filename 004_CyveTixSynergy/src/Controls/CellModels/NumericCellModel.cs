@@ -149,6 +149,8 @@ namespace CyveTix.Synergy.Controls.CellModels
                 Text = newText;
                 _oldTextValue = newText?.Replace(" ", "");
                 // When neither parse succeeds, result stays 0, so 0 is returned rather than null.
+                if (string.IsNullOrEmpty(newText))
+                    return null;
                 return new double?((double)result);
             }
             newText = string.Empty;
@@ -165,7 +167,14 @@ namespace CyveTix.Synergy.Controls.CellModels
                 case DataType.Int:
                     if (value.HasValue)
                     {
-                        ((EntityProperty<int?>) _property).Value = new int?(Convert.ToInt32(value.Value));
+                        try
+                        {
+                            ((EntityProperty<int?>) _property).Value = new int?(Convert.ToInt32(value.Value));
+                        }
+                        catch (OverflowException)
+                        {
+                            SetDisplayValues();
+                        }
                     }
                     else
                     {
