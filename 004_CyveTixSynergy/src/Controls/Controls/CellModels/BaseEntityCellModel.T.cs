@@ -17,7 +17,7 @@ namespace CyveTix.Synergy.Controls.Controls.CellModels
             Property = property as EntityProperty;
             // Casting to EntityProperty gives null for other IEntityProperty types, which
             // IsMandatory then treats as not mandatory.
-            IsMandatory = property != null && Property.IsMandatory;
+            IsMandatory = Property != null && Property.IsMandatory;
 
         }
         protected virtual string GetFocusFieldName()
