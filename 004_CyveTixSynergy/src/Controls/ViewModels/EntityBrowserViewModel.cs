@@ -390,7 +390,7 @@ namespace CyveTix.Synergy.Controls.ViewModels
 
                     // DisplayDescription
                     var browserColumnDescription = items.FirstOrDefault(x => x.BaseName.Equals(displayDescriptionColumn, StringComparison.OrdinalIgnoreCase));
-                    if (browserColumnDescription == null)
+                    if (browserColumnDescription == null && displayDescriptionColumn != null)
                     {
                         browserColumnDescription = items.FirstOrDefault(x => x.BaseName.ToLowerInvariant().Contains("." + displayDescriptionColumn.ToLowerInvariant()));
                     }
