@@ -142,7 +142,7 @@ namespace CyveTix.Synergy.DataModels
 			// empty string for no match, except SecurityLevel.
 			if (SelectionValues.Count > 0)
 			{
-				if (!string.IsNullOrWhiteSpace(Value.ToString()))
+				if (Value != null && !string.IsNullOrWhiteSpace(Value.ToString()))
 				{
 					var value = Value.ToString().Trim();
 					var selection = SelectionValues.FirstOrDefault(item => value.Equals(item.Value?.Trim()));
@@ -209,7 +209,7 @@ namespace CyveTix.Synergy.DataModels
 				case DataType.String:
 				case DataType.Bool:
 				case DataType.Guid:
-					return Value.ToString();
+					return Value != null ? Value.ToString() : "";
 				
 				default:
 					throw new ArgumentOutOfRangeException();
@@ -224,7 +224,7 @@ namespace CyveTix.Synergy.DataModels
 		{
 			if (DataType == DataType.Date)
 			{
-				return Value != null ? ((DateTime) (object) Value).ToString("yyy-MM-dd") : "";
+				return Value != null ? ((DateTime) (object) Value).ToString("yyy-MM-dd", CultureInfo.InvariantCulture) : "";
 			}
 
 			if (DataType == DataType.Time)
