@@ -99,6 +99,7 @@ namespace CyveTix.Synergy.Repositories
         ISettingsDataSource _settingsDataSource;
         ISynergyConnection _connection;
         IApplicationInfo _applicationInfo;
+        Task<ConnectionResult> _connectionTask;
 
         public BackgroundRepository()
         {
@@ -106,7 +107,7 @@ namespace CyveTix.Synergy.Repositories
             _connection = IoC.Container.Resolve<ISynergyConnection>();
             _applicationInfo = IoC.Container.Resolve<IApplicationInfo>();
 
-            CreateConnection();
+            _connectionTask = CreateConnection();
 
             _dataSource = new SynergyDataSource(_connection, new MockTranslationEngine(), new MockReachability(), new MockConnectionHelper());
         }
@@ -160,7 +161,6 @@ namespace CyveTix.Synergy.Repositories
                 {
                     throw new Exceptions.CalvetroAuthenticationException("Username or password may not be empty.");
                 }
-                _settingsDataSource.Credentials.Password = "wrong password";
                 _connection.CreateConnection(_settingsDataSource.SynergyAddress, _settingsDataSource.Credentials.UserName, _settingsDataSource.Credentials.Password, _settingsDataSource.AllowSelfSignedCertificates, new UserAgentBuilder(_applicationInfo.AppDisplayName, _applicationInfo.Version), _settingsDataSource.AuthenticationScheme);
             }
 
@@ -175,6 +175,8 @@ namespace CyveTix.Synergy.Repositories
         public async Task<UserInfo> GetUserInfo()
         {
             UserInfo user = null;
+
+            await _connectionTask;
 
             UserInfoData data = await _dataSource.GetEntityAsync<UserInfoData>("UserInfo", CancellationToken.None);
 
