@@ -105,6 +105,11 @@ namespace CyveTix.Synergy.Repositories
             // The route carries the room, the cursor in Unix milliseconds, and the page size.
             var results = await _externalDataSource.GetListAsync<List<ChatMessageData>>($"api/chat/room/{chatRoomId}/{ticks}/{numberOfMessages}", CancellationTokenSource.Token);
 
+            if (results == null)
+            {
+                return new List<ChatMessage>();
+            }
+
             if (results.Any())
             {
                 var lastMessageData = results.LastOrDefault();
@@ -196,12 +201,12 @@ namespace CyveTix.Synergy.Repositories
                     else if (!string.IsNullOrEmpty(type))
                     {
                         // Hand-built JSON for one linked record. Title and key are inserted
-                        // without escaping, so a quote in either one changes the structure.
-                        string singleData = $" \"Properties\" : {{ \"EntityTitle\" : \"{attachment.Title}\"}}," +
-                                            $"  \"Type\" : \"{type}\", \"Value\":\"{attachment.Key}\" }}";
-                        // Escapes the quotes so the record JSON can sit as a string value under
+                        // as escaped JSON strings.
+                        string singleData = $" \"Properties\" : {{ \"EntityTitle\" : {JsonConvert.ToString(attachment.Title)}}}," +
+                                            $"  \"Type\" : \"{type}\", \"Value\":{JsonConvert.ToString(attachment.Key)} }}";
+                        // Escapes backslashes and quotes so the record JSON can sit as a string value under
                         // "0", which matches the Multiple shape used for images.
-                        singleData = singleData.Replace("\"", "\\\"");
+                        singleData = singleData.Replace("\\", "\\\\").Replace("\"", "\\\"");
                         attachedObject = "{ \"Properties\" : { \"0\" : \"{" + singleData + "\" }, \"Type\" : \"Multiple\" }";
                     }
                 }
@@ -272,7 +277,15 @@ namespace CyveTix.Synergy.Repositories
         /// </summary>
         public async void UploadImage(Stream stream, string fileName, string socialIdentity, Guid? identifier, Action<Guid, Guid> imageUploaded)
         {
-            var imageId = await _externalDataSource.PostImageDataAsync("api/feed/addFileAttachment/" + socialIdentity, fileName, stream, CancellationTokenSource.Token);
+            Guid imageId;
+            try
+            {
+                imageId = await _externalDataSource.PostImageDataAsync("api/feed/addFileAttachment/" + socialIdentity, fileName, stream, CancellationTokenSource.Token);
+            }
+            catch (Exception)
+            {
+                return;
+            }
 
             if (identifier.HasValue)
             {
