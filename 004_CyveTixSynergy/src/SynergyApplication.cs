@@ -49,7 +49,8 @@ namespace CyveTix.Synergy
                 {
                     var settings = App.IoC.Container.Resolve<ISettingsDataSource>();
 
-                    return settings != null && settings.AllowSelfSignedCertificates;
+                    return settings != null && settings.AllowSelfSignedCertificates
+                           && sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors;
                 }
 
                 return true;
