@@ -75,7 +75,7 @@ namespace CyveTix.Synergy.ViewModels.Chat
 
             SaveCommand = new Command(HandleSaveCommand);
 
-            // Save stays disabled until the first upload completes in ImageUploaded.
+            // Save stays disabled until the uploads complete in ImageUploaded.
             IsButtonEnabled = false;
 
             Prepare();
@@ -561,6 +561,8 @@ namespace CyveTix.Synergy.ViewModels.Chat
             // Clearing IsSaving before removal stops the tile from showing a pending upload.
             e.IsSaving = false;
             SelectedImages.Remove(e);
+            if (SelectedImages.Any(i => i.IsPhotoOrAttachment))
+                IsButtonEnabled = !SelectedImages.Any(i => i.IsSaving);
 
             // This runs after the removal, and SelectedImages always still holds the add button. A
             // count of 1 means no attachments are left, so the default preview is shown.
@@ -586,16 +588,11 @@ namespace CyveTix.Synergy.ViewModels.Chat
 
         /// <summary>
         /// This is async void and is called from the constructor, so SelectedImages and the token
-        /// may still be null if the awaited Initialize has not finished when they are first used.
+        /// are set up before the awaited Initialize so that they are ready when first used.
         /// </summary>
         private async void Prepare()
         {
             IsLoading = false;
-
-            await _mediaHandler.Initialize();
-
-            AddPictureIsVisible = _mediaHandler.IsCameraAvailable && _mediaHandler.IsTakePhotoSupported;
-            LibraryIsVisible = false;
 
             // The add button is a pseudo item kept at the end of SelectedImages. Its
             // IsPhotoOrAttachment being false excludes it from saving and from the empty check.
@@ -612,6 +609,11 @@ namespace CyveTix.Synergy.ViewModels.Chat
             SelectedImages = new ObservableCollection<AttachedObjectContainer>();
             SelectedImages.Add(_addButton);
             _cancellationToken = new CancellationTokenSource();
+
+            await _mediaHandler.Initialize();
+
+            AddPictureIsVisible = _mediaHandler.IsCameraAvailable && _mediaHandler.IsTakePhotoSupported;
+            LibraryIsVisible = false;
         }
 
         /// <summary>
@@ -786,6 +788,7 @@ namespace CyveTix.Synergy.ViewModels.Chat
                 SelectedImages.Add(SelectedEntity);
                 SelectedImages.Remove(_addButton);
                 SelectedImages.Add(_addButton);
+                IsButtonEnabled = false;
 
                 // Cheap hack to make sure the image is visible of the items have been updated
                 // since we don't want a service income of viewmodels we need to use a regular poco (View) to get acces to it
@@ -827,8 +830,8 @@ namespace CyveTix.Synergy.ViewModels.Chat
                 item.Identifier = messageId.ToString();
             }
 
-            // Any finished upload enables saving, even when other items are still uploading.
-            IsButtonEnabled = true;
+            // Saving is enabled only once no items are still uploading.
+            IsButtonEnabled = !SelectedImages.Any(i => i.IsSaving);
         }
     }
 }
