@@ -124,7 +124,7 @@ namespace CyveTix.Synergy.ViewModels.Chat
          var view = _page.CurrentView as ChatCardView;
          // Gives the view time to finish its layout before the reply box takes focus.
          await Task.Delay(100);
-          view.GiveFocusToReply();
+          view?.GiveFocusToReply();
       }
 
       public override void OnViewDestroyed()
@@ -552,9 +552,17 @@ namespace CyveTix.Synergy.ViewModels.Chat
 
                   // The attachment's ImageUrl field holds the file path under /docs/ for file
                   // attachments.
-                  var url = $"/docs/{attachment.ImageUrl}";
-                  var path = await this._socialRepository.GetFile(url);
-                  FileHelper.LaunchFile(path, attachment.Title);
+                  try {
+                     var url = $"/docs/{attachment.ImageUrl}";
+                     var path = await this._socialRepository.GetFile(url);
+                     FileHelper.LaunchFile(path, attachment.Title);
+                  }
+                  catch (CalvetroAuthenticationException authenticationException)      {
+                     await Utilities.HandleAuthenticationException(authenticationException);
+                  }
+                  catch (Exception ex) {
+                     await Utilities.HandleException(ex);
+                  }
                   break;
 
                case ChatAttachmentType.Account:
