@@ -79,7 +79,8 @@ namespace CyveTix.Synergy.ViewModels
 
         /// <summary>
         /// Keeps calling CreateConnection until it reports success. Returns false only if an
-        /// authentication error was handled or the user logged off (which sets _abortConnect);
+        /// authentication error was handled or the loop was aborted by a log-off or missing
+        /// credentials (both set _abortConnect);
         /// otherwise it loops with no upper bound on the number of attempts.
         /// </summary>
         async Task<bool> TryCreateConnection(bool allowOffline)
@@ -218,14 +219,16 @@ namespace CyveTix.Synergy.ViewModels
                 }
                 else
                 {
-                    // Missing credentials show a message and force a logout. Execution then
-                    // continues into CreateConnection with the same credentials.
+                    // Missing credentials show a message, force a logout and abort the connect
+                    // loop.
                     if (_settingsDataSource.Credentials == null ||
                         string.IsNullOrWhiteSpace(_settingsDataSource.Credentials.UserName) ||
                         string.IsNullOrWhiteSpace(_settingsDataSource.Credentials.Password))
                     {
                         await Utilities.ShowMessage(Translator.Translate("4467", "Error"), "Credentials could not be found. Please log in again.");
                         _connection.ForceLogout();
+                        _abortConnect = true;
+                        return new ConnectionResult(false, string.Empty);
                     }
                     _synergyConnection.CreateConnection(_settingsDataSource.SynergyAddress,
                               _settingsDataSource.Credentials.UserName,
@@ -381,7 +384,8 @@ namespace CyveTix.Synergy.ViewModels
                 }
 
                 // Returning here leaves IsDataLoading true and does not mark the app initialized.
-                // This happens when the user logs off or authentication was handled.
+                // This happens when the user logs off, credentials are missing or authentication
+                // was handled.
                 if (!await TryCreateConnection(_applicationInfo.AllowOfflineStartup))
                 {
                     return;
