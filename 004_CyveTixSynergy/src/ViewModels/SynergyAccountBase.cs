@@ -587,7 +587,7 @@ namespace CyveTix.Synergy.ViewModels
 
         public bool CheckDevice()
         {
-            if (_alwaysShowScanner || IsScannerEnabled)
+            if (_alwaysShowScanner || Device.RuntimePlatform.Equals(Device.Android) || Device.RuntimePlatform.Equals(Device.iOS))
             {
                 return true;
             }
