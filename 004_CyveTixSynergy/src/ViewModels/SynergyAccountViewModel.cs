@@ -231,9 +231,12 @@ namespace CyveTix.Synergy.ViewModels
                 }
                 else
                 {
-                    // The field is reset here without raising property changes, so a bound switch
-                    // can keep showing "on" after a cancel.
+                    // The field is reset here and the bindings are told, so a bound switch shows
+                    // "off" again after a cancel.
                     SetIsDemo(false, false);
+                    RaisePropertyChanged(() => this.IsAccountEnabled);
+                    RaisePropertyChanged(() => this.UseDemoSubLabel);
+                    RaisePropertyChanged(() => this.IsDemo);
                 }
             }
         }
