@@ -156,13 +156,14 @@ namespace CyveTix.Synergy.ViewModels
 
         protected override void HandleResetCommand(object obj)
         {
-            // The reset is also refused when the menu is locked and forced, but by then IsLoading
-            // has already been set to true, so it stays true.
+            // The reset is also refused when the menu is locked and forced, in which case IsLoading
+            // is cleared again before returning.
             if (IsLoading) { return; }
             _page.SetLoadingText(Translator.Translate("20908", defaultValue: "Reset"));
             IsLoading = true;
             if (_appinfo.LockMenu && _appinfo.ForceMenu)
             {
+                IsLoading = false;
                 return;
             }
 
@@ -173,8 +174,8 @@ namespace CyveTix.Synergy.ViewModels
             ((ApplicationInfo)_appinfo).ApplyDefaultMenu(_appinfo.EditableMenu, settings, true);
             foreach (var item in _appinfo.EditableMenu)
             {
-                // TemplateMenu is assumed to be non-null here, unlike in LoadMenu.
-                if (_appinfo.TemplateMenu.Count > 0)
+                // A missing TemplateMenu is treated like an empty one, as in LoadMenu.
+                if (_appinfo.TemplateMenu != null && _appinfo.TemplateMenu.Count > 0)
                 {
                     if (!_appinfo.TemplateMenu.Contains((MenuItemIdentifier)item.MenuItemIdentifier))
                     {
