@@ -85,8 +85,6 @@ namespace CyveTix.Synergy.ViewModels.WelcomeFlow
         public ICommand ChangeCredentialsCommand => new Command(ChangeCredentials);
         private void ChangeCredentials()
         {
-            SettingsDataSource.SynergyAddress = "https://mobiletest.example/dev";
-            SettingsDataSource.Credentials = new NetworkCredential("testuser", "<password>");
             NavigationService.SetSinglePage<IChangePasswordViewModel>();
         }
         public bool CheckDevice()
