@@ -298,8 +298,8 @@ namespace TorveDor.Employee.ViewModels
                         recent = await _repository.GetNextRecentEmployees();
                     }
 
-                    // This is skipped if the fetch throws, and then IsRetrievingNextPage stays
-                    // true.
+                    // This is skipped if the fetch throws; the flag is then cleared after the
+                    // catch.
                     IsRetrievingNextPage = false;
                 }
                 else
@@ -342,6 +342,7 @@ namespace TorveDor.Employee.ViewModels
 
             SearchOverlay?.SetBusy(false);
             IsDataLoading = false;
+            IsRetrievingNextPage = false;
         }
 
         /// <summary>

@@ -304,6 +304,7 @@ namespace TorveDor.Opportunity.ViewModels
 
             IsLoading = false;
             IsRefreshing = false;
+            IsRetrievingNextPage = false;
         }
     }
 }

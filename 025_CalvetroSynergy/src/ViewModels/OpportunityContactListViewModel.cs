@@ -347,6 +347,7 @@ namespace Calvetro.Synergy.ViewModels
 
             this.IsLoading = false;
             this.IsRefreshing = false;
+            this.IsRetrievingNextPage = false;
         }
     }
 }
