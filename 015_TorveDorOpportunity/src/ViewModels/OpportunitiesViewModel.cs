@@ -360,7 +360,7 @@ namespace TorveDor.Opportunity.ViewModels
                         opportunities = await _opportunityRepository.GetNextOpportunityList(orderBy);
                     }
 
-                    // Left set if the request throws, because the catch blocks do not clear it.
+                    // Not reached if the request throws; the flag is then cleared after the catch.
                     IsRetrievingNextPage = false;
                 }
                 else
@@ -434,6 +434,7 @@ namespace TorveDor.Opportunity.ViewModels
             
             IsLoading = false;
             IsRefreshing = false;
+            IsRetrievingNextPage = false;
         }
     }
 }

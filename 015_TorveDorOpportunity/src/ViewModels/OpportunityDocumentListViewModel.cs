@@ -410,6 +410,7 @@ namespace TorveDor.Opportunity.ViewModels
 
             IsLoading = false;
             IsRefreshing = false;
+            IsRetrievingNextPage = false;
             // The overlay's busy state is cleared on every path, including after errors, so the
             // search UI never stays stuck busy.
             SearchOverlay?.SetBusy(false);

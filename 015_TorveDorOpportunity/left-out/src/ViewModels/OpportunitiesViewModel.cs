@@ -388,10 +388,11 @@ namespace TorveDor.Opportunity.ViewModels
             // item count.
             CheckNoDataFound(List.Count, "");
 
-            // Both indicators are reset regardless of which one was set, so a load that fails
+            // The indicators are reset regardless of which one was set, so a load that fails
             // still clears them.
             IsLoading = false;
             IsRefreshing = false;
+            IsRetrievingNextPage = false;
         }
 
         private enum FilterView
