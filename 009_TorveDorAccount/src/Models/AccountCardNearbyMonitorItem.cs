@@ -13,15 +13,15 @@ namespace TorveDor.Account.Models
         {
             get
             {
-                if (Parameters.ContainsKey(MonitorParameters.AccountId))
+                if (Parameters.ContainsKey(MonitorParameters.AccountId) && Parameters[MonitorParameters.AccountId] != null)
                     return Guid.Parse(Parameters[MonitorParameters.AccountId].ToString());
 
                 return null;
             }
             set
             {
-                // Assigning null stores a null entry instead of removing the key, which makes
-                // later reads of AccountId throw.
+                // Assigning null stores a null entry instead of removing the key; reads of
+                // AccountId treat that entry as absent.
                 if (Parameters.ContainsKey(MonitorParameters.AccountId))
                     Parameters[MonitorParameters.AccountId] = value;
                 else
@@ -33,7 +33,7 @@ namespace TorveDor.Account.Models
             get
             {
                 if (Parameters.ContainsKey(MonitorParameters.AccountName))
-                    return Parameters[MonitorParameters.AccountName].ToString();
+                    return Parameters[MonitorParameters.AccountName]?.ToString();
 
                 return null;
             }
@@ -50,7 +50,7 @@ namespace TorveDor.Account.Models
             get
             {
                 if (Parameters.ContainsKey(MonitorParameters.AccountTypeDescription))
-                    return Parameters[MonitorParameters.AccountTypeDescription].ToString();
+                    return Parameters[MonitorParameters.AccountTypeDescription]?.ToString();
 
                 return null;
             }

@@ -42,8 +42,7 @@ namespace TorveDor.Opportunity.Models
             {
                 if (Parameters.ContainsKey(MonitorParameters.OpportunityDescription))
                 {
-                    // A key stored with a null value throws here.
-                    return Parameters[MonitorParameters.OpportunityDescription].ToString();
+                    return Parameters[MonitorParameters.OpportunityDescription]?.ToString();
                 }
                 else
                 {

@@ -39,8 +39,7 @@ namespace TorveDor.Opportunity.Models
             {
                 if (Parameters.ContainsKey(MonitorParameters.OpportunityDescription))
                 {
-                    // A key stored with a null value throws here.
-                    return Parameters[MonitorParameters.OpportunityDescription].ToString();
+                    return Parameters[MonitorParameters.OpportunityDescription]?.ToString();
                 }
                 else
                 {
@@ -98,8 +97,7 @@ namespace TorveDor.Opportunity.Models
             {
                 if (Parameters.ContainsKey(MonitorParameters.AccountName))
                 {
-                    // A key stored with a null value throws here.
-                    return Parameters[MonitorParameters.AccountName].ToString();
+                    return Parameters[MonitorParameters.AccountName]?.ToString();
                 }
                 else
                 {
