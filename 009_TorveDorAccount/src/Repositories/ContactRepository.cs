@@ -213,6 +213,10 @@ namespace TorveDor.Account.Repositories
 
             if (isNext)
             {
+                if (string.IsNullOrEmpty(_skipToken))
+                {
+                    return new List<ContactListItem>();
+                }
                 endpointBuilder.SkipToken = _skipToken;
             }
 
@@ -274,6 +278,10 @@ namespace TorveDor.Account.Repositories
 
             if (isNext)
             {
+                if (string.IsNullOrEmpty(_skipToken))
+                {
+                    return new List<ContactListItem>();
+                }
                 endpointBuilder.SkipToken = _skipToken;
             }
 
@@ -283,6 +291,11 @@ namespace TorveDor.Account.Repositories
             _skipToken = _synergyDataSource.SkipToken;
 
             // A null entry in the list becomes a null item here.
+            if (dataList == null)
+            {
+                return new List<ContactListItem>();
+            }
+
             return dataList.Select(ConvertToContactListItemFromData).ToList();
         }
 
@@ -317,6 +330,10 @@ namespace TorveDor.Account.Repositories
 
             if (isNext)
             {
+                if (string.IsNullOrEmpty(_skipToken))
+                {
+                    return new List<ContactListItem>();
+                }
                 endpointBuilder.SkipToken = _skipToken;
             }
 
