@@ -275,9 +275,8 @@ namespace TorveDor.Account.ViewModels
 
 			if (debtorProp != null)
 			{
-				// The leading blanks are trimmed. The trim throws if the property exists with a
-				// null value.
-				DebtorCode = debtorProp.Value.TrimStart();
+				// The leading blanks are trimmed. A null value leaves the code empty.
+				DebtorCode = debtorProp.Value?.TrimStart();
 				DebtorIsVisible = true;
 			}
 			else
