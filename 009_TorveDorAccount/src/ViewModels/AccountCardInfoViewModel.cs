@@ -315,15 +315,15 @@ namespace TorveDor.Account.ViewModels
                 Command = EditCommand,
             };
             // Refreshes the card when the edit screen reports a saved account. A message without
-            // an account leaves the current values in place. The subscription is keyed on this
-            // instance, and nothing shown here removes it.
+            // an account, for a new account or for another account leaves the current values in
+            // place. The subscription is keyed on this instance, and nothing shown here removes it.
             MessagingCenter.Subscribe<EditAccountViewModel>(this, "AccountsRefresh", sender =>
             {
                 var editedAccount = sender?.Parameter?.Account;
-                if (editedAccount == null)
+                if (editedAccount == null || sender.Parameter.IsNewMode || !ReferenceEquals(editedAccount, _account))
                     return;
-                // Replaces the account reference instead of copying fields, so later navigation
-                // commands act on the edited account.
+                // Keeps the edited account reference, so later navigation commands act on the
+                // edited account.
                 _account = editedAccount;
                 UpdateValues();
             });
