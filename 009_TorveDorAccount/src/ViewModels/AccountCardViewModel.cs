@@ -32,6 +32,7 @@ namespace TorveDor.Account.ViewModels
 
         private Accounts.Account _account;
         private readonly IAccountRepository _accountRepository;
+        private bool _loadingCancelled;
         /// <summary>
         /// These are the panels that have their own edit screen on a tablet; showing Edit for any
         /// other panel depends on this list.
@@ -538,6 +539,7 @@ namespace TorveDor.Account.ViewModels
         public override void OnLoadingCancelled()
         {
             base.OnLoadingCancelled();
+            _loadingCancelled = true;
             _accountRepository.Cancel();
             _navigationService.GoBack();
         }
@@ -736,7 +738,10 @@ namespace TorveDor.Account.ViewModels
                     //Account could not be instantiated -> security issue?
                     await Utilities.ShowMessage(Translator.TranslateToDo("The account cannot be retrieved or you do not have the rights to view it."));
                     AnalyticsCore.SendEvent(AnalyticsScreenName, "AccountNotRetrieved");
-                    await _navigationService.GoBack();
+                    if (!_loadingCancelled)
+                    {
+                        await _navigationService.GoBack();
+                    }
                     return;
                 }
             }
@@ -745,7 +750,10 @@ namespace TorveDor.Account.ViewModels
                 // Any failure while loading is reported and the card closes, so the user never
                 // stays on a half-built card.
                 await Utilities.HandleException(ex);
-                await _navigationService.GoBack();
+                if (!_loadingCancelled)
+                {
+                    await _navigationService.GoBack();
+                }
             }
         }
         #endregion
