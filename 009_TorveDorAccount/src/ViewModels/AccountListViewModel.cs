@@ -578,8 +578,8 @@ namespace TorveDor.Account.ViewModels
                         _data = await _accountRepository.GetNextRecentAccounts();
                     }
 
-                    // Not reached if the request throws, so IsRetrievingNextPage stays true after
-                    // an error.
+                    // Not reached if the request throws; the flag is then cleared after the
+                    // catch.
                     IsRetrievingNextPage = false;
                 }
                 else
@@ -648,6 +648,7 @@ namespace TorveDor.Account.ViewModels
 
             IsLoading = false;
             IsRefreshing = false;
+            IsRetrievingNextPage = false;
 
             SearchOverlay?.SetBusy(false);
         }
