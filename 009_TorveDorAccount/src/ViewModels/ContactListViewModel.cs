@@ -542,7 +542,7 @@ namespace TorveDor.Account.ViewModels
                         _data = await _contactRepository.SearchContacts(_searchParameter.SearchTerm,
                             _searchParameter.Option == SearchOption.SearchMy, Parameter?.AccountId);
                     }
-                    else if (Parameter != null && Parameter.Parameters.ContainsKey(MonitorParameters.OpportunityID))
+                    else if (Parameter?.Parameters != null && Parameter.Parameters.ContainsKey(MonitorParameters.OpportunityID))
                     {
                         // The opportunity id is cast to int, so the stored value must be a boxed
                         // int or the cast throws. That exception is caught below, and it ends
@@ -582,8 +582,7 @@ namespace TorveDor.Account.ViewModels
                     foreach (var contact in _data)
                         ContactList.Add(new ContactPersonCellModel(contact));
                 }
-                // On failure this line is skipped, so IsRetrievingNextPage can stay true after an
-                // exception.
+                // On failure this line is skipped; the flag is then cleared after the catch.
                 IsRetrievingNextPage = false;
             }
             catch (Exception e)
@@ -601,6 +600,7 @@ namespace TorveDor.Account.ViewModels
             // visible after an exception.
             IsLoading = false;
             IsRefreshing = false;
+            IsRetrievingNextPage = false;
             LoadingOverlayIsVisible = false;
         }
 
