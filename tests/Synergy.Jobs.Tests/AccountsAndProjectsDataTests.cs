@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 using static Synergy.Jobs.Tests.SynergyJobsTests;
 
@@ -47,6 +48,24 @@ namespace Synergy.Jobs.Tests
             using (var phone = _fixture.Open("mbakker", "harbour2", "Projects"))
             {
                 Assert.Contains("tap: Peter Jansen | Service engineer", Tap(phone, "row: Pump replacement Bright Marine | PRJ-001 | 09/01/2026 - | Active"));
+            }
+        }
+
+        /// <summary>Another country on an account's edit screen clears the state picked for the old one, so none is saved.</summary>
+        [Fact]
+        public void AnotherCountryClearsTheAccountsState()
+        {
+            using (var phone = _fixture.Open("mbakker", "harbour2", "Accounts"))
+            {
+                Tap(phone, "row: Kestrel Systems GmbH | Supplier | Düsseldorf");
+                phone.Send("tap " + (Number(Tap(phone, "tap: Edit"), "label: State") + 1));
+                Tap(phone, "row: Nordrhein-Westfalen | NW");
+                Tap(phone, "(EditableFieldView_btnValue)");
+                Tap(phone, "row: Belgium | BE");
+                Tap(phone, "tap: Save");
+                var account = Server.Program.Store.Get("Account").Rows.Single(r => (string)r["AccountName"] == "Kestrel Systems GmbH");
+                Assert.Equal("BE", (string)account["MailingCountry"]);
+                Assert.Null((string)account["MailingState"]);
             }
         }
     }

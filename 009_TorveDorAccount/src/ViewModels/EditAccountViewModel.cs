@@ -198,7 +198,7 @@ namespace TorveDor.Account.ViewModels
 
             // The "View All" link is offered only when editing, on servers at version 268 or
             // later.
-            IsMoreVisible = _applicationInfo.ServerInfo.ServerVersion >= 268f && !Parameter.IsNewMode;
+            IsMoreVisible = _applicationInfo.ServerInfo.ServerVersion >= 268f && Parameter != null && !Parameter.IsNewMode;
             IsLoading = false;
         }
 
@@ -325,6 +325,11 @@ namespace TorveDor.Account.ViewModels
                 countryResult.SetCachedData(_allCountries, this);
                 countryResult.ResultTapped += (sender, e) =>
                 {
+                    if (_countryCode != e.Code)
+                    {
+                        _stateCode = null;
+                        StateField.UpdateTextValue("");
+                    }
                     _countryCode = e.Code;
                     CountryField.UpdateTextValue(e.Description);
                     (sender as CountryBrowserViewModel).Close();
@@ -447,13 +452,13 @@ namespace TorveDor.Account.ViewModels
 
                 // The saved account's id is registered as recently opened and is also the key for
                 // the nearby lookup.
-                _accountRepository.RegisterAccountOpened(result.Id.ToString());
+                _accountRepository.RegisterAccountOpened(_account.Id.ToString());
 
                 // The nearby location is refreshed only against servers reporting version 259 or
                 // later.
                 if (_applicationInfo.ServerInfo.ServerVersion >= 259f)
                 {
-                    var nba = await _nearbyRepository.GetNearbyAccount(result.Id);
+                    var nba = await _nearbyRepository.GetNearbyAccount(_account.Id);
                     if ((nba != null))
                     {
                         // Re-geocode when the nearby record asks for it, when the account is new,
@@ -462,7 +467,7 @@ namespace TorveDor.Account.ViewModels
                         // empty capture never equals the joined result, because the join always
                         // contains at least the separating space.
                         if (nba.NeedsPinPoint() || Parameter == null || Parameter.IsNewMode ||
-                            !oldAddress.Equals(result.MainAddressStreet + " " + result.MainAddressCity))
+                            !oldAddress.Equals(_account.MainAddressStreet + " " + _account.MainAddressCity))
                         {
                             // Tells a thrown exception apart from a failure that the repository
                             // only reports through PinPointingFailed, so each case is logged
@@ -553,7 +558,7 @@ namespace TorveDor.Account.ViewModels
         private void GetMandatoryFields()
         {
             var tmpMandatoryFields = new List<BaseEntityCellModel>();
-            if (!Parameter.IsNewMode)
+            if (Parameter != null && !Parameter.IsNewMode)
             {
                 IsOtherFieldsVisible = false;
                 return;
