@@ -524,7 +524,7 @@ namespace TorveDor.Account.ViewModels
 
             // Matched by TitleCode; a code not in Titles leaves Title null. A non-null match also
             // moves the title label up through the Title setter.
-            Title = Titles.FirstOrDefault(x => x.TitleCode.Equals(contact.Title));
+            Title = Titles?.FirstOrDefault(x => x.TitleCode.Equals(contact.Title));
             FirstNameField.UpdateTextValue(contact.FirstName);
             MiddleNameField.UpdateTextValue(contact.MiddleName);
             LastNameField.UpdateTextValue(contact.LastName);
