@@ -159,6 +159,8 @@ namespace TorveDor.Document.Models
                 {
                     // TryParse writes 0 on failure, so a non-numeric value reads as 0, not -1; a
                     // missing key reads as null.
+                    if (Parameters[MonitorParameters.DocumentTypeID] == null)
+                        return null;
                     int res = -1;
                     int.TryParse(Parameters[MonitorParameters.DocumentTypeID].ToString(), out res);
                     return res;
@@ -169,8 +171,7 @@ namespace TorveDor.Document.Models
             set
             {
 
-                // Setting null keeps the key, so the getter then calls ToString on null and
-                // throws.
+                // Setting null keeps the key with a null value, which the getter reads as null.
                 if (Parameters.ContainsKey(MonitorParameters.DocumentTypeID))
                     Parameters[MonitorParameters.DocumentTypeID] = value;
                 else Parameters.Add(MonitorParameters.DocumentTypeID, value);
