@@ -116,9 +116,12 @@ namespace TorveDor.Document.Repositories
             {
                 bool uploaded = await _binaryDataSource.UploadBinaryData(attachmentID, attachment.Data, null, cancellationTokenSource);
 
-                // Removes the finished upload's entry so the map does not grow. By this point the
-                // upload has completed, so calling Cancel on it has no effect.
-                CancelToken(identifier);
+                // Removes the finished upload's entry so the map does not grow, unless a newer
+                // upload has since taken this identifier.
+                if (_cancellationTokens.TryGetValue(identifier, out var currentSource) && currentSource == cancellationTokenSource)
+                {
+                    _cancellationTokens.Remove(identifier);
+                }
 
                 if (!uploaded)
                 {
