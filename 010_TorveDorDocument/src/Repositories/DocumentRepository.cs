@@ -201,6 +201,10 @@ namespace TorveDor.Document.Repositories
 
         public async Task<List<DocumentListItem>> GetNextRecentDocuments()
         {
+            if (string.IsNullOrEmpty(_skipToken))
+            {
+                return new List<DocumentListItem>();
+            }
             return await GetDocuments(true);
         }
 
@@ -236,6 +240,10 @@ namespace TorveDor.Document.Repositories
 
         public Task<List<DocumentListItem>> GetNextDocumentsAsync(SortingOption sortingOption, bool isDescending, List<IFilter> filters)
         {
+            if (string.IsNullOrEmpty(_skipToken))
+            {
+                return Task.FromResult(new List<DocumentListItem>());
+            }
             return GetDocumentsAsync(sortingOption, isDescending, filters, true);
         }
 
@@ -246,6 +254,10 @@ namespace TorveDor.Document.Repositories
 
         public Task<List<DocumentListItem>> SearchNextDocumentsAsync(string query, SortingOption sortingOption, bool isDescending, List<IFilter> filters)
         {
+            if (string.IsNullOrEmpty(_skipToken))
+            {
+                return Task.FromResult(new List<DocumentListItem>());
+            }
             return SearchDocumentsAsync(query, sortingOption, isDescending, filters, true);
         }
 
@@ -263,6 +275,10 @@ namespace TorveDor.Document.Repositories
 
         public Task<List<DocumentListItem>> SearchNextDocumentsAsync(string query, bool useMy, IFilter entityFilter)
         {
+            if (string.IsNullOrEmpty(_skipToken))
+            {
+                return Task.FromResult(new List<DocumentListItem>());
+            }
             return SearchDocumentsAsync(query, useMy, entityFilter, true);
         }
 
@@ -873,7 +889,7 @@ namespace TorveDor.Document.Repositories
 				// Only the first filter is sent to the search action.
 				filterSection = SetFilters(filters?.FirstOrDefault(), filterSection);
 
-				var strPost = $"{{'InputMessage':{{'SearchValue':'{query}', 'Top': {20} {filterSection}}} }}";
+				var strPost = $"{{'InputMessage':{{'SearchValue':{Newtonsoft.Json.JsonConvert.ToString(query, '\'')}, 'Top': {20} {filterSection}}} }}";
 				var dataPost = await _dataSource.DocumentPostAsync<DocumentSearchData>("Search", strPost, CancellationTokenSource.Token);
 				foreach (var item in dataPost.Documents.results)
 				{
@@ -896,6 +912,7 @@ namespace TorveDor.Document.Repositories
 				filters = new List<IFilter>();
 			}
 
+			query = Uri.EscapeDataString(query.Replace("'", "''"));
 			// The first filter gets no "and" connector. Later ones are joined with "and".
 			filters.Add(filters.Any()
 			   ? new BoolFilter("and", "substringof('" + query + "', Subject)", true)
@@ -1255,7 +1272,7 @@ namespace TorveDor.Document.Repositories
 				string filterSection = string.Empty;
 				filterSection = SetFilters(entityFilter, filterSection);
 
-				var strPost = $"{{'InputMessage':{{'SearchValue':'{query}', 'Top': {20}{filterSection}}} }}";
+				var strPost = $"{{'InputMessage':{{'SearchValue':{Newtonsoft.Json.JsonConvert.ToString(query, '\'')}, 'Top': {20}{filterSection}}} }}";
 				var dataPost = await _dataSource.DocumentPostAsync<DocumentSearchData>("Search", strPost, CancellationTokenSource.Token);
 				foreach (var item in dataPost.Documents.results)
 				{
