@@ -54,7 +54,14 @@ namespace TorveDor.Document.Repositories
 
             registerBody = string.Format(registerBody, noteId);
 
-            await _dataSource.SendBacoAppLogAsync(registerBody);
+            try
+            {
+                await _dataSource.SendBacoAppLogAsync(registerBody);
+            }
+            catch (Exception)
+            {
+                // Logging the open is best effort, so a failed log call is ignored.
+            }
         }
 
         public Task<List<AttachmentListItem>> GetAttachmentList(Guid documentId) {
