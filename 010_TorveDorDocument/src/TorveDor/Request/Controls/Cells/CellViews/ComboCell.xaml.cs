@@ -8,6 +8,7 @@ namespace TorveDor.Request.Controls.Cells.CellViews
     {
         public ComboCell()
         {
+            InitializeComponent();
         }
     }
 }
