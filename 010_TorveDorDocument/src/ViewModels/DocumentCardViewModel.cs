@@ -119,8 +119,15 @@ namespace TorveDor.Document.ViewModels
 				{
 					if (item.LoadPreviewTask != null)
 					{
-						var attachmentBytes = await item.LoadPreviewTask;
-						FileHelper.LaunchFile(attachmentBytes, item.AttachmentFileName);
+						try
+						{
+							var attachmentBytes = await item.LoadPreviewTask;
+							FileHelper.LaunchFile(attachmentBytes, item.AttachmentFileName);
+						}
+						catch (Exception ex)
+						{
+							await Utilities.HandleException(ex);
+						}
 					}
 					else if (item.Image != null)
 					{
@@ -1161,11 +1168,21 @@ namespace TorveDor.Document.ViewModels
 			item.IsLoading = true;
 
 			item.LoadPreviewTask = _documentRepository.GetAttachmentAsync(_currentDocument.Id, item.AttachmentId, item.AttachmentFileName);
-			var attachmentBytes = await item.LoadPreviewTask;
+			try
+			{
+				var attachmentBytes = await item.LoadPreviewTask;
 
-			// The factory builds a new MemoryStream over the same bytes each time it is called, so
-			// the image can be read more than once.
-			item.Image = ImageSource.FromStream(() => new MemoryStream(attachmentBytes));
+				// The factory builds a new MemoryStream over the same bytes each time it is called, so
+				// the image can be read more than once.
+				item.Image = ImageSource.FromStream(() => new MemoryStream(attachmentBytes));
+			}
+			catch (OperationCanceledException)
+			{
+			}
+			catch (Exception ex)
+			{
+				await Utilities.HandleException(ex);
+			}
 
 			item.IsLoading = false;
 		}
