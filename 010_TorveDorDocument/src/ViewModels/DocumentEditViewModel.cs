@@ -530,7 +530,7 @@ namespace TorveDor.Document.ViewModels
                 var yesno = await Utilities.ShowDialog(Translator.TranslateToDo("Cancel upload"), text ?? "", Translator.Translate("1014", "Yes"), Translator.Translate("1015", "No"));
                 if (yesno)
                 {
-                    if (!_originalBody.Equals(newValue) || !_originalSubject.Equals(_titleField.Value))
+                    if (!string.Equals(_originalBody, newValue) || !string.Equals(_originalSubject, _titleField?.Value))
                     {
                         base.ShowChangedMessageOnBackButtonPress(_navigationService);
                         _attachmentRepository.Cancel();
@@ -544,7 +544,7 @@ namespace TorveDor.Document.ViewModels
                     }
                 }
             }
-            else if (!_originalBody.Equals(newValue) || !_originalSubject.Equals(_titleField.Value))
+            else if (!string.Equals(_originalBody, newValue) || !string.Equals(_originalSubject, _titleField?.Value))
             {
                 base.ShowChangedMessageOnBackButtonPress(this._navigationService);
             }
@@ -674,7 +674,11 @@ namespace TorveDor.Document.ViewModels
                 // always look existing.
                 bool isNew = Parameter.CurrentDocument == null && Parameter.DocumentType != null;
 
+                var documentBeforeAction = _document;
                 await DoAction(actionName, _document.Properties, goBackAfterwards);
+                // DoAction replaces _document only when the request succeeds.
+                if (ReferenceEquals(_document, documentBeforeAction))
+                    return;
 
                 if (!actionName.Equals("Checkin") && !actionName.Equals("Checkout"))
                 {
@@ -685,7 +689,9 @@ namespace TorveDor.Document.ViewModels
                     // Reloading after checkin or checkout replaces the document and its
                     // attachments. The counter left from a failed mandatory check is cleared
                     // first.
-                    Segments.Segments[_document.UseAttachments ? 1 : 2].HasCounter = false;
+                    var infoTab = Segments.Segments.FirstOrDefault(x => x.Identifier == 2);
+                    if (infoTab != null)
+                        infoTab.HasCounter = false;
 
                     await GetData();
                     await GetAttachments();
@@ -1159,7 +1165,7 @@ namespace TorveDor.Document.ViewModels
 
                 await GetData();
 
-                if (addSegments && _document.UseAttachments)
+                if (addSegments && _document != null && _document.UseAttachments)
                 {
                     this.Segments.AddSegment((int)SegmentNames.Attachments, Translator.Translate("445", "Attachments"), SvgIconLoader.GetStream(CoreIcons.PaperClip), (Color)Xamarin.Forms.Application.Current.Resources["SecundaryAccentColor"], (Color)Xamarin.Forms.Application.Current.Resources["ButtonForeground"], true);
                 }
@@ -1383,6 +1389,7 @@ namespace TorveDor.Document.ViewModels
                         foreach (var guid in guids)
                         {
                             _uploadedAttachments.Add(guid.ToString());
+                            item.AttachmentId = guid;
                         }
 
                         item.AttachmentExtension = extension;
@@ -1658,10 +1665,16 @@ namespace TorveDor.Document.ViewModels
         private async void LoadPreview(AttachmentItem item)
         {
             item.IsLoading = true;
-            item.LoadPreviewTask = _documentRepository.GetAttachmentAsync(_document.Id, item.AttachmentId, item.AttachmentFileName);
-            var attachmentBytes = await item.LoadPreviewTask;
+            try
+            {
+                item.LoadPreviewTask = _documentRepository.GetAttachmentAsync(_document.Id, item.AttachmentId, item.AttachmentFileName);
+                var attachmentBytes = await item.LoadPreviewTask;
 
-            item.Image = ImageSource.FromStream(() => new MemoryStream(attachmentBytes));
+                item.Image = ImageSource.FromStream(() => new MemoryStream(attachmentBytes));
+            }
+            catch (Exception)
+            {
+            }
             item.IsLoading = false;
         }
 
@@ -1672,7 +1685,7 @@ namespace TorveDor.Document.ViewModels
         /// </summary>
         private async Task GetAttachments()
         {
-            if (!this._document.UseAttachments)
+            if (this._document == null || !this._document.UseAttachments)
                 return;
             List<AttachmentListItem> attachments;
             try
@@ -2102,8 +2115,8 @@ namespace TorveDor.Document.ViewModels
                 inputCell = null;
             }
 
-            // The owner cell is kept only while the rights type is 0.
-            if (typeValue.Value != 0 && this._ownerField != null)
+            // The owner cell is kept only while the edit rights type is 0.
+            if (!viewProps && typeValue.Value != 0 && this._ownerField != null)
                 this.RemoveOwnerCell();
 
             switch (typeValue.Value)
