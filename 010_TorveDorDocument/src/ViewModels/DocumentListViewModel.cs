@@ -460,7 +460,7 @@ namespace TorveDor.Document.ViewModels
                 {
                     return DocumentSource.Employee;
                 }
-                if (!Parameter.OpportunityId.Equals(string.Empty))
+                if (Parameter.OpportunityId > 0)
                 {
                     return DocumentSource.Opportunity;
                 }
@@ -944,6 +944,7 @@ namespace TorveDor.Document.ViewModels
             CheckNoDataFound(DocumentList.Count, "", _searchParameter != null);
             IsLoading = false;
             IsRefreshing = false;
+            IsRetrievingNextPage = false;
             SearchOverlay?.SetBusy(false);
             LoadingOverlayIsVisible = false;
         }
