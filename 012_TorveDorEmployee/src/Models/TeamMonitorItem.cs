@@ -93,7 +93,7 @@ namespace TorveDor.Employee.Models
                 // missing entry.
                 if (Parameters.ContainsKey(MonitorParameters.ManagerFullName))
                 {
-                    return Parameters[MonitorParameters.ManagerFullName].ToString();
+                    return Parameters[MonitorParameters.ManagerFullName]?.ToString() ?? string.Empty;
                 }
                 return string.Empty;
             }
@@ -117,7 +117,7 @@ namespace TorveDor.Employee.Models
                 // An absent key yields an empty string, the same rule as ManagerFullName.
                 if (Parameters.ContainsKey(MonitorParameters.ManagerJobTitle))
                 {
-                    return Parameters[MonitorParameters.ManagerJobTitle].ToString();
+                    return Parameters[MonitorParameters.ManagerJobTitle]?.ToString() ?? string.Empty;
                 }
                 return string.Empty;
             }
