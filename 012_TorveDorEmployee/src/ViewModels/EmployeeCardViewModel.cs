@@ -49,8 +49,9 @@ namespace TorveDor.Employee.ViewModels
         {
             AnalyticsCore.SendEvent(AnalyticsScreenName, "ImageLargeTapped");
 
-            // Employee.Id is read before the null check on the next statement, so a tap before the
-            // data has loaded would throw inside this async void method.
+            // A tap before the employee data has loaded is ignored.
+            if (Employee == null)
+                return;
             var image = await ImageLoader.LoadEmployeeImageAsync(Employee.Id);
             _navigationService.ShowTransparentFlyout<IImageLargeViewModel>(new ImageLargeViewParameter
             {
@@ -308,9 +309,9 @@ namespace TorveDor.Employee.ViewModels
         }
 
         /// <summary>
-        /// Rounded to whole units, so a value of 0.5 is displayed as "0 %" and 0.6 as "1 %".
+        /// Shown as a whole percentage, so a value of 0.5 is displayed as "50 %".
         /// </summary>
-        public string UploadProgressLabel => $"{Math.Round(UploadProgressValue, 0)} %";
+        public string UploadProgressLabel => $"{Math.Round(UploadProgressValue * 100, 0)} %";
 
         public bool IsUploadProgressVisible
         {
@@ -493,7 +494,17 @@ namespace TorveDor.Employee.ViewModels
                 // Set before awaiting the camera so the edit button is blocked meanwhile. It is
                 // reset here on cancel, or inside HandleImage when a photo is returned.
                 _isDoingMediaAction = true;
-                MediaFile result = await _mediaHandler.TakePhotoAsync(cameraMediaOptions, _cancellationToken.Token);
+                MediaFile result;
+                try
+                {
+                    result = await _mediaHandler.TakePhotoAsync(cameraMediaOptions, _cancellationToken.Token);
+                }
+                catch (Exception exception)
+                {
+                    _isDoingMediaAction = false;
+                    await Utilities.HandleException(exception);
+                    return;
+                }
                 if (result != null)
                 {
                     await HandleImage(result);
@@ -591,6 +602,11 @@ namespace TorveDor.Employee.ViewModels
                         // The cached image for this employee is cleared only after a successful
                         // upload, so later loads fetch the new photo instead of the stale one.
                         _imageEngine.ClearEmployeeImageFromDBAndMemory(Employee.Id);
+                    }
+                    else
+                    {
+                        ImageOpacity = 1;
+                        LoadImage();
                     }
                 }
                 catch (Exception exception)
