@@ -355,6 +355,7 @@ namespace TorveDor.Employee.ViewModels
             SearchOverlay?.SetBusy(false);
             IsLoading = false;
             IsRefreshing = false;
+            IsRetrievingNextPage = false;
         }
       
         public void SelectEntity(INavigationService navigationService)
