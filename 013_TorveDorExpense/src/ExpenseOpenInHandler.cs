@@ -48,10 +48,10 @@ namespace TorveDor.Expense
                 // -1 means no request type is configured. Nothing opens unless the setting holds a
                 // non-negative integer; for example, "12" gives 12.
                 var requestType = -1;
-                if (_applicationInfo.SynergySettings["ExpenseClaimRequestType"].Value != null
+                if (_applicationInfo.SynergySettings["ExpenseClaimRequestType"]?.Value != null
                     && !string.IsNullOrEmpty(_applicationInfo.SynergySettings["ExpenseClaimRequestType"].Value.ToString()))
                 {
-                    requestType = int.Parse(_applicationInfo.SynergySettings["ExpenseClaimRequestType"].Value.ToString());
+                    requestType = int.TryParse(_applicationInfo.SynergySettings["ExpenseClaimRequestType"].Value.ToString(), out var parsedRequestType) ? parsedRequestType : -1;
                 }
 
                 if (requestType >= 0)
