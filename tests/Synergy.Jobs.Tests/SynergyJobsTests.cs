@@ -267,5 +267,25 @@ namespace Synergy.Jobs.Tests
                 Assert.Contains("label: EUR 24000.00", card);
             }
         }
+
+        /// <summary>A processed claim has no current stage left in its flow; it still opens on its card.</summary>
+        [Fact]
+        public void AProcessedClaimOpensOnItsCard()
+        {
+            var claim = Server.Program.Store.Get("Request").Rows.Single(r => (string)r["Description"] == "Hotel Düsseldorf");
+            var status = claim["Status"];
+            claim["Status"] = 2;
+            try
+            {
+                using (var phone = Open(Jan, "ExpenseClaim"))
+                {
+                    Assert.Contains("label: PROCESSED", global::Jobs.Shared.PhoneSteps.Tap(phone, "Hotel Düsseldorf"));
+                }
+            }
+            finally
+            {
+                claim["Status"] = status;
+            }
+        }
     }
 }

@@ -221,9 +221,8 @@ namespace TorveDor.Expense.ViewModels {
             AnalyticsScreenName = "ExpenseClaimCard";
             ProcessFlow?.SetAnalyticsScreenName(AnalyticsScreenName);
             RequestTypeDescription = CurrentRequest.RequestTypeDescription;
-            // CurrentStage is dereferenced here without a null check. The null check in the third
-            // branch below never protects this line.
-            var nextStageDescription = CurrentRequest.CurrentStage.Caption;
+            // CurrentStage may be null, in which case the stage caption is null.
+            var nextStageDescription = CurrentRequest.CurrentStage?.Caption;
             if (CurrentRequest.IsCompleted) {
                 NextActionColor = (Color)Application.Current.Resources["GreenMedium"];
                 // For a completed claim, the subtitle shows the status text instead of the stage
@@ -231,7 +230,7 @@ namespace TorveDor.Expense.ViewModels {
                 nextStageDescription = CurrentRequest.StatusDescription;
             } else if (CurrentRequest.IsRejected) {
                 NextActionColor = (Color)Application.Current.Resources["RedMedium"];
-                var rejectedBy = CurrentRequest.CurrentStage.RejectedBy;
+                var rejectedBy = CurrentRequest.CurrentStage?.RejectedBy;
                 if (rejectedBy != null ) {
                     // Shows "rejected by <name>". If nobody is recorded, the stage caption is
                     // kept.
