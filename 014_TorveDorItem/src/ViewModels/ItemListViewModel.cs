@@ -275,6 +275,7 @@ namespace TorveDor.Item.ViewModels
             SearchOverlay?.SetBusy(false);
             IsLoading = false;
             IsRefreshing = false;
+            IsRetrievingNextPage = false;
         }
     }
 }
