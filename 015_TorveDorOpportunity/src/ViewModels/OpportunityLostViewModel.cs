@@ -158,21 +158,19 @@ namespace TorveDor.Opportunity.ViewModels
             AnalyticsScreenName = "OpportunityLostCard";
 
             SetTitle(Translator.Translate("34948", "Lost"));
-            // Both fields start mandatory here; OnInitialized only ever sets them mandatory again,
-            // never clears it.
-            ReasonField = new EditableFieldViewModel(EditableFieldViewModel.FieldType.Selection, Translator.Translate("34678","Reason"), "",isMandatory: true);
+            // Both fields start optional here; OnInitialized sets them mandatory from the settings.
+            ReasonField = new EditableFieldViewModel(EditableFieldViewModel.FieldType.Selection, Translator.Translate("34678","Reason"), "",isMandatory: false);
             ReasonField.Tapped += ReasonField_Tapped;
 
-            CompetitorField = new EditableFieldViewModel(EditableFieldViewModel.FieldType.Selection, Translator.Translate("34822", "Lost to Competitor"), "", isMandatory: true);
+            CompetitorField = new EditableFieldViewModel(EditableFieldViewModel.FieldType.Selection, Translator.Translate("34822", "Lost to Competitor"), "", isMandatory: false);
             CompetitorField.Tapped += CompetitorField_Tapped;
         }
 
         private void CompetitorField_Tapped()
         {
             var browser = new OpportunityLostBrowserViewModel();
-            // If loading the lists failed, _competitors is still null and InitCompetitors throws
-            // on enumeration.
-            browser.InitCompetitors(_competitors);
+            // If loading the lists failed, _competitors is still null, so an empty list is shown.
+            browser.InitCompetitors(_competitors ?? new List<CompetitorListItem>());
             browser.SelectionChanged += BrowserOnSelectionChanged;
             _navigationService.ShowFlyout<IOpportunityLostBrowserViewModel>(browser);
         }
@@ -180,7 +178,7 @@ namespace TorveDor.Opportunity.ViewModels
         private void ReasonField_Tapped()
         {
             var browser = new OpportunityLostBrowserViewModel();
-            browser.InitReasons(_reasons);
+            browser.InitReasons(_reasons ?? new List<ReasonLostListItem>());
             browser.SelectionChanged += BrowserOnSelectionChanged;
             _navigationService.ShowFlyout<IOpportunityLostBrowserViewModel>(browser);
         }
