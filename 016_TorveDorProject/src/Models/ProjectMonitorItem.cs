@@ -9,14 +9,13 @@ namespace TorveDor.Project.Models
     {
         public int? Resource
         {
-            // A missing key gives null. A stored value that is not numeric makes int.Parse throw,
-            // and so does a null value.
-            get => Parameters.ContainsKey(MonitorParameters.Resource) ? int.Parse(Parameters[MonitorParameters.Resource]?.ToString()) : default(int?);
+            // A missing key or a null value gives null. A stored value that is not numeric makes int.Parse throw.
+            get => Parameters.ContainsKey(MonitorParameters.Resource) && Parameters[MonitorParameters.Resource] != null ? int.Parse(Parameters[MonitorParameters.Resource].ToString()) : default(int?);
             set
             {
                 if (Parameters.ContainsKey(MonitorParameters.Resource))
                 {
-                    // Setting null stores null, and the getter then throws on the null value.
+                    // Setting null stores null, which the getter reads back as null.
                     Parameters[MonitorParameters.Resource] = value;
                 }
                 else
