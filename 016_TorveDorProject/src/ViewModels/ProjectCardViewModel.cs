@@ -840,7 +840,18 @@ namespace TorveDor.Project.ViewModels
 
         private async void LoadManager()
         {
-            ManagerImage = await ImageLoader.LoadEmployeeImageAsync(_currentProject.ProjectManager);
+            try
+            {
+                ManagerImage = await ImageLoader.LoadEmployeeImageAsync(_currentProject.ProjectManager);
+            }
+            catch (CalvetroAuthenticationException ex)
+            {
+                await Utilities.HandleAuthenticationException(ex);
+            }
+            catch (Exception ex)
+            {
+                await Utilities.HandleException(ex);
+            }
             ManagerName = _currentProject.MemberName;
             ManagerJobTitle = _currentProject.MemberJobTitle;
         }
