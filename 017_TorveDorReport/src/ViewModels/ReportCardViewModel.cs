@@ -204,9 +204,8 @@ namespace TorveDor.Report.ViewModels
             _reportsHelper.RemoveCookiesForURI(Parameter.Uri);
 
             // Retrieve the num pages from uri
-            var collection = HttpUtility.ParseQueryString(Parameter.Uri.PathAndQuery);
-            // rco:Numpages is read from PathAndQuery, while paging rewrites only the query part of
-            // Parameter.Uri.
+            var collection = HttpUtility.ParseQueryString(Parameter.Uri.Query);
+            // rco:Numpages is read from the query part of Parameter.Uri, the same part paging rewrites.
             var numPages = collection.Get("rco:Numpages");
             // Only a positive page count turns paging on; zero, a missing value or a negative
             // number hide the arrows. A non-numeric value makes int.Parse throw here.
