@@ -274,10 +274,7 @@ namespace CyveTix.Synergy.Controls.Controls.CellModels
                 // into those two parts.
                 string[] separatedValues = convertedValue.ToString(numberFormatInfo).Split('.');
                 AmountValue = separatedValues[0];
-                if (separatedValues.Length > 1)
-                {
-                    DecimalsValue = separatedValues[1];
-                }
+                DecimalsValue = separatedValues.Length > 1 ? separatedValues[1] : string.Empty;
 
                 if (string.IsNullOrWhiteSpace(AmountValue))
                 {
@@ -294,7 +291,7 @@ namespace CyveTix.Synergy.Controls.Controls.CellModels
             // Also runs when the value is null, leaving both parts empty because the whole part is
             // empty.
             CorrectDecimals();
-            CurrencyValue = _currencyProperty.BrowserDisplayValue;
+            CurrencyValue = _currencyProperty?.BrowserDisplayValue;
         }
 
         private void SetPropertyValue(string amountText, string decimalText)

@@ -327,8 +327,7 @@ namespace TorveDor.Request.Controls.Cells.CellModels
                 // 12.5 gives "12" and "5", and CorrectDecimals then turns "5" into "50".
                 var values = _amountProperty.Value.Value.ToString(format).Split('.');
                 AmountValue = values[0];
-                if (values.Length > 1)
-                    DecimalsValue = values[1];
+                DecimalsValue = values.Length > 1 ? values[1] : string.Empty;
 
                 if (string.IsNullOrWhiteSpace(AmountValue))
                 {
@@ -344,7 +343,7 @@ namespace TorveDor.Request.Controls.Cells.CellModels
             // Must run after both fields are set, so that a whole number such as 12 displays its
             // decimals as "00".
             CorrectDecimals();
-            CurrencyValue = _currencyProperty.BrowserDisplayValue;
+            CurrencyValue = _currencyProperty?.BrowserDisplayValue;
 
 
         }
