@@ -149,6 +149,8 @@ namespace CyveTix.Synergy.Controls.CellModels
                 // No property value means level 10 is shown and written to the property.
                 Value = _property.Value ?? 10;
                 SelectedSecurityLevel = (int)_property.Value;
+                if (SelectedValue == null)
+                    SelectedValue = Values.FirstOrDefault(x => x.Value == _property.Value);
             }
             else
             {

@@ -161,6 +161,10 @@ namespace TorveDor.Request.Controls.Cells.CellModels
             {
                 Value = _property.Value.Value;
                 SelectedSecurityLevel = _property.Value.Value;
+                if (SelectedValue == null)
+                {
+                    SelectedValue = Values.FirstOrDefault(x => x.Value == _property.Value.Value);
+                }
             }
             else
             {
