@@ -95,6 +95,9 @@ namespace TorveDor.Request.Controls
 				return;
 			}
 
+			if (ItemsSource == null)
+				return;
+
 			IEnumerator enumerator = ItemsSource.GetEnumerator();
 
 			int count = 0;
@@ -156,7 +159,7 @@ namespace TorveDor.Request.Controls
 			// Clearing first makes Init rebuild one dot per new item.
 			control?.Clear();
 
-			var items = newValue as IEnumerable;
+			var items = newValue as IEnumerable ?? Enumerable.Empty<object>();
 			// Keeps Position if it does not exceed the new count; otherwise the first dot is
 			// highlighted.
 			if (control?.Position <= items.GetCount())
