@@ -245,7 +245,7 @@ namespace TorveDor.Request.Controls.ViewModels
 				ControlHeight = 56;
 				// Mandatory highlighting applies only in edit mode. New and View cards always get
 				// the neutral look even when attachments are mandatory.
-				if (isEdit && _currentRequest.Attachments.IsMandatory)
+				if (isEdit && _currentRequest.Attachments != null && _currentRequest.Attachments.IsMandatory)
 				{
 					BackgroundColor = (Color) Application.Current.Resources["MandatoryLightColor"];
 					BorderColor = (Color) Application.Current.Resources["MandatoryColor"];
