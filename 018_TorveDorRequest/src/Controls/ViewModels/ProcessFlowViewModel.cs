@@ -378,8 +378,8 @@ namespace TorveDor.Request.Controls.ViewModels
         {
             AnalyticsCore.SendEvent(_analyticsScreenName, "OtherPeopleTapped");
 
-            // The grouped list is built only once per instance and then reused. Tapping the people
-            // of a different stage afterwards shows the first stage's list.
+            // The grouped list is rebuilt from the tapped stage on every tap.
+            _otherPeopleList = null;
             if (_otherPeopleList == null)
             {
                 _otherPeopleList = new List<GroupingCollection<ActorCellModel>>();
