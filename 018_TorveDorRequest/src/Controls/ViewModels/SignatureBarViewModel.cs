@@ -160,14 +160,15 @@ namespace TorveDor.Request.Controls.ViewModels
                         _strokes = e.Strokes;
                         NewSignature = new MemoryStream();
                         IsSignatureVisible = e.Strokes.Any();
-                        // The image is copied into a separate stream for upload, because the
-                        // original stream is also handed to the preview and is read again later.
+                        // The image is copied into a separate stream for upload, whose bytes also
+                        // feed the preview.
                         e.Image.CopyTo(NewSignature);
+                        NewSignature.Position = 0;
                         _strokes = e.Strokes;
-                        // CopyTo leaves the stream at its end. Rewinding lets the preview read the
-                        // whole image.
-                        e.Image.Position = 0;
-                        Signature = ImageSource.FromStream(() => e.Image);
+                        // The copied bytes are wrapped anew on every call, so each load of the
+                        // preview gets a fresh stream.
+                        var image = ((MemoryStream)NewSignature).ToArray();
+                        Signature = ImageSource.FromStream(() => new MemoryStream(image));
                     }
                     finally
                     {
@@ -248,40 +249,51 @@ namespace TorveDor.Request.Controls.ViewModels
         /// </summary>
         public async void RedrawSignature(Models.Request currentRequest)
         {
-            _request = currentRequest;
-
-            ControlHeight = 120;
-            // The strip only shows when the request has a property named exactly "Signature". The
-            // match is case-sensitive.
-            var sigprop = currentRequest.RequestProperties.FirstOrDefault(p => p.Name.Equals("Signature"));
-            if (sigprop != null)
+            try
             {
-                IsSignatureVisible = true;
-                if (currentRequest.SignatureCount > 0)
+                // Redrawn for another request, the previous request's signature is dropped.
+                if (_request?.RequestId != currentRequest.RequestId)
                 {
-                    ControlHeight = 120;
-                    _currentSignature = await _repository.GetSignatureAsync(currentRequest.RequestId);
-                    if (_currentSignature != null)
-                    {
-                        var fulldata = await _repository.GetAttachmentAsync(currentRequest.RequestId, _currentSignature.Id,
-                            _currentSignature.AttachmentFileName);
-                        // The byte array is wrapped once, so the image source returns the same
-                        // stream on every call.
-                        MemoryStream tempimage = new MemoryStream(fulldata);
-                        Signature = ImageSource.FromStream(() => tempimage);
-                    }
+                    _currentSignature = null;
+                    Signature = null;
                 }
+                _request = currentRequest;
 
-                // Editing needs a "save" action, matched ignoring case, and a signature property
-                // that is not read-only.
-                IsEditSignatureVisible = currentRequest.Actions.Any(a =>
-                    a.Name.Equals("save", StringComparison.OrdinalIgnoreCase) && !sigprop.IsReadOnly);
+                ControlHeight = 120;
+                // The strip only shows when the request has a property named exactly "Signature". The
+                // match is case-sensitive.
+                var sigprop = currentRequest.RequestProperties.FirstOrDefault(p => p.Name.Equals("Signature"));
+                if (sigprop != null)
+                {
+                    IsSignatureVisible = true;
+                    if (currentRequest.SignatureCount > 0)
+                    {
+                        ControlHeight = 120;
+                        _currentSignature = await _repository.GetSignatureAsync(currentRequest.RequestId);
+                        if (_currentSignature != null)
+                        {
+                            var fulldata = await _repository.GetAttachmentAsync(currentRequest.RequestId, _currentSignature.Id,
+                                _currentSignature.AttachmentFileName);
+                            // The byte array is wrapped anew on every call, so each load gets a fresh
+                            // stream.
+                            Signature = ImageSource.FromStream(() => new MemoryStream(fulldata));
+                        }
+                    }
+
+                    // Editing needs a "save" action, matched ignoring case, and a signature property
+                    // that is not read-only.
+                    IsEditSignatureVisible = currentRequest.Actions.Any(a =>
+                        a.Name.Equals("save", StringComparison.OrdinalIgnoreCase) && !sigprop.IsReadOnly);
+                }
+                else
+                {
+                    IsSignatureVisible = false;
+                    // A height of 0 collapses the strip when the request has no signature field.
+                    ControlHeight = 0;
+                }
             }
-            else
+            catch (Exception)
             {
-                IsSignatureVisible = false;
-                // A height of 0 collapses the strip when the request has no signature field.
-                ControlHeight = 0;
             }
         }
 
