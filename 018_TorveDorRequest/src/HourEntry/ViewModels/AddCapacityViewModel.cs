@@ -420,6 +420,8 @@ namespace TorveDor.Request.HourEntry.ViewModels
             catch (CalvetroAuthenticationException ex)
             {
                 await Utilities.HandleAuthenticationException(ex);
+                IsLoading = false;
+                return;
             }
             catch (Exception ex)
             {
@@ -436,9 +438,8 @@ namespace TorveDor.Request.HourEntry.ViewModels
                 await _navigationService.GoBack();
                 return;
             }
-            // Attachments are linked one at a time; the first failure stops the loop, leaves
-            // IsLoading set and skips realize, so earlier attachments stay linked and their count
-            // stays raised.
+            // Attachments are linked one at a time; the first failure stops the loop and skips
+            // realize, so earlier attachments stay linked and their count stays raised.
             if (AttachmentBar.NewlyUploadedAttachments != null)
             {
                 foreach (AttachmentCellModel newattachment in AttachmentBar.NewlyUploadedAttachments)
@@ -452,11 +453,13 @@ namespace TorveDor.Request.HourEntry.ViewModels
                     catch (CalvetroAuthenticationException ex)
                     {
                         await Utilities.HandleAuthenticationException(ex);
+                        IsLoading = false;
                         return;
                     }
                     catch (Exception ex)
                     {
                         await Utilities.ShowErrorMessage(ex.Message);
+                        IsLoading = false;
                         return;
                     }
                 }
