@@ -194,10 +194,9 @@ namespace TorveDor.Request.HourEntry.ViewModels
                     vm.Close(true);
                 };
 
-                // The picker opens with the planned duration as its starting value. This throws if
-                // the request carried no DurationInHour property, because DurationPlanned is then
-                // null.
-                _navigationService.ShowFlyout<IDurationPickerViewModel>(vm, _durationData.DurationPlanned.Value);
+                // The picker opens with the planned duration as its starting value, or at zero when
+                // the request carried no DurationInHour property.
+                _navigationService.ShowFlyout<IDurationPickerViewModel>(vm, _durationData.DurationPlanned?.Value);
 
                 AnalyticsCore.SendEvent(AnalyticsScreenName, "DurationTapped");
             }

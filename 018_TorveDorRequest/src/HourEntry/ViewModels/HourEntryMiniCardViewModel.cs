@@ -209,9 +209,8 @@ namespace TorveDor.Request.HourEntry.ViewModels
                 Realize(newDuration);
                 vm.Close(true);
             };
-            // This dereferences DurationPlanned.Value, so it needs a DurationInHour property to
-            // have been read during the last Refresh.
-            _navigationService.ShowFlyout<IDurationPickerViewModel>(vm, _durationData.DurationPlanned.Value);
+            // Before a load, or without a DurationInHour property, the picker starts at zero.
+            _navigationService.ShowFlyout<IDurationPickerViewModel>(vm, _durationData?.DurationPlanned?.Value);
             AnalyticsCore.SendEvent(AnalyticsScreenName, "DurationTapped");
         }
 
@@ -409,6 +408,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
             catch (CalvetroAuthenticationException calvetro)
             {
                 await Utilities.HandleAuthenticationException(calvetro);
+                IsLoading = false;
                 return;
             }
             catch (Exception e)
@@ -417,6 +417,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                 {
                     await Utilities.ShowErrorMessage(e.Message);
                 }
+                IsLoading = false;
                 return;
             }
 
