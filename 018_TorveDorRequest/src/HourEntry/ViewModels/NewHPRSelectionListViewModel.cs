@@ -53,9 +53,9 @@ namespace TorveDor.Request.HourEntry.ViewModels
 
             _app = applicationInfo;
 
-            // ShowProjectHours must parse as an integer. A value such as "yes" makes int.Parse
-            // throw while the view model is being built.
-            bool showProject = _app.SynergySettings["ShowProjectHours"].Value != null && int.Parse(_app.SynergySettings["ShowProjectHours"].Value.ToString()) == 1;
+            // ShowProjectHours must parse as an integer. A value such as "yes" hides the project
+            // hours group.
+            bool showProject = _app.SynergySettings["ShowProjectHours"].Value != null && int.TryParse(_app.SynergySettings["ShowProjectHours"].Value.ToString(), out int showProjectHours) && showProjectHours == 1;
             IsProjectHourVisible = showProject;
             TapCommand = new Command<RequestTypeCellModel>(HandleTap);
             SetTitle(Translator.Translate("41853", "Select type"));
@@ -283,13 +283,14 @@ namespace TorveDor.Request.HourEntry.ViewModels
         {
 			IsLoading = true;
             // Reload when the list is empty or when it has a different group count from the staged
-            // list. The staged list is not cleared here, so a reload appends to the groups already
-            // held in it.
+            // list. The staged list is cleared first, so a reload rebuilds its groups from the
+            // start.
             if(this.RequestTypeList.Count == 0 || _templist.Count != this.RequestTypeList.Count)
             {
                 try
                 {
                     RequestTypeList.Clear();
+                    _templist.Clear();
 
                     // The hour planning group is added only when ShowProjectHours is 1 and
                     // TimesheetRequestTypeWeek is empty. Both are read once in the constructor.
