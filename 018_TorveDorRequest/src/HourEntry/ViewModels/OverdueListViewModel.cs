@@ -122,12 +122,14 @@ namespace TorveDor.Request.HourEntry.ViewModels
 
         private bool doubleTapPreventer;
         private bool _allowToRealizeOrEdit;
+        private int _loadVersion;
 
         private async void GetData(bool refresh)
         {
             // The list is swapped for an empty one before loading, so the view shows nothing while
             // the repository calls run and pull-to-refresh starts from scratch.
             OverdueList = new ObservableCollection<GroupingDateCollection<BaseCellModel>>();
+            int version = ++_loadVersion;
             try
             {
                 // Groups are built in a local list and only added to the bound collection once
@@ -135,6 +137,10 @@ namespace TorveDor.Request.HourEntry.ViewModels
                 List<GroupingDateCollection<BaseCellModel>> list = new List<GroupingDateCollection<BaseCellModel>>();
                 var hourList = await _hourEntryRepository.GetOverdue();
                 var capacityList = await _hourEntryRepository.GetCapacityOverdue(); ;
+                if (version != _loadVersion)
+                {
+                    return;
+                }
                 if (hourList != null)
                 {
                     foreach (var item in hourList)
