@@ -54,6 +54,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
         private bool _isInitialized;
         List<ScheduleHoursListItem> _schedules;
         bool doubleTapPreventer = false;
+        private int _loadVersion;
         private readonly IRequestRepository _requestRepository;
         private readonly ISettings _settings;
         private readonly bool _allowToRealizeOrEdit;
@@ -570,6 +571,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
 
         private async void GetData(bool refreshing, DateTime? startOfWeek)
         {
+            int loadVersion = ++_loadVersion;
             List<HourEntryListItem> hourEntries = new List<HourEntryListItem>();
             List<WeekListGroupingCollection<BaseCellModel>> tempList = new List<WeekListGroupingCollection<BaseCellModel>>();
 
@@ -845,6 +847,12 @@ namespace TorveDor.Request.HourEntry.ViewModels
                 await Utilities.HandleException(ex);
             }
 
+            // A newer load has started, so this one does not fill the list.
+            if (loadVersion != _loadVersion)
+            {
+                return;
+            }
+
             // Weekend groups are found by their translated day names, so these must match the
             // names given when the groups were created. In day view neither group exists, so both
             // lookups return null and no item matches them.
@@ -1062,11 +1070,11 @@ namespace TorveDor.Request.HourEntry.ViewModels
                 {
                     // Update the duration header of the day
                     var group = WeekList.Where(w => !w.IsCapacityGroup && w.StartDate.Date.Equals(cell.Item.StartDate.Value.Date)).FirstOrDefault();
-                    if (group != null)
+                    if (group?.ScheduleItem != null)
                     {
                         // The day header is updated locally by adding this cell's duration to the
-                        // schedule's realized total, with no reload. This relies on the group
-                        // having a schedule item.
+                        // schedule's realized total, with no reload. This is done only when the
+                        // group has a schedule item.
                         group.DurationHeader = $"{PSAHelpers.DurationStringFromQuantity((double?)(group.ScheduleItem.TotalRealized + cell.Item.Duration))} / {PSAHelpers.DurationStringFromQuantity((double?)(group.ScheduleItem.TotalSchedule))}";
                     }
 
@@ -1372,9 +1380,9 @@ namespace TorveDor.Request.HourEntry.ViewModels
 
             AddButton.IsDoingAction = true;
 
-            // These settings must be numeric when present, or int.Parse throws.
-            bool showProjectHours = _appInfo.SynergySettings["ShowProjectHours"].Value != null && int.Parse(_appInfo.SynergySettings["ShowProjectHours"].Value.ToString()) == 1;
-            bool showNonProjectHours = _appInfo.SynergySettings["ShowNonProjectHours"].Value != null && int.Parse(_appInfo.SynergySettings["ShowNonProjectHours"].Value.ToString()) == 1;
+            // A setting that is not numeric counts as off.
+            bool showProjectHours = _appInfo.SynergySettings["ShowProjectHours"].Value != null && int.TryParse(_appInfo.SynergySettings["ShowProjectHours"].Value.ToString(), out int showProjectHoursValue) && showProjectHoursValue == 1;
+            bool showNonProjectHours = _appInfo.SynergySettings["ShowNonProjectHours"].Value != null && int.TryParse(_appInfo.SynergySettings["ShowNonProjectHours"].Value.ToString(), out int showNonProjectHoursValue) && showNonProjectHoursValue == 1;
 
             AnalyticsCore.SendEvent(AnalyticsScreenName, "AddTapped");
 
