@@ -40,14 +40,13 @@ namespace TorveDor.Request.Models
                 // Parsing uses the current culture, so a date stored as text under another culture
                 // can read back differently or throw.
                 if (Parameters.ContainsKey(MonitorParameters.Date))
-                    return DateTime.Parse(Parameters[MonitorParameters.Date]?.ToString());
+                    return Parameters[MonitorParameters.Date] == null ? (DateTime?)null : DateTime.Parse(Parameters[MonitorParameters.Date].ToString());
                 else
                     return DateTime.Today;
             }
             set
             {
-                // Setting null stores a null value, and the next read then passes null to
-                // DateTime.Parse.
+                // Setting null stores a null value, and the next read then returns null.
                 if (Parameters.ContainsKey(MonitorParameters.Date))
                     Parameters[MonitorParameters.Date] = value;
                 else
