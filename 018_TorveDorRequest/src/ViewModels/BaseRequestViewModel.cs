@@ -659,9 +659,9 @@ namespace TorveDor.Request.ViewModels
             // A remark is copied only when it has a related reference. The text is fetched by that
             // reference and uploaded again, so the new request gets its own reference and does not
             // share the old one. Errors are reported and yield null, which skips the remark.
-            if (copyMe != null && copyMe.RelatedProperty != null && !string.IsNullOrEmpty(copyMe.RawValue.ToString()))
+            if (copyMe != null && copyMe.RelatedProperty != null && !string.IsNullOrEmpty(copyMe.RawValue?.ToString()))
             {
-                var raw = copyMe.RelatedProperty.RawValue.ToString();
+                var raw = copyMe.RelatedProperty.RawValue?.ToString();
                 try
                 {
                     if (!string.IsNullOrEmpty(raw))
@@ -750,14 +750,14 @@ namespace TorveDor.Request.ViewModels
             {
                 // Reject with empty mandatory fields is routed to the edit screen in
                 // MandatoryReject mode instead of being sent to the server.
-                if ("Reject".Equals(action.Name, StringComparison.OrdinalIgnoreCase) &&
+                if ("Reject".Equals(action?.Name, StringComparison.OrdinalIgnoreCase) &&
                     RequestTools.GetEmptyMandatoryFields(CurrentRequest).Count > 0)
                 {
                     MessagingCenter.Instance.Send(this, "WorkflowRefresh");
 
                     await _navigationService.NavigateTo<IRequestCardEditViewModel>(new RequestNavigationParameter(CurrentRequest.RequestId, CardMode.MandatoryReject, action));
                 }
-                else if ("Copy".Equals(action.Name, StringComparison.OrdinalIgnoreCase))
+                else if ("Copy".Equals(action?.Name, StringComparison.OrdinalIgnoreCase))
                 {
                     var prefillData = new List<object>();
                     await CopyRequestProperties(prefillData);
@@ -769,8 +769,8 @@ namespace TorveDor.Request.ViewModels
                     await this._navigationService.NavigateTo<IRequestTypeListViewModel>(
                         new RequestTypeListParameter { Mode = RequestTypeListMode.Normal, PrefillData = prefillData, BackTo = prev ?? this });
                 }
-                else if ("Remark".Equals(action.Name, StringComparison.OrdinalIgnoreCase) ||
-                         "Assign".Equals(action.Name, StringComparison.OrdinalIgnoreCase))
+                else if ("Remark".Equals(action?.Name, StringComparison.OrdinalIgnoreCase) ||
+                         "Assign".Equals(action?.Name, StringComparison.OrdinalIgnoreCase))
                 {
                     var popup = IoC.Container.Resolve<ISelectEmployeeListViewModel>() as SelectEmployeeListViewModel;
                     popup.Action = action.Name;
@@ -780,7 +780,7 @@ namespace TorveDor.Request.ViewModels
                     popup.Done += this.SelectEmployees_Done;
                     _navigationService.ShowPopUp<ISelectEmployeeListViewModel>(popup, null, true);
                 }
-                else if ("Delete".Equals(action.Name, StringComparison.OrdinalIgnoreCase))
+                else if ("Delete".Equals(action?.Name, StringComparison.OrdinalIgnoreCase))
                 {
                     if (await Utilities.ShowDialog(
                         Translator.Translate("16636", "Delete"),
@@ -797,7 +797,7 @@ namespace TorveDor.Request.ViewModels
                 }
                 else 
                 {
-                    this.CurrentRequest = await this._requestRepository.DoAction(CurrentRequest.RequestId, action.Name, actionId, properties);
+                    this.CurrentRequest = await this._requestRepository.DoAction(CurrentRequest.RequestId, action?.Name, actionId, properties);
 
                     // Save the request to cache
                     RequestCache.SetRequest(CurrentRequest);
@@ -813,7 +813,7 @@ namespace TorveDor.Request.ViewModels
 
                     // MarkAsUnRead only updates read state elsewhere. Every other generic action
                     // asks the workflow list to refresh.
-                    if (action.Name.Equals("MarkAsUnRead"))
+                    if ("MarkAsUnRead".Equals(action?.Name))
                     {
                         var id = this.CurrentRequest.RequestId.ToString();
                         MessagingCenter.Send(this, "SetRead", new object[] { id, false });
@@ -840,12 +840,13 @@ namespace TorveDor.Request.ViewModels
 
             try
             {
-                // Failures are dropped silently, and no redraw happens. The result is not kept, so
+                // Failures are reported, and no redraw happens. The result is not kept, so
                 // a redraw after success shows the cached CurrentRequest.
                 await this._requestRepository.DoAction(CurrentRequest.RequestId, e.Action, e.Cell.Id.ToString(), e.Properties);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Utilities.HandleException(ex);
                 // If error, then no redraw
                 return;
             }
@@ -873,10 +874,9 @@ namespace TorveDor.Request.ViewModels
         /// <returns>The request properties for save.</returns>
         protected IEnumerable<IRequestProperty> SelectRequestPropertiesForSave()
         {
-            // The request's own property list is changed in place, not copied. Each call appends
-            // RequestRemarks, WorkflowRemarks and Attachments again, and only Description is
-            // checked for duplicates. Calling this twice on the same CurrentRequest adds those
-            // three a second time.
+            // The request's own property list is changed in place, not copied. Each property is
+            // added only when it is not already in the list, so calling this twice on the same
+            // CurrentRequest adds nothing a second time.
             var properties = CurrentRequest.RequestProperties;
 
             if (CurrentRequest.Description != null)
@@ -886,11 +886,11 @@ namespace TorveDor.Request.ViewModels
                     properties.Add(CurrentRequest.Description);
                 }
             }
-            if (CurrentRequest.RequestRemarks != null)
+            if (CurrentRequest.RequestRemarks != null && !properties.Contains(CurrentRequest.RequestRemarks))
             {
                 properties.Add(CurrentRequest.RequestRemarks);
             }
-            if (CurrentRequest.WorkflowRemarks != null)
+            if (CurrentRequest.WorkflowRemarks != null && !properties.Contains(CurrentRequest.WorkflowRemarks))
             {
                 properties.Add(CurrentRequest.WorkflowRemarks);
             }
@@ -901,7 +901,10 @@ namespace TorveDor.Request.ViewModels
                 // The Attachments property is always sent as true when it exists, whatever its
                 // current value is.
                 prop.Value = true;
-                properties.Add(prop);
+                if (!properties.Contains(prop))
+                {
+                    properties.Add(prop);
+                }
             }
 
             return properties;
