@@ -767,12 +767,13 @@ namespace TorveDor.Request.ViewModels
 
         /// <summary>
         /// Replaces the appointment collection and loads the month of date together with the month
-        /// before and the month after. The bookkeeping is not cleared here, so the refresh command
-        /// fetches those three months again even when they are already marked as loaded.
+        /// before and the month after. The bookkeeping is cleared here as well, so months scrolled
+        /// to later are fetched again rather than shown empty.
         /// </summary>
         private async Task GetInitialData(DateTime date)
         {
             Appointments = new ObservableRangeCollection<RequestAppointment>();
+            _retrievedCalendarData.Clear();
             await RetrieveMonth(date, 1, 1);
         }
 
