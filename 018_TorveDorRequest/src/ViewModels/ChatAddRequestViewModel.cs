@@ -100,14 +100,18 @@ namespace TorveDor.Request.ViewModels
         /// </summary>
         private void HandleSearchOverlaySearchStarted(object sender, SearchParameter e)
         {
-            _recentRetrieved = false;
-            // Skip the reload when the search was already cleared and is cleared again, so an
-            // empty search does not refetch recent requests twice.
-            bool bothNull = _searchParameter == null && e == null;
+            // Skip the reload when the search was already cleared and recent requests are already
+            // loaded, so an empty search does not refetch recent requests twice.
+            bool bothNull = _searchParameter == null && e == null && _recentRetrieved;
             _searchParameter = e;
             if (!bothNull)
             {
+                _recentRetrieved = false;
                 GetRecentData();
+            }
+            else
+            {
+                SearchOverlay?.SetBusy(false);
             }
         }
 
@@ -285,7 +289,8 @@ namespace TorveDor.Request.ViewModels
                     {
                         RecentList.Add(new RequestListCellModel(item, tapAction: TappedAction));
                     }
-                    _recentRetrieved = true;
+                    // Search results mark the list as not holding recent requests.
+                    _recentRetrieved = _searchParameter == null;
                 }
             }
             catch (Exception e)
