@@ -307,8 +307,8 @@ namespace TorveDor.Request.ViewModels
 							await this._employeeRepository.GetNextRecentEmployees();
 					}
 
-					// This is skipped if the fetch throws. In that case IsRetrievingNextPage stays
-					// true after a failed page.
+					// This is skipped if the fetch throws. In that case IsRetrievingNextPage is
+					// cleared after the try.
 					this.IsRetrievingNextPage = false;
 				}
 				else
@@ -356,6 +356,7 @@ namespace TorveDor.Request.ViewModels
 			this.SearchOverlay?.SetBusy(false);
 			this.IsLoading = false;
 			this.IsRefreshing = false;
+			this.IsRetrievingNextPage = false;
 		}
 
 		#endregion
