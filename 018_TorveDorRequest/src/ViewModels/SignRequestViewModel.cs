@@ -334,7 +334,12 @@ namespace TorveDor.Request.ViewModels
 
 			// The blank pad is still rendered, so Image and Strokes describe the cleared state
 			// rather than the last signature.
-			this.Parameter.Image = await this.SignatureView?.GetImageStreamAsync(
+			if (this.Parameter == null || this.SignatureView == null)
+			{
+				return;
+			}
+
+			this.Parameter.Image = await this.SignatureView.GetImageStreamAsync(
 				                         SignatureImageFormat.Png,
 				                         Color.Black,
 				                         Color.White,
