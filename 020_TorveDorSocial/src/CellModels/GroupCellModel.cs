@@ -232,6 +232,10 @@ namespace TorveDor.Social.CellModels
         public override void OnCellAppearing()
         {
             base.OnCellAppearing();
+            if (Group == null)
+            {
+                return;
+            }
             LoadImage(Group.ImageSource);
         }
 
