@@ -107,6 +107,8 @@ namespace TorveDor.Social.CellViews
             // Subscribed with this cell as subscriber each time the binding context changes. The
             // handler reads _currentModel when a message arrives, so it always matches against the
             // post currently shown.
+            MessagingCenter.Unsubscribe<SocialPost>(this, "UpdateCommentInFeed");
+            MessagingCenter.Unsubscribe<SocialPost>(this, "Liked");
             MessagingCenter.Subscribe<SocialPost>(this, "UpdateCommentInFeed", async post =>
             {
                 SocialPost socialpost = post;
