@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Threading;
 using CyveTix.App.Controls;
 using CyveTix.DataSources;
 using CyveTix.DataSources.DatabaseModels;
@@ -24,6 +26,7 @@ namespace TorveDor.Social.Controls.Cells.CellModels
         private string _requestType;
         private BlockedSocialType _item;
         private bool _isPushEnabled;
+        private readonly SemaphoreSlim _saveLock = new SemaphoreSlim(1, 1);
 
         /// <summary>
         /// Only the blocked flag is read without a null check, so socialType must not be null.
@@ -140,30 +143,43 @@ namespace TorveDor.Social.Controls.Cells.CellModels
 
         /// <summary>
         /// Blocked kinds are kept as rows in DBSocialPushType keyed by the item ID. Enabling push
-        /// deletes an existing row, and every other case inserts a row marked Blocked.
+        /// deletes an existing row, and disabling push inserts a row marked Blocked when none exists.
         /// </summary>
         private async void saveSetting()
         {
-            var result = await _sqlDataSource.Connection.FindAsync<DBSocialPushType>(Item.ID);
-            // Deletion needs both an existing row and push being enabled. A missing row, or push
-            // being disabled, falls through to the insert.
-            if (result != null && _isPushEnabled)
+            await _saveLock.WaitAsync();
+            try
             {
-                await _sqlDataSource.Connection.DeleteAsync<DBSocialPushType>(Item.ID);
-            }
-            else
-            {
-                // Copies description, ID and type from the item, so the stored row can be read
-                // without the original BlockedSocialType.
-                var value = new DBSocialPushType
+                var result = await _sqlDataSource.Connection.FindAsync<DBSocialPushType>(Item.ID);
+                // Deletion needs an existing row and push being enabled. Insertion needs a missing
+                // row and push being disabled. Otherwise the stored state already matches.
+                if (_isPushEnabled)
                 {
-                    Blocked = true,
-                    Description = Item.RequestTypeDescription,
-                    ID = Item.ID,
-                    Type = Item.Type
-                };
+                    if (result != null)
+                        await _sqlDataSource.Connection.DeleteAsync<DBSocialPushType>(Item.ID);
+                }
+                else if (result == null)
+                {
+                    // Copies description, ID and type from the item, so the stored row can be read
+                    // without the original BlockedSocialType.
+                    var value = new DBSocialPushType
+                    {
+                        Blocked = true,
+                        Description = Item.RequestTypeDescription,
+                        ID = Item.ID,
+                        Type = Item.Type
+                    };
                 
-                await _sqlDataSource.Connection.InsertAsync(value);
+                    await _sqlDataSource.Connection.InsertAsync(value);
+                }
+            }
+            catch (Exception)
+            {
+                // Saving is best effort; the switch keeps its current state.
+            }
+            finally
+            {
+                _saveLock.Release();
             }
         }
     }
