@@ -56,8 +56,9 @@ namespace TorveDor.Social.Controls
                     }
                     catch (CalvetroAuthenticationException e)
                     {
-                        // An authentication failure still raises ActionCompleted below with the
-                        // result left empty, so listeners see it as a success.
+                        // An authentication failure still raises ActionCompleted below, with the
+                        // exception message as the error.
+                        deleteResult = e.Message;
                         await Utilities.HandleAuthenticationException(e);
                     }
                     catch (Exception e)
@@ -87,6 +88,7 @@ namespace TorveDor.Social.Controls
                     }
                     catch (CalvetroAuthenticationException e)
                     {
+                        deleteResult = e.Message;
                         await Utilities.HandleAuthenticationException(e);
                     }
                     catch (Exception e)
