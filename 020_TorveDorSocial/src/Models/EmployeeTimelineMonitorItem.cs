@@ -15,9 +15,9 @@ namespace TorveDor.Social.Models
         {
             get
             {
-                // This item reports the same entity type as the project monitor item, so anything
-                // that branches on EntityType treats both alike.
-                return EntityType.Project;
+                // This item reports the employee entity type, so anything that branches on
+                // EntityType can tell it apart from the project monitor item.
+                return EntityType.Employee;
             }
         }
 
