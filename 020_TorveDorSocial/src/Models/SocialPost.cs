@@ -208,7 +208,7 @@ namespace TorveDor.Social.Models
         public int CountAttachedEntities()
         {
             var cnt = 0;
-            if (!(Type == PostType.groupInfo || Type == PostType.reminder || Type == PostType.request))
+            if (AttachedObjects != null && !(Type == PostType.groupInfo || Type == PostType.reminder || Type == PostType.request))
             {
                 foreach (var array in (AttachedObjects.Where(x => x.Type != SocialAttachmentType.photo && x.Type != SocialAttachmentType.url && x.Type != SocialAttachmentType.attachment && x.Type != SocialAttachmentType.poll)))
                 {
@@ -225,6 +225,9 @@ namespace TorveDor.Social.Models
         {
             var cnt = 0;
 
+            if (AttachedObjects == null)
+                return cnt;
+
             foreach (var array in (AttachedObjects.Where(x => x.Type == SocialAttachmentType.attachment)))
             {
                 cnt += array.Items.Count;
@@ -239,9 +242,9 @@ namespace TorveDor.Social.Models
         /// </summary>
         public SocialAttachedURL GetFirstVideo()
         {
-            foreach (var item in AttachedObjects)
+            foreach (var item in AttachedObjects ?? new List<SocialAttachedArray>())
             {
-                if (item.Type == SocialAttachmentType.url && item != null)
+                if (item != null && item.Type == SocialAttachmentType.url)
                 {
                     var objectType = item.Items.FirstOrDefault(f => f is SocialAttachedURL && ((SocialAttachedURL)f).IsVideo);
                     if (objectType != null)
@@ -262,7 +265,7 @@ namespace TorveDor.Social.Models
         {
             var entities = new List<BaseSocialAttachedObject>();
 
-            foreach (var item in AttachedObjects)
+            foreach (var item in AttachedObjects ?? new List<SocialAttachedArray>())
             {
                 if (item.Type != SocialAttachmentType.photo && item.Type != SocialAttachmentType.group && item.Type != SocialAttachmentType.attachment && item.Type != SocialAttachmentType.poll)
                 {
