@@ -164,5 +164,18 @@ namespace TorveDor.Social.Tests
             Assert.Equal(9, post.SenderResId);
             Assert.Equal("Leave", post.RequestInfo.TypeDescription);
         }
+
+        [Fact]
+        public async Task APostsLastPlainCharacterAfterAStyleIsShown()
+        {
+            var item = Item("s", "2026-03-01T10:00:00");
+            var bold = new StyleRange { Offset = 0, Length = 9, Style = "BOLD" };
+            item.MetaData = new SocialMetaData { Properties = new SocialMetaDataContent { Content = new List<Block> { new Block { Text = "Well done!", InlineStyleRanges = new List<StyleRange> { bold } } } } };
+            _server.Answers["api/feed/getposts/0"] = new SocialPostListData { item };
+
+            var styles = (await Repository().GetFeedForUser(FeedFilter.getposts, false)).List.Single().ContentBlocks.Single().Styles;
+
+            Assert.Contains(styles, s => s.OffSet == 9 && s.Length == 1);
+        }
     }
 }

@@ -235,8 +235,10 @@ namespace TorveDor.Social.Repositories
                 .GetListAsync<SocialPostListData>($"api/feed/getgrouplist/{groupId}/{date}",
                 CancellationTokenSource.Token);
 
-            // Unlike the other feeds, a null result is still passed to HandleFeedResult, whose
-            // foreach throws on null.
+            // Like the other feeds, a null result gives an empty FeedResult.
+            if (results == null)
+                return new FeedResult();
+
             if (results != null)
             {
                 var last = results.LastOrDefault();
@@ -470,9 +472,9 @@ namespace TorveDor.Social.Repositories
         public async Task<Guid> SaveAttachmentToPost(Guid messageId, Guid feedId, string fileName)
         {
             // Single-quoted pseudo-JSON, with the Guids stripped of braces. The file name is
-            // inserted unescaped, so a quote in it changes the body.
-            string body = @"{'InputMessage':{'FeedID':'" + feedId.ToString().Replace("{", "").Replace("}", "") + @"', 'ActionType': 1, 'AttachmentName':'" +
-                          fileName + @"','MessageID':'" + messageId.ToString().Replace("{", "").Replace("}", "") + @"' } }";
+            // written as an escaped JSON string.
+            string body = @"{'InputMessage':{'FeedID':'" + feedId.ToString().Replace("{", "").Replace("}", "") + @"', 'ActionType': 1, 'AttachmentName':" +
+                          JsonConvert.SerializeObject(fileName) + @",'MessageID':'" + messageId.ToString().Replace("{", "").Replace("}", "") + @"' } }";
 
             var feedAttachmentData =
                 await _synergyDataSource.ActionPostAsync<FeedAttachmentData>("/services/calvetro.action.rest.svc/FeedAttachment_Process", body, CancellationTokenSource.Token);
@@ -492,9 +494,17 @@ namespace TorveDor.Social.Repositories
         /// </summary>
         public async void UploadImage(Stream stream, string fileName, string socialIdentity, Guid? identifier, Action<Guid, Guid> imageUploaded)
         {
-            var attachmentGuid =
-                await _externalDataSource.PostImageDataAsync($"api/feed/addFileAttachment/{socialIdentity}", fileName, stream,
-                        CancellationTokenSource.Token);
+            Guid attachmentGuid;
+            try
+            {
+                attachmentGuid =
+                    await _externalDataSource.PostImageDataAsync($"api/feed/addFileAttachment/{socialIdentity}", fileName, stream,
+                            CancellationTokenSource.Token);
+            }
+            catch (Exception)
+            {
+                return;
+            }
 
             if (identifier != null)
             {
@@ -1770,7 +1780,7 @@ namespace TorveDor.Social.Repositories
                         }
 
                         // grab the last chunk of text and set to plain
-                        if (last < block.Text.Length - 1)
+                        if (last < block.Text.Length)
                         {
                             var notStyled = new ContentStyle
                             {
@@ -1884,8 +1894,8 @@ namespace TorveDor.Social.Repositories
                                 }
                                 else
                                 {
-                                    style.Length = newStyle.OffSet - style.OffSet;
                                     newStyle.Length = style.Length - (newStyle.OffSet - style.OffSet);
+                                    style.Length = newStyle.OffSet - style.OffSet;
                                 }
                             }
                         }
