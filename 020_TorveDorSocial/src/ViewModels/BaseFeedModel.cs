@@ -514,7 +514,7 @@ namespace TorveDor.Social.ViewModels
             else if (e.PollStatus == PollStatus.Closed && e.PollResultType == PollResultType.NoResult && !e.IsPollCreator)
             {
                 // Replace turns "../" into "/". For example, "../img/x.png" becomes "/img/x.png".
-                src = e.VoteCloseImageSource.Replace("../", "/") ?? "";
+                src = e.VoteCloseImageSource?.Replace("../", "/") ?? "";
                 ImageLargeViewParameter param = new ImageLargeViewParameter
                 {
                     ImageLocations = new List<string> { src },
@@ -525,7 +525,7 @@ namespace TorveDor.Social.ViewModels
             }
             else
             {
-                src = e.PollVoteChartUrl.Replace("../", "/") ?? "";
+                src = e.PollVoteChartUrl?.Replace("../", "/") ?? "";
                 ImageLargeViewParameter param = new ImageLargeViewParameter
                 {
                     ImageLocations = new List<string> { src },
