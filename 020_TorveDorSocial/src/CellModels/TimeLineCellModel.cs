@@ -215,9 +215,9 @@ namespace TorveDor.Social.CellModels
 
         protected void HandleUrl(EntityStyle style)
         {
-            if (!string.IsNullOrEmpty(style?.URL))
+            if (!string.IsNullOrEmpty(style?.URL) && Uri.TryCreate(style.URL, UriKind.Absolute, out var uri))
             {
-                Launcher.OpenAsync(new Uri(style.URL));
+                Launcher.OpenAsync(uri);
             }
         }
     }

@@ -129,9 +129,9 @@ namespace TorveDor.Social.Controls
 
       void HandleUrl(EntityStyle obj)
       {
-         if (!string.IsNullOrEmpty(obj.URL))
+         if (!string.IsNullOrEmpty(obj.URL) && Uri.TryCreate(obj.URL, UriKind.Absolute, out var uri))
          {
-            _ = Launcher.OpenAsync(new Uri(obj.URL));
+            _ = Launcher.OpenAsync(uri);
          }
       }
    }

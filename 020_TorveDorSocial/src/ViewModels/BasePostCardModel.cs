@@ -423,11 +423,11 @@ namespace TorveDor.Social.ViewModels
 
         private void HandleUrl(EntityStyle obj)
         {
-            // Empty URLs are skipped. new Uri throws on a string that is not absolute, and
+            // Empty URLs and strings that are not absolute are skipped, and
             // OpenAsync is not awaited.
-            if (!String.IsNullOrEmpty(obj.URL))
+            if (!String.IsNullOrEmpty(obj.URL) && Uri.TryCreate(obj.URL, UriKind.Absolute, out var uri))
             {
-                Launcher.OpenAsync(new Uri(obj.URL));
+                Launcher.OpenAsync(uri);
             }
         }
 
