@@ -502,9 +502,8 @@ namespace TorveDor.Social.ViewModels
 
         
         /// <summary>
-        /// async void with no try/catch: if GetMembersForGroup throws, the exception escapes this
-        /// method and the loading flags are never cleared. Only the flag matching the caller is
-        /// raised, but both are cleared at the end.
+        /// If GetMembersForGroup throws, the error is handled here and the loading flags are still
+        /// cleared. Only the flag matching the caller is raised, but both are cleared at the end.
         /// </summary>
         private async void GetMemberData(bool refreshing = false)
         {
@@ -513,32 +512,44 @@ namespace TorveDor.Social.ViewModels
             else
                 IsLoading = true;
             
-            // The list is cleared before the request, so it stays empty while loading. Each call
-            // rebuilds both sections from scratch.
-            Members.Clear();
-            var members = await _socialRepository.GetMembersForGroup(Parameter.Identifier.ToString());
-            var owners = new GroupingCollection<GroupMemberCellModel>(Translator.Translate("42607", "ChatRoom managers & owner"));
-            var rest = new GroupingCollection<GroupMemberCellModel>(Translator.Translate("6171", "Members"));
-            foreach (var item in members)
+            try
             {
-                var cell = new GroupMemberCellModel(item);
-                
-                 // Owners and managers share one section. A member flagged as both is added only
-                 // once.
-                 if (item.IsManager || item.IsOwner)
-                    owners.Add(cell);
-                 else rest.Add(cell);
-            }
+                // The list is cleared before the request, so it stays empty while loading. Each call
+                // rebuilds both sections from scratch.
+                Members.Clear();
+                var members = await _socialRepository.GetMembersForGroup(Parameter.Identifier.ToString());
+                var owners = new GroupingCollection<GroupMemberCellModel>(Translator.Translate("42607", "ChatRoom managers & owner"));
+                var rest = new GroupingCollection<GroupMemberCellModel>(Translator.Translate("6171", "Members"));
+                foreach (var item in members)
+                {
+                    var cell = new GroupMemberCellModel(item);
+                    
+                    // Owners and managers share one section. A member flagged as both is added only
+                    // once.
+                    if (item.IsManager || item.IsOwner)
+                        owners.Add(cell);
+                    else rest.Add(cell);
+                }
 
-            // Empty sections are left out, so a group with no managers shows only the members
-            // header.
-            if (owners.Any())
-                Members.Add(owners);
-            if (rest.Any())
-                Members.Add(rest);
-            
-            IsRefreshing = false;
-            IsLoading = false;
+                // Empty sections are left out, so a group with no managers shows only the members
+                // header.
+                if (owners.Any())
+                    Members.Add(owners);
+                if (rest.Any())
+                    Members.Add(rest);
+            }
+            catch (CalvetroAuthenticationException exception)
+            {
+                await Utilities.HandleAuthenticationException(exception);
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                IsRefreshing = false;
+                IsLoading = false;
+            }
         }
     }
 }
