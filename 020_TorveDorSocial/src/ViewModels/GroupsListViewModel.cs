@@ -167,15 +167,15 @@ namespace TorveDor.Social.ViewModels
 				IsTabEnabled = true;
 				try
 				{
-					// With no subscribed groups the "All" tab is opened; the empty result is
-					// passed on so RefreshData shows it without a second request.
+					// With no subscribed groups the "All" tab is opened and its available
+					// groups are fetched by RefreshData.
 					var currentGroups = await _repository.GetSubscribedGroupsForUser();
 					if (currentGroups == null || currentGroups.Count == 0)
 					{
 						Segments?.SelectSegment((int) GroupTab.All);
-						// Passing a non-null list skips the fetch; a null list still fetches
-						// "All", since the "All" segment was just selected.
-						RefreshData(false, currentGroups);
+						// No list is passed, so RefreshData fetches "All", since the "All"
+						// segment was just selected.
+						RefreshData(false);
 					}
 					else
 					{
