@@ -508,14 +508,18 @@ namespace TorveDor.Social.ViewModels
 				catch (CalvetroAuthenticationException ex)
 				{
 					await Utilities.HandleAuthenticationException(ex);
+					IsLoading = false;
+					return;
 				}
 				catch(Exception ex)
 				{
 					await Utilities.HandleException(ex);
 					AnalyticsCore.SendEvent(AnalyticsScreenName, "New Post Error");
+					IsLoading = false;
+					return;
 				}
-				// Once an exception has been handled, the code still falls through to close the
-				// popup and refresh the feed.
+				// Once an exception has been handled, the popup stays open so the user can try
+				// again.
 				IsLoading = false;
 				DoneTapped?.Invoke(this, null);
 				// Subscribers listening for "FeedRefresh" reload the feed after the post is sent.
