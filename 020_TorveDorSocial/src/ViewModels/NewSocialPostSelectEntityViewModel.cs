@@ -45,7 +45,7 @@ namespace TorveDor.Social.ViewModels
 			SetLoading?.Invoke(this, true);
 			// The list is emptied before the await, so stale results are not shown while a search
 			// is running.
-			AvailableEntities.Clear();
+			AvailableEntities?.Clear();
 			try
 			{
 				// Searches use the type stored by the last Prepare call. If a search runs before
