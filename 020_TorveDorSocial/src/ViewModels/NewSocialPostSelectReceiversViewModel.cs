@@ -199,8 +199,7 @@ namespace TorveDor.Social.ViewModels
                         if (Parameter?.PersonId != null)
                         {
                             listRecent = AddReceiver(listRecent.ToList(), Parameter.PersonId.Value, Parameter.PersonFullName);
-                            // The count is set directly because AddReceiver does not add a newly
-                            // created receiver to PostData.Receivers; UpdateReceiversCount in
+                            // The count is set directly here; UpdateReceiversCount in
                             // Prepare later overwrites this with the real list count.
                             ReceiversCount = "1";
                         }
@@ -234,8 +233,8 @@ namespace TorveDor.Social.ViewModels
 
         /// <summary>
         /// An existing entry with this ResId is marked selected and added to PostData.Receivers;
-        /// otherwise a new selected employee is appended to the list only, with LastUsed set to
-        /// now.
+        /// otherwise a new selected employee is appended to the list and to PostData.Receivers,
+        /// with LastUsed set to now.
         /// </summary>
         private List<SocialReceiver> AddReceiver(List<SocialReceiver> listRecent, int personId, string personName)
         {
@@ -246,14 +245,18 @@ namespace TorveDor.Social.ViewModels
                 PostData.Receivers.Add(socialReceiver);
             }
             else
-                listRecent.Add(new SocialReceiver
+            {
+                socialReceiver = new SocialReceiver
                 {
                     Name = personName,
                     ResId = personId,
                     LastUsed = DateTime.Now,
                     Selected = true,
                     Type = SocialReceiverType.employee
-                });
+                };
+                listRecent.Add(socialReceiver);
+                PostData.Receivers.Add(socialReceiver);
+            }
 
             return listRecent;
         }
