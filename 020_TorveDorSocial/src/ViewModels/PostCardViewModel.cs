@@ -68,13 +68,16 @@ namespace TorveDor.Social.ViewModels
             {
                 await Utilities.HandleAuthenticationException(e);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
                 AnalyticsCore.SendEvent(AnalyticsScreenName, "CommentedWithFailure");
+                PostCommentEnabled = true;
+                await Utilities.HandleException(exception);
+                return;
             }
 
-            // These steps run after success and after a failed post alike, so the input is cleared
-            // and the button re-enabled even when the comment was not saved.
+            // These steps run after success and after an authentication failure alike, so the input
+            // is cleared and the button re-enabled even when the comment was not saved.
             AnalyticsCore.SendEvent(AnalyticsScreenName, "Comment Posted");
             MyComment = string.Empty;
             // One message updates the comment count in the feed; the other makes this card reload
@@ -222,11 +225,11 @@ namespace TorveDor.Social.ViewModels
             else if (e is SocialAttachedURL url)
             {
                 AnalyticsCore.SendEvent(AnalyticsScreenName, "EntityTapped");
-                if (!string.IsNullOrEmpty(url.FriendlyName))
+                if (!string.IsNullOrEmpty(url.FriendlyName) && Uri.TryCreate(url.FriendlyName, UriKind.Absolute, out var uri))
                 {
                     // For URL attachments FriendlyName holds the address that is opened;
                     // Launcher.OpenAsync is not awaited.
-                    Xamarin.Essentials.Launcher.OpenAsync(new Uri(url.FriendlyName));
+                    Xamarin.Essentials.Launcher.OpenAsync(uri);
                 }
             }
             else if (e is SocialAttachedPerson person)
