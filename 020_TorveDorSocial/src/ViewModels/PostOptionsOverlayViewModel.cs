@@ -140,16 +140,15 @@ namespace TorveDor.Social.ViewModels
                 // with no post id.
                 if (await Utilities.ShowDialog(string.Empty, Translator.Translate("42690", "Are you sure you want to delete this post ?"), Translator.Translate("1014", "Yes"), Translator.Translate("1015", "No")))
                 {
-                    // Stays empty when the call succeeds and returns nothing, and when an
-                    // authentication exception is passed to the shared handler. Other exceptions
-                    // supply their message instead.
+                    // Stays empty when the call succeeds and returns nothing. An exception,
+                    // authentication included, supplies its message instead.
                     string error = string.Empty;
 
                     try
                     {
                        error = await _repository.DeletePost(_postId);
                     }
-                    catch (CyveTix.Exceptions.CalvetroAuthenticationException authException) { await Utilities.HandleAuthenticationException(authException); }
+                    catch (CyveTix.Exceptions.CalvetroAuthenticationException authException) { error = authException.Message; await Utilities.HandleAuthenticationException(authException); }
                     catch (Exception exception) { error = exception.Message; }
 
                     // Raised after the attempt whether it succeeded or not. The subscriber tells
@@ -175,7 +174,7 @@ namespace TorveDor.Social.ViewModels
                     // A reply is addressed by both its post id and its own id.
                     error = await _repository.DeleteReply(_postId, _replyId);
                 }
-                catch (CyveTix.Exceptions.CalvetroAuthenticationException authException) { await Utilities.HandleAuthenticationException(authException); }
+                catch (CyveTix.Exceptions.CalvetroAuthenticationException authException) { error = authException.Message; await Utilities.HandleAuthenticationException(authException); }
                 catch (Exception exception) { error = exception.Message; }
 
                 // Lets the subscriber treat removing the main reply differently from removing a
@@ -283,7 +282,7 @@ namespace TorveDor.Social.ViewModels
         {
             // The hide animation completes before the subscriber is notified.
             await Hide();
-            ActionCompleted?.Invoke(this, new PostOptionResult { Action = PostAction.Dismissed });
+            ActionCompleted?.Invoke(this, new PostOptionResult { Action = PostAction.Cancelled });
         }
         #endregion
 
