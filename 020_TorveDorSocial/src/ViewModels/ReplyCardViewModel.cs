@@ -158,11 +158,11 @@ namespace TorveDor.Social.ViewModels
 
         private void Cell_HandleUrl(object sender, EntityStyle e)
         {
-            if (!string.IsNullOrEmpty(e.URL))
+            if (!string.IsNullOrEmpty(e.URL) && Uri.TryCreate(e.URL, UriKind.Absolute, out var uri))
             {
                 // Not awaited, so a failure to open the link is not reported here. A string that
-                // is not a valid absolute URI throws from the Uri constructor.
-                Launcher.OpenAsync(new Uri(e.URL));
+                // is not a valid absolute URI is ignored.
+                Launcher.OpenAsync(uri);
             }
         }
 
