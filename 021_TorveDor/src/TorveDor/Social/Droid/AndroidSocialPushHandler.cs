@@ -123,19 +123,23 @@ namespace TorveDor.Social.Droid
                         {
                             var src = attachedPhoto.src;
                             // The photo path is prefixed with "/docs/", and the notification is
-                            // posted only once the image bytes arrive; if the callback returns no
-                            // image, no notification is shown from this branch.
+                            // posted only once the loader callback fires; if the callback returns no
+                            // image, the notification is shown without the photo.
                             CoreImageLoader.LoadImageAsBytes("/docs/" + src, (image, isLarge) =>
                             {
                                 // Decoding the bitmap and posting the notification run on the main
                                 // thread, after the loader callback fires.
                                 Device.BeginInvokeOnMainThread(()=>
                                 {
-                                    if (image != null)
+                                    if (image != null && image.Length > 0)
                                     {
                                         var bitmap = BitmapFactory.DecodeByteArray(image, 0,
                                             image.Length);
                                         pushIcons = new AndroidPushIcons(pushIcons.SmallIcon, bitmap);
+                                        PushHelper.SendNotification(msg, summary, message, pushIcons, channel, channelDesc, activityType);
+                                    }
+                                    else
+                                    {
                                         PushHelper.SendNotification(msg, summary, message, pushIcons, channel, channelDesc, activityType);
                                     }
                                 });
