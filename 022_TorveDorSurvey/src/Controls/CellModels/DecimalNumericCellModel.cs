@@ -33,7 +33,7 @@ namespace TorveDor.Survey.Controls.CellModels
         {
             // The constructor's answer argument is never read; the stored question amount is
             // rounded to two places, so 12.345 shows as 12 and 35.
-            _answer = Math.Round(Convert.ToDouble(question.AnswerAmount), 2); 
+            _answer = question.AnswerAmount != null ? Math.Round(Convert.ToDouble(question.AnswerAmount), 2) : (double?)null; 
             
             var locale = IoC.Container.Resolve<ILocale>().GetLocale();
             // Only the shown separator follows the device locale; parsing and splitting below
