@@ -157,9 +157,7 @@ namespace TorveDor.Survey.Controls.Cells.CellModels
                             if (!string.IsNullOrWhiteSpace(_oldTextValue))
                             {
                                 textString = _oldTextValue;
-                                // Convert.ToDecimal parses with the current thread culture, while
-                                // _oldTextValue uses the locale separator.
-                                amount = Convert.ToDecimal(_oldTextValue);
+                                amount = Convert.ToDecimal(_oldTextValue, culture.NumberFormat);
                             }
                         }
                     }
@@ -173,9 +171,13 @@ namespace TorveDor.Survey.Controls.Cells.CellModels
                 else
                 {
                     // Unparsable input falls back to the last accepted text. If there is none,
-                    // amount stays 0 and Text becomes null.
+                    // Text becomes null and no amount is returned.
                     textString = _oldTextValue;
-                    decimal.TryParse(_oldTextValue, NumberStyles.Any, culture.NumberFormat, out amount);
+                    if (!decimal.TryParse(_oldTextValue, NumberStyles.Any, culture.NumberFormat, out amount))
+                    {
+                        Text = textString;
+                        return null;
+                    }
                 }
 
                 Text = textString;
