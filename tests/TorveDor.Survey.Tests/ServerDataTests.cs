@@ -118,4 +118,16 @@ public class ServerDataTests : IDisposable
         Assert.Equal(("carla@dune.example", "Carla Hoek"), (addresses.Single().Email, addresses.Single().Name));
         Assert.Empty(_host.Alerts);
     }
+
+    [Fact]
+    public async Task ACheckQuestionLeftOpenIsNotSavedAsAnswered()
+    {
+        var repository = Repository();
+        var badge = (await repository.GetSurveyQA("3")).Single(q => q.AnswerType == AnswerType.CheckBox);
+        badge.AnswerChoice = null;
+
+        await new CheckQuestionCellModel(badge, repository, _navigation, badge).SaveQuestion();
+
+        Assert.False(badge.IsAnswered);
+    }
 }

@@ -85,7 +85,7 @@ namespace TorveDor.Survey.Controls.Cells.CellModels
                     });
 				}
 			}
-            AnswerChoice = _AnswerChoice;
+            AnswerChoice = int.TryParse(answer.AnswerChoice, out v_ans) ? _AnswerChoice : string.Empty;
             CheckboxesVisible = true;
 
             Refresh();
