@@ -102,8 +102,8 @@ namespace TorveDor.Survey.Controls.Cells.CellModels
                     _answerAmount = 0f;
                     
                     var outValue = 0f;
-                    // Parsed with the current thread culture, not the culture from ILocale.
-                    float.TryParse(_amountText, out outValue);
+                    // Parsed with the culture from ILocale, matching the displayed text.
+                    float.TryParse(_amountText, NumberStyles.Float | NumberStyles.AllowThousands, IoC.Container.Resolve<ILocale>().GetLocale(), out outValue);
 
                     _answerAmount = outValue;
                 } 
@@ -269,9 +269,7 @@ namespace TorveDor.Survey.Controls.Cells.CellModels
                         if (testifInt != Math.Floor(testifInt))
                         {
                             richText = _oldTextValue;
-                            // Convert.ToDecimal throws if _oldTextValue is not numeric in the
-                            // thread culture.
-                            convertedValue = Convert.ToDecimal(_oldTextValue);
+                            convertedValue = Convert.ToDecimal(_oldTextValue, culture.NumberFormat);
                         }
                     }
                     else
@@ -282,10 +280,10 @@ namespace TorveDor.Survey.Controls.Cells.CellModels
                 else
                 {
                     richText = _oldTextValue;
-                    convertedValue = Convert.ToDecimal(_oldTextValue);
+                    convertedValue = Convert.ToDecimal(_oldTextValue, culture.NumberFormat);
                 }
 
-                AmountText = richText;
+                AmountText = richText ?? string.Empty;
                 _oldTextValue = richText;
 
                 // Empty input clears the text and yields null, meaning no amount.
