@@ -29,7 +29,7 @@ namespace TorveDor.Survey.Controls.Cells.CellModels
             // A missing choice becomes "0" so int.Parse below always gets a number; this matches
             // only an option whose value is 0.
             _AnswerChoice = answer.AnswerChoice;
-            if (_AnswerChoice == null)
+            if (string.IsNullOrEmpty(_AnswerChoice))
                 _AnswerChoice = "0";
 
             IsEnabled = true;
