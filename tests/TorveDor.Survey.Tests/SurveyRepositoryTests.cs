@@ -102,7 +102,7 @@ public class SurveyRepositoryTests
         var items = await Repository(502.2).SearchSurveys(1003, Filters(0, (int)SortingOptions.StartDate, true), null);
 
         var query = Uri.UnescapeDataString(_client.Sent.Single().Uri.ToString());
-        Assert.Contains("IsCompleted eq true", query);
+        Assert.DoesNotContain("IsCompleted", query);
         Assert.Contains("UseSurveyFreeField1", query);
         Assert.Equal(new[] { "Bright Marine", "Tulip Foods" }, items.Select(i => i.Name));
         Assert.Equal(new[] { "Contract" }, items[0].FreeFields);

@@ -157,6 +157,10 @@ namespace TorveDor.Survey.Repositories
             }
             if (isNext)
             {
+                if (string.IsNullOrEmpty(_skipToken))
+                {
+                    return new List<Item>();
+                }
                 eB.SkipToken = _skipToken;
             }
             List<ItemData> data = await _synergyDataSource.GetListAsync<ItemData>(eB.Build(), CancellationTokenSource.Token);
@@ -322,24 +326,20 @@ namespace TorveDor.Survey.Repositories
 
         public async Task<SurveyItem> GetSurvey(string surveyHeaderId)
         {
-            // Select narrows the header fields returned, but the mapping below reads only
-            // SurveyHeaderID, RequestDescription, SurveyDescription and RequestID.
-            var eB = new EndpointBuilder("/services/calvetro.entity.rest.svc/CSSSSurveyHeader")
+            // Select returns the fields that the mapping below reads: SurveyHeaderID,
+            // RequestDescription, SurveyDescription and RequestID.
+            var eB = new EndpointBuilder("/services/calvetro.entity.rest.svc/CSSSSurveyRequests")
             {
                 Select = new List<string>()
                 {
-                    "ID",
-                    "CSSSSurvey",
-                    "CSSSRequest",
-                    "CSSSConductedBy",
-                    "CSSSStartDate",
-                    "CSSSCompleteDate",
-                    "CSSSAdditionalremark",
-                    "CSSSTotalScore"
+                    "SurveyHeaderID",
+                    "SurveyDescription",
+                    "RequestDescription",
+                    "RequestID"
                 },
                 Filters = new List<IFilter>()
                 {
-                   new IntegerFilter(column: "ID", value:int.Parse(surveyHeaderId))
+                   new IntegerFilter(column: "SurveyHeaderID", value:int.Parse(surveyHeaderId))
                 }
             };
             SurveyData eBsurvey = await _synergyDataSource.GetEntityAsync<SurveyData>(eB.Build(), CancellationTokenSource.Token);
@@ -783,9 +783,9 @@ namespace TorveDor.Survey.Repositories
         }
 
         /// <summary>
-        /// Lists the survey requests assigned to resourceID. Option 0 of "IncludeCompleted" sets
-        /// IsCompleted to true. Any other option, or a missing filter, queries only requests that
-        /// are not completed.
+        /// Lists the survey requests assigned to resourceID. Option 0 of "IncludeCompleted" lists
+        /// completed requests as well as open ones. Any other option, or a missing filter, queries
+        /// only requests that are not completed.
         /// </summary>
         public async Task<List<SurveyListItem>> SearchSurveys(int resourceID, FilterData filterData, List<int> freeFields)
         {
@@ -821,10 +821,13 @@ namespace TorveDor.Survey.Repositories
                       },
                 Filters = new List<IFilter>()
                       {
-                        new BoolFilter("IsCompleted", isCompleted),
-                        new IntegerFilter("and", $"PersonID", resourceID),
+                        new IntegerFilter(column: "PersonID", value: resourceID),
                       }
             };
+            if (!isCompleted)
+            {
+                eB.Filters.Add(new BoolFilter("and", "IsCompleted", false));
+            }
             //Supported since 502
             if ((_applicationInfo.ServerInfo.ServerVersion >= 502.2) || (_applicationInfo.ServerInfo.ServerVersion >= 501.1 && _applicationInfo.ServerInfo.ServerVersion < 502.0))
             {
