@@ -163,9 +163,9 @@ namespace TorveDor.Survey.ViewModels
                         var list = await _surveyRepository.GetItems(Assortment, isNext);
                         if (list != null)
                         {
-                            // A page of 20 items or fewer counts as the last one, so a full page
-                            // of exactly 20 also ends paging.
-                            IsEndOfList = list.Count <= 20;
+                            // A page of fewer than 20 items counts as the last one, so a full page
+                            // of exactly 20 keeps paging open.
+                            IsEndOfList = list.Count < 20;
                             // Appending assumes the cache was built as a List; cached data
                             // supplied through SetCachedData as another enumerable type makes the
                             // cast yield null and throw here.
