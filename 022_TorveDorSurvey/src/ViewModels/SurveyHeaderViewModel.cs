@@ -605,8 +605,9 @@ namespace TorveDor.Survey.ViewModels
             catch (Exception ex)
             {
                 await Utilities.HandleException(ex);
+                IsLoading = false;
             }
-            IsSurveyButtonVisible = true;
+            IsSurveyButtonVisible = _surveyRequest != null && _fullQuestionList != null;
             // Fallback for a survey that could not be loaded locally. It applies only when the
             // list item has a completed date, and it shows the screen read-only as completed with
             // zero counts.
