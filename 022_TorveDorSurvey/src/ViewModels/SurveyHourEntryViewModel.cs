@@ -186,10 +186,9 @@ namespace TorveDor.Survey.ViewModels
 
             AddButton.IsDoingAction = true;
 
-            // A missing setting counts as off. A value that is not an integer makes int.Parse
-            // throw, and that exception is not caught in this method.
-            var useProject = _appInfo.SynergySettings["ShowProjectHours"].Value != null ? int.Parse(_appInfo.SynergySettings["ShowProjectHours"].Value.ToString()) == 1 : false;
-            var useNonProject = _appInfo.SynergySettings["ShowNonProjectHours"].Value != null ? int.Parse(_appInfo.SynergySettings["ShowNonProjectHours"].Value.ToString()) == 1 : false;
+            // A missing setting, or one that is not an integer, counts as off.
+            var useProject = _appInfo.SynergySettings["ShowProjectHours"].Value != null ? int.TryParse(_appInfo.SynergySettings["ShowProjectHours"].Value.ToString(), out int showProjectHoursValue) && showProjectHoursValue == 1 : false;
+            var useNonProject = _appInfo.SynergySettings["ShowNonProjectHours"].Value != null ? int.TryParse(_appInfo.SynergySettings["ShowNonProjectHours"].Value.ToString(), out int showNonProjectHoursValue) && showNonProjectHoursValue == 1 : false;
 
             // Builds the prefilled description from the account name and the formatted request
             // number, translated where possible.
@@ -347,9 +346,11 @@ namespace TorveDor.Survey.ViewModels
                     if (existing != null)
                     {
                         await _navigationService.NavigateTo<IHourEntryMiniCardViewModel>(new HourEntryMiniCardParameter { RequestId = existing.RequestID, BackTo = Parameter.BackTo });
-                        // Returning here skips the CheckNoDataFound call and the
-                        // IsLoading/IsRefreshing reset at the end of the method, so the list stays
-                        // empty and loading stays set while the card is shown.
+                        // Returning here skips the CheckNoDataFound call at the end of the method;
+                        // the list is reloaded the next time this view appears.
+                        _needsRefresh = true;
+                        IsLoading = false;
+                        IsRefreshing = false;
                         return;
                     }
                 }
