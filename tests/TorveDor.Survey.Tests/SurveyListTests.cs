@@ -74,4 +74,17 @@ public class SurveyListTests : IDisposable
         Assert.Equal("Gold", survey.SurveyFreeField1);
         Assert.False(new SurveySettingsDataSource(_settings).UseGrouped);
     }
+
+    [Fact]
+    public async Task TheDayModeShowsTodaysSurveys()
+    {
+        _client.Reply = _ => "{\"d\":{\"results\":[" + Row("Harbour", DateTime.Today) + "]}}";
+
+        var list = List();
+        await FormsHost.Until(() => list.SurveyList.Count == 7);
+        list.DayModeCommand.Execute(null);
+        await FormsHost.Until(() => list.SurveyList.Count == 1);
+
+        Assert.Equal("Harbour", Assert.IsType<SurveyListCellModel>(list.SurveyList.Single().Single()).Name);
+    }
 }

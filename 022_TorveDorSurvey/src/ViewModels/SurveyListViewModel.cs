@@ -726,7 +726,7 @@ namespace TorveDor.Survey.ViewModels
 				startOfWeek = DateHelper.StartOfWeek(DateTime.Now);
 			}
 
-			_currentStartofWeek = startOfWeek.Value;
+			_currentStartofWeek = startOfWeek.Value.Date;
 			// The period end is the start plus 6 days in week mode, or the start itself in day
 			// mode, then pushed to 23:59:59 so every item dated on the last day falls inside.
 			// Example: start 6-1-2025 in week mode gives an end of 12-1-2025 23:59:59.
@@ -754,11 +754,18 @@ namespace TorveDor.Survey.ViewModels
 			}
 			else
 			{
-				var freeFieldNumbers = _settingsDataSource.FreeFieldNumbers;
-				if (freeFieldNumbers == null)
+				try
 				{
-					freeFieldNumbers = await _surveyRepository.GetFreeFieldNumbers();
-					_settingsDataSource.FreeFieldNumbers = freeFieldNumbers;
+					var freeFieldNumbers = _settingsDataSource.FreeFieldNumbers;
+					if (freeFieldNumbers == null)
+					{
+						freeFieldNumbers = await _surveyRepository.GetFreeFieldNumbers();
+						_settingsDataSource.FreeFieldNumbers = freeFieldNumbers;
+					}
+				}
+				catch (Exception ex)
+				{
+					await Utilities.HandleException(ex);
 				}
 			}
 
