@@ -97,11 +97,11 @@ public class ESSDocumentRepositoryTests
     }
 
     [Fact]
-    public async Task NextPageWithoutATokenLoadsTheFirstPage()
+    public async Task NextPageWithoutATokenLoadsNothing()
     {
-        await _repository.GetNextPersonalFiles();
+        Assert.Empty(await _repository.GetNextPersonalFiles());
 
-        Assert.DoesNotContain("$skiptoken", Assert.Single(_dataSource.Endpoints));
+        Assert.Empty(_dataSource.Endpoints);
     }
 
     [Fact]

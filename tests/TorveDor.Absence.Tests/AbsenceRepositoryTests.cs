@@ -92,17 +92,17 @@ public class AbsenceRepositoryTests
     }
 
     [Fact]
-    public async Task SickLeaveListAsksTheSickTypeAndWithoutATokenTheNextPageIsTheFirstAgain()
+    public async Task SickLeaveListAsksTheSickTypeAndWithoutATokenNoNextPageIsAsked()
     {
         _client.Reply = _ => "{\"d\":{\"results\":[]}}";
         var repository = new SickLeaveRepository(_dataSource, FakeApplicationInfo.Create("12", "13"));
 
         Assert.Empty(await repository.GetSickLeaveList());
-        await repository.GetNextSickLeaveList();
+        Assert.Empty(await repository.GetNextSickLeaveList());
 
         Assert.Contains("RequestType eq 13", Query(0));
         Assert.DoesNotContain("DurationInDay", Query(0));
-        Assert.Equal(Query(0), Query(1));
+        Assert.Single(_client.Sent);
     }
 
     [Fact]

@@ -71,11 +71,11 @@ public class EmployeeRepositoryTests
 
         var first = await _repository.GetRecentEmployees();
         var second = await _repository.GetNextRecentEmployees();
-        await _repository.GetNextRecentEmployees();
+        Assert.Empty(await _repository.GetNextRecentEmployees());
 
         Assert.Contains("/RecentPeopleList?$top=20", SentQuery(0));
         Assert.Contains("$skiptoken=1L", SentQuery(1));
-        Assert.DoesNotContain("$skiptoken", SentQuery(2));
+        Assert.Equal(2, _client.Sent.Count);
         Assert.Equal("Al", first.Single().Name);
         Assert.Equal((2, "Bo", "Driver"), (second.Single().Id, second.Single().Name, second.Single().JobTitle));
     }

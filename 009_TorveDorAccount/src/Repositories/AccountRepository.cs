@@ -911,6 +911,10 @@ namespace TorveDor.Account.Repositories
 
             if (isNext)
             {
+                if (string.IsNullOrEmpty(this._skipToken))
+                {
+                    return new List<AccountListItem>();
+                }
                 endPoint.SkipToken = this._skipToken;
             }
 
@@ -933,6 +937,10 @@ namespace TorveDor.Account.Repositories
 
             if (isNext)
             {
+                if (string.IsNullOrEmpty(this._skipToken))
+                {
+                    return new List<AccountListItem>();
+                }
                 endPoint.SkipToken = this._skipToken;
             }
 
@@ -1104,6 +1112,10 @@ namespace TorveDor.Account.Repositories
 
             if (isNext)
             {
+                if (string.IsNullOrEmpty(this._skipToken))
+                {
+                    return new List<AccountListItem>();
+                }
                 endPoint.SkipToken = this._skipToken;
             }
 

@@ -124,8 +124,12 @@ namespace TorveDor.Employee.Repositories
             };
             if (isNext)
             {
-                // A next page uses the token saved by the previous list call. Without it the first
-                // page would come back again.
+                // A next page uses the token saved by the previous list call. Without it there is
+                // no next page.
+                if (string.IsNullOrEmpty(_skipToken))
+                {
+                    return new List<EmployeeListItem>();
+                }
                 endpointBuilder.SkipToken = _skipToken;
             }
 
@@ -235,6 +239,10 @@ namespace TorveDor.Employee.Repositories
 
             if (isNext)
             {
+                if (string.IsNullOrEmpty(_skipToken))
+                {
+                    return new List<EmployeeListItem>();
+                }
                 endpointBuilder.SkipToken = _skipToken;
             }
             var data = await _dataSource.GetListAsync<EmployeeData>(endpointBuilder.Build(), CancellationTokenSource.Token);

@@ -54,6 +54,11 @@ namespace TorveDor.Expense.Repositories
 
         public async Task<List<RequestListItem>> GetNextExpenses()
         {
+            if (string.IsNullOrEmpty(SkipToken))
+            {
+                return new List<RequestListItem>();
+            }
+
             var items = 
                 await _dataSource.GetListAsync<RequestListItemData>(CreateExpensesEndpoint(isNext: true), CancellationTokenSource.Token);
             

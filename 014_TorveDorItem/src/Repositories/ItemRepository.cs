@@ -68,6 +68,10 @@ namespace TorveDor.Item.Repositories
             // page.
             if (isNext)
             {
+                if (string.IsNullOrEmpty(_skipToken))
+                {
+                    return new List<InventoryItem>();
+                }
                 eb.SkipToken = _skipToken;
             }
 
@@ -233,6 +237,10 @@ namespace TorveDor.Item.Repositories
 
             if (isNext)
             {
+                if (string.IsNullOrEmpty(_skipToken))
+                {
+                    return new List<InventoryItem>();
+                }
                 eb.SkipToken = _skipToken;
             }
 

@@ -34,6 +34,8 @@ namespace TorveDor.Opportunity.Repositories
 
         public async Task<List<DocumentListItem>> GetNextOpportunityDocumentsAsync(int opportunityId)
         {
+            if (string.IsNullOrEmpty(_skipToken))
+                return new List<DocumentListItem>();
             return await GetOpportunityDocuments(opportunityId, true, false);
         }
 
@@ -44,6 +46,8 @@ namespace TorveDor.Opportunity.Repositories
 
         public async Task<List<DocumentListItem>> SearchNextOpportunityDocumentsAsync(string query, int opportunityId)
         {
+            if (string.IsNullOrEmpty(_skipToken))
+                return new List<DocumentListItem>();
             return await SearchOpportunityDocumentsAsync(query, opportunityId, true);
         }
 

@@ -46,6 +46,8 @@ namespace TorveDor.Opportunity.Repositories
 
         public async Task<List<RequestListItem>> GetNextOpportunityRequestsAsync(int opportunityId)
         {
+            if (string.IsNullOrEmpty(_skipToken))
+                return new List<RequestListItem>();
             return await GetOpportunityRequests(opportunityId, true, false);
         }
 
@@ -56,6 +58,8 @@ namespace TorveDor.Opportunity.Repositories
 
         public async Task<List<RequestListItem>> SearchNextOpportunityRequestsAsync(string query, int opportunityId)
         {
+            if (string.IsNullOrEmpty(_skipToken))
+                return new List<RequestListItem>();
             return await SearchOpportunityRequests(query, opportunityId, true);
         }
 

@@ -102,6 +102,11 @@ namespace TorveDor.Project.Repositories
         /// </summary>
         public async Task<List<ProjectListItem>> GetChildProjects(string projectNumber, bool isNext)
         {
+            if (isNext && string.IsNullOrEmpty(_skipToken))
+            {
+                return new List<ProjectListItem>();
+            }
+
             var endpoint = new EndpointBuilder("/services/calvetro.entity.rest.svc/ProjectChildren")
             {
                 Top = 20,
@@ -171,6 +176,10 @@ namespace TorveDor.Project.Repositories
 
             if (isNext)
             {
+                if (string.IsNullOrEmpty(_skipToken))
+                {
+                    return new List<ProjectListItem>();
+                }
                 endpoint.SkipToken = _skipToken;
             }
 
@@ -234,6 +243,11 @@ namespace TorveDor.Project.Repositories
                                                                         List<IFilter> filters,
                                                                         bool isNext)
         {
+            if (isNext && string.IsNullOrEmpty(_skipToken))
+            {
+                return new List<ProjectListItem>();
+            }
+
             var endpoint = new EndpointBuilder("/services/calvetro.entity.rest.svc/ProjectMember")
             {
                 Top = 20,

@@ -32,6 +32,8 @@ namespace TorveDor.Request.Repositories
 
         public async Task<List<EmployeeListItem>> GetNextRecentEmployees()
         {
+            if (string.IsNullOrEmpty(_skipToken))
+                return new List<EmployeeListItem>();
             return await GetEmployees(true);
         }
         
@@ -43,6 +45,8 @@ namespace TorveDor.Request.Repositories
 
         public async Task<List<EmployeeListItem>> SearchNextEmployees(string query)
         {
+            if (string.IsNullOrEmpty(_skipToken))
+                return new List<EmployeeListItem>();
             return await SearchEmployees(query, true);
         }
 

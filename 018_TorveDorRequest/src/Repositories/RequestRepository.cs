@@ -281,6 +281,8 @@ namespace TorveDor.Request.Repositories
         /// </summary>
         private async Task<List<RequestListItem>> GetRequestList(SortingOption sortingOption, string query, int? requestType, Involvement? involvement, string filterEntity, string filterValue, bool isNext)
         {
+            if (isNext && string.IsNullOrEmpty(_skipToken))
+                return new List<RequestListItem>();
             var builder = new EndpointBuilder(EntityService + "RequestSearchList")
             {
                 Top = PageSize,

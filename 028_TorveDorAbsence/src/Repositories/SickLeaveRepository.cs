@@ -44,8 +44,8 @@ namespace TorveDor.Absence.Repositories
 
         public async Task<List<AbsenceItem>> GetNextSickLeaveList()
         {
-            // With no token stored this reloads the first page instead of asking for a next page.
-            return (string.IsNullOrEmpty(_skipToken)) ? await GetSickLeaveList(false) : await GetSickLeaveList(true);
+            // With no token stored there is no next page, so this returns an empty list.
+            return (string.IsNullOrEmpty(_skipToken)) ? new List<AbsenceItem>() : await GetSickLeaveList(true);
         }
 
         async Task<List<AbsenceItem>> GetSickLeaveList(bool getNext)

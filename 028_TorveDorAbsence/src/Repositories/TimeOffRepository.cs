@@ -46,13 +46,12 @@ namespace TorveDor.Absence.Repositories
 		}
 
 		/// <summary>
-		/// Without a stored token there is no next page to ask for, so this falls back to the first
-		/// page.
+		/// Without a stored token there is no next page to ask for, so this returns an empty list.
 		/// </summary>
 		public async Task<List<AbsenceItem>> GetNextTimeOffList()
 		{
 			if (string.IsNullOrEmpty(_skipToken))
-				return await GetTimeOffList(false);
+				return new List<AbsenceItem>();
 			else
 				return await GetTimeOffList(true);
 		}

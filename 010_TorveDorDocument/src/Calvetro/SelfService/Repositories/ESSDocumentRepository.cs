@@ -40,13 +40,13 @@ namespace Calvetro.SelfService.Repositories
         }
 
         /// <summary>
-        /// With no token stored, this returns the first page.
+        /// With no token stored, this returns an empty list.
         /// </summary>
         public async Task<List<DocumentListItem>> GetNextSalarySlips()
         {
             if (string.IsNullOrEmpty(_skipToken))
             {
-                return await GetSalarySlips(false);
+                return new List<DocumentListItem>();
             }
             return await GetSalarySlips(true);
         }
@@ -59,7 +59,7 @@ namespace Calvetro.SelfService.Repositories
         {
             if (string.IsNullOrEmpty(_skipToken))
             {
-                return await GetPersonalFiles(false);
+                return new List<DocumentListItem>();
             }
             return await GetPersonalFiles(true);
         }
@@ -73,6 +73,10 @@ namespace Calvetro.SelfService.Repositories
         /// </summary>
         public Task<List<DocumentListItem>> SearchNextPersonalFiles(string searchQuery)
         {
+            if (string.IsNullOrEmpty(_skipToken))
+            {
+                return Task.FromResult(new List<DocumentListItem>());
+            }
             return SearchPersonalFiles(searchQuery, true);
         }
 

@@ -132,9 +132,10 @@ namespace Calvetro.SelfService.ViewModels
         /// </summary>
         private async void HandleNextPageCommand()
         {
-            if (IsEndOfList)
+            if (IsEndOfList || IsRetrievingNextPage)
                 return;
 
+            IsRetrievingNextPage = true;
             await GetDataAsync(true, false);
         }
 
@@ -247,7 +248,7 @@ namespace Calvetro.SelfService.ViewModels
                     SalaryList.AddRange(newData, NotifyCollectionChangedAction.Add);
                 }
 
-                CheckNoDataFound(data.Count);
+                CheckNoDataFound(SalaryList.Count);
             }
             catch (CalvetroAuthenticationException ex)
             {
