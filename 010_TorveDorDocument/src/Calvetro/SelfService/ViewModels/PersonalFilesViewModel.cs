@@ -321,6 +321,7 @@ namespace Calvetro.SelfService.ViewModels
 
             IsLoading = false;
             IsRefreshing = false;
+            IsRetrievingNextPage = false;
         }
 
         #region OnCellTapped
