@@ -120,6 +120,9 @@ namespace TorveDor.Opportunity.Repositories
             // earlier token is stored.
             if (isNext)
             {
+                // Without a cursor the last page was reached; asking again returns the first page.
+                if (string.IsNullOrEmpty(_skipToken))
+                    return new List<OpportunityListItem>();
                 eb.SkipToken = _skipToken;
             }
 
@@ -214,7 +217,7 @@ namespace TorveDor.Opportunity.Repositories
 
             var reasons = new List<ReasonLostListItem>();
 
-            foreach (var reasonData in reasonsData)
+            foreach (var reasonData in reasonsData ?? new List<ReasonListItemData>())
             {
                 var reason = new ReasonLostListItem
                 {
@@ -247,7 +250,7 @@ namespace TorveDor.Opportunity.Repositories
 
             if (opportunity.Remarks != null)
             {
-                body += "'Remarks':'" + opportunity.Remarks.Replace("'", "\\'") + "',";
+                body += "'Remarks':'" + opportunity.Remarks.Replace("\\", "\\\\").Replace("'", "\\'") + "',";
             }
             else
             {
@@ -256,7 +259,7 @@ namespace TorveDor.Opportunity.Repositories
 
             if (opportunity.Description != null)
             {
-                body += "'Description': '" + opportunity.Description.Replace("'", "\\'") + "',";
+                body += "'Description': '" + opportunity.Description.Replace("\\", "\\\\").Replace("'", "\\'") + "',";
             }
             else
             {
@@ -283,7 +286,7 @@ namespace TorveDor.Opportunity.Repositories
 
             if (!string.IsNullOrEmpty(opportunity.LostReasonDescription))
             {
-                body += "'LostReasonDescription': '" + opportunity.LostReasonDescription.Replace("'", "\\'") + "',";
+                body += "'LostReasonDescription': '" + opportunity.LostReasonDescription.Replace("\\", "\\\\").Replace("'", "\\'") + "',";
             }
 
             if (!string.IsNullOrEmpty(opportunity.LostTo))
@@ -293,7 +296,7 @@ namespace TorveDor.Opportunity.Repositories
 
             if (!string.IsNullOrEmpty(opportunity.LostToName))
             {
-                body += "'LostToName': '" + opportunity.LostToName.Replace("'", "\\'") + "',";
+                body += "'LostToName': '" + opportunity.LostToName.Replace("\\", "\\\\").Replace("'", "\\'") + "',";
             }
 
             // Currency comes last because it carries no trailing comma before the closing brace.

@@ -147,9 +147,14 @@ namespace Calvetro.Synergy.Repositories
                 eb.Filters.Add(new BoolFilter("and", "IncludeEmptyDates", true));
             }
 
-            // The first page never sends a cursor, which starts paging over.
+            // The first page never sends a cursor, which starts paging over. A next page without
+            // a cursor would return the first page again, so nothing is fetched.
             if (isNext)
+            {
+                if (string.IsNullOrEmpty(_skipToken))
+                    return new List<OpportunityListItem>();
                 eb.SkipToken = _skipToken;
+            }
 
             var data = await _dataSource.GetListAsync<OpportunityListItemData>(eb.Build(), CancellationTokenSource.Token);
             // Stored after every call, including first pages, so the next call continues from this
@@ -236,7 +241,7 @@ namespace Calvetro.Synergy.Repositories
             var data = await _dataSource.GetListAsync<ReasonListItemData>(eb.Build(), CancellationTokenSource.Token);
             var list = new List<ReasonLostListItem>();
 
-            foreach (var item in data)
+            foreach (var item in data ?? new List<ReasonListItemData>())
             {
                 var model = new ReasonLostListItem
                 {
@@ -269,7 +274,7 @@ namespace Calvetro.Synergy.Repositories
             string body = "{";
             if (opportunity.Remarks != null)
             {
-                body += "'Remarks':'" + opportunity.Remarks.Replace("'", "\\'") + "',";
+                body += "'Remarks':'" + opportunity.Remarks.Replace("\\", "\\\\").Replace("'", "\\'") + "',";
             }
             else
             {
@@ -280,7 +285,7 @@ namespace Calvetro.Synergy.Repositories
 
             if (opportunity.Description != null)
             {
-                body += "'Description': '" + opportunity.Description.Replace("'", "\\'") + "',";
+                body += "'Description': '" + opportunity.Description.Replace("\\", "\\\\").Replace("'", "\\'") + "',";
             }
             else
             {
@@ -306,7 +311,7 @@ namespace Calvetro.Synergy.Repositories
             }
             if (!string.IsNullOrEmpty(opportunity.LostReasonDescription))
             {
-                body += "'LostReasonDescription': '" + opportunity.LostReasonDescription.Replace("'", "\\'") + "',";
+                body += "'LostReasonDescription': '" + opportunity.LostReasonDescription.Replace("\\", "\\\\").Replace("'", "\\'") + "',";
             }
 
             if (!string.IsNullOrEmpty(opportunity.LostTo))
@@ -316,7 +321,7 @@ namespace Calvetro.Synergy.Repositories
 
             if (!string.IsNullOrEmpty(opportunity.LostToName))
             {
-                body += "'LostToName': '" + opportunity.LostToName.Replace("'", "\\'") + "',";
+                body += "'LostToName': '" + opportunity.LostToName.Replace("\\", "\\\\").Replace("'", "\\'") + "',";
             }
 
             // Currency is written last without a trailing comma, keeping the body free of a
