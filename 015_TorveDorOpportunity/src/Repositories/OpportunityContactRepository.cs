@@ -71,7 +71,11 @@ namespace TorveDor.Opportunity.Repositories
             // order.
             builder.Top = 20;
             if (isNext)
+            {
+                if (string.IsNullOrEmpty(_skipToken))
+                    return new List<ContactListItem>();
                 builder.SkipToken = _skipToken;
+            }
             
             var data = await _synergyDataSource.GetListAsync<OpportunityContactListItemData>(builder.Build(), CancellationTokenSource.Token);
             // The token is read from the data source right after the call and is overwritten on

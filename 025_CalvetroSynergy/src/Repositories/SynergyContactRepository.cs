@@ -72,7 +72,11 @@ namespace Calvetro.Synergy.Repositories
             // Pages of 20 contacts, the same page size as the opportunity lists.
             eb.Top = 20;
             if (isNext)
+            {
+                if (string.IsNullOrEmpty(_skipToken))
+                    return new List<ContactListItem>();
                 eb.SkipToken = _skipToken;
+            }
 
             var data = await _synergyDataSource.GetListAsync<OpportunityContactListItemData>(eb.Build(), CancellationTokenSource.Token);
             // Overwritten on every call, so a new first page resets the paging position.
