@@ -228,13 +228,11 @@ namespace TorveDor.Opportunity.ViewModels
             }
             catch (CyveTix.Exceptions.CalvetroAuthenticationException ex)
             {
+                failure = true;
                 await Utilities.HandleAuthenticationException(ex);
             }
             catch (Exception ex)
             {
-                // Only non-authentication failures keep the user on the screen. After an
-                // authentication exception, failure stays false, so the refresh message is still
-                // sent and the screen navigates back.
                 failure = true;
                 await Utilities.ShowErrorMessage(ex.Message);
                 // The loading indicator is cleared only on the error path. On success the view is

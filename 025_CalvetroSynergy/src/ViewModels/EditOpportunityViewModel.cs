@@ -312,6 +312,7 @@ namespace Calvetro.Synergy.ViewModels
             }
             catch (CalvetroAuthenticationException e)
             {
+                failure = true;
                 await Utilities.HandleAuthenticationException(e);
             }
             catch (Exception exception)
