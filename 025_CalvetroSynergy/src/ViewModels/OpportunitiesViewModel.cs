@@ -341,7 +341,8 @@ namespace Calvetro.Synergy.ViewModels
 					foreach (OpportunityListItem opportunityListItem in results)
 					{
 						var groupingDate = (opportunityListItem.EndDate != null ? (DateTime)opportunityListItem.EndDate : DateTime.MinValue);
-						groupingDate = (opportunityListItem.FollowUpDate != null ? (DateTime)opportunityListItem.FollowUpDate : DateTime.MinValue);
+						if (_filterData.Sorting.SelectedColumn == SortingOption.FollowUpDate)
+							groupingDate = (opportunityListItem.FollowUpDate != null ? (DateTime)opportunityListItem.FollowUpDate : DateTime.MinValue);
 						// Items without a date fall into a single "No Date" group. Dated items are
 						// grouped by month name and four-digit year.
 						string currentGroupName = (groupingDate == DateTime.MinValue ? Translator.TranslateToDo("No Date") : groupingDate.ToString("MMMM yyyy"));
@@ -376,6 +377,7 @@ namespace Calvetro.Synergy.ViewModels
 			CheckNoDataFound(List.Count(), "");
 			IsLoading = false;
 			IsRefreshing = false;
+			IsRetrievingNextPage = false;
 		}
 	}
 }
