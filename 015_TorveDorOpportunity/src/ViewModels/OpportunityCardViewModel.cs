@@ -125,8 +125,8 @@ namespace TorveDor.Opportunity.ViewModels
 		
         /// <summary>
         /// Builds the parameters passed to the monitor screen for a tapped tile. It needs
-        /// _currentOpportunity to be loaded. The requests tile also requires AccountID to hold a
-        /// GUID string, since new Guid throws on null or malformed input.
+        /// _currentOpportunity to be loaded. The requests tile gets Guid.Empty for a blank
+        /// AccountID; new Guid throws on malformed input.
         /// </summary>
         protected override Dictionary<string, object> GetParametersForMonitor(MonitorItem item)
         {
@@ -143,7 +143,7 @@ namespace TorveDor.Opportunity.ViewModels
                 if (item.Identifier.Equals("OpportunityRequests"))
                 {
                     parameters.Add(MonitorParameters.AccountName, this._currentOpportunity.AccountName);
-                    parameters.Add(MonitorParameters.AccountId, new Guid(this._currentOpportunity.AccountID));
+                    parameters.Add(MonitorParameters.AccountId, string.IsNullOrWhiteSpace(this._currentOpportunity.AccountID) ? Guid.Empty : new Guid(this._currentOpportunity.AccountID));
                 }
             }
 
@@ -1332,8 +1332,8 @@ namespace TorveDor.Opportunity.ViewModels
 
             this.IsLoading = true;
 
-            // Prefills the new request with this opportunity and its account. new Guid throws on a
-            // null or malformed AccountID, so this needs an opportunity that has an account.
+            // Prefills the new request with this opportunity and its account, if any. new Guid
+            // throws on a malformed AccountID.
             var prefillData = new List<object>
             {
                 new RequestProperty<int?>
@@ -1347,7 +1347,7 @@ namespace TorveDor.Opportunity.ViewModels
                 new RequestProperty<Guid?>
                 {
                     Name = "AccountID",
-                    Value = new Guid(this._currentOpportunity.AccountID),
+                    Value = string.IsNullOrWhiteSpace(this._currentOpportunity.AccountID) ? (Guid?)null : new Guid(this._currentOpportunity.AccountID),
                     DataType = DataType.Guid,
                     BrowserDisplayValue = this._currentOpportunity.AccountName,
                 }

@@ -213,9 +213,9 @@ namespace Calvetro.Synergy.ViewModels
                 if (item.Identifier.Equals("OpportunityRequests"))
                 {
                     data.Add(MonitorParameters.AccountName, _currentOpportunity.AccountName);
-                    // The requests tile requires AccountID to hold a GUID string. The Guid
-                    // constructor throws on an empty or malformed value.
-                    data.Add(MonitorParameters.AccountId, new System.Guid(_currentOpportunity.AccountID));
+                    // A blank AccountID is passed as Guid.Empty. The Guid constructor throws on a
+                    // malformed value.
+                    data.Add(MonitorParameters.AccountId, string.IsNullOrWhiteSpace(_currentOpportunity.AccountID) ? System.Guid.Empty : new System.Guid(_currentOpportunity.AccountID));
                 }
             }
 
@@ -1146,8 +1146,8 @@ namespace Calvetro.Synergy.ViewModels
                 return;
             }
             IsLoading = true;
-            // Prefills the new request with this opportunity and its account. The Guid constructor
-            // throws if AccountID is empty or malformed.
+            // Prefills the new request with this opportunity and its account, if any. The Guid
+            // constructor throws if AccountID is malformed.
             var prefillData = new List<object>
             {
                 new RequestProperty<int?>
@@ -1160,7 +1160,7 @@ namespace Calvetro.Synergy.ViewModels
                 new RequestProperty<System.Guid?>
                 {
                     Name = "AccountID",
-                    Value = new System.Guid(_currentOpportunity.AccountID),
+                    Value = string.IsNullOrWhiteSpace(_currentOpportunity.AccountID) ? (System.Guid?)null : new System.Guid(_currentOpportunity.AccountID),
                     DataType = Core.Synergy.DataModels.DataType.Guid,
                     BrowserDisplayValue = _currentOpportunity.AccountName,
                 }
