@@ -204,7 +204,7 @@ namespace Calvetro.Synergy.ViewModels
 		public ICommand NextPageCommand { get; }
 		private void HandleNextPageCommand()
 		{
-			if (!IsEndOfList)
+			if (!IsEndOfList && !IsRetrievingNextPage && !IsRefreshing && !IsLoading)
 			{
 				GetData(isNext: true);
 			}
@@ -353,6 +353,7 @@ namespace Calvetro.Synergy.ViewModels
 			CheckNoDataFound(DocumentList.Count, "", _searchParameter != null);
 			IsLoading = false;
 			IsRefreshing = false;
+			IsRetrievingNextPage = false;
 			SearchOverlay?.SetBusy(false);
 		}
 		#endregion
