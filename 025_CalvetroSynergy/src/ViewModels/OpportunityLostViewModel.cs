@@ -189,8 +189,8 @@ namespace Calvetro.Synergy.ViewModels
         #endregion
         #region Methods
         /// <summary>
-        /// Both loads share one try block. If reasons fail, competitors are not requested and both
-        /// lists can stay null. Parameter must be set before this runs.
+        /// Both loads share one try block. If reasons fail, competitors are not requested and a
+        /// list that did not load is left empty. Parameter must be set before this runs.
         /// </summary>
         public async Task LoadOpportunity()
         {
@@ -201,6 +201,8 @@ namespace Calvetro.Synergy.ViewModels
             }
             catch (Exception e)
             {
+                _reasons = _reasons ?? new List<ReasonLostListItem>();
+                _competitors = _competitors ?? new List<CompetitorListItem>();
                 await Utilities.HandleException(e);
             }
         }
