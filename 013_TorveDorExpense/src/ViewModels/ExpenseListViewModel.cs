@@ -331,7 +331,7 @@ namespace TorveDor.Expense.ViewModels {
         /// <summary>Handles the next page command.</summary>
         public async void HandleNextPageCommand() {
             // Further pages are requested only until a short page marks the end of the list.
-            if (!IsEndOfList) {
+            if (!IsEndOfList && !IsRetrievingNextPage) {
                 await GetDataAsync(true);
             }
         }
@@ -408,7 +408,7 @@ namespace TorveDor.Expense.ViewModels {
                 List<RequestListItem> headerItems;
                 if (isNext) {
                     AnalyticsCore.SendEvent(AnalyticsScreenName, "GetNextPage");
-                    IsRetrievingNextPage = false;
+                    IsRetrievingNextPage = true;
                     headerItems = await _repository.GetNextExpenses();
                 } else {
                     // Cleared before the fetch, so the list stays empty while the request is in

@@ -186,7 +186,7 @@ namespace TorveDor.Opportunity.ViewModels
 
             // Does nothing once the last page has arrived, so the repository is not asked past the
             // end.
-            if (!IsEndOfList)
+            if (!IsEndOfList && !IsRetrievingNextPage)
             {
                 GetData(false, true);
             }

@@ -304,7 +304,7 @@ namespace TorveDor.Opportunity.ViewModels
         /// </summary>
         private void HandleNextPageCommand()
         {
-            if (IsEndOfList)
+            if (IsEndOfList || IsRetrievingNextPage)
             {
                 return;
             }
@@ -483,6 +483,7 @@ namespace TorveDor.Opportunity.ViewModels
             // throws and the exception is handled.
             CheckNoDataFound(RequestList.Count, "", _searchParameter != null);
             IsLoading = false;
+            IsRetrievingNextPage = false;
 
             IsRefreshing = false;
             SearchOverlay?.SetBusy(false);

@@ -182,7 +182,7 @@ namespace TorveDor.Social.ViewModels
 
         private async void HandleNextPageCommand()
         {
-            if (_isInitialized)
+            if (_isInitialized && !IsRetrievingNextPage)
             {
                 // With exactly one entry in the list, no further page is requested and the paging
                 // indicator is cleared straight away.
@@ -191,6 +191,8 @@ namespace TorveDor.Social.ViewModels
                     IsRetrievingNextPage = false;
                     return;
                 }
+
+                IsRetrievingNextPage = true;
 
                 // The counter goes up before the request, so it reports the page being fetched.
                 // Here it is only sent to analytics.

@@ -209,8 +209,13 @@ namespace Calvetro.FieldService.ViewModels
 		public void HandleNextPage()
 		{
 			// Paging waits until the first load has finished, so a scroll event during that load
-			// cannot request a next page before the first page exists.
-			if (_initialized) GetData(true);
+			// cannot request a next page before the first page exists, nor a second one while a
+			// page is fetched.
+			if (_initialized && !IsRetrievingNextPage)
+			{
+				IsRetrievingNextPage = true;
+				GetData(true);
+			}
 		}
 
 		/// <summary>
