@@ -133,8 +133,11 @@ namespace Calvetro.Synergy.ViewModels
         {
             // Requests past the last page are ignored; IsEndOfList is set by GetDataAsync from the
             // size of the page it got.
-            if (!IsEndOfList)
+            if (!IsEndOfList && !IsRetrievingNextPage)
+            {
+                IsRetrievingNextPage = true;
                 await GetDataAsync(isNext: true, isRefresh: false);
+            }
         }
 
         private ICommand _refreshCommand;
@@ -329,7 +332,7 @@ namespace Calvetro.Synergy.ViewModels
                     }
                 }
 
-                base.CheckNoDataFound(result.Count, "", false);
+                base.CheckNoDataFound(SalaryList.Count, "", false);
             }
 
             catch (CyveTix.Exceptions.CalvetroAuthenticationException aex)
