@@ -171,7 +171,7 @@ namespace Calvetro.Synergy.ViewModels
 
         private void HandleNextPageCommand()
         {
-            if (!IsEndOfList)
+            if (!IsEndOfList && !IsRetrievingNextPage)
                 GetData(isNext: true);
         }
 
@@ -259,6 +259,7 @@ namespace Calvetro.Synergy.ViewModels
             SearchOverlay?.SetBusy(false);
             IsLoading = false;
             IsRefreshing = false;
+            IsRetrievingNextPage = false;
         }
         #endregion
 
