@@ -62,11 +62,11 @@ namespace Calvetro.Synergy.Views
 
                 // The context must be an Opportunity or an OpportunityRelation; any other non-null
                 // type makes the cast throw, and a null File, Document or CurrentStatusResult
-                // throws as well.
+                // gives a null status.
                 var currentStatus = this.BindingContext is Opportunity ?
 
-                    ((Opportunity)this.BindingContext).File.Document.CurrentStatusResult.Text :
-                    ((OpportunityRelation)this.BindingContext).Opportunity.File.Document.CurrentStatusResult.Text;
+                    ((Opportunity)this.BindingContext).File?.Document?.CurrentStatusResult?.Text :
+                    ((OpportunityRelation)this.BindingContext).Opportunity?.File?.Document?.CurrentStatusResult?.Text;
 
                 // The label falls back to the "Social.Default.Status" entry of the Localize
                 // resource, or to the literal "Status" when that resource is not a Localize.
@@ -83,7 +83,7 @@ namespace Calvetro.Synergy.Views
                                                             ctx
                         },
                         Source = BindingContext,
-                        Path = "Opportunity.File.Document.CurrentStatusResult.Text"
+                        Path = this.BindingContext is Opportunity ? "File.Document.CurrentStatusResult.Text" : "Opportunity.File.Document.CurrentStatusResult.Text"
                     });
 
                 stl.Children.Add(txt);
@@ -112,7 +112,7 @@ namespace Calvetro.Synergy.Views
                                     currentStatus,
                                     TorveDor.Social.Constants.Opportunity.CUSTOM_PIPELINE.REF_WON.ID),
                         Source = BindingContext,
-                        Path = "Opportunity.File.Document.CurrentStatusResult.ID",
+                        Path = this.BindingContext is Opportunity ? "File.Document.CurrentStatusResult.ID" : "Opportunity.File.Document.CurrentStatusResult.ID",
                         Mode = BindingMode.OneWay
                     });
 
