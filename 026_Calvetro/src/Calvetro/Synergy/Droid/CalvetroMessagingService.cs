@@ -14,7 +14,7 @@ using Java.Lang;
 using Java.Net;
 using System.Collections.Generic;
 using Xamarin.Essentials;
-using Exception = Java.Lang.Exception;
+using Exception = System.Exception;
 
 namespace Calvetro.Synergy.Droid
 {

@@ -36,15 +36,14 @@ namespace Calvetro.Synergy.Droid
                 IDictionary<string, string> newDic = await SynergyApplication.CheckAllowPush(data);
                 SynergyApplicationInfo appInfo = new SynergyApplicationInfo();
                 // Each handler gets its own try block so a failure in one still lets the social
-                // and chat handlers run. Only Java exceptions are caught here; a managed exception
-                // leaves this async void method.
+                // and chat handlers run.
                 try
                 {
                     var requestLargeIcon = await BitmapFactory.DecodeResourceAsync(context.Resources, Resource.Drawable.synergy_gray);
                     AndroidPushIcons androidPushIcons = new AndroidPushIcons(Resource.Drawable.ic_lightning_white, requestLargeIcon);
                     AndroidRequestPushHandler.OnPushReceived(appInfo, androidPushIcons, newDic, typeof(MainActivity));
                 }
-                catch (Java.Lang.Exception ex)
+                catch (Exception ex)
                 {
                     Log.Error("PUSHIT", "OnMessageReceived Request: " + ex.Message + " ");
                 }
@@ -55,7 +54,7 @@ namespace Calvetro.Synergy.Droid
                     AndroidPushIcons androidSocialPushIcons = new AndroidPushIcons(Resource.Drawable.ic_lightning_white, socialLargeIcon);
                     await AndroidSocialPushHandler.OnSocialPushReceivedAsync(appInfo, androidSocialPushIcons, newDic, typeof(MainActivity));
                 }
-                catch (Java.Lang.Exception ex)
+                catch (Exception ex)
                 {
                     Log.Error("PUSHIT", "OnMessageReceived Social: " + ex.Message + " ");
                 }
@@ -68,7 +67,7 @@ namespace Calvetro.Synergy.Droid
                     AndroidPushIcons androidChatPushIcons = new AndroidPushIcons(Resource.Drawable.ic_lightning_white_chat, chatLargeIcon);
                     AndroidChatPushHandler.OnChatPushReceived(appInfo, androidChatPushIcons, newDic, typeof(MainActivity));
                 }
-                catch (Java.Lang.Exception ex)
+                catch (Exception ex)
                 {
                     Log.Error("PUSHIT", "OnMessageReceived Chat: " + ex.Message + " ");
                 }
