@@ -48,5 +48,27 @@ namespace Heads.Droid.Tests
                 Instrumentation.ActivityStartRequested -= onStart;
             }
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task TheMailAppMayReadTheAttachedSignature()
+        {
+            var started = new List<Intent>();
+            Action<Context, Intent, int> onStart = (caller, intent, requestCode) => started.Add(intent);
+            Instrumentation.ActivityStartRequested += onStart;
+            CrossCurrentActivity.Current.Activity = new Activity();
+            try
+            {
+                var message = new EmailMessageExtended("Service order 42", "Boiler replaced", "planner@example.org");
+                message.Attachments.Add(new MailAttachment { FileName = "signature.jpg", Data = new byte[] { 7, 8 }, MimeType = "image/jpg" });
+
+                await new EmailExtendedDroid().ComposeAsync(message);
+
+                Assert.True(Assert.Single(started).Flags.HasFlag(ActivityFlags.GrantReadUriPermission));
+            }
+            finally
+            {
+                Instrumentation.ActivityStartRequested -= onStart;
+            }
+        }
     }
 }

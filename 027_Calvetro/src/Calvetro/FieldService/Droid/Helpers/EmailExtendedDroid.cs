@@ -28,9 +28,9 @@ namespace Calvetro.FieldService.Droid.Helpers
             if (!IsComposeSupported)
                 throw new Xamarin.Essentials.FeatureNotSupportedException();
 
-            // SetFlags replaces all flags, so only NewTask survives; ClearTop and the
-            // GrantReadUriPermission set in CreateIntent are both overwritten here.
-            var intent = CreateIntent(message).SetFlags(ActivityFlags.ClearTop).SetFlags(ActivityFlags.NewTask);
+            // AddFlags keeps any GrantReadUriPermission set in CreateIntent alongside
+            // ClearTop and NewTask.
+            var intent = CreateIntent(message).AddFlags(ActivityFlags.ClearTop).AddFlags(ActivityFlags.NewTask);
             global::Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.StartActivity(intent);
 
             return Task.FromResult(true);
