@@ -382,7 +382,7 @@ namespace TorveDor.Absence.ViewModels
         void CheckAllDay() {
             // The all-day switch only makes sense when a separate time property exists. With no
             // related time on either date, the switch is hidden.
-            if (_startDate.RelatedProperty == null && _endDate.RelatedProperty == null)
+            if (_startDate == null || _endDate == null || (_startDate.RelatedProperty == null && _endDate.RelatedProperty == null))
             {
                 IsAllDayVisible = false;
             }
