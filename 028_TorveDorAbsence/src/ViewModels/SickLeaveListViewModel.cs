@@ -192,7 +192,7 @@ namespace TorveDor.Absence.ViewModels
         /// </summary>
         async void HandleNextPageCommand()
         {
-            if (IsEndOfList) return;
+            if (IsEndOfList || IsRetrievingNextPage) return;
             await GetDataAsync(true, false);
         }
 
@@ -443,7 +443,7 @@ namespace TorveDor.Absence.ViewModels
                 {
                     Analytics.SendEvent(AnalyticsScreenName, "GetNextPage");
                     
-                    IsRetrievingNextPage = false;
+                    IsRetrievingNextPage = true;
                     requestList = await _sickLeaveRepository.GetNextSickLeaveList();
                 }
                 else
@@ -502,6 +502,7 @@ namespace TorveDor.Absence.ViewModels
             // Runs after both success and failure, so the loading flags are always cleared and an
             // empty list always shows the "No data found." message.
             ListVisible = SickLeaveList.Any();
+            MessageVisible = !ListVisible;
             
             if (!ListVisible)
             {

@@ -347,7 +347,7 @@ namespace TorveDor.Absence.ViewModels
         {
             // Once a short page has arrived, further scroll-triggered requests are ignored until a
             // refresh or load resets IsEndOfList.
-            if (!IsEndOfList)
+            if (!IsEndOfList && !IsRetrievingNextPage)
                 await GetDataAsync(true, false);
         }
 
@@ -462,7 +462,7 @@ namespace TorveDor.Absence.ViewModels
                 {
                     Analytics.SendEvent(AnalyticsScreenName, "GetNextPage");
 
-                    IsRetrievingNextPage = false;
+                    IsRetrievingNextPage = true;
                     list = await _timeOffRepository.GetNextTimeOffList();
                 }
                 else
