@@ -165,6 +165,7 @@ namespace Calvetro.Expenses
             registrator.RegisterEntity(testEntity);
             registrator.RegisterEntity(testEntity2);
             registrator.RegisterEntity(testEntity3);
+            registrator.RegisterEntity(testEntity4);
             registrator.RegisterEntity(testEntity5);
 
         }
