@@ -127,9 +127,9 @@ namespace Calvetro.FieldService.Controls.CellModels
 						var reportSetting = _appInfo.SynergySettings.FirstOrDefault((SynergySetting s) => s.Name.Equals("ReportMobileServicesWithSignature"));
 						if (reportSetting == null || reportSetting.Value == null || string.IsNullOrEmpty(reportSetting.Value.ToString()))
 						{
-							// The dialog's result is used as it stands: when ShowDialog returns
-							// true, the method returns and the mode is not changed.
-							if (await CyveTix.App.Helpers.Utilities.ShowDialog(Translator.Translate("3749", "Warning"), Translator.TranslateToDo("You don't have the Report with signature defined in the settings. You will not be able to sync Signed jobs. Go local?"), Translator.Translate("1015", "Yes"), Translator.Translate("1014", "No")))
+							// The dialog's result is negated: when ShowDialog returns false
+							// (No), the method returns and the mode is not changed.
+							if (!await CyveTix.App.Helpers.Utilities.ShowDialog(Translator.Translate("3749", "Warning"), Translator.TranslateToDo("You don't have the Report with signature defined in the settings. You will not be able to sync Signed jobs. Go local?"), Translator.Translate("1015", "Yes"), Translator.Translate("1014", "No")))
 							{
 								return;
 							}
