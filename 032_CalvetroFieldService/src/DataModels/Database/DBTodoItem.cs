@@ -34,9 +34,9 @@ namespace Calvetro.FieldService.DataModels.Database
 			if (jobDetail != null)
 			{
 				this.JobDetailID = jobDetail.JobDetailID;
-				// These casts throw if the matching detail has no start or end date.
-				this.StartDate = (DateTime)jobDetail.StartDate;
-				this.EndDate = (DateTime)jobDetail.EndDate;
+				// A missing start or end date on the matching detail leaves that date at its default.
+				this.StartDate = jobDetail.StartDate.GetValueOrDefault();
+				this.EndDate = jobDetail.EndDate.GetValueOrDefault();
 				this.ActualRealization = jobDetail.ActualRealisation;
 				this.Signed = jobDetail.Signed;
 				ItemCode = jobDetail.ItemCode;
