@@ -335,6 +335,8 @@ namespace Calvetro.FieldService.Repositories
 
         public async Task<RepositoryResult<IEnumerable<DocumentListItem>>> GetNextDocumentsByJobHeader(string jobHeaderID)
         {
+            if (string.IsNullOrEmpty(_fieldServiceDataSource.SkipToken))
+                return new RepositoryResult<IEnumerable<DocumentListItem>> { Data = new List<DocumentListItem>() };
             return await GetDocumentsByJobHeader(jobHeaderID, true);
         }
 
@@ -707,11 +709,8 @@ namespace Calvetro.FieldService.Repositories
             {
                 var attachment = tempAttachment;
 
-                attcount += 1;
-
-                firstAtt2 = attachment;
                 // An attachment without a DocumentID is stored under a fresh GUID.
-                await SaveLocalAttachment(attachment.Data, attachment.FileName, attachment.DocumentID == null ? Guid.NewGuid() : attachment.DocumentID.Value, attachment.ID);
+                attachment.DocumentID = attachment.DocumentID ?? Guid.NewGuid();
 
                 if (!currentDocId.Equals( Guid.Empty ) && !currentDocId.Equals(attachment.DocumentID))
                 {
@@ -720,11 +719,18 @@ namespace Calvetro.FieldService.Repositories
                     // first attachment is added.
                     attcount = 0;             
                 }
+                attcount += 1;
+
+                firstAtt2 = attachment;
+                await SaveLocalAttachment(attachment.Data, attachment.FileName, attachment.DocumentID == null ? Guid.NewGuid() : attachment.DocumentID.Value, attachment.ID);
                 currentDocId = attachment.DocumentID.Value;
             }
 
-            // Runs even when the loop did not, for example with an empty list.
-            await this.CreateDocumentFromAttachment(mainCard, firstAtt2, attcount);
+            // Runs for the last group, if the loop saw any attachment.
+            if (attcount > 0)
+            {
+                await this.CreateDocumentFromAttachment(mainCard, firstAtt2, attcount);
+            }
 
             // Local status tells the caller that nothing reached the server.
             resultStatus.Status = RepositoryResultStatus.Local;
