@@ -291,7 +291,8 @@ namespace Calvetro.FieldService.Repositories
                         var onlineResult = new List<MaterialItem>();
 
                         // _isNext is the instance-wide flag set by GetNextMaterialItems or
-                        // SearchNextMaterialItems. The local isNext only controls this loop.
+                        // SearchNextMaterialItems. The local isNext controls this loop and is
+                        // copied into _isNext after each page.
                         while (isNext)
                         {
                             UpdateProgress?.Invoke(this, new ProgressEventArgs
@@ -352,9 +353,10 @@ namespace Calvetro.FieldService.Repositories
 
                             totalItemsDone = totalItemsDone + servicesMaterialItems.Count;
 
-                            // Only a full page of 1000 in retrieveAll mode asks for another page.
+                            // Only a full page of 1000 with a skip token in retrieveAll mode asks for another page.
                             // For example, 1000 followed by 340 means two requests.
-                            isNext = retrieveAll && servicesMaterialItems.Count == pageSize;
+                            isNext = retrieveAll && servicesMaterialItems.Count == pageSize && !string.IsNullOrEmpty(_fieldServiceDataSource.SkipToken);
+                            _isNext = isNext;
                             UpdateProgress?.Invoke(this, new ProgressEventArgs
                             {
                                 ProgressMainText = "Master data",
@@ -387,6 +389,8 @@ namespace Calvetro.FieldService.Repositories
             {
                 result.Status = isOnline ? RepositoryResultStatus.NoConnection : RepositoryResultStatus.Local;
             }
+
+            _isNext = false;
 
             // Local lookup order: an calvetro item code comes first, then a code or description
             // substring, and otherwise the whole warehouse sorted by item code. Only that last
@@ -600,7 +604,7 @@ namespace Calvetro.FieldService.Repositories
                                 url = $"{endpointUrl}&$skiptoken={_fieldServiceDataSource.SkipToken}";
                             }
                             var results = await _fieldServiceDataSource.GetListAsync<TService>(url, additionalHeaders, CancellationTokenSource.Token);
-                            isNext = retrieveAll && results.Count == pageSize;
+                            isNext = retrieveAll && results.Count == pageSize && !string.IsNullOrEmpty(_fieldServiceDataSource.SkipToken);
                             // This is written back to the field so that the next iteration, or a
                             // later call, adds a skip token and does not clear the table again.
                             _isNext = isNext;
@@ -705,6 +709,7 @@ namespace Calvetro.FieldService.Repositories
                     {
                         result.Type = RepositoryResultType.WithError;
                         result.Exception = ex;
+                        _isNext = false;
                     }
                 }
                 else
@@ -728,6 +733,8 @@ namespace Calvetro.FieldService.Repositories
 
         public async Task<RepositoryResult<IEnumerable<MaterialItem>>> GetNextMaterialItems(string division, string warehouseCode)
         {
+            if (string.IsNullOrEmpty(_fieldServiceDataSource.SkipToken))
+                return new RepositoryResult<IEnumerable<MaterialItem>> { Data = new List<MaterialItem>() };
             // The flag makes the next request resume from the data source's skip token instead of
             // starting over.
             _isNext = true;
@@ -740,6 +747,8 @@ namespace Calvetro.FieldService.Repositories
         }
         public async Task<RepositoryResult<IEnumerable<MaterialItem>>> SearchNextMaterialItems(string division, string warehouseCode, ItemSearchType searchType, string searchValue)
         {
+            if (string.IsNullOrEmpty(_fieldServiceDataSource.SkipToken))
+                return new RepositoryResult<IEnumerable<MaterialItem>> { Data = new List<MaterialItem>() };
             _isNext = true;
             // Passing null for itemCode behaves like an empty code, so the search value applies.
             return await GetMaterialItems(division, warehouseCode, null, searchType, searchValue, false);
@@ -747,6 +756,8 @@ namespace Calvetro.FieldService.Repositories
 
         public async Task<RepositoryResult<IEnumerable<SerialNumberItem>>> GetNextSerialNumbers(string division, string warehouseCode, string itemCode, string search)
         {
+            if (string.IsNullOrEmpty(_fieldServiceDataSource.SkipToken))
+                return new RepositoryResult<IEnumerable<SerialNumberItem>> { Data = new List<SerialNumberItem>() };
             _isNext = true;
             return await GetSerialNumbers(division, warehouseCode, itemCode, false, search);
         }
@@ -781,6 +792,8 @@ namespace Calvetro.FieldService.Repositories
                             url = $"{url} and ItemCode eq '{EscapeODataValue(itemCode)}'";
                         }
 
+                        var endpointUrl = url;
+
                         var isNext = true;
 
                         var totalItemsDone = 0;
@@ -794,11 +807,11 @@ namespace Calvetro.FieldService.Repositories
                                 ProgressSubText = $"Fetching Serial numbers {totalItemsDone} for warehouse {warehouseCode} and Item {itemCode}"
                             });
 
-                            // Each continuation appends a skip token to the URL the loop is
-                            // currently holding.
+                            // Each continuation appends a skip token to the unmodified endpoint
+                            // URL.
                             if (_isNext)
                             {
-                                url = $"{url}&$skiptoken={_fieldServiceDataSource.SkipToken}";
+                                url = $"{endpointUrl}&$skiptoken={_fieldServiceDataSource.SkipToken}";
                             }
 
                             var servicesSerialNumberItems = await _fieldServiceDataSource.GetListAsync<SVSerialNumberItem>(url, CancellationTokenSource.Token);
@@ -833,7 +846,7 @@ namespace Calvetro.FieldService.Repositories
 
                             totalItemsDone = totalItemsDone + servicesSerialNumberItems.Count;
 
-                            isNext = retrieveAll && servicesSerialNumberItems.Count == pageSize;
+                            isNext = retrieveAll && servicesSerialNumberItems.Count == pageSize && !string.IsNullOrEmpty(_fieldServiceDataSource.SkipToken);
                             _isNext = isNext;
                             // A single-page request returns the online page itself and skips both
                             // the final progress event and the local read.
@@ -865,6 +878,8 @@ namespace Calvetro.FieldService.Repositories
             {
                 result.Status = isOnline ? RepositoryResultStatus.NoConnection : RepositoryResultStatus.Local;
             }
+
+            _isNext = false;
 
             // The local read filters only by item code, not by warehouse, division or search. With
             // a null itemCode this matches no rows, since SQL equality with NULL is never true.
