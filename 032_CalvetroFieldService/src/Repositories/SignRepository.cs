@@ -196,9 +196,10 @@ namespace Calvetro.FieldService.Repositories
 
 			foreach (var jobDetailID in arr)
 			{
-				// GetAsync throws if the main card is missing, which aborts the loop after the
-				// sign row has already been inserted.
-				var mainCard = await _sqlDataSource.Connection.GetAsync<DBMainCard>(jobDetailID);
+				// FindAsync returns null if the main card is missing, and that job is skipped.
+				var mainCard = await _sqlDataSource.Connection.FindAsync<DBMainCard>(jobDetailID);
+				if (mainCard == null)
+					continue;
 				Status status = (Status)mainCard.Status;
 				// Setting ToBeSigned makes IsSigned true and removes the job from
 				// GetSignListFromDatabase, so it does not appear twice before sync.
@@ -243,17 +244,27 @@ namespace Calvetro.FieldService.Repositories
 			{
 				if (Connectivity.NetworkAccess == NetworkAccess.Internet)
 				{
-					var result = await _dataSource.ActionPostAsync<SVNewSignResult>("/services/calvetro.action.rest.svc/UpdateEvaluationScore_Process", inputMessage.ToString(), CancellationTokenSource.Token);
-					if (result.ResponseResult == "success")
+					try
 					{
-						returnValue.Type = RepositoryResultType.Ok;
-						returnValue.Data = false;
-						return returnValue;
+						var result = await _dataSource.ActionPostAsync<SVNewSignResult>("/services/calvetro.action.rest.svc/UpdateEvaluationScore_Process", inputMessage.ToString(), CancellationTokenSource.Token);
+						if (result?.ResponseResult == "success")
+						{
+							returnValue.Type = RepositoryResultType.Ok;
+							returnValue.Data = false;
+							return returnValue;
+						}
+						else
+						{
+							returnValue.Type = RepositoryResultType.WithError;
+							returnValue.Exception = new Exception(result?.ErrorMessage);
+							returnValue.Data = false;
+							return returnValue;
+						}
 					}
-					else
+					catch (Exception exc)
 					{
 						returnValue.Type = RepositoryResultType.WithError;
-						returnValue.Exception = new Exception(result.ErrorMessage);
+						returnValue.Exception = exc;
 						returnValue.Data = false;
 						return returnValue;
 					}
