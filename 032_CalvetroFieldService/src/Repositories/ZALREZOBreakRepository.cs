@@ -24,15 +24,14 @@ namespace Calvetro.FieldService.Repositories
         /// </summary>
         public async Task<string> GetBreakItem(int resourceID, string companyNr)
         {
-            // The filters are joined with "or": a row matches on the resource or on the division.
-            // Ordering by Resource descending with Top 1 puts the highest Resource value first.
+            // A row for the resource itself is looked up first; only when none exists are the
+            // division's rows used, ordered by Resource ascending so a division-wide row comes first.
             var endpoint = new EndpointBuilder("/services/calvetro.entity.rest.svc/CSAEC2SMSBreak")
             {
                 Top = 1,
                 Filters = new List<IFilter>()
                 {
-                    new IntegerFilter("", "eq", "Resource", resourceID),
-                    new StringFilter("or", "eq", "Division", companyNr)
+                    new IntegerFilter("", "eq", "Resource", resourceID)
                 },
                 Select = new List<string>()
                 {
@@ -43,6 +42,25 @@ namespace Calvetro.FieldService.Repositories
                 
             }.Build();
             var result = await _fieldServiceDataSource.GetListAsync<ZALREZOSVBreakItem>(endpoint, CancellationTokenSource.Token);
+
+            if (result == null || result.Count == 0)
+            {
+                endpoint = new EndpointBuilder("/services/calvetro.entity.rest.svc/CSAEC2SMSBreak")
+                {
+                    Top = 1,
+                    Filters = new List<IFilter>()
+                    {
+                        new StringFilter("", "eq", "Division", companyNr)
+                    },
+                    Select = new List<string>()
+                    {
+                        "Resource",
+                        "HourType",
+                    },
+                    OrderBy = "Resource asc",
+                }.Build();
+                result = await _fieldServiceDataSource.GetListAsync<ZALREZOSVBreakItem>(endpoint, CancellationTokenSource.Token);
+            }
 
             if (result != null && result.Count > 0)
             {
