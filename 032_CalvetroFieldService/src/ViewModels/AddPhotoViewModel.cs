@@ -521,6 +521,7 @@ namespace Calvetro.FieldService.ViewModels
         public void DeleteAttachment(PhotoCellModel cell)
         {
             Photos.Remove(cell);
+            IsAddButtonVisible = Photos.Count < 1 || _applicationInfo.ServerInfo.ServerVersion >= 258.2;
         }
 
         public void CellTapped(PhotoCellModel cell)
