@@ -18,9 +18,9 @@ namespace Calvetro.FieldService.ViewModels
             )
         {
             _settings = settings;
-            // Subscribed to a static event and never unsubscribed in this class, so the handler
-            // keeps this instance reachable for the life of the app.
-            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+            // Subscribed to a static event through a weak reference, so the handler does not
+            // keep this instance reachable once it is no longer used.
+            SubscribeConnectivityWeak(this);
             Titlebar = new ConnectionPopoverTitlebarViewModel(Title, "");
             HideTitleBar();
             Titlebar.CloseTapped += Titlebar_CloseTapped;
@@ -29,6 +29,20 @@ namespace Calvetro.FieldService.ViewModels
         public void SetTitle(string title)
         {
             Titlebar.SetTitle(title);
+        }
+
+        private static void SubscribeConnectivityWeak(BaseFieldServicePopupViewModel viewModel)
+        {
+            var weak = new WeakReference<BaseFieldServicePopupViewModel>(viewModel);
+            EventHandler<ConnectivityChangedEventArgs> handler = null;
+            handler = (sender, e) =>
+            {
+                if (weak.TryGetTarget(out var target))
+                    target.Connectivity_ConnectivityChanged(sender, e);
+                else
+                    Connectivity.ConnectivityChanged -= handler;
+            };
+            Connectivity.ConnectivityChanged += handler;
         }
 
         private void Titlebar_CloseTapped(object sender, EventArgs e)

@@ -93,15 +93,15 @@ namespace Calvetro.FieldService.ViewModels
             _online = !_settings.GetBoolValue("FieldServiceLocal");
             // The online button shows only in local mode when the device has internet access.
             OnlineVisible = !_online && Connectivity.NetworkAccess == NetworkAccess.Internet;
-            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
             GetData();
         }
 
         /// <summary>
         /// Uses the local mode captured at initialisation together with the live network state.
         /// </summary>
-        private void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
+        protected override void HandleReachability()
         {
+            base.HandleReachability();
             OnlineVisible = !_online && Connectivity.NetworkAccess == NetworkAccess.Internet;
         }
 

@@ -58,13 +58,11 @@ namespace Calvetro.FieldService.ViewModels
             SearchOverlay.SearchStarted += HandleSearchOverlaySearchStarted;
             OnlineCommand = new Command(HandleOnlineCommand);
             NextPageCommand = new Command(HandleNextPageCommand);
-            // Connectivity.ConnectivityChanged is a static event, so this handler keeps the view
-            // model referenced for as long as it stays subscribed.
-            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
         }
 
-        private void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
+        protected override void HandleReachability()
         {
+            base.HandleReachability();
 	        var isOnline = !_settings.GetBoolValue("FieldServiceLocal");
 	        // The online button is offered only in local mode while internet is available.
 	        OnlineVisible = !isOnline && Connectivity.NetworkAccess == NetworkAccess.Internet;
