@@ -406,7 +406,7 @@ namespace Calvetro.FieldService.ViewModels
                 }
             }
 
-            // IsLoading is not reset here: on success the page is left, and on error it stays set.
+            // IsLoading is not reset on success, since the page is left; on error it is cleared.
             this.IsLoading = true;
             RepositoryResult<Status> result = await _workRepository.UpdateConfiguration(Parameter);
 
@@ -420,6 +420,7 @@ namespace Calvetro.FieldService.ViewModels
                     break;
 
                 case RepositoryResultType.WithError:
+                    this.IsLoading = false;
                     // Only authentication failures are reported to the user; other errors leave
                     // the screen as it is.
                     switch (result.Exception)
