@@ -384,6 +384,13 @@ namespace Calvetro.FieldService.ViewModels
                 if (!SelectedNode.Node.JobHeaderID.HasValue)
                 {
                     var jobHeaderResult = await _repository.CreateJobHeader(Parameter, SelectedNode.Node);
+                    if (jobHeaderResult.Type != RepositoryResultType.Ok || jobHeaderResult.Data == null)
+                    {
+                        IsListVisible = true;
+                        IsLoading = false;
+                        Close(true);
+                        return;
+                    }
                     SelectedNode.Node.JobHeaderID = jobHeaderResult.Data.ID;
                 }
 
