@@ -141,13 +141,7 @@ namespace CyveTix.App.Views
                     return null;
                 }
 
-                byte[] bytes;
-                using (var copy = new MemoryStream())
-                {
-                    stream.CopyTo(copy);
-                    bytes = copy.ToArray();
-                }
-
+                var bytes = Helpers.Utilities.StreamToByteArray(stream);
                 return ImageSource.FromStream(() => new MemoryStream(bytes));
             }
 

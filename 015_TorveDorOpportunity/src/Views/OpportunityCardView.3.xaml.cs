@@ -294,9 +294,8 @@ namespace TorveDor.Opportunity.Views
                 // The stream is read once here, and the factory hands every call a fresh stream
                 // over those bytes. A null or non-Stream value yields no image.
                 if (stream == null) return null;
-                var copy = new MemoryStream();
-                stream.CopyTo(copy);
-                return ImageSource.FromStream(() => new MemoryStream(copy.ToArray()));
+                var bytes = Utilities.StreamToByteArray(stream);
+                return ImageSource.FromStream(() => new MemoryStream(bytes));
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

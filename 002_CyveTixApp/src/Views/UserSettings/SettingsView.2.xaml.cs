@@ -186,9 +186,8 @@ namespace CyveTix.App.Views.UserSettings
             public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
             {
                 if (!(value is Stream stream)) return null;
-                var copy = new MemoryStream();
-                stream.CopyTo(copy);
-                return ImageSource.FromStream(() => new MemoryStream(copy.ToArray()));
+                var bytes = Helpers.Utilities.StreamToByteArray(stream);
+                return ImageSource.FromStream(() => new MemoryStream(bytes));
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -132,9 +132,8 @@ namespace CyveTix.Synergy.Views.WelcomeFlow
 			{
 				if (value is Stream stream)
 				{
-					var copy = new MemoryStream();
-					stream.CopyTo(copy);
-					return ImageSource.FromStream(() => new MemoryStream(copy.ToArray()));
+					var bytes = CyveTix.App.Helpers.Utilities.StreamToByteArray(stream);
+					return ImageSource.FromStream(() => new MemoryStream(bytes));
 				}
 
 				// Any value that is not a Stream, including null, leaves the image unset.
