@@ -239,13 +239,10 @@ namespace TorveDor.Social.Repositories
             if (results == null)
                 return new FeedResult();
 
-            if (results != null)
+            var last = results.LastOrDefault();
+            if (last != null)
             {
-                var last = results.LastOrDefault();
-                if (last != null)
-                {
-                    _lastDate = last.CreatedDate ?? last.Date;
-                }
+                _lastDate = last.CreatedDate ?? last.Date;
             }
 
             return new FeedResult

@@ -722,7 +722,7 @@ namespace Calvetro.FieldService.Repositories
                 attcount += 1;
 
                 firstAtt2 = attachment;
-                await SaveLocalAttachment(attachment.Data, attachment.FileName, attachment.DocumentID == null ? Guid.NewGuid() : attachment.DocumentID.Value, attachment.ID);
+                await SaveLocalAttachment(attachment.Data, attachment.FileName, attachment.DocumentID.Value, attachment.ID);
                 currentDocId = attachment.DocumentID.Value;
             }
 
