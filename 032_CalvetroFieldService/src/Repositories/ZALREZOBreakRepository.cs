@@ -26,40 +26,26 @@ namespace Calvetro.FieldService.Repositories
         {
             // A row for the resource itself is looked up first; only when none exists are the
             // division's rows used, ordered by Resource ascending so a division-wide row comes first.
-            var endpoint = new EndpointBuilder("/services/calvetro.entity.rest.svc/CSAEC2SMSBreak")
+            string Endpoint(IFilter filter, string orderBy) => new EndpointBuilder("/services/calvetro.entity.rest.svc/CSAEC2SMSBreak")
             {
                 Top = 1,
                 Filters = new List<IFilter>()
                 {
-                    new IntegerFilter("", "eq", "Resource", resourceID)
+                    filter
                 },
                 Select = new List<string>()
                 {
                     "Resource",
                     "HourType",
                 },
-                OrderBy = "Resource desc",
+                OrderBy = orderBy,
                 
             }.Build();
-            var result = await _fieldServiceDataSource.GetListAsync<ZALREZOSVBreakItem>(endpoint, CancellationTokenSource.Token);
+            var result = await _fieldServiceDataSource.GetListAsync<ZALREZOSVBreakItem>(Endpoint(new IntegerFilter("", "eq", "Resource", resourceID), "Resource desc"), CancellationTokenSource.Token);
 
             if (result == null || result.Count == 0)
             {
-                endpoint = new EndpointBuilder("/services/calvetro.entity.rest.svc/CSAEC2SMSBreak")
-                {
-                    Top = 1,
-                    Filters = new List<IFilter>()
-                    {
-                        new StringFilter("", "eq", "Division", companyNr)
-                    },
-                    Select = new List<string>()
-                    {
-                        "Resource",
-                        "HourType",
-                    },
-                    OrderBy = "Resource asc",
-                }.Build();
-                result = await _fieldServiceDataSource.GetListAsync<ZALREZOSVBreakItem>(endpoint, CancellationTokenSource.Token);
+                result = await _fieldServiceDataSource.GetListAsync<ZALREZOSVBreakItem>(Endpoint(new StringFilter("", "eq", "Division", companyNr), "Resource asc"), CancellationTokenSource.Token);
             }
 
             if (result != null && result.Count > 0)
