@@ -211,9 +211,10 @@ namespace Calvetro.FieldService.ViewModels
             cardParameter.JobDetails = new List<string>();
 
             // JobDetailID is passed as a string per selected item, so each selected row yields one
-            // entry; rows with a null Item are not skipped here.
+            // entry; rows with a null Item are skipped, as in GetData.
             foreach (var item in Parameter.SelectedItems)
             {
+                if (item?.Item == null) { continue; }
                 cardParameter.JobDetails.Add(item.Item.JobDetailID.ToString());
             }
 
