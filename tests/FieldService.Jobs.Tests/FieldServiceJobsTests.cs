@@ -270,5 +270,17 @@ namespace FieldService.Jobs.Tests
             _phone.WaitForIdle();
             Assert.Equal(4, (int?)Row("SMSJob", Job1)["EvaluationScore"]);
         }
+
+        /// <summary>A document removed on the server after its card opened is not downloaded; the card can try again.</summary>
+        [Fact]
+        public void ADocumentGoneFromTheServerLeavesItsCardReadyToDownload()
+        {
+            Menu("Files");
+            Tap("button: Search more online");
+            Tap("tap: Leak report pump P-12 | 12/10/2026");
+            Server.Program.Store.Delete(Server.Program.Store.Get("Document"), "00000000-0000-0000-0006-000000000010");
+            Assert.Contains("404 Not Found", Tap("tap: Download"));
+            Assert.DoesNotContain("Downloading in progress", Tap("button: Ok"));
+        }
     }
 }

@@ -234,6 +234,8 @@ namespace Calvetro.FieldService.ViewModels
                 if (IsDownloading == false)
                 {
                     IsDownloading = true;
+                    Color previousColor = DownloadColor;
+                    string previousLabel = DownloadLabel;
                     DownloadColor = (Color)Application.Current.Resources["NeutralMedium"];
                     DownloadLabel = Translator.Translate("36888", "Downloading in progress");
                     Guid? jobHeaderID = null;
@@ -250,7 +252,23 @@ namespace Calvetro.FieldService.ViewModels
                         Source = new UrlWebViewSource { Url = _repository.GetDocumentUrl(_currentDocument.Id) };
                         _repository.RegisterDocumentOpened(_currentDocument.Id.ToString());
 
-                        Document downloadedDoc = await _repository.GetDocumentAsync(_currentDocument.Id);
+                        Document downloadedDoc;
+                        try
+                        {
+                            downloadedDoc = await _repository.GetDocumentAsync(_currentDocument.Id);
+                        }
+                        catch (Exception e)
+                        {
+                            downloadedDoc = null;
+                            await Utilities.HandleException(e);
+                        }
+                        if (downloadedDoc == null)
+                        {
+                            DownloadColor = previousColor;
+                            DownloadLabel = previousLabel;
+                            IsDownloading = false;
+                            return;
+                        }
                         _currentDocument.Body = downloadedDoc.Body;
 
                         // Job and request ids come from the document itself when it has a job
