@@ -137,5 +137,17 @@ namespace FieldService.Jobs.Tests
             Assert.Contains("label: History", history);
             Assert.DoesNotContain("Replace filter", history);
         }
+
+        /// <summary>A start set past the line's end keeps the line's hours: the end follows the start.</summary>
+        [Fact]
+        public void AStartSetPastTheEndKeepsTheLinesHours()
+        {
+            OpenOrder();
+            Tap("row: Service hour | SRV-HR | 4:00 hour");
+            Type("time: 08:00", "13:00");
+            Assert.Contains("label: 13:00 - 17:00", Tap("button: Done"));
+            var line = Row("SMSJobDetail", Job1);
+            Assert.Equal((4.0, new DateTime(2026, 12, 14, 17, 0, 0)), ((double)line["Quantity"], (DateTime)line["EndDate"]));
+        }
     }
 }

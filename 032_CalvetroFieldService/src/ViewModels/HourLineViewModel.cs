@@ -413,15 +413,25 @@ namespace Calvetro.FieldService.ViewModels
                 _startTimeValue = value;
                 NotifyPropertyChanged(nameof(StartTimeValue));
                 
-                // The span is measured against EndDateValue as it stands. A start later than the
-                // end gives a negative span, and SelectedDuration is then left unchanged, although
-                // Quantity still takes the negative value.
+                // The span is measured against the end as it stands; the DateValue setter moves it
+                // onto the start's day, so an end within a day after the new start keeps its own
+                // day (a line past midnight). A start later than the end gives a negative span;
+                // Quantity is then kept and the end moves to follow the new start.
+                var endDateValue = EndDateValue;
                 DateValue = DateValue.Date.AddTicks(_startTimeValue.Ticks);
+                if (endDateValue > DateValue && endDateValue < DateValue.AddDays(1))
+                {
+                    EndDateValue = endDateValue;
+                }
                 var timeSpan = EndDateValue.Subtract(DateValue);
-                _hourLine.Quantity = timeSpan.TotalHours;
                 if (timeSpan.TotalHours >= 0)
                 {
+                    _hourLine.Quantity = timeSpan.TotalHours;
                     SelectedDuration = timeSpan;
+                }
+                else
+                {
+                    UpdateFromDuration();
                 }
             }
         }
