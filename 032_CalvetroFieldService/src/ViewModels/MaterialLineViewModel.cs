@@ -821,7 +821,7 @@ namespace Calvetro.FieldService.ViewModels
         private void HandleClearPartType()
         {
             PartTypeValue = string.Empty;
-            _materialLine.ItemUnit = string.Empty;
+            _materialLine.PartType = string.Empty;
         }
 
         private void HandleChangePartType()
