@@ -20,7 +20,7 @@ namespace Calvetro.FieldService.ViewModels
             _settings = settings;
             // Subscribed to a static event through a weak reference, so the handler does not
             // keep this instance reachable once it is no longer used.
-            SubscribeConnectivityWeak(this);
+            BaseFieldServiceViewModel.SubscribeConnectivityWeak(this, (target, sender, e) => target.Connectivity_ConnectivityChanged(sender, e));
             Titlebar = new ConnectionPopoverTitlebarViewModel(Title, "");
             HideTitleBar();
             Titlebar.CloseTapped += Titlebar_CloseTapped;
@@ -29,20 +29,6 @@ namespace Calvetro.FieldService.ViewModels
         public void SetTitle(string title)
         {
             Titlebar.SetTitle(title);
-        }
-
-        private static void SubscribeConnectivityWeak(BaseFieldServicePopupViewModel viewModel)
-        {
-            var weak = new WeakReference<BaseFieldServicePopupViewModel>(viewModel);
-            EventHandler<ConnectivityChangedEventArgs> handler = null;
-            handler = (sender, e) =>
-            {
-                if (weak.TryGetTarget(out var target))
-                    target.Connectivity_ConnectivityChanged(sender, e);
-                else
-                    Connectivity.ConnectivityChanged -= handler;
-            };
-            Connectivity.ConnectivityChanged += handler;
         }
 
         private void Titlebar_CloseTapped(object sender, EventArgs e)

@@ -29,9 +29,9 @@ namespace Calvetro.FieldService.ViewModels
         {
             _settings = settings;
             _settingsDataSource = realsettingsDataSource;
-            // This handler is attached in the constructor and never detached, so it keeps the view
-            // model referenced for as long as Connectivity lives.
-            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+            // Subscribed to a static event through a weak reference, so the handler does not
+            // keep this instance reachable once it is no longer used.
+            BaseFieldServiceViewModel.SubscribeConnectivityWeak(this, (target, sender, e) => target.Connectivity_ConnectivityChanged(sender, e));
 
             // _isDisconnected starts false and is only updated on a connectivity change, so until
             // the first change the inbox is treated as connected.

@@ -39,16 +39,6 @@ namespace Calvetro.FieldService.ViewModels
       _navigationService = navigationService;
       this.TitleBar = new ConnectionTitlebarViewModel(Translator.Translate("42502", "Available documents"), "", true);
       this.SearchMoreCommand = new Command(HandleSearchMore);
-      // The handler is attached to a static event and the shown code never detaches it, so the
-      // event keeps this instance reachable.
-      Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
-    }
-
-    private void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
-    {
-      // Only full internet access counts as online; constrained or local-only access sets IsOnline
-      // to false.
-      IsOnline = Connectivity.NetworkAccess == NetworkAccess.Internet;
     }
 
     private DocumentListParameter parameter = new DocumentListParameter();
@@ -64,8 +54,6 @@ namespace Calvetro.FieldService.ViewModels
     {
       base.OnInitialized();
 
-      // Reads connectivity once here because ConnectivityChanged only fires on later changes.
-      IsOnline = Connectivity.NetworkAccess == NetworkAccess.Internet;
       this.HandleReachability();
       // Contracts take priority over the files mode; with a main card and no contracts flag, the
       // title and screen name keep the constructor's values.
@@ -94,6 +82,9 @@ namespace Calvetro.FieldService.ViewModels
     protected override void HandleReachability()
     {
       base.HandleReachability();
+      // Only full internet access counts as online; constrained or local-only access sets IsOnline
+      // to false.
+      IsOnline = Connectivity.NetworkAccess == NetworkAccess.Internet;
 
       var local = _settings.GetBoolValue("FieldServiceLocal");
 
