@@ -31,5 +31,22 @@ namespace FieldService.Jobs.Tests
             Assert.Contains("| FLT-01 - Oil filter cartridge |", line);
             Assert.DoesNotContain("entry: \"FLT-01", line);
         }
+
+        /// <summary>A solution whose save the server never got is not taken as saved: back asks first, and the page opens again without it.</summary>
+        [Fact]
+        public void ASolutionThatFailedToSaveIsNotTakenAsSaved()
+        {
+            OpenDune();
+            Tap("tap: MAINT | Maintenance");
+            Tap("button: ChangeSolution");
+            Tap("row: Maintenance done | DONE");
+            _server.StopAsync().GetAwaiter().GetResult();
+            Tap("tap: (IconLabelButtonView_btnIcon)");
+            Tap("button: Ok");
+            _phone.Send("back");
+            Assert.Contains("Are you sure you want to cancel?", _phone.Screen());
+            Tap("button: Yes");
+            Assert.DoesNotContain("DONE - Maintenance done", Tap("tap: MAINT | Maintenance"));
+        }
     }
 }

@@ -403,9 +403,11 @@ namespace Calvetro.FieldService.ViewModels
 
             IsLoading = true;
 
-            // The edits are copied into Parameter before the update is sent. If the update fails,
-            // Parameter already holds the edits, and from then on the back button sees no
-            // difference and skips the confirmation.
+            // The edits are copied into Parameter before the update is sent. If the update does
+            // not succeed, Parameter gets its previous values back, so the back button still sees
+            // the difference and asks for confirmation.
+            var original = new MainCard();
+            CopyProblemSolution(Parameter, original);
             Parameter.SolutionID = EditValues.SolutionID;
             Parameter.SolutionCode = EditValues.SolutionCode;
             Parameter.SolutionNote = EditValues.SolutionNote;
@@ -418,6 +420,10 @@ namespace Calvetro.FieldService.ViewModels
             AnalyticsCore.SendEvent(AnalyticsScreenName, "SaveTapped");
 
             var result = await _workRepository.UpdateProblemSolution(Parameter);
+            if (result.Type != DataModels.RepositoryResultType.Ok)
+            {
+                CopyProblemSolution(original, Parameter);
+            }
             // On success, other listeners are told through MessagingCenter before the page closes.
             // Only the WithError result turns loading off again. Any other result type leaves
             // IsLoading set to true.
@@ -433,9 +439,21 @@ namespace Calvetro.FieldService.ViewModels
             }
         }
 
+        private static void CopyProblemSolution(MainCard source, MainCard target)
+        {
+            target.SolutionID = source.SolutionID;
+            target.SolutionCode = source.SolutionCode;
+            target.SolutionNote = source.SolutionNote;
+            target.SolutionDescription = source.SolutionDescription;
+            target.ProblemID = source.ProblemID;
+            target.ProblemCode = source.ProblemCode;
+            target.ProblemNote = source.ProblemNote;
+            target.ProblemDescription = source.ProblemDescription;
+        }
+
         public override bool OnBackButtonPressed()
         {
-            if (IsEditable)
+            if (IsEditable && EditValues != null)
             {
                 // Any change to the eight edited fields counts as unsaved and brings up the
                 // confirmation. When nothing differs, the page closes directly. Returning true
