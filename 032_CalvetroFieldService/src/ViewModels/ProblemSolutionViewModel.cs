@@ -134,10 +134,10 @@ namespace Calvetro.FieldService.ViewModels
                 EditValues.ProblemDescription = Parameter.ProblemDescription;
                 EditValues.SolutionDescription = Parameter.SolutionDescription;
                 SetValues();
-                // This repeats the rule from HandleReachability. It overrides the Disconnected
-                // state, so a loaded, open work order becomes editable again even without
-                // internet.
-                IsEditable = !Parameter.ActualRealization && !Parameter.ReadOnly;
+                // This repeats the rule from HandleReachability for the loaded card. It only
+                // narrows the editability that the connection branch set, so online mode without
+                // internet stays read-only.
+                IsEditable = IsEditable && !Parameter.ActualRealization && !Parameter.ReadOnly;
             }
 
             IsLoading = false;

@@ -91,9 +91,9 @@ namespace Calvetro.FieldService.ViewModels
             IsLoading = false;
             MyServiceRemarksIsVisible = true;
             SetData();
-            // Assigned after HandleReachability, so here the card flags alone decide editability,
-            // whatever the connection branch set.
-            IsEditable = !Parameter.ActualRealization && !Parameter.ReadOnly;
+            // Assigned after HandleReachability, so here the card flags narrow the editability
+            // that the connection branch set.
+            IsEditable = IsEditable && !Parameter.ActualRealization && !Parameter.ReadOnly;
             PlannerRemarksIsVisible = false;
             ServiceCallRemarksIsVisible = false;
             IsTimeStampCommandVisible = IsEditable;
