@@ -88,5 +88,15 @@ namespace FieldService.Jobs.Tests
             var card = CardFromWorkList(Job1);
             Assert.Equal(new[] { "hour", "pcs" }, card.Lines.OrderBy(l => l is MaterialLine).Select(l => l.ItemUnit));
         }
+
+        /// <summary>A sign list the server can't deliver shows the error and leaves Next disabled.</summary>
+        [Fact]
+        public void TheSignListReportsAServerItCannotReach()
+        {
+            OpenTulipActions();
+            _server.StopAsync().GetAwaiter().GetResult();
+            Assert.Contains("# Error", Tap("tap: Sign list"));
+            Assert.Contains("tap: (IconLabelButtonView_btnIcon) (disabled)", Tap("button: Ok"));
+        }
     }
 }

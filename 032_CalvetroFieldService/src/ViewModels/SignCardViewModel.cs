@@ -152,8 +152,17 @@ namespace Calvetro.FieldService.ViewModels
                 // the job. Otherwise they are built from the parameter's two parallel lists.
                 if (!_online || _applicationInfo.SignProcessMode == SignProcessMode.Device_Signature)
                 {
-                    List<EmailAddress> emailAdresses = await _signRepository.GetEmailAddresses(Parameter.JobDetails);
-                    _emailParameter.EmailAddresses = emailAdresses;
+                    try
+                    {
+                        List<EmailAddress> emailAdresses = await _signRepository.GetEmailAddresses(Parameter.JobDetails);
+                        _emailParameter.EmailAddresses = emailAdresses;
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failed lookup is reported and leaves the e-mail browser empty.
+                        _emailParameter.EmailAddresses = new List<EmailAddress>();
+                        await CyveTix.App.Helpers.Utilities.HandleException(ex);
+                    }
                 }
                 else
                 {

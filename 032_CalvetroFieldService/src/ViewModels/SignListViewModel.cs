@@ -296,23 +296,46 @@ namespace Calvetro.FieldService.ViewModels
         /// </summary>
         private async void GetData()
         {
-            this.SignList = new ObservableCollection<SignListCellModel>();
-            var result = await this._signRepository.GetSignList(this.Parameter.AccountID);
-            // An empty result shows the no-data state and leaves Next disabled.
-            this.NoDataFound = result.Count == 0;
-            foreach (var item in result)
+            var list = new ObservableCollection<SignListCellModel>();
+            this.SignList = list;
+            try
             {
-                var newcell = new SignListCellModel(item, true);
-                // Each cell is subscribed so that checking or unchecking it updates the Next
-                // button.
-                newcell.ItemChecked += this.Cell_ItemChecked;
-                SignList.Add(newcell);
+                var result = await this._signRepository.GetSignList(this.Parameter.AccountID);
+                if (list != this.SignList)
+                {
+                    return;
+                }
+
+                // An empty result shows the no-data state and leaves Next disabled.
+                this.NoDataFound = result.Count == 0;
+                foreach (var item in result)
+                {
+                    var newcell = new SignListCellModel(item, true);
+                    // Each cell is subscribed so that checking or unchecking it updates the Next
+                    // button.
+                    newcell.ItemChecked += this.Cell_ItemChecked;
+                    list.Add(newcell);
+                }
+
+                this.IsNextButtonEnabled = this.SignList.Any(s => s.IsSelected);
             }
-
-            this.IsNextButtonEnabled = this.SignList.Any(s => s.IsSelected);
-
-            this.IsLoading = false;
-            this.IsRefreshing = false;
+            catch (System.Exception e)
+            {
+                if (list == this.SignList)
+                {
+                    this.NoDataFound = true;
+                    this.IsNextButtonEnabled = false;
+                    await CyveTix.App.Helpers.Utilities.HandleException(e);
+                }
+            }
+            finally
+            {
+                if (list == this.SignList)
+                {
+                    this.IsLoading = false;
+                    this.IsRefreshing = false;
+                }
+            }
         }
         #endregion Private Methods
     }
