@@ -421,84 +421,98 @@ namespace Calvetro.FieldService.ViewModels
             viewModel.SetTitle(Translator.TranslateToDo("Updating work for today and tomorrow"));
             await _navigation.ShowPopUpAsync<IProgressViewModel>(viewModel, null, true);
 
-            // The sliding menu stays locked from here until SetDone, so the user cannot navigate
-            // away mid-download.
+            // The sliding menu stays locked from here until the download ends, so the user cannot
+            // navigate away mid-download.
             SetSlidingMenuLocked(true);
-
-            // Repository calls during the download are flagged IgnoreOnline, and the flag is
-            // cleared again once all steps have run.
-            _masterDataRepository.IgnoreOnline = true;
-
-            viewModel.UpdateProgress(new ProgressEventArgs { Type = ProgressEventArgs.UpdateType.JustMessage, ProgressMainText = Translator.Translate("43795", "Retrieving...") });
-            viewModel.SetTitle(Translator.Translate("42064", "Download Master Data"));
-            await _masterDataRepository.GetFreeFieldDescriptions();
-
-            // Warehouses are refreshed from both lists, already downloaded ones first. The filter
-            // is lazy, so Count() inside the loop re-evaluates it against the current checked
-            // state.
-            var warehouses = DownloadedItems.Where(w => w.SyncItemType == SyncItemType.Materials && w.IsChecked);
-            var index = 1;
-
-            foreach (var warehouse in warehouses)
+            try
             {
-                index = await UpdateWarehouse(viewModel, warehouses.Count(), index, warehouse, Translator.Translate("17136", "Updating..."));
-            }
+                // Repository calls during the download are flagged IgnoreOnline, and the flag is
+                // cleared again once all steps have run.
+                _masterDataRepository.IgnoreOnline = true;
 
-            // The counter restarts so the available pass shows its own 1..n instead of continuing
-            // from the downloaded pass.
-            index = 1;
-            var availableItems = Items.Where(w => w.SyncItemType == SyncItemType.Materials && w.IsChecked);
-            foreach (var warehouse in availableItems)
-            {
-                index = await UpdateWarehouse(viewModel, availableItems.Count(), index, warehouse, Translator.Translate("36888", "Downloading in progress"));
-            }
+                viewModel.UpdateProgress(new ProgressEventArgs { Type = ProgressEventArgs.UpdateType.JustMessage, ProgressMainText = Translator.Translate("43795", "Retrieving...") });
+                viewModel.SetTitle(Translator.Translate("42064", "Download Master Data"));
+                await _masterDataRepository.GetFreeFieldDescriptions();
 
-            #region Hours
-            // A checked hours row in either list triggers one refresh. The list it sits in makes
-            // no difference to the download.
-            var isChecked = DownloadedItems.FirstOrDefault(j => j.SyncItemType == SyncItemType.Hours && j.IsChecked);
-            var wasUnchecked = Items.FirstOrDefault(j => j.SyncItemType == SyncItemType.Hours && j.IsChecked);
-            if (isChecked != null ||
-                wasUnchecked != null)
-            {
-                await _masterDataRepository.GetHourItems(_division, true);
-            }
-            #endregion
+                // Warehouses are refreshed from both lists, already downloaded ones first. The filter
+                // is lazy, so Count() inside the loop re-evaluates it against the current checked
+                // state.
+                var warehouses = DownloadedItems.Where(w => w.SyncItemType == SyncItemType.Materials && w.IsChecked);
+                var index = 1;
 
-            #region Problems & Solutions
-            // Problems are fetched for the division first, and then solutions for each problem in
-            // turn, so this costs one extra call per problem.
-            var isProblemChecked = DownloadedItems.FirstOrDefault(j => j.SyncItemType == SyncItemType.ProblemSolutions && j.IsChecked);
-            var wasProblemUnchecked = Items.FirstOrDefault(j => j.SyncItemType == SyncItemType.ProblemSolutions && j.IsChecked);
-            if (isProblemChecked != null ||
-                wasProblemUnchecked != null)
-            {
-                var problems = await _masterDataRepository.GetProblems(_division);
-                foreach (var item in problems.Data)
+                foreach (var warehouse in warehouses)
                 {
-                    await _masterDataRepository.GetSolutions(item.ProblemId);
+                    index = await UpdateWarehouse(viewModel, warehouses.Count(), index, warehouse, Translator.Translate("17136", "Updating..."));
                 }
-            }
-            #endregion
 
-            _masterDataRepository.IgnoreOnline = false;
-            viewModel.SetDone();
-            SetSlidingMenuLocked(false);
-
-            MessagingCenter.Send(this as ISynchronizeDataViewModel, "DataSynchronized");
-            // ContinueWith runs off the UI thread, so closing the popup is marshalled back to the
-            // main thread. The one-second delay keeps the finished state visible before it closes.
-            await Task.Delay(1000).ContinueWith(t =>
-            {
-                Device.BeginInvokeOnMainThread(() =>
+                // The counter restarts so the available pass shows its own 1..n instead of continuing
+                // from the downloaded pass.
+                index = 1;
+                var availableItems = Items.Where(w => w.SyncItemType == SyncItemType.Materials && w.IsChecked);
+                foreach (var warehouse in availableItems)
                 {
-                    viewModel.Close(true);
-                });
-            });
+                    index = await UpdateWarehouse(viewModel, availableItems.Count(), index, warehouse, Translator.Translate("36888", "Downloading in progress"));
+                }
 
-            // Rebuilds both lists so that freshly downloaded items move to the Downloaded segment.
-            // The call is not awaited.
-            GetData();
+                #region Hours
+                // A checked hours row in either list triggers one refresh. The list it sits in makes
+                // no difference to the download.
+                var isChecked = DownloadedItems.FirstOrDefault(j => j.SyncItemType == SyncItemType.Hours && j.IsChecked);
+                var wasUnchecked = Items.FirstOrDefault(j => j.SyncItemType == SyncItemType.Hours && j.IsChecked);
+                if (isChecked != null ||
+                    wasUnchecked != null)
+                {
+                    await _masterDataRepository.GetHourItems(_division, true);
+                }
+                #endregion
+
+                #region Problems & Solutions
+                // Problems are fetched for the division first, and then solutions for each problem in
+                // turn, so this costs one extra call per problem.
+                var isProblemChecked = DownloadedItems.FirstOrDefault(j => j.SyncItemType == SyncItemType.ProblemSolutions && j.IsChecked);
+                var wasProblemUnchecked = Items.FirstOrDefault(j => j.SyncItemType == SyncItemType.ProblemSolutions && j.IsChecked);
+                if (isProblemChecked != null ||
+                    wasProblemUnchecked != null)
+                {
+                    var problems = await _masterDataRepository.GetProblems(_division);
+                    foreach (var item in problems.Data)
+                    {
+                        await _masterDataRepository.GetSolutions(item.ProblemId);
+                    }
+                }
+                #endregion
+
+                _masterDataRepository.IgnoreOnline = false;
+                viewModel.SetDone();
+                SetSlidingMenuLocked(false);
+
+                MessagingCenter.Send(this as ISynchronizeDataViewModel, "DataSynchronized");
+                // ContinueWith runs off the UI thread, so closing the popup is marshalled back to the
+                // main thread. The one-second delay keeps the finished state visible before it closes.
+                await Task.Delay(1000).ContinueWith(t =>
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        viewModel.Close(true);
+                    });
+                });
+
+                // Rebuilds both lists so that freshly downloaded items move to the Downloaded segment.
+                // The call is not awaited.
+                GetData();
+            }
+            catch (Exception ex)
+            {
+                // SetDone lifts the progress popup's close block, so that Close shuts it.
+                viewModel.SetDone();
+                await viewModel.Close(true);
+                await Utilities.HandleException(ex);
+            }
+            finally
+            {
+                _masterDataRepository.IgnoreOnline = false;
+                SetSlidingMenuLocked(false);
+            }
         }
 
         /// <summary>
