@@ -282,5 +282,20 @@ namespace FieldService.Jobs.Tests
             Assert.Contains("404 Not Found", Tap("tap: Download"));
             Assert.DoesNotContain("Downloading in progress", Tap("button: Ok"));
         }
+
+        /// <summary>A day's update that cannot reach the server keeps the day's orders and closes its progress popup.</summary>
+        [Fact]
+        public void ADaysUpdateThatCannotReachTheServerKeepsTheDaysOrders()
+        {
+            Tap("menu: open the menu");
+            Tap("tap: Online");
+            Tap("menu: close the menu");
+            _server.StopAsync().GetAwaiter().GetResult();
+
+            _phone.Send("tap " + (global::Jobs.Shared.PhoneSteps.Number(_phone.Screen(), "group: tomorrow") + 1));
+            var list = Tap("button: Ok");
+            Assert.Contains("label: Service List", list);
+            Assert.Contains("Bright Marine BV - Pump P-12 leaking", list);
+        }
     }
 }

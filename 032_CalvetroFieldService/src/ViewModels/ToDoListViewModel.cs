@@ -1461,7 +1461,7 @@ namespace Calvetro.FieldService.ViewModels
 
             foreach (var item in ToDoList)
             {
-                if (item.GroupType.Equals(e.GroupType))
+                if (item.GroupType.Equals(e.GroupType) && result.Data != null)
                 {
                     item.Clear();
                     // LastUpdatedText is reassigned for every item, so the group header ends up
