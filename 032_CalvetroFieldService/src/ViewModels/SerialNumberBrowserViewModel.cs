@@ -44,6 +44,7 @@ namespace Calvetro.FieldService.ViewModels
 		private SearchOverlayViewModel _searchOverlay;
 		private ObservableCollection<BrowserCellModel> _browserItems;
 		private SerialNumberBrowserParameter _parameter;
+		private int _loadVersion;
 		 
 		public event EventHandler<BrowserRow> ItemSelected; 
 		public SerialNumberBrowserViewModel(IMasterDataRepository repository, ISettings settings) : base(settings)
@@ -81,6 +82,7 @@ namespace Calvetro.FieldService.ViewModels
         }
         private async void GetData(string search)
 		{
+			var version = ++_loadVersion;
 			// The full-screen spinner shows for a first load or any search, not for plain
 			// next-page loads. Examples: next page, empty search gives false; first load gives
 			// true.
@@ -100,6 +102,11 @@ namespace Calvetro.FieldService.ViewModels
 				BrowserItems.Clear();
 				results =
 					await _repository.GetSerialNumbers(Parameter.Division, Parameter.WarehouseCode, Parameter.ItemCode,false, search);
+			}
+			// A newer load has started meanwhile; its result replaces this one.
+			if (version != _loadVersion)
+			{
+				return;
 			}
 			if (results.Type == RepositoryResultType.Ok)
 			{

@@ -30,6 +30,7 @@ namespace Calvetro.FieldService.ViewModels
         private readonly IMasterDataRepository _repository;
         private readonly ISettings _settings;
         private bool _online;
+        private int _loadVersion;
 
         #endregion
 
@@ -266,6 +267,7 @@ namespace Calvetro.FieldService.ViewModels
         /// </summary>
         private async void GetData(string search)
         {
+            var version = ++_loadVersion;
             IsLoading = true;
 
             // The list is cleared before the await, so it stays empty while the repository call
@@ -276,6 +278,12 @@ namespace Calvetro.FieldService.ViewModels
             // The search term is not passed to the repository; filtering happens only in the loop
             // below.
             var result = await _repository.GetWarehouses(Parameter, string.Empty);
+
+            // A newer load has started meanwhile; its result replaces this one.
+            if (version != _loadVersion)
+            {
+                return;
+            }
 
             if (result.Type == RepositoryResultType.Ok)
             {
