@@ -210,8 +210,8 @@ namespace Calvetro.FieldService.ViewModels
 		{
 			// Paging waits until the first load has finished, so a scroll event during that load
 			// cannot request a next page before the first page exists, nor a second one while a
-			// page is fetched.
-			if (_initialized && !IsRetrievingNextPage)
+			// page is fetched, nor one past the end of the list.
+			if (_initialized && !IsEndOfList && !IsRetrievingNextPage)
 			{
 				IsRetrievingNextPage = true;
 				GetData(true);
@@ -438,7 +438,21 @@ namespace Calvetro.FieldService.ViewModels
 			if (cell != null)
 			{
 				cell.SetBusy(true);
-				var document = await _repository.GetDocumentAsync(item.ID);
+				Document document;
+				try
+				{
+					document = await _repository.GetDocumentAsync(item.ID);
+				}
+				catch (Exception e)
+				{
+					document = null;
+					await CyveTix.App.Helpers.Utilities.HandleException(e);
+				}
+				if (document == null)
+				{
+					cell.SetBusy(false);
+					return;
+				}
 				if (Parameter != null)
 				{
 					if (Parameter.MainCard != null)
@@ -449,12 +463,11 @@ namespace Calvetro.FieldService.ViewModels
 						JobHeaderID = new Guid(Parameter.MainCard.JobHeaderID);
 						division = Parameter.MainCard.Division;
 					}
-
-					// The document is stored locally only when a Parameter is present; without a
-					// main card it is saved with null request and job header IDs and an empty
-					// division.
-					_documentRepository.SaveLocalDocument(document, requestID, JobHeaderID,division, Parameter.IsContracts);
 				}
+
+				// Without a main card the document is saved with null request and job header IDs
+				// and an empty division.
+				_documentRepository.SaveLocalDocument(document, requestID, JobHeaderID,division, Parameter?.IsContracts ?? false);
 
 				var attachments = await _repository.GetAttachmentList(item.ID);
 				if (attachments != null && attachments.Count > 0)
