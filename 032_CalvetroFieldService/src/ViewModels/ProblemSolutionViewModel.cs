@@ -125,14 +125,7 @@ namespace Calvetro.FieldService.ViewModels
                 // compares against those values to detect unsaved changes. If Parameter is null,
                 // EditValues stays null and SetValues does nothing.
                 EditValues = new MainCard();
-                EditValues.ProblemCode = Parameter.ProblemCode;
-                EditValues.ProblemNote = Parameter.ProblemNote;
-                EditValues.SolutionCode = Parameter.SolutionCode;
-                EditValues.SolutionNote = Parameter.SolutionNote;
-                EditValues.SolutionID = Parameter.SolutionID;
-                EditValues.ProblemID = Parameter.ProblemID;
-                EditValues.ProblemDescription = Parameter.ProblemDescription;
-                EditValues.SolutionDescription = Parameter.SolutionDescription;
+                CopyProblemSolution(Parameter, EditValues);
                 SetValues();
                 // This repeats the rule from HandleReachability for the loaded card. It only
                 // narrows the editability that the connection branch set, so online mode without
@@ -408,14 +401,7 @@ namespace Calvetro.FieldService.ViewModels
             // the difference and asks for confirmation.
             var original = new MainCard();
             CopyProblemSolution(Parameter, original);
-            Parameter.SolutionID = EditValues.SolutionID;
-            Parameter.SolutionCode = EditValues.SolutionCode;
-            Parameter.SolutionNote = EditValues.SolutionNote;
-            Parameter.SolutionDescription = EditValues.SolutionDescription;
-            Parameter.ProblemID = EditValues.ProblemID;
-            Parameter.ProblemCode = EditValues.ProblemCode;
-            Parameter.ProblemNote = EditValues.ProblemNote;
-            Parameter.ProblemDescription = EditValues.ProblemDescription;
+            CopyProblemSolution(EditValues, Parameter);
 
             AnalyticsCore.SendEvent(AnalyticsScreenName, "SaveTapped");
 
