@@ -14,46 +14,46 @@ namespace CyveTix.App.Views
 		/// </summary>
 		private object LoadDataTemplate()
 		{
-			var __CyveTixAppControlsClickableContainerB = new ClickableContainer
+			var tabButton = new ClickableContainer
 			{
 				HighlightEffect = ClickableContainer.AvailableTouchEffect.Shrink, Padding = new Thickness(2, 4), VerticalOptions = LayoutOptions.FillAndExpand, 
 			};
 			// Each templated pill gets its own name scope, so names inside one item never clash
 			// with other items built from the same template.
-			Xamarin.Forms.Internals.NameScope.SetNameScope(__CyveTixAppControlsClickableContainerB, new Xamarin.Forms.Internals.NameScope());
-			var __CyveTixAppControlsStylableBorderB = new StylableBorder
+			Xamarin.Forms.Internals.NameScope.SetNameScope(tabButton, new Xamarin.Forms.Internals.NameScope());
+			var tabBorder = new StylableBorder
 			{
 				CornerRadius = 100, HasBorder = true, VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, 
 			};
 			// Dynamic resources follow theme changes at runtime, with no rebuild of the item.
-			__CyveTixAppControlsStylableBorderB.SetDynamicResource(StylableBorder.BorderWidthProperty, "BorderedBlockBorderWidth");
-			__CyveTixAppControlsStylableBorderB.SetDynamicResource(StylableBorder.BorderColorProperty, "BorderedBlockBorderColor");
-			__CyveTixAppControlsStylableBorderB.SetDynamicResource(StylableBorder.FillColorProperty, "BorderedBlockBackgroundColor");
-			var __CyveTixAppControlsStylableBorderC = new StylableBorder
+			tabBorder.SetDynamicResource(StylableBorder.BorderWidthProperty, "BorderedBlockBorderWidth");
+			tabBorder.SetDynamicResource(StylableBorder.BorderColorProperty, "BorderedBlockBorderColor");
+			tabBorder.SetDynamicResource(StylableBorder.FillColorProperty, "BorderedBlockBackgroundColor");
+			var selectionFill = new StylableBorder
 			{
 				HasBorder = false, CornerRadius = 100, VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, 
 			};
-			__CyveTixAppControlsStylableBorderC.SetDynamicResource(StylableBorder.HasShadowProperty, "EnableShadows");
-			__CyveTixAppControlsStylableBorderC.SetDynamicResource(StylableBorder.FillColorProperty, "SecundaryAccentColor");
+			selectionFill.SetDynamicResource(StylableBorder.HasShadowProperty, "EnableShadows");
+			selectionFill.SetDynamicResource(StylableBorder.FillColorProperty, "SecundaryAccentColor");
 			// Shown only while the item's IsSelected is true.
-			__CyveTixAppControlsStylableBorderC.SetBinding(VisualElement.IsVisibleProperty, "IsSelected");
+			selectionFill.SetBinding(VisualElement.IsVisibleProperty, "IsSelected");
 			// The selection fill is added before the label so the label draws on top of it and the
 			// caption stays readable when the group is selected.
-			__CyveTixAppControlsStylableBorderB.Children.Add(__CyveTixAppControlsStylableBorderC);
-			var __XamarinFormsLabel = new Label
+			tabBorder.Children.Add(selectionFill);
+			var captionLabel = new Label
 			{
 				MaxLines = 1, FontAttributes = FontAttributes.Bold, Margin = new Thickness(8, 2), VerticalOptions = LayoutOptions.Center, AutomationId = "GroupedBoardView_CaptionSize", 
 			};
-			__XamarinFormsLabel.SetBinding(Label.TextProperty, "Caption");
-			__XamarinFormsLabel.SetBinding(Label.TextColorProperty, "TextColor");
+			captionLabel.SetBinding(Label.TextProperty, "Caption");
+			captionLabel.SetBinding(Label.TextColorProperty, "TextColor");
 			// Values set directly on the label, like the bound colour and size, outrank the same
 			// setters in the theme style, so the group data wins.
-			__XamarinFormsLabel.SetDynamicResource(VisualElement.StyleProperty, "LabelMain");
-			__XamarinFormsLabel.SetBinding(Label.FontSizeProperty, "CaptionSize");
-			__CyveTixAppControlsStylableBorderB.Children.Add(__XamarinFormsLabel);
-			__CyveTixAppControlsClickableContainerB.Children.Add(__CyveTixAppControlsStylableBorderB);
-			__CyveTixAppControlsClickableContainerB.SetBinding(ClickableContainer.CommandProperty, "TapCommand");
-			return __CyveTixAppControlsClickableContainerB;
+			captionLabel.SetDynamicResource(VisualElement.StyleProperty, "LabelMain");
+			captionLabel.SetBinding(Label.FontSizeProperty, "CaptionSize");
+			tabBorder.Children.Add(captionLabel);
+			tabButton.Children.Add(tabBorder);
+			tabButton.SetBinding(ClickableContainer.CommandProperty, "TapCommand");
+			return tabButton;
 		}
 	}
 }
