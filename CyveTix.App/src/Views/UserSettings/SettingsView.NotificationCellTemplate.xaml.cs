@@ -14,16 +14,16 @@ namespace CyveTix.App.Views.UserSettings
 			/// </summary>
 			internal object LoadDataTemplate()
 			{
-				var PushOptions = new ClickableContainer();
+				var container = new ClickableContainer();
 				// The source is the settings screen, so the command comes from its binding context
 				// rather than the row item.
-				PushOptions.SetBinding(Controls.ClickableContainer.CommandProperty, new Binding("BindingContext.PushCellCommand", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(SettingsView))));
+				container.SetBinding(Controls.ClickableContainer.CommandProperty, new Binding("BindingContext.PushCellCommand", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(SettingsView))));
 				// The row's own item becomes the command parameter, so the command knows which
 				// notification subject was tapped.
-				PushOptions.SetBinding(Controls.ClickableContainer.CommandParameterProperty, new Binding("."));
-				PushOptions.HorizontalOptions = LayoutOptions.FillAndExpand;
-				PushOptions.SetValue(Grid.ColumnSpacingProperty, 0d);
-				PushOptions.AutomationId = "SettingsView_stackNotifications";
+				container.SetBinding(Controls.ClickableContainer.CommandParameterProperty, new Binding("."));
+				container.HorizontalOptions = LayoutOptions.FillAndExpand;
+				container.SetValue(Grid.ColumnSpacingProperty, 0d);
+				container.AutomationId = "SettingsView_stackNotifications";
 
 				var grid = new Grid
 				{
@@ -84,15 +84,15 @@ namespace CyveTix.App.Views.UserSettings
 				pushSwitch.AutomationId = "SettingsView_optNotification";
 				grid.Children.Add(pushSwitch);
 
-				PushOptions.Children.Add(grid);
+				container.Children.Add(grid);
 
 				var separator = new SeparatorLine
 				{
 					VerticalOptions = LayoutOptions.End
 				};
-				PushOptions.Children.Add(separator);
+				container.Children.Add(separator);
 
-				return PushOptions;
+				return container;
 			}
 		}
 	}
