@@ -6,7 +6,7 @@ namespace CyveTix.App.Views.UserSettings {
 
     public partial class SettingsView : ContentView {
 
-        private sealed partial class ay {
+        private sealed partial class RowCellTemplate {
 
             /// <summary>
             /// Builds a fresh set of controls on every call, so each row owns its own container,
