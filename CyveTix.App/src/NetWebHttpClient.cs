@@ -637,8 +637,7 @@ namespace CyveTix.App
                 url = url + "/";
             }
 
-            Uri uri = new Uri(url);
-            return uri;
+            return new Uri(url);
         }
     }
 }

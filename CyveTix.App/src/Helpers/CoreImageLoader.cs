@@ -79,8 +79,7 @@ namespace CyveTix.App.Helpers
             var pImageEngine = GetPlatformInstance();
             if (pImageEngine != null)
             {
-                var deBytes = await pImageEngine.LoadEmployeeImageAsync(employeeId);
-                return deBytes;
+                return await pImageEngine.LoadEmployeeImageAsync(employeeId);
             }
             return null;
         }

@@ -494,8 +494,7 @@ namespace CyveTix.App.Controls.ViewModels
         {
             if (filterIdentifier != null && _filterData != null && _filterData.Filters != null)
             {
-                var filter = _filterData.Filters.FirstOrDefault(x => x.Identifier.Equals(filterIdentifier));
-                return filter;
+                return _filterData.Filters.FirstOrDefault(x => x.Identifier.Equals(filterIdentifier));
             }
             return null;
         }
