@@ -22,7 +22,7 @@ namespace CyveTix.App.Helpers
                 num += 7;
             }
 
-            return dt.AddDays((double)(-1 * num)).Date;
+            return dt.AddDays(-1 * num).Date;
         }
 
         /// <summary>

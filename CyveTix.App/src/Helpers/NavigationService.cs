@@ -258,7 +258,7 @@ namespace CyveTix.App.Helpers
                 (IoC.Container.Resolve<ITabMenuViewModel>(IfUnresolved.ReturnDefault) as TabMenuViewModel)?.InitTabs();
             }
             var navigationPage = CreateNavigationPage(CreateMenuPage(homeViewModel ?? typeof(IEmptyViewModel), null, null));
-            SetMainPage(tabbed ? (Page)navigationPage : new ShellView(navigationPage), navigationPage);
+            SetMainPage(tabbed ? navigationPage : new ShellView(navigationPage), navigationPage);
         }
 
         private PageView CreateMenuPage(Type viewModelType, object parameter, List<MonitorItem> monitorItems)

@@ -93,7 +93,7 @@ namespace CyveTix.App.Helpers
                 case Theme.System:
                 case Theme.Switch:
                 case Theme.ZenvaviaSameAsSystem:
-                    return SystemIsDarkMode() ? (ResourceDictionary)new DarkTheme() : new LightTheme();
+                    return SystemIsDarkMode() ? new DarkTheme() : new LightTheme();
                 default:
                     return new ClassicTheme();
             }

@@ -29,7 +29,7 @@ namespace CyveTix.App.Views
             NameScope.SetNameScope(this, new NameScope());
 
             _theView = new ContentView { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
-            ((INameScope)NameScope.GetNameScope(this)).RegisterName("TheView", _theView);
+            NameScope.GetNameScope(this).RegisterName("TheView", _theView);
 
             _loadingLabel = new Label { HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center };
             var cancelButton = new Button { Text = Translator.Translate("9831", "Cancel"), HorizontalOptions = LayoutOptions.Center };

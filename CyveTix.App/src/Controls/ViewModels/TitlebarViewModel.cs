@@ -254,7 +254,7 @@ namespace CyveTix.App.Controls.ViewModels
 
 		public void SetHugeLetters(bool showHugeLetters)
 		{
-			FontSize = showHugeLetters ? (double)32 : 18;
+			FontSize = showHugeLetters ? 32 : 18;
 		}
 
 		public void AddRightButton(IconLabelButtonViewModel bvm)
@@ -312,12 +312,12 @@ namespace CyveTix.App.Controls.ViewModels
 			{
 				// On iOS the margin grows with the button count, for example 3 buttons give 144.
 				// Other platforms always use 48.
-				TitleMargin = Device.RuntimePlatform.Equals("iOS") ? (double)(48 * RightButtons.Count) : 48;
+				TitleMargin = Device.RuntimePlatform.Equals("iOS") ? 48 * RightButtons.Count : 48;
 			}
 			else
 			{
 				// With no buttons the margin is 48 when room is left in the corner, otherwise 16.
-				TitleMargin = _leaveRoomInLeftCorner ? (double)48 : 16;
+				TitleMargin = _leaveRoomInLeftCorner ? 48 : 16;
 			}
 		}
 	}
