@@ -345,7 +345,6 @@ namespace CyveTix.App
                     double grandTotal = 0;
                     var multiContent = new MultipartFormDataContent();
                     Dictionary<int, double> totals = new Dictionary<int, double>();
-                    bool done = false;
 
                     for (int i = 0; i < files.Count; i++)
                     {
