@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-namespace CyveTixs.Synergy.Controls.Views
+namespace CyveTix.Synergy.Controls.Views
 {
     public partial class DocumentBrowserView : ContentView
     {
