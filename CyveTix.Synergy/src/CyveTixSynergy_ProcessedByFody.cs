@@ -1,20 +1,17 @@
 // ReSharper disable InconsistentNaming
 
-namespace CyveTix.Synergy_Fody
+/// <summary>
+/// Settings for Fody.
+/// </summary>
+internal class CyveTixSynergy_ProcessedByFody
 {
     /// <summary>
-    /// Settings for Fody.
+    /// The configured Fody version.
     /// </summary>
-    internal class ProcessedByFody
-    {
-        /// <summary>
-        /// The configured Fody version.
-        /// </summary>
-        internal const string FodyVersion = "6.1.1.0";
+    internal const string FodyVersion = "6.1.1.0";
 
-        /// <summary>
-        /// The configured Fody/PropertyChanged version.
-        /// </summary>
-        internal const string PropertyChanged = "3.2.8.0";
-    }
+    /// <summary>
+    /// The configured Fody/PropertyChanged version.
+    /// </summary>
+    internal const string PropertyChanged = "3.2.8.0";
 }
