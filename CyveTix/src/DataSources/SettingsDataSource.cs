@@ -144,13 +144,13 @@ namespace CyveTix.DataSources
             get
             {
                 // Stored as a Windows file time in a long; 0 means unset and reads back as null.
-                var storedString = _provider.GetLongValue(LastStartupDateKeyName);
+                var fileTime = _provider.GetLongValue(LastStartupDateKeyName);
 
                 try
                 {
                     // FromFileTime converts to local time and throws on out-of-range values, and
                     // such a value yields null instead of failing.
-                    var storedDate = (storedString != 0) ? DateTime.FromFileTime(storedString) : (DateTime?)null;
+                    var storedDate = (fileTime != 0) ? DateTime.FromFileTime(fileTime) : (DateTime?)null;
                     return storedDate;
                 }
                 catch (Exception e)
@@ -163,8 +163,8 @@ namespace CyveTix.DataSources
             {
                 // Null is written as 0, the same value the getter treats as unset. A date whose
                 // file time is exactly 0 would read back as null.
-                var valueString = (value.HasValue) ? value.Value.ToFileTime() : 0;
-                _provider.SetLongValue(LastStartupDateKeyName, valueString);
+                var fileTime = (value.HasValue) ? value.Value.ToFileTime() : 0;
+                _provider.SetLongValue(LastStartupDateKeyName, fileTime);
             }
         }
 
