@@ -113,9 +113,7 @@ namespace CyveTix.App.Droid.ControlRenderers
       }
 
       // DatePickerDialog months run 0 to 11, Forms months 1 to 12: May (5) is passed as 4.
-      var picker = new DatePickerDialog(Context, onDateSet, year, month - 1, day);
-
-      return picker;
+      return new DatePickerDialog(Context, onDateSet, year, month - 1, day);
     }
 
     protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -218,9 +218,7 @@ namespace CyveTix.DataSources
                     return HandleSingleResult<T>(result);
                 }
 
-                var resultObject = HandleListResult<T>(result);
-
-                return resultObject;
+                return HandleListResult<T>(result);
             }
             catch (CalvetroAuthenticationException)
             {
@@ -634,9 +632,7 @@ namespace CyveTix.DataSources
 
         private SingleResultWrapper<T> HandleSingleResult<T>(string result) where T : class
         {
-            var results = HandleResult<SingleResultWrapper<T>, T>(result);
-
-            return results;
+            return HandleResult<SingleResultWrapper<T>, T>(result);
         }
 
         private T HandlePrimitiveResult<T>(string result)

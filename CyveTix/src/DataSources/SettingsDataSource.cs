@@ -150,8 +150,7 @@ namespace CyveTix.DataSources
                 {
                     // FromFileTime converts to local time and throws on out-of-range values, and
                     // such a value yields null instead of failing.
-                    var storedDate = (fileTime != 0) ? DateTime.FromFileTime(fileTime) : (DateTime?)null;
-                    return storedDate;
+                    return (fileTime != 0) ? DateTime.FromFileTime(fileTime) : (DateTime?)null;
                 }
                 catch (Exception e)
                 {

@@ -697,8 +697,7 @@ namespace CyveTix.Synergy.ViewModels.Chat
 
         List<string> GetAllPhotosExtensions()
         {
-            var test = new List<string> { ".jpg", ".png", ".bmp", ".gif", ".jpeg", ".tiff", };
-            return test;
+            return new List<string> { ".jpg", ".png", ".bmp", ".gif", ".jpeg", ".tiff", };
         }
 
         /// <summary>
