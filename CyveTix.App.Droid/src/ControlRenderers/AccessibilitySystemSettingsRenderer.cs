@@ -17,10 +17,10 @@ namespace CyveTix.App.Droid.ControlRenderers
                     ((AccessibilityManager)Platform.AppContext.GetSystemService(Context.AccessibilityService));
                 // isHighTextContrastEnabled is called by reflection because it is not in the
                 // public binding. Any failure or a non-Boolean result reads as not high contrast.
-                var cls1 = Java.Lang.Class.ForName("android.view.accessibility.AccessibilityManager");
-                var method1 = cls1.GetMethod("isHighTextContrastEnabled");
+                var managerClass = Java.Lang.Class.ForName("android.view.accessibility.AccessibilityManager");
+                var highTextContrastMethod = managerClass.GetMethod("isHighTextContrastEnabled");
                 Java.Lang.Object resultContrast = null;
-                resultContrast = method1.Invoke(accessibilityManager);
+                resultContrast = highTextContrastMethod.Invoke(accessibilityManager);
                 if (resultContrast != null)
                 {
                     if (resultContrast is global::Java.Lang.Boolean)
