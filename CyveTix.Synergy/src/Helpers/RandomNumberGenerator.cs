@@ -17,8 +17,8 @@ namespace CyveTix.Synergy.Helpers
         static string ByteArrayToString(byte[] array)
         {
             var stringBuilder = new StringBuilder(array.Length * 2);
-            foreach (var num in array)
-                stringBuilder.AppendFormat("{0:x2}", num);
+            foreach (var byteValue in array)
+                stringBuilder.AppendFormat("{0:x2}", byteValue);
             return stringBuilder.ToString();
         }
     }

@@ -115,8 +115,8 @@ namespace CyveTix.Synergy.Controls.CellModels
                     {
                         // Allows at most two decimals: 1.25 * 100 is whole and is kept, 1.255 is
                         // rejected and the old text comes back.
-                        var x2 = result * 100;
-                        if (x2 != Math.Floor(x2))
+                        var hundredfold = result * 100;
+                        if (hundredfold != Math.Floor(hundredfold))
                         {
                             newText = _oldTextValue;
                             if (!string.IsNullOrEmpty(_oldTextValue))
