@@ -307,10 +307,10 @@ namespace CyveTix.Synergy.Controls.Controls.CellModels
             // An empty decimals part still parses: "12." gives 12, while "." alone fails and
             // stores null.
             var result = ConvertToDouble(amountText + "." + decimalText);
-            var resultEvalue = result ?? 0;
+            var resultValue = result ?? 0;
             if (result != null)
             {
-                _amountProperty.Value = Convert.ToDouble(resultEvalue);
+                _amountProperty.Value = Convert.ToDouble(resultValue);
             }
             else
             {
@@ -319,7 +319,7 @@ namespace CyveTix.Synergy.Controls.Controls.CellModels
 
             // Strips one leading zero once the value is non-zero, e.g. "05" becomes "5"; a "0"
             // with zero decimals stays.
-            if (AmountValue.StartsWith("0", StringComparison.CurrentCultureIgnoreCase) && resultEvalue != 0)
+            if (AmountValue.StartsWith("0", StringComparison.CurrentCultureIgnoreCase) && resultValue != 0)
             {
                 AmountValue = AmountValue.Substring(1);
             }
