@@ -112,16 +112,16 @@ namespace CyveTix.Synergy.Controls.Controls.CellModels
                 }
             }
         }
-        private string _decimalSeperator;
+        private string _decimalSeparator;
         public string DecimalSeparator
         {
-            get => _decimalSeperator;
+            get => _decimalSeparator;
             set
             {
-                if (string.Equals(_decimalSeperator, value, StringComparison.Ordinal))
+                if (string.Equals(_decimalSeparator, value, StringComparison.Ordinal))
                     return;
 
-                _decimalSeperator = value;
+                _decimalSeparator = value;
                 OnPropertyChanged();
             }
         }
