@@ -125,18 +125,18 @@ namespace CyveTix.App.Droid.ControlRenderers
           // a dot.
           Bitmap output = Bitmap.CreateBitmap((int)DroidUtilities.DpToPixels(Context, 20), (int)DroidUtilities.DpToPixels(Context, 20), conf);
           Canvas canvas = new Canvas(output);
-          Paint paint2 = new Paint();
-          paint2.Color = ((Xamarin.Forms.Color)Xamarin.Forms.Application.Current.Resources["SecundaryAccentColor"]).ToAndroid();
-          paint2.AntiAlias = true;
+          Paint accentPaint = new Paint();
+          accentPaint.Color = ((Xamarin.Forms.Color)Xamarin.Forms.Application.Current.Resources["SecundaryAccentColor"]).ToAndroid();
+          accentPaint.AntiAlias = true;
 
 
-          Paint paint3 = new Paint();
-          paint3.Color = Android.Graphics.Color.White;
-          paint3.AntiAlias = true;
+          Paint whitePaint = new Paint();
+          whitePaint.Color = Android.Graphics.Color.White;
+          whitePaint.AntiAlias = true;
 
-          canvas.DrawRoundRect(new RectF(0, 0, DroidUtilities.DpToPixels(Context, 20), DroidUtilities.DpToPixels(Context, 20)), DroidUtilities.DpToPixels(Context, 10), DroidUtilities.DpToPixels(Context, 10), paint2);
-          canvas.DrawRoundRect(new RectF(DroidUtilities.DpToPixels(Context, 2), DroidUtilities.DpToPixels(Context, 2), DroidUtilities.DpToPixels(Context, 18), DroidUtilities.DpToPixels(Context, 18)), DroidUtilities.DpToPixels(Context, 9), DroidUtilities.DpToPixels(Context, 9), paint3);
-          canvas.DrawRoundRect(new RectF(DroidUtilities.DpToPixels(Context, 6), DroidUtilities.DpToPixels(Context, 6), DroidUtilities.DpToPixels(Context, 14), DroidUtilities.DpToPixels(Context, 14)), DroidUtilities.DpToPixels(Context, 7), DroidUtilities.DpToPixels(Context, 7), paint2);
+          canvas.DrawRoundRect(new RectF(0, 0, DroidUtilities.DpToPixels(Context, 20), DroidUtilities.DpToPixels(Context, 20)), DroidUtilities.DpToPixels(Context, 10), DroidUtilities.DpToPixels(Context, 10), accentPaint);
+          canvas.DrawRoundRect(new RectF(DroidUtilities.DpToPixels(Context, 2), DroidUtilities.DpToPixels(Context, 2), DroidUtilities.DpToPixels(Context, 18), DroidUtilities.DpToPixels(Context, 18)), DroidUtilities.DpToPixels(Context, 9), DroidUtilities.DpToPixels(Context, 9), whitePaint);
+          canvas.DrawRoundRect(new RectF(DroidUtilities.DpToPixels(Context, 6), DroidUtilities.DpToPixels(Context, 6), DroidUtilities.DpToPixels(Context, 14), DroidUtilities.DpToPixels(Context, 14)), DroidUtilities.DpToPixels(Context, 7), DroidUtilities.DpToPixels(Context, 7), accentPaint);
 
           actualPosition.SetIcon(BitmapDescriptorFactory.FromBitmap(output));
 
