@@ -27,33 +27,33 @@ namespace CyveTix.Synergy.Views {
                 grid.ColumnSpacing = 0;
                 grid.Margin = new global::Xamarin.Forms.Thickness(16);
                 {
-                    global::Xamarin.Forms.ColumnDefinition columnDefinition = new global::Xamarin.Forms.ColumnDefinition();
-                    columnDefinition.Width = new global::Xamarin.Forms.GridLength(1, global::Xamarin.Forms.GridUnitType.Star);
-                    grid.ColumnDefinitions.Add(columnDefinition);
-                    global::Xamarin.Forms.ColumnDefinition columnDefinition1 = new global::Xamarin.Forms.ColumnDefinition();
+                    global::Xamarin.Forms.ColumnDefinition textColumn = new global::Xamarin.Forms.ColumnDefinition();
+                    textColumn.Width = new global::Xamarin.Forms.GridLength(1, global::Xamarin.Forms.GridUnitType.Star);
+                    grid.ColumnDefinitions.Add(textColumn);
+                    global::Xamarin.Forms.ColumnDefinition controlColumn = new global::Xamarin.Forms.ColumnDefinition();
                     // An Auto width makes the right column as wide as its visible control, and the
                     // star column gives the text all the rest.
-                    columnDefinition1.Width = global::Xamarin.Forms.GridLength.Auto;
-                    grid.ColumnDefinitions.Add(columnDefinition1);
+                    controlColumn.Width = global::Xamarin.Forms.GridLength.Auto;
+                    grid.ColumnDefinitions.Add(controlColumn);
                 }
                 global::Xamarin.Forms.StackLayout stackLayout = new global::Xamarin.Forms.StackLayout();
                 stackLayout.Spacing = 4;
                 stackLayout.SetValue(Grid.ColumnProperty, 0);
                 stackLayout.VerticalOptions = global::Xamarin.Forms.LayoutOptions.Center;
                 stackLayout.HorizontalOptions = global::Xamarin.Forms.LayoutOptions.FillAndExpand;
-                global::Xamarin.Forms.Label label = new global::Xamarin.Forms.Label();
-                label.SetDynamicResource(global::Xamarin.Forms.VisualElement.StyleProperty, "CellMainLabel");
-                label.SetBinding(global::Xamarin.Forms.Label.TextProperty, new global::Xamarin.Forms.Binding("PushHandler.NotificationsTitle"));
-                label.AutomationId = "SettingsView_lblNotifications";
-                stackLayout.Children.Add(label);
-                global::Xamarin.Forms.Label label1 = new global::Xamarin.Forms.Label();
-                label1.SetDynamicResource(global::Xamarin.Forms.VisualElement.StyleProperty, "CellSubLabel");
-                label1.SetBinding(global::Xamarin.Forms.Label.TextProperty, new global::Xamarin.Forms.Binding("SubLabel"));
+                global::Xamarin.Forms.Label titleLabel = new global::Xamarin.Forms.Label();
+                titleLabel.SetDynamicResource(global::Xamarin.Forms.VisualElement.StyleProperty, "CellMainLabel");
+                titleLabel.SetBinding(global::Xamarin.Forms.Label.TextProperty, new global::Xamarin.Forms.Binding("PushHandler.NotificationsTitle"));
+                titleLabel.AutomationId = "SettingsView_lblNotifications";
+                stackLayout.Children.Add(titleLabel);
+                global::Xamarin.Forms.Label subLabel = new global::Xamarin.Forms.Label();
+                subLabel.SetDynamicResource(global::Xamarin.Forms.VisualElement.StyleProperty, "CellSubLabel");
+                subLabel.SetBinding(global::Xamarin.Forms.Label.TextProperty, new global::Xamarin.Forms.Binding("SubLabel"));
                 // The subtitle is hidden instead of removed, so while ShowSubLabel is false the
                 // stack shows only the title and the Spacing of 4 has nothing to separate.
-                label1.SetBinding(global::Xamarin.Forms.VisualElement.IsVisibleProperty, new global::Xamarin.Forms.Binding("ShowSubLabel"));
-                label1.AutomationId = "SettingsView_lblNotifications2";
-                stackLayout.Children.Add(label1);
+                subLabel.SetBinding(global::Xamarin.Forms.VisualElement.IsVisibleProperty, new global::Xamarin.Forms.Binding("ShowSubLabel"));
+                subLabel.AutomationId = "SettingsView_lblNotifications2";
+                stackLayout.Children.Add(subLabel);
                 ((global::System.Collections.Generic.ICollection<Xamarin.Forms.View>)(grid.Children)).Add(stackLayout);
                 global::CyveTix.App.Controls.CalvetroSvgIcon calvetroSvgIcon = new global::CyveTix.App.Controls.CalvetroSvgIcon();
                 calvetroSvgIcon.SetValue(Grid.ColumnProperty, 1);
@@ -66,22 +66,22 @@ namespace CyveTix.Synergy.Views {
                 calvetroSvgIcon.SetBinding(global::CyveTix.App.Controls.CalvetroSvgIcon.IconStreamProperty, new global::Xamarin.Forms.Binding("BindingContext.ChevronIcon", source: pushOptions));
                 calvetroSvgIcon.SetDynamicResource(global::CyveTix.App.Controls.CalvetroSvgIcon.ColorProperty, "NeutralSuperDark");
                 ((global::System.Collections.Generic.ICollection<Xamarin.Forms.View>)(grid.Children)).Add(calvetroSvgIcon);
-                global::Xamarin.Forms.Switch switch1 = new global::Xamarin.Forms.Switch();
-                switch1.SetDynamicResource(global::Xamarin.Forms.Switch.OnColorProperty, "LightAccentColor");
-                switch1.SetDynamicResource(global::Xamarin.Forms.Switch.ThumbColorProperty, "AccentColor");
-                switch1.Margin = new global::Xamarin.Forms.Thickness(8, 16);
-                switch1.SetBinding(global::Xamarin.Forms.VisualElement.IsVisibleProperty, new global::Xamarin.Forms.Binding("ShowToggle"));
-                switch1.WidthRequest = 50;
+                global::Xamarin.Forms.Switch pushSwitch = new global::Xamarin.Forms.Switch();
+                pushSwitch.SetDynamicResource(global::Xamarin.Forms.Switch.OnColorProperty, "LightAccentColor");
+                pushSwitch.SetDynamicResource(global::Xamarin.Forms.Switch.ThumbColorProperty, "AccentColor");
+                pushSwitch.Margin = new global::Xamarin.Forms.Thickness(8, 16);
+                pushSwitch.SetBinding(global::Xamarin.Forms.VisualElement.IsVisibleProperty, new global::Xamarin.Forms.Binding("ShowToggle"));
+                pushSwitch.WidthRequest = 50;
                 // The switch shares column 1 with the chevron, so the ShowChevron and ShowToggle
                 // bindings decide which one shows; if both are true they overlap.
-                switch1.SetValue(Grid.ColumnProperty, 1);
+                pushSwitch.SetValue(Grid.ColumnProperty, 1);
                 // Without input transparency the switch would take the tap and change PushEnabled
                 // itself, so the row's command would not run; the switch only shows state.
-                switch1.InputTransparent = true;
-                switch1.VerticalOptions = global::Xamarin.Forms.LayoutOptions.Center;
-                switch1.SetBinding(global::Xamarin.Forms.Switch.IsToggledProperty, new global::Xamarin.Forms.Binding("PushEnabled"));
-                switch1.AutomationId = "SettingsView_optNotification";
-                ((global::System.Collections.Generic.ICollection<Xamarin.Forms.View>)(grid.Children)).Add(switch1);
+                pushSwitch.InputTransparent = true;
+                pushSwitch.VerticalOptions = global::Xamarin.Forms.LayoutOptions.Center;
+                pushSwitch.SetBinding(global::Xamarin.Forms.Switch.IsToggledProperty, new global::Xamarin.Forms.Binding("PushEnabled"));
+                pushSwitch.AutomationId = "SettingsView_optNotification";
+                ((global::System.Collections.Generic.ICollection<Xamarin.Forms.View>)(grid.Children)).Add(pushSwitch);
                 ((global::System.Collections.Generic.ICollection<Xamarin.Forms.View>)(clickableContainer.Children)).Add(grid);
                 global::CyveTix.App.Controls.SeparatorLine separatorLine = new global::CyveTix.App.Controls.SeparatorLine();
                 // The separator is added after the grid, so it draws on top of it and lines up
