@@ -20,8 +20,8 @@ namespace CyveTix.App.Droid.ControlRenderers
 			{
 				// The cast throws if this renderer is registered for a plain Label rather than a
 				// MaxLinesLabel.
-				var formsText = (MaxLinesLabel)e.NewElement;
-				Control.SetMaxLines(formsText.MaxLines);
+				var maxLinesLabel = (MaxLinesLabel)e.NewElement;
+				Control.SetMaxLines(maxLinesLabel.MaxLines);
 				// Text beyond MaxLines is cut and ends with an ellipsis instead of growing the
 				// label.
 				Control.Ellipsize = TextUtils.TruncateAt.End;
