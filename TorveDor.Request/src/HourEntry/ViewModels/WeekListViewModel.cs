@@ -712,7 +712,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                         if (item != null)
                         {
                             weekday.ScheduleItem = item;
-                            weekday.DurationHeader = $"{PSAHelpers.DurationStringFromQuantity((double?)item.TotalRealized)} / { PSAHelpers.DurationStringFromQuantity((double?)item.TotalSchedule)}";
+                            weekday.DurationHeader = $"{PSAHelpers.DurationStringFromQuantity(item.TotalRealized)} / { PSAHelpers.DurationStringFromQuantity(item.TotalSchedule)}";
                         }
 
                         // Add any Public holidays to the group this is needed 
@@ -1075,7 +1075,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
                         // The day header is updated locally by adding this cell's duration to the
                         // schedule's realized total, with no reload. This is done only when the
                         // group has a schedule item.
-                        group.DurationHeader = $"{PSAHelpers.DurationStringFromQuantity((double?)(group.ScheduleItem.TotalRealized + cell.Item.Duration))} / {PSAHelpers.DurationStringFromQuantity((double?)(group.ScheduleItem.TotalSchedule))}";
+                        group.DurationHeader = $"{PSAHelpers.DurationStringFromQuantity(group.ScheduleItem.TotalRealized + cell.Item.Duration)} / {PSAHelpers.DurationStringFromQuantity(group.ScheduleItem.TotalSchedule)}";
                     }
 
                     // The cell shows the realized duration that the server returned, when the
