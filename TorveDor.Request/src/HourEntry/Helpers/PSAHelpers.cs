@@ -35,10 +35,9 @@ namespace TorveDor.Request.HourEntry.Helpers
                 {
                     // From 24 up, h would wrap to days, so whole hours are printed directly: 30.25
                     // gives "30:15".
-                    string hoursAndMinutes = string.Format("{0}:{1}",
+                    return string.Format("{0}:{1}",
                             Math.Truncate((double)quantity),
                             TimeSpan.FromHours((double)quantity - Math.Truncate((double)quantity)).ToString("mm"));
-                    return hoursAndMinutes;
                 }
             }
             else
