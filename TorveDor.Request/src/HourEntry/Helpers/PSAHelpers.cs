@@ -67,15 +67,15 @@ namespace TorveDor.Request.HourEntry.Helpers
             RequestProperty<int?> resIDProperty = new RequestProperty<int?>() { Value = resid, Name = "ResourceID", DataType = DataType.Int };
             // The planning row's request id is stored in GuidFreeField3, separately from AccountID
             // below.
-            RequestProperty<Guid?> accountIDProperty = new RequestProperty<Guid?>() { Value = item.Item.RequestId, Name = "GuidFreeField3", DataType = DataType.Guid, AddIfNotExistsInPrefill = true };
-            RequestProperty<Guid?> accountIDProperty2 = new RequestProperty<Guid?>() { Value = item.Item.AccountId, Name = "AccountID", DataType = DataType.Guid, AddIfNotExistsInPrefill = true };
+            RequestProperty<Guid?> requestIDProperty = new RequestProperty<Guid?>() { Value = item.Item.RequestId, Name = "GuidFreeField3", DataType = DataType.Guid, AddIfNotExistsInPrefill = true };
+            RequestProperty<Guid?> accountIDProperty = new RequestProperty<Guid?>() { Value = item.Item.AccountId, Name = "AccountID", DataType = DataType.Guid, AddIfNotExistsInPrefill = true };
             RequestProperty<string> projectNumberProperty = new RequestProperty<string>() { Value = item.Item.ProjectId, Name = "ProjectNumber", DataType = DataType.String, AddIfNotExistsInPrefill = true };
             RequestProperty<string> DeliverableCodeProperty = new RequestProperty<string>() { Value = item.Item.DeliverableCode, Name = "DeliverableCode", DataType = DataType.String };
             RequestProperty<Guid?> WBSLineProperty = new RequestProperty<Guid?>() { Value = item.Item.WBSLine, Name = "WBSLine", DataType = DataType.Guid };
             RequestProperty<string> ItemCode = new RequestProperty<string>() { Value = item.Item.Activity, Name = "ItemCode", DataType = DataType.String};
 
             var vm = IoC.Container.Resolve<IEntityLoader<Guid>>(RequestIdentifier.HourEntry);
-            List<object> prefill = new List<Object>() { ItemCode,projectNumberProperty, DeliverableCodeProperty, WBSLineProperty,resIDProperty, accountIDProperty2, accountIDProperty, startDateProperty, endDateProperty, requestTypeProperty };
+            List<object> prefill = new List<Object>() { ItemCode,projectNumberProperty, DeliverableCodeProperty, WBSLineProperty,resIDProperty, accountIDProperty, requestIDProperty, startDateProperty, endDateProperty, requestTypeProperty };
 
             // Loaded with the AddCapacity identifier, so the request loader picks the add-capacity
             // card for the configured type.
