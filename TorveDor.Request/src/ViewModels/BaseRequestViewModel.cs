@@ -705,10 +705,10 @@ namespace TorveDor.Request.ViewModels
             {
                 props.Add(remarks);
             }
-            var remarks2 = await this.CopyRemarks(CurrentRequest.WorkflowRemarks);
-            if (remarks2 != null)
+            var workflowRemarks = await this.CopyRemarks(CurrentRequest.WorkflowRemarks);
+            if (workflowRemarks != null)
             {
-                props.Add(remarks2);
+                props.Add(workflowRemarks);
             }
 
             // The loop skips properties already added above, or ones the new request assigns
