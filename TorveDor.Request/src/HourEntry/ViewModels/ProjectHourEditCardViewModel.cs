@@ -264,12 +264,12 @@ namespace TorveDor.Request.HourEntry.ViewModels
 					// The BudgetLine dependency parent is swapped for an empty one at the same
 					// index. This keeps the parent order the activity lookup relies on while
 					// sending an empty value.
-					var p = _activityProperty.DependencyParents?.FirstOrDefault(x => x.Name.Equals("BudgetLine", StringComparison.OrdinalIgnoreCase));
+					var budgetLineParent = _activityProperty.DependencyParents?.FirstOrDefault(x => x.Name.Equals("BudgetLine", StringComparison.OrdinalIgnoreCase));
 
-					if (null != p)
+					if (null != budgetLineParent)
 					{
-						var order = _activityProperty.DependencyParents.IndexOf(p);
-						_activityProperty.DependencyParents.Remove(p);
+						var order = _activityProperty.DependencyParents.IndexOf(budgetLineParent);
+						_activityProperty.DependencyParents.Remove(budgetLineParent);
 
 						var prop = new RequestProperty<string>()
 						{
