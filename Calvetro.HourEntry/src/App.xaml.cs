@@ -78,7 +78,7 @@ namespace Calvetro.HourEntry
         protected override Dictionary<string, string> ProvideTerms()
 		{
             var projectTerms = TorveDor.Project.Helpers.Terms.GetProjectTerms();
-            var accoutTerms = TorveDor.Account.Helpers.Terms.GetAccountTerms();
+            var accountTerms = TorveDor.Account.Helpers.Terms.GetAccountTerms();
 
            // The PSA table is the merge target, so the project and account entries are added into
            // the dictionary that GetPSATerms returns.
@@ -88,7 +88,7 @@ namespace Calvetro.HourEntry
                 returnList.Add(item.Key, item.Value);
             }
 
-            foreach (var item in accoutTerms)
+            foreach (var item in accountTerms)
             {
                 returnList.Add(item.Key, item.Value);
             }
