@@ -807,7 +807,7 @@ namespace TorveDor.Request.Repositories
                 if (messageId != null)
                 {
                     remarks.RelatedProperty = messageId;
-                    request.RequestProperties.Remove((IRequestProperty)messageId);
+                    request.RequestProperties.Remove(messageId);
                 }
             }
 
