@@ -5,7 +5,7 @@ using static Apps.Jobs.Tests.Phones;
 
 namespace Apps.Jobs.Tests
 {
-    /// <summary>HourEntry (issue 32): what the engineer enters stays in the week, overdue and capacity lists.</summary>
+    /// <summary>HourEntry: what the engineer enters stays in the week, overdue and capacity lists.</summary>
     [Collection("Phones")]
     public class HourEntryFaultsTests
     {

@@ -4,7 +4,7 @@ using static Apps.Jobs.Tests.Phones;
 
 namespace Apps.Jobs.Tests
 {
-    /// <summary>HourEntry (issue 35): the plain realize button realizes the planned hours, and a new entry takes its project's account.</summary>
+    /// <summary>HourEntry: the plain realize button realizes the planned hours, and a new entry takes its project's account.</summary>
     [Collection("Phones")]
     public class HourEntryRealizeTests
     {

@@ -6,7 +6,7 @@ using static Apps.Jobs.Tests.Phones;
 namespace Apps.Jobs.Tests
 {
     /// <summary>
-    /// HourEntry (issue 41) as Peter Jansen: a day's total reads the same right after a realize and after a reload, a
+    /// HourEntry as Peter Jansen: a day's total reads the same right after a realize and after a reload, a
     /// planning's own realize keeps the hours added to it from the capacity list, a leave shows its hours on each of its
     /// days, and the days after the seeded schedules have one.
     /// </summary>

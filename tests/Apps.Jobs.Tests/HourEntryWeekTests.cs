@@ -6,7 +6,7 @@ using static Apps.Jobs.Tests.Phones;
 namespace Apps.Jobs.Tests
 {
     /// <summary>
-    /// HourEntry (issue 35) as Peter Jansen, whose seeded plannings span days: what is entered on a day of a multi-day
+    /// HourEntry as Peter Jansen, whose seeded plannings span days: what is entered on a day of a multi-day
     /// planning, days without a schedule, capacity hours and leave in the week list. Each test logs the phone off and in
     /// as him, and back as Jan de Vries when it ends.
     /// </summary>

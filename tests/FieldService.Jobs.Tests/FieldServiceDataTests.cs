@@ -9,7 +9,7 @@ using Xunit;
 namespace FieldService.Jobs.Tests
 {
     /// <summary>
-    /// What the server's views give back of the engineer's entries (issue 36): a new line's hour type in
+    /// What the server's views give back of the engineer's entries: a new line's hour type in
     /// the hour overview, a customer's own sign list, and a photo's document with its attachment.
     /// </summary>
     public partial class FieldServiceJobsTests

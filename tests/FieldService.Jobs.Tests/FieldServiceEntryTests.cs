@@ -11,7 +11,7 @@ using Xunit;
 namespace FieldService.Jobs.Tests
 {
     /// <summary>
-    /// What the engineer enters on a service order (issue 31): hour and material lines, problem and
+    /// What the engineer enters on a service order: hour and material lines, problem and
     /// solution, photos and files, signing; and the order's history.
     /// </summary>
     public partial class FieldServiceJobsTests

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace FieldService.Jobs.Tests
 {
-    /// <summary>Lines added on the phone (issue 42): back from the server's work list, they carry their item's unit.</summary>
+    /// <summary>Lines added on the phone: back from the server's work list, they carry their item's unit.</summary>
     public partial class FieldServiceJobsTests
     {
         [Fact]

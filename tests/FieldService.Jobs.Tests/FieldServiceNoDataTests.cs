@@ -3,7 +3,7 @@ using Xunit;
 namespace FieldService.Jobs.Tests
 {
     /// <summary>
-    /// The history and the item browsers say when they find nothing, and only then (issue 46).
+    /// The history and the item browsers say when they find nothing, and only then.
     /// </summary>
     public partial class FieldServiceJobsTests
     {

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace FieldService.Jobs.Tests
 {
-    /// <summary>The problem and solution page (issues 46, 50): the codes and notes are the chosen problem's and solution's own.</summary>
+    /// <summary>The problem and solution page: the codes and notes are the chosen problem's and solution's own.</summary>
     public partial class FieldServiceJobsTests
     {
         [Fact]
@@ -20,7 +20,7 @@ namespace FieldService.Jobs.Tests
             Assert.DoesNotContain("entry:", page);
         }
 
-        /// <summary>A material line's item is the one its browser picked (issue 50).</summary>
+        /// <summary>A material line's item is the one its browser picked.</summary>
         [Fact]
         public void AMaterialLinesItemShowsAsTextItsBrowserChanges()
         {

@@ -4,7 +4,7 @@ using Xunit;
 namespace FieldService.Jobs.Tests
 {
     /// <summary>
-    /// The item browsers' online searches, and the lists that say they are empty (issue 42).
+    /// The item browsers' online searches, and the lists that say they are empty.
     /// </summary>
     public partial class FieldServiceJobsTests
     {

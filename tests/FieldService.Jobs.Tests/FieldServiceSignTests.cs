@@ -10,7 +10,7 @@ using Xunit;
 namespace FieldService.Jobs.Tests
 {
     /// <summary>
-    /// The sign list and the work list (issue 36): Next on the sign list, work done locally after an
+    /// The sign list and the work list: Next on the sign list, work done locally after an
     /// order left the sign list, and the units of the work list's lines.
     /// </summary>
     public partial class FieldServiceJobsTests

@@ -10,7 +10,7 @@ using static Jobs.Shared.PhoneSteps;
 namespace Push.Jobs.Tests
 {
     /// <summary>
-    /// The timeline's and the chat's jobs (issue 28), tried in Synergy as Jan de Vries from the app's
+    /// The timeline's and the chat's jobs, tried in Synergy as Jan de Vries from the app's
     /// start: each test's posts are its own, so the seed stays as the other tests read it.
     /// </summary>
     [Collection("Phone")]
@@ -100,7 +100,7 @@ namespace Push.Jobs.Tests
             }
         }
 
-        /// <summary>Issue 43: a comment deleted on a post's card leaves the timeline's count.</summary>
+        /// <summary>A comment deleted on a post's card leaves the timeline's count.</summary>
         [Fact]
         public void ACommentDeletedOnTheCardLeavesTheTimelinesCount()
         {

@@ -9,7 +9,7 @@ using static Jobs.Shared.PhoneSteps;
 namespace Push.Jobs.Tests
 {
     /// <summary>
-    /// What a screen shows again after the user changed it (issue 37), in Synergy as Jan de Vries
+    /// What a screen shows again after the user changed it, in Synergy as Jan de Vries
     /// from the app's start: a dismissed tip, a room's new message in the chat list, a post's comment count.
     /// </summary>
     [Collection("Phone")]

@@ -8,7 +8,7 @@ using static Jobs.Shared.PhoneSteps;
 
 namespace Synergy.Actions.Tests
 {
-    /// <summary>Documents, notes, contacts and employees in Synergy, as Jan de Vries against the server (issue 30).</summary>
+    /// <summary>Documents, notes, contacts and employees in Synergy, as Jan de Vries against the server.</summary>
     [Collection("Phone")]
     public class DocumentContactFaultsTests
     {

@@ -9,7 +9,7 @@ using static Synergy.Jobs.Tests.SynergyJobsTests;
 namespace Synergy.Jobs.Tests
 {
     /// <summary>
-    /// Issue 43: a note made in Notes is a note in Documents, the new-document types are told apart,
+    /// A note made in Notes is a note in Documents, the new-document types are told apart,
     /// and a document's typed body shows on its page as the HTML it is.
     /// </summary>
     [Collection("Phone")]

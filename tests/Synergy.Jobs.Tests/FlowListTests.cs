@@ -5,9 +5,9 @@ using static Synergy.Jobs.Tests.SynergyJobsTests;
 namespace Synergy.Jobs.Tests
 {
     /// <summary>
-    /// Issue 37: what Jan de Vries adds shows in its list as the server's own rows do: a note with
+    /// What Jan de Vries adds shows in its list as the server's own rows do: a note with
     /// its typed text and its type, an account with its type, a request waiting for approval with its pending action
-    /// (issue 43: once its mandatory fields are filled in).
+    /// (once its mandatory fields are filled in).
     /// </summary>
     [Collection("Phone")]
     public class FlowListTests
@@ -45,7 +45,7 @@ namespace Synergy.Jobs.Tests
             }
         }
 
-        /// <summary>Issue 43: saved with its mandatory Description empty, the request is refused and its form stays open to be filled in.</summary>
+        /// <summary>Saved with its mandatory Description empty, the request is refused and its form stays open to be filled in.</summary>
         [Fact]
         public void ANewRequestIsRefusedWithItsDescriptionEmptyAndListedWithTheApprovalOnceFilledIn()
         {

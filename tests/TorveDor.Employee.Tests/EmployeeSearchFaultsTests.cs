@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TorveDor.Employee.Tests;
 
-/// <summary>The employee search's filter, through the real data source (issue 30).</summary>
+/// <summary>The employee search's filter, through the real data source.</summary>
 public class EmployeeSearchFaultsTests
 {
     /// <summary>The resource types stand in brackets, so the name and status hold for each (an unbracketed "or" let every employee through).</summary>
