@@ -77,7 +77,7 @@ namespace Calvetro.SelfService
             // duplicate entries. It also drops any items added earlier.
             Menu = new List<IMenuItem>()
             {
-                (IMenuItem)new NavigationMenuItem("Workflow")
+                new NavigationMenuItem("Workflow")
                 {
                     Caption = "$Workflow",
                     TermId = "224",
@@ -87,7 +87,7 @@ namespace Calvetro.SelfService
                     HasUnreadCounter = true,
                     AvailableForHomeView = true
                 },
-                (IMenuItem)new NavigationMenuItem("TimeOff")
+                new NavigationMenuItem("TimeOff")
                 {
                     Caption = "$TimeOff",
                     TermId = "37025",
@@ -96,7 +96,7 @@ namespace Calvetro.SelfService
                     ViewModelType = typeof(ITimeOffListViewModel),
                     HasUnreadCounter = false
                 },
-                (IMenuItem)new NavigationMenuItem("SickLeave")
+                new NavigationMenuItem("SickLeave")
                 {
                     Caption = "$Sick Leave",
                     TermId = "37718",
@@ -105,7 +105,7 @@ namespace Calvetro.SelfService
                     ViewModelType = typeof(ISickLeaveListViewModel),
                     HasUnreadCounter = false
                 },
-                (IMenuItem)new NavigationMenuItem("Employees")
+                new NavigationMenuItem("Employees")
                 {
                     Caption = "$Employees",
                     TermId = "8557",
@@ -114,8 +114,8 @@ namespace Calvetro.SelfService
                     ViewModelType = typeof(IEmployeeListViewModel),
                     HasUnreadCounter = false
                 },
-                (IMenuItem)new SeperatorMenuItem("Separator1"),
-                (IMenuItem)new NavigationMenuItem("Payroll")
+                new SeperatorMenuItem("Separator1"),
+                new NavigationMenuItem("Payroll")
                 {
                     Caption = "$Salary Slips",
                     TermId = "1004",
@@ -124,7 +124,7 @@ namespace Calvetro.SelfService
                     ViewModelType = typeof(IPayrollListViewModel),
                     HasUnreadCounter = false
                 },
-                (IMenuItem)new NavigationMenuItem("PersonalFiles")
+                new NavigationMenuItem("PersonalFiles")
                 {
                     Caption = "$Personal Files",
                     TermId = "3220",
@@ -145,7 +145,7 @@ namespace Calvetro.SelfService
                     // Inserting at 0, 1 and 2 in this order puts Timeline, Groups and then
                     // Separator2 ahead of Workflow. Changing the order of these inserts reorders
                     // the top of the menu.
-                    Menu.Insert(0, (IMenuItem)new NavigationMenuItem("TimeLine")
+                    Menu.Insert(0, new NavigationMenuItem("TimeLine")
                     {
                         Caption = "$Timeline",
                         TermId = "42826",
@@ -155,7 +155,7 @@ namespace Calvetro.SelfService
                         HasUnreadCounter = false,
                         AvailableForHomeView = true
                     });
-                    Menu.Insert(1, (IMenuItem)new NavigationMenuItem("Groups")
+                    Menu.Insert(1, new NavigationMenuItem("Groups")
                     {
                         Caption = "$Groups",
                         TermId = "6193",
@@ -164,7 +164,7 @@ namespace Calvetro.SelfService
                         ViewModelType = typeof(IGroupsListViewModel),
                         HasUnreadCounter = false
                     });
-                    Menu.Insert(2, (IMenuItem)new SeperatorMenuItem("Separator2"));
+                    Menu.Insert(2, new SeperatorMenuItem("Separator2"));
                 }
             }
 
