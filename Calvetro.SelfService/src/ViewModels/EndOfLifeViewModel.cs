@@ -98,11 +98,11 @@ namespace Calvetro.SelfService.ViewModels
 
             OpenUrl = new Command(HandleOpenUrl);
 
-            var currentCultureInfo = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
+            var currentLanguage = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
 
             // Only a device language of "nl" gets Dutch text; every other language falls back to
             // English.
-            var isNederlands = "nl".Equals(currentCultureInfo);
+            var isNederlands = "nl".Equals(currentLanguage);
 
             ImageSource = "PhoneSynergy.png";
 
