@@ -808,7 +808,7 @@ namespace TorveDor.Employee.ViewModels
             IsLoading = false;
             // The chat tip is shown only once; it is skipped after its identifier has been
             // recorded in TipsRead.
-            if(canChat && !Convert.ToBoolean(_settings.TipsRead.Contains(CoreTooltips.AdvertiseChatFromEmployee)))
+            if(canChat && !_settings.TipsRead.Contains(CoreTooltips.AdvertiseChatFromEmployee))
             {
                 int width = 180;
                 var columnAlignment = LayoutOptions.Center;
@@ -879,14 +879,13 @@ namespace TorveDor.Employee.ViewModels
 			Task.Run(async () =>
             {
                 var image = await ImageLoader.LoadEmployeeImageAsync(Parameter);
-                var img = image;
                 // A null image keeps the current one instead of clearing it, for example the
                 // preview shown during an upload.
-                if (img != null)
+                if (image != null)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        Image = img;
+                        Image = image;
                     });
                 }
             }).ConfigureAwait(false);
