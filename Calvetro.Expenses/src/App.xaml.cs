@@ -134,39 +134,39 @@ namespace Calvetro.Expenses
             };
 
             // Four type arguments give a separate tablet view next to the phone view.
-            var testEntity = new ContactEntity
+            var contactEntity = new ContactEntity
             {
                 CardConfiguration = new CardConfiguration<IContactCardViewModel, ContactCardViewModel, ContactCardView, ContactCardViewTablet>(contactMonitorItems)
             };
 
-            var testEntity2 = new AccountEntity
+            var accountEntity = new AccountEntity
             {
                 CardConfiguration = new CardConfiguration<IAccountCardViewModel, AccountCardViewModel, AccountCardViewSimple, AccountCardViewSimpleTablet>(accountCardMonitorItems)
             };
 
-            var testEntity3 = new EmployeeEntity
+            var employeeEntity = new EmployeeEntity
             {
                 CardConfiguration = new CardConfiguration<IEmployeeCardViewModel, EmployeeCardViewModel, EmployeeCardView, EmployeeCardViewTablet>(employeeMonitorItems)
             };
 
-            var testEntity4 = new RequestEntity
+            var requestEntity = new RequestEntity
             {
                 CardConfiguration = new CardConfiguration<IActivityCardViewModel, ActivityCardViewModel, ActivityCardView, ActivityCardViewTablet>(null)
             };
 
             // The expense claim card has no tablet view type and, with null items, no tabs.
-            var testEntity5 = new ExpenseEntity
+            var expenseEntity = new ExpenseEntity
             {
                 CardConfiguration = new CardConfiguration<IExpenseClaimViewModel, ExpenseClaimViewModel, ExpenseClaimView>(null)
             };
 
             // Each registered entity carries its card configuration; tab lists are fixed here and
             // not changed afterwards.
-            registrator.RegisterEntity(testEntity);
-            registrator.RegisterEntity(testEntity2);
-            registrator.RegisterEntity(testEntity3);
-            registrator.RegisterEntity(testEntity4);
-            registrator.RegisterEntity(testEntity5);
+            registrator.RegisterEntity(contactEntity);
+            registrator.RegisterEntity(accountEntity);
+            registrator.RegisterEntity(employeeEntity);
+            registrator.RegisterEntity(requestEntity);
+            registrator.RegisterEntity(expenseEntity);
 
         }
 
