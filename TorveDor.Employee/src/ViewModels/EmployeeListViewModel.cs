@@ -147,7 +147,7 @@ namespace TorveDor.Employee.ViewModels
             SearchButton = new IconLabelButtonViewModel(SvgIconLoader.GetStream(CoreIcons.Search), "", false, false, false, false, false) { Command = SearchCommand };
             SearchOverlay = new SearchOverlayViewModel(Translator.Translate("41586", "Search Employees"), false, AnalyticsScreenName, false);
             SearchOverlay.SearchStarted += HandleSearchOverlaySearchStarted;
-            SearchOverlay.SetSearchButton((View)((BaseUserControl)SearchButton).View);
+            SearchOverlay.SetSearchButton(SearchButton.View);
 
             Titlebar = new TitlebarViewModel(Translator.Translate("8557", "Employees"), false, true);
             Titlebar.AddRightButton(SearchButton);
@@ -158,7 +158,7 @@ namespace TorveDor.Employee.ViewModels
             base.OnInitialized();
             // The overlay needs the page before GetData runs, because GetData calls SetBusy on the
             // overlay when it finishes.
-            SearchOverlay.Page = (Page)_page;
+            SearchOverlay.Page = _page;
             GetData(false, false);
         }
 
