@@ -295,17 +295,17 @@ namespace TorveDor.Employee.ViewModels
 
                 // A next-page request must use the same source, search or recent, as the first
                 // page, because the repository keeps only one skip token.
-                List<EmployeeListItem> orders = null;
+                List<EmployeeListItem> employees = null;
                 if (isNext)
                 {
                     IsRetrievingNextPage = true;
                     if (_searchParameter != null)
                     {
-                        orders = await _employeeRepository.SearchNextEmployees(_searchParameter.SearchTerm);
+                        employees = await _employeeRepository.SearchNextEmployees(_searchParameter.SearchTerm);
                     }
                     else
                     {
-                        orders = await _employeeRepository.GetNextRecentEmployees();
+                        employees = await _employeeRepository.GetNextRecentEmployees();
                     }
                     IsRetrievingNextPage = false;
                 }
@@ -313,25 +313,25 @@ namespace TorveDor.Employee.ViewModels
                 {
                     if (_searchParameter != null)
                     {
-                        orders = await _employeeRepository.SearchEmployees(_searchParameter.SearchTerm);
+                        employees = await _employeeRepository.SearchEmployees(_searchParameter.SearchTerm);
                     }
                     else
                     {
-                        orders = await _employeeRepository.GetRecentEmployees();
+                        employees = await _employeeRepository.GetRecentEmployees();
                     }
                     // The list is cleared only after the await, so the old rows stay on screen
                     // while the request runs.
                     EmployeeList.Clear();
                 }
-                if (orders != null)
+                if (employees != null)
                 {
                     // A short page ends the list, so 20 here has to match the repository's page
                     // size. With 20 items per page, a reply of 13 marks the end. A full last page
                     // of exactly 20 allows one more request, which then returns fewer.
-                    IsEndOfList = orders.Count < 20;
-                    foreach (var order in orders)
+                    IsEndOfList = employees.Count < 20;
+                    foreach (var employee in employees)
                     {
-                        EmployeeList.Add(new EmployeeListCellModel(order));
+                        EmployeeList.Add(new EmployeeListCellModel(employee));
                     }
                 }
                 

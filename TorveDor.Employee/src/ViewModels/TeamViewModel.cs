@@ -181,7 +181,7 @@ namespace TorveDor.Employee.ViewModels
                 // A person with subordinates, or with no manager, is listed over their own
                 // reports. Anyone else is listed over their manager's reports, which are their own
                 // team.
-                var orders = await _employeeRepository.GetTeam(Parameter.SubordinateCount > 0 || !Parameter.ManagerId.HasValue ? Parameter.ResourceId : Parameter.ManagerId.Value);
+                var teamMembers = await _employeeRepository.GetTeam(Parameter.SubordinateCount > 0 || !Parameter.ManagerId.HasValue ? Parameter.ResourceId : Parameter.ManagerId.Value);
                 // A manager id of zero or less is treated as no manager, so no Manager group is
                 // built for it.
                 if (Parameter.ManagerId.HasValue && Parameter.ManagerId > 0)
@@ -190,14 +190,14 @@ namespace TorveDor.Employee.ViewModels
                     group.Add(new EmployeeListCellModel(new Models.EmployeeListItem { Id = Parameter.ManagerId.Value, JobTitle = Parameter.ManagerJobTitle, Name = Parameter.ManagerFullName }) { AnalyticsRoleDescription = "Manager" });
                     EmployeeList.Add(group);
                 }
-                if (orders != null)
+                if (teamMembers != null)
                 {
                     // The section title and the analytics role use the same test as the request
                     // above, so both stay in step with the list that was fetched.
                     var group = new GroupingCollection<EmployeeListCellModel>(Parameter.SubordinateCount > 0 ? Translator.Translate("212", "Subordinates") : Translator.Translate("37846", "Team"));
-                    foreach (var order in orders)
+                    foreach (var teamMember in teamMembers)
                     {
-                        group.Add(new EmployeeListCellModel(order) { AnalyticsRoleDescription = Parameter.SubordinateCount > 0 ? "Subordinate" : "TeamMember" });
+                        group.Add(new EmployeeListCellModel(teamMember) { AnalyticsRoleDescription = Parameter.SubordinateCount > 0 ? "Subordinate" : "TeamMember" });
                     }
                     EmployeeList.Add(group);
                 }
