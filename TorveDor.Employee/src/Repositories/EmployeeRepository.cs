@@ -157,17 +157,17 @@ namespace TorveDor.Employee.Repositories
 
         protected List<EmployeeListItem> ConvertToEmployeeListFromData(List<EmployeeListItemData> data)
         {
-            var contacts = new List<EmployeeListItem>();
+            var employees = new List<EmployeeListItem>();
             if (data != null)
             {
-                foreach (var asset in data)
+                foreach (var employeeItem in data)
                 {
-                    var contact = RecentItemFromData(asset);
-                    contacts.Add(contact);
+                    var employee = RecentItemFromData(employeeItem);
+                    employees.Add(employee);
                 }
             }
 
-            return contacts;
+            return employees;
         }
 
         private static EmployeeListItem RecentItemFromData(EmployeeListItemData item)
