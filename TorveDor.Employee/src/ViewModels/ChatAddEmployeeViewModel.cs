@@ -15,8 +15,8 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
-using CellType = CyveTix.App.Models.Chat.ChatAttachmentType;
-using ApplicationInfo = CyveTix.Synergy.Interfaces.IApplicationInfo;
+using ChatAttachmentType = CyveTix.App.Models.Chat.ChatAttachmentType;
+using IApplicationInfo = CyveTix.Synergy.Interfaces.IApplicationInfo;
 using BasePopupViewModel = CyveTix.App.ViewModels.BaseClasses.BasePopupViewModel;
 
 namespace TorveDor.Employee.ViewModels
@@ -49,7 +49,7 @@ namespace TorveDor.Employee.ViewModels
         private bool _teamRetrieved;
         private bool _recentRetrieved;
 
-        private readonly ApplicationInfo _app;
+        private readonly IApplicationInfo _app;
         /// <summary>
         /// When this is non-null, RecentList holds search results and paging continues the search.
         /// When it is null, paging continues the recent list.
@@ -186,7 +186,7 @@ namespace TorveDor.Employee.ViewModels
 
         public ChatAddEmployeeViewModel(
             IEmployeeRepository repository,
-            ApplicationInfo applicationInfo)
+            IApplicationInfo applicationInfo)
         {
             AnalyticsScreenName = "ChatAddEmployee";
 
@@ -468,7 +468,7 @@ namespace TorveDor.Employee.ViewModels
             EntityHandled?.Invoke(this, new EntityResult()
             {
                 Identifier = $"{obj.Id}",
-                Type = CellType.Employee
+                Type = ChatAttachmentType.Employee
             });
         }
 
