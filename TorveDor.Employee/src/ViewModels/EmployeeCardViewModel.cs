@@ -419,8 +419,8 @@ namespace TorveDor.Employee.ViewModels
             {
                 // Both camera and storage permission must be granted before the picker sheet
                 // opens, even if the user only intends to use one source.
-                bool permisions = await AskPermissions();
-                if (permisions)
+                bool permissionsGranted = await AskPermissions();
+                if (permissionsGranted)
                 {
                     _uploadOptions.Show();
                 }
