@@ -177,12 +177,12 @@ namespace TorveDor.Expense.ViewModels {
         /// <summary>Gets or sets the titlebar.</summary>
         /// <value>The titlebar.</value>
         public TitlebarViewModel Titlebar {
-            get => _customerTitlebar;
+            get => _titlebar;
             set {
-                if (Equals(_customerTitlebar, value)) {
+                if (Equals(_titlebar, value)) {
                     return;
                 }
-                _customerTitlebar = value;
+                _titlebar = value;
                 NotifyPropertyChanged(nameof(Titlebar));
             }
         }
@@ -219,7 +219,7 @@ namespace TorveDor.Expense.ViewModels {
         private bool _messageVisible;
         private string _message;
         private bool _listVisible;
-        private TitlebarViewModel _customerTitlebar;
+        private TitlebarViewModel _titlebar;
         private bool _isDoingAction;
         private ICommand _addCommand;
         private ICommand _nextPageCommand;
