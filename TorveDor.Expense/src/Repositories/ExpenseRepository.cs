@@ -45,9 +45,7 @@ namespace TorveDor.Expense.Repositories
             // this page ended.
             SkipToken = _dataSource.SkipToken;
 
-            var requests = RequestRepository.ConvertToRequestListFromData(items, SortingOption.ModifiedDateDescending);
-
-            return requests;
+            return RequestRepository.ConvertToRequestListFromData(items, SortingOption.ModifiedDateDescending);
         }
 
         public string SkipToken { get; set; }
@@ -64,9 +62,7 @@ namespace TorveDor.Expense.Repositories
             
             SkipToken = _dataSource.SkipToken;
 
-            var requests = RequestRepository.ConvertToRequestListFromData(items, SortingOption.ModifiedDateDescending);
-
-            return requests;
+            return RequestRepository.ConvertToRequestListFromData(items, SortingOption.ModifiedDateDescending);
         }
 
         string CreateExpensesEndpoint(bool isNext)
