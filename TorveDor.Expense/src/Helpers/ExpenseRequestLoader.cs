@@ -14,7 +14,7 @@ namespace TorveDor.Expense.Helpers
 
         public ExpenseRequestLoader(IRequestRepository requestRepository, IApplicationInfo applicationInfo) : base(requestRepository)
         {
-            _applicationInfo = applicationInfo; ;
+            _applicationInfo = applicationInfo;
         }
 
         /// <summary>
