@@ -172,15 +172,14 @@ namespace TorveDor.Expense.ViewModels
                 {
                     // The cast assumes the Description property is typed as string; any other type
                     // throws InvalidCastException.
-                    var p = (RequestProperty<string>)prop;
-                    DescriptionField = new TextCellModel(p, _page);
+                    DescriptionField = new TextCellModel((RequestProperty<string>)prop, _page);
                 }
                 else if ("Amount".Equals(prop.Name, StringComparison.OrdinalIgnoreCase))
                 {
                     // The cast assumes the Amount property is typed as double?.
                     _amount = (RequestProperty<double?>)prop;
-                    var l = IoC.Container.Resolve<ILocale>();
-                    AmountField = new AmountCellModel(_amount, CurrentRequest.RequestType, CurrentRequest.RequestId, _requestRepository, _navigationService, l, _page);
+                    var locale = IoC.Container.Resolve<ILocale>();
+                    AmountField = new AmountCellModel(_amount, CurrentRequest.RequestType, CurrentRequest.RequestId, _requestRepository, _navigationService, locale, _page);
                     AmountField.OnValueChanged += AmountField_OnValueChanged;
                     // A read-only amount is still shown, but it cannot be edited.
                     AmountField.IsEnabled = !prop.IsReadOnly;
