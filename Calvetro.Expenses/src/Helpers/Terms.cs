@@ -11,9 +11,7 @@ namespace Calvetro.Expenses.Helpers
         /// </summary>
         public static Dictionary<string, string> GetSynergyTerms()
         {
-            Dictionary<string, string> terms = new Dictionary<string, string>();
-
-            return terms;
+            return new Dictionary<string, string>();
         }
     }
 }
