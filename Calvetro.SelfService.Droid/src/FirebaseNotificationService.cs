@@ -70,14 +70,14 @@ namespace Calvetro.SelfService.Droid
         {
             Log.Info("PUSHIT", "OnMessageReceived Start");
 
-            var d = message.Data;
+            var payload = message.Data;
             
             // Background: all three handlers build system notifications whose tap opens
             // MainActivity. Each sits in its own try so one failure does not stop the others.
             if (isApplicationInTheBackground())
             {
                 // The handlers receive the result of CheckAllowPush, not the raw payload.
-                var data = await SynergyApplication.CheckAllowPush(d);
+                var data = await SynergyApplication.CheckAllowPush(payload);
 
                 AndroidPushIcons icons = new AndroidPushIcons(Resource.Drawable.calvetro_notification_icon_status, BitmapFactory.DecodeResource(Resources, Resource.Drawable.calvetro_notification_icon_large));
                 SelfServiceApplicationInfo info = new SelfServiceApplicationInfo();
@@ -120,11 +120,11 @@ namespace Calvetro.SelfService.Droid
                 // is shown.
                 try
                 {
-                    string msg = d["msg"];
+                    string msg = payload["msg"];
                     string summary = "New Request";
-                    if(d.ContainsKey("summary")) 
+                    if(payload.ContainsKey("summary")) 
                     {
-                        summary = d["summary"];
+                        summary = payload["summary"];
                     }
 
                     // FCM calls OnMessageReceived off the UI thread, so the handlers are
@@ -132,11 +132,11 @@ namespace Calvetro.SelfService.Droid
                     // by the surrounding try.
                     Device.BeginInvokeOnMainThread(() => 
                     {
-                        AndroidSocialPushHandler.ShowAndSaveNotification(d);
+                        AndroidSocialPushHandler.ShowAndSaveNotification(payload);
 
-                        AndroidRequestPushHandler.ShowAndSaveNotification(d);
+                        AndroidRequestPushHandler.ShowAndSaveNotification(payload);
 
-                        AndroidChatPushHandler.ShowAndSaveNotification(d);
+                        AndroidChatPushHandler.ShowAndSaveNotification(payload);
 
                     });
 
