@@ -47,19 +47,19 @@ namespace TorveDor.Report.Repositories
         {
             List<ReportItem> list = new List<ReportItem>();
             // Only the first settings row is read; any further rows are ignored.
-            var rows = settings?.FirstOrDefault();
+            var firstRow = settings?.FirstOrDefault();
             // A null response, a missing first row or empty SettingValue1 gives an empty list,
             // never null.
-            if (rows?.SettingValue1 != null && rows.SettingValue1.results.Count > 0)
+            if (firstRow?.SettingValue1 != null && firstRow.SettingValue1.results.Count > 0)
             {
                 // Names and URLs are paired by index, so SettingValue2 must have at least as many
                 // entries as SettingValue1 or the indexer throws.
-                for (int i = 0; i < rows.SettingValue1.results.Count; i++)
+                for (int i = 0; i < firstRow.SettingValue1.results.Count; i++)
                 {
                     list.Add(new ReportItem()
                     {
-                        Name = rows.SettingValue1.results[i],
-                        Url = rows.SettingValue2.results[i]
+                        Name = firstRow.SettingValue1.results[i],
+                        Url = firstRow.SettingValue2.results[i]
                     });
                 }
             }
