@@ -71,16 +71,16 @@ namespace TorveDor.Expense
                         // The loader gets the request type and the first attachment. Item1 is the
                         // navigation target and Item2 goes into the navigation parameter. A null
                         // result opens nothing.
-                        var newEntityLoader = await loader.LoadNewEntityCard(new List<object>
+                        var newEntityCard = await loader.LoadNewEntityCard(new List<object>
                         {
                             requestTypeProperty,
                             attachments.FirstOrDefault(),
                         }, "Expense");
 
-                        if (newEntityLoader != null)
+                        if (newEntityCard != null)
                         {
-                            var parameter = new RequestNavigationParameter(newEntityLoader.Item2, CardMode.New);
-                            await _navigationService.NavigateTo(newEntityLoader.Item1, parameter);
+                            var parameter = new RequestNavigationParameter(newEntityCard.Item2, CardMode.New);
+                            await _navigationService.NavigateTo(newEntityCard.Item1, parameter);
                         }
                     }
                     catch (CalvetroAuthenticationException ex)
