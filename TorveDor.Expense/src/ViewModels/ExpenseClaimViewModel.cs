@@ -133,7 +133,7 @@ namespace TorveDor.Expense.ViewModels {
             // fields are put at the top at the end of the method.
             var mainProperties = new List<IRequestProperty>();
             IRequestProperty accountIdProperty = null;
-            IRequestProperty projectCodeProperties = null;
+            IRequestProperty projectNumberProperty = null;
             
             // Reset on every preparation. Nothing shown in this class sets it back to true.
             NextActionsButtonIsVisible = false;
@@ -150,7 +150,7 @@ namespace TorveDor.Expense.ViewModels {
                     accountIdProperty = property;
                 }
                 else if ("ProjectNumber".Equals(property.Name, StringComparison.OrdinalIgnoreCase)) {
-                    projectCodeProperties = property;
+                    projectNumberProperty = property;
                 }
                 else if (!"ResourceID".Equals(property.Name, StringComparison.OrdinalIgnoreCase) &&
                          !"SecurityLevel".Equals(property.Name, StringComparison.OrdinalIgnoreCase)) {
@@ -174,10 +174,10 @@ namespace TorveDor.Expense.ViewModels {
                 var currencyProperty = _amountProperty?.RelatedProperty as RequestProperty<string>;
                 BuildSpecificFields(currencyProperty?.Value, _amountProperty.Value);
             }
-            if (projectCodeProperties != null) {
+            if (projectNumberProperty != null) {
                 // Project is inserted first and account second, so the final order is account,
                 // project, then the rest.
-                mainProperties.Insert(0, projectCodeProperties);
+                mainProperties.Insert(0, projectNumberProperty);
             }
             if (accountIdProperty != null) {
                 mainProperties.Insert(0, accountIdProperty);
