@@ -350,10 +350,10 @@ namespace TorveDor.Expense.ViewModels {
                     Name = "RequestType" //This is important for synergy
                 };
                 try {
-                    var type = await loader.LoadNewEntityCard(new List<object> { requestTypeProperty }, "Expense");
+                    var newEntityCard = await loader.LoadNewEntityCard(new List<object> { requestTypeProperty }, "Expense");
                     // A null result means no card was produced, and the user stays on the list.
-                    if (type != null) {
-                        await _navigationService.NavigateTo(type.Item1, new RequestNavigationParameter(type.Item2, CardMode.Edit));
+                    if (newEntityCard != null) {
+                        await _navigationService.NavigateTo(newEntityCard.Item1, new RequestNavigationParameter(newEntityCard.Item2, CardMode.Edit));
                     }
                 } catch (CalvetroAuthenticationException ex) {
                     await Utilities.HandleAuthenticationException(ex);
