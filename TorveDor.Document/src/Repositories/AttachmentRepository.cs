@@ -75,9 +75,7 @@ namespace TorveDor.Document.Repositories
                 documentParameter = $"&entityid={documentId.Value}";
             }
 
-            var response = await _externalDataSource.PostEntityImageDataAsync("/api/files/attachments?entityType=2" + documentParameter, fileNames, files, progressListener, CancellationTokenSource.Token);
-
-            return response;
+            return await _externalDataSource.PostEntityImageDataAsync("/api/files/attachments?entityType=2" + documentParameter, fileNames, files, progressListener, CancellationTokenSource.Token);
         }
 
         public async Task<Attachment> UploadAttachment(Attachment attachment)

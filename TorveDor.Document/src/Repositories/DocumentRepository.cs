@@ -1033,8 +1033,7 @@ namespace TorveDor.Document.Repositories
                 endpointBuilder.Filters.Add(new BoolFilter("and", "ShowActiveVersions", true));
             }
 
-            var attachments = await _dataSource.GetListAsync<AttachmentListItemData>(endpointBuilder.Build(), CancellationTokenSource.Token);
-            return attachments;
+            return await _dataSource.GetListAsync<AttachmentListItemData>(endpointBuilder.Build(), CancellationTokenSource.Token);
         }
 
         /// <summary>
