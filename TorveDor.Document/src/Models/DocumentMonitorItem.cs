@@ -25,7 +25,7 @@ namespace TorveDor.Document.Models
                 // Stores the int itself, so reading goes through ToString and parse again.
                 if (Parameters.ContainsKey(MonitorParameters.Resource))
                     Parameters[MonitorParameters.Resource] = value;
-                else Parameters.Add(MonitorParameters.Resource, (object)value);
+                else Parameters.Add(MonitorParameters.Resource, value);
             }
         }
 

@@ -670,7 +670,7 @@ namespace TorveDor.Document.ViewModels
         protected override void OnInitialized()
         {
             base.OnInitialized();
-            SearchOverlay.Page =  (Page) _page;
+            SearchOverlay.Page =  _page;
             FilterSettings savedFilterSettings = _settingsDataSource.DocumentListFilters;
 
             FilterHeight = 0;

@@ -95,7 +95,7 @@ namespace Calvetro.SelfService.Repositories
                 Filters = new List<IFilter>
                 {
                     new IntegerFilter("", "ne", "Status", 100),
-                    new IntegerFilter("and","PersonID", (int) employeeId),
+                    new IntegerFilter("and","PersonID", employeeId),
                     new IntegerFilter("and","Type", 4),
                     new IntegerFilter("and","SecurityLevel", 100)
                 },
@@ -147,7 +147,7 @@ namespace Calvetro.SelfService.Repositories
                 Filters = new List<IFilter>
                 {
                     new IntegerFilter("", "ne", "Status", 100),
-                    new IntegerFilter("and","PersonID", (int) employeeId),
+                    new IntegerFilter("and","PersonID", employeeId),
                     new IntegerFilter("and","ne","Type", 4),
                     new IntegerFilter("and","SecurityLevel", 100)
                 },
@@ -179,7 +179,7 @@ namespace Calvetro.SelfService.Repositories
                 Filters = new List<IFilter>
                 {
                     new IntegerFilter("", "ne", "Status", 100),
-                    new IntegerFilter("and","PersonID", (int) employeeId),
+                    new IntegerFilter("and","PersonID", employeeId),
                     new IntegerFilter("and","ne","Type", 4),
                     new IntegerFilter("and","SecurityLevel", 100),
                     new BoolFilter("and", $"substringof('{query}', Subject)", true),
