@@ -75,11 +75,11 @@ namespace TorveDor.Social.Helpers
 
                                             if (type.Equals("LINK"))
                                             {
-                                                var url = ((JToken)dataObject).SelectToken("$.data.url");
+                                                var url = dataObject.SelectToken("$.data.url");
                                                 if (url != null)
                                                     firstItem.URL = url.Value<string>();
 
-                                                var title = ((JToken)dataObject).SelectToken("$.data.title");
+                                                var title = dataObject.SelectToken("$.data.title");
                                                 // Titles may contain markup, so tags are removed
                                                 // before display.
                                                 if (title != null)

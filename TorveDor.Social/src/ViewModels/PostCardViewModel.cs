@@ -277,13 +277,13 @@ namespace TorveDor.Social.ViewModels
                 // downloaded and launched as a file, anything else does nothing.
                 if (att.attachmentURL.ToLowerInvariant().Contains("sysimage"))
                 {
-                    var newurl = $"{_settingsDataSource.SynergyAddress}/docs/{(att as SocialAttachedAttachment)?.attachmentURL}";
-                    await _navigationService.NavigateTo<IWebViewerViewModel>(new WebViewerNavigationParameter(new Uri(newurl), (att as SocialAttachedAttachment)?.attachmentFileName, false));
+                    var newurl = $"{_settingsDataSource.SynergyAddress}/docs/{att.attachmentURL}";
+                    await _navigationService.NavigateTo<IWebViewerViewModel>(new WebViewerNavigationParameter(new Uri(newurl), att.attachmentFileName, false));
                 }
                 else if (att.attachmentURL.ToLowerInvariant().Contains("docbinblob"))
                 {
-                    var file = "/docs/" + (att as SocialAttachedAttachment)?.attachmentURL;
-                    FileHelper.LaunchFile(await _repository.GetFile(file, (att as SocialAttachedAttachment)?.attachmentFileName), (att as SocialAttachedAttachment)?.attachmentFileName);
+                    var file = "/docs/" + att.attachmentURL;
+                    FileHelper.LaunchFile(await _repository.GetFile(file, att.attachmentFileName), att.attachmentFileName);
                 }
             }
             // IsLoading is set false after every branch, including those that do no navigation.
