@@ -42,8 +42,8 @@ namespace TorveDor.Survey.Repositories
             // Builds a request body of the form
             // {"InputMessage":{"JobDetailIDs":{"results":[...]}}}.
             svResults.Add("results", new JArray(jobDetailIDs.ToArray<object>()));
-            svJobDetailIDs.Add("JobDetailIDs", (JToken)svResults);
-            svInputMessage.Add("InputMessage", (JToken)svJobDetailIDs);
+            svJobDetailIDs.Add("JobDetailIDs", svResults);
+            svInputMessage.Add("InputMessage", svJobDetailIDs);
 
             SVEMailAddresses svResult = await _dataSource.ActionPostAsync<SVEMailAddresses>("/services/calvetro.action.rest.svc/GetSignEmailAddresses_Process", svInputMessage.ToString(), CancellationTokenSource.Token);
 

@@ -353,7 +353,7 @@ namespace TorveDor.Survey.Controls.Cells.CellModels
                     OnValueChanged?.Invoke(this, _surveyQAItem);
 
 					// Send message that the answer has been changed
-					MessagingCenter.Instance.Send((BaseSurveyCellModel)this, "QuestionAnswered");
+					MessagingCenter.Instance.Send(this, "QuestionAnswered");
 				}
 			}
 			catch (Exception ex)
