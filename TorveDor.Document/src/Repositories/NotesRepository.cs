@@ -5,6 +5,7 @@ using CyveTix.DataSources.Interfaces;
 using CyveTix.Helpers;
 using CyveTix.Repositories;
 using CyveTix.Synergy.Interfaces;
+using TorveDor.Document.Constants;
 using TorveDor.Document.DataModels;
 using TorveDor.Document.Models;
 
@@ -101,7 +102,7 @@ namespace TorveDor.Document.Repositories
                     "CreatedDate"
                 },
                 Filters = new List<IFilter> {
-                    new IntegerFilter("Type", 86),
+                    new IntegerFilter("Type", DocumentConstants.NotesDocumentType),
                     new StringFilter("and", "Creator", creatorId.ToString())
                 },
                 OrderBy = "ModifiedDate desc"
@@ -211,7 +212,7 @@ namespace TorveDor.Document.Repositories
                     ID = document.Id,
                     Subject = document.Subject,
                     SecurityLevel = 100,
-                    Type = 86,
+                    Type = DocumentConstants.NotesDocumentType,
                     Body = document.Body,
                     TypeName = document.TypeName,
                     IsEmail = document.IsEmail
