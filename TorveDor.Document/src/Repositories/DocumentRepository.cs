@@ -8,6 +8,7 @@ using CyveTix.App.Models;
 using CyveTix.Repositories;
 using CyveTix.Synergy.DataModels;
 using CyveTix.Synergy.Interfaces;
+using TorveDor.Document.Constants;
 using TorveDor.Document.DataModels;
 using TorveDor.Document.Models;
 using CyveTix.Helpers;
@@ -119,7 +120,7 @@ namespace TorveDor.Document.Repositories
             // Servers at 266.3 or later delete through the "Delete" action, and true is returned
             // once the post completes. Older servers use an entity DELETE whose own result is
             // returned.
-            if (_applicationInfo.ServerInfo.ServerVersion>= 266.3)
+            if (_applicationInfo.ServerInfo.ServerVersion>= DocumentConstants.DocumentFlowMinimalVersion)
             {
                 var objectPost = new DocumentPost("Delete", documentId, null, null);
                 var strPost = Newtonsoft.Json.JsonConvert.SerializeObject(objectPost);
@@ -135,7 +136,7 @@ namespace TorveDor.Document.Repositories
 
         public async Task<Models.Document> OpenNewDocument(Int32 documentType)
         {
-            if (_applicationInfo.ServerInfo.ServerVersion>= 266.3)
+            if (_applicationInfo.ServerInfo.ServerVersion>= DocumentConstants.DocumentFlowMinimalVersion)
             {
                 // Doubled braces are JSON braces, and the single braces interpolate the type
                 // number as a string.
@@ -150,7 +151,7 @@ namespace TorveDor.Document.Repositories
 
         public async Task<Models.Document> GetDocumentAsync(Guid documentId)
         {
-            if (_applicationInfo.ServerInfo.ServerVersion>= 266.3)
+            if (_applicationInfo.ServerInfo.ServerVersion>= DocumentConstants.DocumentFlowMinimalVersion)
             {
                 var strPost = $"{{\"InputMessage\":{{\"DocumentID\":\"{documentId}\"}}}}";
                 var documentData = await _dataSource.DocumentPostAsync<DocumentData>("RetrieveAll", strPost, CancellationTokenSource.Token);
@@ -313,7 +314,7 @@ namespace TorveDor.Document.Repositories
 
 		public async Task<GenericBrowserResult> GetNextBrowserData(IEntityProperty prop, object type, object id, int sessionId, string search)
         {
-			if (_applicationInfo.ServerInfo.ServerVersion>= 266.3)
+			if (_applicationInfo.ServerInfo.ServerVersion>= DocumentConstants.DocumentFlowMinimalVersion)
             {
                 var typeResult = 0;
                 // A type that does not parse stays 0, and an id that does not parse stays

@@ -897,7 +897,7 @@ namespace TorveDor.Document.ViewModels
 		/// </summary>
 		bool SupportsDocumentFlow()
 		{
-			return _applicationInfo.ServerVersion >= 266.3;
+			return _applicationInfo.ServerVersion >= DocumentConstants.DocumentFlowMinimalVersion;
 		}
 
 		/// <summary>

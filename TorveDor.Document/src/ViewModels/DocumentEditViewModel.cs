@@ -1086,7 +1086,7 @@ namespace TorveDor.Document.ViewModels
             base.OnInitialized();
             this.IsLoading = true;
 
-            if (_applicationInfo.ServerVersion < 266.3)
+            if (_applicationInfo.ServerVersion < DocumentConstants.DocumentFlowMinimalVersion)
             {
                 if (this.Parameter.CurrentDocument == null ||
                     this.Parameter.CurrentDocument.Actions.Count(a => a.Name.Equals("Save")) == 1)
@@ -1175,7 +1175,7 @@ namespace TorveDor.Document.ViewModels
 
             if (addSegments)
             {
-                if (_applicationInfo.ServerVersion >= 266.3)
+                if (_applicationInfo.ServerVersion >= DocumentConstants.DocumentFlowMinimalVersion)
                 {
                     this.Segments.AddSegment((int)SegmentNames.Properties, Translator.Translate("4637", "Info"), SvgIconLoader.GetStream(CoreIcons.CircleInfo));
                 }
@@ -1809,7 +1809,7 @@ namespace TorveDor.Document.ViewModels
             FillFields(document);
 
             this.RedrawStatus();
-            if (_applicationInfo.ServerVersion >= 266.3)
+            if (_applicationInfo.ServerVersion >= DocumentConstants.DocumentFlowMinimalVersion)
             {
                 this.ActionPanel.SetMode(CardMode.Edit);
 
@@ -1834,7 +1834,7 @@ namespace TorveDor.Document.ViewModels
         /// </summary>
         private void SetDocumentFields(TorveDor.Document.Models.Document document)
         {
-            if (this._applicationInfo.ServerVersion >= 266.3)
+            if (this._applicationInfo.ServerVersion >= DocumentConstants.DocumentFlowMinimalVersion)
             {
                 DocumentFields = new ObservableCollection<BaseEntityCellModel>();
 

@@ -648,7 +648,7 @@ namespace TorveDor.Document.ViewModels
             Titlebar = new TitlebarViewModel(Translator.Translate("8550", "Documents"), false, true);
             // Adding documents needs server version 266.3 or later. A Parameter with HideAddButton
             // hides the button in any case.
-            IsAddButtonVisible = applicationInfo.ServerInfo.ServerVersion >= 266.3;
+            IsAddButtonVisible = applicationInfo.ServerInfo.ServerVersion >= DocumentConstants.DocumentFlowMinimalVersion;
             // Edits made on other screens post "NotesRefresh", and each of these reloads the first
             // page without the refresh spinner.
             MessagingCenter.Subscribe<DocumentEditViewModel>(this, "NotesRefresh", (sender) =>
