@@ -470,7 +470,7 @@ namespace TorveDor.Document.ViewModels
             switch (e)
             {
                 // Body
-                case 0:
+                case (int)SegmentNames.Body:
                     if (sender != null)
                         AnalyticsCore.SendEvent(this.AnalyticsScreenName, "BodySegmentTapped");
 
@@ -479,7 +479,7 @@ namespace TorveDor.Document.ViewModels
                     IsContentVisible = true;
                     break;
                 // Attachments
-                case 1:
+                case (int)SegmentNames.Attachments:
                     if (sender != null)
                         AnalyticsCore.SendEvent(this.AnalyticsScreenName, "AttachmentsSegmentTapped");
 
@@ -500,7 +500,7 @@ namespace TorveDor.Document.ViewModels
 
                     break;
                 // Info / Properties
-                case 2:
+                case (int)SegmentNames.Properties:
                     if (sender != null)
                         AnalyticsCore.SendEvent(this.AnalyticsScreenName, "InfoSegmentTapped");
 
@@ -633,12 +633,12 @@ namespace TorveDor.Document.ViewModels
             {
                 // Identifier 2 is the Info segment. Its badge shows how many mandatory fields are
                 // empty, so two empty fields show 2.
-                var propertiesTab = Segments.Segments.FirstOrDefault(x => x.Identifier == 2);
+                var propertiesTab = Segments.Segments.FirstOrDefault(x => x.Identifier == (int)SegmentNames.Properties);
                 if (propertiesTab != null)
                 {
                     propertiesTab.HasCounter = true;
                     propertiesTab.UnreadCount = mandatoryFields;
-                    Segments.SelectSegment(2);
+                    Segments.SelectSegment((int)SegmentNames.Properties);
                     // Called directly so the properties view is shown and its fields rebuilt,
                     // whether or not SelectSegment raises SelectionChanged.
                     Segments_SelectionChanged(this, 2);
@@ -689,7 +689,7 @@ namespace TorveDor.Document.ViewModels
                     // Reloading after checkin or checkout replaces the document and its
                     // attachments. The counter left from a failed mandatory check is cleared
                     // first.
-                    var infoTab = Segments.Segments.FirstOrDefault(x => x.Identifier == 2);
+                    var infoTab = Segments.Segments.FirstOrDefault(x => x.Identifier == (int)SegmentNames.Properties);
                     if (infoTab != null)
                         infoTab.HasCounter = false;
 
@@ -921,12 +921,12 @@ namespace TorveDor.Document.ViewModels
                 var mandatoryFields = EmptyMandatoryFieldsCount();
                 if (mandatoryFields > 0)
                 {
-                    var propertiesTab = Segments.Segments.FirstOrDefault(x => x.Identifier == 2);
+                    var propertiesTab = Segments.Segments.FirstOrDefault(x => x.Identifier == (int)SegmentNames.Properties);
                     if (propertiesTab != null)
                     {
                         propertiesTab.HasCounter = true;
                         propertiesTab.UnreadCount = mandatoryFields;
-                        Segments.SelectSegment(2);
+                        Segments.SelectSegment((int)SegmentNames.Properties);
                         Segments_SelectionChanged(this, 2);
                     }
                     // OpenCloseSideBar does nothing on phones, so this only matters on tablets.
@@ -1183,7 +1183,7 @@ namespace TorveDor.Document.ViewModels
 
             if (addSegments)
             {
-                this.Segments.SelectSegment(0);
+                this.Segments.SelectSegment((int)SegmentNames.Body);
             }
 
             // Segment 0 is selected first as a default. The tab and side bar state passed in the
