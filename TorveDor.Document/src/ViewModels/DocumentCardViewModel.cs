@@ -287,10 +287,10 @@ namespace TorveDor.Document.ViewModels
 				{
 					// On phones the body segment is added and selected by hand. The handler is
 					// called with a null sender so that no analytics tap event is sent.
-					Segments.AddSegment(0, Translator.Translate("39284"), SvgIconLoader.GetStream(CoreIcons.Document));
+					Segments.AddSegment((int)SegmentNames.Body, Translator.Translate("39284"), SvgIconLoader.GetStream(CoreIcons.Document));
 
-					Segments.SelectSegment(0);
-					Segments_SelectionChanged(null, 0);
+					Segments.SelectSegment((int)SegmentNames.Body);
+					Segments_SelectionChanged(null, (int)SegmentNames.Body);
 				}
 			}
 			else
@@ -319,11 +319,11 @@ namespace TorveDor.Document.ViewModels
 				{
 					// On tablets the attachments segment is selected straight away, while phones
 					// stay on the body segment chosen earlier.
-					Segments.AddSegment(1, Translator.Translate("445"), SvgIconLoader.GetStream(CoreIcons.PaperClip), (Color)Application.Current.Resources["SecundaryAccentColor"], (Color)Application.Current.Resources["ButtonForeground"], true);
+					Segments.AddSegment((int)SegmentNames.Attachments, Translator.Translate("445"), SvgIconLoader.GetStream(CoreIcons.PaperClip), (Color)Application.Current.Resources["SecundaryAccentColor"], (Color)Application.Current.Resources["ButtonForeground"], true);
 					if (!Device.Idiom.Equals(TargetIdiom.Phone))
 					{
-						Segments.SelectSegment(1);
-						Segments_SelectionChanged(null, 1);
+						Segments.SelectSegment((int)SegmentNames.Attachments);
+						Segments_SelectionChanged(null, (int)SegmentNames.Attachments);
 					}
 					// GetAttachments needs the segment with identifier 1, so it must run after
 					// that segment has been added.
@@ -348,7 +348,7 @@ namespace TorveDor.Document.ViewModels
 				ActionPanel.Redraw(_currentDocument, IsVirtualDocument());
 				IsActionBarVisible = true;
 
-				Segments.AddSegment(2, Translator.Translate("4637"), SvgIconLoader.GetStream(CoreIcons.CircleInfo));
+				Segments.AddSegment((int)SegmentNames.Properties, Translator.Translate("4637"), SvgIconLoader.GetStream(CoreIcons.CircleInfo));
 				if (!Device.Idiom.Equals(TargetIdiom.Phone))
 				{
 					Titlebar?.AddRightButton(SideBarButton);
@@ -956,7 +956,7 @@ namespace TorveDor.Document.ViewModels
 				}
 			}
 
-			var attachmentSegment = Segments.Segments.FirstOrDefault(x => x.Identifier == 1);
+			var attachmentSegment = Segments.Segments.FirstOrDefault(x => x.Identifier == (int)SegmentNames.Attachments);
 			attachmentSegment.UnreadCount = items.Count;
 			NoAttachmentsVisible = items.Count == 0;
 		}
@@ -969,7 +969,7 @@ namespace TorveDor.Document.ViewModels
 		{
 			switch (e)
 			{
-				case 0: //Doc body
+				case (int)SegmentNames.Body: //Doc body
 					if (sender != null)
 					{
 						AnalyticsCore.SendEvent(AnalyticsScreenName, "BodySegmentTapped");
@@ -978,7 +978,7 @@ namespace TorveDor.Document.ViewModels
 					IsPropertiesVisible = false;
 					IsContentVisible = true;
 					break;
-				case 1: //Document attachments
+				case (int)SegmentNames.Attachments: //Document attachments
 					if (sender != null)
 					{
 						AnalyticsCore.SendEvent(AnalyticsScreenName, "AttachmentsSegmentTapped");
@@ -997,7 +997,7 @@ namespace TorveDor.Document.ViewModels
 						SetDocumentFields(_currentDocument);
 					}
 					break;
-				case 2: //Document info
+				case (int)SegmentNames.Properties: //Document info
 					if (sender != null)
 					{
 						AnalyticsCore.SendEvent(AnalyticsScreenName, "InfoSegmentTapped");
