@@ -1018,13 +1018,13 @@ namespace TorveDor.Document.ViewModels
 		{
 			if (_currentDocument != null)
 			{
-				IsUniqueStatus = _currentDocument.Status != 30;
+				IsUniqueStatus = _currentDocument.Status != (int)DocumentStatus.CheckedOut;
 
-				if (_currentDocument.Status == 10)
+				if (_currentDocument.Status == (int)DocumentStatus.Draft)
 				{
 					StatusIcon = SvgIconLoader.GetStream(typeof(DocumentIcons), DocumentIcons.Draft);
 				}
-				else if (_currentDocument.Status == 20)
+				else if (_currentDocument.Status == (int)DocumentStatus.Active)
 				{
 					StatusIcon = SvgIconLoader.GetStream(CoreIcons.OK);
 				}
