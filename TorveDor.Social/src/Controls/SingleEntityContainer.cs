@@ -144,7 +144,7 @@ namespace TorveDor.Social.Controls
                         // fallback.
                         if (IsDefaultImageVisible)
                         {
-                            LoadeDefaultSpecialImages(imageLoaded);
+                            LoadDefaultSpecialImages(imageLoaded);
                         }
                     }
                     )).ConfigureAwait(false);
@@ -158,7 +158,7 @@ namespace TorveDor.Social.Controls
                 _isImageLoaded = true;
                 if (IsDefaultImageVisible)
                 {
-                    LoadeDefaultSpecialImages(imageLoaded);
+                    LoadDefaultSpecialImages(imageLoaded);
                 }
             }
         }
@@ -167,7 +167,7 @@ namespace TorveDor.Social.Controls
         /// Only persons get a fresh lookup by PersonId. For other types the current EntityImage is
         /// checked, and imageLoaded fires only when it is not null.
         /// </summary>
-        private void LoadeDefaultSpecialImages(Action<ImageSource> imageLoaded)
+        private void LoadDefaultSpecialImages(Action<ImageSource> imageLoaded)
         {
             var entity = AttachedObject as SocialAttachedPerson;
             if (entity != null)

@@ -85,7 +85,7 @@ namespace TorveDor.Social.ViewModels
                         _socialRepository.MarkSocialReceiverAsRecent(cell.Receiver);
                     }
                     else
-                        PostData.Receivers.Remove(GetSelectedReveiver(cell.Receiver));
+                        PostData.Receivers.Remove(GetSelectedReceiver(cell.Receiver));
                 }
                 catch (CalvetroAuthenticationException e)
                 {
@@ -274,7 +274,7 @@ namespace TorveDor.Social.ViewModels
                 {
                     var tmp = new SelectablePostReceiverCellModel(item);
 
-                    tmp.SetSelected(GetSelectedReveiver(item) != null);
+                    tmp.SetSelected(GetSelectedReceiver(item) != null);
                     groupedByYearCollection.Add(tmp);
                 }
             }
@@ -302,7 +302,7 @@ namespace TorveDor.Social.ViewModels
         /// <summary>
         /// Returns null when nothing matches; groups without a SocialIdentifier never match.
         /// </summary>
-        private SocialReceiver GetSelectedReveiver(SocialReceiver findMe)
+        private SocialReceiver GetSelectedReceiver(SocialReceiver findMe)
         {
             if (findMe.Type == SocialReceiverType.employee)
                 return PostData.Receivers.FirstOrDefault(x => x.ResId == findMe.ResId);
