@@ -391,7 +391,7 @@ namespace TorveDor.Survey.Controls.Cells.CellModels
         public async void SetFocus()
         {
             var viewcell = GetViewCell();
-            Entry enty = viewcell?.FindByName<Entry>(GetFocusFieldName());
+            Entry entry = viewcell?.FindByName<Entry>(GetFocusFieldName());
 
             await Task.Run(() =>
             {
@@ -400,7 +400,7 @@ namespace TorveDor.Survey.Controls.Cells.CellModels
                 // worker task.
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    enty?.Focus();
+                    entry?.Focus();
                 });
             });
 
