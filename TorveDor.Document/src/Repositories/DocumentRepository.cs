@@ -176,13 +176,13 @@ namespace TorveDor.Document.Repositories
                 return null;
             }
             
-            var enpointBuilder = new EndpointBuilder("/services/calvetro.entity.rest.svc/Document")
+            var endpointBuilder = new EndpointBuilder("/services/calvetro.entity.rest.svc/Document")
             {
                 Filters = new List<IFilter> { new GuidFilter("ID", documentId) }
             };
             // Older servers return a flat entity, and its attachments come from a separate
             // request.
-            DocumentDataOld result = await _dataSource.GetEntityAsync<DocumentDataOld>(enpointBuilder.Build(), CancellationTokenSource.Token);
+            DocumentDataOld result = await _dataSource.GetEntityAsync<DocumentDataOld>(endpointBuilder.Build(), CancellationTokenSource.Token);
             
             var att2 = await GetAttachmentList(documentId);
             return ConvertToDocumentFromData(result, att2);
