@@ -12,9 +12,7 @@ namespace TorveDor.Opportunity.Helpers
         /// </summary>
         public static Dictionary<string, string> GetOpportunityTerms()
         {
-            Dictionary<string, string> terms = new Dictionary<string, string>();
-
-            return terms;
+            return new Dictionary<string, string>();
         }
     }
 }
