@@ -128,20 +128,20 @@ namespace TorveDor.Account.ViewModels
             // that section only. On a tablet with no panel selected, nothing happens.
             if (Device.Idiom == TargetIdiom.Phone || (_selectedMonitor != null && "AccountCardInfo".Equals(_selectedMonitor.Identifier)))
             { 
-                _navigationService.NavigateTo(typeof(IEditAccountViewModel), (object)new AccountParameter()
+                _navigationService.NavigateTo(typeof(IEditAccountViewModel), new AccountParameter()
                                                                                         {
                                                                                             IsNewMode = false,
                                                                                             Account = _account
-                                                                                        }, (List<MonitorItem>)null, true);
+                                                                                        }, null, true);
             }
             else if (_selectedMonitor != null)
             {
-                _navigationService.NavigateTo(typeof(IEditAccountDetailsViewModel), (object)new EditAccountParameter()
+                _navigationService.NavigateTo(typeof(IEditAccountDetailsViewModel), new EditAccountParameter()
                                                                                             {
                                                                                                 Account = _account,
                                                                                                 Section = _selectedMonitor,
                                                                                                 NeedsBack2 = false
-                                                                                            }, (List<MonitorItem>)null, true);
+                                                                                            }, null, true);
             }
         }
 
