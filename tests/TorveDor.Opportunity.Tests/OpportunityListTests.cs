@@ -60,7 +60,7 @@ public class OpportunityListTests
         list.Attach(null);
         for (int i = 0; i < 50 && list.List.Count == 0; i++) await Task.Delay(10);
 
-        Assert.Equal(SortingOption.OpportunityCloseDate, settings.OpportuntiesSortingOption);
+        Assert.Equal(SortingOption.OpportunityCloseDate, settings.OpportunitiesSortingOption);
         Assert.Contains("$orderby=PlannedEndDate desc", Uri.UnescapeDataString(client.Sent.Single().Uri.ToString()));
         Assert.True(list.IsEndOfList);
         Assert.Equal(new[] { new DateTime(2026, 6, 10).ToString("MMMM yyyy"), "No Date" }, list.List.Select(g => g.GroupHeader));

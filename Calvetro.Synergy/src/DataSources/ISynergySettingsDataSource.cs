@@ -10,6 +10,6 @@ namespace Calvetro.Synergy.DataSources
         /// <summary>
         /// The misspelled name is part of the contract; implementations must match it exactly.
         /// </summary>
-        SortingOption OpportuntiesSortingOption { get; set; }
+        SortingOption OpportunitiesSortingOption { get; set; }
     }
 }

@@ -9,7 +9,7 @@ namespace Calvetro.Synergy.DataSources
         /// <summary>
         /// Changing this key string orphans every previously saved sort choice.
         /// </summary>
-        private const string _opportuntiesSortingOptionName = "OpportuntiesSortingOptionName";
+        private const string _opportunitiesSortingOptionName = "OpportuntiesSortingOptionName";
         public SynergySettingsDataSource(ISettings provider)
         {
             _provider = provider;
@@ -17,12 +17,12 @@ namespace Calvetro.Synergy.DataSources
 
         #region Preferences
 
-        public SortingOption OpportuntiesSortingOption
+        public SortingOption OpportunitiesSortingOption
         {
             // The stored int is cast straight to the enum with no range check, so any int,
             // including one not matching a defined SortingOption member, comes back as-is.
-            get { return (SortingOption)_provider.GetIntValue(_opportuntiesSortingOptionName); }
-            set { _provider.SetIntValue(_opportuntiesSortingOptionName, (int)value); }
+            get { return (SortingOption)_provider.GetIntValue(_opportunitiesSortingOptionName); }
+            set { _provider.SetIntValue(_opportunitiesSortingOptionName, (int)value); }
         }
 
         #endregion

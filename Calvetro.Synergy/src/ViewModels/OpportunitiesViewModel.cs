@@ -248,9 +248,9 @@ namespace Calvetro.Synergy.ViewModels
 
 			// A stored None is replaced by CloseDate and saved back, so the header always shows a
 			// valid column.
-			if (_synergySettingsDataSource.OpportuntiesSortingOption == SortingOption.None)
-				_synergySettingsDataSource.OpportuntiesSortingOption = SortingOption.CloseDate;
-			_filterData.Sorting.SelectedColumn = _synergySettingsDataSource.OpportuntiesSortingOption;
+			if (_synergySettingsDataSource.OpportunitiesSortingOption == SortingOption.None)
+				_synergySettingsDataSource.OpportunitiesSortingOption = SortingOption.CloseDate;
+			_filterData.Sorting.SelectedColumn = _synergySettingsDataSource.OpportunitiesSortingOption;
 			Filter?.UpdateHeader(_filterData);
 
 			#endregion
@@ -267,7 +267,7 @@ namespace Calvetro.Synergy.ViewModels
             
 			// Sorting
             Analytics.SendEvent(AnalyticsScreenName, "SortingChanged", _filterData.Sorting.SelectedColumn.ToString(), 0);
-			_synergySettingsDataSource.OpportuntiesSortingOption = _filterData.Sorting.SelectedColumn;
+			_synergySettingsDataSource.OpportunitiesSortingOption = _filterData.Sorting.SelectedColumn;
 
 			// Viewing older items records later events under the history screen name.
 			if (_filterData.Filters.First().SelectedOption == (int)FilterView.Older)

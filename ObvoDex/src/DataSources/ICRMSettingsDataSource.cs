@@ -7,6 +7,6 @@ namespace ObvoDex.DataSources
     /// </summary>
     public interface ICRMSettingsDataSource
     {
-        SortingOption OpportuntiesSortingOption { get; set; }
+        SortingOption OpportunitiesSortingOption { get; set; }
     }
 }

@@ -7,6 +7,6 @@ namespace TorveDor.Opportunity.DataSources
         /// <summary>
         /// Sort choice for opportunity lists, kept by the settings source.
         /// </summary>
-        SortingOption OpportuntiesSortingOption { get; set; }
+        SortingOption OpportunitiesSortingOption { get; set; }
     }
 }

@@ -8,7 +8,7 @@ namespace TorveDor.Opportunity.DataSources
     /// </summary>
     public class OportunitySettingsDataSource : IOpportunitySettingsDataSource
     {
-        const string OpportuntiesSortingOptionName = "OpportuntiesSortingOptionName";
+        const string OpportunitiesSortingOptionName = "OpportuntiesSortingOptionName";
 
         private readonly ISettings _provider;
 
@@ -17,12 +17,12 @@ namespace TorveDor.Opportunity.DataSources
             _provider = provider;
         }
 
-        public SortingOption OpportuntiesSortingOption
+        public SortingOption OpportunitiesSortingOption
         {
             // The stored int is cast to SortingOption unchecked, so the enum must keep its numeric
             // values for saved settings to read back correctly.
-            get => (SortingOption)_provider.GetIntValue(OpportuntiesSortingOptionName);
-            set => _provider.SetIntValue(OpportuntiesSortingOptionName, (int)value);
+            get => (SortingOption)_provider.GetIntValue(OpportunitiesSortingOptionName);
+            set => _provider.SetIntValue(OpportunitiesSortingOptionName, (int)value);
         }
     }
 }

@@ -275,15 +275,15 @@ namespace TorveDor.Opportunity.ViewModels
 
             // An unset preference defaults to close date and is saved, so later screens start from
             // the same order.
-            if (_crmSettingsDataSource.OpportuntiesSortingOption == SortingOption.None)
+            if (_crmSettingsDataSource.OpportunitiesSortingOption == SortingOption.None)
             {
-                _crmSettingsDataSource.OpportuntiesSortingOption = SortingOption.OpportunityCloseDate;
+                _crmSettingsDataSource.OpportunitiesSortingOption = SortingOption.OpportunityCloseDate;
             }
 
             // Falls back to no selection if the stored option is not in the list, and GetData then
             // reads Key from that null selection.
             SortingControl.SelectedSortingOption = SortingControl.SortingOptions.FirstOrDefault
-                (f => f.Key == _crmSettingsDataSource.OpportuntiesSortingOption);
+                (f => f.Key == _crmSettingsDataSource.OpportunitiesSortingOption);
 
             _initialized = true;
         }
@@ -298,7 +298,7 @@ namespace TorveDor.Opportunity.ViewModels
             if (_initialized)
             {
                 Analytics.SendEvent(AnalyticsScreenName, "SortingChanged", option.Key.ToString(), 0);
-                _crmSettingsDataSource.OpportuntiesSortingOption = option.Key;
+                _crmSettingsDataSource.OpportunitiesSortingOption = option.Key;
             }
 
             // The subtitle shows the chosen order; the null check covers a call before the title

@@ -245,12 +245,12 @@ namespace TorveDor.Opportunity.ViewModels
             base.OnInitialized();
 
             //Default sorting options for Opportunity
-            if (_opportunitySettingsDataSource.OpportuntiesSortingOption == SortingOption.Undefined)
+            if (_opportunitySettingsDataSource.OpportunitiesSortingOption == SortingOption.Undefined)
             {
-                _opportunitySettingsDataSource.OpportuntiesSortingOption = SortingOption.CloseDate;
+                _opportunitySettingsDataSource.OpportunitiesSortingOption = SortingOption.CloseDate;
             }
 
-            _filterData.Sorting.SelectedColumn = (int)_opportunitySettingsDataSource.OpportuntiesSortingOption;
+            _filterData.Sorting.SelectedColumn = (int)_opportunitySettingsDataSource.OpportunitiesSortingOption;
 
             Filter?.UpdateHeader(_filterData);
 
@@ -267,7 +267,7 @@ namespace TorveDor.Opportunity.ViewModels
             // with the same sorting.
             _filterData = filterData;
             AnalyticsCore.SendEvent(AnalyticsScreenName, "SortingChanged", _filterData.Sorting.SelectedColumn.ToString());
-            _opportunitySettingsDataSource.OpportuntiesSortingOption = (SortingOption)_filterData.Sorting.SelectedColumn;
+            _opportunitySettingsDataSource.OpportunitiesSortingOption = (SortingOption)_filterData.Sorting.SelectedColumn;
 
             // Choosing the older view switches the analytics screen name, and it is not switched
             // back when Active is chosen again.
