@@ -39,7 +39,7 @@ namespace Calvetro.FieldService.DataSources
         /// </summary>
         public async Task<T> GetEntityAsync<T>(string endpoint, bool singleResultService, Dictionary<string, string> additionalHeaers, System.Threading.CancellationToken cancellationToken) where T : class
         {
-            var result = await GetDataAsync<T>(endpoint, singleResultService, additionalHeaers, cancellationToken) as BaseResultWrapper<T>;
+            var result = await GetDataAsync<T>(endpoint, singleResultService, additionalHeaers, cancellationToken);
             return singleResultService ? (result as SingleResultWrapper<T>)?.d : (result as ResultWrapper<T>)?.d?.results?.FirstOrDefault();
         }
 

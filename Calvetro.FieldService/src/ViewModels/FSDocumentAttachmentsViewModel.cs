@@ -115,7 +115,7 @@ namespace Calvetro.FieldService.ViewModels
                 // was passed in. The lookup matches the attachment by id; if no entry matches, the
                 // lookup returns null and reading its data throws.
                 if (cell.Item.DocumentId != null && Parameter != null)
-                    FileHelper.LaunchFile(Parameter.FirstOrDefault(f => f.AttachmentID.Equals(cell.Item.Id)).Data, (cell as AttachmentListCellModel).AttachmentFileName);
+                    FileHelper.LaunchFile(Parameter.FirstOrDefault(f => f.AttachmentID.Equals(cell.Item.Id)).Data, cell.AttachmentFileName);
             }
         }
 

@@ -215,7 +215,7 @@ namespace Calvetro.FieldService.ViewModels
 
             // The tip about local mode is shown once, until it is recorded as read. Its text
             // depends on whether the server allows offline work, and iOS uses a larger top margin.
-            if (((ICoreSettings)this._settingsDataSource).TipsRead.Contains(FieldServiceTooltips.AboutOfflineInMenu) == false)
+            if (this._settingsDataSource.TipsRead.Contains(FieldServiceTooltips.AboutOfflineInMenu) == false)
             {
                 var margin = new Thickness(10, 240, 10, 10);
                 if (Device.RuntimePlatform.Equals("iOS"))
