@@ -437,8 +437,7 @@ namespace Calvetro.FieldService.Repositories
                 streams.Add(new MemoryStream(attachment.Data));
             }
 
-            var serviceResult = await _externalDataSource.PostEntityImageDataAsync("/api/files/attachments?entityType=2", filenames, streams, progressListener, CancellationTokenSource.Token);
-            return serviceResult;
+            return await _externalDataSource.PostEntityImageDataAsync("/api/files/attachments?entityType=2", filenames, streams, progressListener, CancellationTokenSource.Token);
         }
 
         /// <summary>

@@ -278,9 +278,8 @@ namespace Calvetro.FieldService.Repositories
 					// Guid.Parse throws on a malformed ID, which is caught below; ratings saved
 					// for earlier IDs remain.
 					Guid g = Guid.Parse(id);
-					int s = score;
 					// InsertOrReplace keeps one rating per job detail, and the latest score wins.
-					await _sqlDataSource.Connection.InsertOrReplaceAsync(new DBRating(g, s));
+					await _sqlDataSource.Connection.InsertOrReplaceAsync(new DBRating(g, score));
 				}
 
 				returnValue.Type = RepositoryResultType.Ok;

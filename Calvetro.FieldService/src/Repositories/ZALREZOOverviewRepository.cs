@@ -82,8 +82,7 @@ namespace Calvetro.FieldService.Repositories
             {
                 foreach (ZALREZOSVToDoItem zalrezosvToDoItem in result)
                 {
-                    var y = new ZALREZOToDoItem(zalrezosvToDoItem);
-                    newList.Add(y);
+                    newList.Add(new ZALREZOToDoItem(zalrezosvToDoItem));
                 }
             }
 

@@ -261,8 +261,7 @@ namespace Calvetro.FieldService.ViewModels
                         // booleans sort descending so true comes first.
                         foreach (var l in maincard.Lines.OrderByDescending(m => m is HourLine).ThenByDescending(m => m.IsMainLine))
                         {
-                            var pl = new PreviewLine(l);
-                            group.Add(pl);
+                            group.Add(new PreviewLine(l));
                         }
 
                         templist.Add(group);
@@ -291,8 +290,7 @@ namespace Calvetro.FieldService.ViewModels
                     var group = new GroupedMainCardCollection<PreviewLine>(card);
                     foreach (var l in card.Lines.OrderByDescending(m => m is HourLine).ThenByDescending(m => m.IsMainLine))
                     {
-                        var pl = new PreviewLine(l);
-                        group.Add(pl);
+                        group.Add(new PreviewLine(l));
                     }
                     templist.Add(group);
                 }

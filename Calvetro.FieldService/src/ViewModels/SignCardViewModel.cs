@@ -695,8 +695,7 @@ namespace Calvetro.FieldService.ViewModels
             // never overwrites an image set from the full-screen view.
             if (SignatureView.IsVisible)
             {
-                var image = await SignatureView?.GetImageStreamAsync(SignatureImageFormat.Png);
-                _image = image;
+                _image = await SignatureView?.GetImageStreamAsync(SignatureImageFormat.Png);
             }
         }
 
@@ -706,8 +705,7 @@ namespace Calvetro.FieldService.ViewModels
             {
                 // The image is rendered black on white, so the saved PNG has no transparent
                 // background.
-                var image = await SignatureView?.GetImageStreamAsync(SignatureImageFormat.Png, Color.Black, Color.White);
-                _image = image;
+                _image = await SignatureView?.GetImageStreamAsync(SignatureImageFormat.Png, Color.Black, Color.White);
             }
         }
 

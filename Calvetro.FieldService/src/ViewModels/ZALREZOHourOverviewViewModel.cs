@@ -91,9 +91,7 @@ namespace Calvetro.FieldService.ViewModels
             // The company number has to be looked up first, because the break item code is
             // resolved per resource and company.
             var companyNr = await this._breakRepository.GetCompanyNr(_applicationInfo.UserInfo.ResourceId);
-            var breakItem = await this._breakRepository.GetBreakItem(_applicationInfo.UserInfo.ResourceId, companyNr);
-
-            this._breakItem = breakItem;
+            this._breakItem = await this._breakRepository.GetBreakItem(_applicationInfo.UserInfo.ResourceId, companyNr);
             return true;
         }
 

@@ -160,8 +160,7 @@ namespace Calvetro.FieldService.Views
             toDoListView.SetBinding(ListView.IsRefreshingProperty, "IsRefreshing");
             toDoListView.AutomationId = "ToDoListView_lvToDo";
 
-            var groupHeaderTemplate = new DataTemplate(new SectionHeaderTemplate().LoadDataTemplate);
-            toDoListView.GroupHeaderTemplate = groupHeaderTemplate;
+            toDoListView.GroupHeaderTemplate = new DataTemplate(new SectionHeaderTemplate().LoadDataTemplate);
             toDoListView.ItemTemplate = new GenericDataTemplateSelector();
             mainGrid.Children.Add(toDoListView);
 
