@@ -246,7 +246,7 @@ namespace Calvetro.FieldService.ViewModels
         private async void GetData(string searchString, ItemSearchType searchType)
         {
             // The spinner shows unless a next-page fetch runs without a search term.
-            IsLoading = IsLoading = !IsRetrievingNextPage || !string.IsNullOrEmpty(searchString);
+            IsLoading = !IsRetrievingNextPage || !string.IsNullOrEmpty(searchString);
             RepositoryResult<IEnumerable<Models.HourItem>> result = null;
 
             if (!string.IsNullOrEmpty(searchString))
