@@ -37,9 +37,9 @@ namespace Calvetro.FieldService.DataSources
         /// Reads one entity; the flag picks the response shape: a single-result wrapper, or a list
         /// wrapper whose first element is taken. A null or empty response yields null.
         /// </summary>
-        public async Task<T> GetEntityAsync<T>(string endpoint, bool singleResultService, Dictionary<string, string> additionalHeaers, System.Threading.CancellationToken cancellationToken) where T : class
+        public async Task<T> GetEntityAsync<T>(string endpoint, bool singleResultService, Dictionary<string, string> additionalHeaders, System.Threading.CancellationToken cancellationToken) where T : class
         {
-            var result = await GetDataAsync<T>(endpoint, singleResultService, additionalHeaers, cancellationToken);
+            var result = await GetDataAsync<T>(endpoint, singleResultService, additionalHeaders, cancellationToken);
             return singleResultService ? (result as SingleResultWrapper<T>)?.d : (result as ResultWrapper<T>)?.d?.results?.FirstOrDefault();
         }
 
