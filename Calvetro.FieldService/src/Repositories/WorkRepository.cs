@@ -2106,7 +2106,7 @@ namespace Calvetro.FieldService.Repositories
 
             List<DBTodoItem> list = null;
 
-            var s = await query.ToListAsync();
+            var allToDoItems = await query.ToListAsync();
 
             switch (groupType)
             {
@@ -2115,23 +2115,23 @@ namespace Calvetro.FieldService.Repositories
                     break;
 
                 case GroupTypes.Today:
-                    list = s.Where(x => x.StartDate.Date == DateTime.Now.Date).ToList();
+                    list = allToDoItems.Where(x => x.StartDate.Date == DateTime.Now.Date).ToList();
 
                     break;
                 case GroupTypes.Tomorrow:
-                    list = s.Where(x => x.StartDate.Date == DateTime.Now.AddDays(1).Date).ToList();
+                    list = allToDoItems.Where(x => x.StartDate.Date == DateTime.Now.AddDays(1).Date).ToList();
 
                     break;
                 case GroupTypes.YesterDay:
-                    list = s.Where(x => x.StartDate.Date == DateTime.Now.AddDays(-1).Date).ToList();
+                    list = allToDoItems.Where(x => x.StartDate.Date == DateTime.Now.AddDays(-1).Date).ToList();
 
                     break;
                 case GroupTypes.Older:
-                    list = s.Where(x => x.StartDate.Date < DateTime.Now.AddDays(-1).Date).ToList();
+                    list = allToDoItems.Where(x => x.StartDate.Date < DateTime.Now.AddDays(-1).Date).ToList();
 
                     break;
                 case GroupTypes.Future:
-                    list = s.Where(x => x.StartDate.Date > DateTime.Now.AddDays(1).Date).ToList();
+                    list = allToDoItems.Where(x => x.StartDate.Date > DateTime.Now.AddDays(1).Date).ToList();
 
                     break;
             }
@@ -2237,7 +2237,7 @@ namespace Calvetro.FieldService.Repositories
 
             List<DBTodoItem> list = null;
 
-            var s = await query2.ToListAsync();
+            var allToDoItems = await query2.ToListAsync();
 
             switch (groupType)
             {
@@ -2246,23 +2246,23 @@ namespace Calvetro.FieldService.Repositories
                     break;
 
                 case GroupTypes.Today:
-                    list = s.Where(x => x.StartDate.Date == DateTime.Now.Date).ToList();
+                    list = allToDoItems.Where(x => x.StartDate.Date == DateTime.Now.Date).ToList();
 
                     break;
                 case GroupTypes.Tomorrow:
-                    list = s.Where(x => x.StartDate.Date == DateTime.Now.AddDays(1).Date).ToList();
+                    list = allToDoItems.Where(x => x.StartDate.Date == DateTime.Now.AddDays(1).Date).ToList();
 
                     break;
                 case GroupTypes.YesterDay:
-                    list = s.Where(x => x.StartDate.Date == DateTime.Now.AddDays(-1).Date).ToList();
+                    list = allToDoItems.Where(x => x.StartDate.Date == DateTime.Now.AddDays(-1).Date).ToList();
 
                     break;
                 case GroupTypes.Older:
-                    list = s.Where(x => x.StartDate.Date < DateTime.Now.AddDays(-1).Date).ToList();
+                    list = allToDoItems.Where(x => x.StartDate.Date < DateTime.Now.AddDays(-1).Date).ToList();
 
                     break;
                 case GroupTypes.Future:
-                    list = s.Where(x => x.StartDate.Date > DateTime.Now.AddDays(1).Date).ToList();
+                    list = allToDoItems.Where(x => x.StartDate.Date > DateTime.Now.AddDays(1).Date).ToList();
 
                     break;
             }

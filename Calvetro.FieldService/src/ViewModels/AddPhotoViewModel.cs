@@ -208,14 +208,14 @@ namespace Calvetro.FieldService.ViewModels
 
                     // The size prompt runs after capture and before the upload indicator shows; a
                     // dismissed prompt means full size.
-                    var z = await AskSize();
+                    var size = await AskSize();
 
                     UploadVisible = true;
 
                     try
                     {
                         UploadCaption = Translator.Translate("41621", "Uploading");
-                        await _mediaHandler.ResizeAndCompress(file, z);
+                        await _mediaHandler.ResizeAndCompress(file, size);
 
                         UploadFile(await file.GetStreamAsync());
                         IsAddButtonVisible = Photos.Count < 1 || _applicationInfo.ServerInfo.ServerVersion >= 258.2;
