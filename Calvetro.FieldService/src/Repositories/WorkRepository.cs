@@ -693,17 +693,17 @@ namespace Calvetro.FieldService.Repositories
             // number is only added when the configuration has one.
             if (Xamarin.Essentials.Connectivity.NetworkAccess == Xamarin.Essentials.NetworkAccess.Internet)
             {
-                var serialNumber = "";
+                var content = "";
                 if (configuration.SerialNumberID.HasValue)
                 {
-                    serialNumber = $"{{'ServiceItem':'{configuration.ID}','ServiceSerialNumber':'{configuration.SerialNumberID.Value}','ServiceActivity':'{mainCard.ServiceActivityID}','Absence':'{mainCard.RequestID}'}}";
+                    content = $"{{'ServiceItem':'{configuration.ID}','ServiceSerialNumber':'{configuration.SerialNumberID.Value}','ServiceActivity':'{mainCard.ServiceActivityID}','Absence':'{mainCard.RequestID}'}}";
                 }
                 else
                 {
-                    serialNumber = $"{{'ServiceItem':'{configuration.ID}','ServiceActivity':'{mainCard.ServiceActivityID}','Absence':'{mainCard.RequestID}'}}";
+                    content = $"{{'ServiceItem':'{configuration.ID}','ServiceActivity':'{mainCard.ServiceActivityID}','Absence':'{mainCard.RequestID}'}}";
                 }
 
-                var jobHeader = await _fieldServiceDataSource.PostAsync<SVJobHeader>("/services/calvetro.entity.rest.svc/SMSJobHeader", serialNumber, CancellationTokenSource.Token);
+                var jobHeader = await _fieldServiceDataSource.PostAsync<SVJobHeader>("/services/calvetro.entity.rest.svc/SMSJobHeader", content, CancellationTokenSource.Token);
 
                 result.Data = jobHeader;
                 result.Type = RepositoryResultType.Ok;
