@@ -6,6 +6,7 @@ using CyveTix.Helpers;
 using CyveTix.Helpers.Collections;
 using CyveTix.Repositories;
 using CyveTix.Synergy.Interfaces;
+using Calvetro.FieldService.Constants;
 using Calvetro.FieldService.DataModels;
 using Calvetro.FieldService.DataModels.Database;
 using Calvetro.FieldService.DataModels.Services;
@@ -539,7 +540,7 @@ namespace Calvetro.FieldService.Repositories
             // Servers below version 267 use the to-do list endpoint, and in local mode each job is
             // then downloaded again one by one. Newer servers deliver the jobs with their lines in
             // one work-list call.
-            if (_applicationInfo.ServerVersion < 267)
+            if (_applicationInfo.ServerVersion < FieldServiceConstants.IntegratedWebserviceCall)
             {
                 workResult = await GetToDoList(groupType);
                 if (_settings.GetBoolValue("FieldServiceLocal"))
@@ -942,7 +943,7 @@ namespace Calvetro.FieldService.Repositories
         /// </summary>
         public async Task<MainCard> EnrichWithConfigurationData(MainCard mainCard)
         {
-            if (_applicationInfo.ServerVersion < 267)
+            if (_applicationInfo.ServerVersion < FieldServiceConstants.IntegratedWebserviceCall)
             {
                 try
                 {
@@ -975,7 +976,7 @@ namespace Calvetro.FieldService.Repositories
         {
             // Only older servers download problem/solution here. Newer servers already deliver it
             // with the work list, so the card is returned unchanged.
-            if (_applicationInfo.ServerVersion < 267)
+            if (_applicationInfo.ServerVersion < FieldServiceConstants.IntegratedWebserviceCall)
             {
                 try
                 {
@@ -1163,7 +1164,7 @@ namespace Calvetro.FieldService.Repositories
         public async Task<List<string>> GetDivisionsFromWork()
         {
             var result = new List<string>();
-            if (_applicationInfo.ServerVersion < 267)
+            if (_applicationInfo.ServerVersion < FieldServiceConstants.IntegratedWebserviceCall)
             {
                 var todos = await GetToDoList();
                 var firstJobDetail = todos?.Data?.FirstOrDefault();

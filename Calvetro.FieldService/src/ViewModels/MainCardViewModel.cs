@@ -855,7 +855,7 @@ namespace Calvetro.FieldService.ViewModels
 			// Servers older than version 267 load the card through the repository directly. Newer
 			// servers read the local database first and then fetch the related jobs count
 			// separately, showing a "Retrieving" placeholder until it arrives.
-			if (_applicationInfo.ServerVersion < 267)
+			if (_applicationInfo.ServerVersion < FieldServiceConstants.IntegratedWebserviceCall)
 			{
 				await LoadData();
 			}
@@ -1131,7 +1131,7 @@ namespace Calvetro.FieldService.ViewModels
 
 					// AccountIsBlocked is read only from server version 267 onwards. For older
 					// servers, blocked stays false.
-					if (_applicationInfo.ServerVersion >= 267)
+					if (_applicationInfo.ServerVersion >= FieldServiceConstants.IntegratedWebserviceCall)
 					{
 						blocked = result.Data.AccountIsBlocked;
 					}
@@ -1148,7 +1148,7 @@ namespace Calvetro.FieldService.ViewModels
 
 				var isBlocked = false;
 
-				if (_applicationInfo.ServerVersion >= 267)
+				if (_applicationInfo.ServerVersion >= FieldServiceConstants.IntegratedWebserviceCall)
 				{
 					isBlocked = result.Data.AccountIsBlocked;
 				}

@@ -1178,7 +1178,7 @@ namespace Calvetro.FieldService.ViewModels
                 {
                     // Servers below version 267 only offer the older to-do call; newer servers
                     // return every group through GetWorkList.
-                    if (_applicationInfo.ServerVersion < 267)
+                    if (_applicationInfo.ServerVersion < FieldServiceConstants.IntegratedWebserviceCall)
                     {
                         result = await _workRepository.GetToDoList();
                     }
