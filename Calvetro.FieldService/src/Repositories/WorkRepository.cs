@@ -285,7 +285,7 @@ namespace Calvetro.FieldService.Repositories
                         var svServiceActivityData = await _fieldServiceDataSource.GetEntityAsync<SVSimpleServiceActivityData>("/services/calvetro.entity.rest.svc/SMSServiceActivity?$filter=ID eq guid'" + data.ServiceActivityID + "'", CancellationTokenSource.Token);
                         if (svServiceActivityData != null && !svServiceActivityData.Status.Equals("P", StringComparison.OrdinalIgnoreCase))
                         {
-                            errors.Add(new DBError { ClassificationType = 0, Description = Translator.Translate("44107", "The service activity has already been realized, invoiced or authorized. It can not be changed anymore."), JobDetailID = item.JobDetailID, ReasonType = 5 });
+                            errors.Add(new DBError { ClassificationType = (int)ErrorClassificationType.MainCardGeneral, Description = Translator.Translate("44107", "The service activity has already been realized, invoiced or authorized. It can not be changed anymore."), JobDetailID = item.JobDetailID, ReasonType = (int)ErrorReasonType.InvalidStatus });
 
                             // in this case not even the status should be changed. The item cannot be realised anymore anyway so we can end here.
                             skipBasedOnStatus = true;
@@ -1669,7 +1669,7 @@ namespace Calvetro.FieldService.Repositories
                     }
                     else
                     {
-                        updateData.Status = 0;
+                        updateData.Status = (int)Status.NoChange;
                         await GetDataSource().Connection.InsertOrReplaceAsync(updateData);
                     }
                 }
@@ -2507,7 +2507,7 @@ namespace Calvetro.FieldService.Repositories
                                 var errorList = new List<DBError>();
                                 // Each partner job gets its own error with the FailedSigningOther
                                 // reason, which separates it from the job that actually failed.
-                                var error = new DBError { JobDetailID = relatedMainCard.JobDetailID, Description = "Other job within same Signing failed", ReasonType = (int)ErrorReasonType.OtherJobInSigning, ClassificationType = 0 };
+                                var error = new DBError { JobDetailID = relatedMainCard.JobDetailID, Description = "Other job within same Signing failed", ReasonType = (int)ErrorReasonType.OtherJobInSigning, ClassificationType = (int)ErrorClassificationType.MainCardGeneral };
                                 errorList.Add(error);
                                 await Move(relatedMainCard.JobDetailID, errorList, true, true);
                             }
@@ -2568,7 +2568,7 @@ namespace Calvetro.FieldService.Repositories
                     }
                     error.JobDetailID = relatedMainCard.JobDetailID;
                     error.ReasonType = (int)ErrorReasonType.SigningFailed;
-                    error.ClassificationType = 0;
+                    error.ClassificationType = (int)ErrorClassificationType.MainCardGeneral;
                     errorList.Add(error);
                     // fromRelatedSignList is passed as true because this method already walks the
                     // whole group and moves the sign data itself below.

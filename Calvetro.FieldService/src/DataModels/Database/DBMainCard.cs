@@ -86,7 +86,7 @@ namespace Calvetro.FieldService.DataModels.Database
 			this.SolutionNote = data.ServiceActivity.SolutionNote;
 			this.StartDate = (DateTime)jd.StartDate;
 			// Cards built from job data always start with status 0.
-			this.Status = 0;
+			this.Status = (int)Models.Status.NoChange;
 			this.ZipCode = data.ServiceActivity.Address.PostalCode;
 			this.ActualRealization = jd.ActualRealisation;
 			this.ReadOnly = jd.ReadOnly;
