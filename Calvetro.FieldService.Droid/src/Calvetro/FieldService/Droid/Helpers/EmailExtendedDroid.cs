@@ -49,7 +49,7 @@ namespace Calvetro.FieldService.Droid.Helpers
                 {
                     global::Android.Text.ISpanned result;
                     // HTML formatting
-                    if ((int)Build.VERSION.SdkInt >= (int)(BuildVersionCodes.N))
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                     {
                         result = global::Android.Text.Html.FromHtml(message.Body, global::Android.Text.FromHtmlOptions.ModeLegacy);
                     }
