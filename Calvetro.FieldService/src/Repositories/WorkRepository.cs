@@ -234,28 +234,23 @@ namespace Calvetro.FieldService.Repositories
                     break;
 
                 case GroupTypes.Today:
-                    var temp = await query.ToListAsync();
-                    list = temp.Where(x => x.StartDate.Date == DateTime.Now.Date).ToList();
+                    list = (await query.ToListAsync()).Where(x => x.StartDate.Date == DateTime.Now.Date).ToList();
 
                     break;
                 case GroupTypes.Tomorrow:
-                    var temp1 = await query.ToListAsync();
-                    list = temp1.Where(x => x.StartDate.Date == DateTime.Now.AddDays(1).Date).ToList();
+                    list = (await query.ToListAsync()).Where(x => x.StartDate.Date == DateTime.Now.AddDays(1).Date).ToList();
 
                     break;
                 case GroupTypes.YesterDay:
-                    var temp2 = await query.ToListAsync();
-                    list = temp2.Where(x => x.StartDate.Date == DateTime.Now.AddDays(-1).Date).ToList();
+                    list = (await query.ToListAsync()).Where(x => x.StartDate.Date == DateTime.Now.AddDays(-1).Date).ToList();
 
                     break;
                 case GroupTypes.Older:
-                    var temp3 = await query.ToListAsync();
-                    list = temp3.Where(x => x.StartDate.Date < DateTime.Now.AddDays(-1).Date).ToList();
+                    list = (await query.ToListAsync()).Where(x => x.StartDate.Date < DateTime.Now.AddDays(-1).Date).ToList();
 
                     break;
                 case GroupTypes.Future:
-                    var temp4 = await query.ToListAsync();
-                    list = temp4.Where(x => x.StartDate.Date > DateTime.Now.AddDays(1).Date).ToList();
+                    list = (await query.ToListAsync()).Where(x => x.StartDate.Date > DateTime.Now.AddDays(1).Date).ToList();
 
                     break;
             }
