@@ -615,9 +615,9 @@ namespace Calvetro.FieldService.Repositories
                                 // Links the new document to the service activity of the first
                                 // photo. The app log entry is sent only when this link call
                                 // returns a result.
-                                var result2 = await _fieldServiceDataSource.PostAsync<object>("/services/calvetro.entity.rest.svc/SMSServiceActivityDocLinks", postDataDocLinks.ToString(), CancellationTokenSource.Token);
+                                var docLinkResult = await _fieldServiceDataSource.PostAsync<object>("/services/calvetro.entity.rest.svc/SMSServiceActivityDocLinks", postDataDocLinks.ToString(), CancellationTokenSource.Token);
 
-                                if (result2 != null)
+                                if (docLinkResult != null)
                                 {
                                     string message = "{ \"InputMessage\": { \"Entity\":\"Document\", \"Value\":\"" + result.ID + "\"} }";
                                     await _fieldServiceDataSource.SendBacoAppLogAsync(message);

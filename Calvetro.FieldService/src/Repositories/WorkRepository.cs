@@ -2189,15 +2189,15 @@ namespace Calvetro.FieldService.Repositories
                             break;
                     }
 
-                    var result2 = await _fieldServiceDataSource.GetListAsync<SVToDoItem>(query, CancellationTokenSource.Token);
-                    if (result2 != null)
+                    var svToDoItems = await _fieldServiceDataSource.GetListAsync<SVToDoItem>(query, CancellationTokenSource.Token);
+                    if (svToDoItems != null)
                     {
                         if (!day.HasValue)
                         {
                             await _sqlDataSource.Connection.DeleteAllAsync<DBTodoItem>();
                         }
 
-                        foreach (var data in result2)
+                        foreach (var data in svToDoItems)
                         {
                             if (await _conflictSqlDataSource.Connection.FindAsync<DBTodoItem>(data.JobDetailID) == null) {
                                 if (day.HasValue)
@@ -2229,16 +2229,16 @@ namespace Calvetro.FieldService.Repositories
                 result.Status = online ? RepositoryResultStatus.NoConnection : RepositoryResultStatus.Local;
             }
 
-            var query2 = _sqlDataSource.Connection.Table<DBTodoItem>().OrderBy(o => o.StartDate);
+            var tableQuery = _sqlDataSource.Connection.Table<DBTodoItem>().OrderBy(o => o.StartDate);
 
             List<DBTodoItem> list = null;
 
-            var allToDoItems = await query2.ToListAsync();
+            var allToDoItems = await tableQuery.ToListAsync();
 
             switch (groupType)
             {
                 case GroupTypes.All:
-                    list = await query2.ToListAsync();
+                    list = await tableQuery.ToListAsync();
                     break;
 
                 case GroupTypes.Today:
