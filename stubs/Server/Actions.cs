@@ -110,7 +110,10 @@ namespace Server
             var set = Set(name);
             var key = Store.KeyOf(set, input);
             if (key.Replace(",", "") != "" && S.Merge(set, key, input))
+            {
+                Program.JobFollowsItsLine(set, key);
                 return S.Find(set, key, null) ?? input;
+            }
             return S.Insert(set, (JObject)input.DeepClone());
         }
 

@@ -189,6 +189,7 @@ namespace Server
                     throw new ServerError(400, "The field '" + emptied + "' is mandatory.");
                 if (!store.Merge(set, key, changes, method == "PUT"))
                     throw new ServerError(404, "Resource not found for the segment '" + segment + "'.");
+                JobFollowsItsLine(set, key);
                 ctx.Response.StatusCode = 204;
             }
             else if (method == "DELETE" && key != null)
@@ -203,6 +204,14 @@ namespace Server
 
         /// <summary>A document type's description, as the type list names it.</summary>
         internal static JToken DocumentTypeName(JToken type) => Store.Rows(Store.Get("DocumentTypeList"), null).FirstOrDefault(t => (string)t["DocumentType"] == (string)type)?["DocumentTypeDescription"];
+
+        /// <summary>A service job's planned times are those of its own job detail line (the line keyed by the job's JobDetailID): a write to that line moves the job.</summary>
+        internal static void JobFollowsItsLine(EntitySet set, string key)
+        {
+            var line = Store.Source(set).Name == "SMSJobDetail" ? Store.Find(Store.Get("SMSJobDetail"), key, null) : null;
+            if (line != null && Store.Find(Store.Get("SMSJob"), (string)line["ID"], null) != null)
+                Store.Merge(Store.Get("SMSJob"), (string)line["ID"], new JObject { ["StartDate"] = line["StartDate"], ["EndDate"] = line["EndDate"] });
+        }
 
         /// <summary>What a write sets off on the server's side.</summary>
         static void Written(EntitySet set, JObject row)
