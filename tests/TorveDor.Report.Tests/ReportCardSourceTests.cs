@@ -12,9 +12,10 @@ namespace TorveDor.Report.Tests;
 
 /// <summary>
 /// The report card's web view shows the page the card sets, at opening and after paging: the
-/// card's Source tells its bindings when it changes.
+/// card's Source tells its bindings when it changes. Part of ReportTests, whose constructor starts
+/// Forms for the card's views.
 /// </summary>
-public class ReportCardSourceTests
+public partial class ReportTests
 {
     [Fact]
     public void TheBoundWebViewShowsTheOpenedPageAndEachNextPage()

@@ -44,7 +44,7 @@ public class Recorder<T> : DispatchProxy where T : class
 /// <summary>
 /// The report list's query, the list and the report it opens, and the report card's paging.
 /// </summary>
-public class ReportTests
+public partial class ReportTests
 {
     private const string Server = "http://127.0.0.1:5080";
     private readonly FakeRestClient _client = new FakeRestClient();
