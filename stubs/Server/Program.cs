@@ -209,7 +209,7 @@ namespace Server
         internal static void JobFollowsItsLine(EntitySet set, string key)
         {
             var line = Store.Source(set).Name == "SMSJobDetail" ? Store.Find(Store.Get("SMSJobDetail"), key, null) : null;
-            if (line != null && Store.Find(Store.Get("SMSJob"), (string)line["ID"], null) != null)
+            if (line != null)
                 Store.Merge(Store.Get("SMSJob"), (string)line["ID"], new JObject { ["StartDate"] = line["StartDate"], ["EndDate"] = line["EndDate"] });
         }
 
