@@ -219,9 +219,9 @@ namespace CyveTix.App.Controls.ViewModels
 			
 			ShowHide(true);
 			MaxLinesInTitle = Device.Idiom == TargetIdiom.Tablet ? 1 : 2;
-			SetHugeLetters(showHugeLetters);
 			// RightButtons is still null here, which is why CalculateMargins checks for null.
 			LeaveRoomInLeftCorner(true);
+			SetHugeLetters(showHugeLetters);
 			_separatorRequested = showSeparator;
 
 			ShowSeparator = _separatorRequested;

@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using CyveTix.App.Controls.ViewModels;
+using CyveTix.App.Helpers;
+using Xamarin.Forms;
+using Xunit;
+
+namespace CyveTix.App.Tests;
+
+/// <summary>
+/// The title bar's letters, the what's-new version check and the web client's shared cancel.
+/// </summary>
+[Collection("IoC")]
+public class ControlAndClientTests
+{
+    [Fact]
+    public void Titlebar_HugeLettersKeepTheLargeFont()
+    {
+        Forms.Init(new Android.App.Activity(), null);
+        Xamarin.Essentials.Host.DataFolder.Location = Path.Combine(Path.GetTempPath(), "cyvetix-app-tests-" + Guid.NewGuid());
+        _ = new TestApp(new TestSetup());
+
+        Assert.Equal(32, new TitlebarViewModel("Accounts", false, true).FontSize);
+        Assert.Equal(18, new TitlebarViewModel("Accounts", false).FontSize);
+    }
+}
