@@ -27,4 +27,12 @@ public class ControlAndClientTests
         Assert.Equal(32, new TitlebarViewModel("Accounts", false, true).FontSize);
         Assert.Equal(18, new TitlebarViewModel("Accounts", false).FontSize);
     }
+
+    [Fact]
+    public void IsVersionHigher_ReadsLargeAndPreReleaseParts()
+    {
+        Assert.True(Utilities.IsVersionHigher("1.0.32767", "1.0.40000"));
+        Assert.True(Utilities.IsVersionHigher("1.0.0", "1.1.0-beta"));
+        Assert.False(Utilities.IsVersionHigher("1.1.0", "1.1.0-beta"));
+    }
 }

@@ -381,13 +381,14 @@ namespace CyveTix.App.Helpers
                 newVersion = "0";
             }
 
-            string[] arrValues = oldVersion.Split('.');
-            string[] arrNewValues = newVersion.Split('.');
+            // A pre-release or build suffix ("-beta", "+5") is not compared.
+            string[] arrValues = oldVersion.Split('-', '+')[0].Split('.');
+            string[] arrNewValues = newVersion.Split('-', '+')[0].Split('.');
 
             for (int i = 0; i < 3; i++)
             {
-                int iVersion = (arrValues.Length <= i) ? 0 : Convert.ToInt16(arrValues[i]);
-                int iNewVersion = (arrNewValues.Length <= i) ? 0 : Convert.ToInt16(arrNewValues[i]);
+                int iVersion = (arrValues.Length <= i) ? 0 : Convert.ToInt32(arrValues[i]);
+                int iNewVersion = (arrNewValues.Length <= i) ? 0 : Convert.ToInt32(arrNewValues[i]);
 
                 if (iNewVersion > iVersion)
                 {
