@@ -26,7 +26,7 @@ namespace CyveTix.App
     /// </summary>
     public class NetWebHttpClient : IWebHttpClient
     {
-        private CancellationTokenSource _cancellationTokenSource;
+        private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
         private CookieContainer _cookieContainer;
         private HttpClient _client;
 
@@ -73,28 +73,32 @@ namespace CyveTix.App
             _cancellationTokenSource = new CancellationTokenSource();
         }
 
-        public Task<string> GetAsync(Uri uri, Dictionary<string, string> additionalHeaders,
+        public async Task<string> GetAsync(Uri uri, Dictionary<string, string> additionalHeaders,
             CancellationToken cancellationToken)
         {
-            return GetInternal(uri, additionalHeaders, cancellationToken, true);
+            using var linked = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _cancellationTokenSource.Token);
+            return await GetInternal(uri, additionalHeaders, linked.Token, true);
         }
 
-        public Task<byte[]> GetBytesAsync(Uri uri, Dictionary<string, string> additionalHeaders,
+        public async Task<byte[]> GetBytesAsync(Uri uri, Dictionary<string, string> additionalHeaders,
             CancellationToken cancellationToken)
         {
-            return GetBytesInternal(uri, additionalHeaders, cancellationToken, true);
+            using var linked = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _cancellationTokenSource.Token);
+            return await GetBytesInternal(uri, additionalHeaders, linked.Token, true);
         }
 
-        public Task<string> PostAsync(Uri uri, string postData, Dictionary<string, string> additionalHeaders,
+        public async Task<string> PostAsync(Uri uri, string postData, Dictionary<string, string> additionalHeaders,
             CancellationToken cancellationToken)
         {
-            return PostInternal(uri, postData, additionalHeaders, cancellationToken, true);
+            using var linked = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _cancellationTokenSource.Token);
+            return await PostInternal(uri, postData, additionalHeaders, linked.Token, true);
         }
 
-        public Task<string> PostImageAsync(Uri uri, Stream postStream, string fileName,
+        public async Task<string> PostImageAsync(Uri uri, Stream postStream, string fileName,
             Dictionary<string, string> additionalHeaders, CancellationToken cancellationToken)
         {
-            return PostImageInternal(uri, postStream, fileName, additionalHeaders, cancellationToken, true);
+            using var linked = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _cancellationTokenSource.Token);
+            return await PostImageInternal(uri, postStream, fileName, additionalHeaders, linked.Token, true);
         }
 
         private async Task<string> GetInternal(Uri uri, Dictionary<string, string> additionalHeaders,
@@ -146,8 +150,8 @@ namespace CyveTix.App
                     // An OperationCanceledException while the caller's token is still live comes
                     // from the HttpClient timeout, not from the caller. The first timeout retries
                     // the whole call once, including the cookie check, with firstCall false; a
-                    // second timeout is rethrown. If the caller did cancel, the method returns
-                    // null instead of throwing.
+                    // second timeout is rethrown. If the caller, Cancel or Init did cancel, the
+                    // method returns null instead of throwing.
                     if (!cancellationToken.IsCancellationRequested)
                     {
                         if (firstCall == false)
@@ -310,6 +314,8 @@ namespace CyveTix.App
             Dictionary<string, string> additionalHeaders, IUploadProgress progressListener,
             CancellationToken cancellationToken)
         {
+            using var linked = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _cancellationTokenSource.Token);
+            cancellationToken = linked.Token;
             string result = null;
             if (_client != null)
             {
@@ -403,7 +409,7 @@ namespace CyveTix.App
                 catch (OperationCanceledException)
                 {
                     // This upload is never retried. A timeout is rethrown at once, and a
-                    // cancellation by the caller returns null.
+                    // cancellation by the caller, Cancel or Init returns null.
                     if (!cancellationToken.IsCancellationRequested)
                     {
                         throw;

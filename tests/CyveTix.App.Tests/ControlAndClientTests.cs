@@ -35,4 +35,22 @@ public class ControlAndClientTests
         Assert.True(Utilities.IsVersionHigher("1.0.0", "1.1.0-beta"));
         Assert.False(Utilities.IsVersionHigher("1.1.0", "1.1.0-beta"));
     }
+
+    [Fact]
+    public async Task WebClient_CancelStopsARequestInFlight()
+    {
+        var server = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        var url = "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port;
+        var client = new NetWebHttpClient();
+        client.Init(null, "tests", false, url, null, null, null);
+
+        var request = client.GetAsync(new Uri(url + "/docs/slow.aspx"), null, CancellationToken.None);
+        using var unanswered = await server.AcceptTcpClientAsync();
+        client.Cancel();
+
+        Assert.Same(request, await Task.WhenAny(request, Task.Delay(5000)));
+        Assert.Null(await request);
+        server.Stop();
+    }
 }
