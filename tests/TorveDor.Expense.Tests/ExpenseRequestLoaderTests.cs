@@ -36,6 +36,7 @@ public class OneRequest : DispatchProxy
 /// <summary>
 /// Which screen an expense claim opens in.
 /// </summary>
+[Collection("IoC")]
 public class ExpenseRequestLoaderTests
 {
     public ExpenseRequestLoaderTests()

@@ -388,7 +388,8 @@ namespace TorveDor.Expense.ViewModels {
                 }
                 catch (CalvetroAuthenticationException e) {
                     await Utilities.HandleAuthenticationException(e);
-                } catch (Exception) {
+                } catch (Exception ex) {
+                    await Utilities.HandleException(ex);
                 }
                 cell.IsDoingAction = false;
                 _itemTapped = false;
