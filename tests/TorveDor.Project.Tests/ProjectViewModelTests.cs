@@ -126,6 +126,22 @@ public class ProjectViewModelTests
     }
 
     [Fact]
+    public void ChatPicker_PagesOnThroughTheManagerList_AndItsMemberTabListsTheProjectsTheUserIsOnlyAMemberOf()
+    {
+        _repository.Projects = new List<ProjectListItem> { new ProjectListItem { ProjectNumber = "P-1", ProjectDescription = "Bridge" } };
+        var chat = new ChatAddProjectViewModel(_repository, Stub<IApplicationInfo>.With(new Dictionary<string, object> { ["get_UserInfo"] = new UserInfo { ResourceId = 5 } }));
+
+        chat.Attach(null);
+        chat.Segments.SelectSegment(1);
+        chat.NextManagerPageCommand.Execute(null);
+        chat.Segments.SelectSegment(2);
+
+        Assert.Contains("personal 5 NameAscending IsProjectManager eq true True", _repository.Calls);
+        Assert.Equal(2, chat.ManagerList.Count);
+        Assert.Equal("personal 5 NameAscending IsProjectManager eq false False", _repository.Calls.Last());
+    }
+
+    [Fact]
     public void MemberList_FromTheCardsMembersTile_ListsThatProjectsMembers_AndATapOpensThePerson()
     {
         _repository.Members = new List<MemberItem>

@@ -381,7 +381,7 @@ namespace TorveDor.Project.ViewModels
         /// </summary>
         private async Task GetManagerProjects(bool isNext)
         {
-            if (_managerLoaded)
+            if (_managerLoaded && !isNext)
                 return;
 
             IsRetrievingNextPage = isNext;
@@ -445,7 +445,7 @@ namespace TorveDor.Project.ViewModels
             try
             {
                 var filters = new List<IFilter>();
-                filters.Add(new BoolFilter("and", nameof(DataModels.ProjectListData.IsProjectManager), true));
+                filters.Add(new BoolFilter("and", nameof(DataModels.ProjectListData.IsProjectManager), false));
 
                 var items = await _repository.GetPersonalProjectList(userId, SortingOption.NameAscending, false, filters, isNext);
 
