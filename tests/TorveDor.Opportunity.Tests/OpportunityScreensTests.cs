@@ -82,6 +82,19 @@ public class OpportunityScreensTests
     }
 
     [Fact]
+    public async Task AWonLostListOpenedWithoutAParameterListsTheDealsOfNoAccount()
+    {
+        var list = new OpportunityWonLostViewModel(_navigation, _repository);
+
+        list.Attach(null);
+        for (int i = 0; i < 50 && list.List.Count == 0; i++) await Task.Delay(10);
+
+        Assert.Contains("OwnerID eq 0", Uri.UnescapeDataString(Assert.Single(_client.Sent).Uri.ToString()));
+        Assert.Equal(2, list.List.Count);
+        Assert.True(list.List[0].AccountVisible);
+    }
+
+    [Fact]
     public async Task SavingAnEditSendsTheNewValuesAndTellsTheOtherScreensToReload()
     {
         IoC.Container = new Container();

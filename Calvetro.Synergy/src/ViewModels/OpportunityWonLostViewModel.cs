@@ -287,10 +287,10 @@ namespace Calvetro.Synergy.ViewModels
                 var status = (OpportunityStatus)_filterData.Filters.First().SelectedOption;
 
                 // The account takes precedence: the person's list is loaded only when AccountId is
-                // Guid.Empty. This relies on Parameter being set before any load.
-                var result = !Parameter.AccountId.Equals(Guid.Empty) ?
+                // Guid.Empty. Without a parameter it loads as for Guid.Empty and resource 0.
+                var result = Parameter != null && !Parameter.AccountId.Equals(Guid.Empty) ?
                                 await _opportunityRepository.GetOpportunityListForAccount(Parameter.AccountId, status) :
-                                await _opportunityRepository.GetOpportunityListForPerson(Parameter.Resource, status);
+                                await _opportunityRepository.GetOpportunityListForPerson(Parameter?.Resource ?? 0, status);
 
                 // A null result leaves the current list unchanged; any other result replaces the
                 // list entirely.
@@ -300,7 +300,7 @@ namespace Calvetro.Synergy.ViewModels
 
                     foreach (var item in result)
                     {
-                        List.Add(new OpportunityCellModel(item, !Parameter.AccountId.Equals(Guid.Empty), true));
+                        List.Add(new OpportunityCellModel(item, Parameter != null && !Parameter.AccountId.Equals(Guid.Empty), true));
                     }
                 }
             }

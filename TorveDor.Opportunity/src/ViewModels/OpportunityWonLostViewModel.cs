@@ -151,12 +151,11 @@ namespace TorveDor.Opportunity.ViewModels
                 
         		List<OpportunityListItem> result;
 				// A non-empty account id takes precedence, and the resource is then ignored.
-				// Parameter is dereferenced without a null check, so it must be set before the
-				// first load.
-				if (!Guid.Empty.Equals(Parameter.AccountId))
+				// Without a parameter the list loads as for an empty account id and resource 0.
+				if (Parameter != null && !Guid.Empty.Equals(Parameter.AccountId))
 					result = await _opportunityRepository.GetOpportunityListForAccount(Parameter.AccountId, CurrentSortingControl.SelectedSortingOption.Key);
 				else
-					result = await _opportunityRepository.GetOpportunityListForPerson(Parameter.Resource, CurrentSortingControl.SelectedSortingOption.Key);
+					result = await _opportunityRepository.GetOpportunityListForPerson(Parameter?.Resource ?? 0, CurrentSortingControl.SelectedSortingOption.Key);
 
 				// A null result leaves the previous rows in place rather than clearing the list. A
 				// non-null empty result does clear it.
@@ -166,7 +165,7 @@ namespace TorveDor.Opportunity.ViewModels
 					foreach (var opportunity in result)
 					{
 						// The second argument is true only when the list is scoped to an account.
-						List.Add(new OpportunityCellModel(opportunity, !Guid.Empty.Equals(Parameter.AccountId), true));
+						List.Add(new OpportunityCellModel(opportunity, Parameter != null && !Guid.Empty.Equals(Parameter.AccountId), true));
 					}
 				}
         	}
