@@ -654,7 +654,7 @@ namespace TorveDor.Opportunity.ViewModels
                 new RequestProperty<Guid?>
                 {
                     Name = "AccountID",
-                    Value = new Guid(_currentOpportunity.AccountID),
+                    Value = string.IsNullOrWhiteSpace(_currentOpportunity.AccountID) ? (Guid?)null : new Guid(_currentOpportunity.AccountID),
                     DataType = Core.Synergy.DataModels.DataType.Guid,
                     BrowserDisplayValue = _currentOpportunity.AccountName
                 },
@@ -785,8 +785,8 @@ namespace TorveDor.Opportunity.ViewModels
             {
                 // Documents, contacts and requests monitors all receive the opportunity ID and
                 // description. Contacts and requests monitors also receive the account.
-                // _currentOpportunity must already be loaded, and the account variant needs a
-                // valid AccountID GUID.
+                // _currentOpportunity must already be loaded; a blank AccountID is passed as
+                // Guid.Empty.
                 if (new[] { "OpportunityDocuments", "OpportunityContacts", "OpportunityRequests" }.Contains(item.Identifier))
                 {
                     parameters.Add(MonitorParameters.OpportunityID, Parameter);
@@ -795,7 +795,7 @@ namespace TorveDor.Opportunity.ViewModels
                 if (new[] { "OpportunityContacts", "OpportunityRequests" }.Contains(item.Identifier))
                 {
                     parameters.Add(MonitorParameters.AccountName, _currentOpportunity.AccountName);
-                    parameters.Add(MonitorParameters.AccountId, new Guid(_currentOpportunity.AccountID));
+                    parameters.Add(MonitorParameters.AccountId, string.IsNullOrWhiteSpace(_currentOpportunity.AccountID) ? Guid.Empty : new Guid(_currentOpportunity.AccountID));
                 }
             }
 
