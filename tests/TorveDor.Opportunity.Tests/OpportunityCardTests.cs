@@ -27,7 +27,7 @@ public class OpportunityCardTests
     private FakeRestClient _client;
     private SynergyDataSource _dataSource;
 
-    private async Task<OpportunityCardViewModel> OpenCard(string dealStatus, List<MonitorItem> tabs = null)
+    private async Task<OpportunityCardViewModel> OpenCard(string dealStatus, List<MonitorItem> tabs = null, string accountId = "00000000-0000-0000-0001-000000000001")
     {
         Forms.Init(new Android.App.Activity(), null);
         Application.Current = new Application
@@ -38,7 +38,7 @@ public class OpportunityCardTests
         var client = _client = new FakeRestClient
         {
             Reply = sent => sent.Uri.ToString().Contains("/Opportunity?")
-                ? "{\"d\":{\"results\":[{\"ID\":7,\"Description\":\"Fleet renewal\",\"StageDescription\":\"Offer\",\"Currency\":\"EUR\",\"PlannedAmountFC\":1250.5,\"AccountID\":\"00000000-0000-0000-0001-000000000001\",\"AccountName\":\"Groot BV\",\"DealStatus\":\"" + dealStatus + "\"}]}}"
+                ? "{\"d\":{\"results\":[{\"ID\":7,\"Description\":\"Fleet renewal\",\"StageDescription\":\"Offer\",\"Currency\":\"EUR\",\"PlannedAmountFC\":1250.5,\"AccountID\":\"" + accountId + "\",\"AccountName\":\"Groot BV\",\"DealStatus\":\"" + dealStatus + "\"}]}}"
                 : sent.Uri.ToString().Contains("/OpportunityContact?")
                     ? "{\"d\":{\"results\":[{\"ContactID\":\"00000000-0000-0000-0002-000000000001\",\"ContactFullName\":\"Anna Groot\",\"RoleDescription\":\"\",\"MainContact\":true}]}}"
                     : "{\"d\":{\"results\":[]}}"
@@ -79,6 +79,20 @@ public class OpportunityCardTests
         Assert.False(card.EditCommandVisible);
         Assert.True(card.LostCommandVisible);
         Assert.False(card.RequestVisible);
+    }
+
+    [Fact]
+    public async Task TheRequestsTabOfADealWithoutAnAccountOpensWithNoAccount()
+    {
+        var container = new Container();
+        OpportunityModule.Register(new DependencyRegistrator(container, new NavigationService()));
+        var card = await OpenCard("U", container.Resolve<ICalvetroEntity>("Opportunity").CardConfiguration.MonitorItems, "");
+
+        card.MonitorTapCommand.Execute(card.MonitorCells.Single(c => c.Item.Identifier == "OpportunityRequests"));
+
+        var (target, parameter) = Assert.Single(((RecordingNavigation)(object)_navigation).Visited);
+        Assert.Equal(typeof(IOpportunityRequestListViewModel), target);
+        Assert.Equal(Guid.Empty, Assert.IsType<OpportunityRequestsMonitorItem>(parameter).AccountId);
     }
 
     [Fact]
