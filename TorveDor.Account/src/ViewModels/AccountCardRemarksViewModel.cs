@@ -97,10 +97,11 @@ namespace TorveDor.Account.ViewModels
             catch (Exception ex)
             {
                 await Utilities.HandleException(ex);
+                return;
             }
 
-            // Runs even when the upload threw, so a phone navigates back and a tablet accepts the
-            // text as the new baseline after a failure too.
+            // Runs only when the upload succeeded; after a failure the page stays open with the
+            // text and its save button, so the user can try again.
             if (Device.Idiom == TargetIdiom.Phone)
                 await _navigationService.GoBack();
             else
