@@ -79,6 +79,10 @@ namespace TorveDor.Account.ViewModels
             //Refreshing data after saving account
             MessagingCenter.Subscribe<BaseViewModel, Accounts.Account>(this, "AccountDetailsSaved", (sender, data) =>
             {
+                if (data?.Id != _account?.Id)
+                {
+                    return;
+                }
                 _account = data;
                 GetData();
             });

@@ -42,8 +42,8 @@ namespace TorveDor.Account.ViewModels
                 Command = EditCommand
             };
             // Any BaseViewModel that sends "AccountDetailsSaved" with an account reaches every
-            // live card, and the incoming account replaces Parameter.Account whether or not it is
-            // the same account.
+            // live card; the incoming account replaces Parameter.Account only when it is the same
+            // account.
             MessagingCenter.Subscribe<BaseViewModel, Accounts.Account>(this, "AccountDetailsSaved", HandleDetailsSaved);
             Titlebar = new TitlebarViewModel("", true, false);
             // The title bar starts with an empty title and is shown only on phones; the subtitle
@@ -202,6 +202,10 @@ namespace TorveDor.Account.ViewModels
         /// </summary>
         private void HandleDetailsSaved(BaseViewModel obj, Accounts.Account account)
         {
+            if (account?.Id != Parameter.Account.Id)
+            {
+                return;
+            }
             Parameter.Account = account;
             RefreshData();
         }
