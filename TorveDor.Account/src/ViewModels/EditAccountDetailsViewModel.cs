@@ -436,13 +436,20 @@ namespace TorveDor.Account.ViewModels
         {
             // Properties and addresses are sent as currently edited. The returned account is
             // broadcast so other screens can refresh before this screen navigates away.
-            var item = await _repository.DoAction(Parameter.Account.Id, null, "Save", Parameter.Account.Properties, Parameter.Account.Addresses);
+            try
+            {
+                var item = await _repository.DoAction(Parameter.Account.Id, null, "Save", Parameter.Account.Properties, Parameter.Account.Addresses);
 #pragma warning disable 0612, 0618
-            MessagingCenter.Instance.Send<BaseViewModel, TorveDor.Account.Accounts.Account>(this, "AccountDetailsSaved", item);
+                MessagingCenter.Instance.Send<BaseViewModel, TorveDor.Account.Accounts.Account>(this, "AccountDetailsSaved", item);
 #pragma warning restore 0612, 0618
-            // NeedsBack2 pops one extra page, so the caller's screen beneath this one is removed
-            // as well.
-            await _navigationService.GoBack((Parameter.NeedsBack2) ? 2 : 1);
+                // NeedsBack2 pops one extra page, so the caller's screen beneath this one is removed
+                // as well.
+                await _navigationService.GoBack((Parameter.NeedsBack2) ? 2 : 1);
+            }
+            catch (Exception ex)
+            {
+                await Utilities.HandleException(ex);
+            }
         }
 
 
