@@ -14,6 +14,7 @@ using DryIoc;
 using TorveDor.Request.Controls.ViewModels;
 using TorveDor.Request.Models;
 using TorveDor.Request.Repositories;
+using TorveDor.Request.ViewModels;
 using Xunit;
 using static TorveDor.Request.Tests.RequestWorkflowTests;
 
@@ -118,5 +119,29 @@ public class AttachmentEditorTests : IDisposable
         Assert.Empty(editor.NewlyUploadedAttachments);
         Assert.Equal(2, request.AttachmentCount);
         Assert.False(editor.NoDataFound);
+    }
+
+    [Fact]
+    public async Task ASignatureThatCannotBeSavedIsReported()
+    {
+        var requests = Answering.Create<IRequestRepository>(out var answers);
+        answers.Answers["UploadAttachment"] = _ => Task.FromException<Guid?>(new InvalidOperationException("The server could not be reached"));
+        var navigation = Answering.Create<INavigationService>(out var shown);
+        SignRequestParameter pad = null;
+        shown.Answers["ShowFullScreenUnClosablePopup"] = args => { pad = (SignRequestParameter)args[1]; return Task.CompletedTask; };
+        var request = new Models.Request { RequestId = Guid.NewGuid() };
+        request.RequestProperties.Add(new RequestProperty<string> { Name = "Signature" });
+        request.Actions.Add(new Models.Action { Name = "Save" });
+        var bar = new SignatureBarViewModel(null, requests, navigation);
+        bar.RedrawSignature(request);
+        bar.SignatureCommand.Execute(null);
+
+        pad.SignatureSet(null, new SignRequestParameter { Strokes = new[] { new[] { new Xamarin.Forms.Point(1, 1) } }, Image = new MemoryStream(new byte[] { 1 }) });
+        for (var i = 0; i < 50 && Alerts.Count == 0; i++)
+        {
+            await Task.Delay(20);
+        }
+
+        Assert.Equal(new[] { "The server could not be reached" }, Alerts);
     }
 }

@@ -179,13 +179,13 @@ namespace TorveDor.Request.Controls.ViewModels
                         {
                             try
                             {
-                                // Upload failures are swallowed so the popup below still closes.
-                                // The user gets no error and the previous signature may already be
-                                // deleted.
+                                // A failure is shown to the user and the popup below still closes.
+                                // The previous signature may already be deleted.
                                 await SaveSignature();
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                await Utilities.HandleException(ex);
                             }
                         }
 
