@@ -992,7 +992,7 @@ namespace TorveDor.Request.HourEntry.ViewModels
 			// event can fire while a value is still set.
 			if (String.IsNullOrEmpty(_projectProperty.Value))
 			{
-				AccountField.Clear();
+				AccountField?.Clear();
 				WBSField?.Clear();
 				ActivityField?.Clear();
 				DeliverableField?.Clear();

@@ -1,0 +1,67 @@
+using System;
+using System.Linq;
+using CyveTix.App;
+using CyveTix.App.Helpers;
+using CyveTix.DataSources;
+using CyveTix.DataSources.Interfaces;
+using CyveTix.Synergy.Interfaces;
+using DryIoc;
+using TorveDor.Request.HourEntry.ViewModels;
+using TorveDor.Request.Models;
+using TorveDor.Request.Repositories;
+using Xamarin.Forms;
+using Xunit;
+using static TorveDor.Request.Tests.RequestWorkflowTests;
+
+namespace TorveDor.Request.Tests;
+
+/// <summary>The project-hours card's fields.</summary>
+[Collection("IoC")]
+public class RequestControlsTests
+{
+    public RequestControlsTests()
+    {
+        Forms.Init(new Android.App.Activity(), null);
+        var container = new Container();
+        new DependencyRegistrator(container, new NavigationService()).Register<ITranslationEngine, TranslationEngine>(Reuse.Singleton);
+        IoC.Container = container;
+        // the app's light theme, common styles and values
+        var resources = new CyveTix.App.Themes.LightTheme();
+        resources.MergedDictionaries.Add(new CyveTix.App.Themes.CommonStyles());
+        resources.MergedDictionaries.Add(new CyveTix.App.Themes.Values());
+        Application.Current = new Application { Resources = resources };
+    }
+
+    private class HourCard : ProjectHourEditCardViewModel
+    {
+        public HourCard(Models.Request request, IRequestRepository requests, IApplicationInfo info)
+            : base(new NavigationService(), null, null, requests, info)
+        {
+            CurrentRequest = request;
+            OnPrepareProperties(request.RequestProperties.ToList());
+            AttachmentBar.RedrawAttachments(request, TorveDor.Request.ViewModels.CardMode.Edit);
+        }
+    }
+
+    [Fact]
+    public void ClearingTheProjectOfAnEntryWhoseDefinitionHasNoAccountHidesTheProjectsFields()
+    {
+        var request = new Models.Request { RequestId = Guid.NewGuid(), RequestType = 6, IsNew = true };
+        request.RequestProperties.Add(new RequestProperty<string> { Name = "ProjectNumber", Value = "P1", BrowserDisplayDescription = "Pump replacement" });
+        request.RequestProperties.Add(new RequestProperty<string> { Name = "ItemCode" });
+        var requests = Answering.Create<IRequestRepository>(out _);
+        var info = Answering.Create<IApplicationInfo>(out var infoAnswers);
+        infoAnswers.Answers["get_UserInfo"] = _ => new CyveTix.Models.UserInfo();
+        infoAnswers.Answers["get_ServerInfo"] = _ => new CyveTix.Models.ServerInfo();
+        IoC.Container.RegisterInstance(Answering.Create<CyveTix.App.Interfaces.ILocale>(out _));
+        IoC.Container.RegisterInstance(info);
+        IoC.Container.RegisterInstance(requests);
+        var card = new HourCard(request, requests, info);
+        Assert.True(card.IsProjectVisible);
+
+        card.ProjectField.Clear();
+
+        Assert.False(card.IsDependingFieldsVisible);
+        Assert.False(card.IsActivityVisible);
+    }
+}
