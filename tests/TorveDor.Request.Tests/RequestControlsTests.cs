@@ -6,6 +6,8 @@ using CyveTix.DataSources;
 using CyveTix.DataSources.Interfaces;
 using CyveTix.Synergy.Interfaces;
 using DryIoc;
+using TorveDor.Request.Controls;
+using TorveDor.Request.DataModels;
 using TorveDor.Request.HourEntry.ViewModels;
 using TorveDor.Request.Models;
 using TorveDor.Request.Repositories;
@@ -15,7 +17,7 @@ using static TorveDor.Request.Tests.RequestWorkflowTests;
 
 namespace TorveDor.Request.Tests;
 
-/// <summary>The project-hours card's fields.</summary>
+/// <summary>The week strip of the calendar and the project-hours card's fields.</summary>
 [Collection("IoC")]
 public class RequestControlsTests
 {
@@ -30,6 +32,18 @@ public class RequestControlsTests
         resources.MergedDictionaries.Add(new CyveTix.App.Themes.CommonStyles());
         resources.MergedDictionaries.Add(new CyveTix.App.Themes.Values());
         Application.Current = new Application { Resources = resources };
+    }
+
+    [Fact]
+    public void TheWeekStripGivenAnotherWeekShowsThatWeeksDates()
+    {
+        var week = new WeekControl { BindingContext = new CalendarData(new DateTime(2026, 12, 7)) };
+        week.Init();
+
+        week.BindingContext = new CalendarData(new DateTime(2026, 12, 14));
+
+        var days = new[] { "Monday", "Sunday" }.Select(d => ((Label)((DayControl)week.FindByName(d + "Control")).FindByName("NumberLabel")).Text);
+        Assert.Equal(new[] { "14", "20" }, days);
     }
 
     private class HourCard : ProjectHourEditCardViewModel

@@ -19,11 +19,14 @@ namespace TorveDor.Request.Controls
         /// <summary>
         /// InitializeComponent runs here, not in the constructor, so NameLabel and NumberLabel are
         /// null until SetDate is called; setting IsSelected before then reaches SetColors and
-        /// throws. Calling SetDate twice rebuilds the content.
+        /// throws. The content is built on the first call only; a later call changes the date.
         /// </summary>
         public void SetDate(DateTime date)
         {
-            InitializeComponent();
+            if (NameLabel == null)
+            {
+                InitializeComponent();
+            }
             
             _date = date;
             NameLabel.Text = _date.ShortDayName();

@@ -21,22 +21,22 @@ namespace TorveDor.Request.Controls
             if (!_initialized)
             {
                 _initialized = true;
-                // The layout is built only on the first Init call. The flag is set first, so later
-                // calls skip this whole block.
+                // The layout is built only on the first Init call; later calls only set the dates
+                // of the current calendar.
                 InitializeComponent();
+            }
 
-                if (_calendarData != null)
-                {
-                    // The cells take consecutive dates from StartDate: Monday gets StartDate and
-                    // Sunday gets StartDate plus 6 days.
-                    MondayControl.SetDate(_calendarData.StartDate);
-                    TuesdayControl.SetDate(_calendarData.StartDate.AddDays(1));
-                    WednesdayControl.SetDate(_calendarData.StartDate.AddDays(2));
-                    ThursdayControl.SetDate(_calendarData.StartDate.AddDays(3));
-                    FridayControl.SetDate(_calendarData.StartDate.AddDays(4));
-                    SaturdayControl.SetDate(_calendarData.StartDate.AddDays(5));
-                    SundayControl.SetDate(_calendarData.StartDate.AddDays(6));
-                }
+            if (_calendarData != null)
+            {
+                // The cells take consecutive dates from StartDate: Monday gets StartDate and
+                // Sunday gets StartDate plus 6 days.
+                MondayControl.SetDate(_calendarData.StartDate);
+                TuesdayControl.SetDate(_calendarData.StartDate.AddDays(1));
+                WednesdayControl.SetDate(_calendarData.StartDate.AddDays(2));
+                ThursdayControl.SetDate(_calendarData.StartDate.AddDays(3));
+                FridayControl.SetDate(_calendarData.StartDate.AddDays(4));
+                SaturdayControl.SetDate(_calendarData.StartDate.AddDays(5));
+                SundayControl.SetDate(_calendarData.StartDate.AddDays(6));
             }
         }
 
