@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using CyveTix.App;
 using CyveTix.DataSources.Interfaces;
 using DryIoc;
@@ -122,6 +125,49 @@ namespace TorveDor.Social.Tests
             Assert.Equal("Hello", ((Xamarin.Forms.Label)view.View.FindByName("PostFormattedContent")).Text);
             Assert.Equal("2", ((Xamarin.Forms.Label)view.View.FindByName("LikeCount")).Text);
             Assert.False(((Xamarin.Forms.View)view.View.FindByName("ReshareContainer")).IsVisible);
+        }
+
+        /// <summary>An image engine that has nothing, and notes the pictures it is asked to load.</summary>
+        public class Loads : Nothing
+        {
+            public static readonly System.Collections.Concurrent.ConcurrentBag<string> Asked = new System.Collections.Concurrent.ConcurrentBag<string>();
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                if (targetMethod.Name == "LoadImage")
+                {
+                    Asked.Add((string)args[0]);
+                }
+
+                return base.Invoke(targetMethod, args);
+            }
+        }
+
+        [Fact]
+        public async Task APostsPhotosAreLoadedWhenItsCellAppearsRightAfterItIsBuiltOnABusyPhone()
+        {
+            // the image loader keeps the engine it found first
+            typeof(CyveTix.App.Helpers.ImageLoader).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DispatchProxy.Create<IImageEngine, Loads>());
+            IoC.Container.RegisterInstance(Nothing.Of<CyveTix.App.Interfaces.IMediaHandler>());
+            var post = Post();
+            var photos = new[] { "https://img/a.jpg", "https://img/b.jpg" };
+            post.AttachedObjects.Add(new SocialAttachedArray { Type = SocialAttachmentType.photo, Items = photos.Select(p => (BaseSocialAttachedObject)new SocialAttachedPhoto { src = p }).ToList() });
+
+            // a busy phone: every worker thread is taken while the cell is built and appears
+            using (var busy = new ManualResetEventSlim())
+            {
+                var workers = Enumerable.Range(0, ThreadPool.ThreadCount + 2).Select(_ => Task.Run(() => busy.Wait())).ToList();
+                new TorveDor.Social.Controls.ImagesContainer(post).LoadImages((slot, image) => { });
+                busy.Set();
+                await Task.WhenAll(workers);
+            }
+
+            for (var i = 0; i < 50 && !photos.All(Loads.Asked.Contains); i++)
+            {
+                await Task.Delay(20);
+            }
+
+            Assert.Subset(new HashSet<string>(Loads.Asked), new HashSet<string>(photos));
         }
     }
 }

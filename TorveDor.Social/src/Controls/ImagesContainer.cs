@@ -550,7 +550,7 @@ namespace TorveDor.Social.Controls
         }
 
         /// <summary>
-        /// Runs on a worker thread. It first records the slot's URL, then stores whatever
+        /// Records the slot's URL at once, then stores on a worker thread whatever
         /// ImageLoader.TryGetImage yields for it. A slot whose attachment is null gets a null URL
         /// and stays unloaded.
         /// </summary>
@@ -558,9 +558,9 @@ namespace TorveDor.Social.Controls
         {
             if (imageId > 0 && imageId <= _imageCount)
             {
+                Images[imageId].ImageUrl = ImageData[imageId - 1]?.src;
                 Task.Run(() =>
                 {
-                    Images[imageId].ImageUrl = ImageData[imageId - 1]?.src;
                     var image = TryGetImage(imageId);
                     if (image != null)
                     {
@@ -594,8 +594,7 @@ namespace TorveDor.Social.Controls
 
         /// <summary>
         /// Does nothing when there is no callback, when the id is above the photo count, when the
-        /// slot is already loaded, or when InitImage's background task has not yet set the slot's
-        /// URL.
+        /// slot is already loaded, or when the slot has no URL.
         /// </summary>
         private void LoadImage(int imageId, Action<int, ImageSource> imageLoaded)
         {
