@@ -127,6 +127,17 @@ namespace TorveDor.Social.Tests
             Assert.False(((Xamarin.Forms.View)view.View.FindByName("ReshareContainer")).IsVisible);
         }
 
+        [Fact]
+        public void TheResharePreviewShowsWhenTheSharedPostWasWritten()
+        {
+            var post = Post();
+            post.CreatedDateFormatted = "11 Dec 2026 11:00";
+
+            var preview = new TorveDor.Social.ViewModels.ResharePreviewCellModel(post);
+
+            Assert.Equal(("Ann", "11 Dec 2026 11:00"), (preview.SenderName, preview.DateLabel));
+        }
+
         /// <summary>An image engine that has nothing, and notes the pictures it is asked to load.</summary>
         public class Loads : Nothing
         {

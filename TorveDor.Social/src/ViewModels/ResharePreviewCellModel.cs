@@ -98,7 +98,7 @@ namespace TorveDor.Social.ViewModels
             FormattedContent = SocialHelpers.FormatRichContent(post.ContentBlocks, post.Content, null, post.IsHtmlContent);
 
             SharedWith = post.SharedWithLabel;
-            SenderName = post.SenderName;
+            DateLabel = post.CreatedDateFormatted;
             // Group senders are shown from an image URL. Other senders are resolved by their
             // resource ID.
             if (post.SenderIsGroup)
