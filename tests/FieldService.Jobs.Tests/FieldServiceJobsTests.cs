@@ -271,6 +271,26 @@ namespace FieldService.Jobs.Tests
             Assert.Equal(4, (int?)Row("SMSJob", Job1)["EvaluationScore"]);
         }
 
+        /// <summary>A job put on the sign list and given remarks while working locally is realized when the work is synchronised.</summary>
+        [Fact]
+        public void ALocallyRealizedJobWithNewRemarksIsRealizedWhenTheWorkIsSynchronised()
+        {
+            Tap("menu: open the menu");
+            Tap("tap: Online");
+            var work = IoC.Container.Resolve<IWorkRepository>();
+            Run(async () =>
+            {
+                var card = (await work.GetMainCard(Guid.Parse(Job1), false)).Data;
+                await work.RealizeUnRealizeJob(card.JobDetailID, new Guid(card.JobHeaderID), card.Status |= Calvetro.FieldService.Models.Status.ToBeRealized);
+                card.JobDetailRemarks = "Seal replaced";
+                return await work.UpdateRemarks(card);
+            });
+
+            Run(() => work.SynchronizeWork());
+            Assert.Equal("Seal replaced", (string)Row("SMSJobDetail", Job1)["Notes"]);
+            Assert.True((bool)Row("SMSJob", Job1)["ActualRealization"]);
+        }
+
         /// <summary>A document removed on the server after its card opened is not downloaded; the card can try again.</summary>
         [Fact]
         public void ADocumentGoneFromTheServerLeavesItsCardReadyToDownload()

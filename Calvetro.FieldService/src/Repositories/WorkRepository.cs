@@ -1440,6 +1440,7 @@ namespace Calvetro.FieldService.Repositories
             {
                 Utilities.SendExceptionToAnalytics("Error when saving to database DBMainCard " + ex.Message);
             }
+            result.Data = mainCard.Status;
             return result;
         }
 
