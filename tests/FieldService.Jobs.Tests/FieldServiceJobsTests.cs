@@ -291,6 +291,16 @@ namespace FieldService.Jobs.Tests
             Assert.True((bool)Row("SMSJob", Job1)["ActualRealization"]);
         }
 
+        /// <summary>A configuration save that cannot reach the server shows the error.</summary>
+        [Fact]
+        public void AConfigurationSaveThatCannotReachTheServerShowsTheError()
+        {
+            OpenOrder();
+            Tap("tap: P-12 pump line | P-12 pump line | Basement");
+            _server.StopAsync().GetAwaiter().GetResult();
+            Assert.Contains("# Error", Tap("tap: (IconLabelButtonView_btnIcon)"));
+        }
+
         /// <summary>A document removed on the server after its card opened is not downloaded; the card can try again.</summary>
         [Fact]
         public void ADocumentGoneFromTheServerLeavesItsCardReadyToDownload()

@@ -421,12 +421,14 @@ namespace Calvetro.FieldService.ViewModels
 
                 case RepositoryResultType.WithError:
                     this.IsLoading = false;
-                    // Only authentication failures are reported to the user; other errors leave
-                    // the screen as it is.
+                    // The error is reported to the user and the screen stays open with the edit.
                     switch (result.Exception)
                     { 
                         case CalvetroAuthenticationException ex:
                             await Utilities.HandleException(ex, memberName: nameof(HandleSave));
+                            break;
+                        default:
+                            await Utilities.HandleException(result.Exception, memberName: nameof(HandleSave));
                             break;
                     }
                     break;
