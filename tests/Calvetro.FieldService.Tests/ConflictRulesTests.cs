@@ -89,6 +89,22 @@ public class ConflictRulesTests
     }
 
     [Fact]
+    public async Task RemovingAConflictDropsASigningGroupOfThreeJobs()
+    {
+        var stores = await WithWork();
+        var third = Guid.NewGuid();
+        await stores.Local.Connection.InsertAsync(new DBTodoItem { JobDetailID = third, AccountName = "Quay 3" });
+        await stores.Local.Connection.InsertAsync(new DBMainCard { JobDetailID = third, JobHeaderID = "H4", SignIdentifier = Signing });
+        await stores.Work.MoveToConflicts(_signed, null);
+
+        await stores.Work.RemoveFromConflicts(_signed, false);
+
+        Assert.Empty((await stores.Work.GetConflictList()).Data);
+        Assert.Empty(await stores.Conflicts.Connection.Table<DBMainCard>().ToListAsync());
+        Assert.Null(await stores.Conflicts.Connection.FindAsync<DBSignData>(Signing));
+    }
+
+    [Fact]
     public async Task OpenConflictsAreReportedAndKeepTheUserFromSwitchingEnvironment()
     {
         var stores = await FieldServiceStores.Create();

@@ -127,9 +127,8 @@ namespace Calvetro.FieldService.Repositories
 
             await destination.Connection.DeleteAsync<DBTodoItem>(jobDetailID);
 
-            // The main card row is deleted before related sign cards are visited, so when a
-            // related card recurses and looks up cards by the same sign identifier, this card is
-            // no longer found and the recursion ends.
+            // The main card row is deleted before related sign cards are visited, so the lookup by
+            // the same sign identifier below no longer finds this card.
             await destination.Connection.DeleteAsync<DBMainCard>(jobDetailID);
 
             try
@@ -172,7 +171,9 @@ namespace Calvetro.FieldService.Repositories
                 await destination.Connection.DeleteAsync(doc);
             }
 
-            if (mainCard.SignIdentifier != null)
+            // Only the job that started the removal walks its signing group. The recursive calls
+            // pass true, so they neither walk the group again nor delete the shared sign data.
+            if (mainCard.SignIdentifier != null && !fromRelatedSignList)
             {
                 var relatedMainCards = await destination.Connection.QueryAsync<DBMainCard>("SELECT * FROM DBMainCard WHERE SignIdentifier =?", mainCard.SignIdentifier);
                 if (relatedMainCards != null && relatedMainCards.Count > 0)
@@ -182,8 +183,7 @@ namespace Calvetro.FieldService.Repositories
                         if (!relatedMainCard.JobDetailID.Equals(jobDetailID))
                         {
                             // Every other job signed together with this one is removed from the
-                            // conflict store as well. Each recursive call deletes its own main
-                            // card first, so no card is handled twice.
+                            // conflict store as well.
                             await RemoveFromConflicts(relatedMainCard.JobDetailID, true);
                         }
                     }
