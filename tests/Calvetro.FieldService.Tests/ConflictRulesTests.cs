@@ -89,6 +89,19 @@ public class ConflictRulesTests
     }
 
     [Fact]
+    public async Task ASignedJobResolvedBackToTheListTakesItsSigningPartnerAndTheSignature()
+    {
+        var stores = await WithWork();
+        await stores.Work.MoveToConflicts(_signed, null);
+
+        await stores.Work.MoveToList(_signed);
+
+        Assert.Empty((await stores.Work.GetConflictList()).Data);
+        Assert.NotNull(await stores.Local.Connection.FindAsync<DBMainCard>(_partner));
+        Assert.NotNull(await stores.Local.Connection.FindAsync<DBSignData>(Signing));
+    }
+
+    [Fact]
     public async Task RemovingAConflictDropsASigningGroupOfThreeJobs()
     {
         var stores = await WithWork();

@@ -2505,7 +2505,7 @@ namespace Calvetro.FieldService.Repositories
                                 // reason, which separates it from the job that actually failed.
                                 var error = new DBError { JobDetailID = relatedMainCard.JobDetailID, Description = "Other job within same Signing failed", ReasonType = (int)ErrorReasonType.OtherJobInSigning, ClassificationType = (int)ErrorClassificationType.MainCardGeneral };
                                 errorList.Add(error);
-                                await Move(relatedMainCard.JobDetailID, errorList, true, true);
+                                await Move(relatedMainCard.JobDetailID, errorList, toConflicts, true);
                             }
                         }
                     }
