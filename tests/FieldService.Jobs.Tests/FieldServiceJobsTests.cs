@@ -299,6 +299,7 @@ namespace FieldService.Jobs.Tests
             Tap("tap: P-12 pump line | P-12 pump line | Basement");
             _server.StopAsync().GetAwaiter().GetResult();
             Assert.Contains("# Error", Tap("tap: (IconLabelButtonView_btnIcon)"));
+            Tap("button: Ok");
         }
 
         /// <summary>A document removed on the server after its card opened is not downloaded; the card can try again.</summary>
