@@ -1,6 +1,9 @@
 using System.Threading;
 using System.Threading.Tasks;
+using Calvetro.FieldService.DataModels;
 using Calvetro.FieldService.DataSources;
+using Calvetro.FieldService.Helpers.Collections;
+using Calvetro.FieldService.Repositories;
 using CyveTix.DataSources;
 using CyveTix.Exceptions;
 using CyveTix.Helpers;
@@ -56,5 +59,19 @@ public class FieldServiceDataSourceTests
         await Assert.ThrowsAsync<CalvetroOfflineException>(() => _dataSource.WorklistPostAsync<Job>("GetWorkList", "{}", CancellationToken.None));
 
         Assert.Empty(_client.Sent);
+    }
+
+    [Fact]
+    public async Task AWorkListDownloadedFromANewerServerIsReportedOnline()
+    {
+        var stores = await FieldServiceStores.Create();
+        stores.Settings.SetBoolValue("FieldServiceLocal", false);
+        var work = new WorkRepository(_dataSource, null, null, null, null, stores.Local, stores.Conflicts, stores.Settings, stores.Info, stores.SettingsDataSource);
+        _client.Reply = _ => "{\"d\":{\"results\":[{\"Jobs\":{\"results\":[]}}]}}";
+
+        var result = await work.GetWorkList(GroupTypes.All);
+
+        Assert.Equal(RepositoryResultStatus.Online, result.Status);
+        Assert.EndsWith("/calvetro.smswork.rest.svc/RetrieveAll", Assert.Single(_client.Sent).Uri.ToString());
     }
 }

@@ -2097,6 +2097,11 @@ namespace Calvetro.FieldService.Repositories
                         }
                     }
                 }
+                result.Status = RepositoryResultStatus.Online;
+            }
+            else
+            {
+                result.Status = online ? RepositoryResultStatus.NoConnection : RepositoryResultStatus.Local;
             }
 
             var query = _sqlDataSource.Connection.Table<DBTodoItem>().OrderBy(o => o.StartDate);
@@ -2133,7 +2138,6 @@ namespace Calvetro.FieldService.Repositories
                     break;
             }
 
-            result.Status = online ? RepositoryResultStatus.NoConnection : RepositoryResultStatus.Local;
             result.Data = await HandleToDoListResult(list, _conflictSqlDataSource);
             return result;
         }
