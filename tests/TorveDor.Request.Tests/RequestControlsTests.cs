@@ -78,4 +78,23 @@ public class RequestControlsTests
         Assert.False(card.IsDependingFieldsVisible);
         Assert.False(card.IsActivityVisible);
     }
+
+    [Fact]
+    public void AnEntryWhoseDefinitionHasNoProjectOpensWithoutTheProjectsFields()
+    {
+        var request = new Models.Request { RequestId = Guid.NewGuid(), RequestType = 4, IsNew = true };
+        request.RequestProperties.Add(new RequestProperty<Guid?> { Name = "AccountID" });
+        request.RequestProperties.Add(new RequestProperty<string> { Name = "ItemCode" });
+        var requests = Answering.Create<IRequestRepository>(out _);
+        var info = Answering.Create<IApplicationInfo>(out var infoAnswers);
+        infoAnswers.Answers["get_UserInfo"] = _ => new CyveTix.Models.UserInfo();
+        infoAnswers.Answers["get_ServerInfo"] = _ => new CyveTix.Models.ServerInfo();
+        IoC.Container.RegisterInstance(Answering.Create<CyveTix.App.Interfaces.ILocale>(out _));
+        IoC.Container.RegisterInstance(info);
+        IoC.Container.RegisterInstance(requests);
+        var card = new HourCard(request, requests, info);
+
+        Assert.False(card.IsProjectVisible);
+        Assert.False(card.IsDependingFieldsVisible);
+    }
 }

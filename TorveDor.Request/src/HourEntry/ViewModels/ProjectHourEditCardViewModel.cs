@@ -336,9 +336,8 @@ namespace TorveDor.Request.HourEntry.ViewModels
 					Translator.Translate("3749", "Warning"), -1, 0, true, 7, "");
 			}
 
-			// This assumes a ProjectNumber property was present; otherwise ProjectField is null
-			// and this line throws, even after the warning above.
-			ProjectField.PresetValue();
+			// The project field is preset only when the definition has a ProjectNumber property.
+			ProjectField?.PresetValue();
 
 			return result;
 		}
