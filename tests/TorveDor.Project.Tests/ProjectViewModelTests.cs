@@ -28,11 +28,13 @@ public class FakeProjectRepository : IProjectRepository
     public List<string> Calls { get; } = new List<string>();
     public List<ProjectListItem> Projects { get; set; } = new List<ProjectListItem>();
     public List<MemberItem> Members { get; set; } = new List<MemberItem>();
+    /// <summary>While set, the personal list fails with it, as when the server can't be reached.</summary>
+    public Exception Failure { get; set; }
 
     public Task<List<ProjectListItem>> GetPersonalProjectList(int resourceId, SortingOption sortingOption, bool isDescending, List<IFilter> filters, bool isNext)
     {
         Calls.Add($"personal {resourceId} {sortingOption} {string.Join(",", filters?.Select(f => f.ToString()) ?? new string[0])} {isNext}");
-        return Task.FromResult(Projects);
+        return Failure != null ? Task.FromException<List<ProjectListItem>>(Failure) : Task.FromResult(Projects);
     }
 
     public Task<List<ProjectListItem>> SearchProject(string query, bool isNext)
@@ -139,6 +141,27 @@ public class ProjectViewModelTests
         Assert.Contains("personal 5 NameAscending IsProjectManager eq true True", _repository.Calls);
         Assert.Equal(2, chat.ManagerList.Count);
         Assert.Equal("personal 5 NameAscending IsProjectManager eq false False", _repository.Calls.Last());
+    }
+
+    [Fact]
+    public void ChatPicker_AFailedFirstLoadOfAll_IsTriedAgainWhenAllIsTappedLater()
+    {
+        // a page sends its alerts to the platform only once it is shown
+        Application.Current.MainPage = new ContentPage { IsPlatformEnabled = true };
+        var alerts = new List<string>();
+        MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(this, Page.AlertSignalName, (_, args) => { alerts.Add(args.Message); args.SetResult(false); });
+        _repository.Projects = new List<ProjectListItem> { new ProjectListItem { ProjectNumber = "P-1", ProjectDescription = "Bridge" } };
+        _repository.Failure = new InvalidOperationException("Server could not be reached");
+        var chat = new ChatAddProjectViewModel(_repository, Stub<IApplicationInfo>.With(new Dictionary<string, object> { ["get_UserInfo"] = new UserInfo { ResourceId = 5 } }));
+
+        chat.Attach(null);
+        _repository.Failure = null;
+        chat.Segments.SelectSegment(1);
+        chat.Segments.SelectSegment(0);
+        MessagingCenter.Unsubscribe<Page, Xamarin.Forms.Internals.AlertArguments>(this, Page.AlertSignalName);
+
+        Assert.Contains("Server could not be reached", alerts);
+        Assert.Equal("P-1", Assert.Single(chat.AllList).ProjectNumber);
     }
 
     [Fact]

@@ -31,8 +31,8 @@ namespace TorveDor.Project.ViewModels
     {
         /// <summary>
         /// These flags let a repeated tab tap skip its first-page load. _allLoaded is true only
-        /// after a load made without a search term, so search results are never treated as the
-        /// cached All list.
+        /// after a successful load made without a search term, so search results are never
+        /// treated as the cached All list.
         /// </summary>
         private bool _allLoaded;
         private bool _memberLoaded;
@@ -354,6 +354,10 @@ namespace TorveDor.Project.ViewModels
                 CheckNoDataFound(AllList.Count);
                 // An empty page marks the end. After that, NextPageCommand stops fetching.
                 IsEndOfAllList = items.Count == 0;
+                // This is set only after a successful load, so a failed first load is tried again
+                // on the next tap of All. After a search it stays false. Tapping All then reloads
+                // the personal list instead of keeping the search results.
+                _allLoaded = string.IsNullOrEmpty(_searchParameter);
             }
             catch (CalvetroAuthenticationException authEx)
             {
@@ -367,9 +371,6 @@ namespace TorveDor.Project.ViewModels
             }
 
             IsRetrievingNextPage = false;
-            // After a search this stays false. Tapping All then reloads the personal list instead
-            // of keeping the search results.
-            _allLoaded = string.IsNullOrEmpty(_searchParameter);
             IsDataLoading = false;
 
             // Clears the busy state on the overlay, which may have been set while the search ran.
