@@ -165,6 +165,23 @@ public class ProjectViewModelTests
     }
 
     [Fact]
+    public void ChatPicker_ASearchFromTheMemberTab_ShowsItsResults()
+    {
+        _repository.Projects = new List<ProjectListItem> { new ProjectListItem { ProjectNumber = "P-1", ProjectDescription = "Bridge" } };
+        var chat = new ChatAddProjectViewModel(_repository, Stub<IApplicationInfo>.With(new Dictionary<string, object> { ["get_UserInfo"] = new UserInfo { ResourceId = 5 } }));
+
+        chat.Attach(null);
+        chat.Segments.SelectSegment(2);
+        chat.Segments.SelectSegment(3);
+        chat.SearchOverlay.SearchText = "Bri";
+        chat.SearchOverlay.SearchCommand.Execute(null);
+
+        Assert.Equal("search Bri False", _repository.Calls.Last());
+        Assert.True(chat.IsAllListVisible);
+        Assert.False(chat.IsMemberListVisible);
+    }
+
+    [Fact]
     public void MemberList_FromTheCardsMembersTile_ListsThatProjectsMembers_AndATapOpensThePerson()
     {
         _repository.Members = new List<MemberItem>

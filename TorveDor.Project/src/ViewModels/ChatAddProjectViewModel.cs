@@ -600,7 +600,8 @@ namespace TorveDor.Project.ViewModels
         #region Event Handlers
         /// <summary>
         /// A null search argument is ignored. The All cache flag is reset so GetAll(false) isn't
-        /// skipped. The results then replace the All list.
+        /// skipped. The results then replace the All list, which is shown in place of the Member
+        /// or Manager list.
         /// </summary>
         private async void HandleSearchOverlaySearchStarted(object sender, SearchParameter e)
         {
@@ -611,6 +612,9 @@ namespace TorveDor.Project.ViewModels
 
             _allLoaded = false;
             _searchParameter = e.SearchTerm;
+            IsAllListVisible = true;
+            IsMemberListVisible = false;
+            IsManagerListVisible = false;
             await GetAll(false);
         }
 
