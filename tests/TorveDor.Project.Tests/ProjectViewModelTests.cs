@@ -107,8 +107,7 @@ public class ProjectViewModelTests
     [Fact]
     public void ChatHandler_OpensThePicker_WhoseListsAreTheUsersProjectsByName_AndHandsOnTheTappedProject()
     {
-        _repository.Projects = new List<ProjectListItem> { new ProjectListItem { ProjectNumber = "P-1", ProjectDescription = "Bridge" } };
-        var chat = new ChatAddProjectViewModel(_repository, Stub<IApplicationInfo>.With(new Dictionary<string, object> { ["get_UserInfo"] = new UserInfo { ResourceId = 5 } }));
+        var chat = OpenChatPicker();
         CyveTix.App.IoC.Container.RegisterInstance<IChatAddProjectViewModel>(chat);
         var handler = new ProjectChatHandler();
         (object Sender, EntityResult Result) picked = default;
@@ -127,11 +126,17 @@ public class ProjectViewModelTests
         Assert.Equal(("P-1", ChatAttachmentType.Project), (picked.Result.Identifier, picked.Result.Type));
     }
 
+    /// <summary>The chat's project picker for resource 5, whose personal list holds one project.</summary>
+    private ChatAddProjectViewModel OpenChatPicker()
+    {
+        _repository.Projects = new List<ProjectListItem> { new ProjectListItem { ProjectNumber = "P-1", ProjectDescription = "Bridge" } };
+        return new ChatAddProjectViewModel(_repository, Stub<IApplicationInfo>.With(new Dictionary<string, object> { ["get_UserInfo"] = new UserInfo { ResourceId = 5 } }));
+    }
+
     [Fact]
     public void ChatPicker_PagesOnThroughTheManagerList_AndItsMemberTabListsTheProjectsTheUserIsOnlyAMemberOf()
     {
-        _repository.Projects = new List<ProjectListItem> { new ProjectListItem { ProjectNumber = "P-1", ProjectDescription = "Bridge" } };
-        var chat = new ChatAddProjectViewModel(_repository, Stub<IApplicationInfo>.With(new Dictionary<string, object> { ["get_UserInfo"] = new UserInfo { ResourceId = 5 } }));
+        var chat = OpenChatPicker();
 
         chat.Attach(null);
         chat.Segments.SelectSegment(1);
@@ -150,9 +155,8 @@ public class ProjectViewModelTests
         Application.Current.MainPage = new ContentPage { IsPlatformEnabled = true };
         var alerts = new List<string>();
         MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(this, Page.AlertSignalName, (_, args) => { alerts.Add(args.Message); args.SetResult(false); });
-        _repository.Projects = new List<ProjectListItem> { new ProjectListItem { ProjectNumber = "P-1", ProjectDescription = "Bridge" } };
+        var chat = OpenChatPicker();
         _repository.Failure = new InvalidOperationException("Server could not be reached");
-        var chat = new ChatAddProjectViewModel(_repository, Stub<IApplicationInfo>.With(new Dictionary<string, object> { ["get_UserInfo"] = new UserInfo { ResourceId = 5 } }));
 
         chat.Attach(null);
         _repository.Failure = null;
@@ -167,8 +171,7 @@ public class ProjectViewModelTests
     [Fact]
     public void ChatPicker_ASearchFromTheMemberTab_ShowsItsResults()
     {
-        _repository.Projects = new List<ProjectListItem> { new ProjectListItem { ProjectNumber = "P-1", ProjectDescription = "Bridge" } };
-        var chat = new ChatAddProjectViewModel(_repository, Stub<IApplicationInfo>.With(new Dictionary<string, object> { ["get_UserInfo"] = new UserInfo { ResourceId = 5 } }));
+        var chat = OpenChatPicker();
 
         chat.Attach(null);
         chat.Segments.SelectSegment(2);

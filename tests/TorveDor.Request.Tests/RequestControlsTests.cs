@@ -55,6 +55,19 @@ public class RequestControlsTests
             OnPrepareProperties(request.RequestProperties.ToList());
             AttachmentBar.RedrawAttachments(request, TorveDor.Request.ViewModels.CardMode.Edit);
         }
+
+        /// <summary>Opens the card on a request, with the repositories and services that it looks up.</summary>
+        public static HourCard Open(Models.Request request)
+        {
+            var requests = Answering.Create<IRequestRepository>(out _);
+            var info = Answering.Create<IApplicationInfo>(out var infoAnswers);
+            infoAnswers.Answers["get_UserInfo"] = _ => new CyveTix.Models.UserInfo();
+            infoAnswers.Answers["get_ServerInfo"] = _ => new CyveTix.Models.ServerInfo();
+            IoC.Container.RegisterInstance(Answering.Create<CyveTix.App.Interfaces.ILocale>(out _));
+            IoC.Container.RegisterInstance(info);
+            IoC.Container.RegisterInstance(requests);
+            return new HourCard(request, requests, info);
+        }
     }
 
     [Fact]
@@ -63,14 +76,7 @@ public class RequestControlsTests
         var request = new Models.Request { RequestId = Guid.NewGuid(), RequestType = 6, IsNew = true };
         request.RequestProperties.Add(new RequestProperty<string> { Name = "ProjectNumber", Value = "P1", BrowserDisplayDescription = "Pump replacement" });
         request.RequestProperties.Add(new RequestProperty<string> { Name = "ItemCode" });
-        var requests = Answering.Create<IRequestRepository>(out _);
-        var info = Answering.Create<IApplicationInfo>(out var infoAnswers);
-        infoAnswers.Answers["get_UserInfo"] = _ => new CyveTix.Models.UserInfo();
-        infoAnswers.Answers["get_ServerInfo"] = _ => new CyveTix.Models.ServerInfo();
-        IoC.Container.RegisterInstance(Answering.Create<CyveTix.App.Interfaces.ILocale>(out _));
-        IoC.Container.RegisterInstance(info);
-        IoC.Container.RegisterInstance(requests);
-        var card = new HourCard(request, requests, info);
+        var card = HourCard.Open(request);
         Assert.True(card.IsProjectVisible);
 
         card.ProjectField.Clear();
@@ -85,14 +91,7 @@ public class RequestControlsTests
         var request = new Models.Request { RequestId = Guid.NewGuid(), RequestType = 4, IsNew = true };
         request.RequestProperties.Add(new RequestProperty<Guid?> { Name = "AccountID" });
         request.RequestProperties.Add(new RequestProperty<string> { Name = "ItemCode" });
-        var requests = Answering.Create<IRequestRepository>(out _);
-        var info = Answering.Create<IApplicationInfo>(out var infoAnswers);
-        infoAnswers.Answers["get_UserInfo"] = _ => new CyveTix.Models.UserInfo();
-        infoAnswers.Answers["get_ServerInfo"] = _ => new CyveTix.Models.ServerInfo();
-        IoC.Container.RegisterInstance(Answering.Create<CyveTix.App.Interfaces.ILocale>(out _));
-        IoC.Container.RegisterInstance(info);
-        IoC.Container.RegisterInstance(requests);
-        var card = new HourCard(request, requests, info);
+        var card = HourCard.Open(request);
 
         Assert.False(card.IsProjectVisible);
         Assert.False(card.IsDependingFieldsVisible);
